@@ -1,0 +1,21 @@
+namespace BrileRix.Awpx.Layout
+{
+	/// <summary>
+	/// A single-handler layout rendered through the div page.
+	/// </summary>
+	public class AwpxDivLayout : AwpxSingleHandlerLayout
+	{
+		/////////////////////////////////////////////////////////////////////////////
+		// FIELD
+		/////////////////////////////////////////////////////////////////////////////
+		private const string PAGE_URL = "/awpx/html/pages/layout/AwpxDivLayout.xhtml";
+		/////////////////////////////////////////////////////////////////////////////
+		// LIFECYCLE
+		/////////////////////////////////////////////////////////////////////////////
+		/// <summary>Instantiates a div layout.</summary>
+		/// <remarks>Instantiates a div layout.</remarks>
+		public AwpxDivLayout(): base(PAGE_URL)
+        {
+		}
+	}
+}

@@ -1,0 +1,2 @@
+namespace BrileRix.AgentNS.Log.Traffic {
+}

@@ -1,0 +1,22 @@
+using BrileRix.DataStore.Data;
+
+namespace BrileRix.DataStore.Broker.Query {
+	
+	/// <summary>
+	/// Comparison criterion passing operator code 5 to SingleCriterion; the convenience
+	/// constructors wrap names as DataProperty and values as DataValue.
+	/// </summary>
+	public class NECriterion : SingleCriterion {
+		
+		/// <summary>
+		/// The value may be any BaseData, so two properties can be compared directly.
+		/// </summary>
+		public NECriterion( BaseData name, BaseData value ) : base( name, value, 5 ) { }
+		public NECriterion( BaseData name, string value ) : this( name, (BaseData)new DataValue( (object)value ) ) { }
+		public NECriterion( string name, string value ) : this( (BaseData)new DataProperty( name ), (BaseData)new DataValue( (object)value ) ) { }
+        public NECriterion( string name, BrileRix.Framework.Util.JDate value ) : this( (BaseData)new DataProperty( name ), (BaseData)new DataValue( (object)value ) ) { }
+		public NECriterion( string name, int value ) : this( (BaseData)new DataProperty( name ), (BaseData)new DataValue( value ) ) { }
+        
+	}
+	
+}

@@ -1,0 +1,58 @@
+using System;
+using System.Text;
+using System.Security.Cryptography;
+
+using BrileRix.Framework.Net;
+
+namespace BrileRix.Util
+{
+	/// <summary>
+	/// Utility for computing message digests.
+	/// </summary>
+	public partial class DigestHelper
+	{
+		/// <summary>
+		/// Computes a digest for the input bytes.
+		/// </summary>
+		/// <param name="bytes">bytes to compute the digest from.</param>
+		/// <returns>the digest.</returns>
+		public static string Digest(byte [] bytes) {
+			byte[] toDigest = (bytes == null) ? new byte[0] : bytes;
+
+			try {
+				SHA1 sha = new SHA1CryptoServiceProvider();
+				byte [] hashish = sha.ComputeHash(toDigest);
+				return Convert.ToBase64String(hashish);
+			} catch (Exception e) {
+				throw new System.Security.SecurityException(e.Message);
+			}
+		}
+
+		/// <summary>
+		/// Computes a digest for the input string.
+		/// </summary>
+		/// <param name="text">text to compute the digest from.</param>
+		/// <returns>the digest.</returns>
+		public static string Digest(string text) {
+			if (text == null)
+				text = "";
+
+			try {
+				SHA1 sha = new SHA1CryptoServiceProvider();
+				byte[] hashish = sha.ComputeHash(new UTF8Encoding().GetBytes(text));
+				return Convert.ToBase64String(hashish);
+			} catch (Exception e) {
+				throw new System.Security.SecurityException(e.Message);
+			}
+		}
+
+		/// <summary>
+		/// Computes a digest for the input string array, using the null character as the terminator.
+		/// </summary>
+		/// <param name="textRay">an array of strings to digest.</param>
+		/// <returns>the digest.</returns>
+		public static string Digest(string[] textRay) {
+			return Digest(textRay, "\0", true);
+		}
+	}
+}

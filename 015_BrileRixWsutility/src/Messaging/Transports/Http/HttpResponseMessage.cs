@@ -1,0 +1,18 @@
+using Microsoft.Web.Services;
+using BrileRix.Wsutility.Messaging.Messages;
+
+namespace BrileRix.Wsutility.Messaging.Transports.Http
+{
+  /// <exclude>Internal; not part of the public API, may be removed from future releases.
+  /// Do not use.</exclude>
+  public interface HttpResponseMessage : HttpMessage, ResponseMessage {
+
+  	/// <exclude>Internal; not part of the public API, may be removed from future releases.
+  	/// Do not use.</exclude>
+  	int GetHttpStatusCode();
+  	
+  	/// <exclude>Internal; not part of the public API, may be removed from future releases.
+  	/// Do not use.</exclude>
+  	void SetHttpStatusCode(int code);
+  }
+}

@@ -1,0 +1,49 @@
+using System.Xml;
+using System.Security.Cryptography;
+using BrileRix.DOM;
+using BrileRix.Framework.Base;
+using BrileRix.Framework.Constants;
+using BrileRix.Framework.Control;
+using BrileRix.Framework.Logging;
+using BrileRix.Framework.Process;
+using BrileRix.Framework.Util;
+using BrileRix.Modman;
+using BrileRix.Protocol.Http;
+using BrileRix.Protocol.Util;
+using BrileRix.Utility;
+using BrileRix.Utility.Misc;
+using BrileRix.Utility.Support;
+using BrileRix.Xmlaccess.Schema;
+using BrileRix.Xmlaccess.Utils;
+using BrileRix.Xmlaccess.Xml;
+using BrileRix.Xmlaccess.XSOM;
+using BrileRix.XmlSchema;
+
+namespace BrileRix.Wsutility.Wsdl {
+  /// <summary>
+  /// <code>HTTPURLEncoded</code> is the content for the http/urlEncoded element.
+  /// </summary>
+  public class HTTPURLEncoded : HTTPPhaseContent {
+
+    /// <summary>
+    /// The element carries nothing that is kept, so the reader, phase and element are not used.
+    /// </summary>
+    internal HTTPURLEncoded (WSDLReader reader, HTTPPhase phase, XmlElement elm)
+    {
+    }
+  
+    public virtual string GetElementName()
+    {
+      return "http:urlEncoded";
+    }
+  
+    /// <summary>
+    /// URL-encoded content has no message parts to resolve, so there is nothing to do once the
+    /// phase is known.
+    /// </summary>
+    public virtual void OwnerPhaseSet (WSDLReader reader, Phase phase)
+    {
+    }
+
+  }
+}

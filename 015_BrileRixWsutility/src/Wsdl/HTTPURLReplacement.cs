@@ -1,0 +1,48 @@
+using System.Xml;
+using System.Security.Cryptography;
+using BrileRix.DOM;
+using BrileRix.Framework.Base;
+using BrileRix.Framework.Constants;
+using BrileRix.Framework.Control;
+using BrileRix.Framework.Logging;
+using BrileRix.Framework.Process;
+using BrileRix.Framework.Util;
+using BrileRix.Modman;
+using BrileRix.Protocol.Http;
+using BrileRix.Protocol.Util;
+using BrileRix.Utility;
+using BrileRix.Utility.Misc;
+using BrileRix.Utility.Support;
+using BrileRix.Xmlaccess.Schema;
+using BrileRix.Xmlaccess.Utils;
+using BrileRix.Xmlaccess.Xml;
+using BrileRix.Xmlaccess.XSOM;
+using BrileRix.XmlSchema;
+
+namespace BrileRix.Wsutility.Wsdl {
+  /// <summary>
+  /// <code>HTTPURLReplacement</code> is the content for the http/urlReplacement element.
+  /// </summary>
+  public class HTTPURLReplacement : HTTPPhaseContent {
+
+    /// <summary>
+    /// The element carries nothing that is kept, so all arguments go unused.
+    /// </summary>
+    internal HTTPURLReplacement (WSDLReader reader, HTTPPhase phase,  XmlElement elm)
+    {
+    }
+  
+    public virtual string GetElementName ()
+    {
+      return "http:urlReplacement";
+    }
+  
+    /// <summary>
+    /// URL-replacement content binds no part here, so nothing happens once the phase is known.
+    /// </summary>
+    public virtual void OwnerPhaseSet (WSDLReader reader, Phase phase)
+    {
+    }
+
+  }
+}
