@@ -6,12 +6,13 @@ using System.IO;
 namespace BrileRix.Framework.IO
 {
 /// <summary>
-/// Holds a raw OS handle it does not own; the handle must stay open for as long as Sync may be
+/// Holds a file stream or raw OS handle it does not own; it must stay open for as long as Sync may be
 /// called.
 /// </summary>
 public class JFileDescriptor {
 
     private IntPtr handle;
+    private FileStream stream;
     [DllImport("KERNEL32.dll", EntryPoint="FlushFileBuffers", SetLastError=true)]
     static extern bool FlushFileBuffers( IntPtr handle);
 		
@@ -20,8 +21,21 @@ public class JFileDescriptor {
         this.handle = handle;
     }
 
+    public JFileDescriptor(FileStream stream)
+    {
+        this.stream = stream;
+        this.handle = IntPtr.Zero;
+    }
+
     public void Sync()
     {
+        // With the stream at hand the runtime flushes it to disk, which works on every platform;
+        // KERNEL32 exists only on Windows.
+        if (stream != null)
+        {
+            stream.Flush(true);
+            return;
+        }
         // FlushFileBuffers pushes buffered data to the disk; on failure the Win32 error code is
         // turned into an IOException.
         if (!FlushFileBuffers(handle))

@@ -33,9 +33,9 @@ public class JFileOutputStream : JOutputStream
 
     public virtual JFileDescriptor GetFD()
     {
-        // The descriptor borrows this stream's handle, so Sync is only valid while the stream
+        // The descriptor borrows this file stream, so Sync is only valid while the stream
         // remains open.
-        return new JFileDescriptor(fileStream.Handle);
+        return new JFileDescriptor(fileStream);
     }
 
     ~JFileOutputStream()

@@ -25,8 +25,8 @@ public class JOutputStreamWriter : JWriter
     {
         if (charsetName != null)
         {
-            // An unknown charset name throws ArgumentException from Encoding.GetEncoding.
-            var enc = Encoding.GetEncoding(charsetName);
+            // An unknown charset name throws JUnsupportedEncodingException.
+            var enc = BrileRix.Framework.Lang.StringSupport.GetEncoding(charsetName);
             theStreamWriter = new StreamWriter(stream.NativeStream, enc);
         }
         else

@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using BrileRix.Framework;
+using BrileRix.Framework.IO;
 
 namespace BrileRix.Framework.Lang
 {
@@ -54,11 +55,29 @@ namespace BrileRix.Framework.Lang
         }
 
         /// <summary>
-        /// enc must be a name that Encoding.GetEncoding recognises, or the call throws.
+        /// enc must be a name that Encoding.GetEncoding recognises, or the call throws
+        /// JUnsupportedEncodingException.
         /// </summary>
         public static string CreateString (byte[] bytes, int offset, int length, string enc)
         {
-            return new String(MakeCharArray(Encoding.GetEncoding(enc), bytes, offset, length));
+            return new String(MakeCharArray(GetEncoding(enc), bytes, offset, length));
+        }
+
+        /// <summary>
+        /// The encoding of that name; JUnsupportedEncodingException for a name the system does
+        /// not know, and ArgumentNullException for null.
+        /// </summary>
+        public static Encoding GetEncoding(string enc)
+        {
+            try {
+                return Encoding.GetEncoding(enc);
+            }
+            catch (ArgumentNullException) {
+                throw;
+            }
+            catch (ArgumentException e) {
+                throw new JUnsupportedEncodingException(enc, e);
+            }
         }
 
         /// <summary>
@@ -93,7 +112,7 @@ namespace BrileRix.Framework.Lang
         public static byte[] GetBytes(string s, string enc)
         {
             char[] s2 = s.ToCharArray();
-            return MakeByteArray(Encoding.GetEncoding(enc), s2, 0, s2.Length);
+            return MakeByteArray(GetEncoding(enc), s2, 0, s2.Length);
         }
 
         /// <summary>

@@ -3,10 +3,8 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using BrileRix.Framework;
-using BrileRix.Framework.Cfg;
 using BrileRix.Framework.Mail;
 using BrileRix.Framework.Util;
-using BrileRix.Framework.Util.Xml;
 
 namespace BrileRix.Framework.Mail {
     public class JSession

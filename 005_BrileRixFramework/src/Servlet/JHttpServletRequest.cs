@@ -7,7 +7,7 @@ using System.Security.Principal;
 using System.Web;
 using BrileRix.Framework.Util;
 using BrileRix.Framework.IO;
-using BrileRix.Framework.Util.Utils;
+using static BrileRix.Framework.Util.Utils;
 using BrileRix.Framework.Lang;
 using BrileRix.Framework.Text;
 

@@ -1,0 +1,20 @@
+using System;
+
+namespace BrileRix.DOM
+{
+	/// <summary>
+	/// A DOM operation that could not be done, with the W3C DOM error code.
+	/// </summary>
+	public class DOMException : Exception
+	{
+		public const short INVALID_CHARACTER_ERR = 5;
+		public const short NAMESPACE_ERR = 14;
+
+		public readonly short Code;
+
+		public DOMException(short code, string message) : base(message)
+		{
+			Code = code;
+		}
+	}
+}

@@ -1,0 +1,68 @@
+using System.IO;
+using System.Text;
+using System.Web;
+using System.Web.Hosting;
+using BrileRix.Framework.IO;
+using BrileRix.Framework.Servlet;
+using BrileRix.Framework.Util;
+using Xunit;
+
+namespace BrileRix.Tests.Servlet {
+	public class JHttpServletTests {
+		// An ASP.NET request of the application "/app", as the host hands it to a handler.
+		private class Worker : SimpleWorkerRequest {
+			private string verb;
+			private byte[] body;
+			internal Worker(string page, string query, string verb, string form, TextWriter output)
+				: base("/app", Path.GetTempPath(), page, query, output) {
+				this.verb = verb;
+				body = form == null ? null : Encoding.UTF8.GetBytes(form);
+			}
+			public override string GetHttpVerbName() { return verb; }
+			public override string GetKnownRequestHeader(int index) {
+				if (index == HeaderContentType && body != null) return "application/x-www-form-urlencoded";
+				if (index == HeaderContentLength && body != null) return body.Length.ToString();
+				return null;
+			}
+			public override string[][] GetUnknownRequestHeaders() { return new[] { new[] { "X-Test", "v1" } }; }
+			public override byte[] GetPreloadedEntityBody() { return body; }
+			public override bool IsEntireEntityBodyIsPreloaded() { return true; }
+		}
+
+		[Fact]
+		public void RequestReadsParametersAndHeadersAndTheResponseWriterReachesTheClient() {
+			StringWriter output = new StringWriter();
+			HttpContext context = new HttpContext(new Worker("x.aspx", "a=1&a=2&b=3", "GET", null, output));
+			IJHttpServletRequest req = new JHttpServletRequest(context.Request, context.ApplicationInstance);
+			IJHttpServletResponse resp = new JHttpServletResponse(context.Response, context.ApplicationInstance);
+
+			Assert.Equal("1", req.GetParameter("a"));
+			Assert.Equal(new[] { "1", "2" }, req.GetParameterValues("a"));
+			Assert.Null(req.GetParameterValues("c"));
+			Assert.Equal("v1", req.GetHeader("X-Test"));
+			IJEnumerator values = req.GetHeaders("X-Test");
+			Assert.True(values.HasMoreElements());
+			Assert.Equal("v1", values.NextElement());
+			Assert.False(values.HasMoreElements());
+
+			resp.SetContentType("text/plain");
+			JPrintWriter writer = resp.GetWriter();
+			writer.Print("hello " + req.GetParameter("b"));
+			writer.Flush();
+			resp.FlushBuffer();
+			Assert.True(resp.IsCommitted());
+			Assert.Equal("hello 3", output.ToString());
+		}
+
+		[Fact]
+		public void PostQueryValuesComeBeforeFormValuesAndPathInfoDropsTheProtectedPrefix() {
+			HttpContext context = new HttpContext(new Worker("protected/x.aspx", "a=q", "POST", "a=f&c=f", new StringWriter()));
+			IJHttpServletRequest req = new JHttpServletRequest(context.Request, context.ApplicationInstance);
+
+			Assert.Equal("q", req.GetParameter("a"));
+			Assert.Equal("f", req.GetParameter("c"));
+			Assert.Equal(new[] { "q", "f" }, req.GetParameterValues("a"));
+			Assert.Equal("/x.aspx", req.GetPathInfo());
+		}
+	}
+}
