@@ -16,7 +16,7 @@ namespace BrileRix.Awpx
 
         public static void Main(String[] args)
         {
-            Framework.Lang.JSystem.Out.Println(GetFullBuildString());
+            BrileRix.Framework.Lang.JSystem.Out.Println(GetFullBuildString());
         }
 
         public static String GetFullBuildString()

@@ -1687,7 +1687,7 @@ public virtual
 	}
 
 	public virtual
-	String GetTextOrKey(String key, Object[] args) {
+	String GetTextOrKey(String key, params Object[] args) {
 		TextManager tm = Pd.GetTextManager(Rc);
 		String value = null;
 

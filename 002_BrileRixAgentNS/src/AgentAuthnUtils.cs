@@ -6,7 +6,6 @@ using BrileRix.Logging;
 using BrileRix.Xmlaccess;
 using BrileRix.Xmlaccess.Xml;
 using BrileRix.Xmlaccess.Digester;
-using BrileRix.Xmlaccess.XQuery;
 
 /// <summary>
 /// Static helpers that treat a missing authentication module as authentication being disabled.

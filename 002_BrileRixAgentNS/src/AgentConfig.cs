@@ -13,17 +13,10 @@ using BrileRix.Xmlaccess.Digester;
 using BrileRix.Xmlaccess.Utils;
 using BrileRix.Xmlaccess.Xml;
 using BrileRix.Xmlaccess.XPath;
-using BrileRix.Xmlaccess.XPath.Intrinsics;
 using BrileRix.Logging;
-using BrileRix.Instruments.Facility.ManagedOperations;
-using BrileRix.Xmlaccess.XPath.NodeTypes;
 using BrileRix.Wsutility.Wsdl;
-using BrileRix.Xmlaccess.XPath.Functions.Intrinsics;
-using BrileRix.Xmlaccess.XPath.Functions;
 using BrileRix.Xmlaccess.Intrinsics;
-using BrileRix.Protocol.UddiClient;
 using BrileRix.Wsutility.WsClientFacade;
-using Util_Intrinsics = BrileRix.Xmlaccess.XPath.Functions.Intrinsics.Util;
 
 namespace BrileRix.AgentNS
 {

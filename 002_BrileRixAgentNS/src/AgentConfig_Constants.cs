@@ -5,21 +5,12 @@ using BrileRix.Framework.Util;
 using BrileRix.Util;
 using BrileRix.Logging;
 using BrileRix.Util.Text;
-using BrileRix.Util.FileSystem;
 using BrileRix.Xmlaccess;
 using BrileRix.Xmlaccess.Xml;
-using BrileRix.Xmlaccess.XQuery;
 using BrileRix.Xmlaccess.Utils;
-using BrileRix.Xmlaccess.XSLT;
 using BrileRix.Xmlaccess.Digester;
 using BrileRix.Xmlaccess.XPath;
-using BrileRix.AgentNS.VisitorNS;
 using BrileRix.AgentNS.BackplaneNS;
-using BrileRix.AgentNS.DigesterNS;
-using BrileRix.AgentNS.StateNS;
-using BrileRix.AgentNS.ModuleNS;
-using BrileRix.AgentNS.MetricNS;
-using BrileRix.AgentNS.TupleNS;
 
 public abstract class AgentConfig_Constants {
     /// <summary>
@@ -29,6 +20,9 @@ public abstract class AgentConfig_Constants {
     public const int NAMED_CONFIG_FORMAT = 2;
     public const int MULTI_CONFIG_FORMAT = 3;
     public const int MAX_FORMAT = 3;
+
+    /// <summary>The namespace of the agent configuration elements.</summary>
+    public const string NAMESPACE = "http://namespace.brilerix.com/amf";
     
     /// <summary>
     /// Severity aliases so configuration code can report errors without naming ErrorList.

@@ -5,10 +5,6 @@ using BrileRix.Wsutility.Messaging.Service;
 using BrileRix.Xmlaccess;
 using BrileRix.Xmlaccess.Utils;
 using BrileRix.Xmlaccess.Xml;
-using BrileRix.Xmlaccess.XPath.NodeTypes;
-using BrileRix.Instruments.Facility;
-using BrileRix.Instruments.Facility.Std;
-using Util_Intrinsics = BrileRix.Xmlaccess.XPath.Functions.Intrinsics.Util;
 
 namespace BrileRix.AgentNS
 {

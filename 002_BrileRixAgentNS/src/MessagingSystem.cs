@@ -1,10 +1,8 @@
 using System;
 using BrileRix.Framework.Util;
 using BrileRix.Wsutility.Messaging.Service;
-using BrileRix.Wsutility.Messaging.Tasks;
 using BrileRix.Xmlaccess.Utils;
 using BrileRix.AgentNS.ActionNS;
-using BrileRix.Wsutility.Common;
 using BrileRix.Logging;
 using BrileRix.Xmlaccess;
 

@@ -8,7 +8,6 @@ using BrileRix.Xmlaccess.Digester;
 using BrileRix.Xmlaccess.Intrinsics;
 using BrileRix.Xmlaccess.Utils;
 using BrileRix.Xmlaccess.Xml;
-using BrileRix.Xmlaccess.Xml.Util;
 using BrileRix.Protocol;
 using BrileRix.Wsutility.Wsdl;
 using BrileRix.Wsutility.Wsclient;
@@ -17,6 +16,7 @@ using BrileRix.Util.Text;
 using BrileRix.Util;
 
 namespace BrileRix.AgentNS {
+    using DOM = BrileRix.Xmlaccess.Xml.DOM;
     public class WebServiceTarget
     {
 
@@ -88,7 +88,7 @@ namespace BrileRix.AgentNS {
 
         [Serializable]
         public  class UserCodingErrorException : WebServiceTargetException {
-            public  UserCodingErrorException(string faultCode, System.Exception t, string msg, object[] @params) 
+            public  UserCodingErrorException(string faultCode, System.Exception t, string msg, params object[] @params) 
               : base(faultCode, t, msg, @params) {}
         }
 

@@ -12,7 +12,7 @@ using BrileRix.Xmlaccess.XPath;
 using BrileRix.Xmlaccess.Xml;
 using BrileRix.Logging;
 using BrileRix.Util;
-using Namespace = BrileRix.Xmlaccess.XPath.Intrinsics.Namespace;
+using Namespace = BrileRix.Xmlaccess.Xml.Namespace;
 using Xml_Mappings = BrileRix.System_Mappings.Xml_Mappings;
 
 namespace BrileRix.AgentNS

@@ -9,7 +9,6 @@ using BrileRix.Xmlaccess.Xml;
 using BrileRix.Xmlaccess.Utils;
 using BrileRix.Xmlaccess.XPath;
 using BrileRix.Xmlaccess.Digester;
-using BrileRix.Xmlaccess.Digester.Rules;
 
 namespace BrileRix.AgentNS
 {

@@ -63,7 +63,7 @@ namespace BrileRix.DataStore
                 }
                 catch (ThreadInterruptedException ex)
                 {
-                    SystemException newEx = new SystemException("Storekeeper work unit check out has been interrupted: " + Support.ToString(ex.Message));
+                    SystemException newEx = new SystemException("Storekeeper work unit check out has been interrupted: " + BrileRix.Framework.Support.ToString(ex.Message));
                     throw newEx;
                 }
                 // Close wakes all waiters; this sends them out with an error instead of blocking

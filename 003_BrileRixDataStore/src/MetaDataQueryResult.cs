@@ -10,7 +10,7 @@ namespace BrileRix.DataStore {
 	/// <summary>
 	/// A forward-only query result over an in-memory list of metadata rows, read by column name.
 	/// </summary>
-	public class MetaDataQueryResult : QueryResult  {
+	public class MetaDataQueryResult : Broker.Query.QueryResult  {
 		
 		private void  _AP_Init()
 		{

@@ -1,10 +1,7 @@
 using System;
-using BrileRix.Utility.Lang;
-using BrileRix.Utility.Util;
 using BrileRix.Xmlaccess.Intrinsics;
 using BrileRix.Framework.Lang;
 using BrileRix.Framework.Util;
-using BrileRix.Framework.Support;
 
 namespace BrileRix.Instruments {
 	
@@ -66,7 +63,7 @@ namespace BrileRix.Instruments {
 		/// <summary>
 		/// Declares the "set" method with a single number argument; Set(XPathObject) receives it.
 		/// </summary>
-		private static readonly InstrumentMethod[] MethodDefs = new InstrumentMethod[] {new InstrumentMethod("set", InstrumentMethod.ARG_TYPE_STRING, SetArgs, typeof(Amount))};
+		private static readonly InstrumentMethod[] MethodDefs = new InstrumentMethod[] {new InstrumentMethod("set", 1, SetArgs, typeof(Amount))};
 		
 		/// <summary> The values held by this amount instrument.</summary>
 		private AmountValues M_values;

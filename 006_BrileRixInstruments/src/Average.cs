@@ -3,7 +3,6 @@ using System.Xml;
 using BrileRix.Framework;
 using BrileRix.Framework.Lang;
 using Logger = BrileRix.Logging.Logger;
-using Xpath = BrileRix.System_Mappings.Xml_Mappings.XPath;
 using XmlDocument = System.Xml.XmlDocument;
 namespace BrileRix.Instruments
 {

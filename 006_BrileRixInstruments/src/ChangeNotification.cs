@@ -4,7 +4,6 @@ using BrileRix.Framework;
 using BrileRix.Framework.Lang;
 using Element = BrileRix.System_Mappings.Xml_Mappings.XmlElement;
 using Node = BrileRix.System_Mappings.Xml_Mappings.XmlNode;
-using Text = BrileRix.System_Mappings.Xml_Mappings.XmlText;
 using XmlDocument = BrileRix.System_Mappings.Xml_Mappings.XmlDocument;
 namespace BrileRix.Instruments
 {

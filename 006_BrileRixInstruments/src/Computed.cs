@@ -1,9 +1,6 @@
 using System;
 using BrileRix.Framework;
 using BrileRix.Framework.Lang;
-using TextNode = BrileRix.System_Mappings.Xml_Mappings.TextNode;
-using NodeSet = BrileRix.Xmlaccess.Intrinsics.NodeSet;
-using XPath = BrileRix.System_Mappings.Xml_Mappings.XPath;
 using Logger = BrileRix.Logging.Logger;
 namespace BrileRix.Instruments
 {
@@ -275,7 +272,7 @@ namespace BrileRix.Instruments
 			{
 				// Text that can't be parsed is logged at FINE and reported as failure, and the
 				// frozen result stays as it was.
-				d = ParseDouble(value);
+				d = JDouble.ParseDouble(value);
 			}
 			catch (System.FormatException)
 			{

@@ -1968,7 +1968,7 @@ public abstract class Instrument {
                     new InstrumentMethod("delete", 0, null, typeof(Instrument), 14),
                     new InstrumentMethod("disable", 0, null, typeof(Instrument), 1),
                     new InstrumentMethod("enable", 0, null, typeof(Instrument), 1),
-                    new InstrumentMethod("freeze", 0, null, typeof(Instrument), 1)};
+                    new InstrumentMethod("freeze", 1, new int[] {3}, typeof(Instrument), 1)};
             InstrumentTypeMap = new JHashMap();
             M_instrumentLogger = Logger.GetLogger(CLASS_NAME);
         }

@@ -6,12 +6,10 @@ using BrileRix.Xmlaccess.Intrinsics;
 using BrileRix.Framework;
 using BrileRix.Framework.Lang;
 using BrileRix.Framework.Util;
-using BrileRix.Framework.Util.XPath;
 using BrileRix.Instruments;
 
 using Boolean = System.Boolean;
-using Exception = BrileRix.Framework.Lang.Exception;
-using JString = BrileRix.Framework.Lang.JString;
+using Exception = System.Exception;
 using Throwable = System.Exception;
 
 /**
@@ -40,6 +38,9 @@ namespace BrileRix.Instruments
         public const int FLAG_NO_INDEX_REQUIRED = 2;
         public const int FLAG_NO_INDEX_ALLOWED = 4;
         public const int FLAG_DYNAMIC_INSTRUMENT_ONLY = 8;
+
+        /// <summary>The argument types, as the XPath value type codes.</summary>
+        public const int ARG_TYPE_NUMBER = XPathObject.NUMBER;
 
         private string M_name;
         private int M_numArgs;

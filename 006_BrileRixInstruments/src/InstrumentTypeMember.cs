@@ -8,8 +8,8 @@ using BrileRix.Xmlaccess.Intrinsics;
 using BrileRix.Instruments;
 
 using Boolean = System.Boolean;
-using Exception = BrileRix.Framework.Lang.Exception;
-using String = BrileRix.Framework.Lang.JString;
+using Exception = System.Exception;
+using String = System.String;
 using Throwable = System.Exception;
 
 /**

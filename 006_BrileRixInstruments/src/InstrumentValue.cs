@@ -12,6 +12,9 @@ using BrileRix.Framework.Util;
 /// </summary>
 public class InstrumentValue : InstrumentTypeMember
 {
+    /// <summary>The type of a value held as a double: an XPath number.</summary>
+    public const int JAVA_TYPE_DOUBLE = BrileRix.Xmlaccess.Intrinsics.XPathObject.NUMBER;
+
     private String     M_name;
     private int        M_type;
     private bool       M_isLive;

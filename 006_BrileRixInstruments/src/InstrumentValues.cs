@@ -37,7 +37,7 @@ namespace BrileRix.Instruments
 			Count = 0;
 		}
 
-		public override void NewValue(double value)
+		protected internal override void NewValue(double value)
 		{
 			lock (this)
 			{

@@ -1,6 +1,4 @@
 using System;
-using BrileRix.Utility.Lang;
-using BrileRix.Utility.Util;
 using BrileRix.Xmlaccess;
 using BrileRix.Logging;
 using BrileRix.Xmlaccess.Intrinsics;
@@ -8,7 +6,6 @@ using BrileRix.Instruments;
 using BrileRix.Framework;
 using BrileRix.Framework.Lang;
 using BrileRix.Framework.Util;
-using BrileRix.Framework.Support;
 
 namespace BrileRix.Instruments 
 {

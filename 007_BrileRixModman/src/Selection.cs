@@ -92,7 +92,7 @@ namespace BrileRix.Modman
 				Log.Log(LogLevel.FINER, buf.ToString());
 			}
 		}
-		public virtual void Trace(string what, object[] args)
+		public virtual void Trace(string what, params object[] args)
 		{
 			if (Log.IsLoggable(LogLevel.FINER))
 			{

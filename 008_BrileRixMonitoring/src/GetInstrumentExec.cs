@@ -1,5 +1,4 @@
 using BrileRix.AgentNS;
-using BrileRix.Backplane;
 using BrileRix.Framework;
 using BrileRix.Framework.Lang;
 using BrileRix.Framework.Util;

@@ -44,7 +44,7 @@ namespace BrileRix.Monitoring
             bool isLoggable = M_logger.IsLoggable(Level.FINER);
             XPathObject retVal = null;
             bool retAsBool = false;
-            if (finder != null && finder is Context)
+            if (finder != null && finder.GetOwner() is Context)
             {
                 M_contextID = objects[1].AsString();
                 if (isLoggable)
@@ -64,7 +64,7 @@ namespace BrileRix.Monitoring
                         M_LastFetchTS = (JTimestamp)M_fetchContextID.Get(M_contextID);
                     }
                 }
-                Context docCtx = (Context)finder;
+                Context docCtx = (Context)finder.GetOwner();
                 BrileRix.AgentNS.AgentConfig aConfig = docCtx.GetConfig();
                 MonitoringConfigurer fConfig = (MonitoringConfigurer)aConfig.GetFacilityConfig("com.brilerix.monitoring");
                 DocumentInstanceManager diManager = fConfig.GetDocumentInstanceManager();

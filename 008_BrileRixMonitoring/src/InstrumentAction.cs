@@ -7,9 +7,7 @@ using BrileRix.Instruments;
 using BrileRix.Logging;
 using BrileRix.Xmlaccess;
 using BrileRix.Xmlaccess.Utils;
-using BrileRix.Backplane;
 using BrileRix.AgentNS;
-using BrileRix.AgentNS.Ops;
 using BrileRix.Xmlaccess.Intrinsics;
 using BrileRix.DOM;
 using BrileRix.Xmlaccess.Xml;
@@ -151,11 +149,11 @@ namespace BrileRix.Monitoring
                     }
                 }
 
-                // An inactive instrument or one in error is left untouched; the call is skipped
-                // without any error.
+                // An inactive (deleted) instrument or one in error (unrecognised) is left
+                // untouched; the call is skipped without any error.
                 switch (inst.GetStateCode()){
-                case State.INACTIVE:
-                case State.ERROR:
+                case Instrument.STATE_NONEXISTENT:
+                case Instrument.STATE_UR:
                     if (M_logger.IsLoggable(Level.FINER)) {
                         M_logger.Log(Level.FINER, Errors.GetText("skip-method", M_method.GetName(), M_instrument.GetName(), M_instrument.GetState()));
                     }

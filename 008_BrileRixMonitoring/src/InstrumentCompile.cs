@@ -2,7 +2,6 @@ using System;
 using System.Xml;
 using BrileRix.Framework.Util;
 using BrileRix.Logging;
-using BrileRix.Backplane;
 using BrileRix.AgentNS;
 using BrileRix.Xmlaccess.Utils;
 using BrileRix.Xmlaccess;
@@ -80,7 +79,7 @@ namespace BrileRix.Monitoring
             for (XmlNode child = root.FirstChild; child != null; child = child.NextSibling) {
                 // Text, comment and whitespace nodes are skipped; every element child is read as
                 // one action.
-                if (NodeSupport.GetNodeType(child) == XmlNode_Constants.ELEMENT_NODE) {
+                if (NodeSupport.GetNodeType(child) == NodeSupport.ELEMENT_NODE) {
                     Action action = Action.ReadAction(M_conf, child);
                     // An action that cannot be read is left out, so the list holds only actions
                     // that were built, in document order.

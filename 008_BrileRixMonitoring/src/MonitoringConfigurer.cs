@@ -6,7 +6,7 @@ using BrileRix.DOM;
 using BrileRix.Framework;
 using BrileRix.Framework.Util;
 using BrileRix.Instruments;
-using BrileRix.Instruments.InstrumentElement;
+using static BrileRix.Instruments.InstrumentElement;
 using BrileRix.Logging;
 using BrileRix.Util.Text;
 using BrileRix.Xmlaccess.Digester;

@@ -4,7 +4,7 @@ using BrileRix.AgentNS.Subscribe;
 using BrileRix.Framework;
 using BrileRix.Framework.Util;
 using BrileRix.Instruments;
-using BrileRix.Instruments.InstrumentElement;
+using static BrileRix.Instruments.InstrumentElement;
 using BrileRix.Logging;
 using BrileRix.Util.Text;
 using BrileRix.Xmlaccess.Intrinsics;

@@ -3,7 +3,6 @@ using System.Xml;
 
 namespace BrileRix.Monitoring {
   using BrileRix.AgentNS;
-  using BrileRix.Backplane;
   using BrileRix.Framework;
   using BrileRix.Framework.Lang;
   using BrileRix.Framework.Text;
@@ -14,7 +13,6 @@ namespace BrileRix.Monitoring {
   using BrileRix.Util.Text;
   using BrileRix.Xmlaccess.Intrinsics;
   using BrileRix.Xmlaccess.Soap;
-  using BrileRix.Xmlaccess.Wsa;
   using BrileRix.Xmlaccess.Xml;
 
   // Service request handler for monitoring/instrument

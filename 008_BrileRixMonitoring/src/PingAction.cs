@@ -7,7 +7,6 @@ using BrileRix.Util.Text;
 using BrileRix.Framework.Util;
 using BrileRix.Framework.Lang;
 using BrileRix.Framework;
-using BrileRix.Backplane;
 using BrileRix.DOM;
 using BrileRix.Logging;
 
@@ -645,7 +644,7 @@ public class PingAction : BrileRix.AgentNS.Action {
 
             // Only elements in the amf namespace are read; text, comments and other namespaces are
             // skipped.
-            if ( NodeSupport.GetNodeType(kid) != NodeType.ELEMENT_NODE || 
+            if ( NodeSupport.GetNodeType(kid) != NodeSupport.ELEMENT_NODE || 
                 !"http://namespace.brilerix.com/amf".Equals(NodeSupport.GetNamespaceURI(kid)) ||        
                 (null == (message = kid.LocalName)) ) {
                     kid = kid.NextSibling;
@@ -853,7 +852,7 @@ public class PingAction : BrileRix.AgentNS.Action {
 
             while ( kid != null ) {
                 String tag;
-                if ( NodeSupport.GetNodeType(kid) != NodeType.ELEMENT_NODE || 
+                if ( NodeSupport.GetNodeType(kid) != NodeSupport.ELEMENT_NODE || 
                     !"http://namespace.brilerix.com/amf".Equals(NodeSupport.GetNamespaceURI(kid)) ||        
                     (null == (tag = kid.LocalName)) ) {
                     kid = kid.NextSibling;
@@ -897,7 +896,7 @@ public class PingAction : BrileRix.AgentNS.Action {
        XmlNode node = elm.FirstChild;
        while (node != null) {
             String tag;
-            if ( NodeSupport.GetNodeType(node) != NodeType.ELEMENT_NODE || 
+            if ( NodeSupport.GetNodeType(node) != NodeSupport.ELEMENT_NODE || 
                 !"http://namespace.brilerix.com/amf".Equals(NodeSupport.GetNamespaceURI(node)) ||        
                 (null == (tag = node.LocalName)) ) {
                     node = node.NextSibling;

@@ -7,6 +7,7 @@ using BrileRix.Util.Text;
 using BrileRix.Xmlaccess.Xml;
 using BrileRix.AgentNS.BackplaneNS.Intrinsics;
 using BrileRix.Framework.IO;
+using LogRecord = BrileRix.AgentNS.BackplaneNS.Intrinsics.LogRecord;
 
 namespace BrileRix.Monitoring {
 

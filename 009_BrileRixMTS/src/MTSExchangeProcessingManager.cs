@@ -3,7 +3,6 @@ using BrileRix.Framework.Lang;
 using BrileRix.Framework.Util;
 using BrileRix.Logging;
 using BrileRix.MsgLog;
-using BrileRix.Wsutility.Messaging.Dispatcher;
 using BrileRix.Wsutility.Messaging.Service;
 using BrileRix.Util;
 using BrileRix.Util.Text;

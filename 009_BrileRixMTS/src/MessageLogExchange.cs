@@ -218,6 +218,7 @@ namespace BrileRix.MTS
 				}
 			}
 			LogDone();
+			SetListenerBookmark();
 			MtsManager.RemoveMsgExchange(this);
 		}
 		

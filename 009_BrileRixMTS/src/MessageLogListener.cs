@@ -25,8 +25,6 @@ namespace BrileRix.MTS
 	using MessageLogConfigBase = BrileRix.MsgLog.MessageLogConfigBase;
 	using MessageLogEntry = BrileRix.MsgLog.MessageLogEntry;
 
-	using MTSExchangeProcessingManager = BrileRix.MTS.MTSExchangeProcessingManager;
-
 	using JInteger = BrileRix.Framework.Lang.JInteger;
 	using IRunnable = BrileRix.Framework.Lang.IRunnable;
 	using JSystem = BrileRix.Framework.Lang.JSystem;
@@ -492,17 +490,17 @@ namespace BrileRix.MTS
 						// but is not passed on.
 						if (ent.IsRequest())
 						{
-							WorkType workType = mtsMgr.AddMsgLogRequest(MsgSvc, this, ent);
+							int workType = mtsMgr.AddMsgLogRequest(MsgSvc, this, ent);
 							// Work types with no case here are ignored without any message.
 							switch (workType)
 							{
-								case WorkType.NEW_EXCHANGE:
+								case MTSExchangeProcessingManager.EXCH_ADDED:
 									LogMsgprocNeeded(true, ent);
 									break;
-								case WorkType.PENDING_EXCHANGE:
+								case MTSExchangeProcessingManager.EXCH_NOT_ADDED:
 									LogMsgprocNeeded(false, ent);
 									break;
-								case WorkType.Q_ADD_FAILED:
+								case MTSExchangeProcessingManager.EXCH_INTERRUPTED:
 									LogQueueAddInterrupted(ent);
 									break;
 							}

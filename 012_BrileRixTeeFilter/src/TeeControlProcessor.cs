@@ -20,6 +20,8 @@ using BrileRix.Xmlaccess;
 using BrileRix.Xmlaccess.Xml;
 namespace BrileRix.TeeFilter
 {
+    using DOM = BrileRix.Xmlaccess.Xml.DOM;
+
     /// <summary>
     ///  An IMsgProcessor that can handle control commands
     ///  for turning the Tee on and off via an HTTP GET to the control servlet
@@ -669,7 +671,7 @@ namespace BrileRix.TeeFilter
 
         private void ProcessGetWsdl()
         {
-            StringBuilder       soapAddress   = _origReq.GetRequestURL();
+            StringBuilder       soapAddress   = JHttpUtils.GetRequestURL(_origReq);
 
 
             string                  body      = GetTeeControlWsdl(soapAddress);

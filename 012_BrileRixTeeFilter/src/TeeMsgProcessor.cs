@@ -154,7 +154,7 @@ namespace BrileRix.TeeFilter {
             try {
                 // If the URL cannot be parsed, val keeps the method from the step above, and that
                 // value is stored as ap:requestURL.
-                UriBuilder uriBuilder = new UriBuilder(_origReq.GetRequestURL().ToString());
+                UriBuilder uriBuilder = new UriBuilder(JHttpUtils.GetRequestURL(_origReq).ToString());
                 uriBuilder = UriCanonicalizer.Canonicalize(uriBuilder, true, false, true);
                 // The host is rewritten through the configured HostMapper before it is recorded.
                 uriBuilder.Host = _tCfgInUse.HostMapper.MapHost(uriBuilder.Host);

@@ -54,5 +54,25 @@ namespace BrileRix.Util
 		public static string Digest(string[] textRay) {
 			return Digest(textRay, "\0", true);
 		}
+
+		/// <summary>
+		/// Computes a digest for the input string array: the strings are joined with the terminator
+		/// between them, and after the last one too when terminateLast is set. A null string counts as "".
+		/// </summary>
+		/// <param name="textRay">an array of strings to digest.</param>
+		/// <param name="terminator">the text put after each string.</param>
+		/// <param name="terminateLast">whether the last string is followed by the terminator.</param>
+		/// <returns>the digest.</returns>
+		public static string Digest(string[] textRay, string terminator, bool terminateLast) {
+			StringBuilder text = new StringBuilder();
+			if (textRay != null) {
+				for (int i = 0; i < textRay.Length; i++) {
+					text.Append(textRay[i]);
+					if (terminateLast || i < textRay.Length - 1)
+						text.Append(terminator);
+				}
+			}
+			return Digest(text.ToString());
+		}
 	}
 }

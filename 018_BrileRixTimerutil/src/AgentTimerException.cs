@@ -1,6 +1,5 @@
 using System;
 using BrileRix.Framework;
-using BrileRix.Utility;
 using BrileRix.Util.Text;
 namespace BrileRix.Timerutil
 {

@@ -1,7 +1,5 @@
 using BrileRix.Framework;
 using BrileRix.Framework.Util;
-using BrileRix.Framework.Util.Enum;
-using BrileRix.Framework.Util.Locale;
 using BrileRix.Logging;
 namespace BrileRix.Timerutil
 {

@@ -2,10 +2,6 @@ using System;
 using BrileRix.Framework;
 using BrileRix.Framework.Text;
 using BrileRix.Framework.Util;
-using BrileRix.Framework.Util.Enum;
-using BrileRix.Framework.Util.Locale;
-using BrileRix.Utility;
-using BrileRix.Framework.Debug;
 namespace BrileRix.Timerutil
 {
 	/// <summary>

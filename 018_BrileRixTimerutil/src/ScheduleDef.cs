@@ -4,6 +4,7 @@ using BrileRix.Framework.Lang;
 using BrileRix.Framework.Util;
 using BrileRix.Logging;
 using BrileRix.System_Mappings;
+using Object = System.Object;
 using BrileRix.Xmlaccess.Xml;
 
 namespace BrileRix.Timerutil {

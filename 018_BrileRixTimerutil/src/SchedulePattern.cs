@@ -3,9 +3,10 @@ using BrileRix.Framework;
 using BrileRix.Framework.Lang;
 using BrileRix.Framework.Util;
 using BrileRix.Logging;
-using BrileRix.Framework.Util.Collection;
 
 using BrileRix.System_Mappings;
+using String = System.String;
+using Object = System.Object;
 namespace BrileRix.Timerutil
 {
 	/**
@@ -275,7 +276,7 @@ namespace BrileRix.Timerutil
 		    } else {
 			    // The whole array is searched, including the filler slots past MNelems. These only
 			    // work because the filler (3001) is larger than any stored value.
-			    int index = BrileRix.BrileRix_Mappings.Framework_Mappings.Util_Mappings.Arrays.binarySearch(MValues, value);
+			    int index = System.Array.BinarySearch(MValues, value);
 			    if ( index < 0 ) {
 				    // A negative result encodes the insertion point as -(point)-1.
 				    insertIndex = -index-1;
@@ -479,7 +480,7 @@ namespace BrileRix.Timerutil
 	    
 	    public virtual int Search(int value)
 	    {
-		    return BrileRix.BrileRix_Mappings.Framework_Mappings.Util_Mappings.Arrays.binarySearch(MValues, value);
+		    return System.Array.BinarySearch(MValues, value);
 	    }
 
 	    /**

@@ -532,7 +532,7 @@ namespace BrileRix.Timerutil {
 
 			// The root must be a period or event in the schedule namespace; a well-formed document
 			// with another root is one error, and the message names the accepted roots.
-			if (NodeSupport.GetNamespaceURI(csElm).Equals(AMF_NS_URI) &&
+			if (AMF_NS_URI.Equals(NodeSupport.GetNamespaceURI(csElm)) &&
 			    (csElm.LocalName.Equals(PERIOD_TAG) ||
 			     csElm.LocalName.Equals(EVENT_TAG))) {
 				nErrors = ParseCompoundSchedule(errList, csInfo, csElm);
@@ -570,7 +570,7 @@ namespace BrileRix.Timerutil {
 			}
 
 			// The root here must be a schedule element in the schedule namespace.
-			if (NodeSupport.GetNamespaceURI(schedElm).Equals(AMF_NS_URI) &&
+			if (AMF_NS_URI.Equals(NodeSupport.GetNamespaceURI(schedElm)) &&
 			    schedElm.LocalName.Equals(SCHEDULE_TAG)) {
 				nErrors = ParseSchedule(errList, schedInfo, schedElm);
 			} else {
@@ -625,7 +625,7 @@ namespace BrileRix.Timerutil {
 
 			// The namespace is checked before the local name so that a foreign element gets the
 			// namespace message rather than a missing-element one.
-			if (!NodeSupport.GetNamespaceURI(csElm).Equals(AMF_NS_URI)) {
+			if (!AMF_NS_URI.Equals(NodeSupport.GetNamespaceURI(csElm))) {
 				nErrors++;
 				if (errListFlag) {
 					errList.Add(SErrors.GetText("notAP-uri",
@@ -769,7 +769,7 @@ namespace BrileRix.Timerutil {
 			int nErrors = 0;
 			bool errListFlag = (errList != null);
 
-			if (!NodeSupport.GetNamespaceURI(schedElm).Equals(AMF_NS_URI)) {
+			if (!AMF_NS_URI.Equals(NodeSupport.GetNamespaceURI(schedElm))) {
 				nErrors++;
 				if (errListFlag) {
 					errList.Add(SErrors.GetText("notAP-uri",

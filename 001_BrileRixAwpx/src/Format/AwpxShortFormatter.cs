@@ -2,14 +2,11 @@ namespace BrileRix.Awpx.Format {
 using System;
 using BrileRix.Awpx.Page;
 using BrileRix.Awpx.Framework;
-using BrileRix.Awpx.Navigation;
 using BrileRix.Awpx.Utils;
 using BrileRix.Framework;
 using BrileRix.Framework.Lang;
 using BrileRix.Framework.Util;
 using BrileRix.Framework.Text;
-using BrileRix.Framework.XML;
-using BrileRix.Xmlaccess.Api;
 
 public class AwpxShortFormatter : AwpxBaseNumberFormatter {
 

@@ -4,15 +4,12 @@ namespace BrileRix.Awpx.Format {
 using System;
 using System.Text;
 using BrileRix.Awpx.Framework;
-using BrileRix.Awpx.Navigation;
 using BrileRix.Awpx.Page;
 using BrileRix.Awpx.Utils;
 using BrileRix.Framework;
 using BrileRix.Framework.Lang;
 using BrileRix.Framework.Util;
 using BrileRix.Framework.Text;
-using BrileRix.Framework.XML;
-using BrileRix.Xmlaccess.Api;
 public class AwpxSizeFormatter : AwpxBaseFormatter {
 	public const Int32 BYTES_PER_KILOBYTE = 1024;
 	public const Int32 BYTES_PER_MEGABYTE = 1048576;
@@ -72,11 +69,11 @@ public class AwpxSizeFormatter : AwpxBaseFormatter {
 			label = GetModule (context).GetTextManager (context).GetTextStrict (LABEL_GIGABYTE_KEY);
 		}
 		StringBuilder ret = new StringBuilder ();
-		ret.append("<span class=\"ApSizeFormatter\"><span class=\"sizeValue\">");
-		ret.append(GetNumberFormatter (context).Format (context, new JDouble (displayedValue)));
-		ret.append("</span><span class=\"sizeUnit\">");
-		ret.append(label);
-		ret.append("</span></span>");
+		ret.Append("<span class=\"ApSizeFormatter\"><span class=\"sizeValue\">");
+		ret.Append(GetNumberFormatter (context).Format (context, new JDouble (displayedValue)));
+		ret.Append("</span><span class=\"sizeUnit\">");
+		ret.Append(label);
+		ret.Append("</span></span>");
 		return ret.ToString ();
 	}
 	public override  Object Parse (AwpxRequestContext context, String formattedValue)

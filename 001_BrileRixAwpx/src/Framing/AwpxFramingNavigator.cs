@@ -1,5 +1,4 @@
 using System;
-using JProperties = BrileRix.Framework.Util.JProperties;
 using IJMap = BrileRix.Framework.Util.IJMap;
 using IJIterator = BrileRix.Framework.Util.IJIterator;
 using JHashMap = BrileRix.Framework.Util.JHashMap;
@@ -7,16 +6,14 @@ using IJList = BrileRix.Framework.Util.IJList;
 using AwpxPageHandler = BrileRix.Awpx.Page.AwpxPageHandler;
 using AwpxNavigator = BrileRix.Awpx.Page.AwpxNavigator;
 using AwpxHtmlUtils = BrileRix.Awpx.Utils.AwpxHtmlUtils;
-using AwpxStringUtils = BrileRix.Awpx.Utils.AwpxStringUtils;
 using URLEncoder = System.Web.HttpUtility;
-using IdentityHashMap = BrileRix.Framework.Util.IdentityHashMap;
 
 namespace BrileRix.Awpx.Framing {
     /// <summary>
     /// Carries a command between framed pages, through the "-cmd" URL parameter and through
     /// navigation state.
     /// </summary>
-    public class AwpxFramingNavigator : BrileRix.Awpx.Framework.Common.AwpxConstants {
+    public class AwpxFramingNavigator : BrileRix.Awpx.Framework.Common.AwpxConstants_Constants {
 
         private const String PARAM_CMD = "-cmd";
         private const String PAGE_SESSION_ATTRIBUTE_CMD = "-cmd";

@@ -1,5 +1,4 @@
 using BrileRix.Awpx.Page;
-using BrileRix.Framework.Perspective;
 
 namespace BrileRix.Awpx.Framing
 {

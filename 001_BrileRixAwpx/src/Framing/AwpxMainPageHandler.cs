@@ -1,22 +1,15 @@
 using System;
-using Document = BrileRix.DOM.nodes.Document;
 using JFile = BrileRix.Framework.IO.JFile;
-using JIOException = BrileRix.Framework.IO.JIOException;
 using JPrintWriter = BrileRix.Framework.IO.JPrintWriter;
 using JStringReader = BrileRix.Framework.IO.JStringReader;
 using IJIterator = BrileRix.Framework.Util.IJIterator;
 using IJMap = BrileRix.Framework.Util.IJMap;
 using JArrayList = BrileRix.Framework.Util.JArrayList;
 using JHashMap = BrileRix.Framework.Util.JHashMap;
-using JProperties = BrileRix.Framework.Util.JProperties;
 using Logger = BrileRix.Logging.Logger;
-using AwpxDomUtil = BrileRix.Awpx.Utils.AwpxDomUtil;
-using AwpxFileUtils = BrileRix.Awpx.Utils.AwpxFileUtils;
 using AwpxForward = BrileRix.Awpx.Page.AwpxForward;
 using AwpxHtmlUtils = BrileRix.Awpx.Utils.AwpxHtmlUtils;
-using AwpxNavigator = BrileRix.Awpx.Page.AwpxNavigator;
 using AwpxPageHandler = BrileRix.Awpx.Page.AwpxPageHandler;
-using AwpxStringUtils = BrileRix.Awpx.Utils.AwpxStringUtils;
 
 namespace BrileRix.Awpx.Framing {
     /// <summary>

@@ -722,7 +722,7 @@ namespace BrileRix.Awpx.Handlers
                     if (pos > 0)
                     {
                         String prefix = StringSupport.Substring(value, 0, pos);
-                        String namespace_Renamed = ((XSInstanceNode)node).GetNamespaceMap().GetNamespaceForPrefix(prefix);
+                        String namespace_Renamed = node.GetNamespaceMap().GetNamespaceForPrefix(prefix);
                         // Passing the document's prefix as the recommendation makes it the cached
                         // prefix on first use, so the value usually stays unchanged.
                         String preferedPrefix = GetPrefix(prefix, namespace_Renamed);

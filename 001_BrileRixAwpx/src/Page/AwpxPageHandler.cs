@@ -1,30 +1,19 @@
 using System;
 using System.Text;
-using JDebug = BrileRix.Framework.Debug.JDebug;
 using JStringWriter = BrileRix.Framework.IO.JStringWriter;
 using JPrintWriter = BrileRix.Framework.IO.JPrintWriter;
 using JSystem = BrileRix.Framework.Lang.JSystem;
-using JProperties = BrileRix.Framework.Util.JProperties;
 using IJMap = BrileRix.Framework.Util.IJMap;
 using IJIterator = BrileRix.Framework.Util.IJIterator;
 using JHashMap = BrileRix.Framework.Util.JHashMap;
 using IJList = BrileRix.Framework.Util.IJList;
 using JArrayList = BrileRix.Framework.Util.JArrayList;
 using Logger = BrileRix.Logging.Logger;
-using Document = BrileRix.DOM.nodes.Document;
-using Element = BrileRix.DOM.nodes.Element;
 using AwpxHtmlUtils = BrileRix.Awpx.Utils.AwpxHtmlUtils;
-using AwpxStringUtils = BrileRix.Awpx.Utils.AwpxStringUtils;
-using AwpxLocalizationUtils = BrileRix.Awpx.Utils.AwpxLocalizationUtils;
 using AwpxReflectionUtil = BrileRix.Awpx.Utils.AwpxReflectionUtil;
 using AwpxErrors = BrileRix.Awpx.Utils.AwpxErrors;
-using AwpxDomUtil = BrileRix.Awpx.Utils.AwpxDomUtil;
-using AwpxConstants = BrileRix.Awpx.Framework.Common.AwpxConstants;
-using AwpxPageInvalidationCacheModel = BrileRix.Awpx.Framework.Cache.AwpxPageInvalidationCacheModel;
 using PageHandlerBase = BrileRix.Awpx.Framework.Controller.PageHandlerBase;
-using DefaultPageHandler = BrileRix.Awpx.Framework.Controller.DefaultPageHandler;
 using AwpxForward = BrileRix.Awpx.Page.AwpxForward;
-using CachedPage_PageHandler = BrileRix.Awpx.Page.CachedPage_PageHandler;
 using BrileRix.Framework.Util;
 
 namespace BrileRix.Awpx.Page {

@@ -6,7 +6,6 @@ using BrileRix.Framework.Util;
 
 using BrileRix.Awpx.Framework.Controller;
 using BrileRix.Awpx.Framework.View;
-using BrileRix.Awpx.Helpers;
 using BrileRix.Awpx.Format;
 using BrileRix.Awpx.Utils;
 

@@ -3,7 +3,6 @@ using System;
 using BrileRix.Framework;
 using BrileRix.Awpx.Framework.Controller;
 using BrileRix.Awpx.Framework.View;
-using BrileRix.Awpx.Helpers;
 using BrileRix.Awpx.Format;
 using BrileRix.Awpx.Page;
 using BrileRix.Awpx.Utils;

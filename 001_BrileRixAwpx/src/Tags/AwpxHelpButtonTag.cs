@@ -1,8 +1,6 @@
 using System;
 using BrileRix.Awpx.Framework.Controller;
-using BrileRix.Framework.Context;
 using BrileRix.Awpx.Framework.View;
-using BrileRix.Awpx.Helpers;
 using BrileRix.Awpx.Page;
 
 namespace BrileRix.Awpx.Tags

@@ -1,12 +1,9 @@
 using System;
 using BrileRix.Awpx.Framework.Controller;
-using BrileRix.Framework.Context;
 using BrileRix.Awpx.Framework.View;
-using BrileRix.Awpx.Helpers;
 using BrileRix.Awpx.Page;
 using BrileRix.System_Mappings;
 using BrileRix.Framework.Util;
-using BrileRix.Framework.Annotations;
 namespace BrileRix.Awpx.Tags
 {
 	/// <summary>

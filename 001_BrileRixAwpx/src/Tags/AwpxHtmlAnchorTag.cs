@@ -5,7 +5,6 @@ using BrileRix.Awpx.Utils;
 using BrileRix.Awpx.Framework.View;
 using BrileRix.Awpx.Framework.Common;
 using BrileRix.Awpx.Framework.Controller;
-using BrileRix.Awpx.Framework.Helper;
 
 namespace BrileRix.Awpx.Tags {
 	/// <summary>This tag generates an &amp;lt;a&amp;gt; HTML anchor tag and

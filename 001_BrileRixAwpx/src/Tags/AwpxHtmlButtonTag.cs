@@ -6,7 +6,6 @@ using BrileRix.Awpx.Utils;
 using BrileRix.Awpx.Framework.View;
 using BrileRix.Awpx.Framework.Common;
 using BrileRix.Awpx.Framework.Controller;
-using BrileRix.Awpx.Framework.Helper;
 
 namespace BrileRix.Awpx.Tags {
 	/// <summary>This tag generates an HTML &amp;lt;button&amp;gt; tag.</summary>

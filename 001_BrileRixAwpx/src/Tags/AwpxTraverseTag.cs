@@ -1,6 +1,5 @@
 namespace BrileRix.Awpx.Tags {
     using BrileRix.Awpx.Framework.View;
-    using BrileRix.Awpx.Framework.View.Action;
     using BrileRix.Awpx.Utils;
     using BrileRix.Framework;
     using BrileRix.Framework.Lang;

@@ -6,6 +6,7 @@ using BrileRix.Framework.Util;
 using BrileRix.System_Mappings;
 using String = System.String;
 using StringBuilder = System.Text.StringBuilder;
+using Object = System.Object;
 
 namespace BrileRix.Awpx.Utils {
 
@@ -87,22 +88,22 @@ public class AwpxError {
         StringBuilder buf = new StringBuilder(128);
         // The time stamp and key are always printed; arguments and exception appear only when
         // non-null.
-        StringBufferSupport.Append(buf.append("source=["), GetSource()).append(']');
-        buf.append("-- id=[").append(GetId()).append(']');
-        buf.append("-- timeStamp=[").append(GetTimeStamp().ToString()).append(']');
-        buf.append("-- key=[").append(GetKey()).append(']');
+        StringBufferSupport.Append(buf.Append("source=["), GetSource()).Append(']');
+        buf.Append("-- id=[").Append(GetId()).Append(']');
+        buf.Append("-- timeStamp=[").Append(GetTimeStamp().ToString()).Append(']');
+        buf.Append("-- key=[").Append(GetKey()).Append(']');
         if (Args != null) {
-            buf.append(" -- arguments=[");
+            buf.Append(" -- arguments=[");
             for (int i = 0; i < Args.Length; i++) {
                 if (i != 0) {
-                    buf.append(',');
+                    buf.Append(',');
                 }
                 StringBufferSupport.Append(buf, Args[i]);
             }
-            buf.append(']');
+            buf.Append(']');
         }
         if (Ex != null) {
-            buf.append(" -- ex=[").append(Ex.Message).append(']');
+            buf.Append(" -- ex=[").Append(Ex.Message).Append(']');
         }
        return buf.ToString();
     }

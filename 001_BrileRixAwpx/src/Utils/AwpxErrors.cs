@@ -5,6 +5,7 @@ using BrileRix.Framework.Util;
 using BrileRix.System_Mappings;
 using String = System.String;
 using StringBuilder = System.Text.StringBuilder;
+using Object = System.Object;
 
 namespace BrileRix.Awpx.Utils {
 
@@ -97,10 +98,10 @@ public class AwpxErrors {
 
     public override String ToString() {
         StringBuilder buf = new StringBuilder(128);
-        buf.append("AwpxErrors: Size=[").append(GetSize()).append(']');
+        buf.Append("AwpxErrors: Size=[").Append(GetSize()).Append(']');
         IJIterator iter = Errors.Iterator();
         while (iter.HasNext()) {
-            buf.append("\n  +++  ").append(iter.Next().ToString());
+            buf.Append("\n  +++  ").Append(iter.Next().ToString());
         }
         return buf.ToString();
     }

@@ -8,6 +8,7 @@ using BrileRix.Framework.Net;
 using BrileRix.System_Mappings;
 using String = System.String;
 using StringBuilder = System.Text.StringBuilder;
+using Object = System.Object;
 
 namespace BrileRix.Awpx.Utils {
 public class AwpxHtmlUtils {
@@ -25,9 +26,9 @@ public class AwpxHtmlUtils {
             IJMap_Entry entry = (IJMap_Entry)iter.Next();
             String key = (String)entry.GetKey();
             String value = (String)entry.GetValue();
-            buf.append(key).append('=').append(UrlEncode(value));
+            buf.Append(key).Append('=').Append(UrlEncode(value));
             if (iter.HasNext()) {
-                buf.append('&');
+                buf.Append('&');
             }
         }
         return buf.ToString();
@@ -108,15 +109,15 @@ public class AwpxHtmlUtils {
             StringBuilder buf = new StringBuilder(str.Length);
             for (int i = 0, n = str.Length; i < n; i++) {
                 char c = str[i];
-                buf.append(c);
+                buf.Append(c);
                 if (c == '%') {
                     // A '%' with fewer than two following characters is copied without change.
                     if (i + 2 < n) {
                         char lower = str[i + 1];
                         char upper = str[i + 2];
                         i += 2;
-                        buf.append(Char.ToUpper(lower));
-                        buf.append(Char.ToUpper(upper));
+                        buf.Append(Char.ToUpper(lower));
+                        buf.Append(Char.ToUpper(upper));
                     }
                 }
             }

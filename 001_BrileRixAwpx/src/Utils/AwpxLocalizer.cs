@@ -92,11 +92,11 @@ public class AwpxLocalizer {
 
     public override String ToString() {
         StringBuilder buf = new StringBuilder();
-        StringBufferSupport.Append(buf.append("localizer {").append("locale=["), Context.GetLocale()).append("]");
+        StringBufferSupport.Append(buf.Append("localizer {").Append("locale=["), Context.GetLocale()).Append("]");
         if (TextManager != null) {
-            buf.append(" -- textManager=[").append(TextManager.GetName()).append("]");
+            buf.Append(" -- textManager=[").Append(TextManager.GetName()).Append("]");
         }
-        buf.append("}");
+        buf.Append("}");
         return buf.ToString();
     }
     private void _AP_Init()

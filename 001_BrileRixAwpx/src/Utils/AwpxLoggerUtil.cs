@@ -14,7 +14,7 @@ namespace BrileRix.Awpx.Utils
 	/**
 	 * A utilities class for AWPX logging.
 	 */
-	public sealed class AwpxLoggerUtil: AwpxConstants
+	public sealed class AwpxLoggerUtil: AwpxConstants_Constants
 	{
         /// <summary>
         /// Logs at SEVERE unless the exception, or the root cause of an AwpxException, is an

@@ -15,6 +15,8 @@ using BrileRix.Awpx.Framework.Common;
 using BrileRix.Awpx.Framework.Controller;
 
 using StringBuilder = System.Text.StringBuilder;
+using Object = System.Object;
+using String = System.String;
 using EventHandler = BrileRix.Awpx.Framework.Controller.EventHandler;
 
 namespace BrileRix.Awpx.Utils
@@ -158,7 +160,7 @@ namespace BrileRix.Awpx.Utils
     public virtual void AddLocalizer(AwpxLocalizer localizer, String key, String text)
     {
       StringBuilder buf = new StringBuilder();
-      buf.append("resource=[").append(key).append("] -- localized=[").append(text).append("]");
+      buf.Append("resource=[").Append(key).Append("] -- localized=[").Append(text).Append("]");
       Add(new AwpxTraceEntry(ENTRY_TYPE_LOCALIZER, localizer, buf.ToString()));
     }
 
@@ -166,7 +168,7 @@ namespace BrileRix.Awpx.Utils
     public virtual void AddLocalizerError(AwpxLocalizer localizer, String key, Exception e)
     {
       StringBuilder buf = new StringBuilder();
-      buf.append("key=[").append(key).append("] -- error=[").append(e.ToString()).append("]");
+      buf.Append("key=[").Append(key).Append("] -- error=[").Append(e.ToString()).Append("]");
       Add(new AwpxTraceEntry(ENTRY_TYPE_LOCALIZER_ERROR, localizer, buf.ToString()));
     }
 
@@ -442,7 +444,7 @@ namespace BrileRix.Awpx.Utils
       StringBuilder buf = new StringBuilder("Unverifed Trace Verification entries:");
       IJIterator it = set.Iterator();
       while (it.HasNext())
-        StringBufferSupport.Append(buf.append("  ["), it.Next()).append("]");
+        StringBufferSupport.Append(buf.Append("  ["), it.Next()).Append("]");
 
       return buf.ToString();
     }
@@ -459,10 +461,10 @@ namespace BrileRix.Awpx.Utils
 
       for (IJIterator i = TraceList.Iterator(); i.HasNext(); )
       {
-        StringBufferSupport.Append(str.append("\n"), i.Next());
+        StringBufferSupport.Append(str.Append("\n"), i.Next());
       }
 
-      str.append("\n--- end trace");
+      str.Append("\n--- end trace");
       return str.ToString();
     }
   } // end AwpxTrace
@@ -525,9 +527,9 @@ namespace BrileRix.Awpx.Utils
     public override String ToString()
     {
       StringBuilder str = new StringBuilder();
-      str.append(((JDateFormat)TIME_FORMAT).Format(TimeStamp)).append(": ").append(Type);
-      if (Value != null) StringBufferSupport.Append(str.append(" -- "), Value);
-      if (Text != null) str.append(" -- ").append(Text);
+      str.Append(((JDateFormat)TIME_FORMAT).Format(TimeStamp)).Append(": ").Append(Type);
+      if (Value != null) StringBufferSupport.Append(str.Append(" -- "), Value);
+      if (Text != null) str.Append(" -- ").Append(Text);
       return str.ToString();
     }
   } // end AwpxTraceEntry
@@ -580,68 +582,68 @@ namespace BrileRix.Awpx.Utils
     {
       // The type must match ignoring case before any text comparison is made; the literals below
       // correspond to the ENTRY_TYPE constants.
-      if (!Type.EqualsIgnoreCase(entry.getType()))
+      if (!StringSupport.EqualsIgnoreCase(Type, entry.getType()))
         return false;
 
-      if ("paramHandler".EqualsIgnoreCase(Type) || "submitHandler".EqualsIgnoreCase(Type))
+      if (StringSupport.EqualsIgnoreCase("paramHandler", Type) || StringSupport.EqualsIgnoreCase("submitHandler", Type))
       {
         Object value = entry.GetValue();
         // For handler entries the text has to equal the handler's method name ignoring case. When
         // the value is a string instead, a null text matches anything and otherwise a
         // case-sensitive substring is enough.
         if (value is EventHandler)
-          return ((EventHandler)value).GetMethodName().EqualsIgnoreCase(Text);
+          return StringSupport.EqualsIgnoreCase(((EventHandler)value).GetMethodName(), Text);
         else if (value is String)
           return (Text == null) || (((String)value).IndexOf(Text) != -1);
         else
           return false;
       }
-      else if ("forward".EqualsIgnoreCase(Type))
+      else if (StringSupport.EqualsIgnoreCase("forward", Type))
       {
         String forwardUrl = ((AwpxForward)entry.GetValue()).GetForwardUrl();
         if (Text == null && forwardUrl == null)
           return true;
-        if (Text.EqualsIgnoreCase(forwardUrl))
+        if (StringSupport.EqualsIgnoreCase(Text, forwardUrl))
           return true;
         // If we got here, we need to check if they are equal ignoring queries and hash params.
         Text = AwpxFrameworkUtils.RemoveQueryAndHash(Text);
         forwardUrl = AwpxFrameworkUtils.RemoveQueryAndHash(forwardUrl);
-        if (Text.EqualsIgnoreCase(forwardUrl))
+        if (StringSupport.EqualsIgnoreCase(Text, forwardUrl))
           return true;
         if (forwardUrl.EndsWith(Text))
           return true;
         return false;
       }
-      else if ("onExit".EqualsIgnoreCase(Type))
+      else if (StringSupport.EqualsIgnoreCase("onExit", Type))
       {
         return (entry.GetValue().ToString().IndexOf(Text) != -1);
       }
-      else if ("onEnter".EqualsIgnoreCase(Type))
+      else if (StringSupport.EqualsIgnoreCase("onEnter", Type))
       {
         // Any onEnter entry matches, whatever the text.
         return true;
       }
-      else if ("exception".EqualsIgnoreCase(Type))
+      else if (StringSupport.EqualsIgnoreCase("exception", Type))
       {
         return (Text == null || entry.GetValue().ToString().IndexOf(Text) != -1);
       }
-      else if ("generatedExceptionPage".EqualsIgnoreCase(Type))
+      else if (StringSupport.EqualsIgnoreCase("generatedExceptionPage", Type))
       {
         return (Text == null || entry.GetValue().ToString().IndexOf(Text) != -1);
       }
-      else if ("error".EqualsIgnoreCase(Type))
+      else if (StringSupport.EqualsIgnoreCase("error", Type))
       {
         return (Text == null || entry.GetValue().ToString().IndexOf(Text) != -1);
       }
-      else if ("setFromRequest".EqualsIgnoreCase(Type))
+      else if (StringSupport.EqualsIgnoreCase("setFromRequest", Type))
       {
         return (Text == null || entry.GetValue().ToString().IndexOf(Text) != -1);
       }
-      else if ("setFromRequestError".EqualsIgnoreCase(Type))
+      else if (StringSupport.EqualsIgnoreCase("setFromRequestError", Type))
       {
         return (Text == null || entry.GetValue().ToString().IndexOf(Text) != -1);
       }
-      else if ("validate".EqualsIgnoreCase(Type))
+      else if (StringSupport.EqualsIgnoreCase("validate", Type))
       {
         return (Text == null || entry.GetValue().ToString().IndexOf(Text) != -1);
       }
@@ -655,9 +657,9 @@ namespace BrileRix.Awpx.Utils
     public override String ToString()
     {
       StringBuilder buf = new StringBuilder();
-      buf.append(Type);
+      buf.Append(Type);
       if (Text != null)
-        buf.append(" -- ").append(Text);
+        buf.Append(" -- ").Append(Text);
       return buf.ToString();
     }
   } // end AwpxTraceEntryVerification

@@ -2,7 +2,7 @@ using System;
 using System.Xml;
 using BrileRix.Framework.Util;
 using BrileRix.Xmlaccess.Digester;
-using BrileRix.Xmlaccess.Xml.XMLCreator;
+using static BrileRix.Xmlaccess.Xml.XMLCreator;
 
 namespace BrileRix.AgentNS.ActionNS {
     public abstract class MessageHandlerAction : Action {

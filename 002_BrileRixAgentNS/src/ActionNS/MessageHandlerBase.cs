@@ -1,5 +1,6 @@
 namespace BrileRix.AgentNS.ActionNS {
 using System;
+using Action = BrileRix.AgentNS.Action;
 using System.Xml;
 using BrileRix.Framework.Lang;
 using BrileRix.Xmlaccess.Xml;

@@ -1,5 +1,6 @@
 namespace BrileRix.AgentNS.BackplaneNS {
 using System;
+using Action = BrileRix.AgentNS.Action;
 using System.Xml;
 using System.Xml.Xsl;
 using BrileRix.Framework.Lang;
@@ -10,7 +11,6 @@ using BrileRix.Util.Text;
 using BrileRix.Xmlaccess;
 using BrileRix.Xmlaccess.Xml;
 using BrileRix.Xmlaccess.XPath;
-using BrileRix.Xmlaccess.XQuery;
 using BrileRix.Xmlaccess.Utils;
 using BrileRix.Xmlaccess.Digester;
 using BrileRix.Xmlaccess.Intrinsics;

@@ -1,6 +1,7 @@
 namespace BrileRix.AgentNS.BackplaneNS
 {
 	using System;
+	using Action = BrileRix.AgentNS.Action;
 	using System.Collections;
 	using System.Text;
 	using System.Xml;
@@ -3194,7 +3195,7 @@ namespace BrileRix.AgentNS.BackplaneNS
 			return result;
 		}
 
-		internal static XmlNode BuildInitialConfig()
+		internal static XmlElement BuildInitialConfig()
 		{
 			XmlDocument doc = DocumentInstanceFactory.NewDocument();
 			XmlElement newConfNode = doc.CreateElement(COMPOSITE_TAG, "http://namespace.brilerix.com/amf");

@@ -1,6 +1,5 @@
 using BrileRix.Wsutility.Messaging.Messages;
 using BrileRix.Wsutility.Messaging.Service;
-using BrileRix.Wsutility.Messaging.Tasks;
 
 namespace BrileRix.AgentNS.BackplaneNS
 {

@@ -7,7 +7,6 @@ using BrileRix.Framework.Lang;
 using BrileRix.Framework.Util;
 using BrileRix.Instruments;
 using BrileRix.Logging;
-using BrileRix.Modman.Modules;
 using BrileRix.AgentNS.ActionNS;
 using BrileRix.Protocol;
 using BrileRix.Util.Text;
@@ -15,11 +14,11 @@ using BrileRix.Xmlaccess;
 using BrileRix.Xmlaccess.Digester;
 using BrileRix.Xmlaccess.Soap;
 using BrileRix.Xmlaccess.Utils;
-using BrileRix.Xmlaccess.WSIU;
 using BrileRix.Xmlaccess.Xml;
 
 namespace BrileRix.AgentNS.BackplaneNS
 {
+    using DOM = BrileRix.Xmlaccess.Xml.DOM;
     /// <summary>
     /// Actions that implement the internal-build info request.
     /// </summary>

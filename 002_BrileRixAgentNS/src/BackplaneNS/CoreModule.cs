@@ -1,6 +1,4 @@
 using BrileRix.AgentNS.Redirect;
-using BrileRix.AgentNS.ContextNS;
-using BrileRix.AgentNS.Messaging;
 using BrileRix.DOM;
 using BrileRix.Framework.Util;
 using BrileRix.Instruments;
@@ -62,10 +60,10 @@ namespace BrileRix.AgentNS.BackplaneNS
 			WSDLOperations.RegisterMessageHandlers(msgSys);
 			
 			// eagerly create service protocols
-			BrileRix.Protocol.SOAPProtocol.GetInstance();
+			SOAPProtocol.GetInstance();
 			// Calling GetInstance here creates the protocol singletons during initialization, not
 			// on first use.
-			BrileRix.Protocol.HTTPProtocol.GetInstance();
+			HTTPProtocol.GetInstance();
 			
 			// register the messaging settings.
 			bp.RegisterConfigurationNode("http://namespace.brilerix.com/amf", "messageSystemFacility", "urn:com.brilerix.amf.settings.messaging");

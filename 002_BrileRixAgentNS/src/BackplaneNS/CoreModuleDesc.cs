@@ -15,7 +15,7 @@ public class CoreModuleDesc : ModuleDesc
 
    // Public instance methods.
 
-protected override bool HandleElement(System.Xml.XmlElement el, ErrorList errs)
+protected internal override bool HandleElement(System.Xml.XmlElement el, ErrorList errs)
 {
    // Only the "subphases" element in the amf namespace is handled here; every other element goes
    // to the base class.

@@ -21,6 +21,7 @@ using XmlDocumentMappings = BrileRix.System_Mappings.Xml_Mappings.XmlDocument;
 
 namespace BrileRix.AgentNS.BackplaneNS
 {
+    using DOM = BrileRix.Xmlaccess.Xml.DOM;
    public class HTTPProtocol:Protocol
    {
       /// <summary>
@@ -265,7 +266,7 @@ namespace BrileRix.AgentNS.BackplaneNS
                                   HTTPOperation op, HTTPPhase phase)
       {
          IJCollection contents = phase.GetContents();
-         Phase.Type type = phase.GetPhase().getType();
+         BrileRix.Wsutility.Wsdl.Phase.Type type = phase.GetPhase().getType();
          bool valid = true;
          bool urlEncoded = false;
          if (contents.Size() == 0)
@@ -280,7 +281,7 @@ namespace BrileRix.AgentNS.BackplaneNS
             // the first of them.
             if (contents.Size() > 1)
             {
-               if (type == Phase.Type.INPUT)
+               if (type == BrileRix.Wsutility.Wsdl.Phase.Type.INPUT)
                {
                   conf.ReportError(AgentConfig_Constants.ERROR, elm, null, TxtMgr,
                                    "http-multiple-content", wsName, type.ToString(), op.GetOperation().GetName());
@@ -334,7 +335,7 @@ namespace BrileRix.AgentNS.BackplaneNS
                      urlEncoded = true;
                   }
                }
-               else if (type == Phase.Type.INPUT)
+               else if (type == BrileRix.Wsutility.Wsdl.Phase.Type.INPUT)
                {
                   conf.ReportError(AgentConfig_Constants.ERROR, elm, null, TxtMgr,
                                    "http-bad-content", wsName, type.ToString(), op.GetOperation().GetName(),
@@ -344,7 +345,7 @@ namespace BrileRix.AgentNS.BackplaneNS
 
                if (urlEncoded)
                {
-                  if (type != Phase.Type.INPUT)
+                  if (type != BrileRix.Wsutility.Wsdl.Phase.Type.INPUT)
                   {
                      conf.ReportError(AgentConfig_Constants.ERROR, elm, null, TxtMgr,
                                       "http-encoded-not-input", wsName, type.ToString(), op.GetOperation().GetName(),
@@ -368,7 +369,7 @@ namespace BrileRix.AgentNS.BackplaneNS
          while (iter.HasNext())
          {
             HTTPPhase phase = (HTTPPhase)iter.Next();
-            if (phase.GetPhase().getType() == Phase.Type.INPUT)
+            if (phase.GetPhase().getType() == BrileRix.Wsutility.Wsdl.Phase.Type.INPUT)
             {
                IJCollection contents = phase.GetContents();
                if (contents.Size() == 1)
@@ -410,7 +411,7 @@ namespace BrileRix.AgentNS.BackplaneNS
          while (iter.HasNext())
          {
             HTTPPhase phase = (HTTPPhase)iter.Next();
-            if (phase.GetPhase().getType() == Phase.Type.OUTPUT)
+            if (phase.GetPhase().getType() == BrileRix.Wsutility.Wsdl.Phase.Type.OUTPUT)
             {
                IJCollection contents = phase.GetContents();
                // An output phase with no contents leaves phaseContent null, which is reported
@@ -461,14 +462,14 @@ namespace BrileRix.AgentNS.BackplaneNS
             {
                conf.ReportError(AgentConfig_Constants.ERROR, null, e, TxtMgr,
                                 "http-content-mime-error",
-                                ws.GetName(), Phase.Type.OUTPUT, op.GetOperation().GetName(),
+                                ws.GetName(), BrileRix.Wsutility.Wsdl.Phase.Type.OUTPUT, op.GetOperation().GetName(),
                                 phaseContent.GetElementName(), strType);
             }
          }
          else
          {
             conf.ReportError(AgentConfig_Constants.ERROR, null, null, TxtMgr,
-                             "http-phase-missing", ws.GetName(), Phase.Type.OUTPUT,
+                             "http-phase-missing", ws.GetName(), BrileRix.Wsutility.Wsdl.Phase.Type.OUTPUT,
                              op.GetOperation().GetName());
          }
 

@@ -1,8 +1,6 @@
 using BrileRix.AgentNS.BackplaneNS.Messaging;
 using BrileRix.Framework;
 using BrileRix.Logging;
-using BrileRix.Protocol.HTTPNS;
-using BrileRix.Util.PlatformNS.Util;
 using BrileRix.Util.Text;
 using BrileRix.Wsutility.Messaging.Messages;
 using BrileRix.Wsutility.Wsdl;

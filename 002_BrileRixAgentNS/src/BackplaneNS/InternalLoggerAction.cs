@@ -1,21 +1,16 @@
 using System;
 using System.Xml;
-using BrileRix.Backplane;
 using BrileRix.DOM;
 using BrileRix.Logging;
 using BrileRix.Util;
 using BrileRix.Wsutility.Trace;
 using BrileRix.Xmlaccess;
-using BrileRix.Xmlaccess.Ops;
 using BrileRix.Xmlaccess.Soap;
 using BrileRix.Xmlaccess.Xml;
-using BrileRix.Modman.Module;
 using BrileRix.Instruments;
 using BrileRix.Framework;
-using BrileRix.Framework.Base;
 using BrileRix.Framework.Lang;
 using BrileRix.Framework.Util;
-using BrileRix.Framework.Configuration;
 
 namespace BrileRix.AgentNS.BackplaneNS
 {
@@ -559,7 +554,7 @@ namespace BrileRix.AgentNS.BackplaneNS
         internal static string GetText(XmlNode n)
         {
             for (XmlNode c = n.FirstChild; c != null; c = c.NextSibling)
-                if (NodeSupport.GetNodeType(c) == XmlNodeType.Text)
+                if (NodeSupport.GetNodeType(c) == (short) XmlNodeType.Text)
                     return ((XmlText) c).Data;
             return null;
         }

@@ -12,7 +12,6 @@ using BrileRix.Xmlaccess.Utils;
 using BrileRix.Framework;
 using BrileRix.Framework.Text;
 using BrileRix.Logging;
-using BrileRix.Logging.LE;
 
 using BrileRix.Wsutility.Wsclient;
 using BrileRix.Wsutility.Wsdl;
@@ -192,7 +191,7 @@ namespace BrileRix.AgentNS.BackplaneNS
 
 	public static bool MatchesTag(XmlElement child)
 	{
-	    return Xml.DOM.IsNodeNamed(child, "http://namespace.brilerix.com/amf", TAG);
+	    return BrileRix.Xmlaccess.Xml.DOM.IsNodeNamed(child, "http://namespace.brilerix.com/amf", TAG);
 	}
 
 	/// <summary>
@@ -203,7 +202,7 @@ namespace BrileRix.AgentNS.BackplaneNS
 	{
 	    ListenerConfig pt = new ListenerConfig();
 
-	    for (XmlElement child=Xml.DOM.GetFirstChildElement(root); child!=null; child=Xml.DOM.GetNextElement(child))
+	    for (XmlElement child=BrileRix.Xmlaccess.Xml.DOM.GetFirstChildElement(root); child!=null; child=BrileRix.Xmlaccess.Xml.DOM.GetNextElement(child))
 	    {
 		Object o = conf.Digest(child);
 		if (o is TransportExtension)

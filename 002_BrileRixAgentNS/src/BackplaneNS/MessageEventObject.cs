@@ -6,7 +6,6 @@ using BrileRix.Xmlaccess.Utils;
 
 using BrileRix.Framework;
 using BrileRix.Logging;
-using BrileRix.Logging.LE;
 using BrileRix.Framework.Text;
 
 using BrileRix.Wsutility;

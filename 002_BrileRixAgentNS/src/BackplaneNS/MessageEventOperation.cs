@@ -146,7 +146,7 @@ namespace BrileRix.AgentNS.BackplaneNS
 				XmlNode current = root.FirstChild;
 				while (current != null)
 				{
-					if (NodeSupport.GetNodeType(current) == XmlNodeType.Element)
+					if (NodeSupport.GetNodeType(current) == (short) XmlNodeType.Element)
 					{
 						ProcessingPhase p = ProcessingPhase.ReadSubphase(newConf,
 											     phaseKind, current, this);

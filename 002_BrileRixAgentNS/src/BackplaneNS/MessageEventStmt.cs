@@ -2,7 +2,6 @@ using BrileRix.Framework;
 using BrileRix.Framework.Util;
 using BrileRix.Logging;
 using BrileRix.Util.Text;
-using BrileRix.Wsutility.Openpack;
 using BrileRix.Wsutility.Wsdl;
 using BrileRix.Xmlaccess.Digester;
 using BrileRix.Xmlaccess.Utils;

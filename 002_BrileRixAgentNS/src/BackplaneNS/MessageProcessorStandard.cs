@@ -190,7 +190,7 @@ public class MessageProcessorStandard : MessageProcessorImpl
             } else {
                 fault = XMLUtil.BuildFault("Server.IllegalState",
                                          "The proxy agent is missing the forwarding action for the operation "
-                                         + Support.ToString(M_op.GetFullACFName()),null,null);
+                                         + Support.ToString(M_op.GetFullACFName()),null,(string) null);
             }
             SetResponseToFault(fault);
             MsgLogger.Log(Level.SEVERE,

@@ -4,18 +4,12 @@ using System.Collections;
 
 using BrileRix.Framework;
 using BrileRix.Framework.Util;
-using BrileRix.Framework.Io;
 using BrileRix.Framework.Lang;
 using BrileRix.Protocol;
 using BrileRix.Instruments;
-using BrileRix.Instruments.Patterns;
-using BrileRix.Instruments.Handlers;
 using BrileRix.Logging;
-using BrileRix.Nss;
-using BrileRix.Util.StringSorter;
 using BrileRix.Util.Text;
-using BrileRix.Util.Http;
-using BrileRix.Util.Xml;
+using static BrileRix.Util.StringSorter;
 using BrileRix.Wsutility;
 using BrileRix.Wsutility.Wsdl;
 using BrileRix.Xmlaccess;
@@ -23,11 +17,9 @@ using BrileRix.Xmlaccess.Digester;
 using BrileRix.Xmlaccess.Utils;
 using BrileRix.AgentNS;
 using BrileRix.AgentNS.BackplaneNS;
-using BrileRix.Modman.ServerProtocol;
 using BrileRix.XmlSchema;
 
 namespace BrileRix.AgentNS.BackplaneNS {
-using Text;
 
 public class Operation : AbstractOperation, System.IComparable {
 

@@ -1,5 +1,4 @@
 using System;
-using BrileRix.Xmlaccess.Exceptions;
 using BrileRix.Xmlaccess.Soap;
 using BrileRix.Xmlaccess.Utils;
 using BrileRix.Xmlaccess;
@@ -7,7 +6,6 @@ using BrileRix.Framework;
 using BrileRix.XmlSchema;
 using BrileRix.Logging;
 using System.Xml;
-using BrileRix.Utility;
 namespace BrileRix.AgentNS.BackplaneNS
 {
 	public class PivotAction : Action

@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using System.Xml;
-using BrileRix.Framework.Exceptions;
 using BrileRix.Framework.Util;
 using BrileRix.Util.Text;
 using BrileRix.DOM;
@@ -10,8 +9,6 @@ using BrileRix.Xmlaccess.Digester;
 using BrileRix.Framework.Lang;
 using BrileRix.Framework;
 using BrileRix.Logging;
-using BrileRix.Xmlaccess.Exceptions;
-using BrileRix.Utility;
 using System.Collections;
 using BrileRix.Xmlaccess.Soap;
 

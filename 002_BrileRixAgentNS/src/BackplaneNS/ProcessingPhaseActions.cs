@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using BrileRix.Framework.Exceptions;
 using BrileRix.Framework.Lang;
 using BrileRix.Framework.Util;
 using BrileRix.DOM;

@@ -1,8 +1,6 @@
 using BrileRix.Framework;
 using BrileRix.Framework.Util;
 using BrileRix.Logging;
-using BrileRix.Protocol.Soap;
-using BrileRix.Util.PlatformNS.Collection;
 using BrileRix.Util.Text;
 using BrileRix.Wsutility;
 using BrileRix.Wsutility.Messaging.Messages;

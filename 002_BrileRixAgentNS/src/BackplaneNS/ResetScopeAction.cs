@@ -6,7 +6,7 @@ namespace BrileRix.AgentNS.BackplaneNS {
 
 public class ResetScopeAction: Action
 {
-    public ResetScopeAction(): base(null)
+    public ResetScopeAction(): base((AgentConfig) null)
     {
         SetDescription("Reset variable scope");
     }

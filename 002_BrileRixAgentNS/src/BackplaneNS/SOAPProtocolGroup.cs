@@ -4,7 +4,6 @@ using System.Xml;
 using BrileRix.Wsutility.Wsdl;
 using BrileRix.Wsutility.Messaging.Messages;
 using BrileRix.Xmlaccess.Xml;
-using BrileRix.Agent;
 using BrileRix.DOM;
 
 using HashMap = BrileRix.Framework.Util.JHashMap;

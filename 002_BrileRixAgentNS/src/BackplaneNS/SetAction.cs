@@ -1,5 +1,4 @@
 using BrileRix.Framework.Util;
-using BrileRix.Framework.Util.Text;
 using BrileRix.Util.Text;
 using BrileRix.Xmlaccess;
 using BrileRix.Xmlaccess.Digester;

@@ -1,5 +1,3 @@
-using BrileRix.Instruments.DOM;
-using BrileRix.Framework.Util.Text;
 using BrileRix.Util.Text;
 using BrileRix.Xmlaccess;
 using BrileRix.Xmlaccess.Digester;

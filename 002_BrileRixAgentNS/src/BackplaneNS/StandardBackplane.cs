@@ -628,7 +628,7 @@ namespace BrileRix.AgentNS.BackplaneNS
 							} 
 							else 
 							{
-								if (NodeSupport.GetNodeType(orderNode) == Node.ELEMENT_NODE) 
+								if (NodeSupport.GetNodeType(orderNode) == NodeSupport.ELEMENT_NODE) 
 								{
 									errs.ReportError(ErrorList.ERROR, orderNode, null, TxtMgr, "modules-subphase-unknown-ordering", new object[] {orderNode.Name, thisSubphase, module.GetName()});
 								}
@@ -1695,7 +1695,7 @@ namespace BrileRix.AgentNS.BackplaneNS
 				// this returns null, and GetConfigElement then throws.
 				for (node = n.FirstChild; node != null; node = node.NextSibling)
 				{
-					if (NodeSupport.GetNodeType(node) != Node.ELEMENT_NODE)
+					if (NodeSupport.GetNodeType(node) != NodeSupport.ELEMENT_NODE)
 					{
 						continue;
 					}
@@ -1727,7 +1727,7 @@ namespace BrileRix.AgentNS.BackplaneNS
 				XmlNode node;
 				for (node = n.FirstChild; node != null; node = node.NextSibling)
 				{
-					if (NodeSupport.GetNodeType(node) != Node.ELEMENT_NODE)
+					if (NodeSupport.GetNodeType(node) != NodeSupport.ELEMENT_NODE)
 					{
 						continue;
 					}
@@ -1748,7 +1748,7 @@ namespace BrileRix.AgentNS.BackplaneNS
 				// The first failed check decides the fault text.
 				for (node = n.FirstChild; node != null; node = node.NextSibling)
 				{
-					if (NodeSupport.GetNodeType(node) != Node.ELEMENT_NODE)
+					if (NodeSupport.GetNodeType(node) != NodeSupport.ELEMENT_NODE)
 					{
 						continue;
 					}

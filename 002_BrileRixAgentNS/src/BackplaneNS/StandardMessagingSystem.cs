@@ -1,4 +1,5 @@
 using BrileRix.AgentNS.BackplaneNS.Intrinsics;
+using LogRecord = BrileRix.AgentNS.BackplaneNS.Intrinsics.LogRecord;
 using BrileRix.Framework;
 using BrileRix.Framework.Lang;
 using BrileRix.Framework.Util;
@@ -410,7 +411,7 @@ namespace BrileRix.AgentNS.BackplaneNS
                 // an in-server agent returns null so the host can handle the request.
                 if (Backplane.GetAgentType() == AgentType.PROXY)
                 {	
-                    DocumentInstance fault = XMLUtil.BuildFault("Server.UnknownOperation", TxtMgr.GetFormatted("unknown-url", path), null, null);
+                    DocumentInstance fault = XMLUtil.BuildFault("Server.UnknownOperation", TxtMgr.GetFormatted("unknown-url", path), null, (string) null);
                     if (loggable)
                     {	
                         MsgLogger.Log(Level.FINE, "No groupList found for " + Support.ToString(path) + ". Returning fault for proxy : " + StringSupport.CreateString(fault.GetSource()));

@@ -2,7 +2,6 @@ using BrileRix.Framework.Util;
 using BrileRix.Logging;
 using BrileRix.Wsutility.Wsclient;
 using BrileRix.Wsutility.Wsdl;
-using BrileRix.Wsutility.Wsdl.Parser;
 using BrileRix.Xmlaccess;
 using BrileRix.Xmlaccess.Digester;
 using BrileRix.Xmlaccess.Utils;

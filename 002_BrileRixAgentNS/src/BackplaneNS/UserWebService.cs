@@ -70,7 +70,7 @@ public class UserWebService : WebService
    /// The protocol defaults to SOAP, but the constructor always replaces it with its protocol
    /// argument.
    /// </summary>
-   private BrileRix.Protocol.Protocol M_protocol = BrileRix.Protocol.SOAPProtocol.GetInstance();
+   private Protocol M_protocol = SOAPProtocol.GetInstance();
    private bool M_managed;
    private bool M_passive;
    private bool M_synthetic;
@@ -89,7 +89,7 @@ public class UserWebService : WebService
 	          Port wsdlPort,
                   string runtimeURL,
                   string wsdlRuntimeURL,
-	          BrileRix.Protocol.Protocol protocol,
+	          Protocol protocol,
 	          string location,
 	          string targetNS,
 	          string wsdlURL,
@@ -330,7 +330,7 @@ public class UserWebService : WebService
    {
       return M_targetNS;
    }
-   public virtual BrileRix.Protocol.Protocol GetProtocol()
+   public virtual Protocol GetProtocol()
    {
       return M_protocol;
    }
@@ -440,7 +440,7 @@ public class UserWebService : WebService
          // removing the empty operations. we don't want empty operations
          // to show up in the deployment.getConsumerOperationCount() call.
 
-         if (RemoveEmptyOps() && op.GetActionStatus() == ActionStatus.ACTION_DROP)
+         if (RemoveEmptyOps() && op.GetActionStatus() == Operation.OP_NOACTIONS)
             continue;
 
          // A non-null return is the operation that already holds that dispatch slot. The error

@@ -1,5 +1,6 @@
 namespace BrileRix.AgentNS.BackplaneNS {
     using System;
+    using Action = BrileRix.AgentNS.Action;
     using System.IO;
     using System.Xml;
 
@@ -15,12 +16,10 @@ namespace BrileRix.AgentNS.BackplaneNS {
     using BrileRix.Protocol;
     using BrileRix.Util.Text;
     using BrileRix.Wsutility.Wsdl;
-    using BrileRix.Wsutility.Wsdl.Soap;
     using BrileRix.Xmlaccess;
     using BrileRix.Xmlaccess.Digester;
     using BrileRix.Xmlaccess.Soap;
     using BrileRix.Xmlaccess.Xml;
-    using BrileRix.System_Mappings.System;
 
     class WSDLOperations {
 

@@ -8,7 +8,6 @@ using BrileRix.Logging;
 using BrileRix.Protocol;
 using BrileRix.Xmlaccess;
 using BrileRix.Xmlaccess.Soap;
-using BrileRix.Xmlaccess.Ws;
 using BrileRix.Wsutility;
 using BrileRix.Wsutility.Wsdl;
 using BrileRix.Wsutility.Messaging;
@@ -89,7 +88,7 @@ namespace BrileRix.AgentNS.BackplaneNS
     }
     return content;
    }
-   catch (MessageException)
+   catch (BrileRix.Wsutility.Messaging.MessageException)
    {
     // A missing part list, a missing first part or a message failure all give null, and callers
     // then search with no node.

@@ -9,9 +9,7 @@ using BrileRix.System_Mappings;
 using BrileRix.Instruments;
 using BrileRix.Xmlaccess;
 using BrileRix.Xmlaccess.Digester;
-using BrileRix.Xmlaccess.Exceptions;
 using BrileRix.Xmlaccess.Utils;
-using BrileRix.Xmlaccess.Schema;
 using BrileRix.Xmlaccess.Xml;
 using BrileRix.XmlSchema;
 using BrileRix.Util.Text;
@@ -22,7 +20,6 @@ using BrileRix.AgentNS.Log;
 using BrileRix.AgentNS.Storage;
 
 using BrileRix.Protocol;
-using BrileRix.Protocol.Runtime;
 
 namespace BrileRix.AgentNS.BackplaneNS
 {
@@ -81,7 +78,7 @@ namespace BrileRix.AgentNS.BackplaneNS
                 else
                 {
                     elm = Xml.DOM.GetChildElement(conf.GetACFNode(),
-                                                  BrileRixNamespaces.AMF_URI,
+                                                  Namespace.AP,
                                                   WSDL_COLLECTION_TAG);
 
                     if (elm != null)
@@ -142,7 +139,7 @@ namespace BrileRix.AgentNS.BackplaneNS
 
                     XmlElement confElm = conf.GetACFNode ();
                     XmlElement lastElm = Xml.DOM.GetChildElement (confElm, 
-                            BrileRixNamespaces.AMF_URI, WSDL_COLLECTION_TAG);
+                            Namespace.AP, WSDL_COLLECTION_TAG);
 
                     // import node into acf document
                     elm = (XmlElement) XMLUtils.ImportNode (elm, confElm.OwnerDocument);
@@ -157,10 +154,10 @@ namespace BrileRix.AgentNS.BackplaneNS
                     } else {
                         // create node and add index as child
                         lastElm = Xml.DOM.CreateChildElement (confElm,  
-                            BrileRixNamespaces.AMF_URI, BrileRixNamespaces.DEFAULT_PREFIX, 
+                            Namespace.AP, Namespace.AP_PREFIX, 
                             WSDL_COLLECTION_TAG); 
-                        Xml.DOM.AddNamespaceAttr (lastElm, BrileRixNamespaces.DEFAULT_PREFIX,
-                            BrileRixNamespaces.AMF_URI);
+                        Xml.DOM.AddNamespaceAttr (lastElm, Namespace.AP_PREFIX,
+                            Namespace.AP);
                         BrileRix.System_Mappings.Xml_Mappings.XmlElement.setAttribute (lastElm, "targetNamespace",
                             WSDL_COLLECTION_NS);
                         BrileRix.System_Mappings.Xml_Mappings.XmlNode.appendChild (lastElm, elm); 
@@ -182,7 +179,7 @@ namespace BrileRix.AgentNS.BackplaneNS
             XmlNode node = null;
 
             if (Xml.Namespace.IsNodeNamed(elm,
-                                          BrileRixNamespaces.AMF_URI,
+                                          Namespace.AP,
                                           TEMPLATE_CONFIG_TAG))
             {
                 TemplateConfiguration templctr = new TemplateConfiguration(conf);
@@ -190,13 +187,13 @@ namespace BrileRix.AgentNS.BackplaneNS
                 M_templateConfigs.Add(templctr);
             }
             else if (Xml.Namespace.IsNodeNamed(elm,
-                                          BrileRixNamespaces.AMF_URI,
+                                          Namespace.AP,
                                           MGMT_CONFIG_TAG))
             {
                 M_mgmtReg.ConfigureMessageEvent(this, conf, elm);
             }
             else if (Xml.Namespace.IsNodeNamed(elm,
-                                          BrileRixNamespaces.AMF_URI,
+                                          Namespace.AP,
                                           WEB_SVC_CONFIG_TAG))
             {
                 // Only looks up registrations already in the map, so webServiceRegistrations must
@@ -238,7 +235,7 @@ namespace BrileRix.AgentNS.BackplaneNS
                 // The check is on elm, the enclosing section, not on wsElm: registrations found
                 // under any section other than webServiceRegistrations are rejected, and the first
                 // one found ends the whole step.
-                if (!Xml.Namespace.IsNodeNamed(elm,BrileRixNamespaces.AMF_URI,WEB_SVC_REGS_TAG))
+                if (!Xml.Namespace.IsNodeNamed(elm,Namespace.AP,WEB_SVC_REGS_TAG))
                 {
                     conf.ReportError( AgentConfig_Constants.ERROR, wsElm,
                                       null, M_txtMgr, "illegal-web-svc-reg",
@@ -392,19 +389,19 @@ namespace BrileRix.AgentNS.BackplaneNS
         public static bool IsConfigurationNode(XmlNode n)
         {
             bool result = Xml.Namespace.IsNodeNamed(n,
-                                                     BrileRixNamespaces.AMF_URI,
+                                                     Namespace.AP,
                                                      WEB_SVC_CONFIG_TAG)
                            || Xml.Namespace.IsNodeNamed(n,
-                                                        BrileRixNamespaces.AMF_URI,
+                                                        Namespace.AP,
                                                         TEMPLATE_CONFIG_TAG)
                            || Xml.Namespace.IsNodeNamed(n,
-                                                        BrileRixNamespaces.AMF_URI,
+                                                        Namespace.AP,
                                                         DEFN_CONFIG_TAG)
                            || Xml.Namespace.IsNodeNamed(n,
-                                                        BrileRixNamespaces.AMF_URI,
+                                                        Namespace.AP,
                                                         MGMT_CONFIG_TAG)
                            || Xml.Namespace.IsNodeNamed(n,
-                                                        BrileRixNamespaces.AMF_URI,
+                                                        Namespace.AP,
                                                         WSDL_COLLECTION_TAG);
 
             if (!result)
@@ -471,31 +468,31 @@ namespace BrileRix.AgentNS.BackplaneNS
                 if (ConfigNodeList == null)
                 {
                     System.Text.StringBuilder sb = new System.Text.StringBuilder();
-                    sb.append("(");
-                    sb.append(WEB_SVC_CONFIG_TAG);
-                    sb.append(" ");
-                    sb.append(TEMPLATE_CONFIG_TAG);
-                    sb.append(" ");
-                    sb.append(DEFN_CONFIG_TAG);
-                    sb.append(" ");
-                    sb.append(MGMT_CONFIG_TAG);
+                    sb.Append("(");
+                    sb.Append(WEB_SVC_CONFIG_TAG);
+                    sb.Append(" ");
+                    sb.Append(TEMPLATE_CONFIG_TAG);
+                    sb.Append(" ");
+                    sb.Append(DEFN_CONFIG_TAG);
+                    sb.Append(" ");
+                    sb.Append(MGMT_CONFIG_TAG);
                     IJIterator jt = SettingsCfgs.Values().Iterator();
                     while (jt.HasNext())
                     {
                         WebServiceConfigurator.RequiredConfig requirement = (WebServiceConfigurator.RequiredConfig)jt.Next();
                         QName nodeName = requirement.GetQName();
-                        sb.append(" ");
-                        if (BrileRixNamespaces.AMF_URI.Equals(nodeName.GetNamespace()))
+                        sb.Append(" ");
+                        if (Namespace.AP.Equals(nodeName.GetNamespace()))
                         {
-                            sb.append(nodeName.GetLocalname());
+                            sb.Append(nodeName.GetLocalname());
                         }
                         else
                         {
-                            sb.append(nodeName.ToString());
+                            sb.Append(nodeName.ToString());
                         }
                     }
 
-                    sb.append(")");
+                    sb.Append(")");
                     ConfigNodeList = sb.ToString();
                 }
 
@@ -517,7 +514,7 @@ namespace BrileRix.AgentNS.BackplaneNS
         /// </summary>
         static WebServiceConfigurator()
         {
-            RegisterConfigurationNode(BrileRixNamespaces.AMF_URI,
+            RegisterConfigurationNode(Namespace.AP,
                                       WEB_SVC_REGS_TAG,
                                       DEFAULT_WEB_SVC_REGS_NS,
                                       false);

@@ -5,13 +5,11 @@ using System.Xml;
 using BrileRix.Framework;
 using BrileRix.Framework.Net;
 using BrileRix.Framework.Util;
-using BrileRix.Framework.Xml;
 
 using BrileRix.AgentNS.Storage;
 
 using BrileRix.Protocol;
 using BrileRix.Util.Text;
-using BrileRix.Util.Xml;
 
 using BrileRix.XmlSchema;
 using BrileRix.Wsutility.Wsdl;
@@ -20,10 +18,11 @@ using BrileRix.Xmlaccess.Utils;
 using BrileRix.Xmlaccess.Xml;
 using BrileRix.Logging;
 using BrileRix.AgentNS.BackplaneNS;
-using StandardBackplane = BrileRix.AgentNS.BackplaneNS.Backplane;
+using StandardBackplane = BrileRix.AgentNS.BackplaneNS.StandardBackplane;
 
 namespace BrileRix.AgentNS.BackplaneNS
 {
+    using DOM = BrileRix.Xmlaccess.Xml.DOM;
     /**
      * @class com.brilerix.agent.backplane:WebServiceRegistration
      *        WebServiceRegistration stores the information required to create a WebService.
@@ -92,7 +91,7 @@ namespace BrileRix.AgentNS.BackplaneNS
                                                   bool noImplicitForward)
         {
             InitializeInstanceFields();
-            M_backplane = newConf.GetBackplane();
+            M_backplane = (StandardBackplane) newConf.GetBackplane();
             M_managed = managed;
             M_enabled = enabled;
             M_synthetic = noImplicitForward;
@@ -781,7 +780,7 @@ namespace BrileRix.AgentNS.BackplaneNS
         {
             for (IJIterator it = GetWSDLOperations(); it.HasNext(); ) {
                 OperationExtension wsOp = (OperationExtension)it.Next();
-                Operation op = wsOp.GetOperation();
+                BrileRix.Wsutility.Wsdl.Operation op = wsOp.GetOperation();
                 if (op.GetName().Equals(opName)) {
                     return wsOp;
                 }
@@ -875,10 +874,10 @@ namespace BrileRix.AgentNS.BackplaneNS
             // case, and when initialization also failed otherwise, M_wsdlPort is null and the next
             // check returns without adding anything.
             if (!(M_initialized || !M_uninitOK)) {
-                WebService webService =
+                WebService uninitWebService =
                     new UninitializedWebService(M_qname, this,
                                                 M_managed, M_enabled);
-                conf.AddWebService(webService, null);
+                conf.AddWebService(uninitWebService, null);
                 return;
             }
             if (M_wsdlPort == null) {

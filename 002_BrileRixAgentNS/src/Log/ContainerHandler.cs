@@ -1,13 +1,8 @@
 using BrileRix.AgentNS.BackplaneNS;
 using BrileRix.AgentNS.BackplaneNS.Intrinsics;
-using BrileRix.BackplaneConnector;
 using BrileRix.System_Mappings;
-using BrileRix.Util.Event;
 using BrileRix.Util.Text;
-using BrileRix.Wsutility.Common;
 using BrileRix.Xmlaccess;
-using BrileRix.Xmlaccess.Impl;
-using BrileRix.Xmlaccess.Properties;
 using BrileRix.Xmlaccess.Utils;
 using BrileRix.Xmlaccess.Xml;
 using System.Xml;

@@ -1,9 +1,10 @@
 namespace BrileRix.AgentNS.Log
 {
 	using System;
+	using Action = BrileRix.AgentNS.Action;
 	using System.Xml;
 	using BrileRix.AgentNS.BackplaneNS.Intrinsics;
-	using BrileRix.AgentNS.Xpath;
+	using LogRecord = BrileRix.AgentNS.BackplaneNS.Intrinsics.LogRecord;
 	using BrileRix.AgentNS.Transform;
 	using BrileRix.DOM;
 	using BrileRix.Framework.IO;
@@ -15,7 +16,6 @@ namespace BrileRix.AgentNS.Log
 	using BrileRix.Xmlaccess.Digester;
 	using BrileRix.Xmlaccess.Utils;
 	using BrileRix.Xmlaccess.Xml;
-	using BrileRix.Xpath;
 
 	/// <summary> A LogHandler that uses the Java logging facility.
 	/// </summary>
@@ -83,7 +83,7 @@ namespace BrileRix.AgentNS.Log
 			// logHandler, which both need Logger.
 			for (XmlNode child = root.FirstChild; child != null; child = child.NextSibling)
 			{
-				if (child.GetNodeType() != Node_Constants.ELEMENT_NODE)
+				if (NodeSupport.GetNodeType(child) != NodeSupport.ELEMENT_NODE)
 				{
 					continue;
 				}
@@ -91,7 +91,7 @@ namespace BrileRix.AgentNS.Log
 				{
 					XmlElement el = (XmlElement)child;
 
-					if (!MGMT_NAMESPACE.Equals(child.GetNamespaceURI()))
+					if (!MGMT_NAMESPACE.Equals(NodeSupport.GetNamespaceURI(child)))
 					{
 						conf.ReportError(AgentConfig_Constants.WARNING, child, null, "Unrecognized child element for {0}", root.Name);
 					}

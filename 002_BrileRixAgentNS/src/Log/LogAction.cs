@@ -1,14 +1,14 @@
 namespace BrileRix.AgentNS.Log
 {
 	using System;
+	using Action = BrileRix.AgentNS.Action;
 	using System.Text;
 	using System.Xml;
 	using System.Xml.Xsl;
 	using BrileRix.AgentNS.BackplaneNS.Intrinsics;
-	using BrileRix.AgentNS.Xpath;
+	using LogRecord = BrileRix.AgentNS.BackplaneNS.Intrinsics.LogRecord;
 	using BrileRix.AgentNS.Ref;
 	using BrileRix.AgentNS.Transform;
-	using BrileRix.AgentNS.Webservice;
 	using BrileRix.DOM;
 	using BrileRix.Framework;
 	using BrileRix.Framework.IO;
@@ -21,7 +21,6 @@ namespace BrileRix.AgentNS.Log
 	using BrileRix.Xmlaccess.Digester;
 	using BrileRix.Xmlaccess.Utils;
 	using BrileRix.Xmlaccess.Xml;
-	using BrileRix.Xpath;
 
 	public class LogAction: Action
 	{

@@ -2,6 +2,8 @@ using System;
 using System.Xml;
 
 using BrileRix.AgentNS.BackplaneNS.Intrinsics;
+
+using LogRecord = BrileRix.AgentNS.BackplaneNS.Intrinsics.LogRecord;
 using BrileRix.AgentNS.Log.Traffic;
 using BrileRix.AgentNS.Ref;
 using BrileRix.AgentNS.Subscribe;

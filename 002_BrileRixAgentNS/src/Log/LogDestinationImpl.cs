@@ -3,6 +3,8 @@ using System.Text;
 using System.Xml;
 
 using BrileRix.AgentNS.BackplaneNS.Intrinsics;
+
+using LogRecord = BrileRix.AgentNS.BackplaneNS.Intrinsics.LogRecord;
 using BrileRix.AgentNS.Ref;
 using BrileRix.AgentNS.Subscribe;
 using BrileRix.DOM;
@@ -13,7 +15,7 @@ using BrileRix.Logging;
 using BrileRix.Xmlaccess.Soap;
 using BrileRix.Xmlaccess.Utils;
 using BrileRix.Xmlaccess.Xml;
-using BrileRix.Xmlaccess.Xml.XMLCreator;
+using static BrileRix.Xmlaccess.Xml.XMLCreator;
 
 namespace BrileRix.AgentNS.Log {
 

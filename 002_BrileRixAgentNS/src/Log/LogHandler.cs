@@ -1,17 +1,9 @@
 using BrileRix.AgentNS.BackplaneNS.Intrinsics;
-using BrileRix.Portability.Reflection;
 using BrileRix.System_Mappings;
 using BrileRix.Util;
-using BrileRix.Util.Exception;
 using BrileRix.Util.Text;
-using BrileRix.Wsutility.Common;
 using BrileRix.Xmlaccess;
 using BrileRix.Xmlaccess.Digester;
-using BrileRix.Xmlaccess.Instrumentation;
-using BrileRix.Xmlaccess.Log;
-using BrileRix.Xmlaccess.Properties;
-using BrileRix.Xmlaccess.Resource;
-using BrileRix.Xmlaccess.Sensor;
 using BrileRix.Xmlaccess.Utils;
 using BrileRix.Xmlaccess.Xml;
 using System.Xml;

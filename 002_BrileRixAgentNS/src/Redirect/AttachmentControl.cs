@@ -62,7 +62,7 @@ namespace BrileRix.AgentNS.Redirect
                 // Only elements in the amf namespace count as phases; text, comments and
                 // whitespace are skipped silently, while elements from other namespaces are
                 // reported below.
-                if (NodeSupport.GetNodeType(child) == XmlNode_Constants.ELEMENT_NODE
+                if (NodeSupport.GetNodeType(child) == NodeSupport.ELEMENT_NODE
                     && "http://namespace.brilerix.com/amf".Equals(NodeSupport.GetNamespaceURI(child))
                     && (name = child.LocalName) != null) {
                     if (name.Equals("input")) {
@@ -86,7 +86,7 @@ namespace BrileRix.AgentNS.Redirect
                         conf.ReportError(AgentConfig_Constants.ERROR, child, null, TxtMgr,
                                          "unknown-attach-phase", name);
                     }
-                } else if (NodeSupport.GetNodeType(child) == XmlNode_Constants.ELEMENT_NODE) {
+                } else if (NodeSupport.GetNodeType(child) == NodeSupport.ELEMENT_NODE) {
                     conf.ReportError(AgentConfig_Constants.ERROR, child, null, TxtMgr,
                                      "unknown-attach-phase", child.Name);
                 }
@@ -121,7 +121,7 @@ namespace BrileRix.AgentNS.Redirect
                 // Reset on each child, so a second valid choice is reported against the first one
                 // found, once per extra element.
                 String lastName = null;
-                if (NodeSupport.GetNodeType(child) == XmlNode_Constants.ELEMENT_NODE
+                if (NodeSupport.GetNodeType(child) == NodeSupport.ELEMENT_NODE
                     && "http://namespace.brilerix.com/amf".Equals(NodeSupport.GetNamespaceURI(child))
                     && (name = child.LocalName) != null) {
                     if (name.Equals("requestAttachments")) {
@@ -159,7 +159,7 @@ namespace BrileRix.AgentNS.Redirect
                                          "multiple-attach-control", containingName,
                                          goodName, lastName);
                     }
-                } else if (NodeSupport.GetNodeType(child) == XmlNode_Constants.ELEMENT_NODE) {
+                } else if (NodeSupport.GetNodeType(child) == NodeSupport.ELEMENT_NODE) {
                     haveError = true;
                     conf.ReportError(AgentConfig_Constants.ERROR, child, null, TxtMgr,
                                      "unknown-attach-control", containingName, child.Name);

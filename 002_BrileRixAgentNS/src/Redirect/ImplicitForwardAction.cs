@@ -10,9 +10,7 @@ using BrileRix.Xmlaccess.Xml;
 using BrileRix.DOM;
 
 using BrileRix.Wsutility.Wsdl;
-using BrileRix.Wsutility.Util;
 using BrileRix.Wsutility.WsClientFacade;
-using BrileRix.Wsutility.Soap;
 
 using System.Xml.Xsl;
 

@@ -8,18 +8,14 @@ using BrileRix.AgentNS.Log;
 using BrileRix.AgentNS.Transform;
 using BrileRix.Framework;
 using BrileRix.Framework.Lang;
-using BrileRix.FS;
 using BrileRix.Instruments;
 using BrileRix.Logging;
 using BrileRix.Util;
 using BrileRix.Util.Text;
-using BrileRix.Util.Exception;
 using BrileRix.Xmlaccess;
 using BrileRix.Xmlaccess.Digester;
 using BrileRix.Xmlaccess.Utils;
 using BrileRix.Xmlaccess.Xml;
-using BrileRix.Filters;
-using BrileRix.Wsutility.Uddi;
 using BrileRix.Wsutility.Wsclient;
 using BrileRix.Wsutility.WsClientFacade;
 using System.Web;
@@ -27,6 +23,7 @@ using BrileRix.Wsutility.Wsdl;
 
 
 namespace BrileRix.AgentNS.Redirect {
+    using DOM = BrileRix.Xmlaccess.Xml.DOM;
     //HTTP SOAP redirect wih optional input and output transformations.
 
     public class RedirectAction : SendingActionBase {

@@ -6,7 +6,6 @@ using BrileRix.Logging;
 
 using BrileRix.DOM;
 
-using BrileRix.CompilerUtil.Instrumentation;
 using BrileRix.Util.Text;
 using BrileRix.Xmlaccess.Utils;
 

@@ -7,15 +7,12 @@ using BrileRix.Logging;
 
 using BrileRix.DOM;
 
-using BrileRix.Munging;
 using BrileRix.Util.Text;
 using BrileRix.Xmlaccess;
 using BrileRix.Xmlaccess.Utils;
 using BrileRix.Xmlaccess.Xml;
 
-using BrileRix.Wsutility.Util;
 using BrileRix.Wsutility.WsClientFacade;
-using BrileRix.Wsutility.Soap;
 using BrileRix.Wsutility.Wsclient;
 using BrileRix.Wsutility.Wsdl;
 
@@ -280,7 +277,7 @@ namespace BrileRix.AgentNS.Redirect
      {
       // Only elements in the amf namespace with a local name are handled; all other children are
       // ignored.
-      if( ! (  ( NodeSupport.GetNodeType(child) != DOMNodeType.ELEMENT ) ||
+      if( ! (  ( NodeSupport.GetNodeType(child) != NodeSupport.ELEMENT_NODE ) ||
                ( ! ("http://namespace.brilerix.com/amf").Equals(
                      NodeSupport.GetNamespaceURI(child)) )              ||
                ( (childName = child.LocalName) == null)               ) )

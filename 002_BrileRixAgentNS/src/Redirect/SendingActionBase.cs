@@ -2,7 +2,6 @@ using System;
 using System.Xml;
 
 using BrileRix.Framework;
-using BrileRix.Instruments.InstrBase;
 using BrileRix.Protocol;
 using BrileRix.Util;
 using BrileRix.Util.Text;
@@ -170,11 +169,11 @@ public abstract class SendingActionBase : Action {
         XmlElement rootNode = doc.GetDOM().DocumentElement;
         if (Namespace.IsNodeNamed(rootNode, "http://schemas.xmlsoap.org/soap/envelope/", "Envelope")) {
             for (XmlNode name = rootNode.FirstChild; name != null; name = name.NextSibling) {
-                if (NodeSupport.GetNodeType(name) == XmlNode_Constants.ELEMENT_NODE && Namespace.IsNodeNamed(name, "http://schemas.xmlsoap.org/soap/envelope/", "Body")) {
+                if (NodeSupport.GetNodeType(name) == NodeSupport.ELEMENT_NODE && Namespace.IsNodeNamed(name, "http://schemas.xmlsoap.org/soap/envelope/", "Body")) {
                     for (XmlNode childNode = name.FirstChild; childNode != null; childNode = childNode.NextSibling) {
                         // Only the first element child of Body is checked; the loop returns there
                         // whether or not it was a Fault.
-                        if (NodeSupport.GetNodeType(childNode) == XmlNode_Constants.ELEMENT_NODE) {
+                        if (NodeSupport.GetNodeType(childNode) == NodeSupport.ELEMENT_NODE) {
                             if (Namespace.IsNodeNamed(childNode, "http://schemas.xmlsoap.org/soap/envelope/", "Fault")) {
                                 ctx.SetErrorStatus(this, childNode);
                             }

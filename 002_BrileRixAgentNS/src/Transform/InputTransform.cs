@@ -16,6 +16,8 @@ using BrileRix.Instruments;
 using Logger = BrileRix.Logging.Logger;
 using ErrorList = BrileRix.Xmlaccess.Utils.ErrorList;
 using XmlNode = System.Xml.XmlNode;
+using XmlElement = System.Xml.XmlElement;
+using XmlDocument = System.Xml.XmlDocument;
 
 namespace BrileRix.AgentNS.Transform {
     /// <summary>

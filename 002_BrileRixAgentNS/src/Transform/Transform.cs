@@ -117,7 +117,7 @@ namespace BrileRix.AgentNS.Transform {
                     return null;
                 }
             
-                Tform=BrileRix.AgentNS.TransformFacility.ParseXSLTTransformation(xsltTypeNode);
+                Tform=BrileRix.AgentNS.Transform.TransformFacility.ParseXSLTTransformation(xsltTypeNode);
             
                 //get the encoding from the xslt template 
                 BrileRix.Xmlaccess.XSLTTransformer transformer=NewTransformer(null);

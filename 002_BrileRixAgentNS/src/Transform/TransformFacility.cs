@@ -22,6 +22,7 @@ using BrileRix.Instruments;
 using Logger = BrileRix.Logging.Logger;
 using ErrorList = BrileRix.Xmlaccess.Utils.ErrorList;
 using XmlNode = System.Xml.XmlNode;
+using XmlElement = System.Xml.XmlElement;
 
 namespace BrileRix.AgentNS.Transform {
     /// <summary>

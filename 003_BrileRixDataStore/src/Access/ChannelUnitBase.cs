@@ -9,6 +9,11 @@ using BrileRix.Util.Text;
 
 namespace BrileRix.DataStore.Access
 {
+    using Support = BrileRix.Framework.Support;
+    using ErrorNotifier = BrileRix.DataStore.Util.ErrorNotifier;
+    using MultiLineReader = BrileRix.DataStore.Util.MultiLineReader;
+    using QueryResult = BrileRix.DataStore.Broker.Query.QueryResult;
+    using SingleLineExecutor = BrileRix.DataStore.Util.SingleLineExecutor;
     public abstract class ChannelUnitBase : StoreChannelUnit
     {
         #region static fields

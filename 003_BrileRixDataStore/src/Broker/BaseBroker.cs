@@ -12,6 +12,7 @@ using System.Text;
 
 namespace BrileRix.DataStore.Broker
 {
+    using Support = BrileRix.Framework.Support;
     /// <summary> Abstract class for the broker that consolidates the common methods.
     /// </summary>
     public abstract class BaseBroker : Broker

@@ -9,7 +9,10 @@ using BrileRix.DataStore.Broker.DBMS;
 using BrileRix.DataStore.Broker.XML;
 using BrileRix.DataStore.Store.DBMS;
 using BrileRix.DataStore.Store.XML;
-namespace BrileRix.DataStore.Broker{public class BrokerFactory
+namespace BrileRix.DataStore.Broker{
+	using Support = BrileRix.Framework.Support;
+	using Repository = BrileRix.DataStore.Domains.Repository;
+public class BrokerFactory
 {
    /// <summary>
    /// Logger name keeps the dotted package form rather than the .NET namespace, so log filters

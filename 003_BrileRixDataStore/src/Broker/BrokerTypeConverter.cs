@@ -69,7 +69,7 @@ namespace BrileRix.DataStore.Broker{public abstract class TypeConverter
       {
          String s_msg = TxtMgr.GetText("failed-converting-string-to-date-err", s);
          TraceHelper.Error(Logger, s_msg);
-         throw new DataStore.Broker.DataStoreException(s_msg,cx);
+         throw new DataStoreException(s_msg,cx);
       }
    }
    

@@ -4,7 +4,7 @@ namespace BrileRix.DataStore.Broker
 	/// <code>DataStoreException</code>
 	/// </summary>
 	[System.Serializable()]
-	public class DomainBrokerException : BrileRix.DataStore.Broker.DataStoreException
+	public class DomainBrokerException : BrileRix.DataStore.DataStoreException
 	{
 		/// <summary>
 		/// Derives from DataStoreException, so handlers written for that base type also catch this

@@ -14,6 +14,7 @@ using BrileRix.Framework.Util;
 
 namespace BrileRix.DataStore.Data
 {
+	using Common = BrileRix.DataStore.Util.Common;
 	/// <summary>
 	/// <p>Factory for creating DataHolder objects. Can load object definitions from XML documents. 
 	/// The DataHolderFactory is a singleton.</p>

@@ -8,6 +8,7 @@ using Util = BrileRix.Util;
 using BrileRix.Framework.Lang;
 
 namespace BrileRix.DataStore.Data {
+     using Support = BrileRix.Framework.Support;
      /// <summary>
      /// Record backed by a map from property name to value, checked against its DataHolderClass.
      /// The changed-name and removed-record lists are created on first use, so each stays null
@@ -449,7 +450,7 @@ namespace BrileRix.DataStore.Data {
             return _ignoreChanges;
         }
         private static readonly String CLASS_NAME =  Support.ToString( "com.brilerix.datastore.data" )  +  ".DataHolderImpl";
-        private static readonly Util.Text.TextManager TxtMgr = Package.Errors;
+        private static readonly BrileRix.Util.Text.TextManager TxtMgr = Package.Errors;
         private static BrileRix.Logging.Logger Logger = BrileRix.Logging.Logger.GetLogger(CLASS_NAME);
         private DataHolderClass _clazz;
         private JHashMap _values;

@@ -11,6 +11,7 @@ using BrileRix.Logging;
 using Util = BrileRix.Util;
 
 namespace BrileRix.DataStore.Data {
+    using Support = BrileRix.Framework.Support;
     /// <summary>
     /// Describes one property of a DataHolderClass: its name, type name, CLR type, whether it is
     /// indexed, and whether it holds another record. Schema mappings are delegated per store
@@ -113,7 +114,7 @@ namespace BrileRix.DataStore.Data {
         }
 
         private static readonly String CLASS_NAME =  Support.ToString( "com.brilerix.datastore.data" )  +  ".DataHolderProperty";
-        private static readonly Util.Text.TextManager TxtMgr = Package.Errors;
+        private static readonly BrileRix.Util.Text.TextManager TxtMgr = Package.Errors;
         private static BrileRix.Logging.Logger Logger = BrileRix.Logging.Logger.GetLogger(CLASS_NAME);
         private SchemaMappingImpl _schemaMappingImpl = new SchemaMappingImpl();
         private String _name;

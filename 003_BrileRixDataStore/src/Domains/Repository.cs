@@ -4,8 +4,10 @@ using BrileRix.Framework.Util;
 using BrileRix.System_Mappings;
 using BrileRix.DataStore.Util;
 using BrileRix.DataStore.Domains.Impl;
+using String = System.String;
 
 namespace BrileRix.DataStore.Domains {
+	using Common = BrileRix.DataStore.Util.Common;
 	/// <summary>
 	/// Source of domain definitions, plus a static process-wide registry of repositories.
 	/// </summary>
@@ -63,15 +65,15 @@ namespace BrileRix.DataStore.Domains {
 			for (int i = 0; i < repositories.Size(); i++) {
 				Repository repos = (Repository) repositories.Get(i);
 				IJList domains = repos.ListDomains();
-				txt.append("\nRepository [" + repos.ToString()).append("] domains: ");
+				txt.Append("\nRepository [" + repos.ToString()).Append("] domains: ");
 				for (int k = 0; k < domains.Size(); k++) {
 					DomainDefinition dd = (DomainDefinition) domains.Get(k);
-					txt.append(dd.GetName()).append("->").append(dd.GetReference());
+					txt.Append(dd.GetName()).Append("->").Append(dd.GetReference());
 					String cl = dd.GetApplicationDomain();
 					if (Common.IsDefined(cl)) {
-						txt.append("(").append(cl).append(")");
+						txt.Append("(").Append(cl).Append(")");
 					}
-					txt.append("  ");
+					txt.Append("  ");
 				}
 			}
 			return txt.ToString();

@@ -8,6 +8,7 @@ using BrileRix.Util.Text;
 
 namespace BrileRix.DataStore.Store
 {
+    using Support = BrileRix.Framework.Support;
     /// <summary> The Datastore configurator is an adapter from the config files to
     /// initializing the store.
     /// </summary>

@@ -5,6 +5,8 @@ using System;
 
 namespace BrileRix.DataStore.Store
 {
+	using ErrorNotifier = BrileRix.DataStore.Util.ErrorNotifier;
+	using QueryResult = BrileRix.DataStore.Broker.Query.QueryResult;
 
 	/// <summary>
 	/// Defines the contract for a StoreChannel. A Store channel can

@@ -3,6 +3,7 @@ using System;
 
 namespace BrileRix.DataStore.Store
 {
+	using QueryResult = BrileRix.DataStore.Broker.Query.QueryResult;
 	public interface StoreMetaData
 	{
 		/// <summary>

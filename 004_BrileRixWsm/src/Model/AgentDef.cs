@@ -2,14 +2,11 @@ namespace BrileRix.Wsm.Model
 {
   using System;
   using System.Xml;
-  using BrileRix.PlatformSupport;
   using BrileRix.Framework;
   using BrileRix.Framework.Lang;
-  using BrileRix.Framework.Lang.Regex;
   using BrileRix.Framework.Util;
   using BrileRix.DataStore.Broker.Query;
   using BrileRix.Xmlaccess.Xml;
-  using BrileRix.SystemMappings;
   using BrileRix.Logging;
   using BrileRix.Metadata.Impl;
   /// <summary>

@@ -1,4 +1,3 @@
-using BrileRix.BCLCompat;
 using System;
 using BrileRix.Xmlaccess;
 using BrileRix.Wsm.Model;
@@ -15,8 +14,13 @@ using BrileRix.Logging;
 
 
 using BrileRix.Framework;
+using BrileRix.System_Mappings.Xml_Mappings;
+using XmlDocument = System.Xml.XmlDocument;
+using XmlElement = System.Xml.XmlElement;
+using XmlNode = System.Xml.XmlNode;
 namespace BrileRix.Wsm.Model
 {
+    using Xml = BrileRix.Xmlaccess.Xml;
     /// <summary>*****************************************************************
     /// 
     /// <p> Class ApplicationDef</p>
@@ -2157,11 +2161,11 @@ namespace BrileRix.Wsm.Model
                 case Criterion.OR:
                     return MeetsCriteria((Criterion) crit.GetLeft()) || MeetsCriteria((Criterion) crit.GetRigth());
                 
-                case Criterion.LESS_THAN:
-                case Criterion.GREATER_THAN:
-                case Criterion.EQUAL_TO:
-                case Criterion.LESS_THAN_OR_EQUAL_TO:
-                case Criterion.GREATER_THAN_OR_EQUAL_TO:
+                case Criterion.LT:
+                case Criterion.GT:
+                case Criterion.EQ:
+                case Criterion.LE:
+                case Criterion.GE:
                 {
                     DataValue value = (DataValue) crit.GetRigth();
                     DataProperty dp = (DataProperty) crit.GetLeft();
@@ -2182,19 +2186,19 @@ namespace BrileRix.Wsm.Model
                 long lastDeployApp = TimestampMgr.ConvertToSystemTime(this.LastDeployTime);
                 switch (op)
                 {
-                    case Criterion.GREATER_THAN:
+                    case Criterion.GT:
                         return lastDeployApp > lastDeploy;
 
-                    case Criterion.GREATER_THAN_OR_EQUAL_TO:
+                    case Criterion.GE:
                         return lastDeployApp >= lastDeploy;
 
-                    case Criterion.EQUAL_TO:
+                    case Criterion.EQ:
                         return lastDeployApp == lastDeploy;
 
-                    case Criterion.LESS_THAN:
+                    case Criterion.LT:
                         return lastDeployApp < lastDeploy;
 
-                    case Criterion.LESS_THAN_OR_EQUAL_TO:
+                    case Criterion.LE:
                         return lastDeployApp <= lastDeploy;
 
                     default: // just continue
@@ -2205,7 +2209,7 @@ namespace BrileRix.Wsm.Model
             {
                 // Service and operation criteria support only equality. The match succeeds if any
                 // one context matches.
-                if (op != Criterion.EQUAL_TO)
+                if (op != Criterion.EQ)
                     return false;
                 System.String value = dv.GetValue();
                 int i = 0;
@@ -2220,7 +2224,7 @@ namespace BrileRix.Wsm.Model
             }
             else if (PathEquals(dp.GetNames(), CONTEXT_PATH + '.' + CXT_OPNAME_OP))
             {
-                if (op != Criterion.EQUAL_TO)
+                if (op != Criterion.EQ)
                     return false;
                 System.String value = dv.GetValue();
                 int i = 0;

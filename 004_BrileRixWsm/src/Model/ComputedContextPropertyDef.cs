@@ -399,7 +399,7 @@ namespace BrileRix.Wsm.Model{
         /// referenced one.
         /// </summary>
         public virtual OperandToken VarValue(OperandToken t){
-            return new OperandToken(t.GetColumn(), OperandToken.VARIABLE,
+            return new OperandToken(t.GetColumn(), OperandToken.VAR,
                                     GetFullName());
         }
 
@@ -415,7 +415,7 @@ namespace BrileRix.Wsm.Model{
             // Only the first argument is used. A negative value gives NaN, following Math.Sqrt.
             if (functionName.CompareTo("sqrt") == 0){
                 return new OperandToken(t.GetColumn(),
-                                        OperandToken.DOUBLE,
+                                        OperandToken.FLOAT,
                                         Math.Sqrt(((OperandToken)args.Get(0)).GetAsDouble()));
             }
             // True only when no argument is undefined. With no arguments the result is true.
@@ -428,7 +428,7 @@ namespace BrileRix.Wsm.Model{
                         break;
                     }
                 }
-                return new OperandToken(t.GetColumn(), OperandToken.BOOLEAN, result);
+                return new OperandToken(t.GetColumn(), OperandToken.BOOL, result);
             }
             // Any undefined argument makes the whole sum undefined. Otherwise the result is the
             // total as a double, for example sum(2, 3.5) gives 5.5, and sum() gives 0.0.
@@ -441,7 +441,7 @@ namespace BrileRix.Wsm.Model{
                     }
                     runningTotal += o.GetAsDouble();
                 }
-                return new OperandToken(t.GetColumn(), OperandToken.DOUBLE, runningTotal);
+                return new OperandToken(t.GetColumn(), OperandToken.FLOAT, runningTotal);
             }
             // The first argument is the candidate and the rest are the set. The result is true on
             // the first match, for example isMember(3, 1, 3) gives true. With fewer than two
@@ -467,28 +467,28 @@ namespace BrileRix.Wsm.Model{
                         // converted to that type, so a text candidate compares only string forms.
                         // For any other candidate type the result is false.
                         switch (first.GetOperandType()){
-                            case OperandToken.BOOLEAN:
+                            case OperandToken.BOOL:
                                 if (first.GetAsBoolean() == next.GetAsBoolean()){
                                     return new OperandToken(t.GetColumn(),
-                                                            OperandToken.BOOLEAN, true);
+                                                            OperandToken.BOOL, true);
                                 }
                                 break;
-                            case OperandToken.DOUBLE:
+                            case OperandToken.FLOAT:
                                 if (first.GetAsDouble() == next.GetAsDouble()){
                                     return new OperandToken(t.GetColumn(),
-                                                            OperandToken.BOOLEAN, true);
+                                                            OperandToken.BOOL, true);
                                 }
                                 break;
-                            case OperandToken.LONG:
+                            case OperandToken.FIXED:
                                 if (first.GetAsLong() == next.GetAsLong()){
                                     return new OperandToken(t.GetColumn(),
-                                                            OperandToken.BOOLEAN, true);
+                                                            OperandToken.BOOL, true);
                                 }
                                 break;
-                            case OperandToken.TEXT:
+                            case OperandToken.STR:
                                 if (first.GetAsString().Equals(next.GetAsString())){
                                     return new OperandToken(t.GetColumn(),
-                                                            OperandToken.BOOLEAN, true);
+                                                            OperandToken.BOOL, true);
                                 }
                                 break;
                             default:
@@ -496,9 +496,9 @@ namespace BrileRix.Wsm.Model{
                         }
                     }
                 }
-                return new OperandToken(t.GetColumn(), OperandToken.BOOLEAN, false);
+                return new OperandToken(t.GetColumn(), OperandToken.BOOL, false);
             }
-            return new OperandToken(t.GetColumn(), OperandToken.VARIABLE,
+            return new OperandToken(t.GetColumn(), OperandToken.VAR,
                                     functionName);
         }
     }

@@ -3,7 +3,6 @@ using BrileRix.Framework.Util;
 using BrileRix.Logging;
 using BrileRix.Metadata;
 using BrileRix.Metadata.Impl;
-using BrileRix.Wsm.Model.Impl;
 using BrileRix.Xmlaccess;
 using BrileRix.DOM;
 
@@ -15,6 +14,7 @@ using XmlMappings = BrileRix.System_Mappings.Xml_Mappings;
 
 namespace BrileRix.Wsm.Model
 {
+	using Xml = BrileRix.Xmlaccess.Xml;
 
 	public abstract class ContextDef : AppValidatable
 	{

@@ -24,6 +24,18 @@ namespace BrileRix.Wsm.Model {
     public const int NODESET_TYPE = 5;
     public const int TIMESTAMP_TYPE = 6;
 
+    // Filter flags of ContextDef.GetProperties: the phases, then the kinds of property, each
+    // the characteristic flag its properties answer to in HasCharacteristic.
+    public const int CTX_PROP_REQUEST = IMsgProperty_Constants.FLAG_REQUEST;
+    public const int CTX_PROP_RESPONSE = IMsgProperty_Constants.FLAG_RESPONSE;
+    public const int CTX_PROP_FAULT = IMsgProperty_Constants.FLAG_FAULT;
+    public const int CTX_PROP_UI = IMsgProperty_Constants.FLAG_GENERATED;
+    public const int CTX_PROP_EDITOR = IMsgProperty_Constants.FLAG_CUSTOM;
+    public const int CTX_PROP_TPID = IMsgProperty_Constants.FLAG_BUILTIN;
+    public const int CTX_PROP_DETECTION = IMsgProperty_Constants.FLAG_VALID_KEY;
+    public const int UI_CHARACTERISTIC = IMsgProperty_Constants.FLAG_GENERATED;
+    public const int DETECTION_CHARACTERISTIC = IMsgProperty_Constants.FLAG_VALID_KEY;
+
     private string MName; // The context property name, defaults to the path
     protected internal String Description; // Single line rich text attachment.
     protected internal bool BIsBuiltIn; // true if this is a generated variable

@@ -14,6 +14,7 @@ using xexpr=BrileRix.Xmlaccess.XPathExpression;
 
 namespace BrileRix.Wsm.Model
 {
+	using DOM = BrileRix.Xmlaccess.Xml.DOM;
 	/// <summary>
 	/// Pairs each correlation of a CorrelationSet with a compiled XPath expression and the property
 	/// definition it came from; the two lists are kept index-aligned by AddCorrelationProperty.

@@ -12,6 +12,7 @@ using XmlMap=BrileRix.System_Mappings.Xml_Mappings;
 
 namespace BrileRix.Wsm.Model
 {
+    using DOM = BrileRix.Xmlaccess.Xml.DOM;
     [System.Serializable]
 	public class DetectionRuleDef:ComputedContextPropertyDef, CustomMessageCallback
 	{

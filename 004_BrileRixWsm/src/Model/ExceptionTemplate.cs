@@ -20,6 +20,8 @@ namespace BrileRix.Wsm.Model {
         public const int MEDIUM_PRIORITY = 2;
         public const int LOW_PRIORITY = 3;
         public const int INFO_PRIORITY = 4;
+        // The priority of the hidden templates that only monitor.
+        public const int PRIORITY_MONITORING = INFO_PRIORITY;
         public const String FAULT_SUFFIX = "_Fault";
         public const String HIGH_PRIORITY_TEXT = "high";
         public const String MEDIUM_PRIORITY_TEXT = "medium";

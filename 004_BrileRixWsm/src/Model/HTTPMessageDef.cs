@@ -5,6 +5,7 @@ using BrileRix.System_Mappings;
 using XmlMappingDocument = BrileRix.System_Mappings.Xml_Mappings.XmlDocument;
 using XmlMappingElement = BrileRix.System_Mappings.Xml_Mappings.XmlElement;
 using XmlMappingNode = BrileRix.System_Mappings.Xml_Mappings.XmlNode;
+using String = System.String;
 
 namespace BrileRix.Wsm.Model
 {

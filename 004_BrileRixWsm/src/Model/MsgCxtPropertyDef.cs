@@ -13,6 +13,12 @@ namespace BrileRix.Wsm.Model {
     public class MsgCxtPropertyDef : ContextPropertyDef , IMsgProperty , AppValidatable {
         
         public static String MSG_PROP_NAME = "message";
+
+        public const int APP_MSG_REQUEST = IMsgProperty_Constants.REQUEST_PHASE;
+        public const int APP_MSG_RESPONSE = IMsgProperty_Constants.RESPONSE_PHASE;
+        public const int APP_MSG_FAULT = IMsgProperty_Constants.FAULT_PHASE;
+        public const int EDITOR_CHARACTERISTIC = IMsgProperty_Constants.FLAG_CUSTOM;
+        public const int TRANSPORT_CHARACTERISTIC = IMsgProperty_Constants.FLAG_BUILTIN;
         
         private String SvcName;
         private String OpName;

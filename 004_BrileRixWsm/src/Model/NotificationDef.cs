@@ -3,7 +3,6 @@ using BrileRix.System_Mappings;
 namespace BrileRix.Wsm.Model
 {
 
-    using BrileRix = BrileRix.System_Mappings.Helpers.Extensions.AP;
 	using BaseCollection = BrileRix.Framework.Util.BaseCollection;
 	using BaseList = BrileRix.Framework.Util.BaseList;
 	using DOM = BrileRix.Xmlaccess.Xml.DOM;

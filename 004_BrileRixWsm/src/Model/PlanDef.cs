@@ -1,7 +1,6 @@
 namespace BrileRix.Wsm.Model
 {
 
-    using BrileRix = BrileRix.System_Mappings.Helpers.Extensions.AP;
 	using NodeSupport = BrileRix.DOM.NodeSupport;
 	using StringSupport = BrileRix.Framework.Lang.StringSupport;
 	using Xml_Mappings = BrileRix.System_Mappings.Xml_Mappings;

@@ -1,7 +1,6 @@
 namespace BrileRix.Wsm.Model
 {
 
-    using BrileRix = BrileRix.System_Mappings.Helpers.Extensions.AP;
 	using Support = BrileRix.Framework.Support;
 
 	[System.Serializable]

@@ -3,7 +3,6 @@ using System.Xml;
 namespace BrileRix.Wsm.Model
 {
 
-    using BrileRix = BrileRix.System_Mappings.Helpers.Extensions.AP;
 	using Xml_Mappings = BrileRix.System_Mappings.Xml_Mappings;
 	using XmlDocument = System.Xml.XmlDocument;
 	using XmlElement = System.Xml.XmlElement;

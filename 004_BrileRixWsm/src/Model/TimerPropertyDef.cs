@@ -3,7 +3,6 @@ using BrileRix.Framework.Lang;using BrileRix.System_Mappings;using System.Xml;
 namespace BrileRix.Wsm.Model
 {
 
-    using BrileRix = BrileRix.System_Mappings.Helpers.Extensions.AP;
     using JLong = BrileRix.Framework.Lang.JLong;
 	using Support = BrileRix.Framework.Support;
 	using Xml_Mappings = BrileRix.System_Mappings.Xml_Mappings;

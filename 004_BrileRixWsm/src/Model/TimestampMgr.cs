@@ -4,7 +4,6 @@ using BrileRix.Timerutil;
 namespace BrileRix.Wsm.Model
 {
 
-    using BrileRix = BrileRix.System_Mappings.Helpers.Extensions.AP;
 	using JDate = BrileRix.Framework.Util.JDate;
 	using JDateFormat = BrileRix.Framework.Text.JDateFormat;
 	using JSimpleDateFormat = BrileRix.Framework.Text.JSimpleDateFormat;

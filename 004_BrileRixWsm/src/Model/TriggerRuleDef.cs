@@ -12,6 +12,8 @@ namespace BrileRix.Wsm.Model {
     /// </summary>
     [Serializable]
     public class TriggerRuleDef : DetectionRuleDef, IMsgProperty, AppValidatable {
+
+        public const int APP_MSG_REQUEST = IMsgProperty_Constants.REQUEST_PHASE;
         
         //
         // private-static ---------------------------------------------------------

@@ -11,6 +11,7 @@ using XmlMappings = BrileRix.System_Mappings.Xml_Mappings;
 using BrileRix.Framework.Lang;
 
 namespace BrileRix.Wsm.Model {
+    using DOM = BrileRix.Xmlaccess.Xml.DOM;
     /// <summary>
     /// Web service with its agent, configuration namespace, id and operations; it is read from and
     /// written to XML.

@@ -14,6 +14,7 @@ using XmlMappings = BrileRix.System_Mappings.Xml_Mappings;
 using BrileRix.Framework.Lang;
 
 namespace BrileRix.Wsm.Model {
+    using DOM = BrileRix.Xmlaccess.Xml.DOM;
     /// <summary>
     /// Service operation carrying cached request, response and fault message maps plus correlation
     /// groups.

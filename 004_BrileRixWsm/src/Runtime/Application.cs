@@ -18,6 +18,7 @@ using System.Xml;
 
 
 namespace BrileRix.Wsm.Runtime {
+	using DOM = BrileRix.Xmlaccess.Xml.DOM;
 	public class Application {
 		private static Logger Lgr = Logger.GetLogger("com.brilerix.wsm.runtime.Application");
 

@@ -4,11 +4,8 @@ using BrileRix.Framework;
 using BrileRix.Framework.Lang;
 using BrileRix.Framework.Util;
 using BrileRix.Logging;
-using BrileRix.System_Mappings.Java;
-using BrileRix.System_Mappings.Java_Mappings;
 using BrileRix.Timerutil;
 using BrileRix.Wsm.Model;
-using BrileRix.Wsm.Resources;
 using BrileRix.Xmlaccess;
 using BrileRix.Xmlaccess.Utils;
 

@@ -1,8 +1,6 @@
 using System;
 using System.Text;
 
-using BrileRix.Wsutility.Support.Impl ;
-using BrileRix.Wsutility.Support ;
 using BrileRix.Util.Expression ;
 using BrileRix.Xmlaccess ;
 using BrileRix.Wsm.Model ;
@@ -454,7 +452,7 @@ namespace BrileRix.Wsm.Runtime
         /// </summary>
         protected internal virtual OperandToken MakeOperandToken(ContextProperty cp, int column) {
             if (cp == null)
-                return new OperandToken(column, Token.Optype_Null, true);
+                return new OperandToken(column, OperandToken.NOVALUE, true);
             
             Object value = cp.GetValue();
             if (value == null) {
@@ -462,7 +460,7 @@ namespace BrileRix.Wsm.Runtime
                     Lgr.Warning("Property '" + Support.ToString(cp.GetQualifiedName()) 
                         + "' has NULL value?!?!");
                 }
-                return new OperandToken (column, Token.Optype_Undefined, cp.GetName());
+                return new OperandToken (column, OperandToken.UNDEFINED, cp.GetName());
             }
             
             OperandToken val = null;
@@ -471,24 +469,24 @@ namespace BrileRix.Wsm.Runtime
                 case ContextProperty.TYPE_INTEGER:
                 case ContextProperty.TYPE_LONG:
                 case ContextProperty.TYPE_DATETIME:
-                    val = new OperandToken (column, Token.Optype_Long, cp.GetValueAsLong());
+                    val = new OperandToken (column, OperandToken.FIXED, cp.GetValueAsLong());
                     break;
                 case ContextProperty.TYPE_DOUBLE:
-                    val = new OperandToken (column, Token.Optype_Double, cp.GetValueAsDouble());
+                    val = new OperandToken (column, OperandToken.FLOAT, cp.GetValueAsDouble());
                     break;
                 case ContextProperty.TYPE_BOOLEAN:
-                    val = new OperandToken (column, Token.Optype_Boolean, cp.GetValueAsBoolean());
+                    val = new OperandToken (column, OperandToken.BOOL, cp.GetValueAsBoolean());
                     break;
                 case ContextProperty.TYPE_STRING:
-                    val = new OperandToken (column, Token.Optype_String, cp.GetValueAsString());
+                    val = new OperandToken (column, OperandToken.STR, cp.GetValueAsString());
                     break;
                 case ContextProperty.TYPE_OBJECT:
-                    val = new OperandToken (column, Token.Optype_Object, cp.GetValue());
+                    val = new OperandToken (column, OperandToken.OBJ, cp.GetValue());
                     break;
                 default:
                     Lgr.Warning("Property '" + Support.ToString(cp.GetQualifiedName()) 
                         + "' is type " + Support.ToString(value.GetType().FullName));
-                    val = new OperandToken (column, Token.Optype_String, cp.GetValueAsString());
+                    val = new OperandToken (column, OperandToken.STR, cp.GetValueAsString());
                     break;
             }
             
@@ -502,7 +500,7 @@ namespace BrileRix.Wsm.Runtime
             func = func.Substring(0, func.Length-1);
             // sqrt uses only the first argument. With no arguments, args.Get(0) fails.
             if (func.CompareTo("sqrt") == 0)
-                return new OperandToken (t.GetColumn(), Token.Optype_Double
+                return new OperandToken (t.GetColumn(), OperandToken.FLOAT
                     , Math.Sqrt(((OperandToken)args.Get(0)).GetAsDouble()));
             
             if (func.CompareTo("hasValue") == 0) {
@@ -512,26 +510,26 @@ namespace BrileRix.Wsm.Runtime
                     OperandToken opt = (OperandToken) args.Get(i);
                     // hasValue is true only if no argument is Undefined or Null. With no arguments
                     // it is true.
-                    if (opt.GetOperandType() == Token.Optype_Undefined || opt.GetOperandType() == Token.Optype_Null) {
+                    if (opt.GetOperandType() == OperandToken.UNDEFINED || opt.GetOperandType() == OperandToken.NOVALUE) {
                         val = false;
                         break;
                     }
                 }
                 
-                return new OperandToken(t.GetColumn(), Token.Optype_Boolean, val);
+                return new OperandToken(t.GetColumn(), OperandToken.BOOL, val);
             }
             
             if (func.CompareTo("currentTime") == 0) {
-               return new OperandToken(t.GetColumn(), Token.Optype_Long, JSystem.CurrentTimeMillis());
+               return new OperandToken(t.GetColumn(), OperandToken.FIXED, JSystem.CurrentTimeMillis());
             }
             
             if (func.CompareTo("timeStamp") == 0) {
                 // timeStamp returns Undefined unless its first argument is a string.
-                if (args.Size() == 0 || ((OperandToken)args.Get(0)).GetOperandType() != Token.Optype_String)
-                    return new OperandToken(t.GetColumn(), Token.Optype_Undefined);
+                if (args.Size() == 0 || ((OperandToken)args.Get(0)).GetOperandType() != OperandToken.STR)
+                    return new OperandToken(t.GetColumn(), OperandToken.UNDEFINED);
                 
                 OperandToken time = (OperandToken) args.Get(0);
-                return new OperandToken(t.GetColumn(), Token.Optype_Long, 
+                return new OperandToken(t.GetColumn(), OperandToken.FIXED, 
                     TimestampMgr.ConvertToSystemTime(time.GetAsString()));
             }
             
@@ -543,13 +541,13 @@ namespace BrileRix.Wsm.Runtime
                     // The first Undefined argument makes the whole sum Undefined and keeps that
                     // argument's column and name. A Null argument is not checked here and is read
                     // as a double.
-                    if (opt.GetOperandType() == Token.Optype_Undefined)
-                        return new OperandToken(opt.GetColumn(), Token.Optype_Undefined, opt.GetAsString());
+                    if (opt.GetOperandType() == OperandToken.UNDEFINED)
+                        return new OperandToken(opt.GetColumn(), OperandToken.UNDEFINED, opt.GetAsString());
                     
                     sum += opt.GetAsDouble();
                 }
                 
-                return new OperandToken(t.GetColumn(), Token.Optype_Double, sum);
+                return new OperandToken(t.GetColumn(), OperandToken.FLOAT, sum);
             }
                             
             // isMember is true if any later argument equals the first one, compared by the first
@@ -559,41 +557,41 @@ namespace BrileRix.Wsm.Runtime
                 int size = args.Size();
                 if (size > 1) {
                     OperandToken opt0 = (OperandToken) args.Get(0);
-                    if (opt0.GetOperandType() == Token.Optype_Undefined)
-                        return new OperandToken(opt0.GetColumn(), Token.Optype_Undefined, opt0.GetAsString());
+                    if (opt0.GetOperandType() == OperandToken.UNDEFINED)
+                        return new OperandToken(opt0.GetColumn(), OperandToken.UNDEFINED, opt0.GetAsString());
                     
                     for (int i = 1; i< size; i++) {
                         OperandToken opt = (OperandToken) args.Get(i);
-                        if (opt.GetOperandType() == Token.Optype_Undefined)
-                            return new OperandToken(opt.GetColumn(), Token.Optype_Undefined, opt.GetAsString());
+                        if (opt.GetOperandType() == OperandToken.UNDEFINED)
+                            return new OperandToken(opt.GetColumn(), OperandToken.UNDEFINED, opt.GetAsString());
                         
                         switch(opt0.GetOperandType()) {
-                            case Token.Optype_Boolean:
+                            case OperandToken.BOOL:
                                 if (opt0.GetAsBoolean() == opt.GetAsBoolean())
-                                    return new OperandToken(t.GetColumn(), Token.Optype_Boolean, true);
+                                    return new OperandToken(t.GetColumn(), OperandToken.BOOL, true);
                                 break;
-                            case Token.Optype_Double:
+                            case OperandToken.FLOAT:
                                 if (opt0.GetAsDouble() == opt.GetAsDouble())
-                                    return new OperandToken(t.GetColumn(), Token.Optype_Boolean, true);
+                                    return new OperandToken(t.GetColumn(), OperandToken.BOOL, true);
                                 break;
-                            case Token.Optype_Long:
+                            case OperandToken.FIXED:
                                 if (opt0.GetAsLong() == opt.GetAsLong())
-                                    return new OperandToken(t.GetColumn(), Token.Optype_Boolean, true);
+                                    return new OperandToken(t.GetColumn(), OperandToken.BOOL, true);
                                 break;
-                            case Token.Optype_String:
+                            case OperandToken.STR:
                                 if (opt0.GetAsString().Equals(opt.GetAsString()))                                   
-                                    return new OperandToken(t.GetColumn(), Token.Optype_Boolean, true);
+                                    return new OperandToken(t.GetColumn(), OperandToken.BOOL, true);
                                 break;
-                            case Token.Optype_Object:
+                            case OperandToken.OBJ:
                                 break;
                         }
                     }
                 }
-                return new OperandToken(t.GetColumn(), Token.Optype_Boolean, false);
+                return new OperandToken(t.GetColumn(), OperandToken.BOOL, false);
             }
             
             // still can't figure out what this function is, pass it off to the Expression parser
-            return new OperandToken(t.GetColumn(), Token.Optype_Null, func);
+            return new OperandToken(t.GetColumn(), OperandToken.NOVALUE, func);
         }
 
         #endregion

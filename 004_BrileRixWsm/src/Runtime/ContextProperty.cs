@@ -5,6 +5,7 @@ using BrileRix.Xmlaccess;
 using System.Xml;
 using BrileRix.Framework;
 using BrileRix.System_Mappings;
+using Object = System.Object;
 using BrileRix.Framework.Lang;
 using BrileRix.Framework.Util;
 using BrileRix.Logging;
@@ -15,6 +16,15 @@ public class ContextProperty
 
     
      private static Logger Lgr = Logger.GetLogger("com.brilerix.wsm.runtime.ContextProperty");
+
+     // Value types as ComputedContextProperty reads them; an XML value is passed on as an object.
+     public const int TYPE_INTEGER = SdType.Integer;
+     public const int TYPE_LONG = SdType.Long;
+     public const int TYPE_DATETIME = SdType.DateTime;
+     public const int TYPE_DOUBLE = SdType.Double;
+     public const int TYPE_BOOLEAN = SdType.Boolean;
+     public const int TYPE_STRING = SdType.StringType;
+     public const int TYPE_OBJECT = SdType.Xml;
 
      public ContextProperty(Application _app, ContextPropertyDef _cpDef)
      {

@@ -1,7 +1,6 @@
 using System;
 using BrileRix.Wsm.Model;
 using BrileRix.Logging;
-using BrileRix.Wsm.ExceptionEngine;
 using BrileRix.Framework.Lang;
 using BrileRix.Framework.Util;
 using BrileRix.Framework;

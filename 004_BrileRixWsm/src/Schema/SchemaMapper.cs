@@ -18,6 +18,7 @@ using BrileRix.Wsm.Model;
 using BrileRix.Wsutility.Wsdl;
 
 namespace BrileRix.Wsm.Schema {
+	using DOM = BrileRix.Xmlaccess.Xml.DOM;
 	using XmlSchema = System.Xml.Schema.XmlSchema;
 
 	public class SchemaMapper {

@@ -10,6 +10,7 @@ using BrileRix.XmlSchema;
 using BrileRix.XmlSchema.Vmap;
 using BrileRix.Xmlaccess.Xml;
 namespace BrileRix.Wsm.Schema {
+    using DOM = BrileRix.Xmlaccess.Xml.DOM;
     public class SchemaMsgMapper {
         public SchemaMsgMapper() {
         }
@@ -540,19 +541,19 @@ namespace BrileRix.Wsm.Schema {
             string type = "";
             switch(modelGroup.GetGroupType())
             {
-                case XSGroup.SEQUENCE:
+                case XSGroup_Constants.SEQUENCE:
                 {
                     type = "SEQUENCE";
                     break;
 
                 }
-                case XSGroup.ALL:
+                case XSGroup_Constants.ALL:
                 {
                     type = "ALL";
                     break;
 
                 }
-                case XSGroup.CHOICE:
+                case XSGroup_Constants.CHOICE:
                 {
                     type = "CHOICE";
                     break;

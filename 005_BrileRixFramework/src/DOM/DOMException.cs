@@ -8,6 +8,7 @@ namespace BrileRix.DOM
 	public class DOMException : Exception
 	{
 		public const short INVALID_CHARACTER_ERR = 5;
+		public const short NO_MODIFICATION_ALLOWED_ERR = 7;
 		public const short NAMESPACE_ERR = 14;
 
 		public readonly short Code;

@@ -47,7 +47,7 @@ namespace BrileRix.Framework.IO
         catch (Exception ) 
         {
             // Path.Combine throws on characters it rejects; this falls back to plain concatenation
-            // with the directory separator and '/' mapped to '\\'.
+            // with the directory separator and '/' mapped to the platform's separator.
             theName = convert(parent + Separator + child);
         }
 			
@@ -536,8 +536,8 @@ namespace BrileRix.Framework.IO
 
     private String convert(String name)
     {
-        // Forward slashes become backslashes so paths written Java-style work on Windows.
-        return name.Replace('/', '\\');
+        // Forward slashes become the platform's separator so paths written Java-style work on Windows.
+        return name.Replace('/', SeparatorChar);
     }
 }
 }

@@ -16,6 +16,14 @@ namespace BrileRix.Framework.Lang
             this.value = value;
         }
 
+        public JByte(sbyte value) : this((byte) value)
+        {
+        }
+
+        public JByte(String s) : this(ValueOf(s).value)
+        {
+        }
+
         /// <summary>
         /// Parses s as a decimal number from -128 to 127; FormatException if it is not one.
         /// </summary>

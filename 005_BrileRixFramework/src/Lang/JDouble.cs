@@ -39,6 +39,11 @@ namespace BrileRix.Framework.Lang
             return double.IsNaN(v);
         }
 
+        public bool IsNaN()
+        {
+            return double.IsNaN(value);
+        }
+
         /// <summary>
         /// The shortest text that parses back to d: plain decimals with at least one digit after
         /// the point from 0.001 up to 10^7, else one digit before the point and an exponent,

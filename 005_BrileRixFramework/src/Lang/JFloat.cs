@@ -15,6 +15,10 @@ namespace BrileRix.Framework.Lang
             this.value = value;
         }
 
+        public JFloat(String s) : this(ValueOf(s).value)
+        {
+        }
+
         /// <summary>
         /// Parses s as JDouble.ParseDouble does, rounded to a float.
         /// </summary>

@@ -18,6 +18,10 @@ namespace BrileRix.Framework.Lang
             this.value = value;
         }
 
+        public JShort(String s) : this(ValueOf(s).value)
+        {
+        }
+
         /// <summary>
         /// Parses s as a decimal short; FormatException if it is not one or is out of range.
         /// </summary>

@@ -144,7 +144,7 @@ namespace BrileRix.Framework.Lang
         /// <summary>
         /// Behaves like GetMethod: null means no parameters, and a missing constructor throws.
         /// </summary>
-        public static ConstructorInfo GetConstructor(Type type, Type[] types)
+        public static ConstructorInfo GetConstructor(Type type, params Type[] types)
         {
             if (types == null) {
                 types = new Type[0];

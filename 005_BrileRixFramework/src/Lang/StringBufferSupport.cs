@@ -21,6 +21,11 @@ namespace BrileRix.Framework.Lang
             if (o == null) return sb.Append("null");
             return sb.Append(o);
         }
+
+        public static StringBuilder Append(StringBuilder sb, char[] str, int offset, int len)
+        {
+            return sb.Append(str, offset, len);
+        }
         
         public static StringBuilder Delete(StringBuilder sb, int start, int end)
         {

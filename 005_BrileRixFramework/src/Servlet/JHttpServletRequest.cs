@@ -241,6 +241,8 @@ namespace BrileRix.Framework.Servlet {
     /// </summary>
     public string GetPathInfo() {
       string appPath = m_request.ApplicationPath;
+      // The root application's path "/" is kept as the first character of the path info.
+      if( appPath.EndsWith("/") ) { appPath = appPath.Substring(0, appPath.Length - 1); }
       string reqPath = m_request.Path;
       // IndexOf returns -1 when appPath is not found, so the cut point falls back to
       // appPath.Length - 1.
@@ -309,6 +311,7 @@ namespace BrileRix.Framework.Servlet {
     }
 
     public IPrincipal GetUserPrincipal() {
+      if( !m_request.IsAuthenticated ) { return null; }
       return m_application.User;
     }
 

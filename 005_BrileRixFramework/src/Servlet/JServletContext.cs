@@ -188,12 +188,13 @@ namespace BrileRix.Framework.Servlet {
 				if(targ.Equals("/"))
 				{
 					appPath = ctx.Request.ApplicationPath;
-					// The virtual app path such as "/shop" becomes "\shop", and the physical path
-					// is cut just after the separator where it first appears. A root app "/"
-					// becomes "\", so the result ends at the first backslash.
-					appPath = appPath.Replace("/", "\\");
+					// The virtual app path such as "/shop" becomes "\shop\" (with this system's
+					// separator), and the physical path is cut just after the separator where it
+					// last appears, giving the folder that holds the application. A root app "/"
+					// gives the application folder itself.
+					appPath = appPath.TrimEnd('/').Replace('/', Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
 					physicalPath = ctx.Request.PhysicalApplicationPath;
-					realPath = physicalPath.Substring(0, (physicalPath.IndexOf(appPath)+1));
+					realPath = physicalPath.Substring(0, (physicalPath.LastIndexOf(appPath)+1));
 				}
 				else
 				{

@@ -25,16 +25,26 @@ namespace BrileRix.Framework.Text {
       return val.ToString(theFormat);
     }
 
+    /// <summary>
+    /// Text that is not a number gives a JParseException, as the Java parse does.
+    /// </summary>
     public override JNumber Parse(string value)
     {
-      // Only a '.' marks a double, so "1e5" or "1,5" go to the integer parse.
-      if (value.IndexOf('.') != -1)
+      try
       {
-        return new JDouble(value);
+        // Only a '.' marks a double, so "1e5" or "1,5" go to the integer parse.
+        if (value.IndexOf('.') != -1)
+        {
+          return new JDouble(value);
+        }
+        else
+        {
+          return new JLong(value);
+        }
       }
-      else
+      catch (FormatException e)
       {
-        return new JInteger(value);
+        throw new JParseException(e.Message, e);
       }
     }
   }

@@ -21,7 +21,7 @@ namespace BrileRix.Framework.Text {
       return buf.Append(s);
     }
     
-    public static String Format(String pattern, Object[] arguments)
+    public static String Format(String pattern, params Object[] arguments)
     {
       return realFormat(pattern, arguments);
     }

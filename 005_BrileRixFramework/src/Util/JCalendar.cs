@@ -252,7 +252,8 @@ namespace BrileRix.Framework.Util {
 			case MONTH:
 				return date.Month-1;
 			case WEEK_OF_MONTH:
-				throw new ArgumentException("WEEK is not implemented in JCalender.Get.");
+				// Weeks start on Sunday; the week holding the 1st is week 1.
+				return (date.Day - 1 + (int) new DateTime(date.Year, date.Month, 1).DayOfWeek) / 7 + 1;
 			case DATE:
 			case DAY_OF_MONTH:
 				return date.Day;

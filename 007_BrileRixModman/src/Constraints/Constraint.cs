@@ -3,7 +3,6 @@ using System;
 using BrileRix.Xmlaccess.Utils;
 using BrileRix.Xmlaccess.Xml;
 using BrileRix.Util.Expression;
-using BrileRix.Modman.Actions;
 using BrileRix.Modman.Model;
 using BrileRix.Framework;
 using BrileRix.Framework.Lang;
@@ -12,6 +11,7 @@ using BrileRix.Framework.Util;
 using XmlElement = System.Xml.XmlElement;
 
 namespace BrileRix.Modman.Constraints {
+	using DOM = BrileRix.Xmlaccess.Xml.DOM;
 	/// <summary>
 	/// A constraint asserted by one module on others.
 	/// </summary>

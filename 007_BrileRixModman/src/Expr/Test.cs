@@ -176,7 +176,7 @@ namespace BrileRix.Modman.Expr
 			}
 			
 			bool result = p.Invoke(this, M_evalEntity, args);
-			return new OperandToken(t.GetColumn(), Token.BOOLEAN, result);
+			return new OperandToken(t.GetColumn(), OperandToken.BOOL, result);
 		}
 		
 		virtual public bool VarExists(String name)

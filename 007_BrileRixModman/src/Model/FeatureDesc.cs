@@ -6,9 +6,9 @@ using BrileRix.Modman.Constraints;
 using BrileRix.Xmlaccess.Utils;
 using BrileRix.Xmlaccess.Xml;
 using QN = BrileRix.Xmlaccess.Xml.QName;
-using DOM = BrileRix.Xmlaccess.Xml.DOM;
 
 namespace BrileRix.Modman.Model {
+using DOM = BrileRix.Xmlaccess.Xml.DOM;
 /// <summary>
 /// A feature bundles modules and other features and carries constraints; during selection it tracks
 /// whether it is still possible so conflicts can be reported.

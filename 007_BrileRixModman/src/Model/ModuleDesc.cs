@@ -21,6 +21,7 @@ using System.Threading;
 using System.Xml;
 namespace BrileRix.Modman.Model
 {
+  using DOM = BrileRix.Xmlaccess.Xml.DOM;
 
   /**
    * A <code>ModuleDesc</code> describes a module: its name, version,

@@ -1,9 +1,7 @@
-using BrileRix.Framework.Enum;
 using BrileRix.Framework.Util;
 using BrileRix.Logging;
 using BrileRix.Metadata;
 using BrileRix.Protocol;
-using BrileRix.Utility;
 using BrileRix.Products.Deved.Model;
 namespace BrileRix.Products.Deved.Model
 {

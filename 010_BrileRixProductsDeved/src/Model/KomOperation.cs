@@ -1,9 +1,7 @@
-using BrileRix.Framework.Enum;
 using BrileRix.Framework.Util;
 using BrileRix.Logging;
 using BrileRix.Metadata;
 using BrileRix.Protocol;
-using BrileRix.Utility;
 using BrileRix.Wsutility.Wsdl;
 using BrileRix.Products.Deved.Model;
 namespace BrileRix.Products.Deved.Model
@@ -42,5 +40,10 @@ namespace BrileRix.Products.Deved.Model
 		///   mapping of fault names to fault message parts
 		/// </returns>
 		IJMap GetFaultMessagePartMap();
+		/// <summary>
+		///   Posts the SOAP request document to the address and returns the answer, a fault
+		///   included.
+		/// </summary>
+		BrileRix.Wsutility.Wsclient.WSMessage SendMessage(BrileRix.Framework.Net.JUri address, string soapAction, BrileRix.Xmlaccess.DocumentInstance request);
 	}
 }

@@ -1,10 +1,8 @@
-using BrileRix.Framework.Enum;
 using BrileRix.Framework.Util;
 using BrileRix.Products.Deved.Model.Log;
 using BrileRix.Logging;
 using BrileRix.Metadata;
 using BrileRix.Protocol;
-using BrileRix.Utility;
 using BrileRix.Wsutility.Wsdl;
 using BrileRix.Products.Deved.Model;
 namespace BrileRix.Products.Deved.Model

@@ -6,7 +6,6 @@ using BrileRix.Framework.Util;
 using BrileRix.Metadata;
 using BrileRix.Metadata.Impl;
 using BrileRix.Products.Deved.Model.Impl;
-using BrileRix.Utility;
 using BrileRix.Xmlaccess.Xml;
 
 namespace BrileRix.Products.Deved.Model
@@ -1131,6 +1130,14 @@ namespace BrileRix.Products.Deved.Model.Log.Impl
         public virtual KomMessage GetKomResponse()
         {
             return (KomMessage) GetResponse();
+        }
+
+        /// <summary>
+        /// Response type 1 is a fault (see KomQueryImpl.Execute).
+        /// </summary>
+        public virtual bool IsFault()
+        {
+            return GetResponseType() == 1;
         }
 
     } // class KomExchangeImpl

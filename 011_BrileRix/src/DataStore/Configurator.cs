@@ -10,7 +10,7 @@ namespace BrileRix.DataStore {
 
         private const string PACKAGE_NAME = "com.brilerix.datastore";
 
-        private static readonly string CLASS_NAME = Support.ToString(PACKAGE_NAME) + ".Configurator";
+        private static readonly string CLASS_NAME = BrileRix.Framework.Support.ToString(PACKAGE_NAME) + ".Configurator";
 
         private static Logger Logger = Logger.GetLogger(CLASS_NAME);
         /// <summary>
@@ -56,8 +56,8 @@ namespace BrileRix.DataStore {
                 value=Properties.Get(property); }
             string s = value == null ? null : value.ToString();
             if (Logger.IsLoggable(Level.FINEST)) {
-                Logger.Log(Level.FINEST,Support.ToString(property)+"="
-                           +Support.ToString(s)); }
+                Logger.Log(Level.FINEST,BrileRix.Framework.Support.ToString(property)+"="
+                           +BrileRix.Framework.Support.ToString(s)); }
             return s;
         }
 

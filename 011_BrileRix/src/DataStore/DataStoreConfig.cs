@@ -9,6 +9,7 @@ using BrileRix.Util;
 
 namespace BrileRix.DataStore
 {
+	using Object = System.Object;
 	public abstract class DataStoreConfig
 	{
 			private const string PACKAGE_NAME = "com.brilerix.datastore";

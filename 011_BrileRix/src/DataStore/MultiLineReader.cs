@@ -46,7 +46,7 @@ namespace BrileRix.DataStore
                 }
                 else
                 {
-                    combined += Support.ToString(str);
+                    combined += BrileRix.Framework.Support.ToString(str);
                 }
 
                 str = GetNextLine(br);

@@ -11,7 +11,7 @@ namespace BrileRix.DataStore {
 
     private const string PACKAGE_NAME = "com.brilerix.datastore";
 
-    private static readonly string CLASS_NAME = Support.ToString(PACKAGE_NAME) + ".WorkUnit";
+    private static readonly string CLASS_NAME = BrileRix.Framework.Support.ToString(PACKAGE_NAME) + ".WorkUnit";
 
     private static Logger Logger = Logger.GetLogger(CLASS_NAME);
 
@@ -46,7 +46,7 @@ namespace BrileRix.DataStore {
     public virtual QueryResult ExecuteQuery (string query,
                                              ErrorNotifier notify) {
       if (Logger.IsLoggable(Level.FINER)) {
-        Logger.Log(Level.FINER,"query."+Id+" "+Support.ToString(query)); }
+        Logger.Log(Level.FINER,"query."+Id+" "+BrileRix.Framework.Support.ToString(query)); }
       return null;
     }
 
@@ -56,7 +56,7 @@ namespace BrileRix.DataStore {
     public virtual bool ExecuteCommand (string command,
                                                  ErrorNotifier notify) {
       if (Logger.IsLoggable(Level.FINER)) {
-        Logger.Log(Level.FINER,"execute."+Id+" "+Support.ToString(command)); }
+        Logger.Log(Level.FINER,"execute."+Id+" "+BrileRix.Framework.Support.ToString(command)); }
       return false;
     }
 
@@ -69,7 +69,7 @@ namespace BrileRix.DataStore {
         new ExecuteCommands(this,this,commands);
       } catch (Exception t) {
         Logger.Log(Level.FINE,"failed to execute a grouped command."+Id+" "
-                   + Support.ToString(commands.ToString()),t);
+                   + BrileRix.Framework.Support.ToString(commands.ToString()),t);
         DataStoreException wt =
           new DataStoreException("database commands failed",t);
         if (wt == t)
@@ -92,8 +92,8 @@ namespace BrileRix.DataStore {
     }
     protected internal virtual void Log (Level level,
                                          string head,string msg,Exception t) {
-      Logger.Log(level,Support.ToString(head)+"."+Id+" "
-                 +  Support.ToString(msg),t);
+      Logger.Log(level,BrileRix.Framework.Support.ToString(head)+"."+Id+" "
+                 +  BrileRix.Framework.Support.ToString(msg),t);
     }
   }
 }

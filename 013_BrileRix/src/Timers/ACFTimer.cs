@@ -8,7 +8,7 @@ using BrileRix.Framework.Net;
 using BrileRix.Framework.Util;
 using Text = BrileRix.Framework.Support;
 using BrileRix.AgentNS;
-using TimedActionsFacility.Configurer;
+using static BrileRix.Timers.TimedActionsFacility.Configurer;
 using BrileRix.Xmlaccess;
 using BrileRix.Xmlaccess.Soap;
 using BrileRix.Util.Text;
@@ -517,7 +517,7 @@ namespace BrileRix.Timers
                 // Both the children of 'actions' and an 'actionList' element itself become
                 // actions; non-element children such as text or comments are skipped, and entries
                 // that ReadAction returns as null are dropped.
-                if (Namespace.IsNodeNamed(child, "http://namespace.brilerix.com/amf", ACTIONS_TAG)) {
+                if (BrileRix.Xmlaccess.Xml.Namespace.IsNodeNamed(child, "http://namespace.brilerix.com/amf", ACTIONS_TAG)) {
                     // grab actions under 'actions'
                     for (XmlNode actionNode = child.FirstChild; actionNode != null;
                                         actionNode = actionNode.NextSibling) {
@@ -528,7 +528,7 @@ namespace BrileRix.Timers
                         }
                     }
                 }
-                else if (Namespace.IsNodeNamed(child, "http://namespace.brilerix.com/amf", ACTIONLIST_TAG))  {
+                else if (BrileRix.Xmlaccess.Xml.Namespace.IsNodeNamed(child, "http://namespace.brilerix.com/amf", ACTIONLIST_TAG))  {
                     // action list doesn't want ot know about other acts in list
                     BrileRix.AgentNS.Action newAction = BrileRix.AgentNS.Action.ReadAction(config, child);
                     if (newAction != null)

@@ -5,7 +5,7 @@ using BrileRix.Framework;
 using BrileRix.Framework.Net;
 using BrileRix.Logging;
 
-using BrileRix.Timers.TimedActionsFacility;
+using static BrileRix.Timers.TimedActionsFacility;
 
 namespace BrileRix.Timers
 {

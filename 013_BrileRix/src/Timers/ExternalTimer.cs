@@ -242,7 +242,7 @@ public class ExternalTimer : Module, ExtensionConfig {
 		AgentTimerException agtExcep = null;
 		lock(SAgentTimerLock) {
 		  if (SAgentTimer == null)
-	    	    agtExcep = new AgentTimerException("timer-svc-unavailable",null);
+	    	    agtExcep = new AgentTimerException("timer-svc-unavailable",(object[])null);
 		  else
 		    lastStatus = SAgentTimer.CheckTimer(timerId);
 		}
@@ -355,7 +355,7 @@ public class ExternalTimer : Module, ExtensionConfig {
 		    lock(SConfiged) {
 		      SConfiged.Remove(timerId);
 		    }
-		    throw new AgentTimerException("timer-svc-unavailable",null);
+		    throw new AgentTimerException("timer-svc-unavailable",(object[])null);
 		  }
 		  if (oldTimer != null)
 		    SAgentTimer.CancelTimer(timerId);
@@ -368,7 +368,7 @@ public class ExternalTimer : Module, ExtensionConfig {
 		ExtTimerConfiged oldTimer = null;
 		lock(SAgentTimerLock) {
 		  if (SAgentTimer == null)
-	            throw new AgentTimerException("timer-svc-unavailable",null);
+	            throw new AgentTimerException("timer-svc-unavailable",(object[])null);
 		  SAgentTimer.CancelTimer(id);
 		}
 		lock(SConfiged) {

@@ -72,12 +72,12 @@ namespace BrileRix.Timers
 			QName timerName = sched.GetTimerName();
 			if (timerName == null)
 			{
-				throw new AgentTimerException("bad-timer-name");
+				throw new AgentTimerException("bad-timer-name", (object[])null);
 			}
 
 			if (!sched.IsValid())
 			{
-				throw new AgentTimerException("bad-schedule-obj", timerName.GetFullname());
+				throw new AgentTimerException("bad-schedule-obj", new object[] {timerName.GetFullname()});
 			}
 
 			if (Log)
@@ -94,7 +94,7 @@ namespace BrileRix.Timers
 				// created again.
 				if (MTimerMap.Get(timerName) != null)
 				{
-					throw new AgentTimerException("timer-exist", timerName.GetFullname());
+					throw new AgentTimerException("timer-exist", new object[] {timerName.GetFullname()});
 				}
 
 				// scheduling services are created with a callback agent. Set up an
@@ -111,13 +111,13 @@ namespace BrileRix.Timers
 				}
 				catch (System.Exception)
 				{
-					throw new AgentTimerException("schedule-enoimp", timerName.GetFullname());
+					throw new AgentTimerException("schedule-enoimp", new object[] {timerName.GetFullname()});
 				}
 
 				int totalRequests = requests.Size();
 				if (totalRequests == 0)
 				{
-					throw new AgentTimerException("no-reqs-from-definition", timerName.GetFullname());
+					throw new AgentTimerException("no-reqs-from-definition", new object[] {timerName.GetFullname()});
 				}
 
 				for (int i = 0; i < totalRequests; i++)
@@ -163,7 +163,7 @@ namespace BrileRix.Timers
 					{
 						SLogger.Log(Level.FINER, "Can not find internal timer {0}.", timerName.GetFullname());
 					}
-					throw new AgentTimerException("timer-not-exist", timerName.GetFullname());
+					throw new AgentTimerException("timer-not-exist", new object[] {timerName.GetFullname()});
 				}
 				// get all the individual requests
 				removeThese = sched.GetSchedReqs();
@@ -244,7 +244,7 @@ namespace BrileRix.Timers
 						{
 							SLogger.Log(Level.FINER, "Can not find internal timer {0}.", timerName.GetFullname());
 						}
-						throw new AgentTimerException("timer-not-exist", timerName.GetFullname());
+						throw new AgentTimerException("timer-not-exist", new object[] {timerName.GetFullname()});
 					}
 					timerList.Add(sched);
 				}

@@ -206,8 +206,8 @@ namespace BrileRix.Timers {
 					DocumentInstance response = SendReqToSvc(helper);
 					// VerifySend has already thrown on a fault, so this check is a second guard on
 					// the same response.
-					if (Soap.SOAPFaultGrok.IsSOAPFault((XmlNode)response.GetDOM())) {
-						throw new AgentTimerException("service-fault", null);
+					if (SOAPFaultGrok.IsSOAPFault((XmlNode)response.GetDOM())) {
+						throw new AgentTimerException("service-fault", (object[])null);
 					}
 					NodeIterator iter = XMLUtil.GetNodeIterator((XmlNode)response.GetDOM(), LASTALERT_XPATH);
 					XmlElement lastAlertTimeElem = (iter != null) ? (XmlElement)iter.NextNode() : null;
@@ -332,7 +332,7 @@ namespace BrileRix.Timers {
 						
 			try {
 				if (reqMsg == null) {
-					throw new AgentTimerException("action-null-msg", null);
+					throw new AgentTimerException("action-null-msg", (object[])null);
 				}
 				XmlNode req = null;
 				
@@ -346,7 +346,7 @@ namespace BrileRix.Timers {
 				} //find request
 				
 				if (req == null) {
-					throw new AgentTimerException("action-unexp-msg", null);
+					throw new AgentTimerException("action-unexp-msg", (object[])null);
 				}
 				
 				if ("timerAlert".Equals(req.LocalName)) {
@@ -411,7 +411,7 @@ namespace BrileRix.Timers {
 			//get virtual clock
 			XmlNode setClock = XMLUtil.GetChild(request, "http://namespace.brilerix.com/amf", "timerVirtualClock");
 			if (setClock == null) {
-				throw new AgentTimerException("no-time-value", null);
+				throw new AgentTimerException("no-time-value", (object[])null);
 			}
 			
 			XMLDateTimeFormat timeFormat = new XMLDateTimeFormat();
@@ -421,7 +421,7 @@ namespace BrileRix.Timers {
 			String timeString = XMLUtils.GetNodeString(setClock);
 			
 			if (timeFormat.Parse(timeString, setValue) == null) {
-				throw new AgentTimerException("wrong-time-format", null);
+				throw new AgentTimerException("wrong-time-format", (object[])null);
 			}
 			
 			AgentConfig conf = ctx.GetConfig();

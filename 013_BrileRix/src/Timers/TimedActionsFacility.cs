@@ -168,7 +168,7 @@ public class TimedActionsFacility : Facility {
             // Delayed callbacks need a configuration to have completed; until then there is no
             // shared agent timer and this throws.
             if (null == SAgentTimer) {
-                throw new AgentTimerException("timer-svc-not-configed", null);
+                throw new AgentTimerException("timer-svc-not-configed", (object[])null);
             }
             ti = SAgentTimer;
         }
@@ -307,7 +307,7 @@ public class TimedActionsFacility : Facility {
             // DisableRequestReset is called either finishes first or throws.
             lock (MResetLock) {
                 if (MResetDisabled) {
-                    throw new AgentTimerException("reset-requests", null);
+                    throw new AgentTimerException("reset-requests", (object[])null);
                 }
                 IJIterator iter = allTimers.Iterator();
                 while (iter.HasNext()) {
@@ -1036,7 +1036,7 @@ public class TimedActionsFacility : Facility {
                 /*
                  * Collects the error messages of the schedule parser.
                  */
-                IJList tzones = new JArrayList();
+                JArrayList tzones = new JArrayList();
 
                 // The list receives the parser's error messages, one report each when any error is
                 // counted.

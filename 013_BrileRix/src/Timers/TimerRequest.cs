@@ -88,7 +88,7 @@ namespace BrileRix.Timers
             {
                 ivory.AddAttr("virtOffs", BrileRix.Framework.Lang.JLong.ToString(MTimeOffs));
             }
-            if (MInterval != ONE_ALERT_INTERVAL)
+            if (!IsOneAlertRequest())
             {
                 ivory.AddAttr("interval", TimerConsts.ClockUnitToString(MInterval));
                 ivory.AddAttr("multiple", BrileRix.Framework.Lang.JInteger.ToString(MMultiple));

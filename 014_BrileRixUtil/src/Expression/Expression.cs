@@ -121,6 +121,13 @@ namespace BrileRix.Util.Expression
 public class Expression
 {
     private Logger Lgr;
+    // Operand types under the names the callers of the engine use.
+    public const int T_STRING = OperandToken.STR;
+    public const int T_NUMBER = OperandToken.FLOAT;
+    public const int T_VAR_REF = OperandToken.VAR;
+    public const int T_BOOLEAN = OperandToken.BOOL;
+    public const int T_OBJECT = OperandToken.OBJ;
+    public const int T_INTEGER = OperandToken.FIXED;
 
     // valid (next) token types
     private const int NEXT_VALUE = 1;

@@ -2,7 +2,7 @@ using System;
 
 namespace BrileRix.Util.Scripting
 {
-  public interface ScriptingEngine
+  public partial interface ScriptingEngine
   {
     /// <summary>
     /// Runs a script and returns its output as text.

@@ -17,7 +17,7 @@ namespace BrileRix.Util.Scripting
     /// not supported, or detect when its calling against C# (which does not have eval())
     /// </summary>
     /// 
-    public interface ScriptingEngine : Library
+    public partial interface ScriptingEngine : Library
     {
 
         /// <summary> Directly executes the specified module, allowing script to be loaded into

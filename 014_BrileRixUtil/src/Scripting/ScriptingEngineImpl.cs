@@ -169,6 +169,42 @@ namespace BrileRix.Util.Scripting {
 			return errors;
 		}
 
+		//-- implements ScriptingEngine.DirectRun
+		public void DirectRun(string moduleBody) {
+			DirectRun(moduleBody, null, null, 0);
+		}
+
+		/// <summary> The module name only names the script in the error; the engine runs its own
+		/// language and has no timeout.
+		/// </summary>
+		public void DirectRun(string moduleBody, string opt_moduleName, string opt_language, int opt_timeout) {
+			StringBuilder compileErrors = Execute(moduleBody);
+			if(compileErrors != null) {
+				throw new ScriptingException((opt_moduleName == null ? "script" : opt_moduleName) + ": " + compileErrors);
+			}
+		}
+
+		//-- implements ScriptingEngine.AddTopLevel
+		public void AddTopLevel(object topLevelObject) {
+			AddTopLevel(topLevelObject, "AP");
+		}
+
+		public void AddTopLevel(object topLevelObject, string topLevelName) {
+			AddTopLevel(topLevelObject, topLevelName, ScriptingEngine_Constants.ST_ECMASCRIPT);
+		}
+
+		public void AddTopLevel(object topLevelObject, string topLevelName, int languageType) {
+			_AddTopLevel(topLevelObject, topLevelName, languageType == ScriptingEngine_Constants.ST_VBSCRIPT ? VBSCRIPT : JSCRIPT);
+		}
+
+		/// <summary> An object meant for the other language's engine is not added to this one.
+		/// </summary>
+		public void _AddTopLevel(object topLevelObject, string topLevelName, int engineLanguageType) {
+			if(engineLanguageType == languageType) {
+				DeclareGlobalObject(topLevelName, topLevelObject, topLevelObject.GetType());
+			}
+		}
+
 		public void Trace(string s) {   
 			Lgr.Info("SCRIPT: "+ s);
 		}

@@ -76,7 +76,7 @@ public class TextManager {
   /// <summary>
   /// A format that is not a key is formatted as given; only a null format is refused.
   /// </summary>
-  public virtual string GetFormatted(string fmt, object[] args) {
+  public virtual string GetFormatted(string fmt, params object[] args) {
     if (fmt == null) {
       throw new NullReferenceException("format can't be null");
     }
@@ -101,7 +101,7 @@ public class TextManager {
   /// Lenient lookup: a missing key is used as the pattern itself, so callers get the key text
   /// formatted instead of an exception.
   /// </summary>
-  public virtual string GetText(string key, object[] args) {
+  public virtual string GetText(string key, params object[] args) {
     string pattern = key;
     string text = null;
     try {
@@ -129,7 +129,7 @@ public class TextManager {
   /// Strict lookup: a key missing from the whole chain throws JMissingResourceException to the
   /// caller.
   /// </summary>
-  public virtual string GetTextStrict(string key, object[] args) {
+  public virtual string GetTextStrict(string key, params object[] args) {
     string pattern = GetString(key);
     string text = JMessageFormat.Format(pattern, args);
     return text;

@@ -13,6 +13,7 @@ using BrileRix.Xmlaccess.Soap;
 using BrileRix.Xmlaccess.Xml;
 using BrileRix.Wsutility.WsClientFacade;
 using Xml = BrileRix.Xmlaccess.Xml;
+using NamespaceS = BrileRix.Xmlaccess.Xml.Namespace;
 
 namespace BrileRix.Wsutility.Trace
 {

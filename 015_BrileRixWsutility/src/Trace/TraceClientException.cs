@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using BrileRix.Framework.Bcl;
 using BrileRix.Framework.Lang;
 using BrileRix.Framework.Net;
 

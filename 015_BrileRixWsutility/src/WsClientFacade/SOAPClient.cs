@@ -1,16 +1,12 @@
 using BrileRix.DOM;
 using BrileRix.Framework;
-using BrileRix.Framework.Collections;
-using BrileRix.Framework.Exceptions;
 using BrileRix.Framework.Lang;
 using BrileRix.Framework.Net;
 using BrileRix.Framework.Text;
 using BrileRix.Framework.Util;
 using BrileRix.Logging;
-using BrileRix.Modman.Agent;
 using BrileRix.Protocol;
 using BrileRix.Util;
-using BrileRix.Utility.Collections;
 using BrileRix.Wsutility.Wsclient;
 using BrileRix.Xmlaccess;
 using BrileRix.Xmlaccess.Soap;
@@ -104,7 +100,7 @@ namespace BrileRix.Wsutility.WsClientFacade
 				// UriFormatException.
 				uri = UriBuilderSupport.NewJUri(service);
 			}
-			catch (UriFormatException e)
+			catch (System.UriFormatException e)
 			{
 				//exception added to handle bug6398674
 				throw new System.ArgumentException();

@@ -6,7 +6,6 @@ using BrileRix.Wsutility.Wsclient;
 using BrileRix.Framework.Net;
 using BrileRix.Logging;
 using BrileRix.Protocol;
-using BrileRix.Utility;
 using BrileRix.Xmlaccess;
 using BrileRix.XmlSchema;
 using System.Xml.Schema;

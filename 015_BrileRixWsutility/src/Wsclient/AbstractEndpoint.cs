@@ -199,7 +199,7 @@ namespace BrileRix.Wsutility.Wsclient
 				MessageException wrapper = new TransportException(4, 268435456, "Invalid location URI '" + Support.ToString(location) + "': " + Support.ToString(exc.Message));
 				// The wrapper is freshly built, so this comparison never holds and the wrapper is
 				// always thrown.
-				if (exc == wrapper)
+				if ((object) exc == wrapper)
 				{
 					throw;
 				}

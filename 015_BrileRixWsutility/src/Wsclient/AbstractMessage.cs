@@ -9,7 +9,6 @@ using BrileRix.Framework.Lang;
 using JUri = BrileRix.Framework.Net.JUri;
 using BrileRix.Protocol;
 using BrileRix.Util;
-using Attributes = BrileRix.Framework.Util.Attributes;
 using BrileRix.Xmlaccess;
 using BrileRix.Xmlaccess.Soap;
 using Object = System.Object;

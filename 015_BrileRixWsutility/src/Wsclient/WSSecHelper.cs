@@ -4,6 +4,7 @@ using BrileRix.Framework.Util;
 using BrileRix.Util.Stdio;
 using BrileRix.Xmlaccess;
 using BrileRix.Xmlaccess.Soap;
+using Xml = BrileRix.Xmlaccess.Xml;
 
 namespace BrileRix.Wsutility.Wsclient
 {

@@ -12,12 +12,14 @@ using BrileRix.Wsutility.Wsclient ;
 using BrileRix.Protocol ;
 using BrileRix.Xmlaccess.Xml ;
 using BrileRix.System_Mappings;
+using String = System.String;
 using XmlDocumentMapping = BrileRix.System_Mappings.Xml_Mappings.XmlDocument;
 using XmlElementMapping = BrileRix.System_Mappings.Xml_Mappings.XmlElement;
 using XmlNodeMapping = BrileRix.System_Mappings.Xml_Mappings.XmlNode;
 
 namespace BrileRix.Wsutility.Wsclient
 {
+    using DOM = BrileRix.Xmlaccess.Xml.DOM;
     /// <summary>
     /// A class for representing WS-SecurityPolicy UsernameTokens.
     /// This client-only class can send and receive WS-SecurityPolicy UsernameTokens.  This class is useful for creating
@@ -382,30 +384,30 @@ namespace BrileRix.Wsutility.Wsclient
 		
 		// This path is used only before ToElement has run on a token built from credentials; it
 		// prints the plain password when digest is off.
-		utokenSB.append( "<wsse:UsernameToken wsu:Id=\"").append(WsuId).append("\">").append(NL);
+		utokenSB.Append( "<wsse:UsernameToken wsu:Id=\"").Append(WsuId).Append("\">").Append(NL);
 		
-		utokenSB.append( "    <wsse:Username>" ).append( UserName ).append( "</wsse:Username>"
-		).append( NL ) ;
+		utokenSB.Append( "    <wsse:Username>" ).Append( UserName ).Append( "</wsse:Username>"
+		).Append( NL ) ;
 		
-		utokenSB.append( "    <wsse:Password") ;
+		utokenSB.Append( "    <wsse:Password") ;
 		if ( PwdType == PWD_DIGEST )
 		{
-		    utokenSB.append(" Type=\"wsu:PasswordDigest\"") ;
+		    utokenSB.Append(" Type=\"wsu:PasswordDigest\"") ;
 		}
 		
-		utokenSB.append( ">" ).append( Pwd ).append( "</wsse:Password>" ).append( NL ) ;
+		utokenSB.Append( ">" ).Append( Pwd ).Append( "</wsse:Password>" ).Append( NL ) ;
 		
 		if ( Nonce64 != null ) 
 		{
-		    utokenSB.append( "    <wsse:Nonce>" ).append( Nonce64 ).append( "</wsse:Nonce>" ).append( NL ) ;
+		    utokenSB.Append( "    <wsse:Nonce>" ).Append( Nonce64 ).Append( "</wsse:Nonce>" ).Append( NL ) ;
 		}
 		
 		if ( CreatedTime != null )
 		{
-		    utokenSB.append( "    <wsu:Created>" ).append( CreatedTime ).append( "</wsu:Created>" ).append( NL ) ;
+		    utokenSB.Append( "    <wsu:Created>" ).Append( CreatedTime ).Append( "</wsu:Created>" ).Append( NL ) ;
 		}
 
-		utokenSB.append( "</wsse:UsernameToken>" ).append( NL ) ;
+		utokenSB.Append( "</wsse:UsernameToken>" ).Append( NL ) ;
 		
 		result = utokenSB.ToString() ;
 		

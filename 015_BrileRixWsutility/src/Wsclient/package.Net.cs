@@ -1,7 +1,6 @@
 using System;
 using System.Web;
 using System.Xml;
-using BrileRix.Framework.Collections;
 using BrileRix.Framework.Lang;
 using BrileRix.Framework.Util;
 using BrileRix.Framework.Text;
@@ -9,9 +8,8 @@ using BrileRix.Framework.Net;
 using BrileRix.Util.Stdio;
 using BrileRix.Util;
 using BrileRix.Xmlaccess;
-using BrileRix.Xmlaccess.Schema;
 using BrileRix.Xmlaccess.Soap;
-using BrileRix.Wsutility.Net;
+using Xml = BrileRix.Xmlaccess.Xml;
 using BrileRix.Wsutility.Wsdl;
 using BrileRix.Protocol;
 

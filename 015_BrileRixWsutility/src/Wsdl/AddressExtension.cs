@@ -2,12 +2,10 @@ using BrileRix.DOM;
 using BrileRix.Framework.IO;
 using BrileRix.Framework.Util;
 using BrileRix.Logging;
-using BrileRix.Utility.IO;
 using BrileRix.Xmlaccess.Xml;
 using System;
 using System.IO;
 using System.Xml;
-using Exception = BrileRix.Framework.Lang.Exception;
 
 namespace BrileRix.Wsutility.Wsdl
 {

@@ -1,5 +1,4 @@
 using BrileRix.DOM;
-using BrileRix.Framework.Collections;
 using BrileRix.Framework.Text;
 using BrileRix.Framework.Util;
 using BrileRix.Logging;

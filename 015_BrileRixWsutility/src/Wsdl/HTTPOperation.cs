@@ -2,22 +2,10 @@ using System;
 using System.Xml;
 using System.Security.Cryptography;
 using BrileRix.DOM;
-using BrileRix.Framework.Base;
-using BrileRix.Framework.Constants;
-using BrileRix.Framework.Control;
-using BrileRix.Framework.Logging;
-using BrileRix.Framework.Process;
 using BrileRix.Framework.Util;
 using BrileRix.Modman;
-using BrileRix.Protocol.Http;
-using BrileRix.Protocol.Util;
-using BrileRix.Utility;
-using BrileRix.Utility.Misc;
-using BrileRix.Utility.Support;
-using BrileRix.Xmlaccess.Schema;
 using BrileRix.Xmlaccess.Utils;
 using BrileRix.Xmlaccess.Xml;
-using BrileRix.Xmlaccess.XSOM;
 using BrileRix.XmlSchema;
 
 namespace BrileRix.Wsutility.Wsdl {
@@ -48,7 +36,7 @@ namespace BrileRix.Wsutility.Wsdl {
       if (M_verb == null) {
         // A missing verb is reported once and replaced by "UNKNOWN", so GetVerb never returns null
         // after construction.
-        reader.ReportErrorWithID(ErrorList.ERROR,  null, null, "no-verb-attribute", new object [2] {(object) this.GetName(), (object) GetBinding().GetName()});
+        reader.ReportErrorWithID(ErrorList.ERROR,  null, null, "no-verb-attribute", new object [2] {(object) Name, (object) GetBinding().GetName()});
         M_verb = "UNKNOWN";
       }
     }
@@ -76,7 +64,7 @@ namespace BrileRix.Wsutility.Wsdl {
           XmlElement e = (XmlElement)curr;
           Location = XMLUtil.GetTextAttr(e, "location");
           if (Location == null) {
-            reader.ReportErrorWithID(ErrorList.ERROR, elm, null, "no-http-op-location", new object [2] {GetName(), GetBinding().GetName()});
+            reader.ReportErrorWithID(ErrorList.ERROR, elm, null, "no-http-op-location", new object [2] {Name, GetBinding().GetName()});
           }
           M_verb = XMLUtil.GetTextAttr(e, "verb");
           if (M_verb == null) {
@@ -85,7 +73,7 @@ namespace BrileRix.Wsutility.Wsdl {
             M_verb = ((HTTPBinding)GetBindingExtension()).GetVerbDefault();
           }
           if (M_verb == null) {
-            reader.ReportErrorWithID(ErrorList.ERROR, elm, null, "no-verb-attribute", new object [2] {(object) this.GetName(), (object) GetBinding().GetName()});
+            reader.ReportErrorWithID(ErrorList.ERROR, elm, null, "no-verb-attribute", new object [2] {(object) Name, (object) GetBinding().GetName()});
             M_verb = "UNKNOWN";
           }
         }

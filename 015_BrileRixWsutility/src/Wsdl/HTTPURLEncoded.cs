@@ -1,22 +1,10 @@
 using System.Xml;
 using System.Security.Cryptography;
 using BrileRix.DOM;
-using BrileRix.Framework.Base;
-using BrileRix.Framework.Constants;
-using BrileRix.Framework.Control;
-using BrileRix.Framework.Logging;
-using BrileRix.Framework.Process;
 using BrileRix.Framework.Util;
 using BrileRix.Modman;
-using BrileRix.Protocol.Http;
-using BrileRix.Protocol.Util;
-using BrileRix.Utility;
-using BrileRix.Utility.Misc;
-using BrileRix.Utility.Support;
-using BrileRix.Xmlaccess.Schema;
 using BrileRix.Xmlaccess.Utils;
 using BrileRix.Xmlaccess.Xml;
-using BrileRix.Xmlaccess.XSOM;
 using BrileRix.XmlSchema;
 
 namespace BrileRix.Wsutility.Wsdl {

@@ -5,7 +5,6 @@ using BrileRix.Xmlaccess.Utils;
 using BrileRix.Xmlaccess.Xml;
 using System;
 using System.Xml;
-using Exception = BrileRix.Framework.Lang.Exception;
 using RuntimeException = System.SystemException;
 
 namespace BrileRix.Wsutility.Wsdl

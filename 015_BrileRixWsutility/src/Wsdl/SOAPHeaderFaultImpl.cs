@@ -1,7 +1,7 @@
 using System;
 using BrileRix.DOM;
 using BrileRix.Framework;
-using XMLUtil = BrileRix.Util.XML.XMLUtil;
+using XMLUtil = BrileRix.Wsutility.Wsdl.XMLUtil;
 using Utils = BrileRix.Xmlaccess.Utils;
 using QName = BrileRix.Xmlaccess.Xml.QName;
 using XmlElement = System.Xml.XmlElement;

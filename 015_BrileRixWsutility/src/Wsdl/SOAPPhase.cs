@@ -2,7 +2,7 @@ using System;
 using JArrayList = BrileRix.Framework.Util.JArrayList;
 using IJCollection = BrileRix.Framework.Util.IJCollection;
 using BrileRix.DOM;
-using XMLUtil = BrileRix.Util.XML.XMLUtil;
+using XMLUtil = BrileRix.Wsutility.Wsdl.XMLUtil;
 using QName = BrileRix.Xmlaccess.Xml.QName;
 using XmlElement = System.Xml.XmlElement;
 using XmlNode = System.Xml.XmlNode;

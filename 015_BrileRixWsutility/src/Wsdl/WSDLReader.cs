@@ -920,7 +920,7 @@ namespace BrileRix.Wsutility.Wsdl{
     	/// <param name="msgID">A message that points to a resource bundle message. The message must
     	/// have parameters defined to correspond to the params array.</param>
     	/// <param name="params">Parameters needed to format the message.</param>
-    	public virtual void ReportErrorWithID(BrileRix.Xmlaccess.Utils.ErrorList.Severity severity, System.Xml.XmlNode atNode, System.Exception rootCause, string msgID, object[] @params)
+    	public virtual void ReportErrorWithID(BrileRix.Xmlaccess.Utils.ErrorList.Severity severity, System.Xml.XmlNode atNode, System.Exception rootCause, string msgID, params object[] @params)
     	{
     		string msg = TxtMgr.GetString(msgID);
     		// A message ID missing from the resource text is reported as its own system error, and

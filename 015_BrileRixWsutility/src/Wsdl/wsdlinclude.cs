@@ -5,6 +5,7 @@ using BrileRix.System_Mappings;
 #endregion exports
 
 using Std_Exception = System.Exception;
+using StringBuilder = System.Text.StringBuilder;
 
 using BrileRix.Util;
 using BrileRix.Xmlaccess;

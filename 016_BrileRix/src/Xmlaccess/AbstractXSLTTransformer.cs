@@ -2,7 +2,6 @@ using System.Xml;
 
 using BrileRix.Xmlaccess;
 using BrileRix.Framework.IO;
-using BrileRix.Framework.Logging;
 using BrileRix.Framework.Util;
 using BrileRix.Xmlaccess.Intrinsics;
 using BrileRix.Xmlaccess.Utils;

@@ -2,7 +2,6 @@ using System.IO;
 using System.Xml.Xsl;
 
 using BrileRix.Framework.IO;
-using BrileRix.Framework.Logging;
 using BrileRix.Framework.Util;
 using BrileRix.Xmlaccess.Intrinsics;
 using BrileRix.Xmlaccess.Xml;

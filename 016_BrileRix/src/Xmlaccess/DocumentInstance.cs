@@ -1,6 +1,5 @@
 namespace BrileRix.Xmlaccess {
     using BrileRix.Framework;
-    using BrileRix.Framework.DOM;
     using BrileRix.Framework.IO;
     using BrileRix.Framework.Util;
     using BrileRix.Xmlaccess.Intrinsics;

@@ -11,6 +11,7 @@ using BrileRix.SAX.Helpers;
 using BrileRix.Framework.IO;
 using BrileRix.Framework.Util;
 using BrileRix.Xmlaccess.Intrinsics;
+using DateTime = System.DateTime;
 
 namespace BrileRix.Xmlaccess
 {

@@ -39,7 +39,7 @@ namespace BrileRix.Xmlaccess
     {
       // The "ap" prefix used in SNAPSHOT_DOCUMENT_XPATH must be bound here or the expression
       // cannot resolve it.
-      SnapshotNamespaces.Add("ap", "http://namespace.example/amf");
+      SnapshotNamespaces.Add("ap", "http://namespace.brilerix.com/amf");
     }
 
     public static DocumentMap FromSnapshot(JFile snapshot)

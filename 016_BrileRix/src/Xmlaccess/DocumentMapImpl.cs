@@ -6,6 +6,7 @@ using System.Xml.XPath;
 using BrileRix.Framework.IO;
 using BrileRix.Framework.Util;
 using BrileRix.Xmlaccess.Intrinsics;
+using DateTime = System.DateTime;
 using BrileRix.Xmlaccess.Xml;
 
 namespace BrileRix.Xmlaccess {

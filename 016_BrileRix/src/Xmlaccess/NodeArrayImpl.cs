@@ -6,7 +6,6 @@ using System.Xml.XPath;
 using BrileRix.Xmlaccess.Intrinsics;
 using BrileRix.Xmlaccess.Xml;
 
-using XPathException = BrileRix.Xmlaccess.Intrinsics.XPathException;
 
 namespace BrileRix.Xmlaccess
 {

@@ -2,13 +2,11 @@ using System;
 using System.Text;
 using System.Xml;
 using BrileRix.Xmlaccess.Xml;
-using BrileRix.Xmlaccess.W3c;
 using BrileRix.Framework.Util;
 using BrileRix.Framework.Lang;
 
 using System.Xml.Schema;
 
-using Vfs = BrileRix.Xmlaccess.Xml.Fs;
 
 namespace BrileRix.XmlSchema.Impl
 {

@@ -4,7 +4,6 @@ using BrileRix.Framework.IO;
 using BrileRix.Framework.Lang;
 using BrileRix.Framework.Util;
 using BrileRix.Logging;
-using Vfs = BrileRix.Xmlaccess.Xml.Fs;
 
 namespace BrileRix.XmlSchema.Impl
 {

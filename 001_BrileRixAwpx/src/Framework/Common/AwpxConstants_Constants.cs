@@ -2,7 +2,6 @@ namespace BrileRix.Awpx.Framework.Common {
 
 using System;
 using BrileRix.Awpx.Framework;
-using BrileRix.Awpx.Navigation;
 using BrileRix.Awpx.Page;
 using BrileRix.Framework;
 using BrileRix.Framework.Lang;

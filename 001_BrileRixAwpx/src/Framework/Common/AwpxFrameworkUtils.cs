@@ -4,7 +4,6 @@ namespace BrileRix.Awpx.Framework.Common {
 using System;
 using System.Text;
 using BrileRix.Awpx.Framework.Config;
-using BrileRix.Awpx.Navigation;
 using BrileRix.Awpx.Page;
 using BrileRix.Awpx.Utils;
 using BrileRix.Framework;
@@ -12,7 +11,6 @@ using BrileRix.Framework.Lang;
 using BrileRix.Framework.Util;
 using BrileRix.Framework.IO;
 using BrileRix.Framework.Text;
-using BrileRix.Framework.XML;
 
 // <summary> common utility methods</summary>
 public class AwpxFrameworkUtils {
@@ -41,16 +39,16 @@ public static Boolean IsStringArray(Object val)
 // <summary> Appends a name/value pair for env. dump</summary>
 public static StringBuilder Append(StringBuilder ret, String name, Object value, Boolean truncateLongHtml)
 {
-  ret.append("\n");
+  ret.Append("\n");
   if (name != null) {
-	ret.append(name).append(" = ");
+	ret.Append(name).Append(" = ");
   }
   if (value == null) {
-	ret.append("*NULL*");
+	ret.Append("*NULL*");
   } else {
 	String str = value.ToString();
 	if (name != null) {
-	  ret.append("[");
+	  ret.Append("[");
 	}
 	if (truncateLongHtml && (str.Length > DUMP_MAX_LENGTH)) {
 		JsFunctionNameCounter++;
@@ -60,26 +58,26 @@ public static StringBuilder Append(StringBuilder ret, String name, Object value,
 	    // in this dump, but unable to interpret it. This is why we clearly separate the html into an xmp element
 	    // and propogate innerHTML to a newly rendered page. This way every closing and opening html/xhtml tag is
 	    // escaped in the browser.
-	    ret.append(StringSupport.Substring (str, 0, DUMP_MAX_LENGTH)).append("]...").append("</xmp>")
-	                                     .append ("&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;The display of [")
-					                     .append (name).append ("] has been truncated; click here to <a href=\"#\" onClick=\"return ")
-					                     .append (elementName).append ("();\"><b>Expand</b></a>")
-                                         .append ("<xmp id='").append (textElemName).append ("' style='{display: none;}'>")
-                                         .append (str).append ("</xmp>")
-                                         .append("<script language=\"javascript\">")
-                                         .append("\nfunction ").append (elementName).append ("(){")
-                                         .append("\nvar varWin = window.open('','EnvironmentDump','scrollbars=yes,resizable=yes,height=300,width=500,menubar=no,location=no,titlebar=no,toolbar=no');")
-                                         .append("\nvarWin.document.writeln('<h2>").append (name).append ("</h2><','xmp>');")
-                                         .append("\nvarWin.document.writeln(document.getElementById('").append (textElemName).append ("').innerHTML);")
-                                         .append("\nvarWin.document.writeln('<','/xmp>');")
-                                         .append("\nvarWin.document.close();")
-                                         .append("\nvarWin.focus();")
-                                         .append("return false;\n}\n</script>")
-                                         .append("<xmp>");
+	    ret.Append(StringSupport.Substring (str, 0, DUMP_MAX_LENGTH)).Append("]...").Append("</xmp>")
+	                                     .Append ("&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;The display of [")
+					                     .Append (name).Append ("] has been truncated; click here to <a href=\"#\" onClick=\"return ")
+					                     .Append (elementName).Append ("();\"><b>Expand</b></a>")
+                                         .Append("<xmp id='").Append (textElemName).Append ("' style='{display: none;}'>")
+                                         .Append (str).Append ("</xmp>")
+                                         .Append("<script language=\"javascript\">")
+                                         .Append("\nfunction ").Append (elementName).Append ("(){")
+                                         .Append("\nvar varWin = window.open('','EnvironmentDump','scrollbars=yes,resizable=yes,height=300,width=500,menubar=no,location=no,titlebar=no,toolbar=no');")
+                                         .Append("\nvarWin.document.writeln('<h2>").Append (name).Append ("</h2><','xmp>');")
+                                         .Append("\nvarWin.document.writeln(document.getElementById('").Append (textElemName).Append ("').innerHTML);")
+                                         .Append("\nvarWin.document.writeln('<','/xmp>');")
+                                         .Append("\nvarWin.document.close();")
+                                         .Append("\nvarWin.focus();")
+                                         .Append("return false;\n}\n</script>")
+                                         .Append("<xmp>");
 	} else {
-	  ret.append(value.ToString());
+	  ret.Append(value.ToString());
 	  if (name != null) {
-		ret.append("]");
+		ret.Append("]");
 	  }
 	}
   }
@@ -106,19 +104,19 @@ public static String RemoveQueryAndHash (String url)
 // <summary> Appends a name/value pair for env. dump</summary>
 public static StringBuilder Append(StringBuilder ret, String name, Object value)
 {
-  ret.append(" ");
+  ret.Append(" ");
   if (name != null) {
-	ret.append(name).append(" = ");
+	ret.Append(name).Append(" = ");
   }
   if (value == null) {
-	ret.append("*NULL*");
+	ret.Append("*NULL*");
   } else {
 	if (name != null) {
-	  ret.append("[");
+	  ret.Append("[");
 	}
-	ret.append(value.ToString());
+	ret.Append(value.ToString());
 	if (name != null) {
-	  ret.append("]");
+	  ret.Append("]");
 	}
   }
   return ret;
@@ -126,27 +124,27 @@ public static StringBuilder Append(StringBuilder ret, String name, Object value)
 
     // <summary> Opens a titled dump section</summary>
     public static void OpenSection(StringBuilder ret, String title, bool htmlFormat) {
-        ret.append("\n");
+        ret.Append("\n");
         if (htmlFormat) {
-            ret.append("<P></P><h2>").append(title).append("</h2>\n<xmp>");
+            ret.Append("<P></P><h2>").Append(title).Append("</h2>\n<xmp>");
         } else {
-            ret.append("\n").append(" --- ").append(title).append(" --- ");
+            ret.Append("\n").Append(" --- ").Append(title).Append(" --- ");
         }
     }
 
     // <summary> Closes a dump section</summary>
     public static void CloseSection(StringBuilder ret, bool htmlFormat) {
         if (htmlFormat) {
-            ret.append("</xmp>\n");
+            ret.Append("</xmp>\n");
         } else {
-            ret.append("\n");
+            ret.Append("\n");
         }
     }
 
 // <summary> Appends a back link</summary>
 public static void BackButton(StringBuilder ret)
 {
-  ret.append("<P>&nbsp;<P>").append("<a href=\"javascript:history.back()\">Back</a>");
+  ret.Append("<P>&nbsp;<P>").Append("<a href=\"javascript:history.back()\">Back</a>");
 }
 
 // <summary> Parses Locale string to produce a Locale</summary>
@@ -209,19 +207,19 @@ public static Boolean IsAwpxTaggedPageUrl(String url)
 public static String AdminMenu(AwpxRequestContext context)
 {
   StringBuilder ret = new StringBuilder();
-  ret.append("\n<ul>");
-  ret.append("\n<li>");
+  ret.Append("\n<ul>");
+  ret.Append("\n<li>");
   AddAdminMenuEntry(ret, "Application Info", context.GetApplicationPath () + "/" + "awpxApplicationInfo" + AwpxConstants_Constants.PAGE_SUFFIX + "?" + "awpxApplicationInfo" + "=1");
-  ret.append("\n</ul>");
+  ret.Append("\n</ul>");
   return ret.ToString();
 }
 
 // <summary> creates menu entry</summary>
 private static void AddAdminMenuEntry(StringBuilder ret, String text, String url)
 {
-  ret.append("<a href=\"")
-	 .append(url).append("\"")
-		 .append(">").append(text).append("</a>");
+  ret.Append("<a href=\"")
+	 .Append(url).Append("\"")
+		 .Append(">").Append(text).Append("</a>");
 }
 
 // <summary> Formats the result according to the given format string. first it will try to parse the result into

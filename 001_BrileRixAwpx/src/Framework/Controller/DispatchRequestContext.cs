@@ -1,16 +1,13 @@
 using System;
 using System.Text;
 
-using BrileRix.Awpx.Exceptions;
 using BrileRix.Awpx.Framework.Common;
 using BrileRix.Awpx.Framework.Platform;
-using BrileRix.Awpx.Framework.Utils;
 using BrileRix.Awpx.Page;
 using BrileRix.Awpx.Utils;
 using BrileRix.Framework;
 using BrileRix.Framework.Lang;
 using BrileRix.Framework.Util;
-using BrileRix.Util.Collections;
 using BrileRix.Util.Text;
 
 namespace BrileRix.Awpx.Framework.Controller

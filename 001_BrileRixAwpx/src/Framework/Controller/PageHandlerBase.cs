@@ -800,7 +800,7 @@ namespace BrileRix.Awpx.Framework.Controller
 			return result;
 		}
 
-		public virtual String GetTextOrKey(String key, Object[] args)
+		public virtual String GetTextOrKey(String key, params Object[] args)
 		{
 			TextManager textManager = this.PageHandlerDefinition.GetTextManager(this.RequestContext, this);
 			String result = null;

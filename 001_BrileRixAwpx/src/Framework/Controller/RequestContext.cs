@@ -3,7 +3,6 @@ using System.Text;
 
 using BrileRix.Awpx.Framework.Common;
 using BrileRix.Awpx.Framework.Platform;
-using BrileRix.Awpx.Framework.Utils;
 using BrileRix.Awpx.Page;
 using BrileRix.Awpx.Utils;
 using BrileRix.Framework;
@@ -21,7 +20,7 @@ namespace BrileRix.Awpx.Framework.Controller
 	/// Per-request state: attributes, locale, view state, action, errors and localized texts. Most
 	/// values are computed on first use and cached for the rest of the request.
 	/// </summary>
-	public abstract class RequestContext : AwpxConstants, AwpxRequestContext // provides info about a request and state
+	public abstract class RequestContext : AwpxConstants_Constants, AwpxRequestContext // provides info about a request and state
 	{
 
 		public const string PARAMETER_ACTION = "~action";

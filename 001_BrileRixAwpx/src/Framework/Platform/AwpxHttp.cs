@@ -575,7 +575,9 @@ namespace BrileRix.Awpx.Framework.Platform
 	 */
 		public override string GetApplicationPath()
 		{
-			return (GetHttpServletRequest().GetContextPath());
+			// As a servlet context path: empty for the root application ("/" on .NET), so that
+			// application path + "/" + page never starts with "//".
+			return (GetHttpServletRequest().GetContextPath()).TrimEnd('/');
 		}
 
 

@@ -2,7 +2,6 @@ using BrileRix.Xmlaccess;
 using BrileRix.Framework;
 using BrileRix.Framework.IO;
 using BrileRix.Framework.Util;
-using BrileRix.Framework.Thread;
 using BrileRix.Framework.Lang;
 
 using BrileRix.Awpx.Page;
@@ -11,12 +10,8 @@ using BrileRix.Awpx.Framework.Controller;
 using BrileRix.Awpx.Framework.Config;
 using BrileRix.Awpx.Framework.Common;
 
-using BrileRix.Awpx.Page.Tag.Html.Common;
-using BrileRix.Awpx.Page.Tag.Html.Form;
 
-using BrileRix.Xmlaccess.Core;
 using BrileRix.Xmlaccess.Xml;
-using BrileRix.Xmlaccess.Xml.Xpath;
 
 using System;
 using System.Xml;

@@ -2,7 +2,6 @@ using System;
 using System.Xml;
 
 using BrileRix.Framework.Util;
-using BrileRix.Utility;
 
 namespace BrileRix.Awpx.Framework.View
 {

@@ -152,6 +152,13 @@ namespace BrileRix.Awpx.Handlers.Choosable
 		}
 		
 		/// <summary>
+		///  An item of a menu: an option or a separator.
+		/// </summary>
+		public interface MenuItem
+		{
+		}
+		
+		/// <summary>
 		///  A separator to display in a menu.
 		/// </summary>
 		[Serializable]

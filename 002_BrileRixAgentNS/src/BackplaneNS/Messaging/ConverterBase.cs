@@ -145,7 +145,7 @@ namespace BrileRix.AgentNS.BackplaneNS.Messaging
                 // Not XML, so a placeholder document stands in for the content
                 System.Xml.XmlDocument newDoc = DocumentInstanceFactory.NewDocument();
 
-                System.Xml.XmlElement root = Xml.DOM.CreateElementWithNamespaceDecl(newDoc,
+                System.Xml.XmlElement root = BrileRix.Xmlaccess.Xml.DOM.CreateElementWithNamespaceDecl(newDoc,
                     "http://namespace.example/amf", "ap", "nonXMLResponse");
                 newDoc.AppendChild(root);
                 

@@ -1,10 +1,10 @@
 using System.Xml.Schema;
-using BrileRix.AgentNS.Display;
 using BrileRix.AgentNS.Storage;
 using BrileRix.Framework.IO;
 using BrileRix.Framework.Lang;
 using BrileRix.Framework.Net;
 using BrileRix.Framework.Servlet;
+using BrileRix.Framework.Util;
 
 using BrileRix.Xmlaccess.Xml;
 using BrileRix.Protocol;

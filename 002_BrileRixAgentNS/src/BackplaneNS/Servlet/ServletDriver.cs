@@ -845,7 +845,7 @@ namespace BrileRix.AgentNS.BackplaneNS.Servlet
             String dir = Str.ToString(storageDirectory) + Str.ToString(JFile.Separator)
                        + "ext";
 
-            Extension.SetProperty("com.brilerix.util.Extension.dir", dir) ;
+            BrileRix.Util.Extension.SetProperty("com.brilerix.util.Extension.dir", dir) ;
             Logger.Log(Level.INFO,
                      "BrileRix Extension properties files can be placed in {0}.",
                        dir);

@@ -16,6 +16,7 @@ using BrileRix.Xmlaccess.Utils;
 using BrileRix.Xmlaccess.Xml;
 using BrileRix.AgentNS.BackplaneNS;
 using BrileRix.AgentNS.BackplaneNS.Intrinsics;
+using LogRecord = BrileRix.AgentNS.BackplaneNS.Intrinsics.LogRecord;
 
 namespace BrileRix.AgentNS.Log.Traffic {
 

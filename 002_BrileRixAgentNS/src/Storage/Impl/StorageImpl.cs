@@ -13,6 +13,7 @@ using System.Xml;
 
 namespace BrileRix.AgentNS.Storage.Impl
 {
+    using DOM = BrileRix.Xmlaccess.Xml.DOM;
 
     public class FileCollectionImpl : PersistentFileCollection
     {
@@ -584,6 +585,7 @@ namespace BrileRix.AgentNS.Storage.Impl
 
 namespace BrileRix.AgentNS.Storage.Impl
 {
+    using DOM = BrileRix.Xmlaccess.Xml.DOM;
 
 
     public class FileImpl : PersistentFile

@@ -1,6 +1,6 @@
 namespace BrileRix.AgentNS.Subscribe.Handlers
 {
-    using Action = BrileRix.AgentNS.ActionNS.Action;
+    using Action = BrileRix.AgentNS.Action;
 
     using BrileRix.Framework.Util;
     using BrileRix.Xmlaccess.Digester;

@@ -1,8 +1,9 @@
 namespace BrileRix.AgentNS.Subscribe.Handlers {
   using System;
+  using Action = BrileRix.AgentNS.Action;
   using System.Xml;
   using BrileRix.AgentNS.ActionNS;
-  using BrileRix.AgentNS.ActionNS.Handlers;
+  using BrileRix.AgentNS.Subscribe.Handlers;
   using BrileRix.Framework.Util;
   using BrileRix.Xmlaccess.Soap;
   using BrileRix.Xmlaccess.Xml;

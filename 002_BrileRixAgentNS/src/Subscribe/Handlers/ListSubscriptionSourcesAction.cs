@@ -1,7 +1,7 @@
 namespace BrileRix.AgentNS.Subscribe.Handlers {
 	using System;
 	using System.Xml;
-	using BrileRix.AgentNS.Action;
+	using Action = BrileRix.AgentNS.Action;
 	using BrileRix.AgentNS.ActionNS;
 	using BrileRix.Xmlaccess.Soap;
 	using BrileRix.Xmlaccess.Xml;

@@ -1,6 +1,6 @@
 namespace BrileRix.AgentNS.Subscribe.Handlers {
   using BrileRix.AgentNS.ActionNS;
-  using BrileRix.AgentNS.ActionNS.Handlers;
+  using BrileRix.AgentNS.Subscribe.Handlers;
   using BrileRix.Xmlaccess.Digester;
 
 /// <summary>

@@ -4,6 +4,7 @@ using BrileRix.Xmlaccess.Soap;
 using BrileRix.AgentNS.ActionNS;
 
 namespace BrileRix.AgentNS.Subscribe.Handlers {
+    using DOM = BrileRix.Xmlaccess.Xml.DOM;
     /// <summary>
     /// Replaces a subscriber's subscriptions in each named domain with exactly the listed sources.
     /// Domains not named in the request keep their subscriptions.
@@ -22,38 +23,38 @@ namespace BrileRix.AgentNS.Subscribe.Handlers {
         /// <param name="argList">Arguments from the request, that is, subscription information to set.</param>
         public override Action.Result Notify(XmlNode argList) {
             // First child node should be a <subscriber> element
-            XmlNode arg = DOM.GetFirstChildElement(argList, BrileRix.Xmlaccess.Xml.Namespaces.AP);
+            XmlNode arg = DOM.GetFirstChildElement(argList, BrileRix.Xmlaccess.Xml.Namespace.AP);
             Subscriber = GetSubscriberArg(argList, arg);
 
             // Second child node should be a <domainList> element
-            arg = DOM.GetNextElement(arg, BrileRix.Xmlaccess.Xml.Namespaces.AP);
+            arg = DOM.GetNextElement(arg, BrileRix.Xmlaccess.Xml.Namespace.AP);
             Domains = GetDomainListArg(argList, arg);
 
             // No subscription changes before this point, so a request that ends in a fault leaves
             // every subscription as it was.
             if (Subscriber != null && Domains != null) {
                 // Check for trailing garbage
-                arg = DOM.GetNextElement(arg, BrileRix.Xmlaccess.Xml.Namespaces.AP);
+                arg = DOM.GetNextElement(arg, BrileRix.Xmlaccess.Xml.Namespace.AP);
                 if (!Digester.IsTrailingGarbage(argList, arg, null, "subscribe message")) {
                     if (!Digester.HasErrors()) {
                         // Write response
                         SOAPCreator xc = new SOAPCreator();
                         xc.SoapHeader();
-                        xc.BeginElement(Namespaces.AP_PREF + ":" + "setSubscriptionsResponse");
-                        xc.AddAttr(new XMLCreator.XMLNamespace(Namespaces.AP_PREF, Namespaces.AP));
+                        xc.BeginElement(Namespace.AP_PREFIX + ":" + "setSubscriptionsResponse");
+                        xc.AddAttr(new XMLCreator.XMLNamespace(Namespace.AP_PREFIX, Namespace.AP));
                         XMLUtil.AddSenderInformation(Ctx.GetConfig(), xc, null);
 
-                        xc.BeginElement(Namespaces.AP_PREF + ":" + DOM_LIST);
+                        xc.BeginElement(Namespace.AP_PREFIX + ":" + DOM_LIST);
                         for (int domIndex = 0, domains = Domains.Length; domIndex < domains; ++domIndex) {
                             Domain dom = Domains[domIndex];
                             // For this domain, do all sources
                             Publisher pub = GetPublisherFor(dom);
-                            xc.BeginElement(Namespaces.AP_PREF + ":" + "domain");
-                            xc.BeginElement(Namespaces.AP_PREF + ":" + "name");
+                            xc.BeginElement(Namespace.AP_PREFIX + ":" + "domain");
+                            xc.BeginElement(Namespace.AP_PREFIX + ":" + "name");
                             xc.WriteText(dom.DomainURI);
                             xc.EndElement(); // </ap:name>
 
-                            xc.BeginElement(Namespaces.AP_PREF + ":" + "sourceList");
+                            xc.BeginElement(Namespace.AP_PREFIX + ":" + "sourceList");
                                 // This must run before the source loop. Removing inside the loop
                                 // would drop sources added on earlier passes. A domain with an
                                 // empty source list ends with no subscriptions for this
@@ -62,8 +63,8 @@ namespace BrileRix.AgentNS.Subscribe.Handlers {
                                     pub.RemoveSubscriber(Subscriber, null);
 
                                 for (int srcIndex = 0, sources = dom.Sources.Length; srcIndex < sources; ++srcIndex) {
-                                    xc.WriteQNameElement(Namespaces.AP_PREF + ":" + "source", null, dom.Sources[srcIndex]);
-                                    xc.BeginElement(Namespaces.AP_PREF + ":" + "result");
+                                    xc.WriteQNameElement(Namespace.AP_PREFIX + ":" + "source", null, dom.Sources[srcIndex]);
+                                    xc.BeginElement(Namespace.AP_PREFIX + ":" + "result");
                                     if (pub != null) {
                                         try {
                                             // Reports OK whatever AddSubscriber returns, because

@@ -1,5 +1,5 @@
 namespace BrileRix.AgentNS.Subscribe.Handlers {
-	using BrileRix.AgentNS.Action;
+	using Action = BrileRix.AgentNS.Action;
 	using BrileRix.AgentNS.ActionNS;
 	using BrileRix.Xmlaccess.Digester;
 

@@ -4,6 +4,7 @@ using BrileRix.Xmlaccess.Soap;
 using BrileRix.AgentNS.ActionNS;
 
 namespace BrileRix.AgentNS.Subscribe.Handlers {
+    using DOM = BrileRix.Xmlaccess.Xml.DOM;
     /// <summary>
     /// Removes only the listed sources from a subscriber's subscriptions. Other sources and domains
     /// are left in place.
@@ -22,40 +23,40 @@ namespace BrileRix.AgentNS.Subscribe.Handlers {
         /// <param name="argList">Arguments from the request, that is, subscription information to remove.</param>
         public override Action.Result Notify(XmlNode argList) {
             // First child node should be a <subscriber> element
-            XmlNode arg = DOM.GetFirstChildElement(argList, BrileRix.Xmlaccess.Xml.Namespaces.AP);
+            XmlNode arg = DOM.GetFirstChildElement(argList, BrileRix.Xmlaccess.Xml.Namespace.AP);
             Subscriber = GetSubscriberArg(argList, arg);
 
             // Second child node should be a <domainList> element
-            arg = DOM.GetNextElement(arg, BrileRix.Xmlaccess.Xml.Namespaces.AP);
+            arg = DOM.GetNextElement(arg, BrileRix.Xmlaccess.Xml.Namespace.AP);
             Domains = GetDomainListArg(argList, arg);
 
             // Nothing is removed unless both arguments parsed and all the checks below pass.
             if (Subscriber != null && Domains != null) {
                 // Check for trailing garbage
-                arg = DOM.GetNextElement(arg, BrileRix.Xmlaccess.Xml.Namespaces.AP);
+                arg = DOM.GetNextElement(arg, BrileRix.Xmlaccess.Xml.Namespace.AP);
                 if (!Digester.IsTrailingGarbage(argList, arg, null, "unsubscribe message")) {
                     if (!Digester.HasErrors()) {
                         // Update all subscriptions
                         SOAPCreator xc = new SOAPCreator();
                         xc.SoapHeader();
-                        xc.BeginElement(Namespaces.AP_PREF + ":" + "unsubscribeResponse");
-                        xc.AddAttr(new XMLCreator.XMLNamespace(Namespaces.AP_PREF, Namespaces.AP));
+                        xc.BeginElement(Namespace.AP_PREFIX + ":" + "unsubscribeResponse");
+                        xc.AddAttr(new XMLCreator.XMLNamespace(Namespace.AP_PREFIX, Namespace.AP));
                         XMLUtil.AddSenderInformation(Ctx.GetConfig(), xc, null);
 
-                        xc.BeginElement(Namespaces.AP_PREF + ":" + DOM_LIST);
+                        xc.BeginElement(Namespace.AP_PREFIX + ":" + DOM_LIST);
                         for (int domIndex = 0, domains = Domains.Length; domIndex < domains; ++domIndex) {
                             var dom = Domains[domIndex];
                             // For this domain, do all sources
                             Publisher pub = GetPublisherFor(dom);
-                            xc.BeginElement(Namespaces.AP_PREF + ":" + "domain");
-                            xc.BeginElement(Namespaces.AP_PREF + ":" + "name");
+                            xc.BeginElement(Namespace.AP_PREFIX + ":" + "domain");
+                            xc.BeginElement(Namespace.AP_PREFIX + ":" + "name");
                             xc.WriteText(dom.DomainURI);
                             xc.EndElement(); // </ap:name>
 
-                            xc.BeginElement(Namespaces.AP_PREF + ":" + "sourceList");
+                            xc.BeginElement(Namespace.AP_PREFIX + ":" + "sourceList");
                             for (int srcIndex = 0, sources = dom.Sources.Length; srcIndex < sources; ++srcIndex) {
-                                xc.WriteQNameElement(Namespaces.AP_PREF + ":" + "source", null, dom.Sources[srcIndex]);
-                                xc.BeginElement(Namespaces.AP_PREF + ":" + "result");
+                                xc.WriteQNameElement(Namespace.AP_PREFIX + ":" + "source", null, dom.Sources[srcIndex]);
+                                xc.BeginElement(Namespace.AP_PREFIX + ":" + "result");
                                 // An unknown domain reports "unchanged" rather than an error as
                                 // the subscribe and set handlers do, since nothing could be
                                 // removed.

@@ -9,8 +9,10 @@ using BrileRix.Util.Text;
 
 namespace BrileRix.DataStore.Access.DBMS
 {
+    using ErrorNotifier = BrileRix.DataStore.Util.ErrorNotifier;
+    using QueryResult = BrileRix.DataStore.Broker.Query.QueryResult;
     /// <summary>
-    /// One pooled OLE DB connection with at most one open transaction, started lazily by the first
+    /// One pooled database connection with at most one open transaction, started lazily by the first
     /// command.
     /// </summary>
     public class DBMSChannelUnit : ChannelUnitBase
@@ -110,7 +112,8 @@ namespace BrileRix.DataStore.Access.DBMS
 
 
         /// <summary>
-        /// Schema reads need GetOleDbSchemaTable, which only the OLE DB connection offers.
+        /// Schema reads use GetOleDbSchemaTable on an OLE DB connection, and the standard schema
+        /// collections on the connection of another provider.
         /// </summary>
         public override StoreMetaData GetMetaData()
         {
@@ -118,6 +121,10 @@ namespace BrileRix.DataStore.Access.DBMS
             if (cn is System.Data.OleDb.OleDbConnection)
             {
                 return new DBMSMetaData((System.Data.OleDb.OleDbConnection)cn);
+            }
+            else if (cn is System.Data.Common.DbConnection)
+            {
+                return new DBMSMetaData((System.Data.Common.DbConnection)cn);
             }
             else
             {

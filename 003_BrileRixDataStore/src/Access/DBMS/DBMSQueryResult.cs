@@ -5,6 +5,7 @@ using System.Data;
 
 namespace BrileRix.DataStore.Access.DBMS
 {
+    using QueryResult = BrileRix.DataStore.Broker.Query.QueryResult;
     /// <summary>
     /// Column indexes passed in are 1-based; each indexed getter subtracts one before reading.
     /// </summary>

@@ -10,9 +10,11 @@ using System.Data.OleDb;
 
 namespace BrileRix.DataStore.Access.DBMS
 {
+    using Configurator = BrileRix.DataStore.Store.Configurator;
     /// <summary> This configurator is an adapter for DBMS support.
     ///
-    /// It opens OLE DB connections from the configured URL and
+    /// It opens OLE DB connections (or PostgreSQL ones, when the configured connection class
+    /// names them) from the configured URL and
     /// pools them in an <code>ADOStoreChannel</code>.
     /// </summary>
     public class DotNetConfigurator : Configurator
@@ -21,6 +23,11 @@ namespace BrileRix.DataStore.Access.DBMS
 
         private const String USERID_PARAM = "User ID";
         private const String PASSWORD_PARAM = "Password";
+
+        /// <summary>
+        /// The connection class (APConnectionClass) that selects the PostgreSQL provider.
+        /// </summary>
+        public const String NPGSQL_CONNECTION = "NpgsqlConnection";
 
         private StoreConfig config;
 
@@ -91,7 +98,9 @@ namespace BrileRix.DataStore.Access.DBMS
         {
             DBMSChannelConfig dbmsConfig = (DBMSChannelConfig) config.GetChannelConfig();
             String connectionString = dbmsConfig.GetUrl();
-            IDbConnection connection = new OleDbConnection(connectionString);
+            // The connection class named by the configuration picks the provider; OLE DB unless
+            // it names the PostgreSQL one.
+            IDbConnection connection = NPGSQL_CONNECTION.Equals(dbmsConfig.GetDriver()) ? (IDbConnection) new Npgsql.NpgsqlConnection(connectionString) : new OleDbConnection(connectionString);
             connection.Open();
 
             return new DBMSChannelUnit(pool, connection);

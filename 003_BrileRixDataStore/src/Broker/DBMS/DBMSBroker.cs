@@ -12,7 +12,6 @@ using BrileRix.DataStore.Data;
 using BrileRix.DataStore.Domains.Impl;
 using BrileRix.DataStore.Store;
 using BrileRix.DataStore.Store.DBMS;
-using BrileRix.DataStore.Broker.DBMS.XSQL;
 using System.Xml;
 using BrileRix.DOM;
 using BrileRix.Xmlaccess.Xml;
@@ -20,6 +19,10 @@ using BrileRix.DataStore.Broker.Query;
 using BrileRix.Util.Scripting;
 namespace BrileRix.DataStore.Broker.DBMS
 {
+	using Common = BrileRix.DataStore.Util.Common;
+	using Support = BrileRix.Framework.Support;
+	using Configurator = BrileRix.DataStore.Store.Configurator;
+	using QueryResult = BrileRix.DataStore.Broker.Query.QueryResult;
 public class DBMSBroker : BaseBroker
 {
 	private static readonly String CLASS_NAME = "com.brilerix.datastore.broker.dbms" +".DBMSBroker";

@@ -11,6 +11,7 @@ using BrileRix.DataStore.Util;
 using BrileRix.System_Mappings;
 using StringBuilder = System.Text.StringBuilder;
 namespace BrileRix.DataStore.Broker.DBMS {
+	using Common = BrileRix.DataStore.Util.Common;
     public class DBMSTypeConverter : TypeConverter {
         #region Instance Fields
         private string _stringDelimiter;
@@ -56,7 +57,7 @@ namespace BrileRix.DataStore.Broker.DBMS {
                     text = UtilityMethods.ReplaceAll(text, "'", "''");
                 }
 
-                return new StringBuilder(_stringDelimiter).append(text).append(_stringDelimiter).ToString();
+                return new StringBuilder(_stringDelimiter).Append(text).Append(_stringDelimiter).ToString();
 
             }
             else if (toType == typeof(JInteger) ||
@@ -102,7 +103,7 @@ namespace BrileRix.DataStore.Broker.DBMS {
                     return numberText;
                 }
 
-                return new StringBuilder(_integerDelimiter).append(numberText).append(_integerDelimiter).ToString();
+                return new StringBuilder(_integerDelimiter).Append(numberText).Append(_integerDelimiter).ToString();
             }
             else if (toType == typeof(JDate)) {
 
@@ -134,7 +135,7 @@ namespace BrileRix.DataStore.Broker.DBMS {
                     return UtilityMethods.ReplaceAll(_dateSyntax, "{0}", str);
                 }
 
-                return new StringBuilder(_stringDelimiter).append(str).append(_stringDelimiter).ToString();
+                return new StringBuilder(_stringDelimiter).Append(str).Append(_stringDelimiter).ToString();
             }
 
             var txt = TxtMgr.GetText("conversion-type-not-supported-err", toType == null ? SQL_NULL : toType.FullName, GetType().FullName);

@@ -11,7 +11,10 @@ using BrileRix.DataStore.Store;
 using BrileRix.DataStore.Store.DBMS;
 using BrileRix.System_Mappings;
 using StringBuilder = System.Text.StringBuilder;
+using String = System.String;
+using Object = System.Object;
 namespace BrileRix.DataStore.Broker.DBMS {
+	using Common = BrileRix.DataStore.Util.Common;
     public class SQLCommand : StoreCommand {
         internal class DataChangesRecord {
             internal DataHolder Dh;
@@ -69,7 +72,7 @@ namespace BrileRix.DataStore.Broker.DBMS {
 
             for (var i = 0; i < _list.Size(); i++) {
                 var tmpBuffer = (StringBuilder) _list.Get(i);
-                buffer.append(tmpBuffer).append("\n");
+                buffer.Append(tmpBuffer).Append("\n");
             }
 
             return buffer.ToString();
@@ -100,7 +103,7 @@ namespace BrileRix.DataStore.Broker.DBMS {
 
             for (var i = 0; i < _list.Size(); i++) {
                 var tmpBuffer = (StringBuilder) _list.Get(i);
-                buffer.append(tmpBuffer).append("\n");
+                buffer.Append(tmpBuffer).Append("\n");
             }
 
             _list = saveList;
@@ -179,21 +182,21 @@ namespace BrileRix.DataStore.Broker.DBMS {
                     sep = "(";
                     sep2 = "(";
 
-                    buffer.append("insert into ").append(table.GetName()).append(" ");
+                    buffer.Append("insert into ").Append(table.GetName()).Append(" ");
                     break;
 
                 case SQL_UPDATE:
                     sep = " ";
                     sep2 = " ";
 
-                    buffer.append("update ").append(table.GetName()).append(" set");
+                    buffer.Append("update ").Append(table.GetName()).Append(" set");
                     hasWhere = SQLEngine.GetKeyProperty(dh, _storeConfig) != null;
                     break;
 
                 case SQL_DELETE:
                     sep = " ";
 
-                    buffer.append("delete from ").append(table.GetName()).append(" where ");
+                    buffer.Append("delete from ").Append(table.GetName()).Append(" where ");
                     hasWhere = SQLEngine.GetKeyProperty(dh, _storeConfig) != null;
                     break;
             }
@@ -209,7 +212,7 @@ namespace BrileRix.DataStore.Broker.DBMS {
                 if (prop.IsReference()) {
                     if (value != null) {
                         if (mode == SQL_INSERT) {
-                            buffer.append(sep).append(column.GetName());
+                            buffer.Append(sep).Append(column.GetName());
                             sep = ",";
                         }
 
@@ -218,7 +221,7 @@ namespace BrileRix.DataStore.Broker.DBMS {
                         if (mode == SQL_INSERT) {
                             var key = SQLEngine.GetKeyValue((DataHolder) value, _storeConfig);
 
-                            buffer2.append(sep2);
+                            buffer2.Append(sep2);
                             sep2 = ",";
                             StringBufferSupport.Append(buffer2, _converter.Convert(prop.GetTypeClass(), column.GetTypeClass(), key));
                         }
@@ -232,7 +235,7 @@ namespace BrileRix.DataStore.Broker.DBMS {
                                 key1 = SQLEngine.GetKeyValue((DataHolder) value, _storeConfig);
                             }
 
-                            buffer.append(sep).append(column.GetName()).append("=");
+                            buffer.Append(sep).Append(column.GetName()).Append("=");
                             StringBufferSupport.Append(buffer, _converter.Convert(prop.GetTypeClass(), column.GetTypeClass(), key1));
                             sep = ",";
                         }
@@ -282,10 +285,10 @@ namespace BrileRix.DataStore.Broker.DBMS {
                             }
 
                             if (value != null) {
-                                buffer.append(sep).append(column.GetName());
+                                buffer.Append(sep).Append(column.GetName());
                                 sep = ",";
 
-                                buffer2.append(sep2);
+                                buffer2.Append(sep2);
                                 sep2 = ",";
 
                                 StringBufferSupport.Append(buffer2, _converter.Convert(prop.GetTypeClass(), column.GetTypeClass(), value));
@@ -304,12 +307,12 @@ namespace BrileRix.DataStore.Broker.DBMS {
                                     throw new DomainBrokerException(text);
                                 }
 
-                                buffer.append(sep).append(column.GetName()).append("=");
+                                buffer.Append(sep).Append(column.GetName()).Append("=");
                                 StringBufferSupport.Append(buffer, _converter.Convert(prop.GetTypeClass(), column.GetTypeClass(), value));
                                 sep = ",";
                             }
                             else if ((value != null && hasWhere && column.IsKey()) || !hasWhere) {
-                                buffer2.append(sep2).append(column.GetName()).append("=");
+                                buffer2.Append(sep2).Append(column.GetName()).Append("=");
                                 StringBufferSupport.Append(buffer2, _converter.Convert(prop.GetTypeClass(), column.GetTypeClass(), value));
 
                                 sep2 = " and ";
@@ -320,7 +323,7 @@ namespace BrileRix.DataStore.Broker.DBMS {
                         case SQL_DELETE:
                             if (hasWhere) {
                                 column = table.GetKeyColumn();
-                                buffer.append(column.GetName()).append("=");
+                                buffer.Append(column.GetName()).Append("=");
 
                                 value = dh.Get(prop.GetName());
                                 StringBufferSupport.Append(buffer, _converter.Convert(prop.GetTypeClass(), column.GetTypeClass(), value));
@@ -328,7 +331,7 @@ namespace BrileRix.DataStore.Broker.DBMS {
                                 i = propList.Size();
                             }
                             else if (value != null) {
-                                buffer.append(sep).append(column.GetName()).append("=");
+                                buffer.Append(sep).Append(column.GetName()).Append("=");
                                 StringBufferSupport.Append(buffer, _converter.Convert(prop.GetTypeClass(), column.GetTypeClass(), value));
                                 sep = " and ";
                             }
@@ -340,9 +343,9 @@ namespace BrileRix.DataStore.Broker.DBMS {
 
             switch (mode) {
                 case SQL_INSERT:
-                    buffer.append(") values ");
-                    buffer2.append(")");
-                    buffer.append(buffer2);
+                    buffer.Append(") values ");
+                    buffer2.Append(")");
+                    buffer.Append(buffer2);
 
                     if (!trace) {
                         RecordChanges(1, dh, dh.IsPersistent());
@@ -352,8 +355,8 @@ namespace BrileRix.DataStore.Broker.DBMS {
                     break;
 
                 case SQL_UPDATE:
-                    buffer.append(" where");
-                    buffer.append(buffer2);
+                    buffer.Append(" where");
+                    buffer.Append(buffer2);
 
                     if (!trace) {
                         RecordChanges(2, dh, list);

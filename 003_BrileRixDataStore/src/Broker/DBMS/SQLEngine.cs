@@ -5,23 +5,19 @@ using BrileRix.DataStore.Broker;
 using BrileRix.DataStore.Broker.Query;
 using BrileRix.DataStore.Broker.DBMS;
 using BrileRix.DataStore.Data;
-using BrileRix.DataStore.Store.NetXml;
 using BrileRix.DataStore.Store;
-using BrileRix.DataStore.Store.DBMS.SchemaManager;
+using static BrileRix.DataStore.Store.DBMS.SchemaManager;
 using BrileRix.DataStore.Util;
 using BrileRix.Framework;
-using BrileRix.Framework.Enum;
 using BrileRix.Logging;
 using BrileRix.Framework.Util;
-using BrileRix.DataStore.Store.Impl;
-using BrileRix.Framework.Io.Util;
-using BrileRix.Framework.Net.Util;
 using BrileRix.Util;
-using BrileRix.Framework.Collection;
 using BrileRix.Framework.Lang;
 
 namespace BrileRix.DataStore.Broker.DBMS
 {
+	using Support = BrileRix.Framework.Support;
+	using QueryResult = BrileRix.DataStore.Broker.Query.QueryResult;
 	/// <summary>
 	/// Persistence and query engine that turns objects into SQL commands, builds joined queries
 	/// over object types, and reads rows back into objects.
@@ -767,7 +763,7 @@ namespace BrileRix.DataStore.Broker.DBMS
 				{
 					// A null string becomes empty unless the column is a key or key reference, or
 					// the NON_NULL_STRINGS option is set.
-					if (!col.IsKeyRef() && !col.IsKey() && !_broker.HasOption(DataHolder.NON_NULL_STRINGS))
+					if (!col.IsKeyRef() && !col.IsKey() && !_broker.HasOption(Broker_Constants.OPTION_PRESERVE_SQL_NULL_STRINGS))
 					{
 						val = "";
 					}

@@ -3,7 +3,7 @@ namespace BrileRix.DataStore.Broker.DBMS {
     using System.Text;
     using BrileRix.Framework.Util;
     using BrileRix.DataStore.Data;
-    using BrileRix.DataStore.Store.DBMS.SchemaManager;
+    using static BrileRix.DataStore.Store.DBMS.SchemaManager;
     using BrileRix.DataStore.Broker.Query;
     public class SQLQuery : SimpleQuery {
         public const int SKIP_NONE = 0;

@@ -9,7 +9,7 @@ namespace BrileRix.DataStore.Broker.XML {
         /// <summary>
         /// Error texts for this package, falling back to the parent broker package texts.
         /// </summary>
-        public static TextManager Errors = TextManager.GetTextManager( NAME, "Error", Broker.Package.Errors, typeof( Package ) );
+        public static TextManager Errors = TextManager.GetTextManager( NAME, "Error", BrileRix.DataStore.Broker.Package.Errors, typeof( Package ) );
 		
 	}
 }

@@ -12,7 +12,7 @@ using BrileRix.DataStore.Domains.Impl;
 using BrileRix.DataStore.Broker;
 using BrileRix.DataStore.Data;
 using BrileRix.DataStore.Util;
-using BrileRix.DataStore.Store.XML.XMLSchemaManager;
+using static BrileRix.DataStore.Store.XML.XMLSchemaManager;
 
 using BrileRix.Xmlaccess.Xml;
 using BrileRix.DOM;
@@ -20,6 +20,7 @@ using BrileRix.DOM;
 using BrileRix.Framework.Util;
 
 namespace BrileRix.DataStore.Broker.XML {
+	using Common = BrileRix.DataStore.Util.Common;
 	
 	/// <summary>
 	/// Broker that maps data holder definitions to XML and writes objects as XML; only Store and

@@ -6,7 +6,6 @@ using BrileRix.DataStore.Data;
 using BrileRix.DataStore.Store;
 using BrileRix.Framework;
 using BrileRix.Framework.Lang;
-using BrileRix.Framework.Lang.Reflect;
 using BrileRix.Framework.Util;
 using BrileRix.Logging;
 using BrileRix.Util.Text;

@@ -3,6 +3,7 @@ using BrileRix.DataStore.Util;
 using BrileRix.DOM;
 
 namespace BrileRix.DataStore.Domains.Impl {
+	using Common = BrileRix.DataStore.Util.Common;
 	public class DBMSDefinition : StoreTypeDefinition {
 		public DBMSDefinition(XmlElement elt) : base(elt) {
 		}

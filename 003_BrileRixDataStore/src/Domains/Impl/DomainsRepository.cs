@@ -11,6 +11,7 @@ using BrileRix.Xmlaccess;
 using BrileRix.Framework.IO;
 
 namespace BrileRix.DataStore.Domains.Impl {
+	using Common = BrileRix.DataStore.Util.Common;
 	/// <summary>
 	/// Repository loaded from one domain definition document, holding object definitions, domain
 	/// entries and store schema definitions.

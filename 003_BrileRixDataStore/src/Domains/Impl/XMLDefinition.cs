@@ -7,6 +7,7 @@ using BrileRix.Logging;
 using BrileRix.Util.Text;
 
 namespace BrileRix.DataStore.Domains.Impl {
+	using Common = BrileRix.DataStore.Util.Common;
 	/// <summary>
 	/// Definition of the xml store, with the same lookups as the DBMS definition.
 	/// </summary>

@@ -14,6 +14,8 @@ using Xml = BrileRix.Xmlaccess.Xml;
 
 namespace BrileRix.DataStore.Store.DBMS
 {
+	using Common = BrileRix.DataStore.Util.Common;
+	using Support = BrileRix.Framework.Support;
 	/// <summary>
 	/// The DBMSConfig class represents the DBMS specific configuration information.
 	///
@@ -39,8 +41,9 @@ namespace BrileRix.DataStore.Store.DBMS
 		private static Logger Logger = Logger.GetLogger(CLASS_NAME);
 
 		/// <summary>
-		/// The XML namespace of the configuration elements </summary>
-		private const string AMF_NS = "http://namespace.example/amf";
+		/// The XML namespace of the configuration elements, the one the "ap" prefix of the
+		/// element searches stands for </summary>
+		private const string AMF_NS = BrileRix.Xmlaccess.Xml.Namespace.AP;
 
 		/// <summary>
 		/// dbms type value for the oracle database </summary>

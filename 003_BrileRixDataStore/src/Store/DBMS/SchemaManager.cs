@@ -14,6 +14,9 @@ using StringBuilder = BrileRix.System_Mappings.StringBuilder;
 
 namespace BrileRix.DataStore.Store.DBMS
 {
+	using Common = BrileRix.DataStore.Util.Common;
+	using Support = BrileRix.Framework.Support;
+	using QueryResult = BrileRix.DataStore.Broker.Query.QueryResult;
 	public class SchemaManager
 	{
 		internal const System.String TABLE_ELEMENT="table";

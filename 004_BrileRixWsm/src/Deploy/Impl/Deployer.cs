@@ -5,7 +5,6 @@ using BrileRix.DataStore.Domains;
 using BrileRix.DataStore.Broker.Query;
 using BrileRix.Xmlaccess.Soap;
 using BrileRix.Wsutility.Wsdl;
-using BrileRix.Wsm.Util;
 using BrileRix.Wsm.Model;
 using BrileRix.Wsutility.WsClientFacade;
 using BrileRix.Xmlaccess;

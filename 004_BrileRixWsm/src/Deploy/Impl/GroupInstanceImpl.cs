@@ -2,7 +2,6 @@ using System;
 using System.Security;
 using System.Xml;
 using BrileRix.Framework;
-using BrileRix.Framework.Io;
 using BrileRix.Framework.Lang;
 using BrileRix.Framework.Util;
 using BrileRix.Logging;

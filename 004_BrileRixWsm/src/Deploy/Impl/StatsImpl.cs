@@ -2,14 +2,11 @@ namespace BrileRix.Wsm.Deploy.Impl
 {
   using System;
   using System.Xml;
-  using BrileRix.PlatformSupport;
   using BrileRix.Framework;
   using BrileRix.Framework.Lang;
-  using BrileRix.Framework.Lang.Regex;
   using BrileRix.Framework.Util;
   using BrileRix.DataStore.Broker.Query;
   using BrileRix.Xmlaccess.Xml;
-  using BrileRix.SystemMappings;
   /// <summary>
   /// Holds named count requests and their results, keyed by name, so each name maps to at most one
   /// request.

@@ -5,19 +5,14 @@ using System.Text;
 
 
 
-using BrileRix.Awpx.Main.SOAPMsgAnalysisAgent;
-using BrileRix.Framework.Constants;
 using BrileRix.Framework.IO;
 using BrileRix.Framework.Lang;
-using BrileRix.Framework.Productinfo;
 using BrileRix.Framework.Util;
 using BrileRix.Logging;
 using BrileRix.Metadata;
 using BrileRix.Metadata.Impl;
-using BrileRix.Products.Deved.Bootstrap.Agent;
 using BrileRix.Protocol;
 
-using BrileRix.Wsutility.SOAP;
 using BrileRix.Xmlaccess;
 namespace BrileRix.Products.Deved.Model.Impl
 {

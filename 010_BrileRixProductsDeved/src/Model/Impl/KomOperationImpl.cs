@@ -55,6 +55,47 @@ namespace BrileRix.Products.Deved.Model.Impl
 			return _id;
 		}
     
+		public virtual OperationExtension GetWsdlOperationExtension()
+		{
+			return GetOperationExtension();
+		}
+
+		public virtual BrileRix.Wsutility.Wsclient.WSMessage SendMessage(BrileRix.Framework.Net.JUri address, String soapAction, DocumentInstance request)
+		{
+			System.Net.HttpWebRequest post = (System.Net.HttpWebRequest) System.Net.WebRequest.Create(address);
+			post.Method = "POST";
+			post.ContentType = "text/xml; charset=utf-8";
+			post.Headers.Add("SOAPAction", "\"" + (soapAction == null ? "" : soapAction) + "\"");
+			byte[] bytes = Encoding.UTF8.GetBytes(request.GetDOM().OuterXml);
+			using (System.IO.Stream s = post.GetRequestStream())
+			{
+				s.Write(bytes, 0, bytes.Length);
+			}
+			System.Net.HttpWebResponse answer;
+			try
+			{
+				answer = (System.Net.HttpWebResponse) post.GetResponse();
+			}
+			catch (System.Net.WebException e)
+			{
+				// A fault comes with status 500 and is shown like any response.
+				if (e.Response == null)
+				{
+					throw;
+				}
+				answer = (System.Net.HttpWebResponse) e.Response;
+			}
+			using (answer)
+			using (System.IO.Stream s = answer.GetResponseStream())
+			{
+				System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+				doc.Load(s);
+				BrileRix.Wsutility.Wsclient.DOMMessage response = new BrileRix.Wsutility.Wsclient.DOMMessage();
+				response.SetContentDocument(DocumentInstanceFactory.Create(doc, false));
+				return response;
+			}
+		}
+
 		public virtual KomMetrics GetMetrics (int bufferId)
         {
 			// A new metrics object on each call; the bufferId selects the bucket and nothing is

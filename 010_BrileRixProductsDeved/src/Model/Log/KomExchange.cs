@@ -1,4 +1,3 @@
-using BrileRix.Framework.Enum;
 using BrileRix.Framework.Util;
 using BrileRix.Logging;
 using BrileRix.Metadata;
@@ -33,5 +32,9 @@ namespace BrileRix.Products.Deved.Model.Log
 		/// Deved-typed forms of the exchange's response message.
 		/// </summary>
 		KomMessage GetKomResponse();
+		/// <summary>
+		/// True when the response is a SOAP fault.
+		/// </summary>
+		bool IsFault();
 	}
 }

@@ -1,6 +1,4 @@
-using BrileRix.Diversified.Lang.Support;
 using BrileRix.Framework.Util;
-using BrileRix.DbKit;
 using BrileRix.Products.Deved.Model.Impl;
 using BrileRix.Products.Deved.Model.Log;
 using BrileRix.Products.Deved.Model.Log.Impl;

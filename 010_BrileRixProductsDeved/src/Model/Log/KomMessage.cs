@@ -1,4 +1,3 @@
-using BrileRix.Framework.Enum;
 using BrileRix.Framework.Util;
 using BrileRix.Logging;
 using BrileRix.Metadata;

@@ -1,6 +1,5 @@
 using System;
 
-using BrileRix.Diversified.Lang.Support;
 using BrileRix.Framework.Lang;
 using BrileRix.Framework.Util;
 using BrileRix.Products.Deved.Model.Log;

@@ -1,5 +1,4 @@
 using System;
-using BrileRix.Diversified.Lang.Support;
 using BrileRix.Framework.Util;
 using BrileRix.Products.Deved.Model.Log;
 using BrileRix.Xmlaccess.Xml;

@@ -1,4 +1,3 @@
-using BrileRix.Diversified.Lang.Support;
 using BrileRix.Framework.Util;
 using BrileRix.Products.Deved.Model.Log;
 

@@ -1,5 +1,3 @@
-using BrileRix.Diversified.Lang.Support;
-using BrileRix.Framework.Logging;
 using BrileRix.Framework.Util;
 using BrileRix.Products.Deved.Model.Log;
 

@@ -1,6 +1,5 @@
 using System;
 
-using BrileRix.Diversified.Lang.Support;
 
 namespace BrileRix.Products.Deved.Ui.Common
 {

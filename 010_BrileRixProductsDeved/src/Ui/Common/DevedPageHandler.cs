@@ -14,7 +14,7 @@ using BrileRix.Products.Deved.Ui.Util;
 namespace BrileRix.Products.Deved.Ui.Common {
 
 	/// <summary> Superclass for all DevedUI PageHandlers.</summary>
-	public class DevedPageHandler : AwpxPageHandler, DevedConstants, DevedI18N {
+	public class DevedPageHandler : AwpxPageHandler {
 
 		/// <summary>
 		/// Cookie that remembers the last web service id across sessions; SetWsIdToCookies writes

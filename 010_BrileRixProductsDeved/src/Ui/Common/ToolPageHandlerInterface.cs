@@ -4,7 +4,7 @@ using BrileRix.Awpx.Page;
 namespace BrileRix.Products.Deved.Ui.Common
 {
 	/// <summary>Interface to be implemented by Navigation Object corresponding to BrileRix.Products.Deved.Ui Tool Pages.</summary>
-	public interface ToolPageHandlerInterface : DevedConstants, DevedI18N, AwpxFramingPageHandler
+	public interface ToolPageHandlerInterface : AwpxFramingPageHandler
 	{
 		/// <summary>
 		/// Returns the navigation-state key cleared when the tool finishes; it must match the flag

@@ -1,13 +1,9 @@
 using BrileRix.Awpx;
 using BrileRix.Awpx.Page;
-using BrileRix.Awpx.Resources;
 using BrileRix.Framework;
 using BrileRix.Framework.IO;
 using BrileRix.Framework.Lang;
 using BrileRix.Framework.Util;
-using BrileRix.Framework.Util.Iterables;
-using BrileRix.Framework.Util.Pipes;
-using BrileRix.Framework.Util.Text;
 using System;
 using System.Security;
 using System.Xml.Schema;
@@ -15,7 +11,6 @@ using BrileRix.Logging;
 using BrileRix.Products.Deved.Model;
 using BrileRix.Products.Deved.Ui.Common;
 using BrileRix.Products.Deved.Ui.Framing;
-using BrileRix.Products.Deved.Ui.Lang;
 using BrileRix.Products.Deved.Ui.Model;
 using BrileRix.Products.Deved.Ui.Util;
 using BrileRix.Products.Deved.Ui.Ws;
@@ -26,7 +21,7 @@ namespace BrileRix.Products.Deved.Ui.Flash
     /// Rendering Handler for the metrics spawned by Flash
     /// </summary>
     [Serializable]
-    public class FlashPerformancePageHandler : AwpxPageHandler, AwpxRenderer, DevedConstants, DevedI18N
+    public class FlashPerformancePageHandler : AwpxPageHandler, AwpxRenderer
     {
         public new const String HANDLER_NAME = "FlashPerformancePageHandler.awpx";
 

@@ -4,23 +4,15 @@ using BrileRix.Framework;
 using BrileRix.Framework.IO;
 using BrileRix.Framework.Lang;
 using BrileRix.Framework.Util;
-using BrileRix.Framework.Util.Iterables;
 using BrileRix.Awpx;
-using BrileRix.Awpx.Controller;
 using BrileRix.Awpx.Framing;
 using BrileRix.Awpx.Page;
-using BrileRix.Awpx.Resources;
-using BrileRix.Awpx.TreeWidget;
-using BrileRix.Awpx.Util;
-using BrileRix.Awpx.Support;
 using BrileRix.Products.Deved.Model;
-using BrileRix.Products.Deved.Ui.Lang;
 using BrileRix.Products.Deved.Ui.Ws;
 using BrileRix.Products.Deved.Ui.Common;
 using BrileRix.Products.Deved.Ui.Model;
 using BrileRix.Products.Deved.Ui.Util;
 using BrileRix.Products.Deved.Ui.Error;
-using BrileRix.Products.Deved.Ui.Wizard.OperationInWs;
 
 namespace BrileRix.Products.Deved.Ui.Framing
 {

@@ -1,8 +1,6 @@
 using System;
 using BrileRix.Awpx.Framing;
 using BrileRix.Awpx.Page;
-using BrileRix.Awpx.Resources;
-using BrileRix.Awpx.Util;
 using BrileRix.Products.Deved.Ui.Common;
 using BrileRix.Products.Deved.Ui.Error;
 using BrileRix.Products.Deved.Ui.Operation;

@@ -4,9 +4,7 @@ using BrileRix.Framework.Lang;
 using BrileRix.Framework.Util;
 using BrileRix.Awpx.Framing;
 using BrileRix.Awpx.Page;
-using BrileRix.Awpx.Resources;
 using BrileRix.Products.Deved.Ui.Common;
-using BrileRix.Products.Deved.Ui.Lang;
 using BrileRix.Products.Deved.Ui.Ws;
 using BrileRix.Products.Deved.Ui.Operation;
 
@@ -17,7 +15,7 @@ namespace BrileRix.Products.Deved.Ui.Framing
     ///     within these Deved pages.
     /// </summary>
     [Serializable]
-    public class FramingNavigator : AwpxFramingNavigator, DevedConstants
+    public class FramingNavigator : AwpxFramingNavigator
     {
         public new static String AddCommand(String command)
         {

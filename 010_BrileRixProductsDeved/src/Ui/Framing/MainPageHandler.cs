@@ -1,19 +1,14 @@
 using System;
 using BrileRix.Awpx;
-using BrileRix.Awpx.Controller;
 using BrileRix.Awpx.Framework.Controller;
 using BrileRix.Framework;
 using BrileRix.Framework.IO;
 using BrileRix.Framework.Lang;
 using BrileRix.Awpx.Framing;
 using BrileRix.Awpx.Page;
-using BrileRix.Awpx.Resources;
-using BrileRix.Awpx.Support;
-using BrileRix.Awpx.Util;
 using BrileRix.Products.Deved.Model;
 using BrileRix.Products.Deved.Ui.Common;
 using BrileRix.Products.Deved.Ui.Error;
-using BrileRix.Products.Deved.Ui.Lang;
 using BrileRix.Products.Deved.Ui.Model;
 using BrileRix.Products.Deved.Ui.Util;
 using BrileRix.Products.Deved.Ui.Ws;
@@ -27,7 +22,7 @@ namespace BrileRix.Products.Deved.Ui.Framing
     ///    also manages changing out the host <see cref="Framing.ExhibitPageHandler" /> objects to display webservices or operations.
     /// </summary>
     [Serializable]
-    public class MainPageHandler : AwpxMainPageHandler, DevedConstants, DevedI18N
+    public class MainPageHandler : AwpxMainPageHandler
     {
         public new const String SelectorFrame = "SelectorFrame";
 

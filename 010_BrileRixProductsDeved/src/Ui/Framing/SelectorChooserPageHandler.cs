@@ -5,9 +5,6 @@ using BrileRix.Framework.Util;
 using BrileRix.Awpx.Framing;
 using BrileRix.Awpx.Handlers;
 using BrileRix.Awpx.Page;
-using BrileRix.Awpx.Resources;
-using BrileRix.Awpx.TreeWidget;
-using BrileRix.Awpx.Util;
 using BrileRix.Products.Deved.Ui.Common;
 using BrileRix.Products.Deved.Ui.Ws;
 

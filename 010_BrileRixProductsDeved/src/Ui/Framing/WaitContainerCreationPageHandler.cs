@@ -7,7 +7,7 @@ using BrileRix.Products.Deved.Ui.Model;
 namespace BrileRix.Products.Deved.Ui.Framing
 {
 
-	public class WaitContainerCreationPageHandler : AwpxPageHandler, DevedI18N
+	public class WaitContainerCreationPageHandler : AwpxPageHandler
 	{
 		public override AwpxForward OnEnter()
 		{

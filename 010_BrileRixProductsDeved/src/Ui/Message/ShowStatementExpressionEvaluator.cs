@@ -632,7 +632,7 @@ namespace BrileRix.Products.Deved.Ui.Message {
             /// <summary>returns the unary operator value, stripping positive operators</summary>
             public virtual string UnaryOpValue(OperatorToken t, string arg) {
                 int type = t.GetOperator().Type;
-                if (type == OperatorToken.POSITIVE) {
+                if (type == Operator.POS) {
                     // Postive operators are irrelevant, strip them
                     return arg;
                 }
@@ -647,7 +647,7 @@ namespace BrileRix.Products.Deved.Ui.Message {
                                                 string arg2) {
                 string operatorStr = GetOperatorAsString(t);
                 switch (t.GetOperator().Type) {
-                    case OperatorToken.AND:
+                    case Operator.AND:
                         // true() is the neutral element of AND and false() absorbs it. Anything
                         // not folded here falls through to the generic parenthesized form.
                         if ("true()".Equals(arg1)) {
@@ -660,7 +660,7 @@ namespace BrileRix.Products.Deved.Ui.Message {
                             return "false()";
                         }
                         break;
-                    case OperatorToken.OR:
+                    case Operator.OR:
                         // false() is the neutral element of OR and true() absorbs it.
                         if ("false()".Equals(arg1)) {
                             return arg2;
@@ -672,43 +672,43 @@ namespace BrileRix.Products.Deved.Ui.Message {
                             return "true()";
                         }
                         break;
-                    case OperatorToken.LE:
-                    case OperatorToken.LT:
+                    case Operator.LE:
+                    case Operator.LT:
                         // Only the form property-call on the left, number on the right is
                         // recognized. Example: responseTime() < 500 gives an exclusive maximum of
                         // 500 ms, while 500 > responseTime() stays in the remainder. A repeated
                         // bound overwrites the earlier one.
                         if (arg1.Equals("" + FUNC_RESPONSE_TIME + "()")) { 
                             // The flag is true only for LE, which makes the bound inclusive.
-                            this.outer._maxRespTimeMs = new NumericRelation(ParseInt(arg2), (t.GetOperator().Type == OperatorToken.LE));
+                            this.outer._maxRespTimeMs = new NumericRelation(ParseInt(arg2), (t.GetOperator().Type == Operator.LE));
                             return "true()";
                         }
                         else if (arg1.Equals("" + FUNC_REQUEST_SIZE + "()")) {
-                            this.outer._maxReqSize = new NumericRelation(ParseInt(arg2), (t.GetOperator().Type == OperatorToken.LE));
+                            this.outer._maxReqSize = new NumericRelation(ParseInt(arg2), (t.GetOperator().Type == Operator.LE));
                             return "true()";
                         }
                         else if (arg1.Equals("" + FUNC_RESPONSE_SIZE + "()")) {
-                            this.outer._maxRespSize = new NumericRelation(ParseInt(arg2), (t.GetOperator().Type == OperatorToken.LE));
+                            this.outer._maxRespSize = new NumericRelation(ParseInt(arg2), (t.GetOperator().Type == Operator.LE));
                             return "true()";
                         }
                         break;
-                    case OperatorToken.GE:
-                    case OperatorToken.GT:
+                    case Operator.GE:
+                    case Operator.GT:
                         // The flag is true only for GE, so GT gives an exclusive minimum.
                         if (arg1.Equals("" + FUNC_RESPONSE_TIME + "()")) { 
-                            this.outer._minRespTimeMs = new NumericRelation(ParseInt(arg2), (t.GetOperator().Type == OperatorToken.GE));
+                            this.outer._minRespTimeMs = new NumericRelation(ParseInt(arg2), (t.GetOperator().Type == Operator.GE));
                             return "true()";
                         }
                         else if (arg1.Equals("" + FUNC_REQUEST_SIZE + "()")) {
-                            this.outer._minReqSize = new NumericRelation(ParseInt(arg2), (t.GetOperator().Type == OperatorToken.GE));
+                            this.outer._minReqSize = new NumericRelation(ParseInt(arg2), (t.GetOperator().Type == Operator.GE));
                             return "true()";
                         }
                         else if (arg1.Equals("" + FUNC_RESPONSE_SIZE + "()")) {
-                            this.outer._minRespSize = new NumericRelation(ParseInt(arg2), (t.GetOperator().Type == OperatorToken.GE));
+                            this.outer._minRespSize = new NumericRelation(ParseInt(arg2), (t.GetOperator().Type == Operator.GE));
                             return "true()";
                         }
                         break;
-                    case OperatorToken.EQ:
+                    case Operator.EQ:
                         if (arg1.Equals("" + FUNC_RESPONSE_TIME + "()")) { 
                             // Equality becomes an inclusive minimum and an inclusive maximum that
                             // share one relation object, which gives a range of exactly that
@@ -758,7 +758,7 @@ namespace BrileRix.Products.Deved.Ui.Message {
                             return "true()";
                         }
                         break;
-                    case OperatorToken.MUL:
+                    case Operator.MUL:
                         // Multiplication of two literals is folded into a single number, so a term
                         // like a duration can be written as a product.
                         return JDouble.ToString(JDouble.ParseDouble(arg1) * JDouble.ParseDouble(arg2));
@@ -796,22 +796,22 @@ namespace BrileRix.Products.Deved.Ui.Message {
             
             private string GetOperatorAsString(OperatorToken t) {
                 switch (t.GetOperator().Type) {
-                    case OperatorToken.POSITIVE:  return "";
-                    case OperatorToken.NEGATIVE:  return "-";
-                    case OperatorToken.MUL:       return "*";
-                    case OperatorToken.DIV:       return "div";
-                    case OperatorToken.MOD:       return "mod";
-                    case OperatorToken.PLUS:      return "+";
-                    case OperatorToken.SUB:       return "-";
-                    case OperatorToken.LE:        return "<=";
-                    case OperatorToken.GE:        return ">=";
-                    case OperatorToken.LT:        return "<";
-                    case OperatorToken.GT:        return ">";
-                    case OperatorToken.EQ:        return "=";
-                    case OperatorToken.NEQ:       return "!=";
-                    case OperatorToken.AND:       return "and";
-                    case OperatorToken.OR:        return "or";
-                    case OperatorToken.UNARYCALL: return "not"; // put this here in case we support it
+                    case Operator.POS:  return "";
+                    case Operator.NEG:  return "-";
+                    case Operator.MUL:       return "*";
+                    case Operator.DIV:       return "div";
+                    case Operator.MOD:       return "mod";
+                    case Operator.ADD:      return "+";
+                    case Operator.SUB:       return "-";
+                    case Operator.LE:        return "<=";
+                    case Operator.GE:        return ">=";
+                    case Operator.LT:        return "<";
+                    case Operator.GT:        return ">";
+                    case Operator.EQ:        return "=";
+                    case Operator.NE:       return "!=";
+                    case Operator.AND:       return "and";
+                    case Operator.OR:        return "or";
+                    case Operator.NOT: return "not"; // put this here in case we support it
                     // Any other operator, including the trinary operator, is rejected with a
                     // syntax exception during translation.
                     default: throw new ExSyntax("Operator '" + t.GetOperator().Text + "' is not supported");

@@ -16,6 +16,8 @@ namespace BrileRix.Products.Deved.Ui.Message
     using BrileRix.System_Mappings;
     using BrileRix;
     using StringBuilder = System.Text.StringBuilder;
+    using String = System.String;
+    using Object = System.Object;
 
 
 
@@ -260,24 +262,24 @@ namespace BrileRix.Products.Deved.Ui.Message
                     faults = JBoolean.ValueOf(faultsOnly).BooleanValue();
                 }
                 StringBuilder expr = new StringBuilder();
-                expr.append("between(true('RANGE'),");
-                expr.append(GetDateTime(startDate));
-                expr.append(",'AND',");
-                expr.append(GetDateTime(endDate));
-                expr.append(")");
+                expr.Append("between(true('RANGE'),");
+                expr.Append(GetDateTime(startDate));
+                expr.Append(",'AND',");
+                expr.Append(GetDateTime(endDate));
+                expr.Append(")");
 
                 // A value of "0" or an absent parameter means no bound. Any other value must parse
                 // as a long.
                 if (minResponseTime != null && !minResponseTime.Equals("0"))
                 {
                     long minResponse = JLong.ParseLong(minResponseTime.Trim());
-                    expr.append(" AND responseTime() GE " + minResponse + " * 1");
+                    expr.Append(" AND responseTime() GE " + minResponse + " * 1");
                 }
 
                 if (maxResponseTime != null && !maxResponseTime.Equals("0"))
                 {
                     long maxResponse = JLong.ParseLong(maxResponseTime.Trim());
-                    expr.append(" AND responseTime() LE " + maxResponse + " * 1");
+                    expr.Append(" AND responseTime() LE " + maxResponse + " * 1");
                 }
 
                 // With faultsOnly absent or false, the expression always narrows to valid
@@ -285,11 +287,11 @@ namespace BrileRix.Products.Deved.Ui.Message
                 // together.
                 if (faults)
                 {
-                    expr.append(" AND responseType() = 'Fault' AND true('ANY_FAULT')");
+                    expr.Append(" AND responseType() = 'Fault' AND true('ANY_FAULT')");
                 }
                 else
                 {
-                    expr.append(" AND responseType() = 'Valid'");
+                    expr.Append(" AND responseType() = 'Valid'");
                 }
 
                 DevedLogger.GetLogger().Fine("Executing expression from parameter: " + expr);
@@ -330,13 +332,13 @@ namespace BrileRix.Products.Deved.Ui.Message
             int meridian = calendar.Get(14);
 
             StringBuilder expr = new StringBuilder();
-            expr.append("dateTime('").append(days).append("','");
+            expr.Append("dateTime('").Append(days).Append("','");
             // Each part is zero-padded to two digits, so 9 becomes "09".
-            expr.append(Support.ToString(hour < 10 ? "0" : "")).append(hour).append(':');
-            expr.append(Support.ToString(minute < 10 ? "0" : "")).append(minute).append(':');
-            expr.append(Support.ToString(second < 10 ? "0" : "")).append(second).append(' ');
-            expr.append(meridian == 0 ? "AM" : "PM");
-            expr.append("')");
+            expr.Append(Support.ToString(hour < 10 ? "0" : "")).Append(hour).Append(':');
+            expr.Append(Support.ToString(minute < 10 ? "0" : "")).Append(minute).Append(':');
+            expr.Append(Support.ToString(second < 10 ? "0" : "")).Append(second).Append(' ');
+            expr.Append(meridian == 0 ? "AM" : "PM");
+            expr.Append("')");
 
             return expr.ToString();
         }

@@ -2,6 +2,7 @@ using System.Threading;
 using BrileRix.Framework.Util;
 using BrileRix.Framework.Lang;
 using BrileRix.Products.Deved.Model;
+using BrileRix.Products.Deved.Ui.Module;
 using Logger = BrileRix.Logging.Logger;
 namespace BrileRix.Products.Deved.Ui.Model
 {

@@ -8,7 +8,7 @@ namespace BrileRix.Products.Deved.Ui.Model
 	/// Carries the id that could not be found; only this assembly can create it.
 	/// </summary>
 	[Serializable]
-	public class KuiOperationNotFoundException : KuiException, DevedI18N
+	public class KuiOperationNotFoundException : KuiException
 	{
 		private string OperationId;
 		

@@ -8,7 +8,7 @@ namespace BrileRix.Products.Deved.Ui.Model
   /// Names the web service that could not be found, so error pages can report its id.
   /// </summary>
   [Serializable]
-  public class KuiWebServiceNotFoundException : KuiException, DevedI18N
+  public class KuiWebServiceNotFoundException : KuiException
   {
     /// <summary>
     /// Stays null unless a constructor receives an id.

@@ -18,7 +18,7 @@ namespace BrileRix.Products.Deved.Ui.Model
   /// Builds the shared container model at most once at a time; the state is static and guarded by
   /// the type lock.
   /// </summary>
-  public class ModelLoader : DevedI18N
+  public class ModelLoader
   {
     /// <summary>
     /// Loading always happens on the caller's thread through DoCreate; Run is never started here.

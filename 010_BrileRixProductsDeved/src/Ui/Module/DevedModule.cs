@@ -26,7 +26,7 @@ namespace BrileRix.Products.Deved.Ui.Module
   /// Registers every page of the console under module id "ui" and, when the simple container is
   /// enabled, picks the model file it reads.
   /// </summary>
-  public class DevedModule : AwpxModule, DevedConstants
+  public class DevedModule : AwpxModule
   {
     private const string DIR_FRAMING = "framing";
     private const string DIR_ERROR   = "error";
@@ -107,6 +107,7 @@ namespace BrileRix.Products.Deved.Ui.Module
       DefinePage(DIR_WS, typeof(WsSetupManagementToolPageHandler));
       DefinePage(DIR_WS, typeof(WsExcelPageHandler), true);
       DefinePage(DIR_WS, typeof(WsInfoPageHandler));
+      DefinePage(DIR_WS, typeof(WsLoggingToolPageHandler));
       // Operation Pages
       DefinePage(DIR_OPERATION, typeof(OperationMainPageHandler));
       DefinePage(DIR_OPERATION, typeof(OperationHeaderPageHandler));

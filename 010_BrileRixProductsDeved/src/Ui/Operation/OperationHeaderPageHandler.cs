@@ -9,7 +9,7 @@ namespace BrileRix.Products.Deved.Ui.Operation
   /// <summary>
   /// Only records a trace entry; the header fields are filled through the base class getters.
   /// </summary>
-  public class OperationHeaderPageHandler : OperationPageHandlerBase, DevedConstants
+  public class OperationHeaderPageHandler : OperationPageHandlerBase
   {
     public const string TRACE_TOKEN = "OperationHeader";
     

@@ -18,7 +18,7 @@ namespace BrileRix.Products.Deved.Ui.Operation {
   /// send-message tool, a toolbar with a partial error view, or the normal toolbar, header and
   /// tabs.
   /// </summary>
-  public class OperationMainPageHandler : OperationPageHandlerBase, AwpxFramingPageHandler, DevedConstants {
+  public class OperationMainPageHandler : OperationPageHandlerBase, AwpxFramingPageHandler {
 
     public const string TRACE_TOKEN = "OperationPageHandler";
     private const string FRAME_TABS = "OperationTabs";

@@ -22,6 +22,7 @@ using BrileRix.Xmlaccess;
 using BrileRix.XmlSchema.Dom;
 using BrileRix.XmlSchema;
 using BrileRix.Xmlaccess.Soap;
+using KomMessage = BrileRix.Products.Deved.Model.Log.KomMessage;
 
 namespace BrileRix.Products.Deved.Ui.Operation
 {

@@ -8,7 +8,7 @@ namespace BrileRix.Products.Deved.Ui.Tags
     /**
     * A Tag that renders a back jS button
     */
-    public class CancelBackTag : AwpxBaseTag, DevedI18N
+    public class CancelBackTag : AwpxBaseTag
     {
         private string CssClass = null;
         private string Id = null;

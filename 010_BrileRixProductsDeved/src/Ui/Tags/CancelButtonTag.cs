@@ -9,7 +9,7 @@ namespace BrileRix.Products.Deved.Ui.Tags
     /**
     * A Tag that renders a cancel jS button
     */
-    public class CancelButtonTag : AwpxBaseTag, DevedI18N
+    public class CancelButtonTag : AwpxBaseTag
     {
         private string CssClass = null;
         private string Id = null;

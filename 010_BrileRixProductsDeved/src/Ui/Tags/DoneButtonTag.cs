@@ -9,7 +9,7 @@ namespace BrileRix.Products.Deved.Ui.Tags
     /**
     * A Tag that renders a done jS button
     */
-    public class DoneButtonTag : AwpxBaseTag, DevedI18N
+    public class DoneButtonTag : AwpxBaseTag
     {
         private string Action = null;
         private string CssClass = null;

@@ -12,7 +12,7 @@ namespace BrileRix.Products.Deved.Ui.Tags
     /// Writes elapsed time as days, hours and minutes, with singular or plural labels. Days and
     /// hours appear only when they are nonzero.
     /// </summary>
-    public class ElapsedTimeTag : AwpxBaseTag, DevedI18N
+    public class ElapsedTimeTag : AwpxBaseTag
     {
         private object StartTime = null;
         private object EndTime = null;

@@ -11,7 +11,7 @@ namespace BrileRix.Products.Deved.Ui.Tags
     /**
     * A Tag that renders a resources jS button
     */
-    public class ResourcesButtonTag : AwpxBaseTag, DevedI18N
+    public class ResourcesButtonTag : AwpxBaseTag
     {
         private string CssClass = null;
 

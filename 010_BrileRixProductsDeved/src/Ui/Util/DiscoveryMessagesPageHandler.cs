@@ -4,7 +4,6 @@ using BrileRix.Framework.Util;
 using BrileRix.Metadata;
 using BrileRix.Products.Deved.Model;
 using BrileRix.Products.Deved.Ui.Common;
-using BrileRix.Products.Deved.Ui.Web;
 namespace BrileRix.Products.Deved.Ui.Util
 {
 	public class DiscoveryMessagesPageHandler : DevedPageHandler

@@ -11,7 +11,6 @@ using BrileRix.Products.Deved.Ui.Model;
 using BrileRix.Products.Deved.Model;
 
 using BrileRix.Awpx.Page;
-using BrileRix.Awpx.Http;
 
 using BrileRix.Util;
 

@@ -6,7 +6,6 @@ using BrileRix.Products.Deved.Model;
 
 using BrileRix.Awpx.Page;
 using BrileRix.Awpx.Framing;
-using BrileRix.Awpx.Http;
 
 using BrileRix.Util;
 

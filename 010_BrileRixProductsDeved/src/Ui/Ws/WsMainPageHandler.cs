@@ -12,7 +12,7 @@ namespace BrileRix.Products.Deved.Ui.Ws
 	/// <summary>
 	///   Navigation Object corresponding to Deved main Web Service page
 	/// </summary>
-	public class WsMainPageHandler : WsPageHandlerBase, AwpxFramingPageHandler, DevedConstants
+	public class WsMainPageHandler : WsPageHandlerBase, AwpxFramingPageHandler
 	{
 		private const string TRACE_TOKEN = "WsPageHandler";
 		private const string FRAME_TABS = "WsTabsFrame";

@@ -24,6 +24,7 @@ using BrileRix.Xmlaccess.Digester;
 using BrileRix.Xmlaccess.Xml;
 
 namespace BrileRix.AgentSec.Authn {
+  using String = System.String;
   public class AgentAuthnModuleConfigurator : ExtensionConfig, AgentAuthnConfig
   {
 

@@ -10,6 +10,7 @@ using XMLAccessQName = BrileRix.Xmlaccess.Xml.QName;
 
 namespace BrileRix.AgentSec.Authn
 {
+	using DOM = BrileRix.Xmlaccess.Xml.DOM;
 
 /// <summary>
 /// Base for a named authentication style; subclasses supply the session login, the synopsis and the

@@ -1,6 +1,5 @@
 using BrileRix.AgentNS;
 using BrileRix.AgentSec.Authn;
-using BrileRix.AgentSec.Authn.Containers;
 using BrileRix.Framework;
 using BrileRix.Framework.IO;
 using BrileRix.Logging;
@@ -8,7 +7,6 @@ using BrileRix.DOM;
 using BrileRix.Xmlaccess;
 using BrileRix.Xmlaccess.Xml;
 using BrileRix.Security.PRP;
-using BrileRix.Security.PZECI;
 using BrileRix.Util.Text;
 
 using System;

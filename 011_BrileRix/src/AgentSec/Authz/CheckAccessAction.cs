@@ -7,7 +7,6 @@ using BrileRix.Xmlaccess;
 using BrileRix.Xmlaccess.Xml;
 using BrileRix.Security.PIP;
 using BrileRix.Security.PRP;
-using BrileRix.Security.PZECI;
 using BrileRix.Util.Text;
 
 using System;
@@ -168,7 +167,7 @@ namespace BrileRix.AgentSec.Authz {
     }
     // --------------------------------------------------------------------------
     // --------------------
-    protected override bool DoMayPivot() {
+    protected internal override bool DoMayPivot() {
       return true;
     }
   }

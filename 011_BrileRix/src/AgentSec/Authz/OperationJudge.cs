@@ -1,6 +1,5 @@
 namespace BrileRix.AgentSec.Authz
 {
-	using Instrumentation = BrileRix.AgentNS.Instrumentation;
 	using Action = BrileRix.AgentNS.Action;
 	using ActionException = BrileRix.AgentNS.ActionException;
 	using Context = BrileRix.AgentNS.Context;
@@ -19,7 +18,6 @@ namespace BrileRix.AgentSec.Authz
 	using Policy = BrileRix.Security.PRP.Policy;
 	using Rule = BrileRix.Security.PRP.Rule;
 	using Target = BrileRix.Security.PRP.Target;
-	using JProperties = BrileRix.System_Mappings.JProperties;
 	using StringBuilderSupport = BrileRix.System_Mappings.StringBuilder;
 	using Level = BrileRix.Logging.Level;
 	using Logger = BrileRix.Logging.Logger;

@@ -5,7 +5,6 @@ namespace BrileRix.AgentSec.Authz
 	using Support = BrileRix.Framework.Support;
 	using IJMap = BrileRix.Framework.Util.IJMap;
 	using JHashMap = BrileRix.Framework.Util.JHashMap;
-	using JProperties = BrileRix.System_Mappings.JProperties;
 	using Level = BrileRix.Logging.Level;
 	using Logger = BrileRix.Logging.Logger;
 	using TextManager = BrileRix.Util.Text.TextManager;

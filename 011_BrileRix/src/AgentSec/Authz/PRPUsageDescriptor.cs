@@ -15,7 +15,6 @@ namespace BrileRix.AgentSec.Authz
 	using AccessManager = BrileRix.Security.PRP.AccessManager;
 	using AccessManagerFactory = BrileRix.Security.PRP.AccessManagerFactory;
 	using PRPAccessor = BrileRix.Security.PRP.PRPAccessor;
-	using JProperties = BrileRix.System_Mappings.JProperties;
 	using StringBuilderSupport = BrileRix.System_Mappings.StringBuilder;
 	using Level = BrileRix.Logging.Level;
 	using Logger = BrileRix.Logging.Logger;

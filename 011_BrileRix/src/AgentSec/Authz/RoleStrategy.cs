@@ -11,6 +11,7 @@ using BrileRix.Security.PIP;
 
 namespace BrileRix.AgentSec.Authz
 {
+	using Xml = BrileRix.Xmlaccess.Xml;
 	//THIS IS NOT A THREAD-SAFE OBJECT.
 	public class RoleStrategy:StrategyBase
 	{
@@ -25,14 +26,14 @@ namespace BrileRix.AgentSec.Authz
 		{
 			// A child allowedRoles element wins over the allowedRoles attribute; the attribute is
 			// read only when the element is absent.
-			XmlElement allowedRoles = Xml.DOM.GetChildElement(sElem, Util.AMF_NAMESPACE, ALLOWED_ROLES_TAG);
+			XmlElement allowedRoles = Xml.DOM.GetChildElement(sElem, BrileRix.Xmlaccess.Xml.Namespace.AP, ALLOWED_ROLES_TAG);
 			if (allowedRoles!=null)
 			{
 				AllowedRoles = new JLinkedList();
 				XmlElement roleElement = Xml.DOM.GetFirstChildElement(allowedRoles);
 				while(roleElement!=null)
 				{
-					if (Xml.DOM.IsNodeNamed(roleElement, Util.AMF_NAMESPACE, ROLE_TAG))
+					if (Xml.DOM.IsNodeNamed(roleElement, BrileRix.Xmlaccess.Xml.Namespace.AP, ROLE_TAG))
 					{
 						string role = Xml.DOM.GetTrimmedText(roleElement);
 						// Blank or whitespace-only role elements are skipped, so they never match

@@ -47,7 +47,7 @@ namespace BrileRix.AgentSec.Keystore
         internal const String JAVA_KEYSTORE_TAG = "javaKeystore";
         internal const String MSCERT_KEYSTORE_TAG = "msKeystore";
 
-        private const String AMF_NAMESPACE = "http://namespace.brilerix.example/amf";
+        private const String AMF_NAMESPACE = "http://namespace.brilerix.com/amf";
 
         protected internal readonly static String NL =
             JSystem.GetProperty("line.separator");

@@ -1,6 +1,4 @@
 using BrileRix.AgentNS;
-using BrileRix.AgentSec.Util;
-using BrileRix.Common.Xml;
 using BrileRix.DOM;
 using BrileRix.Logging;
 using BrileRix.Security.Util;
@@ -89,7 +87,7 @@ namespace BrileRix.AgentSec.Keystore
 						// logged as "2nd".
 						errText = BrileRix.AgentSec.Keystore.KeystoreModuleConfigurator.Errors.GetText("configuring-nth-keystores-section", KeystoreModuleConfigurator.Nth(keystoreSectionCount));
 						Logger.Log(BrileRix.Logging.Level.FINEST, errText);
-						System.Xml.XmlNodeList keystoreList = keystoresElem.GetElementsByTagName(KEYSTORE_TAG, "http://namespace.brilerix.example/amf");
+						System.Xml.XmlNodeList keystoreList = keystoresElem.GetElementsByTagName(KEYSTORE_TAG, "http://namespace.brilerix.com/amf");
 						for (int index = 0; index < keystoreList.Count; index++)
 						{
 							System.Xml.XmlElement keystoreElem = (System.Xml.XmlElement) keystoreList.Item(index);
@@ -187,11 +185,11 @@ namespace BrileRix.AgentSec.Keystore
 			string errText = null;
 
 			// ConfigureKeyAccessMap
-			XmlNodeList keyAccessMapList = ksElem.GetElementsByTagName(KEY_ACCESS_MAP_TAG, "http://namespace.brilerix.example/amf");
+			XmlNodeList keyAccessMapList = ksElem.GetElementsByTagName(KEY_ACCESS_MAP_TAG, "http://namespace.brilerix.com/amf");
 			if (keyAccessMapList != null && keyAccessMapList.Count > 0)
 			{
 				XmlElement keyAccessMapElem = (XmlElement)keyAccessMapList.Item(0);
-				keyAccessMapList = keyAccessMapElem.GetElementsByTagName(KEY_ACCESS_TAG, "http://namespace.brilerix.example/amf");
+				keyAccessMapList = keyAccessMapElem.GetElementsByTagName(KEY_ACCESS_TAG, "http://namespace.brilerix.com/amf");
 				if (keyAccessMapList == null || keyAccessMapList.Count == 0)
 				{
 					return;
@@ -224,11 +222,11 @@ namespace BrileRix.AgentSec.Keystore
             else
             {
                 // ConfigureKeyAliasMap
-                keyAccessMapList = ksElem.GetElementsByTagName(KEY_ALIAS_MAP_TAG, "http://namespace.brilerix.example/amf");
+                keyAccessMapList = ksElem.GetElementsByTagName(KEY_ALIAS_MAP_TAG, "http://namespace.brilerix.com/amf");
                 if (keyAccessMapList != null && keyAccessMapList.Count > 0)
                 {
                     XmlElement keyAccessMapElem = (XmlElement)keyAccessMapList.Item(0);
-                    keyAccessMapList = keyAccessMapElem.GetElementsByTagName(KEY_ALIAS_DEF_TAG, "http://namespace.brilerix.example/amf");
+                    keyAccessMapList = keyAccessMapElem.GetElementsByTagName(KEY_ALIAS_DEF_TAG, "http://namespace.brilerix.com/amf");
                     if (keyAccessMapList == null || keyAccessMapList.Count == 0)
                     {
                         return;
@@ -407,7 +405,7 @@ namespace BrileRix.AgentSec.Keystore
 			}
 			else
 			{
-				System.Xml.XmlNode keystoreNode = BrileRix.AgentNS.XMLUtil.GetChild(msgBody, "http://namespace.brilerix.example/amf", "keystoreQuery");
+				System.Xml.XmlNode keystoreNode = BrileRix.AgentNS.XMLUtil.GetChild(msgBody, "http://namespace.brilerix.com/amf", "keystoreQuery");
 				if (keystoreNode != null)
 				{
 					StringBuilder outBuf = null;
@@ -435,9 +433,9 @@ namespace BrileRix.AgentSec.Keystore
 					}
 					else
 					{
-						if (BrileRix.AgentNS.XMLUtil.GetChild(keystoreNode, "http://namespace.brilerix.example/amf", KeystoreBase.LIST_CERTIFICATE_NAMES) != null
-							|| BrileRix.AgentNS.XMLUtil.GetChild(keystoreNode, "http://namespace.brilerix.example/amf", KeystoreBase.LIST_KEY_NAMES) != null
-							|| BrileRix.AgentNS.XMLUtil.GetChild(keystoreNode, "http://namespace.brilerix.example/amf", KeystoreBase.LIST_NAMES) != null)
+						if (BrileRix.AgentNS.XMLUtil.GetChild(keystoreNode, "http://namespace.brilerix.com/amf", KeystoreBase.LIST_CERTIFICATE_NAMES) != null
+							|| BrileRix.AgentNS.XMLUtil.GetChild(keystoreNode, "http://namespace.brilerix.com/amf", KeystoreBase.LIST_KEY_NAMES) != null
+							|| BrileRix.AgentNS.XMLUtil.GetChild(keystoreNode, "http://namespace.brilerix.com/amf", KeystoreBase.LIST_NAMES) != null)
 						{
 							outBuf = new StringBuilder();
 							System.String res = null;
@@ -537,7 +535,7 @@ namespace BrileRix.AgentSec.Keystore
 				// must already be well-formed XML.
 				this.SoapHeader();
 				((XMLCreator) this.M_creator).BeginElement(("ap").ToString() + ":" + ((System.String) ("keystoreQuery")).ToString() + "Response");
-				((XMLCreator) this.M_creator).AddAttr("xmlns:" + ((System.String)("ap")).ToString(), "http://namespace.brilerix.example/amf");
+				((XMLCreator) this.M_creator).AddAttr("xmlns:" + ((System.String)("ap")).ToString(), "http://namespace.brilerix.com/amf");
 				((XMLCreator) this.M_creator).WriteRaw(this.rs);
 				((XMLCreator) this.M_creator).EndElement();
 				this.SoapTrailer();

@@ -1,9 +1,7 @@
 using BrileRix.AgentNS;
 using BrileRix.Common;
 using BrileRix.Common.MsgSec.XmlDSig;
-using BrileRix.Common.Xml;
 using BrileRix.DOM;
-using BrileRix.Exceptions;
 using BrileRix.Logging;
 using BrileRix.Security.Util;
 using BrileRix.System_Mappings;
@@ -13,8 +11,6 @@ using BrileRix.Xmlaccess;
 using BrileRix.Xmlaccess.Soap;
 using BrileRix.Xmlaccess.Xml;
 using BrileRix.Framework;
-using BrileRix.Framework.Collections;
-using BrileRix.Framework.Io;
 using BrileRix.Framework.Lang;
 using BrileRix.Framework.Util;
 using BrileRix.Instruments;
@@ -85,7 +81,7 @@ namespace BrileRix.AgentSec.MsgSec
 			
 			// SignedData is created even when the signedData child is missing, in which case it is
 			// given a null element.
-			SignedDataElem = BrileRix.Xmlaccess.Xml.DOM.GetChildElement(root, "http://namespace.brilerix.example/amf", "signedData");
+			SignedDataElem = BrileRix.Xmlaccess.Xml.DOM.GetChildElement(root, "http://namespace.brilerix.com/amf", "signedData");
 			SignedData = new BrileRix.AgentSec.MsgSec.XMLDSig.SignedData(conf, SignedDataElem, mode);
 		}
 		

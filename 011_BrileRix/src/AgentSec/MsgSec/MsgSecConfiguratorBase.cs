@@ -2,8 +2,6 @@ using System.Xml;
 
 using BrileRix.AgentNS;
 using BrileRix.Framework.Lang;
-using BrileRix.FrameworkSubset;
-using BrileRix.FrameworkSubset.Util;
 using BrileRix.Logging;
 using BrileRix.Security.Util;
 using BrileRix.Util;
@@ -11,7 +9,6 @@ using BrileRix.Util.Text;
 
 using BrileRix.Xmlaccess;
 using BrileRix.Xmlaccess.Digester;
-using BrileRix.Xmlaccess.ErrorHandling;
 using BrileRix.Xmlaccess.Utils;
 
 namespace BrileRix.AgentSec.MsgSec

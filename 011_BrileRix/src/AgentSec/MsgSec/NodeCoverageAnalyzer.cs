@@ -1,7 +1,6 @@
 using System;
 using System.Xml;
 using BrileRix.AgentNS;
-using BrileRix.Framework.Exceptions;
 using BrileRix.Framework.Lang;
 using BrileRix.Framework.Util;
 using BrileRix.Logging;

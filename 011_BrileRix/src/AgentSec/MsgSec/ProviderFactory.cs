@@ -1,6 +1,5 @@
 using System;
 using System.Reflection;
-using BrileRix.Framework.Exceptions;
 using BrileRix.Logging;
 using BrileRix.Util;
 using BrileRix.Framework.Lang;

@@ -1,7 +1,6 @@
 using System;
 using System.Xml;
 using BrileRix.DOM;
-using BrileRix.Framework.Exceptions;
 using BrileRix.Framework.Util;
 using BrileRix.Logging;
 using BrileRix.Util.Text;

@@ -93,7 +93,7 @@ namespace BrileRix.DataStore.DBMS
                 }
                 catch (ThreadInterruptedException ie)
                 {
-                    var myse = new System.SystemException("Storekeeper work unit check out has been interrupted: " + Support.ToString(ie.Message));
+                    var myse = new System.SystemException("Storekeeper work unit check out has been interrupted: " + BrileRix.Framework.Support.ToString(ie.Message));
                     // Mimics the Java behavior that differentiates between checked (declared)
                     // and unchecked (System) Exceptions at compile time.
                     if (myse == (object)ie)

@@ -59,6 +59,21 @@ namespace BrileRix.DataStore.DBMS {
     private void PrepareCommand () {
       if (tr == null) {
          tr = cn.BeginTransaction(); }
+      // PostgreSQL aborts the whole transaction when one statement fails; a savepoint before
+      // each statement undoes only the failed one, as the OLE DB providers do.
+      if (tr is Npgsql.NpgsqlTransaction) {
+        ((Npgsql.NpgsqlTransaction) tr).Save(STATEMENT_SAVEPOINT); }
+    }
+
+    private const string STATEMENT_SAVEPOINT = "statement";
+
+    private void UndoStatement () {
+      if (tr is Npgsql.NpgsqlTransaction) {
+        try {
+          ((Npgsql.NpgsqlTransaction) tr).Rollback(STATEMENT_SAVEPOINT); }
+        catch (Exception) {
+        }
+      }
     }
 
     public override QueryResult ExecuteQuery (string query,
@@ -72,6 +87,7 @@ namespace BrileRix.DataStore.DBMS {
         return new DBQueryResult(command.ExecuteReader());
       } catch (Exception t) {
         string msg = "database query failed";
+        UndoStatement();
         base.Log(Level.FINE,"ExecuteQuery",msg,t);
         if (notify != null) {
          notify.NotifyError(msg,t);
@@ -90,6 +106,7 @@ namespace BrileRix.DataStore.DBMS {
         sc.ExecuteNonQuery();
       } catch (Exception t) {
         string msg = "database query failed";
+        UndoStatement();
         base.Log(Level.FINE,"ExecuteCommand",msg,t);
         if (notify != null) {
           notify.NotifyError(msg,t); }

@@ -12,6 +12,11 @@ namespace BrileRix.DataStore.DBMS
     {
         private const string USERID_PARAM = "User ID";
         private const string PASSWORD_PARAM = "Password";
+
+        /// <summary>
+        /// The driver name that selects the PostgreSQL provider.
+        /// </summary>
+        public const string NPGSQL_CONNECTION = "NpgsqlConnection";
         private DataStoreConfig config;
 
         public DotNetConfigurator(DataStoreConfig config) : base(config)
@@ -73,7 +78,9 @@ namespace BrileRix.DataStore.DBMS
         private WorkUnit CreateWorkUnit(WorkUnitPool pool)
         {       
             string url = config.GetUrl();    
-            IDbConnection cn = new OleDbConnection(url);
+            // The driver named by the configuration picks the provider; OLE DB unless it names the
+            // PostgreSQL one.
+            IDbConnection cn = NPGSQL_CONNECTION.Equals(config.GetDriver()) ? (IDbConnection) new Npgsql.NpgsqlConnection(url) : new OleDbConnection(url);
             cn.Open();
             return new DBWorkUnit(pool,cn); 
         }

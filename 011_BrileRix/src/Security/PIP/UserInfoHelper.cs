@@ -17,6 +17,7 @@ using BrileRix.Util.Text;
 
 namespace BrileRix.Security.PIP
 {
+	using DOM = BrileRix.Xmlaccess.Xml.DOM;
     /// <summary>
     /// Reads the caller's name and roles from the "userInformation" document held in the context.
     /// </summary>

@@ -1,5 +1,4 @@
 using System;
-using BrileRix.Framework.Io;
 using BrileRix.Framework.Util;
 using BrileRix.Wsutility.WsClientFacade;
 using BrileRix.Security.PRP.Impl;

@@ -37,6 +37,8 @@ namespace BrileRix.Security.PRP
 		public const int INITDB_FAILED = 19;//failed to initialize the db controller
 		public const int NEED_LOGIN = 20;//need to login before accessing the storekeeper
 		public const int SOAP_FAULT = 21;//soap fault
+		public const int STATE_UNINITIALIZED = 22;//policy without an add or remove action state
+		public const int STATE_NOT_MANAGED = 23;//policy neither cached nor pending, and no target
 
     /// <summary>
     /// Indexed by the reason codes above. A new code needs its text at the same position.
@@ -63,7 +65,9 @@ namespace BrileRix.Security.PRP
 			"failed to create the default database tables",
 			"failed to initialize the DB controller",
 			"need to login before accessing the storekeeper",
-			"SOAPFault"
+			"SOAPFault",
+			"the policy state is not initialized",
+			"the policy is not managed by this accessor"
 		};
 
 

@@ -1,5 +1,7 @@
 namespace BrileRix.Security.Realm
 {
+	using DigestHelper = BrileRix.Security.Util.DigestHelper;
+	using ByteBuffer = BrileRix.Security.Util.ByteBuffer;
 	using System;
 	using System.Text;
 	using System.Xml;

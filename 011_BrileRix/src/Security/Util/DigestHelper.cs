@@ -38,5 +38,24 @@ namespace BrileRix.Security.Util
         {
             return Digest(textRay, "\0", true);
         }	
+
+        /// <summary>
+        /// Digests the strings joined with the terminator after each, and after the last one only
+        /// when terminateLast is set. A null string counts as "".
+        /// </summary>
+        public static string Digest(string[] textRay, string terminator, bool terminateLast)
+        {
+            StringBuilder text = new StringBuilder();
+            if (textRay != null)
+            {
+                for (int i = 0; i < textRay.Length; i++)
+                {
+                    text.Append(textRay[i]);
+                    if (terminateLast || i < textRay.Length - 1)
+                        text.Append(terminator);
+                }
+            }
+            return Digest(text.ToString());
+        }
     }
 }

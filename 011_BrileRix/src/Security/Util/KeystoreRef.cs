@@ -4,7 +4,6 @@ namespace BrileRix.Security.Util
 	using BrileRix.DOM;
 	using BrileRix.Util;
 	using BrileRix.Framework.Util;
-	using BrileRix.Wsutility.Attachment;
 	using BrileRix.Xmlaccess.Xml;
 
 	/// <summary>

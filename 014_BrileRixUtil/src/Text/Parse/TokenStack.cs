@@ -3,7 +3,6 @@ using System;
 using System.Text;
 
 using BrileRix.System_Mappings;
-using BrileRix.Framework.Diag;
 using BrileRix.Framework.IO;
 using BrileRix.Framework.Util;
 using BrileRix.Framework.Lang;

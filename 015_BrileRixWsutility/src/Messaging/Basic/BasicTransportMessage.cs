@@ -5,7 +5,7 @@ using BrileRix.Wsutility.Messaging.Packagings;
 using BrileRix.Framework.Lang;
 
 namespace BrileRix.Wsutility.Messaging.Basic
-{public class BasicTransportMessage : TransportMessage
+{public class BasicTransportMessage : TransportMessage, MessagePartListOwner, MessageContentOwner
 {
 	
 	protected internal string M_messageId;

@@ -13,6 +13,7 @@ using BrileRix.Xmlaccess.Xml;
 
 namespace BrileRix.Wsutility.Messaging.Test
 {
+    using DOM = BrileRix.Xmlaccess.Xml.DOM;
     /// <summary>
     /// Processor for one request; the state begins as NEED_REQUEST and the transaction state is
     /// always COMMIT.

@@ -71,12 +71,12 @@ public class UriEndpoint {
 
         public override string ToString() {
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
-            sb.append(CLASS);
-            sb.append(": location=");
+            sb.Append(CLASS);
+            sb.Append(": location=");
             StringBufferSupport.Append(sb, M_location);
             if (M_soapAction != null) {
-                sb.append(", soapAction=");
-                sb.append(M_soapAction);
+                sb.Append(", soapAction=");
+                sb.Append(M_soapAction);
             }
             return sb.ToString();
         }

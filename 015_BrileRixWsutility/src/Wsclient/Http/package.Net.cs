@@ -5,7 +5,6 @@ using BrileRix.Util.Stdio;
 using BrileRix.Xmlaccess;
 using BrileRix.Xmlaccess.Soap;
 using BrileRix.Modman;
-using BrileRix.Wsutility.Net;
 using BrileRix.Wsutility.Wsdl;
 using BrileRix.Protocol;
 

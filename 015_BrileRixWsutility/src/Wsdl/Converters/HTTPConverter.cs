@@ -1,13 +1,10 @@
 using System;
 using BrileRix.Framework.Lang;
 using BrileRix.Framework.Net;
-using BrileRix.Framework.Standards.JavaDOM;
-using BrileRix.Framework.Support;
 using BrileRix.Framework.Util;
 using BrileRix.Protocol.Mime;
 using BrileRix.System_Mappings;
 using BrileRix.System_Mappings.Xml_Mappings;
-using BrileRix.Wsdl;
 using BrileRix.Wsutility.Messaging;
 using BrileRix.Wsutility.Messaging.Messages;
 using BrileRix.Wsutility.Messaging.Transports.Http;
@@ -21,6 +18,7 @@ using XmlElement = System.Xml.XmlElement;
 
 namespace BrileRix.Wsutility.Wsdl.Converters
 {
+    using Message = BrileRix.Wsutility.Messaging.Messages.Message;
     /// <summary> Wsdl converter for HTTP GET and POST requests./// <seealso cref="HTTPBinding" />/// </summary>
     public class HTTPConverter : Converter
     {
@@ -113,9 +111,9 @@ namespace BrileRix.Wsutility.Wsdl.Converters
                 XmlElement part = (XmlElement) iter.Next();
                 // Parts are written in list order, joined by "&", with no trailing separator. An
                 // empty list yields "".
-                sb.append(part.LocalName).append('=').append(GetSimpleValue(part));
+                sb.Append(part.LocalName).Append('=').Append(GetSimpleValue(part));
                 if (iter.HasNext())
-                    sb.append('&');
+                    sb.Append('&');
             }
             return sb.ToString();
         }
@@ -459,9 +457,9 @@ namespace BrileRix.Wsutility.Wsdl.Converters
                 if (idx >= 0)
                 {
                     StringBuilder sb = new StringBuilder();
-                    sb.append(location.Substring(0, idx));
-                    sb.append(GetSimpleValue(part));
-                    sb.append(location.Substring(idx + partPattern.Length));
+                    sb.Append(location.Substring(0, idx));
+                    sb.Append(GetSimpleValue(part));
+                    sb.Append(location.Substring(idx + partPattern.Length));
                     location = sb.ToString();
                     iter.Remove();
                 }

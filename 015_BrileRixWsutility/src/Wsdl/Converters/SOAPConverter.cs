@@ -125,7 +125,7 @@ namespace BrileRix.Wsutility.Wsdl.Converters
 				{
 					if (phase.getType() == Phase.Type.FAULT)
 						return soaphase;
-					if (phase.GetName().Equals(soaphase.GetPhase().GetName()))
+					if (object.Equals(phase.GetName(), soaphase.GetPhase().GetName()))
 						return soaphase;
 				}
 			}

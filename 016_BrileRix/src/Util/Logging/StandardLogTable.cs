@@ -228,8 +228,13 @@ namespace BrileRix.Util.Logging
 					Session = new TableSession(this);
 					
 					ActiveSession = null;
-					// Releases the session count taken in SetActive.
+					// Releases the session count taken in SetActive; a delete asked for while the
+					// table was active runs now if no reader holds it.
 					SessionCount--;
+					if (SessionCount <= 0)
+					{
+						CheckDeferredCleanup();
+					}
 				}
 			}
 		}

@@ -10,7 +10,7 @@ using IJList = BrileRix.Framework.Util.IJList;
 
 namespace BrileRix.Util.Logging {
 
-using BrileRix.Framework; using BrileRix.Framework.IO; using BrileRix.Logging; using BrileRix.Framework.Reflection; using BrileRix.Framework.Lang; using BrileRix.Framework.Util; using BrileRix.Xmlaccess.Wl;
+using BrileRix.Framework; using BrileRix.Framework.IO; using BrileRix.Logging; using BrileRix.Framework.Lang; using BrileRix.Framework.Util;
 
 /// <summary>
 /// One index file per log segment, ordered and compared only by its start time; fixed-size entries

@@ -11,7 +11,7 @@ using IJDataInput = BrileRix.Framework.IO.IJDataInput;
 
 namespace BrileRix.Util.Logging {
 
-using BrileRix.Framework; using BrileRix.Framework.IO; using BrileRix.Logging; using BrileRix.Framework.Xml; using BrileRix.Framework.Lang; using BrileRix.Framework.Util; using BrileRix.Xmlaccess.Xml; using BrileRix.Xmlaccess.Wl;
+using BrileRix.Framework; using BrileRix.Framework.IO; using BrileRix.Logging; using BrileRix.Framework.Lang; using BrileRix.Framework.Util; using BrileRix.Xmlaccess.Xml;
 
 /**
  * corresponds to the *.idx2 files

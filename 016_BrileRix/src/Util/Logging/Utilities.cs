@@ -7,7 +7,7 @@ using IJDataOutput = BrileRix.Framework.IO.IJDataOutput;
 using IJDataInput = BrileRix.Framework.IO.IJDataInput;
 
 namespace BrileRix.Util.Logging {
-using BrileRix.Framework; using BrileRix.Xmlaccess.Xml; using BrileRix.Framework.Reflection; using BrileRix.Framework.Lang; using BrileRix.Framework.Util; using BrileRix.Xmlaccess.Wl;
+using BrileRix.Framework; using BrileRix.Xmlaccess.Xml; using BrileRix.Framework.Lang; using BrileRix.Framework.Util;
 
 // no state or instances, since everything is static
 public class Utilities {

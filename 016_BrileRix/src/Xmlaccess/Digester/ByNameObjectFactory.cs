@@ -14,7 +14,7 @@ using System.Reflection;
 
 namespace BrileRix.Xmlaccess.Digester {
 
-using BrileRix.Framework; using BrileRix.Logging; using BrileRix.Framework.Xml; using BrileRix.Framework.Reflection; using BrileRix.Framework.Lang; using BrileRix.Framework.Lang.Ref; using BrileRix.Framework.Util; using BrileRix.Xmlaccess.Wizard; using BrileRix.Xmlaccess.Schema;
+using BrileRix.Framework; using BrileRix.Logging; using BrileRix.Framework.Lang; using BrileRix.Framework.Util;
 
 /// <summary>
 /// Creates an object of the class named in the constructor and has it configure itself from the XML

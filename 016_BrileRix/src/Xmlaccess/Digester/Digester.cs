@@ -66,12 +66,12 @@ namespace BrileRix.Xmlaccess.Digester
         /// <summary>
         /// The root cause may be null when no exception led to the error.
         /// </summary>
-        void ReportError(ErrorList.Severity severity, XmlNode atNode, Exception rootCause, string msg, object[] @params);
+        void ReportError(ErrorList.Severity severity, XmlNode atNode, Exception rootCause, string msg, params object[] @params);
         /// <summary>
         /// The message is looked up by its ID through the text manager and then filled in with the
         /// parameters.
         /// </summary>
-        void ReportError(ErrorList.Severity severity, XmlNode atNode, Exception rootCause, TextManager txtMgr, string msgID, object[] @params);
+        void ReportError(ErrorList.Severity severity, XmlNode atNode, Exception rootCause, TextManager txtMgr, string msgID, params object[] @params);
         
         void ReportDuplicateChild(XmlNode node);
         void ReportInvalidChild(XmlNode node);

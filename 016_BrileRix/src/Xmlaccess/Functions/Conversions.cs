@@ -79,7 +79,7 @@ namespace BrileRix.Xmlaccess.Functions
 
       public virtual string GetURI()
       {
-        return "http://namespace.example/amf";
+        return "http://namespace.brilerix.com/amf";
       }
     }
 

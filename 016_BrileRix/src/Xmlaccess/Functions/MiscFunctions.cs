@@ -72,7 +72,7 @@ namespace BrileRix.Xmlaccess.Functions
 
       public virtual string GetURI()
       {
-        return "http://namespace.example/amf";
+        return "http://namespace.brilerix.com/amf";
       }
 
       /// <summary>
@@ -341,7 +341,7 @@ namespace BrileRix.Xmlaccess.Functions
             // A prefixed name with an empty node set or an undeclared prefix fails rather than
             // being returned unqualified.
             if (ns == null)
-              throw new XsltException("Cannot resolve prefix " + Support.ToString(prefix));
+              throw new XsltException("Cannot resolve prefix " + BrileRix.Framework.Support.ToString(prefix));
             return FormatQName(ns, System_Mappings.String.substring(qname, idx + 1));
           }
         }

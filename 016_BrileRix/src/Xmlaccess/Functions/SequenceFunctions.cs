@@ -81,7 +81,7 @@ namespace BrileRix.Xmlaccess.Functions
 
             public virtual string GetURI()
             {
-                return "http://namespace.brilerix.example/amf";
+                return "http://namespace.brilerix.com/amf";
             }
 
             public virtual string GetDescription()

@@ -13,6 +13,18 @@ namespace BrileRix.Xmlaccess.Net {
 
     // {operation}
 
+    /// <summary>
+    /// The start of the current evaluation as xsd:dateTime, so every call within one evaluation
+    /// gives the same time.
+    /// </summary>
+    public XPathObject Execute(XPathObject[] param, DocumentFinder finder) {
+      DotnetDocumentFinder dotnetFinder = finder as DotnetDocumentFinder;
+      System.DateTime start = (dotnetFinder == null || dotnetFinder.StartTime == System.DateTime.MinValue)
+        ? System.DateTime.Now : dotnetFinder.StartTime;
+      long millis = (long) (start.ToUniversalTime() - new System.DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc)).TotalMilliseconds;
+      return XPathObjectFactory.Create(BrileRix.Xmlaccess.Intrinsics.DateTime.GetDateTime(millis));
+    }
+
     public string GetName() {
       // Together with GetURI, this is the qualified name under which XPath calls the function.
       return "current-dateTime";

@@ -42,15 +42,15 @@ namespace BrileRix.Xmlaccess.Parser
 		/// Overridden TokenStream from ANTLR; retrieves tokens one by one
 		/// rather than in a vector all at once.
 		/// </summary>
-		public virtual Antlr.Token NextToken()
+		public virtual global::Antlr.Token NextToken()
 		{
-			Antlr.Token nextItem = GetToken();
+			global::Antlr.Token nextItem = GetToken();
 			if (nextItem.getType() == Token.NCNAME)
 			{
-				Antlr.Token colon = GetToken();
+				global::Antlr.Token colon = GetToken();
 				if (colon.getType() == Token.COLON)
 				{
-					Antlr.Token name = GetToken();
+					global::Antlr.Token name = GetToken();
 					if (name.getType() == Token.NCNAME)
 					{
 						nextItem = new CommonToken(Token.QNAME, nextItem.GetText() + colon.GetText() + name.GetText());
@@ -70,7 +70,7 @@ namespace BrileRix.Xmlaccess.Parser
 				// One extra token is always read after a name to look for "(", and it is pushed
 				// back either way. "foo(" gives FUNCTION_NAME, "text(" gives NODE_TYPE, and "a:b("
 				// gives a QNAME retyped as FUNCTION_NAME.
-				Antlr.Token next = GetToken();
+				global::Antlr.Token next = GetToken();
 				if (next.getType() == Token.LPAREN)
 				{
 					int type = NodeTypes.Contains(nextItem.GetText()) ? Token.NODE_TYPE : Token.FUNCTION_NAME;
@@ -86,11 +86,11 @@ namespace BrileRix.Xmlaccess.Parser
 		/// Pushed-back tokens are drained before the child lexer is read again, which keeps the
 		/// token order.
 		/// </summary>
-		private Antlr.Token GetToken()
+		private global::Antlr.Token GetToken()
 		{
 			if (!Lookahead.Empty())
 			{
-				return (Antlr.Token) Lookahead.Pop();
+				return (global::Antlr.Token) Lookahead.Pop();
 			}
 			return Child.NextToken();
 		}
@@ -122,7 +122,7 @@ namespace BrileRix.Xmlaccess.Parser
 			/// Returns LEXER_START with empty text first, then the tokens, then LEXER_END once when
 			/// input runs out, then EOF on every later call.
 			/// </summary>
-			public virtual Antlr.Token NextToken()
+			public virtual global::Antlr.Token NextToken()
 			{
 				if (!Started)
 				{
@@ -296,9 +296,9 @@ namespace BrileRix.Xmlaccess.Parser
 			/// The column is the zero-based start offset and the line is always 1. LastToken is
 			/// recorded here because EntityExpected reads it for the next token.
 			/// </summary>
-			private Antlr.Token Consume(int numChars, int tokType)
+			private global::Antlr.Token Consume(int numChars, int tokType)
 			{
-				Antlr.Token t = new CommonToken(tokType, GetString(Offset, numChars));
+				global::Antlr.Token t = new CommonToken(tokType, GetString(Offset, numChars));
 				t.SetLine(1);
 				t.SetColumn(Offset);
 				Offset += numChars;
@@ -414,7 +414,7 @@ namespace BrileRix.Xmlaccess.Parser
 			}
 
 
-			private Antlr.Token MakeString()
+			private global::Antlr.Token MakeString()
 			{
 				// No escapes are handled. The string ends at the next quote of the same kind, the
 				// token text keeps both quotes, and an unclosed quote throws.
@@ -440,7 +440,7 @@ namespace BrileRix.Xmlaccess.Parser
             /// Reads digits with at most one ".". For "3.14.1" it stops at the second dot and
             /// yields "3.14".
             /// </summary>
-            private Antlr.Token MakeNumber()
+            private global::Antlr.Token MakeNumber()
             {
                 int e = Offset;
 
@@ -475,7 +475,7 @@ namespace BrileRix.Xmlaccess.Parser
                 return Consume(e - Offset, Token.DIGITS);
             }
 
-			private Antlr.Token MakeName()
+			private global::Antlr.Token MakeName()
 			{
 				// Throws with the column when the character cannot start a name.
 				if (!IsInitialNCNameChar(Xpath[Offset]))

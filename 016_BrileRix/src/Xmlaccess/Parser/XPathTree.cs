@@ -1,10 +1,10 @@
 namespace BrileRix.Xmlaccess.Parser
 {
 	using System;
-	using ASTFactory = Antlr.ASTFactory;
-	using Parser = Antlr.Parser;
-	using TokenStream = Antlr.TokenStream;
-	using Collections = Antlr.Collections;
+	using ASTFactory = global::Antlr.ASTFactory;
+	using Parser = global::Antlr.Parser;
+	using TokenStream = global::Antlr.TokenStream;
+	using Collections = global::Antlr.Collections;
 	using XsltException = System.Xml.Xsl.XsltException;
 	using JArrayList = BrileRix.Framework.Util.JArrayList;
 	using IJList = BrileRix.Framework.Util.IJList;

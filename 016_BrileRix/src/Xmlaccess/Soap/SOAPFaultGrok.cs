@@ -91,7 +91,7 @@ public class SOAPFaultGrok {
         XmlNodeList children = fault.ChildNodes;
         for (int i=0; i<children.Count; i++) {
             XmlNode child = children.Item(i);
-            if (NodeSupport.GetNodeType(child) == XmlNodeType.Element) {
+            if (NodeSupport.GetNodeType(child) == (short) XmlNodeType.Element) {
                 GrokElement((XmlElement) child);
             }
         }
@@ -163,12 +163,12 @@ public class SOAPFaultGrok {
         if (children!=null)
         for (int i=0; i<children.Count; i++) {
             XmlNode child = children.Item(i);
-            if (NodeSupport.GetNodeType(child) == XmlNodeType.Element) {
+            if (NodeSupport.GetNodeType(child) == (short) XmlNodeType.Element) {
                 XmlElement ce = (XmlElement) child;
                 creator.BeginElement(ce.Name, NodeSupport.GetNamespaceURI(ce));
                 EmitElements(ce, creator);
                 creator.EndElement();
-            } else if (NodeSupport.GetNodeType(child) == XmlNodeType.Text) {
+            } else if (NodeSupport.GetNodeType(child) == (short) XmlNodeType.Text) {
                 XmlCharacterData cdata = (XmlCharacterData) child;
                 creator.WriteText(cdata.Data);
             }

@@ -6,7 +6,6 @@ using System.Xml;
 using BrileRix.Framework;
 using BrileRix.Framework.Lang;
 using BrileRix.Framework.Util;
-using BrileRix.Framework.Xml;
 using BrileRix.Framework.IO;
 using BrileRix.Framework.Text;
 using BrileRix.DOM;
@@ -153,21 +152,21 @@ namespace BrileRix.Xmlaccess.Utils
                 switch(type)
                 {
                     // These node types are treated as always equal, whatever their content.
-                    case NodeType.PROCESSING_INSTRUCTION_NODE:
-                    case NodeType.ENTITY_REFERENCE_NODE:
-                    case NodeType.ENTITY_NODE:
-                    case NodeType.NOTATION_NODE:
-                    case NodeType.DOCUMENT_TYPE_NODE:
+                    case NodeSupport.PROCESSING_INSTRUCTION_NODE:
+                    case NodeSupport.ENTITY_REFERENCE_NODE:
+                    case NodeSupport.ENTITY_NODE:
+                    case NodeSupport.NOTATION_NODE:
+                    case NodeSupport.DOCUMENT_TYPE_NODE:
                         // no way to test these right now. also, these don't
                         // really seem all that useful in real life. most of
                         // them have to do with specific validation-related
                         // DTD constructs.
                         return NO_DIFFS;
-                    case NodeType.ATTRIBUTE_NODE:
+                    case NodeSupport.ATTRIBUTE_NODE:
                         return CheckAttribute(nodeID, first, second);
-                    case NodeType.CDATA_SECTION_NODE:
-                    case NodeType.COMMENT_NODE:
-                    case NodeType.TEXT_NODE:
+                    case NodeSupport.CDATA_SECTION_NODE:
+                    case NodeSupport.COMMENT_NODE:
+                    case NodeSupport.TEXT_NODE:
                         // Text is trimmed before comparing, so leading and trailing whitespace
                         // never counts, and whitespace-only nodes on both sides always compare
                         // equal. This keeps indentation differences between files from being
@@ -197,12 +196,12 @@ namespace BrileRix.Xmlaccess.Utils
                                             (Object) Name2,
                                             (Object) text2});
 
-                    case NodeType.DOCUMENT_NODE:
-                    case NodeType.DOCUMENT_FRAGMENT_NODE:
+                    case NodeSupport.DOCUMENT_NODE:
+                    case NodeSupport.DOCUMENT_FRAGMENT_NODE:
                         // Document and fragment nodes add no path step, so their children are
                         // numbered directly under the incoming parent name.
                         return ProcessChildren(parentName, first, second);
-                    case NodeType.ELEMENT_NODE:
+                    case NodeSupport.ELEMENT_NODE:
                         System.String result = CheckName(nodeID, first, second);
                         if (result != NO_DIFFS)
                             return result;

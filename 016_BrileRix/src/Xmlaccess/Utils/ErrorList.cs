@@ -233,14 +233,14 @@ namespace BrileRix.Xmlaccess.Utils {
     public abstract int GetErrorCount();
     public abstract int GetWarningCount();
 
-    public virtual void ReportError(ErrorList.Severity severity, XmlNode atNode, Exception rootCause, string msg, object[] @params) {
+    public virtual void ReportError(ErrorList.Severity severity, XmlNode atNode, Exception rootCause, string msg, params object[] @params) {
       // The node is reduced to an XPath string at report time, so entries keep only the path, not
       // the node.
       string atNodeXPath = atNode != null ? XMLUtils.GetXPathForNode(atNode) : null;
       RawReportError(severity, atNodeXPath, rootCause, msg, @params);
     }
     public abstract void RawReportError(ErrorList.Severity severity, string atNodeXPath, Exception rootCause, string msg, object[] @params);
-    public virtual void ReportError(ErrorList.Severity severity, XmlNode atNode, Exception rootCause, TextManager txtMgr, string msgID, object[] @params) {
+    public virtual void ReportError(ErrorList.Severity severity, XmlNode atNode, Exception rootCause, TextManager txtMgr, string msgID, params object[] @params) {
       string msg;
       try {
         msg = txtMgr.GetString(msgID);

@@ -54,7 +54,7 @@ namespace BrileRix.Xmlaccess.Utils
             }
             // The "xml" prefix is never written as an attribute, so it is added by hand after the
             // ancestors.
-            map.Add("xml", "http://www.w3.org/1998/XML/namespace"); // xml is predefined by XML NS spec
+            map.Add("xml", "http://www.w3.org/XML/1998/namespace"); // xml is predefined by XML NS spec
 
             // See http://www.w3.org/TR/xmlenc-core/#sec-CipherValue
             // This prevents decryption errors that would discard the

@@ -88,7 +88,7 @@ namespace BrileRix.Xmlaccess.XPath
 				rmap.Add("ap", "www.brilerix.com");
 				rmap.Add("soap", "www.soap.com");
 
-				XPathExpression xpathExpr = BrileRix.Xmlaccess.XPath.XPathExpressionFactory.Create(exp, rmap);
+				XPathExpression xpathExpr = BrileRix.Xmlaccess.XPathExpressionFactory.Create(exp, rmap);
 				ExpressionNode tree = xpathExpr.GetExpressionTree();
 
 				BrileRix.Xmlaccess.Xml.XMLCreator creator = new BrileRix.Xmlaccess.Xml.XMLCreator();
@@ -325,7 +325,9 @@ namespace BrileRix.Xmlaccess.XPath
 
 				case XPathTreeTokenTypes_Fields.STRING: 
 					{
-						return new StringNode(ast.GetText());
+						// The token keeps its quotes; StringNode quotes the bare value itself.
+						string quoted = ast.GetText();
+						return new StringNode(quoted.Substring(1, quoted.Length - 2));
 					}
 
 				case XPathTreeTokenTypes_Fields.METHOD: 

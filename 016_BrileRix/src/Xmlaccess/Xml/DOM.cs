@@ -1,4 +1,3 @@
-using BrileRix.AmberBase;
 using BrileRix.DOM;
 using BrileRix.Util;
 using BrileRix.Xmlaccess.Utils;
@@ -266,7 +265,7 @@ namespace BrileRix.Xmlaccess.Xml
 			{
 				for (; node != null; node = node.NextSibling)
 				{
-					if (NodeSupport.GetNodeType(node) == NodeConsts.ELEMENT_NODE)
+					if (NodeSupport.GetNodeType(node) == NodeSupport.ELEMENT_NODE)
 					{
 						return (XmlElement) node;
 					}
@@ -276,7 +275,7 @@ namespace BrileRix.Xmlaccess.Xml
 			{
 				for (; node != null; node = node.NextSibling)
 				{
-					if (NodeSupport.GetNodeType(node) == NodeConsts.ELEMENT_NODE)
+					if (NodeSupport.GetNodeType(node) == NodeSupport.ELEMENT_NODE)
 					{
 						System.String localName = node.LocalName;
                         System.String nodeNS = NodeSupport.GetNamespaceURI(node);
@@ -369,8 +368,16 @@ namespace BrileRix.Xmlaccess.Xml
 		{
 			if (node != null)
 			{
-				// Normalize merges adjacent text nodes, and this changes the caller's tree.
+				// Normalize merges adjacent text nodes and, as a DOM's normalize does, drops empty
+				// ones; this changes the caller's tree.
 				node.Normalize();
+				for (XmlNode c = node.FirstChild; c != null; )
+				{
+					XmlNode next = c.NextSibling;
+					if (c.NodeType == XmlNodeType.Text && c.Value.Length == 0)
+						node.RemoveChild(c);
+					c = next;
+				}
 				XmlNode n1 = node.FirstChild;
 				if (n1 != null)
 				{
@@ -380,8 +387,8 @@ namespace BrileRix.Xmlaccess.Xml
 						switch (NodeSupport.GetNodeType(n1))
 						{
 							
-							case NodeConsts.TEXT_NODE: 
-							case NodeConsts.CDATA_SECTION_NODE: 
+							case NodeSupport.TEXT_NODE: 
+							case NodeSupport.CDATA_SECTION_NODE: 
 								StringBuilderMapping.append(sb, ((XmlCharacterData) n1).Data);
 								break;
 							
@@ -644,7 +651,7 @@ namespace BrileRix.Xmlaccess.Xml
 				// Raw mode reads only the first CDATA section and returns it untrimmed. Normal
 				// mode reads only the first text node and trims it. A value stored in the other
 				// kind of node is not seen and yields null.
-				int mytype = (raw)? NodeConsts.CDATA_SECTION_NODE:NodeConsts.TEXT_NODE;
+				int mytype = (raw)? NodeSupport.CDATA_SECTION_NODE:NodeSupport.TEXT_NODE;
 				while (node != null && NodeSupport.GetNodeType(node) != mytype)
 				{
 					node = node.NextSibling;

@@ -75,7 +75,7 @@ namespace BrileRix.Xmlaccess.Xml
 		/// <summary>Prefix for XML namespaces.</summary>
 		public const System.String XML_PREFIX = "xml";
 		/// <summary>XML namespace.</summary>
-		public const System.String XML = "http://www.w3.org/1998/XML/namespace";
+		public const System.String XML = "http://www.w3.org/XML/1998/namespace";
 
 		/// <summary>Prefix for XML Namespace namespaces.</summary>
 		public const System.String XMLNS_PREFIX = "xmlns";

@@ -47,6 +47,7 @@ namespace BrileRix.Ecmascript{
 			Context.Lgr = lgr;
 			this.Ctx = new Context();
 			Scope = this.Ctx.InitStandardObjects(null);
+			XML.Init(this.Ctx, Scope, false);
 			this.ScriptEnv = new ScriptEnvironment(this);
 		}
 		public virtual ScriptEnvironment GetScriptEnvironment()

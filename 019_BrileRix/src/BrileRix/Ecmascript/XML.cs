@@ -9,6 +9,7 @@ using BrileRix.System_Mappings;
 
 using String = System.String;
 using StringBuilder = System.Text.StringBuilder;
+using Object = System.Object;
 using XmlMappings = BrileRix.System_Mappings.Xml_Mappings;
 using AJArrayList = BrileRix.Framework.Util.JArrayList;
 
@@ -224,7 +225,7 @@ namespace BrileRix.Ecmascript
 											// Removing shifts later entries, so the loop must stop
 											// here; at most one href or ref is taken per element.
 											Attrs.Remove(i);
-											href = value.substring(1);
+											href = value.Substring(1);
 											break;
 										}
 									}
@@ -255,7 +256,7 @@ namespace BrileRix.Ecmascript
 				}
 			}
 			for (XmlNode n = target.FirstChild; n != null; n = n.NextSibling) {
-				if (NodeSupport.GetNodeType(n) == XmlNodeType.Element) {
+				if (NodeSupport.GetNodeType(n) == NodeSupport.ELEMENT_NODE) {
 					bool foundSoapID = false;
 					// Under SOAP encoding, elements that carry an id are referenced through href
 					// and are not added as children.
@@ -329,7 +330,7 @@ namespace BrileRix.Ecmascript
 				if (name.StartsWith("@")) {
 					Object val = Undefined.Instance;
 					if (Attrs != null) {
-						name = name.substring(1);
+						name = name.Substring(1);
 						if (name.Equals("*")) {
 							System.Object[] names = new System.Object[Attrs.Size()];
 							for (int i = 0, j = Attrs.Size(); i < j; i++) {
@@ -362,7 +363,7 @@ namespace BrileRix.Ecmascript
 				// ".name" searches descendants too; a matching child is added but not searched
 				// below.
 				if (name.StartsWith(".")) {
-					name = name.substring(1);
+					name = name.Substring(1);
 					includeDescendants = true;
 				}
 
@@ -432,7 +433,7 @@ namespace BrileRix.Ecmascript
 				if (name.StartsWith("@")) {
 					Object val = Undefined.Instance;
 					if (Attrs != null) {
-						name = name.substring(1);
+						name = name.Substring(1);
 						if (name.Equals("*")) {
 							System.Object[] names = new System.Object[Attrs.Size()];
 							for (int i = 0, j = Attrs.Size(); i < j; i++) {
@@ -513,12 +514,12 @@ namespace BrileRix.Ecmascript
 			if (Attrs != null) {
 				for (int i = 0, j = Attrs.Size(); i < j; i++) {
 					XMLAttribute xa = (XMLAttribute) Attrs.Get(i);
-					sb.append(' ');
-					sb.append(xa.GetName());
-					sb.append('=');
-					sb.append('\"');
-					sb.append(xa.GetValue());
-					sb.append('\"');
+					sb.Append(' ');
+					sb.Append(xa.GetName());
+					sb.Append('=');
+					sb.Append('\"');
+					sb.Append(xa.GetValue());
+					sb.Append('\"');
 				}
 			}
 		}
@@ -531,90 +532,90 @@ namespace BrileRix.Ecmascript
 		private void FillStringBuffer(StringBuilder sb, int indent, bool forceTag) {
 
 			if (sb.Length != 0) {
-				sb.append('\n');
+				sb.Append('\n');
 			}
 
 			if (M_text != null) {					
 				int i;
 				for (i = 0; i < indent; i++) {
-					sb.append(' ');
-					sb.append(' ');
+					sb.Append(' ');
+					sb.Append(' ');
 				}
 					
 				if (forceTag) {
-					sb.append('<');
+					sb.Append('<');
 					if (M_prefix != null) {
-						sb.append(M_prefix);
-						sb.append(':');
+						sb.Append(M_prefix);
+						sb.Append(':');
 					}
-					sb.append(LocalTagName);
+					sb.Append(LocalTagName);
 					FillAttributes(sb);
-					sb.append('>');
+					sb.Append('>');
 				}
 
-				sb.append(M_text);
+				sb.Append(M_text);
 					
 				if (forceTag) {
-					sb.append('<');
-					sb.append('/');
+					sb.Append('<');
+					sb.Append('/');
 					if (M_prefix != null) {
-						sb.append(M_prefix);
-						sb.append(':');
+						sb.Append(M_prefix);
+						sb.Append(':');
 					}
-					sb.append(LocalTagName);
+					sb.Append(LocalTagName);
 					// Attributes are written into the closing tag as well.
 					FillAttributes(sb);
-					sb.append('>');			
+					sb.Append('>');			
 				}
 			}
 			else 	if (FirstChild != null) {
 				int i;
 				for (i = 0; i < indent; i++) {
-					sb.append(' ');
-					sb.append(' ');
+					sb.Append(' ');
+					sb.Append(' ');
 				}
 				
-				sb.append('<');
+				sb.Append('<');
 				if (M_prefix != null) {
-					sb.append(M_prefix);
-					sb.append(':');
+					sb.Append(M_prefix);
+					sb.Append(':');
 				}
-				sb.append(LocalTagName);
+				sb.Append(LocalTagName);
 				FillAttributes(sb);
-				sb.append('>');
+				sb.Append('>');
 				
 				for (XML xi = FirstChild; xi != null; xi = xi.NextSibling) {
 					xi.FillStringBuffer(sb, indent + 1, true);
 				}
 				
-				sb.append('\n');
+				sb.Append('\n');
 				for (i = 0; i < indent; i++) {
-					sb.append(' ');
-					sb.append(' ');
+					sb.Append(' ');
+					sb.Append(' ');
 				}
-				sb.append('<');
-				sb.append('/');
+				sb.Append('<');
+				sb.Append('/');
 				if (M_prefix != null) {
-					sb.append(M_prefix);
-					sb.append(':');
+					sb.Append(M_prefix);
+					sb.Append(':');
 				}
-				sb.append(LocalTagName);
-				sb.append('>');
+				sb.Append(LocalTagName);
+				sb.Append('>');
 			}
 			else {
 				int i;
 				for (i = 0; i < indent; i++) {
-					sb.append(' ');
-					sb.append(' ');
+					sb.Append(' ');
+					sb.Append(' ');
 				}
-				sb.append('<');
+				sb.Append('<');
 				if (M_prefix != null) {
-					sb.append(M_prefix);
-					sb.append(':');
+					sb.Append(M_prefix);
+					sb.Append(':');
 				}
-				sb.append(LocalTagName);
-				sb.append('/');
-				sb.append('>');
+				sb.Append(LocalTagName);
+				sb.Append('/');
+				sb.Append('>');
 			}
 		}
 		

@@ -61,7 +61,8 @@ namespace Microsoft.Web.Services.Security.X509
                     store.Open(OpenFlags.ReadOnly | OpenFlags.OpenExistingOnly);
                     try
                     {
-                        found = store.Certificates;
+                        // A copy: the store empties its own collection when it is closed.
+                        found = new X509Certificate2Collection(store.Certificates);
                     }
                     finally
                     {

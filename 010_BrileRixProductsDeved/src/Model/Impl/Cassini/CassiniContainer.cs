@@ -6,7 +6,6 @@ using BrileRix.Xmlaccess;
 using BrileRix.Xmlaccess.Intrinsics;
 using System.Xml;
 using BrileRix.Metadata;
-using BrileRix.Wsutility.SOAP;
 using BrileRix.Logging;
 using BrileRix.XmlSchema;
 using IO = BrileRix.Framework.IO;

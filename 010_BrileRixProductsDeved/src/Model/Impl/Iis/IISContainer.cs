@@ -6,7 +6,6 @@ using System.DirectoryServices;
 using BrileRix.Framework.Util;
 using BrileRix.Products.Deved.Model;
 using BrileRix.Products.Deved.Model.Impl;
-using BrileRix.Products.Deved.Model.Impl.Common;
 
 
 using BrileRix.Wsutility.Wsclient.Http;

@@ -1,13 +1,10 @@
 using System;
+using static BrileRix.Products.Deved.Model.Log.KomQuery_Constants;
 using System.Xml;
 
-using BrileRix.Diversified.Lang.Support;
 using BrileRix.Framework.Lang;
-using BrileRix.Framework.Logging;
 using BrileRix.Framework.Util;
-using BrileRix.Exceptions;
 using BrileRix.Metadata.Impl;
-using BrileRix.Products.Deved.Exception;
 using BrileRix.Products.Deved.Model.Impl;
 using BrileRix.Xmlaccess;
 using BrileRix.Xmlaccess.Intrinsics;
@@ -306,9 +303,9 @@ public class KomQueryImpl : KomQuery {
   public virtual void SetSearchDirection (int direction) {
     // Only the three direction constants are accepted; anything else throws and the current
     // direction is kept.
-    if ( direction == KomQuery.SEARCH_FORWARD ||
-         direction == KomQuery.SEARCH_BACKWARD ||
-         direction == KomQuery.SEARCH_CENTERED  )
+    if ( direction == KomQuery_Constants.SEARCH_FORWARD ||
+         direction == KomQuery_Constants.SEARCH_BACKWARD ||
+         direction == KomQuery_Constants.SEARCH_CENTERED  )
       _direction = direction;
     else
       throw new ArgumentException (

@@ -1,7 +1,6 @@
 using System;
+using static BrileRix.Products.Deved.Model.Log.KomQueryResult_Constants;
 
-using BrileRix.Diversified.Lang.Support;
-using BrileRix.Exceptions;
 using BrileRix.Framework.Util;
 
 namespace BrileRix.Products.Deved.Model.Log.Impl
@@ -119,8 +118,8 @@ public class KomQueryResultImpl : KomQueryResult {
     }
     // Forward and centered searches must find their start ID among the results; a backward search
     // must find its end ID instead.
-    if ( _query.GetSearchDirection () == KomQuery.SEARCH_FORWARD ||
-         _query.GetSearchDirection () == KomQuery.SEARCH_CENTERED   
+    if ( _query.GetSearchDirection () == KomQuery_Constants.SEARCH_FORWARD ||
+         _query.GetSearchDirection () == KomQuery_Constants.SEARCH_CENTERED   
         ) {
       if ( _query.GetStartId () != null ) {
         if ( ! ( this.Exists ( _query.GetStartId () ))) {

@@ -388,7 +388,7 @@ namespace BrileRix.AgentSec.MsgSec.XMLDSig
         /// <summary>
         /// Always returns true, so this action is allowed to pivot.
         /// </summary>
-        protected override bool DoMayPivot()
+        protected internal override bool DoMayPivot()
         {
             return true;
         }

@@ -7,9 +7,6 @@ using BrileRix.Framework.Security;
 using BrileRix.Framework.Security.Cert;
 using BrileRix.Framework.Servlet;
 
-using BrileRix.AgentSec.MsgSec.Locators;
-using BrileRix.AgentSec.MsgSec.Parsers;
-using BrileRix.AgentSec.MsgSec.Signers;
 
 using BrileRix.Common.MsgSec;
 using BrileRix.Common.MsgSec.XmlDSig;

@@ -1,5 +1,5 @@
 using System;
-using BrileRix.Framework.Support;
+using static BrileRix.Framework.Support;
 using BrileRix.Logging;
 using BrileRix.Util.Text;
 using BrileRix.Framework.Util;
@@ -87,7 +87,7 @@ namespace BrileRix.AgentSec.MsgSec.XMLDSig
 			}
 		}
 
-		public virtual void Add(SignedData sd, Context ctx, System.Xml.XmlDocument doc)
+		public virtual void Add(SignedData sd, BrileRix.AgentNS.Context ctx, System.Xml.XmlDocument doc)
 		{
 			// cover nodes
 			IJSet nodes = sd.GetNodes (ctx, doc);

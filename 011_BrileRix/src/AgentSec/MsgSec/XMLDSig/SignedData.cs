@@ -4,15 +4,13 @@ using System.Xml;
 using System.Xml.Xsl;
 
 using BrileRix.AgentNS;
-using BrileRix.Common.Crypto;
 using BrileRix.Common.MsgSec.XmlDSig;
 using BrileRix.Common.MsgSec.XmlEnc;
 using BrileRix.DOM;
 using BrileRix.Framework.Lang;
-using BrileRix.Framework.Support;
+using static BrileRix.Framework.Support;
 using BrileRix.Framework.Util;
 using BrileRix.Logging;
-using BrileRix.Protocol.Http;
 using BrileRix.Security.Util;
 using BrileRix.Util.Text;
 using BrileRix.Xmlaccess;

@@ -1,6 +1,6 @@
 using System;
 using BrileRix.AgentNS;
-using BrileRix.Framework.Support;
+using static BrileRix.Framework.Support;
 using BrileRix.Framework.Util;
 using BrileRix.Logging;
 using BrileRix.Util.Text;

@@ -8,15 +8,14 @@ using BrileRix.Logging;
 using BrileRix.Util;
 using BrileRix.Util.Text;
 using BrileRix.Xmlaccess.Digester;
-using BrileRix.Security.X509;
 using BrileRix.DOM;
 using BrileRix.Security.Util;
 using BrileRix.Common.MsgSec.XmlDSig;
 using BrileRix.Common.MsgSec;
 using BrileRix.Common.Trust;
-using BrileRix.Common.Keys;
 namespace BrileRix.AgentSec.MsgSec.XMLDSig
 {
+	using Keystore = BrileRix.Security.Util.Keystore;
 	/// 
 	///ConfigurationAuthority for the MsgSec Pkg module.
 	/// 

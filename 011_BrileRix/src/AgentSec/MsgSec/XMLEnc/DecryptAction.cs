@@ -11,16 +11,10 @@ using BrileRix.Xmlaccess;
 using BrileRix.Xmlaccess.Digester;
 using BrileRix.Instruments;
 using BrileRix.Common.MsgSec.XmlDSig;
-using BrileRix.Instruments.Util;
 using BrileRix.Framework.Util;
-using BrileRix.Nodeset;
 using BrileRix.Common.MsgSec;
-using BrileRix.Common.Keys;
-using BrileRix.Stream;
 using BrileRix.Common.Trust;
 using BrileRix.Common.MsgSec.XmlEnc;
-using BrileRix.Security.Provider;
-using BrileRix.Common.MsgSec.Util;
 using Action = BrileRix.AgentNS.Action;
 namespace BrileRix.AgentSec.MsgSec.XMLEnc
 {
@@ -217,7 +211,7 @@ namespace BrileRix.AgentSec.MsgSec.XMLEnc
 			}
 			return enabledNodes;
 		}
-		protected override bool DoMayPivot() 
+		protected internal override bool DoMayPivot() 
 		{
 			return true;
 		}

@@ -3,13 +3,13 @@ using System.Xml;
 using BrileRix.AgentNS;
 using BrileRix.Framework.Util;
 using BrileRix.Security.Util;
-using BrileRix.Security.Cert;
 
 using BrileRix.Common.MsgSec;
 using BrileRix.Common.MsgSec.XmlEnc;
 
 
 namespace BrileRix.AgentSec.MsgSec.XMLEnc {
+	using Keystore = BrileRix.Security.Util.Keystore;
     /// <summary>
     /// Supplies the XML encryption and decryption engines as one message security provider.
     /// </summary>

@@ -9,13 +9,9 @@ using BrileRix.DOM;
 using BrileRix.Security.Util;
 using BrileRix.Xmlaccess;
 using BrileRix.Framework.Util;
-using BrileRix.Nodeset;
-using BrileRix.Instruments.Util;
-using BrileRix.Common.Keys;
 using BrileRix.Common.MsgSec.XmlEnc;
 using BrileRix.Instruments;
 using BrileRix.Common.MsgSec;
-using BrileRix.Stream;
 namespace BrileRix.AgentSec.MsgSec.XMLEnc
 {
 	/// 

@@ -1,4 +1,5 @@
 namespace BrileRix.AgentSec.MsgSec.XMLEnc {
+	using NS = BrileRix.Xmlaccess.Xml.Namespace;
 	using System;
 	using System.Xml;
 

@@ -5,7 +5,6 @@ using BrileRix.Framework.Lang;
 using BrileRix.Logging;
 using BrileRix.Security.PRP.Util;
 using BrileRix.Security.Realm;
-using BrileRix.Security.SUP;
 using BrileRix.Util.Security;
 using BrileRix.Util.Text;
 using BrileRix.Xmlaccess.Digester;

@@ -1,7 +1,6 @@
 using System;
 using System.Xml;
 using BrileRix.Framework.Lang;
-using BrileRix.Framework.Lang.Expressions;
 using Support = BrileRix.Framework.Support;
 using BrileRix.Framework.Util;
 using BrileRix.Logging;
@@ -15,9 +14,11 @@ using BrileRix.AgentNS;
 using BrileRix.Xmlaccess.Utils;
 using BrileRix.Xmlaccess.Xml;
 using Xml_DOM = BrileRix.Xmlaccess.Xml.DOM;
-using Processor = BrileRix.Xmlaccess.Processor;
 namespace BrileRix.Security.PIP.Netegrity
 {
+	using Object = System.Object;
+	using Xml_Mappings = BrileRix.System_Mappings.Xml_Mappings;
+	using Common = BrileRix.Security.PRP.Util.Common;
 	public class NetegrityInfoConfigurator:
 			ExtensionConfig,
 			UserIdentityProvider,
@@ -136,7 +137,7 @@ namespace BrileRix.Security.PIP.Netegrity
 			{
 				Logger.Log(Level.FINEST, new DocumentPrettyPrinter(configDoc).ToString());
 			}
-			XmlNode iter = Common.SearchChild(configDoc, NETEGRITY_CONFIG_TAG, AgentConfig.AM_NS_IN_CONFIG);
+			XmlNode iter = Common.SearchChild(configDoc, NETEGRITY_CONFIG_TAG, BrileRix.Xmlaccess.Xml.Namespace.AP);
 			if (iter != null)
 			{
 				sucmsg = Errors.GetText("got-config");
@@ -283,7 +284,7 @@ namespace BrileRix.Security.PIP.Netegrity
 				continue;
 				}
 
-			if (!AM_NS_IN_CONFIG.Equals(child.NamespaceURI))
+			if (!BrileRix.Xmlaccess.Xml.Namespace.AP.Equals(child.NamespaceURI))
 				{
 				newConfig.ReportError(ErrorList.WARNING, child, null, 
 					Errors, "unknown-child", root.Name);
@@ -588,7 +589,7 @@ namespace BrileRix.Security.PIP.Netegrity
 			           Errors.GetText("is-module-enabled", "enabled"));
 			XmlDocument doc = parent.OwnerDocument;
 			XmlElement profileElement = Xml_DOM.CreateElement(doc,
-				AM_NS_IN_CONFIG, AM_NS_IN_CONFIG_PREFIX,
+				BrileRix.Xmlaccess.Xml.Namespace.AP, BrileRix.Xmlaccess.Xml.Namespace.AP_PREFIX,
 				DOCUMENT_ROOT_NAME_TAG
 				);
 			Xml_Mappings.XmlNode.appendChild(parent, profileElement);
@@ -622,7 +623,7 @@ namespace BrileRix.Security.PIP.Netegrity
 						{
 						XmlText tt = doc.CreateTextNode(attValue);
 						XmlElement tmpElement = Xml_DOM.CreateElement(doc,
-							AM_NS_IN_CONFIG, AM_NS_IN_CONFIG_PREFIX,
+							BrileRix.Xmlaccess.Xml.Namespace.AP, BrileRix.Xmlaccess.Xml.Namespace.AP_PREFIX,
 							attName);
 						Xml_Mappings.XmlNode.appendChild(tmpElement, tt);
 						Xml_Mappings.XmlNode.appendChild(profileElement, tmpElement);

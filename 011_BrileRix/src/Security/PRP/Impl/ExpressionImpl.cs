@@ -6,6 +6,7 @@ using BrileRix.Framework;
 
 namespace BrileRix.Security.PRP.Impl
 {
+	using Common = BrileRix.Security.PRP.Util.Common;
     /// <summary>
     /// Holds an XPath expression's text and namespace map. Read-only state comes from the parent
     /// rule.

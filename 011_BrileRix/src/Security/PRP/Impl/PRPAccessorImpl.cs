@@ -1,7 +1,6 @@
 using BrileRix.Framework.Lang;
 using BrileRix.Framework.Util;
 using BrileRix.Logging;
-using BrileRix.Security.XML;
 using Support=BrileRix.Framework.Support;
 
 namespace BrileRix.Security.PRP.Impl
@@ -117,7 +116,7 @@ namespace BrileRix.Security.PRP.Impl
 		public virtual bool Contains(Target target)
 		{
 			PRPResult result = GetPolicy(target);
-			return (result.GetStatus() == PRPStatus.SUCCESS &&
+			return (result.GetStatus() == PRPStatus_Constants.OK &&
 				   (result.Size() > 0));
 		}
 
@@ -132,7 +131,7 @@ namespace BrileRix.Security.PRP.Impl
 			if (IsReadOnly)
 			{
 				// access error: policies cannot be changed
-				throw new PRPException(PRPException.NO_CHANGE);
+				throw new PRPException(PRPException.NOT_A_WRITER);
 			}
 		}
 
@@ -194,8 +193,8 @@ namespace BrileRix.Security.PRP.Impl
 						PRPException.STATE_UNINITIALIZED);
 				}
 
-				policy.SetState(PRPState.CACHE_IGNORE,
-					PRPState.IGNORE_ALL_EXCEPT_PENDING);
+				policy.SetState(PRPState_Constants.CACHE_IGNORE,
+					PRPState_Constants.IGNORE_ALL_EXCEPT_PENDING);
 
 				policy.SetGroupName(GroupName);
 				return Broker.Dispatch(PRPAction.ADD, 
@@ -217,16 +216,16 @@ namespace BrileRix.Security.PRP.Impl
 				CheckWriteAccess();
 
 				// static state can never be used for update
-				if((policy.HasState(PRPState.POLICY_MODE, PRPState.CACHE)     == false) &&
-					(policy.HasState(PRPState.POLICY_MODE, PRPState.PENDING)  == false))
+				if((policy.HasState(PRPState_Constants.POLICY_MODE, PRPState_Constants.CACHE)     == false) &&
+					(policy.HasState(PRPState_Constants.POLICY_MODE, PRPState_Constants.PENDING)  == false))
 				{
 					throw new PRPStubException(
 						"Cannot perform update for policy " + 
 						Support.ToString(policy.ValueOf()));
 				}
 						
-				policy.SetState(PRPState.CACHE_IGNORE,
-					PRPState.IGNORE_ALL_EXCEPT_PENDING);
+				policy.SetState(PRPState_Constants.CACHE_IGNORE,
+					PRPState_Constants.IGNORE_ALL_EXCEPT_PENDING);
 
 				return Broker.Dispatch(PRPAction.UPDATE, 
 					policy, null, Cache, AutoSave);
@@ -247,8 +246,8 @@ namespace BrileRix.Security.PRP.Impl
 				CheckWriteAccess();
 				// Throws only when the policy is neither cached nor pending and its target is also
 				// undefined.
-				if (policy.HasState(PRPState.POLICY_MODE, PRPState.CACHE)    == false &&
-					policy.HasState(PRPState.POLICY_MODE, PRPState.PENDING)  == false &&
+				if (policy.HasState(PRPState_Constants.POLICY_MODE, PRPState_Constants.CACHE)    == false &&
+					policy.HasState(PRPState_Constants.POLICY_MODE, PRPState_Constants.PENDING)  == false &&
 					policy.GetTarget().IsDefined()                            == false)
 				{
 					throw new PRPStubException(
@@ -256,7 +255,7 @@ namespace BrileRix.Security.PRP.Impl
 				}
 
 				policy.SetState(3,
-					PRPState.IGNORE_ALL_EXCEPT_PENDING);
+					PRPState_Constants.IGNORE_ALL_EXCEPT_PENDING);
 
 				return Broker.Dispatch(PRPAction.REMOVE,
 					policy, null, Cache, AutoSave);

@@ -4,16 +4,8 @@ using System.Text;
 using BrileRix.Framework;
 
 using BrileRix.Framework.Util;
-using BrileRix.Utility.Log;
-using BrileRix.Protocol.Old.Exceptions;
-using BrileRix.Protocol.Old.Common;
 using BrileRix.Protocol;
-using BrileRix.Crypto;
-using com.brilerix.xmlaccess;
-using BrileRix.Utility;
-using BrileRix.Security.Backplane;
 
-using BrileRix.System_Mappings.Collections;
 using BrileRix.Framework.IO;
 
 
@@ -21,6 +13,7 @@ using BrileRix.Security.PRP.Util;
 
 	namespace BrileRix.Security.PRP.Impl
 { 
+	using Common = BrileRix.Security.PRP.Util.Common;
 	/// <summary>
 	/// Policy record: a target (service, operation, phase) plus an ordered rule list, with a group
 	/// name, optional unique id, version, read-only flag and a packed edit state.

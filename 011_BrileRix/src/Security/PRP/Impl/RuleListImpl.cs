@@ -5,6 +5,7 @@ using BrileRix.Framework.Util;
 using BrileRix.Security.PRP.Util;
 namespace BrileRix.Security.PRP.Impl
 {
+	using Common = BrileRix.Security.PRP.Util.Common;
 	/// <summary>
 	/// Ordered rules of one policy. Whether the list is read-only comes from the parent policy.
 	/// </summary>

@@ -6,6 +6,7 @@ using BrileRix.Security.PRP.Util;
 using BrileRix.Framework;
 namespace BrileRix.Security.PRP.Impl
 {
+	using Common = BrileRix.Security.PRP.Util.Common;
 	/// <summary>
 	/// Names what a policy applies to: web service, operation and a phase bit mask. GetAsString is
 	/// the cache key.

@@ -20,6 +20,8 @@ using BrileRix.Xmlaccess.Xml;
 using BrileRix.Framework;
 
 namespace BrileRix.Security.PRP.Storekeeper {
+	using DOM = BrileRix.Xmlaccess.Xml.DOM;
+	using Common = BrileRix.Security.PRP.Util.Common;
     
     
     public class DBController : DataController, DBControllerConfig {
@@ -43,6 +45,10 @@ namespace BrileRix.Security.PRP.Storekeeper {
         private const System.Int32 DEFAULT_LIMIT = 255;
         
         private const System.String PACKAGE_NAME = "com.brilerix.security.prp.storekeeper";
+        
+        /// <summary>The namespace of the tableNames configuration (in the policy store
+        /// configuration and in the skconfig.xml resource).</summary>
+        private const System.String schemaURI = BrileRix.Xmlaccess.Xml.Namespace.AP;
         
         private System.String DefaultUserScript;
         

@@ -1,5 +1,4 @@
 using System;
-using BrileRix.Framework.Sql;
 using BrileRix.DataStore;
 using BrileRix.Framework;
 

@@ -1,32 +1,24 @@
 using System;
 using BrileRix.Xmlaccess;
 using BrileRix.Util;
-using BrileRix.Util.Xml;
 using BrileRix.Util.Security;
 using BrileRix.Xmlaccess.Xml;
 using BrileRix.Xmlaccess.Soap;
-using BrileRix.Xmlaccess.Soap.Document;
-using BrileRix.Xmlaccess.Decorator;
-using BrileRix.Xmlaccess.Transformation;
-using BrileRix.Framework.Xml;
 using BrileRix.Logging;
 using BrileRix.AgentNS;
-using BrileRix.Util.IO;
 using BrileRix.Framework;
 using BrileRix.Framework.Lang;
 using BrileRix.DataStore;
-using BrileRix.AgentNS.Com.BrileRix.MessagingSystem;
 using BrileRix.Framework.IO;
-using BrileRix.Q;
 using BrileRix.Security.PRP;
 using BrileRix.Security.PRP.Util;
 using BrileRix.Security.PRP.Storekeeper;
 using BrileRix.Security.PRP.Transport;
-using BrileRix.Instrumentation.Transactions;
 using System.Xml;
 
 namespace BrileRix.Security.PRP.Storekeeper
 {
+	using Common = BrileRix.Security.PRP.Util.Common;
 	public class PolicyStoreAction : BrileRix.AgentNS.Action
 	{
 		private const String PACKAGE_NAME = "com.brilerix.security.prp.storekeeper";

@@ -10,18 +10,15 @@ using BrileRix.Xmlaccess.Digester;
 using BrileRix.Util.Text;
 using BrileRix.Security.PRP.Transport;
 using BrileRix.Xmlaccess;
-using BrileRix.AgentNS.Com.BrileRix.MessagingSystem;
 using System.Xml;
 using BrileRix.Framework.Lang;
-using BrileRix.Framework.Xml;
 using BrileRix.Util.Security;
 using BrileRix.Security.PRP.Util;
 using BrileRix.Security.PRP.Storekeeper;
-using BrileRix.Framework.Sql;
-using BrileRix.Q;
 
 namespace BrileRix.Security.PRP.Storekeeper
 {
+	using Common = BrileRix.Security.PRP.Util.Common;
 	public class PolicyStoreModule : Module, ExtensionConfig
 	{
 		private const String PACKAGE_NAME = "com.brilerix.security.prp.storekeeper";

@@ -1,7 +1,5 @@
 using System;
 using BrileRix.Xmlaccess.Xml;
-using BrileRix.Xmlaccess.Xml.DOM;
-using BrileRix.Xmlaccess.Xml.DataTypes;
 using BrileRix.Util;
 using BrileRix.DataStore;
 using BrileRix.AgentNS;
@@ -12,11 +10,11 @@ using BrileRix.Security.PRP.Util;
 using BrileRix.Framework.Lang;
 using BrileRix.Framework;
 using BrileRix.Security.PRP.Storekeeper;
-using BrileRix.Framework.Sql;
-using BrileRix.Q;
 
 namespace BrileRix.Security.PRP.Storekeeper
 {
+	using Common = BrileRix.Security.PRP.Util.Common;
+	using DOM = BrileRix.Xmlaccess.Xml.DOM;
 
 	/// <summary>
 	/// This class holds configuration information.

@@ -7,10 +7,11 @@ using BrileRix.Util.Security;
 using BrileRix.Framework.Lang;
 using BrileRix.Xmlaccess.Xml;
 
-using XMLConstants = BrileRix.Util.Constants.XML;
+using XMLConstants = BrileRix.Xmlaccess.Xml.Namespace;
 
 
 namespace BrileRix.Security.PRP.Storekeeper {
+	using DOM = BrileRix.Xmlaccess.Xml.DOM;
     /**
      * A Storekeeper Configuration Data Holder class - subclass for JDBC
      * based Storekeeper.
@@ -135,7 +136,7 @@ namespace BrileRix.Security.PRP.Storekeeper {
                         DOM.SetText (CtlrConfigElem.OwnerDocument, encpasswdElem, Encpwd);
                     } else {
                         e = DOM.CreateElement (CtlrConfigElem.OwnerDocument,
-                        XMLConstants.AP_URI, XMLConstants.AP_PFX, ENCR_PASSWD_ELEM_NAME);
+                        XMLConstants.AP, XMLConstants.AP_PREFIX, ENCR_PASSWD_ELEM_NAME);
                         // Encpwd can still be null here when the plain password element is empty,
                         // leaving an empty encrypted element in its place.
                         if (Encpwd != null) {
@@ -213,7 +214,7 @@ namespace BrileRix.Security.PRP.Storekeeper {
         /// local name without prefix.
         /// </summary>
         private XmlElement GetElem (string elemName) {
-            return DOM.GetChildElement (CtlrConfigElem, XMLConstants.AP_URI, elemName);
+            return DOM.GetChildElement (CtlrConfigElem, XMLConstants.AP, elemName);
         }
         
         private void _AP_Init() {

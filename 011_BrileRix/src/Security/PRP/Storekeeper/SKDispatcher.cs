@@ -13,6 +13,7 @@ using BrileRix.Security.PRP.Transport;
 
 
 namespace BrileRix.Security.PRP.Storekeeper {
+	using Common = BrileRix.Security.PRP.Util.Common;
 
     /// <summary>
     /// Runs each batch of messages from a request against one processor inside a single unit of

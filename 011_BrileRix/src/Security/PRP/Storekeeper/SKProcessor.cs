@@ -10,11 +10,11 @@ using BrileRix.Security.PRP.Transport;
 using BrileRix.Framework;
 using BrileRix.Framework.Util;
 using BrileRix.Framework.Lang;
-using BrileRix.Framework.Lang.Exceptions;
 using BrileRix.Util;
 
 
 namespace BrileRix.Security.PRP.Storekeeper {
+	using Common = BrileRix.Security.PRP.Util.Common;
 
     /// <summary>
     /// Checks each element's fields to choose a controller call and sets the response completed or
@@ -35,7 +35,7 @@ namespace BrileRix.Security.PRP.Storekeeper {
             Logger.Log(Level.FINE, "Initializing StoreKeeper");
             // Refuses to initialize twice while a controller is held; Close clears it first.
             if (Controller != null) {
-		throw new PRPException(PRPExceptionEnum.NESTED_INITIALIZE);
+		throw new PRPException(PRPException.ALREADY_INITIALIZED);
             }
             String controllerClass = config.GetController();
             // On .NET the Java-style name of the database controller is mapped to its .NET type
@@ -72,7 +72,7 @@ namespace BrileRix.Security.PRP.Storekeeper {
                 Logger.Log(Level.FINE, "StoreKeeper failed to initialized: " + Support.ToString(e.Message));
                 Controller = null;
                 ThrowableSupport.printStackTraceToConsole(e);
-                throw new PRPException(PRPExceptionEnum.INITIALIZATION_FAILED, e);                
+                throw new PRPException(PRPException.INITDB_FAILED, e);                
             }
             Logger.Log(Level.FINE, "StoreKeeper is initialized");
         }

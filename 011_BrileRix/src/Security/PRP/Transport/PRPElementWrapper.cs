@@ -8,6 +8,7 @@ using BrileRix.Security.PRP.Util;
 
 namespace BrileRix.Security.PRP.Transport
 {
+	using Common = BrileRix.Security.PRP.Util.Common;
     /// <summary> The API to create and manipulate the PRPElement element of an PRP
     /// Transport dataModel. A wrapper view of the DOM tree for PRPElement message.
     /// 

@@ -8,6 +8,7 @@ using BrileRix.Security.PRP.Util;
 
 namespace BrileRix.Security.PRP.Transport
 {
+	using Common = BrileRix.Security.PRP.Util.Common;
     /// <summary> The module that implements the PRPResponse interface. This module converts
     /// to/from an PRP Transport XML document.
     /// 

@@ -5,10 +5,10 @@ using BrileRix.DataStore;
 using BrileRix.Framework;
 
 using Support = BrileRix.Framework.Support;
-using Common = BrileRix.Security.PRP.Util.Common;
 
 namespace BrileRix.Security.PRP.Transport
 {
+	using Common = BrileRix.Security.PRP.Util.Common;
 	/// <summary>
 	/// Wraps a PRP response node; errors are stored per error type under the error path, keyed by
 	/// the "ap"-prefixed type name from PRPErrors.ERRTYPE_STRING.

@@ -8,14 +8,13 @@ using BrileRix.Framework;
 using BrileRix.Framework.IO;
 using BrileRix.Framework.Lang;
 using BrileRix.Framework.Util;
-using BrileRix.Protocol.Dispatch;
-using BrileRix.Protocol.Sys;
 using BrileRix.Logging;
 using BrileRix.Xmlaccess;
 using BrileRix.Xmlaccess.Xml;
 using BrileRix.Security.PRP.Util;
 namespace BrileRix.Security.PRP.Transport
 {
+	using Common = BrileRix.Security.PRP.Util.Common;
   /// <summary>
   /// Base for converters between stored policies and their XML form. Subclasses supply the type,
   /// the format version, the root tag name and both Convert directions. A static registry maps each

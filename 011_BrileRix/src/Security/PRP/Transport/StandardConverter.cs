@@ -7,11 +7,11 @@ using BrileRix.Xmlaccess;
 using BrileRix.Xmlaccess.Xml;
 
 using XMLCreator = BrileRix.Xmlaccess.Xml.XMLCreator;
-using Common = BrileRix.Security.PRP.Util.Common;
 
 
 namespace BrileRix.Security.PRP.Transport
 {
+	using Common = BrileRix.Security.PRP.Util.Common;
 	public class StandardConverter : PolicyConverter
 	{
 		internal const String TYPE = "brilerix";

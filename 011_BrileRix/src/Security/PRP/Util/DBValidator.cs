@@ -1,4 +1,5 @@
 namespace BrileRix.Security.PRP.Util {
+	using WsClientFacade = BrileRix.Wsutility.WsClientFacade;
     using System;
     using BrileRix.Security.PRP.Storekeeper;
     using BrileRix.Util;
@@ -366,7 +367,7 @@ namespace BrileRix.Security.PRP.Util {
         }
 
         internal virtual bool IsOK(StringBuilder bla, PRPStatus status) {
-            if (status.GetStatus() != PRPStatus.OK) {
+            if (status.GetStatus() != PRPStatus_Constants.OK) {
                 bla.Append("test failed: ").Append(status.GetErrorInfo());
                 return false;
             }
@@ -518,11 +519,11 @@ namespace BrileRix.Security.PRP.Util {
                         RAC.ClearCache(true);
                         PRPResult ret2= RAC.GetPolicy(Target);
                         Count++;
-                        if (ret2.GetStatus() != PRPStatus.OK ||
+                        if (ret2.GetStatus() != PRPStatus_Constants.OK ||
                             ret2.Size() != 1 ||
                             !ret2.GetPolicy().Equals(Policy)) {
                             Faulted= true;
-                            if (ret2.GetStatus() != PRPStatus.OK) {
+                            if (ret2.GetStatus() != PRPStatus_Constants.OK) {
                                 Log("getPolicy failed: "+Support.ToString(ret2.GetErrorInfo()));
                             } else if (ret2.Size()!=1) {
                                 Log("getPolicy result has size() = "+ret2.Size());
@@ -607,7 +608,7 @@ namespace BrileRix.Security.PRP.Util {
 
             // creating an existing group must fail
             stat= accessManager.CreateGroup(groupname2);
-            if (stat.GetStatus() == PRPStatus.OK) {
+            if (stat.GetStatus() == PRPStatus_Constants.OK) {
                 bla.Append("shouldn't be able to create again the same group name");
                 return STATUS_ERROR;
             }
@@ -640,7 +641,7 @@ namespace BrileRix.Security.PRP.Util {
 
             // removing the active group must fail
             stat= accessManager.RemoveGroup(groupname2);
-            if (stat.GetStatus() == PRPStatus.OK) {
+            if (stat.GetStatus() == PRPStatus_Constants.OK) {
                 bla.Append("shouldn't be able to remove the active group");
                 return STATUS_ERROR;
             }
@@ -938,7 +939,7 @@ namespace BrileRix.Security.PRP.Util {
                     return false;
 
                 PRPResult result= am.ListGroups();
-                if (result.GetStatus() != PRPStatus.OK) {
+                if (result.GetStatus() != PRPStatus_Constants.OK) {
                     string reason= result.GetFaultDetail();
                     JSystem.Err.Println("Failed to get list of groups: "+
                                         Support.ToString(result.GetErrorInfo())+((reason == null)?"":" "+Support.ToString(reason)));
@@ -981,7 +982,7 @@ namespace BrileRix.Security.PRP.Util {
                         return false;
 
                     result= am.ListGroups();
-                    if (((PRPResult)result).GetStatus() != PRPStatus.OK) {
+                    if (((PRPResult)result).GetStatus() != PRPStatus_Constants.OK) {
                         JSystem.Err.Println("Failed to get list of groups: "+
                                             Support.ToString(((PRPResult)result).GetErrorInfo()));
                         return false;
@@ -1003,7 +1004,7 @@ namespace BrileRix.Security.PRP.Util {
                     if (am == null)
                         return false;
                     PRPStatus result= am.SetActiveGroup(groups[0]);
-                    if (result.GetStatus() != PRPStatus.OK) {
+                    if (result.GetStatus() != PRPStatus_Constants.OK) {
                         JSystem.Err.Println("Failed to set the active group");
                         return false;
                     }
@@ -1027,7 +1028,7 @@ namespace BrileRix.Security.PRP.Util {
                     PRPResult result= pra.ListPolicies();
                     if (Debug)
                         JSystem.Out.Println("Getting policies: "+Support.ToString(pra)+" "+result.Size());
-                    if (result.GetStatus() == PRPStatus.OK) {
+                    if (result.GetStatus() == PRPStatus_Constants.OK) {
                         arr.AddAll(result);
                     }
                     else {
@@ -1078,7 +1079,7 @@ namespace BrileRix.Security.PRP.Util {
                     }
                     throw new InvalidOperationException("Failed reading the policies: "+Support.ToString(e.Message));
                 }
-                if (result.GetStatus() != PRPStatus.OK) {
+                if (result.GetStatus() != PRPStatus_Constants.OK) {
                     throw new InvalidOperationException("Failed to read the policies: "+
                                                         Support.ToString(result.GetErrorInfo()));
                 }
@@ -1172,7 +1173,7 @@ namespace BrileRix.Security.PRP.Util {
                 policies= null;
                 try {
                     policies= PRPResult.ImportPolicy(@in);
-                    if (((PRPResult)policies).GetStatus() != PRPStatus.OK) {
+                    if (((PRPResult)policies).GetStatus() != PRPStatus_Constants.OK) {
                         throw new InvalidOperationException("Failed to import "+
                             Support.ToString(((PRPResult)policies).GetErrorInfo()));
                     }
@@ -1186,7 +1187,7 @@ namespace BrileRix.Security.PRP.Util {
             JArrayList policyGroups= GetGroups(policies);
             JArrayList groupnames= CheckGroupNames(groups, policyGroups);
             PRPResult result= am.ListGroups();
-            if (result.GetStatus() != PRPStatus.OK) {
+            if (result.GetStatus() != PRPStatus_Constants.OK) {
                 throw new InvalidOperationException("Failed to get list of groups: "+
                                     Support.ToString(result.GetErrorInfo()));
             }
@@ -1198,7 +1199,7 @@ namespace BrileRix.Security.PRP.Util {
                     PRPAccessor rac= am.GetReadAccessor((string)result.Get(i));
                     rac.ClearCache();
                     PRPResult result2= rac.ListPolicies();
-                    if (result2.GetStatus() != PRPStatus.OK) {
+                    if (result2.GetStatus() != PRPStatus_Constants.OK) {
                         throw new InvalidOperationException("Failed to read policies "+
                             Support.ToString(result2.GetErrorInfo()));
                     }
@@ -1226,7 +1227,7 @@ namespace BrileRix.Security.PRP.Util {
                     }
                 }
                 PRPStatus res= ac.Save();
-                if (res.GetStatus() != PRPStatus.OK) {
+                if (res.GetStatus() != PRPStatus_Constants.OK) {
                     throw new InvalidOperationException("Failed to import policies of "+
                           "group "+Support.ToString(group)+" for the following reason: "+
                           Support.ToString(res.GetErrorInfo()));

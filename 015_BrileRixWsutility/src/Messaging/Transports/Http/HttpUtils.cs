@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using BrileRix.Framework.Lang;
 using BrileRix.Logging;
+using BrileRix.Wsutility.Messaging.Messages;
 using BrileRix.Wsutility.Messaging.Packagings.Mime;
 
 namespace BrileRix.Wsutility.Messaging.Transports.Http

@@ -3,7 +3,6 @@ using BrileRix.Logging;
 using BrileRix.Xmlaccess.Utils;
 using BrileRix.Common.MsgSec.XmlDSig;
 using BrileRix.Util.Text;
-using BrileRix.Framework.Exceptions;
 using BrileRix.Framework.Lang;
 using BrileRix.Util;
 using BrileRix.Framework.Security.Cert;
@@ -237,6 +236,17 @@ namespace BrileRix.AgentSec.MsgSec.XMLDSig.DotNet {
 		}
 
 		/// <summary>
+		/// Verifies the signature value over its references with the key that the signature's
+		/// KeyInfo carries. Returns false when the value does not match.
+		/// </summary>
+		public virtual bool CheckSigValue() {
+			this.Prepare();
+			this.FindSigningKey();
+			this.Verify();
+			return this.SigOK;
+		}
+
+		/// <summary>
 		/// Prepare internal structures for the verification
 		/// </summary>
 		private void Prepare(){
@@ -250,6 +260,32 @@ namespace BrileRix.AgentSec.MsgSec.XMLDSig.DotNet {
 		/// Finds the key to be used in signature verification.
 		/// </summary>
 		private void FindSigningKey() {
+			System.Security.Cryptography.Xml.KeyInfo keyInfo = new System.Security.Cryptography.Xml.KeyInfo();
+			System.Xml.XmlElement keyInfoElem = SignatureVerifier.GetSingleElementByNameNS(this.SigElem, "http://www.w3.org/2000/09/xmldsig#", "KeyInfo");
+			if(keyInfoElem == null) {
+				throw new BrileRix.Common.MsgSec.XmlDSig.XmlDsigRuntimeException(Errors.GetText("no-key-info"));
+			}
+			keyInfo.LoadXml(keyInfoElem);
+			System.Collections.ArrayList chain = new System.Collections.ArrayList();
+			foreach(System.Security.Cryptography.Xml.KeyInfoClause clause in keyInfo) {
+				if(clause is System.Security.Cryptography.Xml.KeyInfoX509Data) {
+					foreach(System.Security.Cryptography.X509Certificates.X509Certificate c in ((System.Security.Cryptography.Xml.KeyInfoX509Data) clause).Certificates) {
+						chain.Add(new JX509Certificate(new Microsoft.Web.Services.Security.X509.X509Certificate(new System.Security.Cryptography.X509Certificates.X509Certificate2(c))));
+					}
+				} else if(clause is System.Security.Cryptography.Xml.RSAKeyValue && this.asymmetricKey == null) {
+					this.asymmetricKey = ((System.Security.Cryptography.Xml.RSAKeyValue) clause).Key;
+				}
+			}
+			this.SigningCertChain = (JX509Certificate[]) chain.ToArray(typeof(JX509Certificate));
+			// The certificate's key wins over a bare key value, so the key checked is the one trusted.
+			if(this.SigningCertChain.Length > 0) {
+				this.SigningKey = this.SigningCertChain[0].GetPublicKey();
+				this.asymmetricKey = this.SigningKey.PublicKey;
+			} else if(this.asymmetricKey != null) {
+				this.SigningKey = new BrileRix.Framework.Security.JPublicKey((System.Security.Cryptography.RSA) this.asymmetricKey);
+			} else {
+				throw new BrileRix.Common.MsgSec.XmlDSig.XmlDsigRuntimeException(Errors.GetText("no-key-info"));
+			}
 			this.State = SignatureVerifier.KEYFOUND;
 		}
 
@@ -262,6 +298,9 @@ namespace BrileRix.AgentSec.MsgSec.XMLDSig.DotNet {
 			if(State < SignatureVerifier.KEYFOUND){
 				throw new System.InvalidOperationException("verify() seems to be called before findSigningKey()");
 			}
+			Microsoft.Web.Services.Security.SignedXml signedXml = new Microsoft.Web.Services.Security.SignedXml(this.Doc);
+			signedXml.LoadXml(this.SigElem);
+			this.SigOK = signedXml.CheckSignature(this.asymmetricKey);
 
 			this.State = VERIFIED;
 		}

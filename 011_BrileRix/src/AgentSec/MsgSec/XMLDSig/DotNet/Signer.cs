@@ -1,7 +1,6 @@
 using System;
 using System.Xml;
 using BrileRix.AgentNS;
-using BrileRix.Framework.Exceptions;
 using BrileRix.Framework.Lang;
 using BrileRix.Logging;
 using BrileRix.Xmlaccess.Utils;
@@ -97,10 +96,6 @@ namespace BrileRix.AgentSec.MsgSec.XMLDSig.DotNet {
 			XmlElement xmlDS = signedXml.GetXml(doc);
 			WSSecurity.PrependSignature(xmlDS);
 			if (sigRefId!=null) xmlDS.SetAttribute("Id", sigRefId);
-			System.Xml.XmlTextWriter writer = new System.Xml.XmlTextWriter("c:/sign.xml", System.Text.Encoding.UTF8);
-			doc.WriteContentTo(writer);
-			writer.Flush();
-			writer.Close();
 
 			ctx.Invalidate(docName);
 

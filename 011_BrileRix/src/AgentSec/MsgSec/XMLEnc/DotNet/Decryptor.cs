@@ -3,13 +3,13 @@ using System.Collections;
 using System.Xml;
 using BrileRix.Logging;
 using BrileRix.AgentNS;
-using BrileRix.Framework.Exceptions;
 using BrileRix.Framework.Lang;
 using BrileRix.Util.Text;
 using BrileRix.Util;
 using BrileRix.Security.Util;
 
 namespace BrileRix.AgentSec.MsgSec.XMLEnc.DotNet {
+	using Keystore = BrileRix.Security.Util.Keystore;
 	/// <summary>
 	/// Decrypts XML Encryption elements of a message document.
 	/// </summary>

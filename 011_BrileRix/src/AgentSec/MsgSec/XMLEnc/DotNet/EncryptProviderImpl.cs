@@ -4,6 +4,7 @@ using BrileRix.Common.MsgSec.XmlEnc;
 using BrileRix.Security.Util;
 
 namespace BrileRix.AgentSec.MsgSec.XMLEnc.DotNet {
+	using Keystore = BrileRix.Security.Util.Keystore;
 	/// <summary>
 	/// Provides XML encryption and decryption.
 	/// </summary>

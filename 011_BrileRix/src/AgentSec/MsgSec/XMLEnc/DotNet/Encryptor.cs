@@ -4,7 +4,6 @@ using System.Xml;
 using BrileRix.Logging;
 using BrileRix.AgentNS;
 using BrileRix.Common.MsgSec.XmlEnc;
-using BrileRix.Framework.Exceptions;
 using BrileRix.Framework.Lang;
 using BrileRix.Util;
 using BrileRix.Xmlaccess;

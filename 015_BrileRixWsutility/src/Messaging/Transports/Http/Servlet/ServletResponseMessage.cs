@@ -19,7 +19,7 @@ namespace BrileRix.Wsutility.Messaging.Transports.Http.Servlet
 /// real servlet response in FlushChanges. Until then nothing reaches the client except through
 /// SetOneWay.
 /// </summary>
-public class ServletResponseMessage : BrileRix.Wsutility.Messaging.Messages.BasicHttpResponseMessage, BrileRix.Wsutility.Messaging.Messages.ListenerResponseMessage
+public class ServletResponseMessage : BrileRix.Wsutility.Messaging.Transports.Http.BasicHttpResponseMessage, BrileRix.Wsutility.Messaging.Messages.ListenerResponseMessage
     {
         private const int DEFAULT_BUFFER_SIZE = 4096;
         internal MessageListener M_listener;

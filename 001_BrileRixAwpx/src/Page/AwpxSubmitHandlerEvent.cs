@@ -1,0 +1,10 @@
+using BrileRix.Awpx.Framework.Controller;
+namespace BrileRix.Awpx.Page
+{
+    public sealed class AwpxSubmitHandlerEvent : SubmitHandlerEvent
+    {
+        public AwpxSubmitHandlerEvent(AwpxRequestContext context, AwpxPageHandler target) : base(context, target)
+        {
+        }
+    }
+}

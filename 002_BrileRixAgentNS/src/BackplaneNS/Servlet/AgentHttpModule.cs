@@ -1,0 +1,201 @@
+using System;
+using System.IO;
+using System.Web;
+using BrileRix.Framework.Lang;
+using BrileRix.Framework.Servlet;
+using BrileRix.Logging;
+using BrileRix.Protocol.Mime;
+using BrileRix.Wsutility.Messaging;
+using BrileRix.Wsutility.Messaging.Messages;
+using BrileRix.Wsutility.Messaging.Service;
+using BrileRix.Wsutility.Messaging.Transports.Http;
+using BrileRix.Wsutility.Messaging.Transports.Http.Servlet;
+
+namespace BrileRix.AgentNS.BackplaneNS.Servlet
+{
+    /// <summary>
+    /// The agent's ASP.NET front, registered as an IHttpModule in the web application's
+    /// web.config. It creates the one ServletDriver on the first request (its parameters come from
+    /// the BrileRix/Agent section through JServletContext), answers "?wsdl" GETs through DoGet,
+    /// and hands every other request to StartRequest and the processor it returns: DONE writes the
+    /// agent's answer, NEED_RESPONSE lets the application handle the request and feeds its
+    /// response back through ProcessResponse, MUST_FORWARD lets the application handle it and
+    /// reports the end time. The driver is destroyed when the application domain unloads.
+    /// </summary>
+    public class AgentHttpModule : IHttpModule
+    {
+        private static readonly Logger Logger = Logger.GetLogger(ServletDriver.CLASS_NAME + ".AgentHttpModule");
+        private const string PROCESSOR_ITEM = "BrileRix.AgentNS.MessageProcessor";
+
+        private static readonly object DriverLock = new object();
+        private static ServletDriver Driver;
+
+        public void Init(HttpApplication app)
+        {
+            app.BeginRequest += OnBeginRequest;
+            app.EndRequest += OnEndRequest;
+        }
+
+        public void Dispose()
+        {
+        }
+
+        internal static ServletDriver GetDriver(HttpContext context)
+        {
+            lock (DriverLock)
+            {
+                if (Driver == null)
+                {
+                    ServletDriver driver = new ServletDriver();
+                    string appName = context.Request.ApplicationPath.Trim('/');
+                    driver.Init(new JServletContext(), appName.Length == 0 ? "ROOT" : appName);
+                    AppDomain.CurrentDomain.DomainUnload += delegate { driver.Destroy(); };
+                    Driver = driver;
+                }
+                return Driver;
+            }
+        }
+
+        private void OnBeginRequest(object sender, EventArgs e)
+        {
+            HttpApplication app = (HttpApplication) sender;
+            if (Service(app, app.Context))
+            {
+                app.CompleteRequest();
+            }
+        }
+
+        /// <summary>
+        /// Runs one request through the agent; returns true when the agent has answered it, false
+        /// when the application is to handle it.
+        /// </summary>
+        internal static bool Service(HttpApplication app, HttpContext context)
+        {
+            ServletDriver driver = GetDriver(context);
+            HttpRequest httpRequest = context.Request;
+            // The body is read once here; the application reads it again from the start.
+            byte[] body = new byte[httpRequest.InputStream.Length];
+            httpRequest.InputStream.Read(body, 0, body.Length);
+            httpRequest.InputStream.Position = 0;
+            JHttpServletRequest request = new JHttpServletRequest(httpRequest, app, new MemoryStream(body));
+            JHttpServletResponse response = new JHttpServletResponse(context.Response, app);
+
+            if ("GET".Equals(httpRequest.HttpMethod) && driver.DoGet(request, response))
+            {
+                return true;
+            }
+            MessageProcessor processor = driver.StartRequest(request);
+            if (processor == null)
+            {
+                return false;
+            }
+            ServletResponseMessage listenerResponse = new ServletResponseMessage(driver, response);
+            MessageProcessorState state = processor.ProcessRequest(
+                new ServletListenerRequestMessage(driver, request), listenerResponse);
+            if (state == MessageProcessorState.DONE)
+            {
+                listenerResponse.FlushChanges();
+                return true;
+            }
+            context.Items[PROCESSOR_ITEM] = processor;
+            if (state == MessageProcessorState.NEED_RESPONSE)
+            {
+                context.Response.Filter = new ResponseFilter(processor, context.Response);
+            }
+            return false;
+        }
+
+        private void OnEndRequest(object sender, EventArgs e)
+        {
+            HttpContext context = ((HttpApplication) sender).Context;
+            MessageProcessor processor = (MessageProcessor) context.Items[PROCESSOR_ITEM];
+            if (processor != null && processor.GetState() == MessageProcessorState.MUST_FORWARD)
+            {
+                processor.ReportEndTime(JSystem.CurrentTimeMillis());
+            }
+        }
+
+        /// <summary>
+        /// The application's response as the response the agent's output phase works on.
+        /// </summary>
+        internal class ApplicationResponseMessage : BasicHttpResponseMessage, SenderResponseMessage
+        {
+            internal ApplicationResponseMessage(int status, string contentType, byte[] content)
+            {
+                SetHttpStatusCode(status);
+                SetMediaType(MessageUtils.CreateMediaTypeFrom(contentType == null || contentType.Length == 0 ? "text/xml" : contentType));
+                SetMessageContent(new BytesMessageContentCache(content));
+            }
+        }
+
+        /// <summary>
+        /// Collects what the application writes; when the response is flushed, the collected bytes
+        /// go through the processor's response phases and what they leave is written instead.
+        /// </summary>
+        internal class ResponseFilter : Stream
+        {
+            private readonly MessageProcessor Processor;
+            private readonly HttpResponse Response;
+            private readonly Stream Sink;
+            private readonly MemoryStream Collected = new MemoryStream();
+            private bool Done;
+
+            internal ResponseFilter(MessageProcessor processor, HttpResponse response)
+            {
+                Processor = processor;
+                Response = response;
+                Sink = response.Filter;
+            }
+
+            public override void Write(byte[] buffer, int offset, int count)
+            {
+                Collected.Write(buffer, offset, count);
+            }
+
+            public override void Flush()
+            {
+                if (Done || Collected.Length == 0)
+                {
+                    return;
+                }
+                Done = true;
+                ApplicationResponseMessage message = new ApplicationResponseMessage(
+                    Response.StatusCode, Response.ContentType, Collected.ToArray());
+                byte[] bytes;
+                try
+                {
+                    Processor.ProcessResponse(message);
+                    bytes = message.GetMessageContent().GetBytesContent();
+                    MimeType type = message.GetMediaType();
+                    if (type != null)
+                    {
+                        Response.ContentType = type.ToString();
+                    }
+                }
+                catch (Exception e)
+                {
+                    Logger.Log(Level.SEVERE, "Response processing failed: {0}", e);
+                    bytes = Collected.ToArray();
+                }
+                Sink.Write(bytes, 0, bytes.Length);
+                Sink.Flush();
+            }
+
+            public override void Close()
+            {
+                Flush();
+                Sink.Close();
+                base.Close();
+            }
+
+            public override bool CanRead { get { return false; } }
+            public override bool CanSeek { get { return false; } }
+            public override bool CanWrite { get { return true; } }
+            public override long Length { get { return Collected.Length; } }
+            public override long Position { get { return Collected.Position; } set { throw new NotSupportedException(); } }
+            public override int Read(byte[] buffer, int offset, int count) { throw new NotSupportedException(); }
+            public override long Seek(long offset, SeekOrigin origin) { throw new NotSupportedException(); }
+            public override void SetLength(long value) { throw new NotSupportedException(); }
+        }
+    }
+}

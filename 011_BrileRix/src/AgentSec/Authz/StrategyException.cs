@@ -1,0 +1,6 @@
+namespace BrileRix.AgentSec.Authz {
+	/// <summary> Marks the exceptions raised by an authorization strategy.
+	/// </summary>
+	public interface StrategyException {
+	}
+}

@@ -1,0 +1,48 @@
+using BrileRix.Awpx.Format;
+using BrileRix.Framework.Lang;
+using Xunit;
+
+namespace BrileRix.Tests.Awpx
+{
+    /// <summary>The built-in formatters, made by name as pages and request parameters make them.</summary>
+    public class FormatterTests
+    {
+        /// <summary>The keys of the errors parsing the text gives, joined by spaces in key order.</summary>
+        private static string ErrorOf(AwpxFormatter formatter, string text)
+        {
+            AwpxValidationException e = Assert.Throws<AwpxValidationException>(() => formatter.Parse(null, text));
+            string[] keys = (string[]) e.GetValidationErrors().KeySet().ToArray(new string[0]);
+            System.Array.Sort(keys);
+            return string.Join(" ", keys);
+        }
+
+        [Fact]
+        public void LongFormatterParsesAndFormatsWithinItsBounds()
+        {
+            AwpxFormatter formatter = AwpxFormatterFactory.Create(null, "nonNegativeLong");
+            Assert.Equal(42L, ((JNumber) formatter.Parse(null, "42")).LongValue());
+            Assert.Equal("7", formatter.Format(null, new JLong(7)));
+            Assert.Equal("formatter-min-value-inclusive-violated", ErrorOf(formatter, "-1"));
+            Assert.Equal("formatter-incorrect-regex", ErrorOf(formatter, "1.5"));
+            Assert.Throws<AwpxValidationException>(() => formatter.Format(null, new JLong(-1)));
+        }
+
+        [Fact]
+        public void DoubleFormatterChecksExclusiveBounds()
+        {
+            AwpxFormatter positive = AwpxFormatterFactory.Create(null, "positiveDouble");
+            Assert.Equal(2.5, ((JNumber) positive.Parse(null, "2.5")).DoubleValue());
+            Assert.Equal("formatter-min-value-exclusive-violated", ErrorOf(positive, "0"));
+            AwpxFormatter nonPositive = AwpxFormatterFactory.Create(null, "nonPositiveDouble");
+            Assert.Equal(0.0, ((JNumber) nonPositive.Parse(null, "0")).DoubleValue());
+            Assert.Equal("formatter-incorrect-format formatter-incorrect-regex", ErrorOf(nonPositive, "abc"));
+        }
+
+        [Fact]
+        public void UnknownFormatterNameGivesNone()
+        {
+            Assert.Null(AwpxFormatterFactory.Create(null, "noSuchFormatter"));
+            Assert.Null(AwpxFormatterFactory.Create(null, null));
+        }
+    }
+}

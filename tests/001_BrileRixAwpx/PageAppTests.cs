@@ -1,0 +1,132 @@
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace BrileRix.Tests.Awpx
+{
+    /// <summary>
+    /// Requests to the test page application, answered by DriverServlet through the request
+    /// handler, the page handlers of TestModule and the tag engine.
+    /// </summary>
+    public class PageAppTests : IClassFixture<PageAppFixture>
+    {
+        private readonly PageAppFixture App;
+
+        public PageAppTests(PageAppFixture app)
+        {
+            App = app;
+        }
+
+        private static string Field(string page, string name)
+        {
+            return Regex.Match(page, "name=\"" + Regex.Escape(name) + "\" value=\"([^\"]*)\"").Groups[1].Value;
+        }
+
+        [Fact]
+        public void PageOfAModuleIsRenderedFromItsHandler()
+        {
+            string page = App.Get("/test/pages/Hello.xhtml?name=World");
+            Assert.Contains("<p id=\"greeting\">Hello World</p>", page);
+        }
+
+        [Fact]
+        public void PageVariantOfTheBrowsersLanguageIsRendered()
+        {
+            Assert.Matches("Hallo\\s*Welt</p>", App.Get("/test/pages/Hello.xhtml?name=Welt", "de-DE,de;q=0.9"));
+            Assert.Contains("Hello World</p>", App.Get("/test/pages/Hello.xhtml?name=World", "en-US"));
+        }
+
+        [Fact]
+        public void SubmitRunsTheSubmitHandlerWithTheBoundValueAndKeepsTheNavigationState()
+        {
+            string form = App.Get("/test/pages/Counter.xhtml?~n~total=5");
+            Assert.Contains("Total:", form);
+            Assert.Contains("action=\"/test/pages/Counter.xhtml?~sol=1&~n~total=5&~eol=1\"", form);
+
+            string page = App.Post("/test/pages/Counter.xhtml?~sol=1&~n~total=5&~eol=1",
+                "~action", "root~~Add", "~~root~~amount", "3", "~vs", Field(form, "~vs"), "~ps", Field(form, "~ps"));
+            Assert.Matches("Total:\\s*8</p>", page);
+            Assert.Contains("~n~total=8", page);
+        }
+
+        [Fact]
+        public void ValueTheFormatterRefusesIsReportedAndTheActionDoesNotRun()
+        {
+            string form = App.Get("/test/pages/Counter.xhtml?~n~total=5");
+            string page = App.Post("/test/pages/Counter.xhtml?~n~total=5",
+                "~action", "root~~Add", "~~root~~amount", "-4", "~vs", Field(form, "~vs"), "~ps", Field(form, "~ps"));
+            Assert.Contains("<span style=\"color:red\">Value must be at least 0</span>", page);
+            Assert.Matches("Total:\\s*5</p>", page);
+            Assert.Contains("value=\"-4\"", page);
+        }
+
+        [Fact]
+        public void ValueThatCannotBeBoundIsReported()
+        {
+            string page = App.Post("/test/pages/Counter.xhtml?~n~total=5",
+                "~action", "root~~Add", "~~root~~amount", "abc", "~vs", "~~root~~amount=0");
+            Assert.Contains("Handler root could not set this.amount", page);
+            Assert.Matches("Total:\\s*5</p>", page);
+        }
+
+        [Fact]
+        public void TabsOfTheHandlerLibraryShowTheTabTheirLinkSelects()
+        {
+            string first = App.Get("/test/pages/TabsTest.xhtml");
+            Assert.Contains("<li class=\"selected\">Inner</li>", first);
+            Assert.Contains("<p>inner</p>", first);
+            string link = Regex.Match(first, "<a href=\"([^\"]*)\"[^>]*>Other</a>").Groups[1].Value.Replace("&amp;", "&");
+            Assert.Contains("~n~tabs.Tab=other", link);
+
+            string second = App.Get(link);
+            Assert.Contains("<li class=\"selected\">Other</li>", second);
+            Assert.Contains("<p>other</p>", second);
+            Assert.DoesNotContain("<p>inner</p>", second);
+        }
+
+        [Fact]
+        public void IncludeHandlerInsertsTheFileBesideItsParentsPage()
+        {
+            Assert.Matches("<p[^>]*>fragment of\\s*/test/pages/IncludeTest.xhtml</p>", App.Get("/test/pages/IncludeTest.xhtml"));
+        }
+
+        [Fact]
+        public void TestContainerRendersTheHandlerClassItIsGiven()
+        {
+            string page = App.Get("/awpx/html/pages/AwpxTestContainer.xhtml?~n~childClass="
+                + System.Uri.EscapeDataString(typeof(OtherPageHandler).FullName + ", BrileRix.Tests"));
+            Assert.Contains("<!-- START Child: root.child -->", page);
+            Assert.Contains("<p>other</p>", page);
+        }
+
+        [Fact]
+        public void DocumentDisplayShowsTheElementTreeOfItsDocument()
+        {
+            // In the test container the display handler shows its own sample SOAP message.
+            string page = App.Get("/awpx/html/pages/AwpxTestContainer.xhtml?~n~childClass=BrileRix.Awpx.Handlers.AwpxDocumentDisplayHandler");
+            Assert.Contains("<div class=\"node\">&lt;Body&gt;</div>", page);
+            Assert.Matches("&lt;btString&gt;\\s*<span class=\"value\">Some Value</span>", page);
+        }
+
+        [Fact]
+        public void FailingPageHandlerGivesTheErrorPage()
+        {
+            string page = App.Get("/test/pages/Failing.xhtml");
+            Assert.Contains("Fatal error occurred!", page);
+            Assert.Contains("the failing page fails", page);
+            Assert.DoesNotContain("not reached", page);
+        }
+
+        [Fact]
+        public void UnknownModuleAndMissingPageAreReported()
+        {
+            Assert.Contains("The module [nomodule] refered in the RequestURI was not found", App.Get("/nomodule/x.xhtml"));
+            Assert.Contains("None of these pages was found", App.Get("/test/pages/Nothing.xhtml"));
+        }
+
+        [Fact]
+        public void PageThatIsNotARootIsNotServed()
+        {
+            Assert.DoesNotContain("inner", App.Get("/test/pages/Inner.xhtml"));
+        }
+    }
+}

@@ -1,0 +1,105 @@
+using System;
+using System.Text;
+using BrileRix.DataStore;
+using BrileRix.DataStore.Broker;
+using BrileRix.DataStore.Broker.Query;
+using BrileRix.DataStore.Data;
+using BrileRix.DataStore.Domains;
+using BrileRix.DataStore.Domains.Impl;
+using BrileRix.DataStore.Store;
+using BrileRix.DataStore.Store.DBMS;
+using BrileRix.DataStore.Store.XML;
+using BrileRix.Framework.IO;
+using BrileRix.Framework.Util;
+using Xunit;
+
+namespace BrileRix.Tests.DataStore
+{
+	[Collection("database")]
+	public class BrokerTests
+	{
+		private const string Domain =
+			"<ap:domainDefinition xmlns:ap='http://namespace.brilerix.com/amf'>" +
+			"<ap:objects><ap:object name='Person'>" +
+			"<ap:property name='oid' type='long'/><ap:property name='name' type='string'/><ap:property name='age' type='int'/>" +
+			"</ap:object></ap:objects>" +
+			"<ap:dbms><ap:schema><ap:versions><ap:version number='1' name='1.0'/></ap:versions>" +
+			"<ap:table name='t_person'><ap:column name='oid' type='long' nullable='false' key='oid'/>" +
+			"<ap:column name='pname' type='text255'/><ap:column name='age' type='int'/></ap:table></ap:schema>" +
+			"<ap:maps><ap:map object='Person' schema='t_person'><ap:property name='name' column='pname'/></ap:map></ap:maps></ap:dbms>" +
+			"<ap:domain name='people' ref='Person'/>" +
+			"</ap:domainDefinition>";
+
+		static BrokerTests()
+		{
+			BrokerFactory.AddRepository(new DomainsRepository(new JByteArrayInputStream(Encoding.UTF8.GetBytes(Domain))));
+		}
+
+		private static DataHolder Person(Broker broker, string name, int age)
+		{
+			DataHolder dh = broker.NewInstance("Person");
+			dh.Set("name", name);
+			dh.Set("age", age);
+			return dh;
+		}
+
+		[Fact]
+		public void DbmsBrokerStoresQueriesUpdatesAndRemoves()
+		{
+			ADOConfig config = TestDatabase.NewConfig();
+			StoreChannelUnit unit = config.OpenStoreChannel().CheckOut(true);
+			unit.ExecuteCommand("drop table if exists t_person");
+			unit.Commit(null);
+			unit.Release();
+			config.CloseStoreChannel();
+
+			Broker broker = BrokerFactory.NewInstance("people", config);
+			broker.Initialize();
+			DataHolder ann = Person(broker, "Ann", 31);
+			JArrayList people = new JArrayList();
+			people.Add(ann);
+			people.Add(Person(broker, "Bob", 45));
+			people.Add(Person(broker, "O'Hara", 52));
+			broker.Store(people);
+			Assert.Equal(3, broker.ReadAll("Person").Size());
+
+			SimpleQuery query = broker.BuildQuery("Person", new GTCriterion("age", 40));
+			Assert.Equal(2, query.Count());
+			IJList found = broker.BuildQuery("Person", new EQCriterion("name", "O'Hara")).ReadAll();
+			Assert.Equal(52, ((DataHolder) found.Get(0)).GetInt("age"));
+
+			ann.Set("age", 32);
+			broker.Update(ann);
+			found = broker.BuildQuery("Person", new ANDCriterion(new EQCriterion("name", "Ann"), new EQCriterion("age", 32))).ReadAll();
+			Assert.Equal(1, found.Size());
+
+			broker.Remove(found.Get(0));
+			Assert.Equal(2, broker.ReadAll("Person").Size());
+			Assert.Throws<DomainBrokerException>(() => broker.Store("not a data holder"));
+			broker.Close();
+		}
+
+		[Fact]
+		public void UnknownDomainIsRefused()
+		{
+			DomainBrokerException e = Assert.Throws<DomainBrokerException>(() => BrokerFactory.NewInstance("nobody", TestDatabase.NewConfig()));
+			Assert.StartsWith("No definitions for domain nobody in the repositories", e.Message);
+		}
+
+		[Fact]
+		public void XmlBrokerWritesHoldersThatItReadsBack()
+		{
+			JByteArrayOutputStream output = new JByteArrayOutputStream();
+			Broker writer = BrokerFactory.NewInstance("people", new XMLConfig(output));
+			writer.Initialize();
+			writer.Store(Person(writer, "Ann", 31));
+			writer.Close();
+
+			Broker reader = BrokerFactory.NewInstance("people", new XMLConfig(new JByteArrayInputStream(output.ToByteArray())));
+			reader.Initialize();
+			IJList all = reader.ReadAll("Person");
+			Assert.Equal("Ann", ((DataHolder) all.Get(0)).GetString("name"));
+			Assert.Throws<NotSupportedException>(() => reader.Remove(all.Get(0)));
+		}
+	}
+}

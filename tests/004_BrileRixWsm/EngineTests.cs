@@ -1,0 +1,58 @@
+using System.Text;
+using System.Xml;
+using BrileRix.Framework.Util;
+using BrileRix.Wsm.Model;
+using BrileRix.Wsm.Runtime;
+using BrileRix.Xmlaccess;
+using Xunit;
+
+namespace BrileRix.Tests.Wsm
+{
+	public class EngineTests
+	{
+		private const string Request =
+			"<soapenv:Envelope xmlns:soapenv='http://schemas.xmlsoap.org/soap/envelope/'><soapenv:Body>" +
+			"<GetQuote xmlns='urn:stockquote'><symbol>IBM</symbol></GetQuote></soapenv:Body></soapenv:Envelope>";
+		private const string Fault =
+			"<soapenv:Envelope xmlns:soapenv='http://schemas.xmlsoap.org/soap/envelope/'><soapenv:Body>" +
+			"<soapenv:Fault><faultcode>soapenv:Server</faultcode><faultstring>no quote</faultstring></soapenv:Fault></soapenv:Body></soapenv:Envelope>";
+		private const string Response =
+			"<soapenv:Envelope xmlns:soapenv='http://schemas.xmlsoap.org/soap/envelope/'><soapenv:Body>" +
+			"<GetQuoteResponse xmlns='urn:stockquote'><price>1.5</price></GetQuoteResponse></soapenv:Body></soapenv:Envelope>";
+
+		private static MsgBundle Message(string xml, long time, bool fault)
+		{
+			MsgBundle bundle = new MsgBundle(DocumentInstanceFactory.Create(Encoding.UTF8.GetBytes(xml), false), time, null);
+			bundle.SetFault(fault);
+			return bundle;
+		}
+
+		[Fact]
+		public void FaultTriggerRaisesAnExceptionUntilCleared()
+		{
+			ExceptionManager model = ModelTests.NewModel();
+			ApplicationDef app = (ApplicationDef) model.GetApplications().Get(0);
+			WSOpContextDef context = model.GetModelFactory().NewContextInstance(app, model.FindWebServiceOperationDef("StockQuoteService", "GetQuote"));
+			app.AddContext(context);
+			ExceptionTemplate template = new ExceptionTemplate(app.GetIdNumber(), "QuoteFault", "");
+			TriggerRuleDef rule = new TriggerRuleDef("QuoteFault", "fault.exists", context, "fault", "QuoteFault");
+			context.AddTriggerCondition(rule);
+			template.AddTriggerCondition(rule);
+			app.AddExceptionHandler(template);
+			XmlDocument doc = DocumentInstanceFactory.NewDocument();
+			model.PopulateDocument(doc);
+
+			ExceptionEngine engine = ExceptionEngine.GetInstance("engine-test");
+			engine.LoadFromDocument(DocumentInstanceFactory.Create(doc, false), 1, 1);
+			engine.ProcessMsg("StockQuoteService", "GetQuote", Message(Request, 1, false), Message(Response, 2, false));
+			Assert.Null(engine.GetExceptions());
+
+			engine.ProcessMsg("StockQuoteService", "GetQuote", Message(Request, 3, false), Message(Fault, 4, true));
+			IJList exceptions = engine.GetExceptions();
+			Assert.Equal(1, exceptions.Size());
+			Assert.Equal("QuoteFault", ((ExceptionInstance) exceptions.Get(0)).GetTemplateName());
+			engine.ClearException((ExceptionInstance) exceptions.Get(0));
+			Assert.Null(engine.GetExceptions());
+		}
+	}
+}

@@ -1,0 +1,84 @@
+using System;
+using System.Xml;
+using BrileRix.Security.PRP;
+using BrileRix.Security.PRP.Storekeeper;
+using Xunit;
+
+namespace BrileRix.Tests.Security
+{
+	/// <summary>
+	/// The authorization policy store on the PostgreSQL test database that .ci/run starts on
+	/// 127.0.0.1 (BRILERIX_TEST_DB overrides the connection string): the local storekeeper is
+	/// started from a policyStoreConfiguration, and policies written through a write accessor are
+	/// read back by target through a read accessor. Its own table names keep it apart from the data
+	/// store tests.
+	/// </summary>
+	public class PolicyStoreTests : IDisposable
+	{
+		private const string AMF = TestKeys.AMF;
+		private readonly AccessManager Manager;
+		private readonly string Service = "urn:test:svc-" + Guid.NewGuid().ToString("N");
+
+		public PolicyStoreTests()
+		{
+			string cs = Environment.GetEnvironmentVariable("BRILERIX_TEST_DB");
+			if (string.IsNullOrEmpty(cs))
+			{
+				cs = "Host=127.0.0.1;Port=5432;Database=brilerix_test;User ID=brilerix;Password=brilerix;";
+			}
+			XmlElement cfg = TestKeys.Element("<ap:policyStoreConfiguration xmlns:ap=\"" + AMF + "\">"
+				+ "<ap:controller>BrileRix.Security.PRP.Storekeeper.DBController</ap:controller>"
+				+ "<ap:controllerConfiguration><ap:driver>NpgsqlConnection</ap:driver>"
+				+ "<ap:urlConnection>" + cs + "</ap:urlConnection></ap:controllerConfiguration>"
+				+ "<ap:tableNames>"
+				+ "<ap:groupsTable><ap:tableName>SK_GROUPS</ap:tableName><ap:columns><ap:identifier>ID</ap:identifier><ap:name>NAME</ap:name></ap:columns></ap:groupsTable>"
+				+ "<ap:entryTable><ap:tableName>SK_PCATALOG</ap:tableName><ap:columns><ap:identifier>POLICYID</ap:identifier><ap:target>TARGET</ap:target>"
+				+ "<ap:groupIdentifier>GROUPID</ap:groupIdentifier><ap:dataType>DTYPE</ap:dataType><ap:dataTypeVersion>DTYPEVERSION</ap:dataTypeVersion><ap:version>VERSION</ap:version></ap:columns></ap:entryTable>"
+				+ "<ap:dataTable><ap:tableName>SK_PDATA</ap:tableName><ap:columns><ap:identifier>ID</ap:identifier><ap:line>LINE</ap:line><ap:data>DATA</ap:data></ap:columns></ap:dataTable>"
+				+ "<ap:propertiesTable><ap:tableName>SK_PROPERTIES</ap:tableName><ap:columns><ap:name>NAME</ap:name><ap:value>VALUE</ap:value></ap:columns></ap:propertiesTable>"
+				+ "</ap:tableNames></ap:policyStoreConfiguration>");
+			AccessManagerFactory.StartLocalStoreKeeper(SKConfig.NewInstance(cfg));
+			Manager = AccessManagerFactory.GetAccessManager();
+		}
+
+		public void Dispose()
+		{
+			AccessManagerFactory.StopLocalStoreKeeper();
+		}
+
+		[Fact]
+		public void PolicyIsStoredAndReadBackByTarget()
+		{
+			Assert.Equal(PRPStatus_Constants.OK, Manager.CheckGroup("tests").GetStatus());
+			PRPAccessor writer = Manager.GetWriteAccessor("tests");
+			Policy policy = writer.NewPolicy();
+			policy.SetDescription("echo needs an administrator");
+			policy.GetTarget().SetTarget(Service, "echo", Target_Constants.INPUT);
+			policy.GetRuleList().AddRule().SetRule("administrators only", "ap:isUserInRole('admin')", Rule_Constants.COND_NECESSARY);
+			Assert.Equal(PRPStatus_Constants.OK, writer.Add(policy).GetStatus());
+
+			PRPAccessor reader = Manager.GetReadAccessor("tests");
+			reader.ClearCache(true);
+			PRPResult found = reader.GetPolicy(reader.NewTarget(Service, "echo", Target_Constants.INPUT));
+			Assert.Equal(PRPStatus_Constants.OK, found.GetStatus());
+			Assert.Equal(1, found.Size());
+			Policy stored = (Policy) found.Get(0);
+			Assert.Equal("echo needs an administrator", stored.GetDescription());
+			Assert.Equal("ap:isUserInRole('admin')", stored.GetRuleList().GetRule(0).GetExpression().GetAsString());
+			Assert.True(stored.GetRuleList().GetRule(0).IsNecessary());
+
+			Assert.Equal(0, reader.GetPolicy(reader.NewTarget(Service, "other", Target_Constants.INPUT)).Size());
+			Assert.Equal(PRPStatus_Constants.OK, writer.Remove(policy).GetStatus());
+			reader.ClearCache(true);
+			Assert.Equal(0, reader.GetPolicy(reader.NewTarget(Service, "echo", Target_Constants.INPUT)).Size());
+		}
+
+		[Fact]
+		public void ReadAccessorCannotChangePolicies()
+		{
+			Assert.Equal(PRPStatus_Constants.OK, Manager.CheckGroup("tests").GetStatus());
+			PRPAccessor reader = Manager.GetReadAccessor("tests");
+			Assert.Throws<PRPException>(() => reader.NewPolicy());
+		}
+	}
+}

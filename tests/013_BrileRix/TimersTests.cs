@@ -1,0 +1,225 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using BrileRix.Tests.AgentNS;
+using Xunit;
+
+namespace BrileRix.Tests.Timers
+{
+    /// <summary>The agent's web application on its own ports, for the timer tests.</summary>
+    public class TimerHostFixture : IDisposable
+    {
+        public readonly AgentHost Agent = new AgentHost("inServer", "8113", "9113");
+        // A second agent whose ExternalTimer serves the first one as its timer service.
+        public readonly AgentHost TimerService = new AgentHost("inServer", "8114", "9114");
+
+        public void Dispose()
+        {
+            Agent.Dispose();
+            TimerService.Dispose();
+        }
+    }
+
+    /// <summary>
+    /// The timed actions facility and the ExternalTimer module, loaded from the module list into the
+    /// running agent and driven through its management operations.
+    /// </summary>
+    public class TimersTests : IClassFixture<TimerHostFixture>
+    {
+        private const string AMF = AgentHost.AMF;
+        private const string TIMERS_NS = "urn:com.brilerix.amf.settings.timers";
+        private readonly AgentHost Host;
+        private readonly AgentHost TimerService;
+
+        public TimersTests(TimerHostFixture host)
+        {
+            Host = host.Agent;
+            TimerService = host.TimerService;
+        }
+
+        private string PutTimerFacility(string content)
+        {
+            return PutTimerFacility(Host, content);
+        }
+
+        private static string PutTimerFacility(AgentHost agent, string content)
+        {
+            return agent.Management("<ap:putConfigurationIgnoreVersion xmlns:ap=\"" + AMF + "\"><ap:timerFacility targetNamespace=\"" + TIMERS_NS
+                + "\" version=\"1\" xmlns:t=\"" + TIMERS_NS + "\">" + content + "</ap:timerFacility></ap:putConfigurationIgnoreVersion>");
+        }
+
+        private static string XsdTime(DateTime utc)
+        {
+            return utc.ToString("yyyy-MM-dd'T'HH:mm:ss'Z'");
+        }
+
+        private static string WaitFor(Func<string> poll, string expected)
+        {
+            string last = null;
+            for (int i = 0; i < 30; i++)
+            {
+                last = poll();
+                if (Regex.IsMatch(last, expected))
+                {
+                    return last;
+                }
+                Thread.Sleep(1000);
+            }
+            return last;
+        }
+
+        [Fact]
+        public void ConfiguredTimerRunsItsActionsOnItsSchedule()
+        {
+            // The log destination stands in a configuration of its own, imported by the timer facility's.
+            Assert.Contains("configurationOkay", Host.Management("<ap:putConfigurationIgnoreVersion xmlns:ap=\"" + AMF + "\">"
+                + "<ap:definitionConfiguration targetNamespace=\"urn:test:tickdefs\" version=\"1\"><ap:logDestination name=\"ticks\">"
+                + "<ap:messageHistoryLog><ap:name>tickHistory</ap:name><ap:numTables>2</ap:numTables><ap:expiration><ap:messages>100</ap:messages>"
+                + "</ap:expiration></ap:messageHistoryLog></ap:logDestination></ap:definitionConfiguration></ap:putConfigurationIgnoreVersion>"));
+            long configured = (long) (DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalMilliseconds;
+            string put = PutTimerFacility("<ap:import targetNamespace=\"urn:test:tickdefs\"/>"
+                + "<ap:timedActions><ap:timer name=\"tick\"><ap:description>every second</ap:description>"
+                + "<ap:schedule><ap:second>0-59</ap:second></ap:schedule>"
+                + "<ap:actions><ap:log><ap:input><ap:request/></ap:input><ap:logDestination ref=\"d:ticks\" xmlns:d=\"urn:test:tickdefs\"/></ap:log></ap:actions>"
+                + "</ap:timer></ap:timedActions>");
+            Assert.Contains("configurationOkay", put);
+
+            string timers = WaitFor(() => Host.Management("<ap:getTimers xmlns:ap=\"" + AMF + "\"/>"), "tick\">\\s*<numberOfAlerts>[1-9]");
+            Assert.Matches("tick\">\\s*<numberOfAlerts>[1-9]", timers);
+            Assert.Contains("nextExpectedAlert", timers);
+
+            // The log action of each alert wrote the timer's alert message to the history.
+            string history = Host.Management("<ap:readFromMessageHistory xmlns:ap=\"" + AMF + "\"><ap:trafficLogName>tickHistory</ap:trafficLogName>"
+                + "<ap:search><ap:direction>backward</ap:direction></ap:search></ap:readFromMessageHistory>");
+            Match last = Regex.Match(history, "lastMessageTime=\"([0-9]+)\"");
+            Assert.True(last.Success, history);
+            Assert.True(long.Parse(last.Groups[1].Value) >= configured - 1000, history);
+        }
+
+        [Fact]
+        public void ConfiguredTimerRunsThroughATimerServiceOverSoap()
+        {
+            // The other agent's ExternalTimer serves once a configuration has chosen its local timer.
+            Assert.Contains("configurationOkay", PutTimerFacility(TimerService, "<ap:timedActions/>"));
+            string put = PutTimerFacility("<ap:timerService url=\"" + TimerService.ManagementUrl + "\"/>"
+                + "<ap:timedActions><ap:timer name=\"remoteTick\"><ap:schedule><ap:second>0-59</ap:second></ap:schedule>"
+                + "<ap:actions/></ap:timer></ap:timedActions>");
+            Assert.Contains("configurationOkay", put);
+
+            string timers = WaitFor(() => Host.Management("<ap:getTimers xmlns:ap=\"" + AMF + "\"/>"), "remoteTick\">\\s*<numberOfAlerts>[1-9]");
+            Assert.Matches("remoteTick\">\\s*<numberOfAlerts>[1-9]", timers);
+
+            // A timer service that does not answer fails the configuration.
+            string deaf = PutTimerFacility("<ap:timerService url=\"http://127.0.0.1:1/timers\"/><ap:timedActions/>");
+            Assert.Contains("The configured timer service does not answer", deaf);
+        }
+
+        [Fact]
+        public void VirtualClockMovesTheTimersAhead()
+        {
+            Assert.Contains("configurationOkay", PutTimerFacility("<ap:timedActions><ap:timer name=\"clocked\"><ap:schedule><ap:second>0-59</ap:second>"
+                + "</ap:schedule><ap:actions/></ap:timer></ap:timedActions>"));
+            WaitFor(() => Host.Management("<ap:getTimers xmlns:ap=\"" + AMF + "\"/>"), "clocked\">\\s*<numberOfAlerts>[1-9]");
+
+            DateTime ahead = DateTime.UtcNow.AddHours(1);
+            string set = Host.Management("<ap:timerVirtualClockSet xmlns:ap=\"" + AMF + "\"><ap:timerVirtualClock>" + XsdTime(ahead)
+                + "</ap:timerVirtualClock></ap:timerVirtualClockSet>");
+            Assert.Contains("timerVirtualClockSetResponse", set);
+            string timers = Host.Management("<ap:getTimers xmlns:ap=\"" + AMF + "\"/>");
+            Match virtualTime = Regex.Match(timers, "<virtualTime>([^<]+)<");
+            Assert.True(virtualTime.Success, timers);
+            Assert.InRange(DateTimeOffset.Parse(virtualTime.Groups[1].Value).UtcDateTime, ahead.AddMinutes(-1), ahead.AddMinutes(1));
+
+            // A clock at or before a timer's last alert is refused, and so is a set without a clock.
+            Assert.Contains("Client.InvalidDocument", Host.Management("<ap:timerVirtualClockSet xmlns:ap=\"" + AMF + "\">"
+                + "<ap:timerVirtualClock>2020-01-01T00:00:00Z</ap:timerVirtualClock></ap:timerVirtualClockSet>"));
+            Assert.Contains("Client.InvalidDocument", Host.Management("<ap:timerVirtualClockSet xmlns:ap=\"" + AMF + "\"/>"));
+        }
+
+        [Fact]
+        public void BadTimerConfigurationsAreReported()
+        {
+            string spaced = PutTimerFacility("<ap:timedActions><ap:timer name=\"two words\"><ap:oneAlert><ap:alertTime>"
+                + XsdTime(DateTime.UtcNow.AddHours(1)) + "</ap:alertTime></ap:oneAlert><ap:actions/></ap:timer></ap:timedActions>");
+            Assert.Contains("contains white space", spaced);
+
+            string badTime = PutTimerFacility("<ap:timedActions><ap:timer name=\"late\"><ap:oneAlert><ap:alertTime>tomorrow</ap:alertTime>"
+                + "</ap:oneAlert><ap:actions/></ap:timer></ap:timedActions>");
+            Assert.Contains("is not a date and time", badTime);
+
+            string twoSchedules = PutTimerFacility("<ap:timedActions><ap:timer name=\"twice\"><ap:schedule><ap:minute>5</ap:minute></ap:schedule>"
+                + "<ap:schedule><ap:minute>6</ap:minute></ap:schedule><ap:actions/></ap:timer></ap:timedActions>");
+            Assert.Contains("more than one schedule", twoSchedules);
+
+            // The timer service is set only in the timer facility's own configuration.
+            string misplaced = Host.Management("<ap:putConfiguration xmlns:ap=\"" + AMF + "\"><ap:definitionConfiguration targetNamespace=\"urn:test:timerdefs\" version=\"1\">"
+                + "<ap:timerService url=\"http://127.0.0.1:1/timers\"/></ap:definitionConfiguration></ap:putConfiguration>");
+            Assert.Contains("is allowed only in configuration " + TIMERS_NS, misplaced);
+        }
+
+        private string TimerRequest(string attributes, string destination)
+        {
+            return Host.Management("<ap:timerRequest xmlns:ap=\"" + AMF + "\" " + attributes + "><ap:timerAlertRequest destination=\"" + destination + "\">"
+                + "<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body><ap:timerAlert>"
+                + "<ap:timerId>ext1</ap:timerId><ap:alertTime/></ap:timerAlert></soap:Body></soap:Envelope>"
+                + "</ap:timerAlertRequest></ap:timerRequest>");
+        }
+
+        [Fact]
+        public void ExternalTimerSetsAlertsChecksAndCancelsTimers()
+        {
+            // The module serves timers once a configuration has chosen the local timer.
+            Assert.Contains("configurationOkay", PutTimerFacility("<ap:timedActions/>"));
+
+            HttpListener listener = new HttpListener();
+            int port = 8413;
+            listener.Prefixes.Add("http://127.0.0.1:" + port + "/alerts/");
+            listener.Start();
+            try
+            {
+                IAsyncResult pending = listener.BeginGetContext(null, null);
+                string start = XsdTime(DateTime.UtcNow.AddSeconds(2));
+                string set = TimerRequest("id=\"ext1\" timeStart=\"" + start + "\" interval=\"second\" multiple=\"1\"",
+                                          "http://127.0.0.1:" + port + "/alerts/");
+                Assert.Contains("timerRequestResponse", set);
+                Assert.Contains("id=\"ext1\"", set);
+
+                Assert.True(pending.AsyncWaitHandle.WaitOne(30000), "no alert came");
+                HttpListenerContext alert = listener.EndGetContext(pending);
+                string alertBody = new StreamReader(alert.Request.InputStream).ReadToEnd();
+                byte[] ok = Encoding.UTF8.GetBytes("<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body><ok/></soap:Body></soap:Envelope>");
+                alert.Response.ContentType = "text/xml";
+                alert.Response.OutputStream.Write(ok, 0, ok.Length);
+                alert.Response.Close();
+                Assert.Contains("ext1</ap:timerId>", alertBody);
+                Assert.Matches("alertTime>20[0-9-]+T[0-9:]+", alertBody);
+
+                string status = Host.Management("<ap:timerStatus xmlns:ap=\"" + AMF + "\" id=\"ext1\"/>");
+                Assert.Contains("timerStatusResponse", status);
+                Assert.Matches("lastAlertTime>[1-9][0-9]+<", status);
+
+                Assert.Contains("timerCancelResponse", Host.Management("<ap:timerCancel xmlns:ap=\"" + AMF + "\" id=\"ext1\"/>"));
+                Assert.Contains("lastAlertTime>-1<", Host.Management("<ap:timerStatus xmlns:ap=\"" + AMF + "\" id=\"ext1\"/>"));
+            }
+            finally
+            {
+                listener.Close();
+            }
+        }
+
+        [Fact]
+        public void ExternalTimerFaultsBadRequests()
+        {
+            Assert.Contains("configurationOkay", PutTimerFacility("<ap:timedActions/>"));
+            string noStart = TimerRequest("id=\"ext2\"", "http://127.0.0.1:8413/alerts/");
+            Assert.Contains("timerRequest failed with", noStart);
+            string badUrl = TimerRequest("id=\"ext3\" timeStart=\"" + XsdTime(DateTime.UtcNow.AddHours(1)) + "\"", "not a url");
+            Assert.Contains("malformed URL", badUrl);
+            string noId = Host.Management("<ap:timerCancel xmlns:ap=\"" + AMF + "\"/>");
+            Assert.Contains("timerCancel failed with", noId);
+        }
+    }
+}

@@ -1,0 +1,47 @@
+using BrileRix.Framework.Util;
+using BrileRix.Util.Expression;
+using Xunit;
+
+namespace BrileRix.Tests.Util
+{
+    public class ExpressionTests
+    {
+        private class Variables : CallBack
+        {
+            public OperandToken VarValue(OperandToken t)
+            {
+                return new OperandToken(t.GetColumn(), OperandToken.FLOAT, 4.0);
+            }
+
+            public OperandToken FuncValue(OperandToken t, JArrayList args)
+            {
+                return null;
+            }
+
+            public bool VarExists(string name)
+            {
+                return name == "x";
+            }
+
+            public bool FuncExists(string name)
+            {
+                return false;
+            }
+        }
+
+        [Fact]
+        public void ExpressionIsEvaluatedWithTheCallersVariables()
+        {
+            Expression e = new Expression("x * (2 + 3) > 19", new Variables());
+            e.Compile();
+            Assert.True(e.Evaluate().GetAsBoolean());
+        }
+
+        [Fact]
+        public void BadExpressionIsASyntaxError()
+        {
+            Expression e = new Expression("x * 2)", new Variables());
+            Assert.Throws<ExSyntax>(() => e.Compile());
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using BrileRix.Util;
+using Xunit;
+using Assert = Xunit.Assert;
+
+namespace BrileRix.Tests.Util
+{
+    public class ObjectUtilTests
+    {
+        [Fact]
+        public void InstantiateCreatesTheNamedClass()
+        {
+            Assert.IsType<ByteBuffer>(ObjectUtil.Instantiate("BrileRix.Util.ByteBuffer"));
+            Assert.True(ObjectUtil.IsDotNet());
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using BrileRix.Util.Stdio;
+using Xunit;
+
+namespace BrileRix.Tests.Util
+{
+    public class PrintfTests
+    {
+        [Fact]
+        public void ConversionsAreFormattedInOrder()
+        {
+            string text = new SPrintf("[%5d|%-4s|%x|%o]").Arg(42).Arg("ab").Arg(255).Arg(8).End().ToString();
+            Assert.Equal("[   42|ab  |ff|10]", text);
+        }
+    }
+}

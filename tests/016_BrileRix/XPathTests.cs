@@ -1,0 +1,103 @@
+using System.Xml.Xsl;
+using BrileRix.Xmlaccess;
+using BrileRix.Xmlaccess.Intrinsics;
+using Xunit;
+using Assert = Xunit.Assert;
+
+namespace BrileRix.Tests.Xmlaccess
+{
+    public class XPathTests
+    {
+        private const string AP = "http://namespace.brilerix.com/amf";
+
+        private static NamespaceMap Namespaces()
+        {
+            NamespaceMap map = new NamespaceMap();
+            map.Add("ap", AP);
+            map.Add("s", "urn:s");
+            return map;
+        }
+
+        [Fact]
+        public void ParsesADocumentAndEvaluatesPathsAndOperators()
+        {
+            DocumentInstance doc = DocumentInstanceFactory.Create(
+                System.Text.Encoding.UTF8.GetBytes("<?xml version='1.0' encoding='UTF-8'?><s:r xmlns:s='urn:s'><v>2</v><v>4</v><w a='x'/></s:r>"), false);
+            Assert.Equal("utf-8", doc.GetEncoding());
+            Assert.Equal("r", doc.GetDOM().DocumentElement.LocalName);
+
+            XPathObject count = doc.Evaluate(XPathExpressionFactory.Create("count(/s:r/v) * 10 - 1", Namespaces()));
+            Assert.Equal(XPathObject.NUMBER, count.GetTypeCode());
+            Assert.Equal(19.0, count.AsNumber());
+            XPathObject nodes = doc.Evaluate(XPathExpressionFactory.Create("//v[. > 2] | /s:r/w/@a", Namespaces()));
+            Assert.Equal(XPathObject.NODE_SET, nodes.GetTypeCode());
+            BrileRix.DOM.NodeIterator it = nodes.AsNodeSet();
+            Assert.Equal("4", it.NextNode().InnerText);
+            Assert.Equal("x", it.NextNode().Value);
+            Assert.Null(it.NextNode());
+            Assert.True(doc.Evaluate(XPathExpressionFactory.Create("not(s:r/v = 3) and ancestor-or-self::node()", Namespaces())).AsBoolean());
+        }
+
+        [Fact]
+        public void ApFunctionsAndDocumentStepsRunThroughTheFunctionManager()
+        {
+            DocumentInstance doc = DocumentInstanceFactory.Create("<r><v>2</v><v>x</v><v>4</v></r>", false);
+            Assert.Equal(3.0, doc.Evaluate(XPathExpressionFactory.Create("ap:avg(/r/v)", Namespaces())).AsNumber());
+
+            DocumentMap map = DocumentMapFactory.Create();
+            map.Add("request", DocumentInstanceFactory.Create("<req><id>7</id></req>", false));
+            map.Add("response", doc);
+            XPathObject id = map.Evaluate(XPathExpressionFactory.Create("!request/req/id + ap:max(!response/r/v)", Namespaces()));
+            Assert.Equal(11.0, id.AsNumber());
+        }
+
+        [Fact]
+        public void FunctionsAreFoundByNamespaceAndName()
+        {
+            DocumentInstanceFactory.Create("<r/>", false).Evaluate(XPathExpressionFactory.Create("ap:min(/r)", Namespaces()));
+            Assert.NotNull(FunctionManager.GetFunctionObject(AP, "documentAxis"));
+            Assert.Equal("max", FunctionManager.GetFunction(AP, "max").GetName());
+            Assert.Null(FunctionManager.GetFunctionObject("urn:other", "max"));
+            Assert.Null(FunctionManager.GetFunctionObject(AP, "nosuch"));
+
+            DocumentInstance doc = DocumentInstanceFactory.Create("<r/>", false);
+            Assert.ThrowsAny<System.Exception>(() => doc.Evaluate(XPathExpressionFactory.Create("ap:nosuch(1)", Namespaces())));
+            Assert.ThrowsAny<System.Exception>(() => doc.Evaluate(XPathExpressionFactory.Create("ap:max(1, 2)", Namespaces())));
+        }
+
+        [Fact]
+        public void SyntaxErrorsAreRejectedOrMarkedInvalid()
+        {
+            Assert.Throws<XsltException>(() => XPathExpressionFactory.Create("/r/v[1", Namespaces()));
+            Assert.Throws<XsltException>(() => XPathExpressionFactory.Create("1 +", Namespaces()));
+            Assert.Throws<XsltException>(() => XPathExpressionFactory.Create("!x:doc/a", Namespaces()));
+            XPathExpression invalid = XPathExpressionFactory.Create("f(,)", Namespaces(), true);
+            Assert.False(invalid.IsValid());
+            Assert.Throws<XsltException>(() => DocumentInstanceFactory.Create("<r/>", false).Evaluate(invalid));
+        }
+
+        [Fact]
+        public void ExpressionTreeRebuildsTheExpression()
+        {
+            XPathExpression expr = XPathExpressionFactory.Create("!request/a//b[@c = 'd'] and count(e) > 2", Namespaces());
+            BrileRix.Xmlaccess.XPath.ExpressionNode tree = expr.GetExpressionTree();
+            Assert.Equal("!request/a//b[@c = \"d\"] and count(e) > 2", tree.GetFullName());
+            Assert.False(tree.IsOKOnMap());
+            Assert.True(XPathExpressionFactory.Create("!request/a", Namespaces()).GetExpressionTree().IsOKOnMap());
+        }
+    
+        [Fact]
+        public void DestinationsCreateTheElementsTheyName()
+        {
+            DocumentMap map = DocumentMapFactory.Create();
+            map.Add("response", DocumentInstanceFactory.Create("<s:out xmlns:s='urn:s'><item>1</item></s:out>", false));
+            XPathDestination dest = XPathDestinationFactory.Create("document::response/s:out/item[position()=3]/value", Namespaces());
+            Assert.True(dest.HasDocument());
+            System.Xml.XmlElement created = map.Evaluate(dest);
+            Assert.Equal("value", created.Name);
+            Assert.Equal(3, map.GetDocument("response").DocumentElement.ChildNodes.Count);
+            Assert.Throws<XsltException>(() => XPathDestinationFactory.Create("document::response/s:out[", Namespaces()));
+            Assert.Throws<XsltException>(() => map.Evaluate(XPathDestinationFactory.Create("document::response/other", Namespaces())));
+        }
+    }
+}

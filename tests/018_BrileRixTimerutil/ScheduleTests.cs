@@ -1,0 +1,88 @@
+using BrileRix.Framework.Util;
+using BrileRix.Timerutil;
+using Xunit;
+using Assert = Xunit.Assert;
+
+namespace BrileRix.Tests.Timerutil
+{
+    public class ScheduleTests
+    {
+        internal const string AP = "xmlns:ap='http://namespace.brilerix.com/amf'";
+
+        private static readonly JTimeZone Utc = JTimeZone.GetTimeZone("GMT");
+
+        internal static ScheduleDate At(string xsdDateTime)
+        {
+            return new XMLDateTimeFormat().Parse(xsdDateTime, new ScheduleDate(0L, Utc));
+        }
+
+        private static string Schedule(string patterns)
+        {
+            return "<ap:schedule " + AP + "><ap:description>standup</ap:description>" + patterns +
+                   "<ap:startTime>2026-01-05T00:00:00Z</ap:startTime></ap:schedule>";
+        }
+
+        [Fact]
+        public void ScheduleXmlGivesTheNextAndPreviousAlerts()
+        {
+            JArrayList errors = new JArrayList();
+            ScheduleDef halfHourly = XMLScheduleParser.GetSchedule(errors, Schedule("<ap:minute>0, 30</ap:minute>"));
+            Assert.Equal(0, errors.Size());
+            Assert.True(halfHourly.IsValid());
+            Assert.Equal("standup", halfHourly.GetDescription());
+
+            ScheduleDate inquiry = At("2026-01-06T09:10:00Z");
+            Assert.Equal(At("2026-01-06T09:30:00Z").GetTime(), halfHourly.GetNextAlert(inquiry).GetTime());
+            Assert.Equal(At("2026-01-06T09:00:00Z").GetTime(), halfHourly.GetPreviousAlert(inquiry).GetTime());
+
+            ScheduleDef daily = XMLScheduleParser.GetSchedule(errors, Schedule("<ap:minute>45</ap:minute><ap:hour>10</ap:hour>"));
+            Assert.Equal(At("2026-01-06T10:45:00Z").GetTime(), daily.GetNextAlert(inquiry).GetTime());
+            // After the day's alert, the next is on the following day.
+            Assert.Equal(At("2026-01-07T10:45:00Z").GetTime(), daily.GetNextAlert(At("2026-01-06T11:00:00Z")).GetTime());
+            // Before the start time there is no previous alert.
+            Assert.Null(daily.GetPreviousAlert(At("2026-01-04T12:00:00Z")));
+
+            // Several values in two patterns are a shape the engine does not compute.
+            ScheduleDef irregular = XMLScheduleParser.GetSchedule(errors, Schedule("<ap:minute>0,30</ap:minute><ap:hour>9-10</ap:hour>"));
+            Assert.Equal("schedule-enoimp", Assert.Throws<AgentTimerException>(() => irregular.GetNextAlert(inquiry)).GetMessageId());
+        }
+
+        [Fact]
+        public void BadPatternValuesAreReportedAndGiveNoSchedule()
+        {
+            JArrayList errors = new JArrayList();
+            Assert.Null(XMLScheduleParser.GetSchedule(errors, Schedule("<ap:minute>61</ap:minute><ap:hour>5-3</ap:hour>")));
+            Assert.Equal(3, errors.Size());
+            Assert.Contains("out of range", (string)errors.Get(0));
+            Assert.Contains("5-3", (string)errors.Get(1));
+            Assert.Contains("no schedule pattern", (string)errors.Get(2));
+            Assert.Equal(2, XMLScheduleParser.ParseSchedule(null, Schedule("<ap:minute>1,,2</ap:minute>")));
+            Assert.Equal(1, XMLScheduleParser.ParseSchedule(null, "<ap:schedule " + AP + "><ap:startTime>2026-01-05T00:00:00Z</ap:startTime></ap:schedule>"));
+            Assert.Equal(1, XMLScheduleParser.ParseSchedule(null, "<schedule/>"));
+        }
+
+        [Fact]
+        public void UnionTakesTheEarliestAlertAndIntersectionIsRefused()
+        {
+            string morning = Schedule("<ap:minute>0</ap:minute><ap:hour>8</ap:hour>");
+            string evening = Schedule("<ap:minute>15</ap:minute><ap:hour>18</ap:hour>");
+            CompoundScheduleDef union = XMLScheduleParser.GetCompoundSchedule(
+                "<ap:period " + AP + "><ap:union>" + morning + evening + "</ap:union></ap:period>");
+            Assert.Equal(2, union.GetScheduleCount());
+            Assert.Equal(At("2026-01-06T18:15:00Z").GetTime(), union.GetNextAlert(At("2026-01-06T09:00:00Z")).GetTime());
+            Assert.Equal(At("2026-01-07T08:00:00Z").GetTime(), union.GetNextAlert(At("2026-01-06T19:00:00Z")).GetTime());
+            Assert.Equal(At("2026-01-06T08:00:00Z").GetTime(), union.GetPreviousAlert(At("2026-01-06T09:00:00Z")).GetTime());
+
+            CompoundScheduleDef intersection = XMLScheduleParser.GetCompoundSchedule(
+                "<ap:period " + AP + "><ap:intersect>" + morning + evening + "</ap:intersect></ap:period>");
+            AgentTimerException e = Assert.Throws<AgentTimerException>(() => intersection.GetNextAlert(At("2026-01-06T09:00:00Z")));
+            Assert.Equal("comp-op-notimp", e.GetMessageId());
+            Assert.Contains("intersect", e.Message);
+
+            JArrayList errors = new JArrayList();
+            Assert.Null(XMLScheduleParser.GetCompoundSchedule(errors,
+                "<ap:event " + AP + "><ap:subtract>" + morning + "</ap:subtract></ap:event>"));
+            Assert.Equal(1, errors.Size());
+        }
+    }
+}
