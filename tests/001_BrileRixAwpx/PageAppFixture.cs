@@ -12,19 +12,34 @@ namespace BrileRix.Tests.Awpx
     /// <summary>
     /// The test page application (webapp/: app.config naming TestModule, its pages), laid out and
     /// started with 001_BrileRixAwpx/webapp/start.sh (nginx in front of mono-fastcgi-server4 on
-    /// 127.0.0.1, DriverServlet mapped in web.config), stopped at the end.
+    /// 127.0.0.1, DriverServlet mapped in web.config), stopped at the end; or another page
+    /// application with its own start script.
     /// </summary>
     public class PageAppFixture : IDisposable
     {
-        public readonly string BaseUrl = "http://127.0.0.1:8101";
+        public readonly string BaseUrl;
         private readonly string Script;
         private readonly string Run;
+        private readonly string[] Settings;
 
         public PageAppFixture()
+            : this("001_BrileRixAwpx/webapp/start.sh", "brilerix-awpx-test", "tests/001_BrileRixAwpx/webapp",
+                   "/test/pages/Hello.xhtml?name=x", "Hello", "BRILERIX_PORT", "8101", "BRILERIX_FCGI_PORT", "9101")
+        {
+        }
+
+        /// <summary>
+        /// The application the start script (relative to the repository) lays out, with its files
+        /// and settings (name, value ...; BRILERIX_PORT first), ready when the probe URL's page
+        /// holds the expected text.
+        /// </summary>
+        protected PageAppFixture(string script, string run, string appFiles, string probe, string expected, params string[] settings)
         {
             string repo = Path.GetFullPath(Path.Combine(SourceDirectory(), "../.."));
-            Script = Path.Combine(repo, "001_BrileRixAwpx/webapp/start.sh");
-            Run = Path.Combine(Path.GetTempPath(), "brilerix-awpx-test");
+            Script = Path.Combine(repo, script);
+            Run = Path.Combine(Path.GetTempPath(), run);
+            Settings = settings;
+            BaseUrl = "http://127.0.0.1:" + settings[1];
             if (Directory.Exists(Run))
             {
                 Shell("stop", "", "");
@@ -33,12 +48,12 @@ namespace BrileRix.Tests.Awpx
             // The test assembly (TestModule) lies beside BrileRix.dll in the test output folder and
             // is copied with it.
             Shell("start", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Path.GetFileName(typeof(DriverServlet).Assembly.Location)),
-                  Path.Combine(repo, "tests/001_BrileRixAwpx/webapp"));
+                  Path.Combine(repo, appFiles));
             for (int i = 0; i < 120; i++)
             {
                 try
                 {
-                    if (Get("/test/pages/Hello.xhtml?name=x").Contains("Hello"))
+                    if (Get(probe).Contains(expected))
                     {
                         return;
                     }
@@ -64,8 +79,10 @@ namespace BrileRix.Tests.Awpx
             start.UseShellExecute = false;
             start.EnvironmentVariables["BRILERIX_DLL"] = dll;
             start.EnvironmentVariables["BRILERIX_RUN"] = Run;
-            start.EnvironmentVariables["BRILERIX_PORT"] = "8101";
-            start.EnvironmentVariables["BRILERIX_FCGI_PORT"] = "9101";
+            for (int i = 0; i < Settings.Length; i += 2)
+            {
+                start.EnvironmentVariables[Settings[i]] = Settings[i + 1];
+            }
             start.EnvironmentVariables["BRILERIX_APP_FILES"] = appFiles;
             using (Process p = Process.Start(start))
             {
@@ -107,6 +124,7 @@ namespace BrileRix.Tests.Awpx
         private static string Send(HttpWebRequest request, byte[] body)
         {
             request.Timeout = 120000;
+            request.UserAgent = "BrileRix.Tests";
             if (body != null)
             {
                 using (Stream s = request.GetRequestStream())

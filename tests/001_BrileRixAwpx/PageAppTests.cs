@@ -75,7 +75,8 @@ namespace BrileRix.Tests.Awpx
             Assert.Contains("<li class=\"selected\">Inner</li>", first);
             Assert.Contains("<p>inner</p>", first);
             string link = Regex.Match(first, "<a href=\"([^\"]*)\"[^>]*>Other</a>").Groups[1].Value.Replace("&amp;", "&");
-            Assert.Contains("~n~tabs.Tab=other", link);
+            // The tab's state keeps its own name (no parent set a prefix), so every frame reads it.
+            Assert.Contains("~n~Tab=other", link);
 
             string second = App.Get(link);
             Assert.Contains("<li class=\"selected\">Other</li>", second);

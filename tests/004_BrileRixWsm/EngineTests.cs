@@ -54,5 +54,34 @@ namespace BrileRix.Tests.Wsm
 			engine.ClearException((ExceptionInstance) exceptions.Get(0));
 			Assert.Null(engine.GetExceptions());
 		}
+
+		[Fact]
+		public void EcmaScriptPropertyGivesTheValueThatATriggerTests()
+		{
+			ExceptionManager model = ModelTests.NewModel();
+			ApplicationDef app = (ApplicationDef) model.GetApplications().Get(0);
+			WSOpContextDef context = model.GetModelFactory().NewContextInstance(app, model.FindWebServiceOperationDef("StockQuoteService", "GetQuote"));
+			app.AddContext(context);
+			ComputedContextPropertyDef symbol = new ComputedContextPropertyDef("quoteSymbol",
+				"ctx.StockQuoteService.GetQuote.request[0].Body[0].GetQuote[0].symbol[0].text().toLowerCase()");
+			symbol.SetECMAScript(true);
+			app.AddContextPropertyDef(symbol);
+			ExceptionTemplate template = new ExceptionTemplate(app.GetIdNumber(), "IbmQuoted", "");
+			TriggerRuleDef rule = new TriggerRuleDef("IbmQuoted", "quoteSymbol == \"ibm\"", context, "request", "IbmQuoted");
+			context.AddTriggerCondition(rule);
+			template.AddTriggerCondition(rule);
+			app.AddExceptionHandler(template);
+			XmlDocument doc = DocumentInstanceFactory.NewDocument();
+			model.PopulateDocument(doc);
+
+			ExceptionEngine engine = ExceptionEngine.GetInstance("engine-test");
+			engine.LoadFromDocument(DocumentInstanceFactory.Create(doc, false), 1, 1);
+			engine.ClearExceptions("IbmQuoted");
+			engine.ProcessMsg("StockQuoteService", "GetQuote", Message(Request, 1, false), null);
+			IJList exceptions = engine.GetExceptions();
+			Assert.Equal(1, exceptions.Size());
+			Assert.Equal("IbmQuoted", ((ExceptionInstance) exceptions.Get(0)).GetTemplateName());
+			engine.ClearException((ExceptionInstance) exceptions.Get(0));
+		}
 	}
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Text.RegularExpressions;
 using BrileRix.Tests.AgentNS;
+using BrileRix.Tests.Wsutility;
 using Xunit;
 using Assert = Xunit.Assert;
 
@@ -83,6 +84,24 @@ namespace BrileRix.Tests.Monitoring
             string types = Host.Management("<ap:listInstrumentTypes xmlns:ap=\"" + AMF + "\"/>");
             Assert.Contains("counter", types);
             Assert.Contains("average", types);
+        }
+
+        [Fact]
+        public void InstrumentUpdatesArePublishedToSubscribers()
+        {
+            string ns = "urn:test:mon:publish";
+            Assert.Contains("configurationOkay", Configure(ns, "<ap:instrument instrumentName=\"calls\" type=\"counter\"/>",
+                "<ap:updateInstrument instrumentName=\"m:calls\"><ap:methodCall methodName=\"increment\"/></ap:updateInstrument>", ""));
+            using (QuoteService subscriber = new QuoteService(200, "text/xml; charset=utf-8", "<soap:Envelope xmlns:soap=\"" + QuoteService.SOAP_ENV + "\"><soap:Body/></soap:Envelope>"))
+            {
+                Assert.Contains("status=\"changed\"", Host.Management("<ap:subscribe xmlns:ap=\"" + AMF + "\" xmlns:m=\"" + ns + "\">"
+                    + "<ap:subscriber><ap:httpEndpoint><ap:uri>" + subscriber.Url + "</ap:uri></ap:httpEndpoint></ap:subscriber>"
+                    + "<ap:domainList><ap:domain><ap:name>urn:brilerix.com/amf/publishers/instrumentUpdates</ap:name>"
+                    + "<ap:sourceList><ap:source>m:calls</ap:source></ap:sourceList></ap:domain></ap:domainList></ap:subscribe>"));
+                Echo("published");
+                Assert.Contains("<ap:valueChange", subscriber.ReceivedBody);
+                Assert.Matches(new Regex("<ap:new><(\\w+):calls xmlns:\\1=\"" + ns + "\"[^>]*><count>1</count>"), subscriber.ReceivedBody);
+            }
         }
 
         [Fact]

@@ -1,4 +1,7 @@
+using System.CodeDom.Compiler;
+using System.Diagnostics;
 using System.IO;
+using Microsoft.CSharp;
 using BrileRix.Framework.Util;
 using BrileRix.Util.Logging;
 using Xunit;
@@ -68,6 +71,42 @@ namespace BrileRix.Tests.Xmlaccess
                 Assert.Equal(3, Directory.GetFiles(Path.Combine(dir, "traffic"), "*.idx1").Length);
                 bundle.DeleteAll();
                 Assert.Empty(Directory.GetFiles(Path.Combine(dir, "traffic"), "*.idx1"));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void BundlesDroppedWithoutCloseAreFinalizedWithoutKillingTheProcess()
+        {
+            // The agent drops a message history bundle unclosed when a new configuration no longer
+            // holds it; its file streams are finalized with it in any order. An exception on the
+            // finalizer thread ends the process, which only a process of its own shows.
+            string dir = Path.Combine(Path.GetTempPath(), "brilerix-log-" + System.Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                CompilerParameters parameters = new CompilerParameters(new string[] { typeof(LogBundle).Assembly.Location }, Path.Combine(dir, "drop.exe"));
+                parameters.GenerateExecutable = true;
+                CompilerResults compiled = new CSharpCodeProvider().CompileAssemblyFromSource(parameters,
+                    "using BrileRix.Util.Logging; class Drop { static void Main(string[] args) { Open(args[0]);"
+                    + " System.GC.Collect(); System.GC.WaitForPendingFinalizers(); }"
+                    + " static void Open(string dir) { for (int i = 0; i < 20; i++) LogBundleFactory.Create(\"history\", dir, \"traffic\" + i,"
+                    + " new LoggingLimits(100, LoggingLimits.NO_LIMIT, LoggingLimits.NO_LIMIT), 2, -1, null, null, null, null).Log(1, new byte[] { 1, 2, 3 }, null); } }");
+                Assert.False(compiled.Errors.HasErrors);
+                ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + compiled.PathToAssembly + "\" \"" + dir + "\"");
+                start.UseShellExecute = false;
+                start.RedirectStandardError = true;
+                start.EnvironmentVariables["MONO_PATH"] = Path.GetDirectoryName(typeof(LogBundle).Assembly.Location);
+                using (Process drop = Process.Start(start))
+                {
+                    string errors = drop.StandardError.ReadToEnd();
+                    drop.WaitForExit();
+                    Assert.True(drop.ExitCode == 0, errors);
+                }
+                Assert.Equal(20, Directory.GetDirectories(dir).Length);
             }
             finally
             {

@@ -1,4 +1,5 @@
 using System.Xml.Xsl;
+using BrileRix.Monitoring;
 using BrileRix.Xmlaccess;
 using BrileRix.Xmlaccess.Intrinsics;
 using Xunit;
@@ -63,6 +64,17 @@ namespace BrileRix.Tests.Xmlaccess
             DocumentInstance doc = DocumentInstanceFactory.Create("<r/>", false);
             Assert.ThrowsAny<System.Exception>(() => doc.Evaluate(XPathExpressionFactory.Create("ap:nosuch(1)", Namespaces())));
             Assert.ThrowsAny<System.Exception>(() => doc.Evaluate(XPathExpressionFactory.Create("ap:max(1, 2)", Namespaces())));
+        }
+
+        [Fact]
+        public void ANullResultOfAFunctionDeclaredAsStringIsTheEmptyString()
+        {
+            // fetchFromSnapshotBuffer is declared string and gives null when it has nothing to fetch.
+            FunctionManager.InstallFunction(new FetchFromBufferDesc(), new FetchFromBufferExec());
+            DocumentInstance doc = DocumentInstanceFactory.Create("<r/>", false);
+            XPathObject fetched = doc.Evaluate(XPathExpressionFactory.Create("ap:fetchFromSnapshotBuffer('buffer')", Namespaces()));
+            Assert.Equal(XPathObject.STRING, fetched.GetTypeCode());
+            Assert.Equal("", fetched.AsString());
         }
 
         [Fact]

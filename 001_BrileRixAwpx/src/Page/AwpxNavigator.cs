@@ -7,10 +7,9 @@ namespace BrileRix.Awpx.Page
     /// <summary>
     /// The navigation state of a page: string attributes that travel in the URLs the page writes
     /// (links, form actions, forwards) as parameters named "~n~" + state name, and are read back
-    /// from the next request. The root handler's attributes keep their own names. A child's
-    /// attribute is stored in its parent as "childName.name", unless the parent gave the child a
-    /// name prefix (prefix.name, or the plain name for an empty prefix) or mapped that attribute
-    /// to a name of its own; this repeats up to the root.
+    /// from the next request. An attribute keeps its own name, so the frames of a page share it,
+    /// unless a parent gave the child a name prefix (prefix.name, or the plain name for an empty
+    /// prefix) or mapped that attribute to a name of its own; this repeats up to the root.
     /// </summary>
     public class AwpxNavigator
     {
@@ -78,14 +77,7 @@ namespace BrileRix.Awpx.Page
                 if (mapped == null)
                 {
                     String prefix = (String) NamePrefixes.Get(path);
-                    if (prefix == null)
-                    {
-                        mapped = path.Substring(dot + 1) + "." + name;
-                    }
-                    else
-                    {
-                        mapped = (prefix.Length == 0) ? name : prefix + "." + name;
-                    }
+                    mapped = (prefix == null || prefix.Length == 0) ? name : prefix + "." + name;
                 }
                 name = mapped;
                 path = path.Substring(0, dot);

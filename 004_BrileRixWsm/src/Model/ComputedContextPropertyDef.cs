@@ -46,6 +46,9 @@ namespace BrileRix.Wsm.Model{
         protected internal bool BECMAScript = false;
         protected internal ScriptContext EcmaScriptContext;
         protected internal String FunctionName;
+        // One context holds every ECMAScript property's function, since 019's ScriptContext keeps
+        // a single scope for all its instances.
+        private static ScriptContext SharedScriptContext;
 
         //To be used only in code generation - true only if the expression is a single term,
         //not a compound expression - code generation uses this property for slight optimizations
@@ -258,7 +261,10 @@ namespace BrileRix.Wsm.Model{
 
             // A null or whitespace-only expression is never compiled, so it always yields "Empty
             // Expression".
-            if ((candidateExpression != null) && (candidateExpression.Trim().Length > 0)){
+            if (BECMAScript && (candidateExpression != null) && (candidateExpression.Trim().Length > 0)){
+                result = CompileECMAScript(candidateExpression);
+            }
+            else if ((candidateExpression != null) && (candidateExpression.Trim().Length > 0)){
                 exp = new Expression(candidateExpression, this);
                 try{
                     exp.Compile();
@@ -297,7 +303,7 @@ namespace BrileRix.Wsm.Model{
                 BIsAlwaysResolvable = true;
                 Expression = candidateExpression;
                 CompiledExpression = exp;
-                BECMAScript = false;
+                BECMAScript = (exp == null);
 
                 for (int i = 0, _n = ExpressionComponents.Size(); i < _n; i++){
                     ContextPropertyDef dep = (ContextPropertyDef)ExpressionComponents.Get(i);
@@ -328,6 +334,50 @@ namespace BrileRix.Wsm.Model{
 
             }
             return result;
+        }
+
+        /// <summary>
+        /// Compiles an ECMAScript expression as the function FunctionName(ctx), which returns its
+        /// value, into the shared script context; the same source reuses its function. Every
+        /// message property of the application's operations becomes a component, so the script
+        /// is evaluated when a message arrives and finds the messages under ctx. Returns null on
+        /// success, or the script error.
+        /// </summary>
+        private String CompileECMAScript(String source){
+            if (SharedScriptContext == null){
+                SharedScriptContext = new ScriptContext(Lgr);
+            }
+            IJMap functions = SharedScriptContext.GetExpressionHash();
+            String name = (String)functions.Get(source);
+            if (name == null){
+                name = "ecmascript" + functions.Size();
+                try{
+                    SharedScriptContext.Compile("function " + name + "(ctx){\nreturn (" + source + "\n);\n}", GetFullName());
+                    SharedScriptContext.Enter();
+                    try{
+                        SharedScriptContext.Execute();
+                    }
+                    finally{
+                        SharedScriptContext.Exit();
+                    }
+                }
+                catch (ScriptException e){
+                    return "Script Error: " + e.Message;
+                }
+                functions.Put(source, name);
+            }
+            EcmaScriptContext = SharedScriptContext;
+            FunctionName = name;
+            for (IJIterator it = AppDef.GetContexts().Iterator(); it.HasNext(); ){
+                ContextDef context = (ContextDef)it.Next();
+                foreach (String phase in new String[]{ "request", "response", "fault" }){
+                    Object message = context.FindProperty(MsgCxtPropertyDef.GenMsgPropertyName(context, phase));
+                    if (message != null){
+                        ExpressionComponents.Add(message);
+                    }
+                }
+            }
+            return null;
         }
 
         protected internal virtual void CompileComplete(){

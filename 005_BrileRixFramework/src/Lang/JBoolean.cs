@@ -5,6 +5,7 @@ namespace BrileRix.Framework.Lang
     /// <summary>
     /// A bool as an object. TRUE and FALSE are the shared instances.
     /// </summary>
+    [Serializable]
     public class JBoolean
     {
         public static readonly JBoolean TRUE = new JBoolean(true);

@@ -44,7 +44,7 @@ namespace BrileRix.Metadata.Impl
             MClientAddress = clientAddress;
         }
 
-        public virtual string GetId() { return MId; }
+        public virtual string GetId() { return (MId == null && MProperties != null) ? (string) MProperties.Get("id") : MId; }
         public virtual string GetServiceName() { return MServiceName; }
         public virtual string GetOperationName() { return MOperationName; }
         public virtual long GetExchangeTime() { return MExchangeTime; }

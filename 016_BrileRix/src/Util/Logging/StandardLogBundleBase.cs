@@ -229,9 +229,5 @@ namespace BrileRix.Util.Logging {
                 Tables.Clear();
             LastDirMod = 0;
         }
-
-        ~StandardLogBundleBase() {
-            Close();
-        }
     }
 }

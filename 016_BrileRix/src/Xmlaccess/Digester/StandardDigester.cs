@@ -123,9 +123,16 @@ namespace BrileRix.Xmlaccess.Digester
 			return IsRequiredNode(parent, elm, ns, name, desc);
 		}
 
+		/// <summary>
+		/// A name without a URI takes the namespace on top of the stack, or else the parent's, the
+		/// scope its rules were added in.
+		/// </summary>
 		public virtual bool IsRequiredNode(XmlNode parent, XmlNode node, string name, string desc)
 		{
-			return IsRequiredNode(parent, node, null, name, desc);
+			string ns = TopNamespaceURI();
+			if (ns == null && parent != null)
+				ns = NullIfEmpty(parent.NamespaceURI);
+			return IsRequiredNode(parent, node, ns, name, desc);
 		}
 
 		/// <summary>

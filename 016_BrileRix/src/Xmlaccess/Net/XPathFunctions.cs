@@ -151,6 +151,8 @@ for (Int32 i=0; i<args.Length; i++) {
 xargs[i] = XPathObjectSupport.CreateXPathObject(args[i]);
 }
 XPathObject obj = exec.Execute(xargs, finder);
+// A null result of a function declared as string is the empty string, not an empty node-set.
+if (obj == null && ReturnType == System.Xml.XPath.XPathResultType.String) return "";
 return XPathObjectSupport.ExtractNative(obj);
 }
 }

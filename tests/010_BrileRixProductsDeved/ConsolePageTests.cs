@@ -1,0 +1,91 @@
+using System;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace BrileRix.Tests.Deved
+{
+    /// <summary>
+    /// The console's screens through its web application: the home page and its frames, a web
+    /// service's page and its management tools, the Excel export, the send-message tool and the
+    /// messages tab with its detail.
+    /// </summary>
+    public class ConsolePageTests : IClassFixture<ConsoleAppFixture>
+    {
+        private const string Ws = "~n~-cmd=ws&~n~wsid=agent%7CEcho";
+        private const string Op = "~n~-cmd=operation&~n~opid=agent%7CEcho%7Cecho";
+        private const string SendTool = "root~SelectorFrame~exhibit~operationmain~operationsendmessagetool";
+        private readonly ConsoleAppFixture App;
+
+        public ConsolePageTests(ConsoleAppFixture app)
+        {
+            App = app;
+        }
+
+        private static void NoError(string page)
+        {
+            Assert.DoesNotContain("Exception", page);
+            Assert.DoesNotContain("Error</h3>", page);
+        }
+
+        private string Manage()
+        {
+            return App.Post("/ui/main.xhtml?~sol=1&" + Ws + "&~eol=1",
+                "~action", "root~SelectorFrame~exhibit~wsmain~wssetupmanagementtool~~done", "~vs", "");
+        }
+
+        [Fact]
+        public void HomePageShowsTheSelectorAndTheExhibitFrames()
+        {
+            string home = App.Get("/ui/main.xhtml");
+            NoError(home);
+            // The exhibit frame reads the command and service the selector frame set.
+            Assert.Contains("<!-- START Child: root.SelectorFrame.exhibit.", home);
+            Assert.Contains("<a href=\"/ui/main.xhtml?" + Ws.Replace("&", "&amp;") + "\">Echo</a>", home);
+            Assert.Contains("<script src=\"/awpx/html/js/awpxCommon.js\"></script>", home);
+        }
+
+        [Fact]
+        public void WebServicePageShowsTheToolOrTheTabsByManagement()
+        {
+            Manage();
+            string page = App.Get("/ui/main.xhtml?" + Ws);
+            NoError(page);
+            Assert.Contains("<li class=\"selected\">Performance</li>", page);
+            Assert.Matches("<td>Messages</td>", App.Get("/ui/ws/WsExcel.xhtml?~n~wsid=agent%7CEcho&~n~bufferId=0"));
+
+            App.Post("/ui/main.xhtml?~sol=1&" + Ws + "&~n~stopManagement=1&~eol=1",
+                "~action", "root~SelectorFrame~exhibit~wsmain~wsstopmanagementtool~~done", "~vs", "");
+            page = App.Get("/ui/main.xhtml?" + Ws);
+            NoError(page);
+            Assert.Contains("<h3>Set up management</h3>", page);
+        }
+
+        [Fact]
+        public void SendMessageToolSendsTheBuiltMessageAndTheMessagesTabShowsIt()
+        {
+            Manage();
+            string tool = App.Get("/ui/main.xhtml?" + Op + "&~n~sendMessage=1");
+            NoError(tool);
+            Assert.Contains("soapBody.addChildFromType('echo');", tool);
+
+            string text = "sent " + Guid.NewGuid().ToString("N");
+            string xml = "<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body>"
+                + "<echo xmlns=\"urn:test:echo\"><text>" + text + "</text></echo></soap:Body></soap:Envelope>";
+            string sent = App.Post("/ui/main.xhtml?~sol=1&" + Op + "&~n~sendMessage=1&~eol=1",
+                "~action", SendTool + "~~done",
+                "~~" + SendTool + "~docBuilder~~encodedXmlString", Uri.EscapeDataString(xml),
+                "~~" + SendTool + "~docBuilder~~operationName", "echo",
+                "~~" + SendTool + "~docBuilder~~targetNamespace", "urn:test:echo",
+                "~~" + SendTool + "~~address", "http://127.0.0.1:8121/Echo.asmx",
+                "~~" + SendTool + "~~messageCount", "2", "~vs", "");
+            NoError(sent);
+            Assert.Equal(2, Regex.Matches(sent, "<span class=\"value\">echo: " + text + "</span>").Count);
+            Assert.DoesNotContain("messageFault", sent);
+
+            string messages = App.Get("/ui/main.xhtml?" + Op + "&~n~Tab=messages");
+            NoError(messages);
+            string detail = Regex.Match(messages, "<a href=\"([^\"]*op.exchangeId=[^\"]*)\"").Groups[1].Value.Replace("&amp;", "&");
+            Assert.Contains("<span class=\"value\">echo: " + text + "</span>", App.Get(detail));
+        }
+    }
+}
