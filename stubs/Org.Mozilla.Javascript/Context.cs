@@ -2,7 +2,7 @@
 // The scripts are compiled and run by Jint (NuGet package Jint): each Context owns one Jint engine,
 // whose global object is the scope InitStandardObjects gives. Host values cross into scripts here:
 // a Scriptable is seen through ScriptableInstance, a Function as a callable function, other host
-// objects through Jint's interop wrapper; script values come back as string, double, bool, null,
+// objects through Jint's interop wrapper; script values come back as string, JDouble, JBoolean, null,
 // Undefined.Instance or a NativeObject/NativeFunction. Lgr and APexpressionHash are the two
 // members this program added to its Context.
 using System;
@@ -215,11 +215,11 @@ namespace Org.Mozilla.Javascript
             }
             if (value.IsNumber())
             {
-                return value.AsNumber();
+                return new JDouble(value.AsNumber());
             }
             if (value.IsBoolean())
             {
-                return value.AsBoolean();
+                return JBoolean.ValueOf(value.AsBoolean());
             }
             if (value is ScriptableInstance)
             {

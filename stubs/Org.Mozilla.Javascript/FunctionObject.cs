@@ -4,6 +4,7 @@ using System;
 using System.Globalization;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
+using BrileRix.Framework.Lang;
 
 namespace Org.Mozilla.Javascript
 {
@@ -41,7 +42,8 @@ namespace Org.Mozilla.Javascript
 
         /// <summary>
         /// Calls method on target with args converted to its parameter types (missing ones take
-        /// their default); an exception of the method is thrown as it is.
+        /// their default; a JBoolean or JNumber is unwrapped for other types); an exception of
+        /// the method is thrown as it is.
         /// </summary>
         internal static object Invoke(MethodInfo method, object target, object[] args)
         {
@@ -54,6 +56,14 @@ namespace Org.Mozilla.Javascript
                 if (arg == Undefined.Instance && type != typeof(object))
                 {
                     arg = type == typeof(string) ? "undefined" : null;
+                }
+                if (arg is JBoolean && !type.IsInstanceOfType(arg))
+                {
+                    arg = ((JBoolean)arg).BooleanValue();
+                }
+                else if (arg is JNumber && !type.IsInstanceOfType(arg))
+                {
+                    arg = ((JNumber)arg).DoubleValue();
                 }
                 if (arg == null || type.IsInstanceOfType(arg))
                 {

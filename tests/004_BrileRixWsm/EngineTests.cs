@@ -83,5 +83,58 @@ namespace BrileRix.Tests.Wsm
 			Assert.Equal("IbmQuoted", ((ExceptionInstance) exceptions.Get(0)).GetTemplateName());
 			engine.ClearException((ExceptionInstance) exceptions.Get(0));
 		}
+
+		[Fact]
+		public void EcmaScriptRuleReturningTrueRaisesItsException()
+		{
+			ExceptionManager model = ModelTests.NewModel();
+			ApplicationDef app = (ApplicationDef) model.GetApplications().Get(0);
+			WSOpContextDef context = model.GetModelFactory().NewContextInstance(app, model.FindWebServiceOperationDef("StockQuoteService", "GetQuote"));
+			app.AddContext(context);
+			ExceptionTemplate template = new ExceptionTemplate(app.GetIdNumber(), "IbmRequested", "");
+			TriggerRuleDef rule = new TriggerRuleDef("IbmRequested",
+				"ctx.StockQuoteService.GetQuote.request[0].Body[0].GetQuote[0].symbol[0].text() == 'IBM'", context, "request", "IbmRequested");
+			rule.SetECMAScript(true);
+			context.AddTriggerCondition(rule);
+			template.AddTriggerCondition(rule);
+			app.AddExceptionHandler(template);
+			XmlDocument doc = DocumentInstanceFactory.NewDocument();
+			model.PopulateDocument(doc);
+
+			ExceptionEngine engine = ExceptionEngine.GetInstance("engine-test");
+			engine.LoadFromDocument(DocumentInstanceFactory.Create(doc, false), 1, 1);
+			engine.ClearExceptions("IbmRequested");
+			engine.ProcessMsg("StockQuoteService", "GetQuote", Message(Request, 1, false), null);
+			IJList exceptions = engine.GetExceptions();
+			Assert.Equal(1, exceptions.Size());
+			Assert.Equal("IbmRequested", ((ExceptionInstance) exceptions.Get(0)).GetTemplateName());
+			engine.ClearException((ExceptionInstance) exceptions.Get(0));
+		}
+
+		[Fact]
+		public void FaultOnAnOperationRaisesItsExceptionAndItsConfirmationConfirmsIt()
+		{
+			ExceptionManager model = ModelTests.NewModel();
+			ApplicationDef app = (ApplicationDef) model.GetApplications().Get(0);
+			WSOpContextDef context = model.GetModelFactory().NewContextInstance(app, model.FindWebServiceOperationDef("StockQuoteService", "GetQuote"));
+			app.AddContext(context);
+			ExceptionTemplate template = new ExceptionTemplate(app.GetIdNumber(), "QuoteFault", "");
+			TriggerRuleDef rule = new TriggerRuleDef("QuoteFault", "fault.exists", context, "fault", "QuoteFault");
+			context.AddTriggerCondition(rule);
+			template.AddTriggerCondition(rule);
+			app.AddExceptionHandler(template);
+			XmlDocument doc = DocumentInstanceFactory.NewDocument();
+			model.PopulateDocument(doc);
+
+			ExceptionEngine engine = ExceptionEngine.GetInstance("engine-test");
+			engine.LoadFromDocument(DocumentInstanceFactory.Create(doc, false), 1, 1);
+			engine.ProcessMsg("StockQuoteService", "GetQuote", Message(Request, 3, false), Message(Fault, 4, true));
+			IJList exceptions = engine.GetExceptions();
+			Assert.Equal(1, exceptions.Size());
+			Assert.Equal("QuoteFault", ((ExceptionInstance) exceptions.Get(0)).GetTemplateName());
+			Application instance = (Application) ((ApplicationRuntimeDef) engine.GetModel().GetApplications().Get(0)).FindAppIns(null).Get(0);
+			Assert.Equal("fault.exists{true}", engine.IsExceptionConfirmed(instance, "StockQuoteService", "GetQuote", 4, rule.GetFullName()));
+			engine.ClearException((ExceptionInstance) exceptions.Get(0));
+		}
 	}
 }

@@ -1,4 +1,5 @@
 using BrileRix.Ecmascript;
+using BrileRix.Framework.Lang;
 using BrileRix.Logging;
 using BrileRix.Xmlaccess;
 using Xunit;
@@ -45,24 +46,24 @@ namespace BrileRix.Tests.Ecmascript
         [Fact]
         public void ScriptReadsAndChangesHostObjectsAndXml()
         {
+            ScriptContext script = new ScriptContext(Logger.GetLogger("test.ecmascript"));
             ScriptObject service;
             XML quote;
             ScriptObject ctx = Context(out service, out quote);
-            ScriptContext script = new ScriptContext(Logger.GetLogger("test.ecmascript"));
             script.Compile(Rules, "rules.js");
             script.Enter();
             try
             {
                 Assert.Equal("compiled", script.Execute());
                 Assert.Equal("ACME 25 3 note q2 1", script.Call("run", new object[] { ctx }));
-                Assert.Equal(1.0, script.GetVariableValue("calls"));
+                Assert.Equal(new JDouble(1.0), script.GetVariableValue("calls"));
                 Assert.Same(ScriptContext.UNKNOWN, script.GetVariableValue("nothing"));
             }
             finally
             {
                 script.Exit();
             }
-            Assert.Equal(2.0, service.Get("count"));
+            Assert.Equal(new JDouble(2.0), service.Get("count"));
             Assert.Equal("q2", ((XMLAttribute)quote.Attribute("id")).GetValue());
             Assert.Equal("<quote id=\"q2\">\n  <symbol>ACME</symbol>\n  <price>12.5</price>\n  <note>checked</note>\n</quote>",
                          quote.ToXMLString());

@@ -330,12 +330,12 @@ public class ContextProperty
     {
         bool dbg = Lgr.IsLoggable(Level.FINER);
 
+    // assume the dependency is evaluatable
+    bool bAllEvaluatable = true;
+
     if(!AllDependenciesFound)
     {        
       JArrayList cpDefDependencies = CpDef.GetDependencies();
-      
-      // assume the dependency is evaluatable
-      bool bAllEvaluatable = true;
       
       if(cpDefDependencies!=null)
       {
@@ -387,10 +387,10 @@ public class ContextProperty
       else      
           if(dbg) Lgr.Finer("No Dependencies defined for " + Support.ToString((object)GetQualifiedName()));
           
-       // Assigned only when a search actually ran; once every dependency is found, later calls
-       // keep the previous value.
-       MEvaluatable = bAllEvaluatable;
     }
+    // Assigned on every call: once every dependency is found, a property that an earlier
+    // evaluation marked not evaluatable becomes evaluatable again.
+    MEvaluatable = bAllEvaluatable;
 }
 
      public virtual void DependencyHasChanged()
