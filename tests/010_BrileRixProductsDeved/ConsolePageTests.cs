@@ -87,5 +87,13 @@ namespace BrileRix.Tests.Deved
             string detail = Regex.Match(messages, "<a href=\"([^\"]*op.exchangeId=[^\"]*)\"").Groups[1].Value.Replace("&amp;", "&");
             Assert.Contains("<span class=\"value\">echo: " + text + "</span>", App.Get(detail));
         }
+
+        [Fact]
+        public void HelpAreaShowsTheDefaultHelpPageForAnIdWithoutHelp()
+        {
+            string help = App.Get("/ui/AwpxHelpAreaPageHandler.awpx?id=tab_performance");
+            NoError(help);
+            Assert.Contains("<h3>BrileRix Express Help</h3>", help);
+        }
     }
 }

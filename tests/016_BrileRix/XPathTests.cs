@@ -111,5 +111,13 @@ namespace BrileRix.Tests.Xmlaccess
             Assert.Throws<XsltException>(() => XPathDestinationFactory.Create("document::response/s:out[", Namespaces()));
             Assert.Throws<XsltException>(() => map.Evaluate(XPathDestinationFactory.Create("document::response/other", Namespaces())));
         }
+
+        [Fact]
+        public void SequenceFunctionsAddItemByItemAndJoinTheItems()
+        {
+            DocumentInstance doc = DocumentInstanceFactory.Create("<r><a>1</a><a>2</a><b>3</b><b>5</b></r>", false);
+            XPathObject joined = doc.Evaluate(XPathExpressionFactory.Create("ap:join(ap:add(/r/a, /r/b), ',')", Namespaces()));
+            Assert.Equal("4,7", joined.AsString());
+        }
     }
 }

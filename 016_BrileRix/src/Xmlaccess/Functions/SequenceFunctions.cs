@@ -120,7 +120,7 @@ namespace BrileRix.Xmlaccess.Functions
             }
 
             /// <summary>
-            /// Takes a sequence and a delimiter, and casts each item to string. An empty sequence
+            /// Takes a sequence and a delimiter, and takes each item's string value. An empty sequence
             /// gives an empty string. Items "a", "b", "c" with delimiter "," give "a,b,c".
             /// </summary>
             public override XPathObject Execute(XPathObject[] @params, DocumentFinder finder)
@@ -134,7 +134,7 @@ namespace BrileRix.Xmlaccess.Functions
                 // Put a delimiter between the items, but not after the last one.
                 for (i = 0; i < size; i++)
                 {
-                    buf.Append((string)l.Get(i));
+                    buf.Append(((XPathObject)l.Get(i)).AsString());
 
                     if (i < size - 1)
                     {

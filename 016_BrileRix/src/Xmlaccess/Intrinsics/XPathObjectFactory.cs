@@ -14,8 +14,8 @@ namespace BrileRix.Xmlaccess.Intrinsics
 		public const int XP_NUMBER = XPathObject.NUMBER;
 		public const int XP_STRING = XPathObject.STRING;
 		public const int XP_NODESET = XPathObject.NODE_SET;
-		/// <summary>A node set holding whole documents.</summary>
-		public const int XP_NODESET_DOC = 12;
+		/// <summary>A sequence, as the sequence functions return it; XPath gets it as a node set of a document of its own.</summary>
+		public const int XP_NODESET_DOC = XPathObject.SEQUENCE;
 
 		private XPathObjectFactory()
 		{
@@ -62,7 +62,6 @@ namespace BrileRix.Xmlaccess.Intrinsics
 				case XPathObject.OBJECT:
 					return "object";
 				case XP_NODESET:
-				case XP_NODESET_DOC:
 					return "node-set";
 				case XPathObject.SEQUENCE:
 					return "sequence";

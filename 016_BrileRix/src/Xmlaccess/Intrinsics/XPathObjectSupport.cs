@@ -62,7 +62,8 @@ namespace BrileRix.Xmlaccess.Intrinsics
 
 		/// <summary>
 		/// The native value System.Xml.XPath takes for an XPathObject. A sequence gives its nodes
-		/// when it holds only nodes, else the string of its first item.
+		/// when it holds only nodes, else one element per item, holding the item's string, in a
+		/// document of its own.
 		/// </summary>
 		public static object ExtractNative(XPathObject obj)
 		{
@@ -77,13 +78,17 @@ namespace BrileRix.Xmlaccess.Intrinsics
 				case XPathObject.STRING:
 					return obj.AsString();
 				case XPathObject.SEQUENCE:
+					System.Xml.XmlDocument items = new System.Xml.XmlDocument();
+					System.Xml.XmlNode root = items.AppendChild(items.CreateElement("sequence"));
+					bool nodesOnly = true;
 					IJIterator it = obj.AsSequence().Iterator();
 					while (it.HasNext())
 					{
-						if (((XPathObject) it.Next()).GetTypeCode() < XPathObject.NODE_SET)
-							return obj.AsString();
+						XPathObject item = (XPathObject) it.Next();
+						nodesOnly &= item.GetTypeCode() >= XPathObject.NODE_SET;
+						root.AppendChild(items.CreateElement("item")).InnerText = item.AsString();
 					}
-					return obj.AsNodeSet().GetIterator();
+					return nodesOnly ? obj.AsNodeSet().GetIterator() : root.CreateNavigator().Select("item");
 				default:
 					if (obj is XNodeSet)
 						return ((XNodeSet) obj).GetIterator();
