@@ -128,5 +128,21 @@ namespace BrileRix.Tests.AgentNS
                 + "<ap:webServiceName>reg:Nothing</ap:webServiceName></ap:getWebServiceWSDL>");
             Assert.Contains("Fault>", unknown);
         }
+
+        [Fact]
+        public void InputTransformRewritesTheRequestTheApplicationGets()
+        {
+            // An output action makes the agent wait for the application's response (NEED_RESPONSE).
+            Configure("urn:test:rewrite", "<ap:logDestination name=\"seen\"><ap:programLog/></ap:logDestination>"
+                + "<ap:operationEvents><ap:operation name=\"echo\"><ap:input><ap:transform>"
+                + "<ap:input><ap:document name=\"request\"/></ap:input><ap:transformation><ap:xslt><![CDATA["
+                + "<xsl:stylesheet version=\"1.0\" xmlns:xsl=\"http://www.w3.org/1999/XSL/Transform\" xmlns:e=\"urn:test:echo\">"
+                + "<xsl:template match=\"@*|node()\"><xsl:copy><xsl:apply-templates select=\"@*|node()\"/></xsl:copy></xsl:template>"
+                + "<xsl:template match=\"e:text[. = 'as sent']/text()\">as rewritten</xsl:template>"
+                + "</xsl:stylesheet>]]></ap:xslt></ap:transformation><ap:output><ap:document name=\"request\"/></ap:output></ap:transform></ap:input>"
+                + "<ap:output><ap:log><ap:input><ap:response/></ap:input><ap:logDestination ref=\"t:seen\"/></ap:log></ap:output>"
+                + "</ap:operation></ap:operationEvents>");
+            Assert.Contains("echo: as rewritten", Call("echo", "as sent"));
+        }
     }
 }

@@ -53,7 +53,7 @@ namespace BrileRix.Tests.AgentNS
             }
             BaseUrl = "http://127.0.0.1:" + port;
             ManagementUrl = BaseUrl + (agentType == "inProxy" ? "/management" : "/brilerix/management");
-            Shell("start", agentType, typeof(AgentHttpModule).Assembly.Location,
+            Shell("start", agentType, new Uri(typeof(AgentHttpModule).Assembly.CodeBase).LocalPath,
                   Path.Combine(repo, "tests/002_BrileRixAgentNS/webapp"));
             for (int i = 0; i < 120; i++)
             {

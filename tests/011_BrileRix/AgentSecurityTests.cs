@@ -1,6 +1,13 @@
 using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Security.Cryptography.Xml;
+using System.Text;
+using System.Threading;
 using System.Xml;
+using BrileRix.Security.PRP;
+using BrileRix.Security.Realm;
 using BrileRix.Tests.AgentNS;
 using Xunit;
 
@@ -123,6 +130,148 @@ namespace BrileRix.Tests.Security
 				+ "<ap:msKeystore provider=\"System\" location=\"CurrentUser\" name=\"MyStore\"/></ap:listCertificateNames></ap:keystoreQuery>");
 			Assert.Contains("CN=brilerix-test-signer", answer);
 			Assert.Contains(keyId, answer);
+		}
+
+		/// <summary>The agent's policy store on the test database (own table names).</summary>
+		private static string PolicyStore()
+		{
+			string cs = Environment.GetEnvironmentVariable("BRILERIX_TEST_DB");
+			if (string.IsNullOrEmpty(cs))
+			{
+				cs = "Host=127.0.0.1;Port=5432;Database=brilerix_test;User ID=brilerix;Password=brilerix;";
+			}
+			return "<ap:policyStoreConfiguration><ap:controller>BrileRix.Security.PRP.Storekeeper.DBController</ap:controller>"
+				+ "<ap:controllerConfiguration><ap:driver>NpgsqlConnection</ap:driver><ap:urlConnection>" + cs + "</ap:urlConnection></ap:controllerConfiguration>"
+				+ "<ap:tableNames><ap:groupsTable><ap:tableName>SKA_GROUPS</ap:tableName><ap:columns><ap:identifier>ID</ap:identifier><ap:name>NAME</ap:name></ap:columns></ap:groupsTable>"
+				+ "<ap:entryTable><ap:tableName>SKA_PCATALOG</ap:tableName><ap:columns><ap:identifier>POLICYID</ap:identifier><ap:target>TARGET</ap:target>"
+				+ "<ap:groupIdentifier>GROUPID</ap:groupIdentifier><ap:dataType>DTYPE</ap:dataType><ap:dataTypeVersion>DTYPEVERSION</ap:dataTypeVersion><ap:version>VERSION</ap:version></ap:columns></ap:entryTable>"
+				+ "<ap:dataTable><ap:tableName>SKA_PDATA</ap:tableName><ap:columns><ap:identifier>ID</ap:identifier><ap:line>LINE</ap:line><ap:data>DATA</ap:data></ap:columns></ap:dataTable>"
+				+ "<ap:propertiesTable><ap:tableName>SKA_PROPERTIES</ap:tableName><ap:columns><ap:name>NAME</ap:name><ap:value>VALUE</ap:value></ap:columns></ap:propertiesTable>"
+				+ "</ap:tableNames></ap:policyStoreConfiguration>";
+		}
+
+		[Fact]
+		public void AccessPolicyStoreKeepsPoliciesOfRemoteClients()
+		{
+			Configure(PolicyStore(), "");
+			string service = "urn:test:svc-" + Guid.NewGuid().ToString("N");
+			AccessManager manager = AccessManagerFactory.GetAccessManager(Host.ManagementUrl);
+			PRPAccessor writer = manager.GetWriteAccessor(manager.GetActiveGroup());
+			Policy policy = writer.NewPolicy();
+			policy.GetTarget().SetTarget(service, "echo", Target_Constants.INPUT);
+			policy.GetRuleList().AddRule().SetRule("anyone", "true()", Rule_Constants.COND_SUFFICIENT);
+			Assert.Equal(PRPStatus_Constants.OK, writer.Add(policy).GetStatus());
+
+			PRPAccessor reader = manager.GetReadAccessor(manager.GetActiveGroup());
+			reader.ClearCache(true);
+			PRPResult found = reader.GetPolicy(reader.NewTarget(service, "echo", Target_Constants.INPUT));
+			Assert.Equal(1, found.Size());
+			Assert.Equal("true()", ((Policy) found.Get(0)).GetRuleList().GetRule(0).GetExpression().GetAsString());
+			Assert.Equal(PRPStatus_Constants.OK, writer.Remove(policy).GetStatus());
+		}
+
+		[Fact]
+		public void UsePolicyStoreJudgesByTheStoredRules()
+		{
+			Configure(PolicyStore() + "<ap:authorizationConfiguration><ap:strategy>usePolicyStore</ap:strategy>"
+				+ "<ap:policyStore><ap:ifNoRules>deny</ap:ifNoRules></ap:policyStore></ap:authorizationConfiguration>",
+				"<ap:operation name=\"echo\"><ap:input><ap:checkAccess/></ap:input></ap:operation>");
+			Assert.Contains("Client.AccessDenied", Echo("stored"));
+
+			AccessManager manager = AccessManagerFactory.GetAccessManager(Host.ManagementUrl);
+			PRPAccessor writer = manager.GetWriteAccessor(manager.GetActiveGroup());
+			Policy policy = writer.NewPolicy();
+			policy.GetTarget().SetTarget("Echo(" + Host.BaseUrl + "/Echo.asmx?wsdl)", "echo", Target_Constants.INPUT);
+			policy.GetRuleList().AddRule().SetRule("greetings only", "contains(document::request, 'hello')", Rule_Constants.COND_SUFFICIENT);
+			Assert.Equal(PRPStatus_Constants.OK, writer.Add(policy).GetStatus());
+			try
+			{
+				Assert.Contains("echo: hello", Echo("hello"));
+				Assert.Contains("Client.AccessDenied", Echo("stored"));
+			}
+			finally
+			{
+				writer.Remove(policy);
+			}
+		}
+
+		/// <summary>Posts body with the test user-information module's credential header.</summary>
+		private static string SoapAs(string url, string user, string password, string body)
+		{
+			using (WebClient client = new WebClient())
+			{
+				client.Headers["Content-Type"] = "text/xml; charset=utf-8";
+				client.Headers["SOAPAction"] = "\"urn:test:echo/echo\"";
+				try
+				{
+					return client.UploadString(url, "<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Header>"
+						+ "<ap:testCredential xmlns:ap=\"" + AMF + "\" username=\"" + user + "\" password=\"" + password + "\"/></soap:Header>"
+						+ "<soap:Body>" + body + "</soap:Body></soap:Envelope>");
+				}
+				catch (WebException e)
+				{
+					return new StreamReader(e.Response.GetResponseStream()).ReadToEnd();
+				}
+			}
+		}
+
+		[Fact]
+		public void PermitRolesLetsInTheRealmUsersOfARole()
+		{
+			Configure("<ap:userInfoTestModuleConfiguration enabled=\"true\"><ap:realm name=\"test\" type=\"" + APRealmFactory.DOM_REALM_URI_V1 + "\">"
+				+ "<ap:user name=\"alice\" password=\"wonder\" roles=\"admin\"/><ap:user name=\"bob\" password=\"builder\" roles=\"users\"/></ap:realm>"
+				+ "</ap:userInfoTestModuleConfiguration>",
+				"<ap:operation name=\"echo\"><ap:input><ap:checkAccess><ap:strategy type=\"permitRoles\" allowedRoles=\"admin\"/></ap:checkAccess></ap:input></ap:operation>");
+			string echo = "<echo xmlns=\"urn:test:echo\"><text>roles</text></echo>";
+			try
+			{
+				Assert.Contains("echo: roles", SoapAs(Host.BaseUrl + "/Echo.asmx", "alice", "wonder", echo));
+				Assert.Contains("Client.AccessDenied", SoapAs(Host.BaseUrl + "/Echo.asmx", "bob", "builder", echo));
+			}
+			finally
+			{
+				// The realm asks every later request for a credential: a known user takes it out again.
+				Assert.Contains("configurationOkay", SoapAs(Host.ManagementUrl, "alice", "wonder", "<ap:putConfiguration xmlns:ap=\"" + AMF + "\" ignoreVersion=\"true\">"
+					+ "<ap:webServiceConfiguration targetNamespace=\"urn:test:sec\" version=\"1\" webServiceName=\"reg:Echo\" xmlns:reg=\"urn:test:secregs\">"
+					+ "<ap:import targetNamespace=\"urn:test:secregs\"/></ap:webServiceConfiguration></ap:putConfiguration>"));
+			}
+		}
+
+		[Fact]
+		public void RedirectLogsInWithTheAgentsCredentials()
+		{
+			using (HttpListener service = new HttpListener())
+			{
+				TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+				probe.Start();
+				string url = "http://127.0.0.1:" + ((IPEndPoint) probe.LocalEndpoint).Port + "/guarded/";
+				probe.Stop();
+				service.Prefixes.Add(url);
+				service.AuthenticationSchemes = AuthenticationSchemes.Basic;
+				service.Start();
+				string seen = null;
+				new Thread(() =>
+				{
+					try
+					{
+						HttpListenerContext ctx = service.GetContext();
+						HttpListenerBasicIdentity who = (HttpListenerBasicIdentity) ctx.User.Identity;
+						seen = who.Name + ":" + who.Password;
+						byte[] bytes = Encoding.UTF8.GetBytes("<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body>"
+							+ "<echoResponse xmlns=\"urn:test:echo\"><echoResult>guarded answer</echoResult></echoResponse></soap:Body></soap:Envelope>");
+						ctx.Response.ContentType = "text/xml; charset=utf-8";
+						ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
+						ctx.Response.Close();
+					}
+					catch (Exception)
+					{
+					}
+				}) { IsBackground = true }.Start();
+				Configure("<ap:authenticationDef name=\"guard\"><ap:httpBasic username=\"agent\" password=\"secret\"/></ap:authenticationDef>",
+					"<ap:operation name=\"echo\"><ap:input><ap:redirect><ap:uri>" + url + "</ap:uri><ap:useAuthentication ref=\"s:guard\"/></ap:redirect></ap:input></ap:operation>");
+				Assert.Contains("guarded answer", Echo("away"));
+				Assert.Equal("agent:secret", seen);
+			}
 		}
 	}
 }

@@ -19,8 +19,9 @@ namespace BrileRix.Framework.Net
 			try 
 			{
 				theListener = new TcpListener(addr.GetAddress(), port);
-				this.port = port;
 				theListener.Start();
+				// As in the other constructor, port 0 is the port the system picked.
+				this.port = ((IPEndPoint) theListener.LocalEndpoint).Port;
 			}
 			catch (Exception e) 
 			{

@@ -50,11 +50,7 @@ namespace BrileRix.Wsutility.Trace
 	private static readonly String REMOVE_HANDLER=((String)AP_PFX)+"removeHandler";
 	private static readonly String HANDLER_REMOVED=((String)AP_PFX)+"handlerRemoved";
 	private static readonly String HANDLER_NOTFOUND=((String)AP_PFX)+"handlerNotFound";
-	/// <summary>
-	/// Resolves to the same element name as HANDLER_NOTFOUND, so in RemoveHandler a
-	/// handler-not-found reply returns false before the logger check can match.
-	/// </summary>
-	private static readonly String LOGGER_NOTFOUND=((String)AP_PFX)+"handlerNotFound";
+	private static readonly String LOGGER_NOTFOUND=((String)AP_PFX)+"loggerNotFound";
 	private static readonly String COUNT=((String)AP_PFX)+"count";
 	private static readonly String LIMIT=((String)AP_PFX)+"limit";
 

@@ -59,7 +59,14 @@ namespace BrileRix.AgentNS.BackplaneNS.Servlet
         private void OnBeginRequest(object sender, EventArgs e)
         {
             HttpApplication app = (HttpApplication) sender;
-            if (Service(app, app.Context))
+            HttpRequest httpRequest = app.Context.Request;
+            // Mono's System.Web reads the body through the request's filter once, when the input
+            // stream is first made: the agent runs the request there, and the application reads
+            // what the filter hands on, the request as the input actions left it.
+            bool answered = false;
+            httpRequest.Filter = new RequestFilter(httpRequest.Filter, delegate(byte[] body) { answered = Service(app, app.Context, ref body); return body; });
+            httpRequest.InputStream.Position = 0;
+            if (answered)
             {
                 app.CompleteRequest();
             }
@@ -67,16 +74,12 @@ namespace BrileRix.AgentNS.BackplaneNS.Servlet
 
         /// <summary>
         /// Runs one request through the agent; returns true when the agent has answered it, false
-        /// when the application is to handle it.
+        /// when the application is to handle it; body is then the request the application gets.
         /// </summary>
-        internal static bool Service(HttpApplication app, HttpContext context)
+        internal static bool Service(HttpApplication app, HttpContext context, ref byte[] body)
         {
             ServletDriver driver = GetDriver(context);
             HttpRequest httpRequest = context.Request;
-            // The body is read once here; the application reads it again from the start.
-            byte[] body = new byte[httpRequest.InputStream.Length];
-            httpRequest.InputStream.Read(body, 0, body.Length);
-            httpRequest.InputStream.Position = 0;
             JHttpServletRequest request = new JHttpServletRequest(httpRequest, app, new MemoryStream(body));
             JHttpServletResponse response = new JHttpServletResponse(context.Response, app);
 
@@ -98,6 +101,7 @@ namespace BrileRix.AgentNS.BackplaneNS.Servlet
                 return true;
             }
             context.Items[PROCESSOR_ITEM] = processor;
+            body = processor.GetRequest().GetMessageContent().GetBytesContent();
             if (state == MessageProcessorState.NEED_RESPONSE)
             {
                 context.Response.Filter = new ResponseFilter(processor, context.Response);
@@ -112,6 +116,37 @@ namespace BrileRix.AgentNS.BackplaneNS.Servlet
             if (processor != null && processor.GetState() == MessageProcessorState.MUST_FORWARD)
             {
                 processor.ReportEndTime(JSystem.CurrentTimeMillis());
+            }
+        }
+
+        /// <summary>
+        /// The request's filter: the first read hands the body to Rewrite and reads back what it
+        /// returns.
+        /// </summary>
+        internal class RequestFilter : MemoryStream
+        {
+            private readonly Stream Source;
+            private readonly Func<byte[], byte[]> Rewrite;
+            private bool Done;
+
+            internal RequestFilter(Stream source, Func<byte[], byte[]> rewrite)
+            {
+                Source = source;
+                Rewrite = rewrite;
+            }
+
+            public override int Read(byte[] buffer, int offset, int count)
+            {
+                if (!Done)
+                {
+                    Done = true;
+                    MemoryStream original = new MemoryStream();
+                    Source.CopyTo(original);
+                    byte[] bytes = Rewrite(original.ToArray());
+                    Write(bytes, 0, bytes.Length);
+                    Position = 0;
+                }
+                return base.Read(buffer, offset, count);
             }
         }
 
