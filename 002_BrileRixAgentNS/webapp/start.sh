@@ -1,6 +1,6 @@
 #!/bin/sh
-# Lays out the agent's web application and starts it on 127.0.0.1: Debian's
-# mono-fastcgi-server4 runs the ASP.NET application, nginx-light answers HTTP in front of it.
+# Lays out the agent's web application and starts it on 127.0.0.1 with host.sh (Debian's
+# mono-fastcgi-server4 runs the ASP.NET application, nginx-light answers HTTP in front of it).
 #
 #   start.sh [start|stop]
 #
@@ -22,12 +22,7 @@ FCGI_PORT=${BRILERIX_FCGI_PORT:-9002}
 AGENT_TYPE=${BRILERIX_AGENT_TYPE:-inServer}
 
 stop() {
-  for p in nginx fastcgi; do
-    if [ -f "$RUN/$p.pid" ]; then
-      kill "$(cat "$RUN/$p.pid")" 2>/dev/null || true
-      rm -f "$RUN/$p.pid"
-    fi
-  done
+  sh "$HERE/host.sh" stop "$RUN"
 }
 
 if [ "$1" = "stop" ]; then
@@ -37,7 +32,7 @@ fi
 stop
 
 [ -f "$DLL" ] || { echo "BrileRix.dll not found at $DLL (set BRILERIX_DLL)" >&2; exit 1; }
-mkdir -p "$RUN/webapp/bin" "$RUN/storage" "$RUN/nginx/logs" "$RUN/nginx/body" "$RUN/nginx/fcgi"
+mkdir -p "$RUN/webapp/bin" "$RUN/storage"
 cp "$(dirname "$DLL")"/*.dll "$RUN/webapp/bin/"
 sed -e "s#<add key=\"storageDirectory\" value=\"[^\"]*\" />#<add key=\"storageDirectory\" value=\"$RUN/storage\" />#" \
     -e "s#<add key=\"agentType\" value=\"[^\"]*\" />#<add key=\"agentType\" value=\"$AGENT_TYPE\" />#" \
@@ -46,32 +41,5 @@ if [ -n "$BRILERIX_APP_FILES" ]; then
   cp -r "$BRILERIX_APP_FILES"/. "$RUN/webapp/"
 fi
 
-cat > "$RUN/nginx/nginx.conf" <<EOF
-worker_processes 1;
-daemon on;
-pid $RUN/nginx.pid;
-error_log $RUN/nginx/logs/error.log;
-events { worker_connections 64; }
-http {
-  access_log $RUN/nginx/logs/access.log;
-  client_body_temp_path $RUN/nginx/body;
-  fastcgi_temp_path $RUN/nginx/fcgi;
-  server {
-    listen 127.0.0.1:$PORT;
-    root $RUN/webapp;
-    location / {
-      include /etc/nginx/fastcgi_params;
-      fastcgi_param PATH_INFO "";
-      fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
-      fastcgi_pass 127.0.0.1:$FCGI_PORT;
-    }
-  }
-}
-EOF
-
-cd "$RUN"
-nohup fastcgi-mono-server4 /applications=/:"$RUN/webapp/" /socket=tcp:127.0.0.1:$FCGI_PORT \
-  > "$RUN/fastcgi.log" 2>&1 &
-echo $! > "$RUN/fastcgi.pid"
-nginx -c "$RUN/nginx/nginx.conf" -p "$RUN/nginx"
+sh "$HERE/host.sh" start "$RUN" "$PORT" "$FCGI_PORT"
 echo "BrileRix agent ($AGENT_TYPE) on http://127.0.0.1:$PORT/ ; management at http://127.0.0.1:$PORT/brilerix/management"

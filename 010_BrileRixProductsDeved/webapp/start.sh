@@ -1,9 +1,9 @@
 #!/bin/sh
 # Starts BrileRix Express (the console) and the agent web application it manages, both on 127.0.0.1:
-# the agent's application with 002_BrileRixAgentNS/webapp/start.sh, then the console's application
-# (web.config mapping the page framework's DriverServlet, bin/, the framework's files awpx/ from
-# 001_BrileRixAwpx/webapp and the console's files app/: application/conf/app.config, ui/ pages and
-# taglib, resources/, webtestmodels/), run by Debian's mono-fastcgi-server4 behind nginx-light.
+# the agent's application with 002_BrileRixAgentNS/webapp/start.sh, then the console's application,
+# a page-framework application laid out by 001_BrileRixAwpx/webapp/start.sh with the console's files
+# app/ (application/conf/app.config, ui/ pages and taglib, resources/, webtestmodels/), both run by
+# Debian's mono-fastcgi-server4 behind nginx-light.
 # The console discovers through its Cassini container (the server software it is given names it):
 # its one deployment is set to the agent's application with manager.awpx?setDeployment.
 #
@@ -35,13 +35,14 @@ agent() {
     BRILERIX_FCGI_PORT="$AGENT_FCGI_PORT" sh "$REPO/002_BrileRixAgentNS/webapp/start.sh" "$@"
 }
 
+console() {
+  BRILERIX_DLL="$DLL" BRILERIX_RUN="$RUN/console" BRILERIX_PORT="$PORT" BRILERIX_FCGI_PORT="$FCGI_PORT" \
+    BRILERIX_APP_FILES="$HERE/app" BRILERIX_SERVER_SOFTWARE="$CONTAINER" \
+    sh "$REPO/001_BrileRixAwpx/webapp/start.sh" "$@"
+}
+
 stop() {
-  for p in nginx fastcgi; do
-    if [ -f "$RUN/console/$p.pid" ]; then
-      kill "$(cat "$RUN/console/$p.pid")" 2>/dev/null || true
-      rm -f "$RUN/console/$p.pid"
-    fi
-  done
+  console stop
   agent stop
 }
 
@@ -53,43 +54,8 @@ stop
 
 [ -f "$DLL" ] || { echo "BrileRix.dll not found at $DLL (set BRILERIX_DLL)" >&2; exit 1; }
 agent start
-
+console start
 C="$RUN/console"
-mkdir -p "$C/webapp/bin" "$C/nginx/logs" "$C/nginx/body" "$C/nginx/fcgi"
-cp "$(dirname "$DLL")"/*.dll "$C/webapp/bin/"
-cp "$HERE/web.config" "$C/webapp/web.config"
-cp -r "$REPO/001_BrileRixAwpx/webapp/awpx" "$C/webapp/"
-cp -r "$HERE/app"/. "$C/webapp/"
-
-cat > "$C/nginx/nginx.conf" <<EOF
-worker_processes 1;
-daemon on;
-pid $C/nginx.pid;
-error_log $C/nginx/logs/error.log;
-events { worker_connections 64; }
-http {
-  access_log $C/nginx/logs/access.log;
-  client_body_temp_path $C/nginx/body;
-  fastcgi_temp_path $C/nginx/fcgi;
-  server {
-    listen 127.0.0.1:$PORT;
-    root $C/webapp;
-    location / {
-      include /etc/nginx/fastcgi_params;
-      fastcgi_param SERVER_SOFTWARE "$CONTAINER";
-      fastcgi_param PATH_INFO "";
-      fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
-      fastcgi_pass 127.0.0.1:$FCGI_PORT;
-    }
-  }
-}
-EOF
-
-cd "$C"
-nohup fastcgi-mono-server4 /applications=/:"$C/webapp/" /socket=tcp:127.0.0.1:$FCGI_PORT \
-  > "$C/fastcgi.log" 2>&1 &
-echo $! > "$C/fastcgi.pid"
-nginx -c "$C/nginx/nginx.conf" -p "$C/nginx"
 
 # The console's deployment: the agent's application.
 MANAGER="http://127.0.0.1:$PORT/ui/manager.awpx"
