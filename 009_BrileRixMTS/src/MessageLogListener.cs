@@ -147,7 +147,16 @@ namespace BrileRix.MTS
 		{
 			// The in-memory bookmark changes even if the write below fails. IOException is
 			// swallowed, so the file can lag behind this value.
-			CurrentLogBookmark = msgEntryId;
+			lock (this)
+			{
+				// Exchanges end out of order; the bookmark only moves forward, so a restart at it
+				// replays nothing twice.
+				if (CurrentLogBookmark != null && Rdr.CompareIds(msgEntryId, CurrentLogBookmark) <= 0)
+				{
+					return;
+				}
+				CurrentLogBookmark = msgEntryId;
+			}
 			try
 			{
 				WriteLogBookmark();//takes a monitor on itself
@@ -435,7 +444,7 @@ namespace BrileRix.MTS
 		internal virtual void WriteLogBookmark()
 		{
 			// The lock keeps two bookmark writes from overlapping. The file is overwritten each
-			// time, so it holds one line: the latest id followed by a newline.
+			// time, so it holds one line: the bookmark followed by a newline.
 			lock (this)
 			{
 				JFileWriter writer = new JFileWriter(BookmarkFile);

@@ -24,6 +24,9 @@ namespace BrileRix.TeeFilter {
             if (RequestBytes == null) {
                 Stream body = OrigReq.GetInputStream().NativeStream;
                 long start = body.CanSeek ? body.Position : 0;
+                // From the body's start: when request and response are logged together, the
+                // application has read it by now.
+                if (body.CanSeek) body.Position = 0;
                 MemoryStream buf = new MemoryStream();
                 body.CopyTo(buf);
                 if (body.CanSeek) body.Position = start;

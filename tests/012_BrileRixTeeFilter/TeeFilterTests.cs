@@ -128,6 +128,25 @@ namespace BrileRix.Tests.TeeFilter {
 		}
 
 		[Fact]
+		public void LoggedTogetherWithItsResponseTheRequestKeepsTheBodyTheApplicationRead() {
+			string dir = NewDir();
+			TeeDriver driver = new TeeDriver(new Context(dir), "app");
+			Control(driver, Http(TEE_CONTROL, "", "POST", "text/xml", Soap("<ap:putConfiguration><ap:teeConfig logReqRespTogether=\"true\">"
+				+ "<ap:httpMethod>POST</ap:httpMethod><ap:path>/</ap:path></ap:teeConfig></ap:putConfiguration>")));
+			HttpContext http = new HttpContext(new Worker("svc.asmx", "", "POST", "text/xml", "<a>x</a>", "\"urn:op\""));
+			IMsgProcessor proc = driver.StartProcessing(Req(http), new JHttpServletResponse(http.Response, http.ApplicationInstance,
+				new TeeFilterModule.ResponseCapture(new MemoryStream())));
+			proc.ProcessRequest();
+			Assert.Equal("<a>x</a>", new StreamReader(http.Request.InputStream).ReadToEnd());
+			proc.ProcessResponse();
+			driver.Destroy();
+
+			MessageLogReader rdr = MessageLogReaderFactory.Create(new MessageLogReaderConfig("DefaultLog", Path.Combine(dir, "MessageLogs"), null));
+			rdr.Start();
+			Assert.Equal("<a>x</a>", Encoding.UTF8.GetString(rdr.ReadNextEntry(0).GetData()));
+		}
+
+		[Fact]
 		public void PutConfigurationIsPersistedAndSelectsRequestsByMethodAndPath() {
 			string dir = NewDir();
 			TeeDriver driver = new TeeDriver(new Context(dir), "app");

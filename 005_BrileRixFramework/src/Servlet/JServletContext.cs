@@ -169,11 +169,14 @@ namespace BrileRix.Framework.Servlet {
     
 		public void Log(string msg) {
 			// The file is opened and closed for each message, which keeps the daily rollover
-			// correct but makes each call cost a file open.
-			StreamWriter sw = File.AppendText(currentLogFileName);
+			// correct but makes each call cost a file open. One at a time: the contexts of an
+			// application share the file, and a second open of it fails.
+			lock (LogLock) {
+				StreamWriter sw = File.AppendText(currentLogFileName);
 
-			sw.WriteLine(msg);
-			sw.Close();
+				sw.WriteLine(msg);
+				sw.Close();
+			}
 		}
 		
 		public string GetRealPath(string targ) {
@@ -270,6 +273,7 @@ namespace BrileRix.Framework.Servlet {
     private static string DefaultConfigGroup = "BrileRix/Agent";
     private static string DefaultLogFileName = "brilerixLog";
     private static string DefaultLogFileExt = "txt";
+    private static readonly object LogLock = new object();
 
     private Hashtable _attributes;
     private string _logFileName;

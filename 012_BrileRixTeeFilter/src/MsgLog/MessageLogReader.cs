@@ -44,6 +44,13 @@ namespace BrileRix.MsgLog {
             return id != null && ID_PATTERN.IsMatch(id);
         }
 
+        /// <summary>
+        /// Orders two well-formed ids as their entries stand in the log: below 0 when a comes first.
+        /// </summary>
+        public virtual int CompareIds(String a, String b) {
+            return new Version(a).CompareTo(new Version(b));
+        }
+
         public virtual void PositionBeforeFirstEntry() {
             int[] nums = Config.GetLogFileNumbers();
             FileNum = (nums.Length == 0) ? 0 : nums[0];

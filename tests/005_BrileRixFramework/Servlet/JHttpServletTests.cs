@@ -64,5 +64,15 @@ namespace BrileRix.Tests.Servlet {
 			Assert.Equal(new[] { "q", "f" }, req.GetParameterValues("a"));
 			Assert.Equal("/x.aspx", req.GetPathInfo());
 		}
+
+		[Fact]
+		public void ContextsLoggingAtOnceToTheirSharedFileLoseNoLine() {
+			string dir = Path.Combine(Path.GetTempPath(), "ctxlog-" + System.Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			JServletContext[] contexts = { new JServletContext(Path.Combine(dir, "app.log"), null, true), new JServletContext(Path.Combine(dir, "app.log"), null, true) };
+			System.Threading.Tasks.Parallel.For(0, 200, i => contexts[i % 2].Log("line " + i));
+			string[] files = Directory.GetFiles(dir, "app.*.log");
+			Assert.Equal(200, System.Linq.Enumerable.Count(File.ReadAllLines(files[0]), l => l.StartsWith("line ")));
+		}
 	}
 }
