@@ -78,7 +78,7 @@ namespace BrileRix.Products.Deved.Ui.Flash
                 // Any failure to parse the buffer id, or to resolve its buffer name, ends the
                 // request here with a sample-error document, so no metrics lookup runs with a bad
                 // buffer.
-                LogSevereErrorAndReturn(rc, "error.label.flashInteractionError", "Invalid bufferId [" + BufferIdStr + "] in Flash widget", e);
+                LogSevereErrorAndReturn(rc, GetTextOrKey("error.label.flashInteractionError"), "Invalid bufferId [" + BufferIdStr + "] in Flash widget", e);
                 return;
             }
 
@@ -92,7 +92,7 @@ namespace BrileRix.Products.Deved.Ui.Flash
                 }
                 catch (FormatException e)
                 {
-                    LogSevereErrorAndReturn(rc, "error.label.flashInteractionError", "Invalid timestamp [" + TimestampString + "] in Flash widget", e);
+                    LogSevereErrorAndReturn(rc, GetTextOrKey("error.label.flashInteractionError"), "Invalid timestamp [" + TimestampString + "] in Flash widget", e);
                     return;
                 }
             }
