@@ -157,28 +157,59 @@ namespace BrileRix.Stubs.ExmManagement
         }
 
         /// <summary>
-        /// The exception records an ap:equals criterion on a property selects, or all of them.
+        /// The exception records a criterion selects, or all of them.
         /// </summary>
         private XmlElement[] Matching(XmlElement op)
         {
             XmlElement crit = FirstElement(op);
-            XmlNodeList all = exceptions.ChildNodes;
             System.Collections.Generic.List<XmlElement> found = new System.Collections.Generic.List<XmlElement>();
-            foreach (XmlElement e in all)
+            foreach (XmlElement e in exceptions.ChildNodes)
             {
-                if (crit == null)
-                {
-                    found.Add(e);
-                    continue;
-                }
-                XmlElement property = FirstElement(crit);
-                XmlElement value = (XmlElement) property.NextSibling;
-                if (crit.LocalName == "equals" && Text(e, property.GetAttribute("name")) == value.GetAttribute("value"))
+                if (crit == null || Meets(e, crit))
                 {
                     found.Add(e);
                 }
             }
             return found.ToArray();
+        }
+
+        /// <summary>
+        /// Whether a record meets a criterion as 003's Criterion.ToXML writes it: ap:and, ap:or, or a
+        /// comparison of a property with a constant, numeric when both sides are numbers. A record
+        /// without the property meets no comparison.
+        /// </summary>
+        private static bool Meets(XmlElement e, XmlElement crit)
+        {
+            XmlElement left = FirstElement(crit);
+            XmlElement right = (XmlElement) left.NextSibling;
+            if (crit.LocalName == "and" || crit.LocalName == "or")
+            {
+                return crit.LocalName == "and" ? Meets(e, left) && Meets(e, right) : Meets(e, left) || Meets(e, right);
+            }
+            string a = Operand(e, left), b = Operand(e, right);
+            if (a == null || b == null)
+            {
+                return false;
+            }
+            double x, y;
+            int c = double.TryParse(a, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out x)
+                && double.TryParse(b, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out y)
+                ? x.CompareTo(y) : string.CompareOrdinal(a, b);
+            switch (crit.LocalName)
+            {
+                case "equals": return c == 0;
+                case "notEquals": return c != 0;
+                case "lessThan": return c < 0;
+                case "greaterThan": return c > 0;
+                case "lessOrEquals": return c <= 0;
+                case "greaterOrEquals": return c >= 0;
+            }
+            throw new ArgumentException("criterion not available: " + crit.LocalName);
+        }
+
+        private static string Operand(XmlElement e, XmlElement operand)
+        {
+            return operand.LocalName == "property" ? Text(e, operand.GetAttribute("name")) : operand.GetAttribute("value");
         }
 
         private static XmlElement FirstElement(XmlNode parent)

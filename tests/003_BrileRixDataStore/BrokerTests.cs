@@ -30,9 +30,22 @@ namespace BrileRix.Tests.DataStore
 			"<ap:domain name='people' ref='Person'/>" +
 			"</ap:domainDefinition>";
 
+		private const string Orders =
+			"<ap:domainDefinition xmlns:ap='http://namespace.brilerix.com/amf'>" +
+			"<ap:objects><ap:object name='Order'><ap:property name='buyer' type='string'/></ap:object></ap:objects>" +
+			"<ap:xml><ap:maps><ap:map object='Order' element='purchase'/></ap:maps></ap:xml>" +
+			"<ap:domain name='orders' ref='Order' group='shop'/></ap:domainDefinition>";
+		private const string Items =
+			"<ap:domainDefinition xmlns:ap='http://namespace.brilerix.com/amf'>" +
+			"<ap:objects><ap:object name='Item'><ap:property name='sku' type='string'/></ap:object></ap:objects>" +
+			"<ap:domain name='items' ref='Item' group='shop'/></ap:domainDefinition>";
+
 		static BrokerTests()
 		{
-			BrokerFactory.AddRepository(new DomainsRepository(new JByteArrayInputStream(Encoding.UTF8.GetBytes(Domain))));
+			foreach (string domain in new string[] { Domain, Orders, Items })
+			{
+				BrokerFactory.AddRepository(new DomainsRepository(new JByteArrayInputStream(Encoding.UTF8.GetBytes(domain))));
+			}
 		}
 
 		private static DataHolder Person(Broker broker, string name, int age)
@@ -100,6 +113,49 @@ namespace BrileRix.Tests.DataStore
 			IJList all = reader.ReadAll("Person");
 			Assert.Equal("Ann", ((DataHolder) all.Get(0)).GetString("name"));
 			Assert.Throws<NotSupportedException>(() => reader.Remove(all.Get(0)));
+		}
+
+		private static IJList StoreAndReadBack(string domain, object holders, string name)
+		{
+			JByteArrayOutputStream output = new JByteArrayOutputStream();
+			Broker writer = BrokerFactory.NewInstance(domain, new XMLConfig(output));
+			writer.Initialize();
+			writer.Store(holders);
+			Broker reader = BrokerFactory.NewInstance(domain, new XMLConfig(new JByteArrayInputStream(output.ToByteArray())));
+			reader.Initialize();
+			return reader.ReadAll(name);
+		}
+
+		private static DataHolder Holder(string name, string property, string value)
+		{
+			DataHolder dh = BrokerFactory.NewInstance("shop", new XMLConfig()).NewInstance(name);
+			dh.Set(property, value);
+			return dh;
+		}
+
+		[Fact]
+		public void XmlBrokerReadsOneHolderBackUnderItsMappedElement()
+		{
+			IJList all = StoreAndReadBack("orders", Holder("Order", "buyer", "Cy"), "Order");
+			Assert.Equal("Cy", ((DataHolder) all.Get(0)).GetString("buyer"));
+		}
+
+		[Fact]
+		public void XmlBrokerWritesAListToAStreamAsOneDocument()
+		{
+			JArrayList orders = new JArrayList();
+			orders.Add(Holder("Order", "buyer", "Cy"));
+			orders.Add(Holder("Order", "buyer", "Di"));
+			IJList all = StoreAndReadBack("orders", orders, "Order");
+			Assert.Equal(2, all.Size());
+			Assert.Equal("Di", ((DataHolder) all.Get(1)).GetString("buyer"));
+		}
+
+		[Fact]
+		public void XmlBrokerMapsADomainWithoutXmlDefinitionByObjectNames()
+		{
+			IJList all = StoreAndReadBack("shop", Holder("Item", "sku", "A1"), "Item");
+			Assert.Equal("A1", ((DataHolder) all.Get(0)).GetString("sku"));
 		}
 	}
 }

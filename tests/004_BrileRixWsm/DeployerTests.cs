@@ -1,3 +1,4 @@
+using BrileRix.DataStore.Broker.Query;
 using BrileRix.Framework.Util;
 using BrileRix.Stubs.ExmManagement;
 using BrileRix.Wsm.Deploy;
@@ -18,6 +19,7 @@ namespace BrileRix.Tests.Wsm
 			{
 				server.AddException("<exception><id>112</id><correlation-id>41</correlation-id><type>1.NewCorrelation_Fault</type><status>Open</status>" +
 					"<trigger>StockQuoteService.GetQuote.Response 2002-09-03 17:53:10-0600</trigger></exception>");
+				server.AddException("<exception><id>7001</id><correlation-id>42</correlation-id><type>1.NewCorrelation_Fault</type><status>Open</status></exception>");
 				server.Start();
 				Deployer deployer = Deployer.GetInstance();
 				deployer.Bootstrap(Url);
@@ -31,7 +33,11 @@ namespace BrileRix.Tests.Wsm
 				exc.SetStatus(ExcInstance_Constants.STATUS_RESOLVED);
 				deployer.UpdateException(exc);
 				Assert.Equal(ExcInstance_Constants.STATUS_RESOLVED, deployer.FetchExcInstance(112).GetStatus());
+				IJList found = deployer.FetchExceptions(DeployOps_Constants.QUERY_ADHOC, 0, -1, new GTCriterion("id", 7000));
+				Assert.Equal(1, found.Size());
+				Assert.Equal(7001, ((ExcInstance) found.Get(0)).GetID());
 				deployer.RemoveExcInstance(112);
+				deployer.RemoveExceptions(new GTCriterion("id", 7000));
 				Assert.Equal(0, deployer.FetchExceptions().Size());
 
 				deployer.Undeploy(app.GetIdNumber());

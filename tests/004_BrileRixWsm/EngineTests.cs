@@ -134,6 +134,7 @@ namespace BrileRix.Tests.Wsm
 			Assert.Equal("QuoteFault", ((ExceptionInstance) exceptions.Get(0)).GetTemplateName());
 			Application instance = (Application) ((ApplicationRuntimeDef) engine.GetModel().GetApplications().Get(0)).FindAppIns(null).Get(0);
 			Assert.Equal("fault.exists{true}", engine.IsExceptionConfirmed(instance, "StockQuoteService", "GetQuote", 4, rule.GetFullName()));
+			Assert.Equal(1, engine.GetExceptions().Size());
 			engine.ClearException((ExceptionInstance) exceptions.Get(0));
 		}
 	}

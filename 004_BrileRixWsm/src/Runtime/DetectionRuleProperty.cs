@@ -46,8 +46,9 @@ namespace BrileRix.Wsm.Runtime {
           Lgr.Finer("DetectionRule " + Support.ToString(excTemplName) +" evaluates to " + Support.ToString(GetValue()));
       }
       // Disabling suppresses only the exception record. A true terminator rule still marks
-      // termination, even when it is disabled or has no name.
-      if(GetValueAsBoolean() ) {
+      // termination, even when it is disabled or has no name. An evaluation in explain mode only
+      // explains the rule: it records nothing.
+      if(GetValueAsBoolean() && !GetExplainMode()) {
         if(excTemplName != null) {
           if(drDef.IsDisabled()) {
             if(logFiner)

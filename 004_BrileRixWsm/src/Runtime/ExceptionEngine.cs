@@ -1108,12 +1108,11 @@ namespace BrileRix.Wsm.Runtime
             if (prop.GetValueAsBoolean() || ruleProp.IsTimerExpired(trigTime)) 
             {
                message = ruleProp.GetExplanation();
-               // Explain mode is turned off only when a message is produced; otherwise the
-               // property stays in explain mode.
-               ruleProp.SetExplainMode(false);
             }
 
          }
+
+         if (prop != null) { ((DetectionRuleProperty) prop).SetExplainMode(false); }
 
          return message;
 

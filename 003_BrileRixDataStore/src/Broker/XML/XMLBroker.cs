@@ -60,11 +60,6 @@ namespace BrileRix.DataStore.Broker.XML {
 		/// </summary>
 		public override void Initialize( int options ) {
 
-			// Declared outside the loop, so a domain without an XML definition keeps the previous
-			// domain's schema and map tags.
-			XmlElement schemaTag = null;
-			XmlElement mapTag = null;
-			
 			//initialize the parent
 			base.Initialize( options );
 
@@ -72,6 +67,8 @@ namespace BrileRix.DataStore.Broker.XML {
 
 				DomainsRepository domain = (DomainsRepository) _domains.Get( i );
 				StoreTypeDefinition definition = domain.GetSchemaDefinition( "xml" );
+				XmlElement schemaTag = null;
+				XmlElement mapTag = null;
 
 				// Without an XML definition, every object keeps its own name and every property is
 				// an attribute under its own name.
@@ -232,11 +229,12 @@ namespace BrileRix.DataStore.Broker.XML {
 
         public override void Store( object obj ) {
 			
-			// A list is written item by item; null items are skipped, but any other non-DataHolder
-			// item throws, leaving earlier items already written.
+			// A list is written as one document inside an enclosing element; null items are skipped,
+			// and any other non-DataHolder item throws before anything is written.
 			if ( obj is IJList ) {
 
 				IJList list = (IJList) obj;
+				JArrayList holders = new JArrayList();
 				for ( int i = 0; i < list.Size(); i++ ) {
 
 					Object current = (Object) list.Get( i );
@@ -245,7 +243,7 @@ namespace BrileRix.DataStore.Broker.XML {
 					}
 					
 					if ( current is DataHolder ) {
-						_xmlEngine.Write( (DataHolder)current );
+						holders.Add( current );
 					} else {
 						String type = current == null ? "null" : current.GetType().FullName;
 						String txt = TxtMgr.GetText( "invalid-object-type-in-list-err", (object)type );
@@ -253,6 +251,7 @@ namespace BrileRix.DataStore.Broker.XML {
 						throw new DomainBrokerException( txt ); 
 					}
 				}
+				_xmlEngine.Write( holders, true );
 			} else {
 				// A single null object is rejected with its type reported as "null".
 				if ( obj is DataHolder ) {

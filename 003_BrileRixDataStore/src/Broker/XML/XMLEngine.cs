@@ -52,6 +52,7 @@ using System.Xml;
         private readonly string CHANGES_STATE_ATTR = "apDataHolderState";
         private readonly string CHANGES_NEW_ATTR_VALUE = "new";
         private readonly string CHANGES_DELETED_ATTR_VALUE = "deleted";
+        private readonly string LIST_ELT = "apDataHolders";
 
         private static readonly string CLASS_NAME = Support.ToString("com.brilerix.datastore.broker.xml") + ".XMLEngine";
         private static readonly TextManager TxtMgr = Package.Errors;
@@ -91,29 +92,50 @@ using System.Xml;
         /// <returns>The store command to write this data holder.</returns>
         public virtual StoreCommand Write(DataHolder dh)
         {
+            JArrayList holders = new JArrayList();
+
+            holders.Add(dh);
+            return Write(holders, false);
+        }
+
+        /// <summary>
+        /// Create a store command that will write the given data holders, inside one enclosing
+        /// element when enclose is set, so that a stream receives a single document.
+        /// </summary>
+        /// <param name="holders">The data holders to write.</param>
+        /// <param name="enclose">Whether to write them inside one enclosing element.</param>
+        /// <returns>The store command to write these data holders.</returns>
+        public virtual StoreCommand Write(IJList holders, bool enclose)
+        {
             Exception th, th2;
 
             if (_xc == null)
             {
                 _xc = new XMLCreator();
             }
-            
-            // The changes flag is the inverse of broker option 4, so with that option set no state
-            // attribute or change list is written and reading treats every object as new.
-            WriteXml(_xc, dh, ! _broker.HasOption(4), false);
+
+            // A stream is sent only what this call writes.
+            if (_out != null) { _xc.Reset(false); }
+            if (enclose) { _xc.BeginElement(LIST_ELT); }
+
+            for (int i = 0; i < holders.Size(); i++)
+            {
+                // The changes flag is the inverse of broker option 4, so with that option set no state
+                // attribute or change list is written and reading treats every object as new.
+                WriteXml(_xc, (DataHolder) holders.Get(i), ! _broker.HasOption(4), false);
+            }
+            if (enclose) { _xc.EndElement(); }
             
             if (_out != null)
             {
                 try
                 {
-                    // The whole buffer built so far is written, so repeated calls on the same
-                    // creator send everything accumulated up to this point.
                     _out.Write(_xc.ToBytes());
                 }
                 catch (System.IO.IOException e)
                 {
                     th = e;                    
-                    String msg = TxtMgr.GetText("failed-writing-xml-to-stream-err", dh.GetDataHolderClass().GetName(), e.Message);
+                    String msg = TxtMgr.GetText("failed-writing-xml-to-stream-err", enclose ? LIST_ELT : ((DataHolder) holders.Get(0)).GetDataHolderClass().GetName(), e.Message);
 
                     TraceHelper.Error(Logger, msg);
 
@@ -362,9 +384,9 @@ using System.Xml;
                 XMLSchemaManager.Element xelt = (XMLSchemaManager.Element) dhc.GetSchemaMapping(_config);
                 String eltName = xelt.GetName();
 
-                // The test compares the requested object name with the root element's tag, not
-                // with the mapped element name used in the search branch.
-                if (name.Equals(rootElt.Name))
+                // A root element with the mapped element name is the one object instance;
+                // otherwise the instances are searched below the root.
+                if (eltName.Equals(rootElt.Name))
                 {
                     // Assume that the root element is the unique object instance. This
                     // should always be so for StreamBroker elements.
