@@ -581,6 +581,7 @@ namespace BrileRix.Monitoring {
       
       //Management URL
       TextInstrument urlText = GetManagementURLInstrument();
+      urlText.SetInitialState(Instrument.STATE_NORMAL);
       urlText.SetText(newConf.GetManagementURL());
       //Management Enabled
       Condition condMgmtEnabled = GetManagementEnabledInstrument();

@@ -515,12 +515,18 @@ namespace BrileRix.Timerutil {
 				realStart.SetTime(MStartTime.GetTime());
 				realStart.SetTimeZone(MStartTime.GetTimeZone());
 			}
+			// No time past the schedule's own stop time is given; the regular requests are still
+			// found up to the asked stop, so the alert before realStart can be looked back on.
+			ScheduleDate askedStop = stop;
+			if (MStopTime != null && MStopTime.GetTime() < stop.GetTime()) {
+				stop = MStopTime;
+			}
 	
 			if (realStart.GetTime() >= stop.GetTime()) {
 				return;
 			}
 	
-			if (FindRegularRepeat(requests, realStart, stop, 0)) {  
+			if (FindRegularRepeat(requests, realStart, askedStop, 0)) {  
 				JArrayList tempStarts = new JArrayList();
 				JArrayList tempStops = new JArrayList();
 				tmpReqs.Clear();
@@ -982,7 +988,7 @@ namespace BrileRix.Timerutil {
 			StringBuilder.append(s, "<ap:" + "schedule");
 			if (showAPNamespace) {
 				StringBuilder.append(s, " xmlns:ap='" 
-									 + "http://namespace.example/amf" + "'");
+									 + "http://namespace.brilerix.com/amf" + "'");
 			}
 			StringBuilder.append(s, ">\n");
 			
@@ -1048,7 +1054,7 @@ namespace BrileRix.Timerutil {
 		private JArrayList MSchedReqs; // scheduled requests
 		
 		private void _AP_Init() {
-			MStartTime = new ScheduleDate();
+			MStartTime = new ScheduleDate(0L, (JTimeZone) null);
 			// The stop time defaults to the far-future sentinel, so the schedule has no end unless
 			// a stop time is set.
 			MStopTime = new ScheduleDate(253402243200000L, (JTimeZone) null);

@@ -200,6 +200,17 @@ namespace BrileRix.Tests.Monitoring
         }
 
         [Fact]
+        public void ManagementUrlInstrumentShowsTheAgentsUrl()
+        {
+            string ns = "urn:test:mon:url";
+            Assert.Contains("configurationOkay", Configure(ns, "<ap:instrument instrumentName=\"url\" type=\"text\"/>",
+                Update("url", "set", "ap:getInstrument('ap:ManagementURL')"), ""));
+            Assert.Contains("<text>" + Host.ManagementUrl + "</text>", Show(AMF, "ManagementURL"));
+            Echo("a");
+            Assert.Contains("<text>" + Host.ManagementUrl + "</text>", Show(ns, "url"));
+        }
+
+        [Fact]
         public void PingReportsTheServicesThatAnswer()
         {
             string ns = "urn:test:mon:ping";

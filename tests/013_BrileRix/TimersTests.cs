@@ -140,6 +140,30 @@ namespace BrileRix.Tests.Timers
         }
 
         [Fact]
+        public void GetTimersFiltersByTheTimerQName()
+        {
+            Assert.Contains("configurationOkay", PutTimerFacility("<ap:timedActions><ap:timer name=\"first\"><ap:schedule><ap:minute>0</ap:minute>"
+                + "</ap:schedule><ap:actions/></ap:timer><ap:timer name=\"second\"><ap:schedule><ap:minute>0</ap:minute></ap:schedule>"
+                + "<ap:actions/></ap:timer></ap:timedActions>"));
+            string timers = Host.Management("<ap:getTimers xmlns:ap=\"" + AMF + "\" xmlns:t=\"" + TIMERS_NS + "\"><ap:timerName>t:second</ap:timerName></ap:getTimers>");
+            Assert.Contains(":second\"", timers);
+            Assert.DoesNotContain(":first\"", timers);
+        }
+
+        [Fact]
+        public void LocalTimerAlertCarriesItsTimeInTheAmfNamespace()
+        {
+            Assert.Contains("configurationOkay", PutTimerFacility("<ap:instruments><ap:instrument instrumentName=\"seen\" type=\"text\"/></ap:instruments>"
+                + "<ap:timedActions><ap:timer name=\"stamped\"><ap:schedule><ap:second>0-59</ap:second></ap:schedule><ap:actions>"
+                + "<ap:updateInstrument instrumentName=\"t:seen\"><ap:methodCall methodName=\"set\"><ap:methodParameter>"
+                + "<ap:xpath pattern=\"!request//ap:alertTime\"/></ap:methodParameter></ap:methodCall></ap:updateInstrument>"
+                + "</ap:actions></ap:timer></ap:timedActions>"));
+            string seen = WaitFor(() => Host.Management("<ap:showInstruments xmlns:ap=\"" + AMF + "\" xmlns:t=\"" + TIMERS_NS + "\">"
+                + "<ap:instrument name=\"t:seen\"/></ap:showInstruments>"), "<text>20[0-9-]+T");
+            Assert.Matches("<text>20[0-9-]+T", seen);
+        }
+
+        [Fact]
         public void BadTimerConfigurationsAreReported()
         {
             string spaced = PutTimerFacility("<ap:timedActions><ap:timer name=\"two words\"><ap:oneAlert><ap:alertTime>"
@@ -215,7 +239,7 @@ namespace BrileRix.Tests.Timers
         {
             Assert.Contains("configurationOkay", PutTimerFacility("<ap:timedActions/>"));
             string noStart = TimerRequest("id=\"ext2\"", "http://127.0.0.1:8413/alerts/");
-            Assert.Contains("timerRequest failed with", noStart);
+            Assert.Contains("malformed start time", noStart);
             string badUrl = TimerRequest("id=\"ext3\" timeStart=\"" + XsdTime(DateTime.UtcNow.AddHours(1)) + "\"", "not a url");
             Assert.Contains("malformed URL", badUrl);
             string noId = Host.Management("<ap:timerCancel xmlns:ap=\"" + AMF + "\"/>");

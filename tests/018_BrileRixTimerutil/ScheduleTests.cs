@@ -48,6 +48,34 @@ namespace BrileRix.Tests.Timerutil
         }
 
         [Fact]
+        public void NoAlertComesAfterTheScheduleStopTime()
+        {
+            ScheduleDef daily = XMLScheduleParser.GetSchedule(null, Schedule("<ap:minute>0</ap:minute><ap:hour>9</ap:hour>"
+                + "<ap:stopTime>2026-01-06T23:00:00Z</ap:stopTime>"));
+            JArrayList starts = new JArrayList();
+            daily.GetScheduledTimes(At("2026-01-05T00:00:00Z"), At("2026-01-10T00:00:00Z"), starts, new JArrayList());
+            Assert.Equal(2, starts.Size());
+            Assert.Equal(At("2026-01-06T09:00:00Z").GetTime(), ((ScheduleDate)starts.Get(1)).GetTime());
+            Assert.Null(daily.GetNextAlert(At("2026-01-06T10:00:00Z")));
+            Assert.Equal(At("2026-01-06T09:00:00Z").GetTime(), daily.GetPreviousAlert(At("2026-01-06T10:00:00Z")).GetTime());
+        }
+
+        [Fact]
+        public void ScheduleXmlParsesBackToTheSameSchedule()
+        {
+            JArrayList errors = new JArrayList();
+            ScheduleDef stopped = XMLScheduleParser.GetSchedule(errors, Schedule("<ap:minute>15</ap:minute><ap:stopTime>2026-02-01T00:00:00Z</ap:stopTime>"));
+            ScheduleDef unstarted = XMLScheduleParser.GetSchedule(errors, "<ap:schedule " + AP + "><ap:minute>15</ap:minute></ap:schedule>");
+            foreach (ScheduleDef schedule in new ScheduleDef[] { stopped, unstarted })
+            {
+                ScheduleDef back = XMLScheduleParser.GetSchedule(errors, schedule.ToXML(true));
+                Assert.Equal(0, errors.Size());
+                Assert.Equal(schedule.ToXML(true), back.ToXML(true));
+                Assert.Equal(schedule.GetNextAlert(At("2026-01-06T09:20:00Z")).GetTime(), back.GetNextAlert(At("2026-01-06T09:20:00Z")).GetTime());
+            }
+        }
+
+        [Fact]
         public void BadPatternValuesAreReportedAndGiveNoSchedule()
         {
             JArrayList errors = new JArrayList();

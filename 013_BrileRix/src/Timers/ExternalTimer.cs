@@ -267,7 +267,7 @@ public class ExternalTimer : Module, ExtensionConfig {
      		String virtOffs = XMLUtil.GetAttr(request,null,"virtOffs");
 		// start mandatory
 		XMLDateTimeFormat fmt = new XMLDateTimeFormat();
-		JDate startTime = fmt.Parse(timeStart);
+		JDate startTime = (timeStart == null) ? null : fmt.Parse(timeStart);
 		if (startTime == null)
 		  throw new ArgumentException("malformed start time");
 		JDate stopTime = null;

@@ -453,10 +453,10 @@ namespace BrileRix.Timers
 				doc.AppendChild(soapEnv);
 				Element soapBody = doc.CreateElement("soap" + ":Body", "http://schemas.xmlsoap.org/soap/envelope/");
 				soapEnv.AppendChild(soapBody);
-				Element timerClock = DOM.CreateElementWithNamespaceDecl(doc, "http://namespace.vendor.example/amf", "ap", "timerAlert");
+				Element timerClock = DOM.CreateElementWithNamespaceDecl(doc, "http://namespace.brilerix.com/amf", "ap", "timerAlert");
 				soapBody.AppendChild(timerClock);
-				Element tmrId = DOM.CreateElement(doc, "http://namespace.vendor.example/amf", "ap", "id");
-				Element alertTime = DOM.CreateElement(doc, "http://namespace.vendor.example/amf", "ap", "alertTime");
+				Element tmrId = DOM.CreateElement(doc, "http://namespace.brilerix.com/amf", "ap", "id");
+				Element alertTime = DOM.CreateElement(doc, "http://namespace.brilerix.com/amf", "ap", "alertTime");
 				timerClock.AppendChild(tmrId);
 				timerClock.AppendChild(alertTime);
 				Text tmrIdVal = doc.CreateTextNode(MTimerReq.TimerId());

@@ -371,12 +371,19 @@ namespace BrileRix.Timers {
 			bool isFiner = SLogger.IsLoggable(Level.FINER);
 			
 			XmlNode getTimerName = XMLUtil.GetChild(request, "http://namespace.brilerix.com/amf", "timerName");
-			String filterName = (getTimerName != null) ? XMLUtils.GetNodeString(getTimerName) : null;
+			QName filterName = null;
+			if (getTimerName != null) {
+				try {
+					filterName = new QName(XMLUtils.GetNodeString(getTimerName), getTimerName);
+				}
+				catch (QName.UnknownNamespaceException) {
+					filterName = new QName(null, XMLUtils.GetNodeString(getTimerName));
+				}
+			}
 			
 			AgentConfig conf = ctx.GetConfig();
 			
-			// A null filter lists every timer; otherwise only the timer with exactly that name is
-			// listed.
+			// A null filter lists every timer; otherwise only the timer with that QName is listed.
 			TimedActionsFacility.Configurer aTA = (TimedActionsFacility.Configurer) conf.GetFacilityConfig("com.brilerix.timedActions");
 			
 			DiagResponse response = new DiagResponse();
