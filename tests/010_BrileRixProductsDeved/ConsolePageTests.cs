@@ -27,6 +27,22 @@ namespace BrileRix.Tests.Deved
             Assert.DoesNotContain("Error</h3>", page);
         }
 
+        private string SendWithTool(string xml, string address, string count)
+        {
+            return App.Post("/ui/main.xhtml?~sol=1&" + Op + "&~n~sendMessage=1&~eol=1",
+                "~action", SendTool + "~~done",
+                "~~" + SendTool + "~docBuilder~~encodedXmlString", Uri.EscapeDataString(xml),
+                "~~" + SendTool + "~docBuilder~~operationName", "echo",
+                "~~" + SendTool + "~docBuilder~~targetNamespace", "urn:test:echo",
+                "~~" + SendTool + "~~address", address,
+                "~~" + SendTool + "~~messageCount", count, "~vs", "");
+        }
+
+        private static string ExchangeId(string page)
+        {
+            return Regex.Match(page, "exchangeId=([^&\"]*)").Groups[1].Value;
+        }
+
         private string Manage()
         {
             return App.Post("/ui/main.xhtml?~sol=1&" + Ws + "&~eol=1",
@@ -52,6 +68,9 @@ namespace BrileRix.Tests.Deved
             NoError(page);
             Assert.Contains("<li class=\"selected\">Performance</li>", page);
             Assert.Matches("<td>Messages</td>", App.Get("/ui/ws/WsExcel.xhtml?~n~wsid=agent%7CEcho&~n~bufferId=0"));
+            Assert.Contains("<a href=\"operation/OperationExcel.xhtml?~n~opid=agent%7CEcho%7Cecho&amp;~n~bufferId=0\">Excel</a>", App.Get("/ui/main.xhtml?" + Op));
+            Assert.Contains("<message>The performance chart could not be updated.</message>",
+                App.Get("/ui/FlashPerformancePageHandler.awpx?webServiceId=agent%7CEcho&bufferId=9"));
 
             App.Post("/ui/main.xhtml?~sol=1&" + Ws + "&~n~stopManagement=1&~eol=1",
                 "~action", "root~SelectorFrame~exhibit~wsmain~wsstopmanagementtool~~done", "~vs", "");
@@ -71,13 +90,7 @@ namespace BrileRix.Tests.Deved
             string text = "sent " + Guid.NewGuid().ToString("N");
             string xml = "<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body>"
                 + "<echo xmlns=\"urn:test:echo\"><text>" + text + "</text></echo></soap:Body></soap:Envelope>";
-            string sent = App.Post("/ui/main.xhtml?~sol=1&" + Op + "&~n~sendMessage=1&~eol=1",
-                "~action", SendTool + "~~done",
-                "~~" + SendTool + "~docBuilder~~encodedXmlString", Uri.EscapeDataString(xml),
-                "~~" + SendTool + "~docBuilder~~operationName", "echo",
-                "~~" + SendTool + "~docBuilder~~targetNamespace", "urn:test:echo",
-                "~~" + SendTool + "~~address", "http://127.0.0.1:8121/Echo.asmx",
-                "~~" + SendTool + "~~messageCount", "2", "~vs", "");
+            string sent = SendWithTool(xml, "http://127.0.0.1:8121/Echo.asmx", "2");
             NoError(sent);
             Assert.Equal(2, Regex.Matches(sent, "<span class=\"value\">echo: " + text + "</span>").Count);
             Assert.DoesNotContain("messageFault", sent);
@@ -85,7 +98,32 @@ namespace BrileRix.Tests.Deved
             string messages = App.Get("/ui/main.xhtml?" + Op + "&~n~Tab=messages");
             NoError(messages);
             string detail = Regex.Match(messages, "<a href=\"([^\"]*op.exchangeId=[^\"]*)\"").Groups[1].Value.Replace("&amp;", "&");
-            Assert.Contains("<span class=\"value\">echo: " + text + "</span>", App.Get(detail));
+            string first = App.Get(detail);
+            Assert.Contains("<span class=\"value\">echo: " + text + "</span>", first);
+
+            // Next and Previous move from the shown exchange to its neighbours in the list.
+            string form = Regex.Match(first, "<form id=\"statement\" action=\"([^\"]*)\"").Groups[1].Value;
+            string tab = Regex.Match(first, "'([^']*)~~nextExch'").Groups[1].Value;
+            string next = App.Post(form, "~action", tab + "~~nextExch", "~vs", "");
+            Assert.NotEqual(ExchangeId(first), ExchangeId(next));
+            form = Regex.Match(next, "<form id=\"statement\" action=\"([^\"]*)\"").Groups[1].Value;
+            Assert.Equal(ExchangeId(first), ExchangeId(App.Post(form, "~action", tab + "~~prevExch", "~vs", "")));
+        }
+
+        [Fact]
+        public void SendMessageToolShowsItsFieldErrorsAndKeepsTheRequest()
+        {
+            Manage();
+            string text = "kept" + Guid.NewGuid().ToString("N");
+            string xml = "<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body>"
+                + "<echo xmlns=\"urn:test:echo\"><text>" + text + "</text></echo></soap:Body></soap:Envelope>";
+            Assert.Contains("The number of messages must be a positive number.", SendWithTool(xml, "http://127.0.0.1:8121/Echo.asmx", "-1"));
+            Assert.Contains("The request is not well-formed XML.", SendWithTool(xml.Substring(0, 60), "http://127.0.0.1:8121/Echo.asmx", "1"));
+            string refused = SendWithTool(xml, "not a url", "1");
+            NoError(refused);
+            Assert.Contains("The address not a url is not a valid URL.", refused);
+            // The typed request comes back in the builder's field (its script shows it again).
+            Assert.Contains(text, refused);
         }
 
         [Fact]

@@ -108,14 +108,18 @@ namespace BrileRix.Tests.Deved
             Assert.True(echo.GetDeployment().IsActive());
             Assert.True(((KomDeploymentBase) echo.GetDeployment()).CheckConfiguration());
             Assert.Equal(KomLog_Constants.LOG_LEVEL_ALL, echo.GetLog().GetLevel());
-            // A new discovery reads the state back from the agent.
-            Assert.True(Echo().IsManaged() || !Echo().GetDeployment().IsActive());
+            // The selector's Discover rebuilds the deployment: it stays active and reads the state back from the agent.
+            KomContainerFactory.GetContainer().Discover();
+            Assert.True(KomContainerFactory.GetContainer().GetDeployment("agent").GetWebService("Echo").IsManaged());
             Assert.Contains("EchoTrafficLog", Fixture.Agent.Management("<ap:getConfiguration xmlns:ap=\"" + AgentNS.AgentHost.AMF
                 + "\" targetNamespace=\"urn:com.brilerix.products.deved:service:Echo\"/>"));
 
             echo.SetManaged(false);
             Assert.False(echo.IsManaged());
             Assert.False(((KomDeploymentBase) echo.GetDeployment()).GetAgent().GetManaged("Echo"));
+            echo.GetDeployment().SetActive(false);
+            KomContainerFactory.GetContainer().Discover();
+            Assert.False(KomContainerFactory.GetContainer().GetDeployment("agent").IsActive());
         }
 
         [Fact]
@@ -124,15 +128,20 @@ namespace BrileRix.Tests.Deved
             KomWebService echo = Echo();
             echo.SetManaged(true);
             // Other tests send through the same agent: counts are taken before and after.
-            int before = Sum(echo.GetMetrics(KomMetrics_Constants.MINUTES_BUFFER).GetSamples(0), "count");
+            string samplesBefore = echo.GetMetrics(KomMetrics_Constants.MINUTES_BUFFER).GetSamples(0);
             int shoutBefore = Sum(Op(echo, "shout").GetMetrics(KomMetrics_Constants.MINUTES_BUFFER).GetSamples(0), "count");
             long start = BrileRix.Framework.Lang.JSystem.CurrentTimeMillis();
             Assert.Contains("echo: first", CallEcho("first"));
             Assert.Contains("echo: second", CallEcho("second"));
+            // A header the service does not understand makes the call fault.
+            DocumentInstance faulting = DocumentInstanceFactory.Create("<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Header>"
+                + "<x soap:mustUnderstand=\"1\" xmlns=\"urn:x\"/></soap:Header><soap:Body><echo xmlns=\"urn:test:echo\"><text>third</text></echo></soap:Body></soap:Envelope>", false);
+            Assert.Contains("MustUnderstand", Op(echo, "echo").SendMessage(new JUri(Fixture.Agent.BaseUrl + "/Echo.asmx"), "urn:test:echo/echo", faulting)
+                .GetContentDocument().GetDOM().OuterXml);
 
             string samples = echo.GetMetrics(KomMetrics_Constants.MINUTES_BUFFER).GetSamples(0);
-            Assert.Equal(before + 2, Sum(samples, "count"));
-            Assert.Equal(0, Sum(samples, "faults"));
+            Assert.Equal(Sum(samplesBefore, "count") + 3, Sum(samples, "count"));
+            Assert.Equal(Sum(samplesBefore, "faults") + 1, Sum(samples, "faults"));
             Assert.Equal(shoutBefore, Sum(Op(echo, "shout").GetMetrics(KomMetrics_Constants.MINUTES_BUFFER).GetSamples(0), "count"));
             Assert.Equal(Sum(samples, "count"), KomMetricsCacheAccessor.GetMessageCount(echo));
 
@@ -140,21 +149,21 @@ namespace BrileRix.Tests.Deved
             KomQuery query = new ShowStatementExpressionEvaluator("last(true('AFTER'),300000)", JTimeZone.GetDefault()).CreateQuery(echo.GetLog());
             query.SetStartTime(start);
             IJList exchanges = query.Execute().GetResults();
-            Assert.Equal(2, exchanges.Size());
+            Assert.Equal(3, exchanges.Size());
             string all = "";
             for (int i = 0; i < exchanges.Size(); i++)
             {
                 KomExchange exchange = (KomExchange) exchanges.Get(i);
-                Assert.False(exchange.IsFault());
-                all += exchange.GetKomRequest().GetDocumentElement().OuterXml + exchange.GetKomResponse().GetDocumentElement().OuterXml;
+                all += exchange.IsFault() + exchange.GetKomRequest().GetDocumentElement().OuterXml + exchange.GetKomResponse().GetDocumentElement().OuterXml;
             }
             Assert.Contains("second", all);
             Assert.Contains("echo: first", all);
+            Assert.Contains("True", all);
             // A filter on the response type becomes a constraint the agent applies.
             KomQuery faults = new ShowStatementExpressionEvaluator("responseType() = 'Fault'", JTimeZone.GetDefault()).CreateQuery(echo.GetLog());
             Assert.Contains("ap:equals", faults.ToString());
             faults.SetStartTime(start);
-            Assert.Equal(0, faults.Execute().GetResults().Size());
+            Assert.Equal(1, faults.Execute().GetResults().Size());
             KomQuery valid = new ShowStatementExpressionEvaluator("responseType() = 'Valid'", JTimeZone.GetDefault()).CreateQuery(echo.GetLog());
             valid.SetStartTime(start);
             Assert.Equal(2, valid.Execute().GetResults().Size());
@@ -197,6 +206,9 @@ namespace BrileRix.Tests.Deved
 
             KomAgentImpl nowhere = new KomAgentImpl("http://127.0.0.1:1");
             Assert.Throws<KomAgentException>(() => nowhere.GetConfiguration(KomAgentImpl.DEFINITION_CONFIG_NS));
+            // A fault other than the agent's "not configured" (here a web service's own) is an error too.
+            KomAgentImpl notAnAgent = new KomAgentImpl(Fixture.Agent.BaseUrl + "/Echo.asmx?to=");
+            Assert.Throws<KomAgentException>(() => notAnAgent.GetConfiguration(KomAgentImpl.DEFINITION_CONFIG_NS));
             Assert.Throws<ArgumentException>(() => KomAgentImpl.GetSampleWidth(7));
         }
     }

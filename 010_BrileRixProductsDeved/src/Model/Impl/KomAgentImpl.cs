@@ -1,11 +1,11 @@
 using System;
-using System.IO;
-using System.Net;
 using System.Text;
 using System.Xml;
 
 using BrileRix.Framework.IO;
 using BrileRix.Framework.Lang;
+using BrileRix.Framework.Net;
+using BrileRix.Wsutility.WsClientFacade;
 using BrileRix.Xmlaccess;
 
 namespace BrileRix.Products.Deved.Model.Impl
@@ -61,7 +61,11 @@ namespace BrileRix.Products.Deved.Model.Impl
 		/// </summary>
 		public virtual XMLContext SendSOAPMessage(string xml)
 		{
-			XmlDocument doc = Send(xml);
+			return Answer(Send(xml));
+		}
+
+		private XMLContext Answer(XmlDocument doc)
+		{
 			XmlNode fault = doc.GetElementsByTagName("Fault", SOAP_ENV).Item(0);
 			if (fault != null)
 			{
@@ -76,45 +80,13 @@ namespace BrileRix.Products.Deved.Model.Impl
 		{
 			try
 			{
-				HttpWebRequest request = (HttpWebRequest) WebRequest.Create(GetManagementUrl());
-				request.Method = "POST";
-				request.ContentType = "text/xml; charset=utf-8";
-				byte[] bytes = Encoding.UTF8.GetBytes("<soap:Envelope xmlns:soap=\"" + SOAP_ENV + "\"><soap:Body>"
-					+ xml + "</soap:Body></soap:Envelope>");
-				using (Stream s = request.GetRequestStream())
-				{
-					s.Write(bytes, 0, bytes.Length);
-				}
-				HttpWebResponse response;
-				try
-				{
-					response = (HttpWebResponse) request.GetResponse();
-				}
-				catch (WebException e)
-				{
-					// A SOAP fault comes with status 500 and is read like any answer.
-					if (e.Response == null)
-					{
-						throw;
-					}
-					response = (HttpWebResponse) e.Response;
-				}
-				using (response)
-				using (Stream s = response.GetResponseStream())
-				{
-					XmlDocument doc = new XmlDocument();
-					doc.PreserveWhitespace = true;
-					doc.Load(s);
-					return doc;
-				}
+				// A SOAP fault comes with status 500 and is read like any answer.
+				return new SOAPClient(new JUrl(GetManagementUrl()), null).Call(new HTTPSession(),
+					"<soap:Envelope xmlns:soap=\"" + SOAP_ENV + "\"><soap:Body>" + xml + "</soap:Body></soap:Envelope>").GetDOM();
 			}
-			catch (WebException e)
+			catch (SOAPBrokerException e)
 			{
-				throw new KomAgentException("Cannot reach the BrileRix agent at [" + GetManagementUrl() + "] -- " + e.Message);
-			}
-			catch (XmlException e)
-			{
-				throw new KomAgentException("The BrileRix agent at [" + GetManagementUrl() + "] did not answer with XML -- " + e.Message);
+				throw new KomAgentException("Cannot call the BrileRix agent at [" + GetManagementUrl() + "] -- " + e.Message);
 			}
 		}
 
@@ -158,12 +130,12 @@ namespace BrileRix.Products.Deved.Model.Impl
 		public virtual XmlElement GetConfiguration(string ns)
 		{
 			XmlDocument doc = Send("<ap:getConfiguration xmlns:ap=\"" + AMF + "\" targetNamespace=\"" + SecurityElementEscape(ns) + "\"/>");
-			if (doc.GetElementsByTagName("Fault", SOAP_ENV).Count > 0)
+			if (doc.GetElementsByTagName("agentNotConfigured", AMF).Count > 0)
 			{
-				// An agent with no configuration at all answers with a fault.
+				// An agent with no configuration at all answers with this fault.
 				return null;
 			}
-			XmlElement response = Body(DocumentInstanceFactory.Create(doc, false));
+			XmlElement response = Body(Answer(doc));
 			for (XmlNode n = response.FirstChild; n != null; n = n.NextSibling)
 			{
 				if (n is XmlElement && AMF.Equals(n.NamespaceURI) && n.LocalName.EndsWith("Configuration"))
@@ -266,7 +238,8 @@ namespace BrileRix.Products.Deved.Model.Impl
 			switch (logLevel)
 			{
 				case BrileRix.Products.Deved.Model.Log.KomLog_Constants.LOG_LEVEL_ALL:
-					events = "<ap:input>" + string.Format(log, "request") + "</ap:input><ap:output>" + string.Format(log, "response") + "</ap:output>";
+					events = "<ap:input>" + string.Format(log, "request") + "</ap:input><ap:output>" + string.Format(log, "response") + "</ap:output>"
+							+ "<ap:fault>" + string.Format(log, "response") + "</ap:fault>";
 					break;
 				case BrileRix.Products.Deved.Model.Log.KomLog_Constants.LOG_LEVEL_FAULTS_ONLY:
 					events = "<ap:fault>" + string.Format(log, "response") + "</ap:fault>";

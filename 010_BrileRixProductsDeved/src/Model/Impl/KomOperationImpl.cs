@@ -9,6 +9,7 @@ using BrileRix.Xmlaccess;
 using BrileRix.Metadata.Impl;
 using BrileRix.Products.Deved.Model.Log;
 using BrileRix.Products.Deved.Model.Log.Impl;
+using BrileRix.Wsutility.WsClientFacade;
 using OperationExtension = BrileRix.Wsutility.Wsdl.OperationExtension;
 
 
@@ -62,38 +63,12 @@ namespace BrileRix.Products.Deved.Model.Impl
 
 		public virtual BrileRix.Wsutility.Wsclient.WSMessage SendMessage(BrileRix.Framework.Net.JUri address, String soapAction, DocumentInstance request)
 		{
-			System.Net.HttpWebRequest post = (System.Net.HttpWebRequest) System.Net.WebRequest.Create(address);
-			post.Method = "POST";
-			post.ContentType = "text/xml; charset=utf-8";
-			post.Headers.Add("SOAPAction", "\"" + (soapAction == null ? "" : soapAction) + "\"");
-			byte[] bytes = Encoding.UTF8.GetBytes(request.GetDOM().OuterXml);
-			using (System.IO.Stream s = post.GetRequestStream())
-			{
-				s.Write(bytes, 0, bytes.Length);
-			}
-			System.Net.HttpWebResponse answer;
-			try
-			{
-				answer = (System.Net.HttpWebResponse) post.GetResponse();
-			}
-			catch (System.Net.WebException e)
-			{
-				// A fault comes with status 500 and is shown like any response.
-				if (e.Response == null)
-				{
-					throw;
-				}
-				answer = (System.Net.HttpWebResponse) e.Response;
-			}
-			using (answer)
-			using (System.IO.Stream s = answer.GetResponseStream())
-			{
-				System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
-				doc.Load(s);
-				BrileRix.Wsutility.Wsclient.DOMMessage response = new BrileRix.Wsutility.Wsclient.DOMMessage();
-				response.SetContentDocument(DocumentInstanceFactory.Create(doc, false));
-				return response;
-			}
+			// A fault comes with status 500 and is shown like any response.
+			SOAPClient client = new SOAPClient(new BrileRix.Framework.Net.JUrl(address.ToString()), soapAction);
+			HTTPSession session = new HTTPSession();
+			BrileRix.Wsutility.Wsclient.WSMessage message = client.CreateMessage(session);
+			message.SetContentNode(request.GetDOM().DocumentElement);
+			return client.Call(session, message);
 		}
 
 		public virtual KomMetrics GetMetrics (int bufferId)

@@ -832,13 +832,14 @@ namespace BrileRix.Products.Deved.Ui.Message
             }
 
             /*
-             * if we are applying a new action, then we don't want to do the normal
+             * if we are applying a new expression, then we don't want to do the normal
              * processing
              */
-            if (!GetRequestContext().IsHandlerForAction(this))
+            if (!GetRequestContext().IsHandlerForAction(this) || !ACTION_EXECUTE.Equals(GetRequestContext().GetAction()))
             {
-                // Cached results are only read and paged when this handler is not handling the
-                // current action. The action handler clears the cache and redirects instead.
+                // Cached results are read and paged, and the neighbours of the shown exchange
+                // found, unless a new expression is run: its handler clears the cache and
+                // redirects instead.
                 _results = (ResultsHolder)GetRequestContext().GetSessionAttribute(
                     GetResultsSessionName());
 

@@ -751,7 +751,7 @@ namespace BrileRix.Products.Deved.Ui.Operation
 			}
 			catch (System.UriFormatException)
 			{
-				FlagEntryError("this.operationUrl", "error.label.urlFormatError");
+				FlagEntryError("this.operationUrl", "error.label.urlFormatError", GetAddress());
 				return  null ;
 			}
 			catch (Exception e)

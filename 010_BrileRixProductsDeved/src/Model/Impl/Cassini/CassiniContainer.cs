@@ -66,7 +66,8 @@ namespace BrileRix.Products.Deved.Model.Impl.Cassini
                             _deploymentDesc.GetPath(),
                             null,   // Not active yet
                             null,   // Not configured yet
-                            // Cassini relies on the attribute value in the XML input
+                            // The attribute value in the XML input, or the state the last
+                            // activation recorded
                      		_deploymentDesc.GetActive()
                      		)); 
                 }
@@ -169,6 +170,15 @@ namespace BrileRix.Products.Deved.Model.Impl.Cassini
             // "active" from the XML.
             _deploymentDesc = new CassiniDeploymentDescriptor(name, url, path, false);
             KomLogger.GetLogger().Info("Setting Deployment name=[" + name + "], url=[" + url + "], path=[" + path + "]");
+        }
+
+        /// <summary>Records a deployment's new active state, so the next discovery keeps it.</summary>
+        internal static void SetDeploymentActive(String name, bool active)
+        {
+            if (null != _deploymentDesc && _deploymentDesc.GetName() == name)
+            {
+                _deploymentDesc = new CassiniDeploymentDescriptor(name, _deploymentDesc.GetUrl(), _deploymentDesc.GetPath(), active);
+            }
         }
         #endregion ABL
     }

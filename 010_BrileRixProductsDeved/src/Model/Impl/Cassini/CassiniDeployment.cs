@@ -9,7 +9,7 @@ namespace BrileRix.Products.Deved.Model.Impl.Cassini
 	/// The deployment a Cassini server runs: its web services are the .asmx files under its
 	/// physical path (plus wsdlUrls.config), each read from "&lt;url&gt;/&lt;file&gt;?wsdl". The
 	/// agent runs inside the application itself, so activating it only installs the agent
-	/// libraries (when the console ships them).
+	/// libraries (when the console ships them) and records the state for the next discovery.
 	/// </summary>
 	[Serializable]
 	public class CassiniDeployment : KomDeploymentBase
@@ -42,6 +42,7 @@ namespace BrileRix.Products.Deved.Model.Impl.Cassini
 			{
 				InstallAgentRuntimeLibs(true);
 			}
+			CassiniContainer.SetDeploymentActive(GetFullName(), active);
 			return active;
 		}
 	}
