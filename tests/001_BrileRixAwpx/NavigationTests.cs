@@ -1,5 +1,6 @@
 using BrileRix.Awpx.Framework.Controller;
 using BrileRix.Awpx.Page;
+using BrileRix.Awpx.Utils;
 using Xunit;
 
 namespace BrileRix.Tests.Awpx
@@ -16,6 +17,7 @@ namespace BrileRix.Tests.Awpx
             Assert.Equal("wsid", AwpxNavigator.DecodeParamName("~n~wsid"));
             url = AwpxNavigator.AddUrlParameter(AwpxNavigator.RemoveUrlParameter(url, "wsid"), "wsid", "b");
             Assert.Equal("ws/WsExcel.xhtml?~n~wsid=b", url);
+            Assert.Equal("page.x?idx=1&b=3", AwpxHtmlUtils.RemoveUrlParameter("page.x?idx=1&id=2&b=3", "id"));
         }
 
         [Fact]

@@ -69,6 +69,13 @@ namespace BrileRix.Tests.Awpx
         }
 
         [Fact]
+        public void ScriptsTheHeadLinksDefineTheFunctionsFieldsAndPopupsCall()
+        {
+            Assert.Contains("function awpxValidateWithDialog(", App.Get("/awpx/html/js/awpxValidate.js"));
+            Assert.Contains("function awpxPopupClose(", App.Get("/awpx/html/js/awpxPopup.js"));
+        }
+
+        [Fact]
         public void TabsOfTheHandlerLibraryShowTheTabTheirLinkSelects()
         {
             string first = App.Get("/test/pages/TabsTest.xhtml");

@@ -35,11 +35,13 @@ namespace BrileRix.Tests.Awpx
     }
 
     /// <summary>
-    /// Adds the submitted amount (a long, not negative) to a total kept in the page's navigation state.
+    /// Adds the submitted amount (a long, not negative) to a total kept in the page's navigation state;
+    /// a refused or unbound amount is shown again instead.
     /// </summary>
     public class CounterPageHandler : AwpxPageHandler
     {
-        private long Amount;
+        // 1 until the submitted value is bound, so an action run without it shows in the total.
+        private long Amount = 1;
 
         public virtual long GetAmount()
         {
@@ -55,6 +57,11 @@ namespace BrileRix.Tests.Awpx
         {
             string total = GetNavigationStateAttribute("total");
             return (total == null) ? 0 : long.Parse(total);
+        }
+
+        public override AwpxForward Validate(AwpxErrors errors)
+        {
+            return (errors == null) ? null : CreateForwardToRender();
         }
 
         /// <summary>The submit handler of the action "Add".</summary>

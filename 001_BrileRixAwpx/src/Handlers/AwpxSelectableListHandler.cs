@@ -528,8 +528,7 @@ namespace BrileRix.Awpx.Handlers
          else
          {
             IJList o = GetOrderedPossible();
-            // The array is sized to the whole input list; a value not found in the possible list
-            // leaves its slot at 0, so it selects the first ordered item instead of being dropped.
+            // The array is sized to the whole input list and cut to the values found.
             SelectedIndices = new int[ selected.Size() ];
             IJIterator it = selected.Iterator();
             int dest = 0;
@@ -543,9 +542,10 @@ namespace BrileRix.Awpx.Handlers
                if (index != -1)
                {
                   SelectedIndices[dest] = index;
+                  dest ++;
                }
-               dest ++;
             }
+            Array.Resize(ref SelectedIndices, dest);
          }
       }
 

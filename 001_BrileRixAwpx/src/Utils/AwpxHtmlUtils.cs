@@ -63,12 +63,11 @@ public class AwpxHtmlUtils {
         // Loops until no copy of the parameter is left, so repeated names are all removed.
         for ( ; ; ) {
             bool qMark = false;
-            // Matches by prefix, so removing "id" also removes "idx=1".
-            int index = url.IndexOf("?" + Support.ToString(paramName));
+            int index = url.IndexOf("?" + Support.ToString(paramName) + "=");
             if (index != -1) {
                 qMark = true;
             } else {
-                index = url.IndexOf("&" + Support.ToString(paramName));
+                index = url.IndexOf("&" + Support.ToString(paramName) + "=");
             }
             // An index of 0 means the url itself starts with the marker and is left untouched.
             if (index < 1) {

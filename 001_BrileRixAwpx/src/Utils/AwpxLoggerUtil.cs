@@ -390,10 +390,10 @@ namespace BrileRix.Awpx.Utils
 			{
                 JCalendar rightNow = JCalendar.GetInstance();
                 rightNow.SetTime(new JDate(record.GetMillis()));
-                // Reads calendar fields 9 and 10 and zero-pads each to two digits, for example 7
-                // and 5 become "07:05". Only these two fields are printed on the console.
-                int hour = rightNow.Get(9);
-                int minute = rightNow.Get(10);
+                // Zero-pads the hour and minute to two digits, for example 7 and 5 become "07:05".
+                // Only these two fields are printed on the console.
+                int hour = rightNow.Get(JCalendar.HOUR_OF_DAY);
+                int minute = rightNow.Get(JCalendar.MINUTE);
                 return (hour < 10 ? "0" : "") + hour + ":" + ((minute < 10 ? "0" : "")) + minute;
 			}
 		}

@@ -779,6 +779,14 @@ namespace BrileRix.Awpx.Framework.Controller
 						}
 					}
 				}
+				else
+				{
+					// The formatter's refusals go to the page's validation too, as bind failures do.
+					foreach (AwpxError error in param.GetErrors().GetErrors())
+					{
+						AddErrorToMap(errors, target, error);
+					}
+				}
 			}
 
 			return errors;

@@ -1,0 +1,33 @@
+using System;
+using BrileRix.Awpx.Handlers;
+using BrileRix.Awpx.Utils;
+using BrileRix.Framework.Util;
+using BrileRix.Logging;
+using Xunit;
+
+namespace BrileRix.Tests.Awpx
+{
+    /// <summary>The handler library's selectable list and the framework's console log.</summary>
+    public class LibraryTests
+    {
+        [Fact]
+        public void SelectableListSelectsOnlyTheLabelsItHas()
+        {
+            AwpxSelectableListHandler list = new AwpxSelectableListHandler();
+            list.SetPossible(Arrays.AsList(new object[] { "red", "green", "blue" }));
+            list.SetSelectedLabelsCommaSeparated("purple,blue");
+            Assert.Equal(new object[] { "blue" }, list.GetSelected().ToArray());
+        }
+
+        [Fact]
+        public void ConsoleLogLineStartsWithTheHourAndMinute()
+        {
+            Logger logger = Logger.GetLogger("awpx.test.console");
+            AwpxLoggerUtil.SetConsoleLog(logger, Level.INFO);
+            LogRecord record = new LogRecord(Level.INFO, "m");
+            DateTime time = new DateTime(2026, 12, 13, 14, 7, 45, DateTimeKind.Local);
+            record.SetMillis((long) (time.ToUniversalTime() - new DateTime(1970, 1, 1)).TotalMilliseconds);
+            Assert.StartsWith("14:07 ", logger.GetHandlers()[0].GetFormatter().Format(record));
+        }
+    }
+}
