@@ -20,7 +20,7 @@ namespace BrileRix.Tests.Util
 
             public bool VarExists(string name)
             {
-                return name == "x";
+                return name == "x" || name == "ORDER";
             }
 
             public bool FuncExists(string name)
@@ -33,6 +33,22 @@ namespace BrileRix.Tests.Util
         public void ExpressionIsEvaluatedWithTheCallersVariables()
         {
             Expression e = new Expression("x * (2 + 3) > 19", new Variables());
+            e.Compile();
+            Assert.True(e.Evaluate().GetAsBoolean());
+        }
+
+        [Fact]
+        public void BooleansCompareWithNotEqual()
+        {
+            Expression e = new Expression("x > 1 NE x > 9", new Variables());
+            e.Compile();
+            Assert.True(e.Evaluate().GetAsBoolean());
+        }
+
+        [Fact]
+        public void OperatorWordDoesNotRunIntoAnIdentifier()
+        {
+            Expression e = new Expression("ORDER + 1 == 5 AND x == 4", new Variables());
             e.Compile();
             Assert.True(e.Evaluate().GetAsBoolean());
         }

@@ -43,6 +43,7 @@ namespace BrileRix.Tests.Xmlaccess
             string diff = CompareDocuments.Compare(one, "one", two, "two");
             Assert.Contains("/a/b", diff);
             Assert.Contains("u", diff);
+            Assert.Contains("while in two it's:", diff);
         }
     }
 }

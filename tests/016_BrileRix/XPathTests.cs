@@ -40,6 +40,23 @@ namespace BrileRix.Tests.Xmlaccess
         }
 
         [Fact]
+        public void ValidatingParseChecksTheDocumentAgainstTheGivenSchema()
+        {
+            string xsd = System.IO.Path.GetTempFileName();
+            System.IO.File.WriteAllText(xsd, "<xs:schema xmlns:xs='http://www.w3.org/2001/XMLSchema' targetNamespace='urn:p'>"
+                + "<xs:element name='part'><xs:complexType><xs:attribute name='sku'><xs:simpleType>"
+                + "<xs:restriction base='xs:string'><xs:pattern value='\\d{3}-[A-Z]{2}'/></xs:restriction>"
+                + "</xs:simpleType></xs:attribute></xs:complexType></xs:element></xs:schema>");
+            ParserFeatures features = new ParserFeatures();
+            features.SetValidatingParser(true);
+            features.AddSchemaDefinition("urn:p", xsd);
+            DocumentInstanceFactory.Create("<part xmlns='urn:p' sku='123-AB'/>", false, features);
+            Assert.ThrowsAny<System.Xml.Schema.XmlSchemaException>(
+                () => DocumentInstanceFactory.Create("<part xmlns='urn:p' sku='12-x'/>", false, features));
+            System.IO.File.Delete(xsd);
+        }
+
+        [Fact]
         public void ApFunctionsAndDocumentStepsRunThroughTheFunctionManager()
         {
             DocumentInstance doc = DocumentInstanceFactory.Create("<r><v>2</v><v>x</v><v>4</v></r>", false);
@@ -96,6 +113,18 @@ namespace BrileRix.Tests.Xmlaccess
             Assert.Equal("!request/a//b[@c = \"d\"] and count(e) > 2", tree.GetFullName());
             Assert.False(tree.IsOKOnMap());
             Assert.True(XPathExpressionFactory.Create("!request/a", Namespaces()).GetExpressionTree().IsOKOnMap());
+        }
+
+        [Fact]
+        public void ExpressionTreeToolWritesVariablesAndFunctionsAsXml()
+        {
+            string file = System.IO.Path.GetTempFileName();
+            BrileRix.Xmlaccess.XPath.ExpressionTree.Main(new string[] { "f($a, 1) > 3", file });
+            System.Xml.XmlDocument xml = new System.Xml.XmlDocument();
+            xml.Load(file);
+            System.IO.File.Delete(file);
+            Assert.Equal("$a", xml.SelectSingleNode("/BinaryOperatorNode/FunctionNode/LeafNode").InnerText);
+            Assert.Equal("3", xml.SelectSingleNode("/BinaryOperatorNode/NumberNode").InnerText);
         }
     
         [Fact]

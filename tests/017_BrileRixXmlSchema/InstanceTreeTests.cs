@@ -54,6 +54,15 @@ namespace BrileRix.Tests.XmlSchema
         }
 
         [Fact]
+        public void FractionsOfSecondsAreReadAsMilliseconds()
+        {
+            Assert.Equal("PT55.03S", new XSDurationParser("PT55.03S").GetDuration().ToString());
+            Assert.Equal("PT0.005S", new XSDurationParser("PT0.005S").GetDuration().ToString());
+            Assert.Equal("PT1.5S", new XSDurationParser("PT1.5S").GetDuration().ToString());
+            Assert.Equal(1078650302050L, new XSDateParser("2004-03-07T09:05:02.05Z").GetDate().GetTime());
+        }
+
+        [Fact]
         public void ValuesThatDoNotParseAreIllegal()
         {
             XSElementNode order = Root(SchemaTests.Load(), ShopSchema.Order("lots", "yes"));

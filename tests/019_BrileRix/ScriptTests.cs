@@ -70,6 +70,30 @@ namespace BrileRix.Tests.Ecmascript
         }
 
         [Fact]
+        public void ScriptBuildsAndPrintsXml()
+        {
+            ScriptContext script = new ScriptContext(Logger.GetLogger("test.ecmascript"));
+            script.Compile(
+                "function shape() {\n" +
+                "  var r = SE.CreateXML('<r><c>3</c></r>');\n" +
+                "  r.prependChild(SE.CreateXML('<l><a>1</a><b>2</b></l>').children());\n" +
+                "  return SE.CreateXML(\"<q k='v'>text</q>\").toXMLString() + ' ' +\n" +
+                "         SE.CreateXML('<p>one <!--c-->two<![CDATA[ & three]]></p>').text() + ' ' + r.toXMLString();\n" +
+                "}", "xml.js");
+            script.Enter();
+            try
+            {
+                script.Execute();
+                Assert.Equal("<q k=\"v\">text</q> one two & three <r>\n  <a>1</a>\n  <b>2</b>\n  <c>3</c>\n</r>",
+                             script.Call("shape", null));
+            }
+            finally
+            {
+                script.Exit();
+            }
+        }
+
+        [Fact]
         public void ScriptErrorsReachTheCaller()
         {
             ScriptContext script = new ScriptContext(Logger.GetLogger("test.ecmascript"));

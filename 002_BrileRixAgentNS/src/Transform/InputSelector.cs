@@ -161,7 +161,7 @@ public class InputSelector : AgentConfigItem {
         }
         if (type != null) {
         conf.ReportError(AgentConfig_Constants.ERROR, root, null,
-            "No transformation can be applied to the input selector {0}.  Use document='{0}'",
+            "No transformation can be applied to the input selector {0}.  Use document=''{0}''",
             type);
         }
     }

@@ -1418,9 +1418,14 @@ namespace BrileRix.Util.Expression
 						lhsValueB = lhs.GetAsBoolean();
 						bool result = false;
 										
-						// Only EQ, AND and OR are handled for BOOL; NE, LT, LE, GT and GE fall
-						// through and return false, so true NE false is false here.
+						// Only EQ, NE, AND and OR are handled for BOOL; LT, LE, GT and GE fall
+						// through and return false.
 						switch (opType) {
+							case Operator.NE:
+								if (lhsValueB != rhsValueB) {
+									result = true;
+								}
+								break;
 							case Operator.EQ:
 								if (lhsValueB == rhsValueB) {
 									result = true;

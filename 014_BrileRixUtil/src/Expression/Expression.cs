@@ -545,8 +545,8 @@ public class Expression
             return ParseStringLiteral();
         }
 
-        // A word that starts with the text of any operator, such as AND, OR, NOT, LT or EQ, goes
-        // to ParseOperator. The match is case-sensitive, so "and" is read as a variable.
+        // A word that is an operator, such as AND, OR, NOT, LT or EQ, goes to ParseOperator.
+        // The match is case-sensitive, so "and" is read as a variable.
         if (IsStartOfIdentifier(c))
         {
             int      i;
@@ -557,14 +557,15 @@ public class Expression
             int      savedPc;
             OperandToken      s;
 
-            // Only the prefix is compared, so an identifier that begins with an operator word,
-            // such as "ORDER", also takes the operator path.
+            // The whole word must match, so an identifier that begins with an operator word,
+            // such as "ORDER", is read as an identifier.
             for (i=0, size=OperatorList.Length; i<size; i++)
             {
                 len = OperatorList[i].Text.Length;
                 maxlen = TextLength - Pc;
 
-                if (maxlen >= len && StringSupport.RegionMatches(OperatorList[i].Text, false, 0, Text, Pc, len))
+                if (maxlen >= len && StringSupport.RegionMatches(OperatorList[i].Text, false, 0, Text, Pc, len)
+                    && (maxlen == len || !IsIdentifier(Text[Pc + len])))
                 {
                     return ParseOperator();
                 }

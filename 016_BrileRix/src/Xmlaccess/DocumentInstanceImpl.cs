@@ -356,10 +356,8 @@ namespace BrileRix.Xmlaccess
 				if (textReader != null) textReader.XmlResolver = null;
 				return input;
 			} else {
-				// External DTDs and entities are not fetched, whether or not the parser validates.
-				XmlTextReader textReader = input as XmlTextReader;
-				if (textReader != null) textReader.XmlResolver = null;
-				
+				// The readers keep their resolvers: with none, Mono's validating reader does not
+				// validate against the schemas.
 				// change input to a validating reader wrapper
 				XmlValidatingReader reader = new XmlValidatingReader(input);
 				
@@ -374,10 +372,6 @@ namespace BrileRix.Xmlaccess
 					IJMap_Entry entry = (IJMap_Entry)iter.Next();
 					coll.Add((string)entry.GetKey(), (string)entry.GetValue());
 				}
-				
-				// entities in the parsed document are not resolved from outside locations
-				reader.XmlResolver = null;
-				
 				
 				return reader;
 			}

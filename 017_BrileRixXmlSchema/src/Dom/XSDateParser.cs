@@ -175,15 +175,15 @@ namespace BrileRix.XmlSchema.Dom
         { minStr = StringSupport.Substring(time, firstIndex + 1, sepIndex);
 
           firstIndex = sepIndex;
-          // The fraction digits are parsed as a plain integer, so ".5" sets 5 milliseconds, not
-          // 500.
+          // The fraction digits are read as milliseconds, so ".5" sets 500 and ".05" 50; digits
+          // past the third are dropped.
           sepIndex = time.IndexOf('.', firstIndex + 1);
           // hr:min:sss
           if (sepIndex < 0)
             secStr = time.Substring(firstIndex + 1);
           else
           { secStr = StringSupport.Substring(time, firstIndex + 1, sepIndex);
-            msecStr = time.Substring(sepIndex + 1);
+            msecStr = (time.Substring(sepIndex + 1) + "00").Substring(0, 3);
           } 
         }
       }

@@ -199,7 +199,7 @@ namespace BrileRix.XmlSchema.Dom
       if (_secsOffset > 0)
         cal.Add(CAL_SECOND, IsNegative()? -_secsOffset : _secsOffset);
       
-      // Milliseconds are added as stored, so a parsed "1.5S" adds 5 ms, not 500 ms.
+      // Milliseconds are added as stored, so a parsed "1.5S" adds 500 ms.
       if (_msecOffset > 0)
         cal.Add(CAL_MILLISECOND, IsNegative()? -_msecOffset : _msecOffset);
 
@@ -273,10 +273,10 @@ namespace BrileRix.XmlSchema.Dom
         }
 
         buff.Append(_secsOffset);
-        // Milliseconds print as a raw integer after the point, so 5 ms gives "0.5S", which parses
-        // back as 5.
+        // Milliseconds print as three digits after the point, less trailing zeros, so 5 ms
+        // gives "0.005S" and 300 ms "0.3S".
         if (_msecOffset > 0)
-          buff.Append('.').Append(_msecOffset);
+          buff.Append('.').Append(_msecOffset.ToString("000").TrimEnd('0'));
 
         buff.Append('S');
       }

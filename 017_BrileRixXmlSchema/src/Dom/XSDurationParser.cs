@@ -118,9 +118,9 @@ namespace BrileRix.XmlSchema.Dom
                 _duration.SetSecondOffset(JInteger.ParseInt(field));
               else
               { _duration.SetSecondOffset(JInteger.ParseInt(StringSupport.Substring(field, 0, pointIndex)));
-                // The fraction is parsed as an integer, so "55.3S" sets 3 milliseconds and
-                // "55.03S" also sets 3.
-                _duration.SetMillisecondOffset(JInteger.ParseInt(field.Substring(pointIndex + 1)));
+                // The fraction is read as milliseconds: "55.3S" sets 300, "55.03S" 30; digits
+                // past the third are dropped.
+                _duration.SetMillisecondOffset(JInteger.ParseInt((field.Substring(pointIndex + 1) + "00").Substring(0, 3)));
               }
 
               // After seconds, every further designator fails the order check.

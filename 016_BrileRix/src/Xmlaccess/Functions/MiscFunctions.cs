@@ -141,7 +141,7 @@ namespace BrileRix.Xmlaccess.Functions
         if (finder is XPathExpressionManager)
           xpem = (XPathExpressionManager)finder;
         else
-          throw new XsltException(JMessageFormat.Format("There is no XPath expression named '{0}'.", new object[] { qname }));
+          throw new XsltException(JMessageFormat.Format("There is no XPath expression named ''{0}''.", new object[] { qname }));
 
         return xpem.Evaluate(qname);
       }

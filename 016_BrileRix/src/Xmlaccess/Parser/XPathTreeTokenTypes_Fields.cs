@@ -36,6 +36,8 @@ namespace BrileRix.Xmlaccess.Parser
 		/// <summary>A prefixed name test written as one token, "ap:x".</summary>
 		public const int NODE_TEST = XPathTokenTypes_Constants.QNAME;
 		public const int NUMBER = XPathTokenTypes_Constants.NUMBER;
+		/// <summary>A variable reference "$name": the name as its child.</summary>
+		public const int VARREF = XPathTokenTypes_Constants.VARREF;
 		public const int STRING = XPathTokenTypes_Constants.STRING;
 		public const int NODE_TYPE = XPathTokenTypes_Constants.NODE_TYPE;
 		/// <summary>A function name.</summary>

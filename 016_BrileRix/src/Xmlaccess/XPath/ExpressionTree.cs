@@ -57,14 +57,18 @@ namespace BrileRix.Xmlaccess.XPath
 			if (params_[0].Equals("-prompt"))			{
 				doPrompt = true;
 			}
+			// One reader for all the prompts: a reader buffers ahead, so a new one per line would
+			// lose piped input.
+			JBufferedReader inreader = new BrileRix.Framework.IO.JBufferedReader ((BrileRix.Framework.IO.JReader)new JInputStreamReader(BrileRix.Framework.Lang.JSystem.In));
 			while (!isDone)			{
 				if (doPrompt)				{
-					JBufferedReader inreader = new BrileRix.Framework.IO.JBufferedReader ((BrileRix.Framework.IO.JReader)new JInputStreamReader(BrileRix.Framework.Lang.JSystem.In));
 					BrileRix.Framework.Lang.JSystem.Out.Println("Enter parameters: ");
 					IJList params2 = new JArrayList();
 					// Tokens are split on whitespace, so an expression given at the prompt cannot
-					// contain spaces unless it is split into several parameters.
-					BrileRix.Framework.Util.JStringTokenizer t = new BrileRix.Framework.Util.JStringTokenizer(inreader.ReadLine());
+					// contain spaces unless it is split into several parameters. The end of the
+					// input ends the loop as an empty line does.
+					string line = inreader.ReadLine();
+					BrileRix.Framework.Util.JStringTokenizer t = new BrileRix.Framework.Util.JStringTokenizer(line == null ? "" : line);
 					while (t.HasMoreTokens())					{
 						params2.Add(t.NextToken());
 					}
@@ -320,6 +324,12 @@ namespace BrileRix.Xmlaccess.XPath
 				case XPathTreeTokenTypes_Fields.NUMBER: 
 					{
 						return new NumberNode(ast.GetText());
+					}
+
+				// A variable reference is a leaf named "$" and the variable's name, as in "$x".
+				case XPathTreeTokenTypes_Fields.VARREF: 
+					{
+						return new LeafNode("$" + Framework.Support.ToString(GetString(ast.GetFirstChild())));
 					}
 
 

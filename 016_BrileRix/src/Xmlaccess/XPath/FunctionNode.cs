@@ -51,6 +51,7 @@ namespace BrileRix.Xmlaccess.XPath
 			for (int i = 0; i < M_args.Length; i++)			{
 				M_args[i].AppendAsXML(creator);
 			}
+			AppendFinalXML(creator);
 		}
 
 		protected internal override void DoAppendNodes(IJSet set)		{

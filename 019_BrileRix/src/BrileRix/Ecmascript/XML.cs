@@ -274,14 +274,16 @@ namespace BrileRix.Ecmascript
 						x.Initialize(di, (XmlElement) n, encodingStyle); // recursion
 					}
 				}
-				else {
-					// Each non-element node overwrites M_text, so only the last one is kept;
-					// whitespace-only text becomes null.
-					M_text = n.Value;
-                    M_text = M_text.Trim();
-					if (M_text.Length == 0) {
-						M_text = null;
-					}
+				else if (NodeSupport.GetNodeType(n) == NodeSupport.TEXT_NODE || NodeSupport.GetNodeType(n) == NodeSupport.CDATA_SECTION_NODE) {
+					// Text and CDATA nodes are joined; comments and processing instructions are not text.
+					M_text = M_text + n.Value;
+				}
+			}
+			// whitespace-only text becomes null.
+			if (M_text != null) {
+				M_text = M_text.Trim();
+				if (M_text.Length == 0) {
+					M_text = null;
 				}
 			}
 		}
@@ -563,8 +565,6 @@ namespace BrileRix.Ecmascript
 						sb.Append(':');
 					}
 					sb.Append(LocalTagName);
-					// Attributes are written into the closing tag as well.
-					FillAttributes(sb);
 					sb.Append('>');			
 				}
 			}
@@ -964,9 +964,9 @@ namespace BrileRix.Ecmascript
 			else if (obj is XMLList) {
 				XMLList toPrepend = (XMLList) obj;
 				if (toPrepend.Kids != null) {
-					// Each item goes to the front, so a list is prepended in reverse order: [a, b]
-					// ends up as b, a, then the old children.
-					for (int i = 0, j = toPrepend.Kids.Size(); i < j; i++) {
+					// Each item goes to the front, so the list is walked from its end: [a, b]
+					// ends up as a, b, then the old children.
+					for (int i = toPrepend.Kids.Size() - 1; i >= 0; i--) {
 						XML x = (XML) toPrepend.Kids.Get(i);
 						AddChild(x, false);
 					}

@@ -187,13 +187,8 @@ namespace BrileRix.Security.PRP.Storekeeper {
             }
             
             System.String convertedSQLString = result.ToString();
-            //since #'s are ' we need to replace them as double ' for .NET
-            if (JSystem.GetProperty("os.arch").Equals(".NET")) {
-                convertedSQLString = convertedSQLString.Replace('#', ' ');
-            }
-            else {
-                convertedSQLString = convertedSQLString.Replace('#', '\'');
-            }
+            //since #'s are ' we need to replace them as double ' for the message format
+            convertedSQLString = convertedSQLString.Replace('#', '\'');
             
             return convertedSQLString;
         }
@@ -382,8 +377,7 @@ namespace BrileRix.Security.PRP.Storekeeper {
             SELENTRY_BYID_PATTERN = ConvertSQLString("select [@TARGET] from [@PCATALOG] where [@PID]={0}");
             GETBYID_PATTERN = ConvertSQLString("select [@PID], [@TARGET], [@GROUPS].[@GNAME], [@DTYPE], [@DTYPEVERSION], [@VERSION] from [@PCATALOG], [@GROUPS] where [@PID]={0} and [@GROUPS].[@GID]=[@PCATALOG].[@GROUPID]");
             GETBYKEY_PATTERN = ConvertSQLString("select [@PID], [@TARGET], [@GROUPS].[@GNAME], [@DTYPE], [@DTYPEVERSION], [@VERSION] from [@PCATALOG], [@GROUPS] where [@PCATALOG].[@TARGET]=#'{0}'# and [@GROUPS].[@GNAME]=#'{1}'# and [@PCATALOG].[@GROUPID]=[@GROUPS].[@GID]");
-            // The order uses the literal column LINE rather than the configured line column name.
-            GETBYID_DATA_PATTERN = ConvertSQLString("select [@DATA] from [@PDATA] where [@DID]={0} ORDER BY LINE");
+            GETBYID_DATA_PATTERN = ConvertSQLString("select [@DATA] from [@PDATA] where [@DID]={0} ORDER BY [@LINE]");
             SELALLID_PATTERN = ConvertSQLString("select [@PID] from [@PCATALOG]");
             SELALLGROUPS_PATTERN = ConvertSQLString("select [@GNAME] from [@GROUPS]");
             SELGROUP_PATTERN = ConvertSQLString("select [@GID] from [@GROUPS] where [@GNAME]=#'{0}'#");
