@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography.Xml;
 using System.Text;
 using System.Threading;
@@ -92,13 +94,19 @@ namespace BrileRix.Tests.Security
 			return Host.Soap(Host.BaseUrl + "/Echo.asmx", "<echo xmlns=\"urn:test:echo\"><text>" + text + "</text></echo>", "urn:test:echo/echo");
 		}
 
+		/// <summary>XML signature settings: the keystore ks signs with the alias signer and holds the
+		/// certificates the trust model trusts.</summary>
+		private static string Dsig(string trustModel)
+		{
+			return "<ap:xmldsigConfiguration enabled=\"true\"><ap:trustModel type=\"" + trustModel + "\"><ap:useKeystore ref=\"s:ks\"/></ap:trustModel>"
+				+ "<ap:signingKeys><ap:useKeystore ref=\"s:ks\"/></ap:signingKeys>"
+				+ "<ap:signatureParameters><ap:signingKey><ap:alias>signer</ap:alias></ap:signingKey></ap:signatureParameters></ap:xmldsigConfiguration>";
+		}
+
 		[Fact]
 		public void ResponseIsSignedWithTheConfiguredKey()
 		{
-			Configure("<ap:xmldsigConfiguration enabled=\"true\"><ap:trustModel type=\"trustIDs\"><ap:useKeystore ref=\"s:ks\"/></ap:trustModel>"
-				+ "<ap:signingKeys><ap:useKeystore ref=\"s:ks\"/></ap:signingKeys>"
-				+ "<ap:signatureParameters><ap:signingKey><ap:alias>signer</ap:alias></ap:signingKey></ap:signatureParameters></ap:xmldsigConfiguration>",
-				"<ap:operation name=\"echo\"><ap:output><ap:sign/></ap:output></ap:operation>");
+			Configure(Dsig("trustIDs"), "<ap:operation name=\"echo\"><ap:output><ap:sign/></ap:output></ap:operation>");
 			XmlDocument response = new XmlDocument();
 			response.PreserveWhitespace = true;
 			response.LoadXml(Echo("signed"));
@@ -108,6 +116,53 @@ namespace BrileRix.Tests.Security
 			check.LoadXml(sig);
 			Assert.True(check.CheckSignature(TestKeys.Signer.PublicKey.Key));
 		}
+
+		private static X509Certificate2 Pfx(string name)
+		{
+			return new X509Certificate2(TestKeys.DataFile(name), "", X509KeyStorageFlags.Exportable);
+		}
+
+		/// <summary>Calls echo with a body signed by the key of cert; KeyInfo holds the bare key value,
+		/// or cert followed by the certificates sent along.</summary>
+		private string SignedEcho(string text, X509Certificate2 cert, bool bareKey, params X509Certificate2[] sentAlong)
+		{
+			XmlDocument doc = new XmlDocument();
+			doc.PreserveWhitespace = true;
+			doc.LoadXml("<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Header><wsse:Security xmlns:wsse=\"http://schemas.xmlsoap.org/ws/2002/04/secext\"/></soap:Header>"
+				+ "<soap:Body Id=\"body\"><echo xmlns=\"urn:test:echo\"><text>" + text + "</text></echo></soap:Body></soap:Envelope>");
+			Microsoft.Web.Services.Security.SignedXml signed = new Microsoft.Web.Services.Security.SignedXml(doc);
+			signed.SigningKey = cert.PrivateKey;
+			Reference reference = new Reference("#body");
+			reference.AddTransform(new XmlDsigExcC14NTransform());
+			signed.AddReference(reference);
+			KeyInfoX509Data certs = new KeyInfoX509Data(cert);
+			foreach (X509Certificate2 other in sentAlong)
+			{
+				certs.AddCertificate(other);
+			}
+			signed.KeyInfo.AddClause(bareKey ? (KeyInfoClause) new RSAKeyValue((RSA) cert.PublicKey.Key) : certs);
+			signed.ComputeSignature();
+			doc.DocumentElement.FirstChild.FirstChild.AppendChild(doc.ImportNode(signed.GetXml(), true));
+			return Post(Host.BaseUrl + "/Echo.asmx", doc.OuterXml);
+		}
+
+		[Fact]
+		public void CheckSignatureTrustsACertificateOnlyThroughTheIssuersItChainsTo()
+		{
+			Configure(Dsig("trustCAs"), CheckSignature);
+			Assert.Contains("Client.SignatureUntrusted", SignedEcho("selfmade", Pfx("mallory.pfx"), false, TestKeys.Signer));
+			Assert.Contains("echo: issued", SignedEcho("issued", Pfx("issued.pfx"), false, TestKeys.Signer));
+		}
+
+		[Fact]
+		public void CheckSignatureTrustsABareKeyOfTheKeystore()
+		{
+			Configure(Dsig("trustIDs"), CheckSignature);
+			Assert.Contains("echo: bare", SignedEcho("bare", TestKeys.Signer, true));
+			Assert.Contains("Client.SignatureUntrusted", SignedEcho("stranger", Pfx("mallory.pfx"), true));
+		}
+
+		private const string CheckSignature = "<ap:operation name=\"echo\"><ap:input><ap:checkSignature/></ap:input></ap:operation>";
 
 		[Fact]
 		public void ResponseIsEncryptedForTheConfiguredCertificate()
@@ -130,6 +185,16 @@ namespace BrileRix.Tests.Security
 				+ "<ap:msKeystore provider=\"System\" location=\"CurrentUser\" name=\"MyStore\"/></ap:listCertificateNames></ap:keystoreQuery>");
 			Assert.Contains("CN=brilerix-test-signer", answer);
 			Assert.Contains(keyId, answer);
+			Assert.Contains(keyId, Host.Management("<ap:keystoreQuery xmlns:ap=\"" + AMF + "\"><ap:listKeyNames>"
+				+ "<ap:msKeystore provider=\"System\" location=\"CurrentUser\" name=\"MyStore\"/></ap:listKeyNames></ap:keystoreQuery>"));
+		}
+
+		[Fact]
+		public void KeystoreQueryOfAConfiguredKeystoreListsItsCertificatesAndKeys()
+		{
+			Configure(Dsig("trustIDs"), "");
+			Assert.Contains("CN=brilerix-test-signer", Host.Management("<ap:keystoreQuery xmlns:ap=\"" + AMF + "\" name=\"ks\"><ap:listCertificateNames/></ap:keystoreQuery>"));
+			Assert.Contains(TestKeys.SignerKeyId, Host.Management("<ap:keystoreQuery xmlns:ap=\"" + AMF + "\" name=\"ks\"><ap:listKeyNames/></ap:keystoreQuery>"));
 		}
 
 		/// <summary>The agent's policy store on the test database (own table names).</summary>
@@ -198,15 +263,21 @@ namespace BrileRix.Tests.Security
 		/// <summary>Posts body with the test user-information module's credential header.</summary>
 		private static string SoapAs(string url, string user, string password, string body)
 		{
+			return Post(url, "<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Header>"
+				+ "<ap:testCredential xmlns:ap=\"" + AMF + "\" username=\"" + user + "\" password=\"" + password + "\"/></soap:Header>"
+				+ "<soap:Body>" + body + "</soap:Body></soap:Envelope>");
+		}
+
+		/// <summary>Posts an envelope as a call of echo; returns the response text, whatever the status.</summary>
+		private static string Post(string url, string envelope)
+		{
 			using (WebClient client = new WebClient())
 			{
 				client.Headers["Content-Type"] = "text/xml; charset=utf-8";
 				client.Headers["SOAPAction"] = "\"urn:test:echo/echo\"";
 				try
 				{
-					return client.UploadString(url, "<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Header>"
-						+ "<ap:testCredential xmlns:ap=\"" + AMF + "\" username=\"" + user + "\" password=\"" + password + "\"/></soap:Header>"
-						+ "<soap:Body>" + body + "</soap:Body></soap:Envelope>");
+					return client.UploadString(url, envelope);
 				}
 				catch (WebException e)
 				{

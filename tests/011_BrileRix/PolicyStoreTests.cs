@@ -11,7 +11,7 @@ namespace BrileRix.Tests.Security
 	/// 127.0.0.1 (BRILERIX_TEST_DB overrides the connection string): the local storekeeper is
 	/// started from a policyStoreConfiguration, and policies written through a write accessor are
 	/// read back by target through a read accessor. Its own table names keep it apart from the data
-	/// store tests.
+	/// store tests; the data table's line column has a name of its own.
 	/// </summary>
 	public class PolicyStoreTests : IDisposable
 	{
@@ -31,11 +31,11 @@ namespace BrileRix.Tests.Security
 				+ "<ap:controllerConfiguration><ap:driver>NpgsqlConnection</ap:driver>"
 				+ "<ap:urlConnection>" + cs + "</ap:urlConnection></ap:controllerConfiguration>"
 				+ "<ap:tableNames>"
-				+ "<ap:groupsTable><ap:tableName>SK_GROUPS</ap:tableName><ap:columns><ap:identifier>ID</ap:identifier><ap:name>NAME</ap:name></ap:columns></ap:groupsTable>"
-				+ "<ap:entryTable><ap:tableName>SK_PCATALOG</ap:tableName><ap:columns><ap:identifier>POLICYID</ap:identifier><ap:target>TARGET</ap:target>"
+				+ "<ap:groupsTable><ap:tableName>SKL_GROUPS</ap:tableName><ap:columns><ap:identifier>ID</ap:identifier><ap:name>NAME</ap:name></ap:columns></ap:groupsTable>"
+				+ "<ap:entryTable><ap:tableName>SKL_PCATALOG</ap:tableName><ap:columns><ap:identifier>POLICYID</ap:identifier><ap:target>TARGET</ap:target>"
 				+ "<ap:groupIdentifier>GROUPID</ap:groupIdentifier><ap:dataType>DTYPE</ap:dataType><ap:dataTypeVersion>DTYPEVERSION</ap:dataTypeVersion><ap:version>VERSION</ap:version></ap:columns></ap:entryTable>"
-				+ "<ap:dataTable><ap:tableName>SK_PDATA</ap:tableName><ap:columns><ap:identifier>ID</ap:identifier><ap:line>LINE</ap:line><ap:data>DATA</ap:data></ap:columns></ap:dataTable>"
-				+ "<ap:propertiesTable><ap:tableName>SK_PROPERTIES</ap:tableName><ap:columns><ap:name>NAME</ap:name><ap:value>VALUE</ap:value></ap:columns></ap:propertiesTable>"
+				+ "<ap:dataTable><ap:tableName>SKL_PDATA</ap:tableName><ap:columns><ap:identifier>ID</ap:identifier><ap:line>SEQ</ap:line><ap:data>DATA</ap:data></ap:columns></ap:dataTable>"
+				+ "<ap:propertiesTable><ap:tableName>SKL_PROPERTIES</ap:tableName><ap:columns><ap:name>NAME</ap:name><ap:value>VALUE</ap:value></ap:columns></ap:propertiesTable>"
 				+ "</ap:tableNames></ap:policyStoreConfiguration>");
 			AccessManagerFactory.StartLocalStoreKeeper(SKConfig.NewInstance(cfg));
 			Manager = AccessManagerFactory.GetAccessManager();
@@ -47,7 +47,7 @@ namespace BrileRix.Tests.Security
 		}
 
 		[Fact]
-		public void PolicyIsStoredAndReadBackByTarget()
+		public void PolicyIsStoredUpdatedAndReadBackByTarget()
 		{
 			Assert.Equal(PRPStatus_Constants.OK, Manager.CheckGroup("tests").GetStatus());
 			PRPAccessor writer = Manager.GetWriteAccessor("tests");
@@ -66,6 +66,11 @@ namespace BrileRix.Tests.Security
 			Assert.Equal("echo needs an administrator", stored.GetDescription());
 			Assert.Equal("ap:isUserInRole('admin')", stored.GetRuleList().GetRule(0).GetExpression().GetAsString());
 			Assert.True(stored.GetRuleList().GetRule(0).IsNecessary());
+
+			policy.SetDescription("echo needs an operator");
+			Assert.Equal(PRPStatus_Constants.OK, writer.Update(policy).GetStatus());
+			reader.ClearCache(true);
+			Assert.Equal("echo needs an operator", ((Policy) reader.GetPolicy(reader.NewTarget(Service, "echo", Target_Constants.INPUT)).Get(0)).GetDescription());
 
 			Assert.Equal(0, reader.GetPolicy(reader.NewTarget(Service, "other", Target_Constants.INPUT)).Size());
 			Assert.Equal(PRPStatus_Constants.OK, writer.Remove(policy).GetStatus());

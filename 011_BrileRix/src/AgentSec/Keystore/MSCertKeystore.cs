@@ -391,21 +391,36 @@ namespace BrileRix.AgentSec.Keystore {
                 throw new BrileRix.Util.KeystoreConfigException(msg, ex);
             }
         }
+        /// <summary>
+        /// Answers a list-certificate-names or list-key-names query with this keystore's own
+        /// certificates, or those of its certificates that have a key.
+        /// </summary>
         public override string DispatchMessage(System.Xml.XmlNode n) {
             System.Xml.XmlNode param;
-            if ((param = BrileRix.AgentNS.XMLUtil.GetChild(n, "http://namespace.brilerix.com/amf", KeystoreBase.LIST_CERTIFICATE_NAMES)) != null) {
+            bool keysOnly = (param = BrileRix.AgentNS.XMLUtil.GetChild(n, "http://namespace.brilerix.com/amf", KeystoreBase.LIST_CERTIFICATE_NAMES)) == null;
+            if ((param != null || BrileRix.AgentNS.XMLUtil.GetChild(n, "http://namespace.brilerix.com/amf", KeystoreBase.LIST_KEY_NAMES) != null) && this.RefreshCheck()) {
+                BrileRix.Xmlaccess.Xml.XMLCreator xml = new BrileRix.Xmlaccess.Xml.XMLCreator(false);
+                int lvl = xml.BeginElement(keysOnly ? "ap:KeyNames" : "ap:CertificateNames");
+                foreach (System.Collections.DictionaryEntry e in this.certificates) {
+                    if (!keysOnly || this.keys [e.Key] != null) {
+                        WriteCertificate(xml, ((BrileRix.Framework.Security.Cert.JX509Certificate) e.Value).Certificate);
+                    }
+                }
+                xml.EndElement(lvl);
+                return xml.GetBuffer().ToString();
             }
             return null;
         }
         /// <summary>
-        /// Handles a list-certificate-names query without needing a configured keystore: the store
-        /// is opened from the attributes of the query element. Returns null when the query elements
-        /// are absent.
+        /// Handles a list-certificate-names or list-key-names query without needing a configured
+        /// keystore: the store is opened from the attributes of the query element. Returns null
+        /// when the query elements are absent.
         /// </summary>
         public static string ProcessMessageQuery(System.Xml.XmlNode n) {
             System.Xml.XmlNode child;
             System.Xml.XmlNode param;
-            if ((param = BrileRix.AgentNS.XMLUtil.GetChild(n, "http://namespace.brilerix.com/amf", KeystoreBase.LIST_CERTIFICATE_NAMES)) != null) {
+            bool keysOnly = (param = BrileRix.AgentNS.XMLUtil.GetChild(n, "http://namespace.brilerix.com/amf", KeystoreBase.LIST_CERTIFICATE_NAMES)) == null;
+            if (param != null || (param = BrileRix.AgentNS.XMLUtil.GetChild(n, "http://namespace.brilerix.com/amf", KeystoreBase.LIST_KEY_NAMES)) != null) {
                 if ((child = BrileRix.AgentNS.XMLUtil.GetChild(param, "http://namespace.brilerix.com/amf", BrileRix.AgentSec.Keystore.MSCertKeystore.MSCERT_KEYSTORE_TAG)) != null) {
                     if (child != null) {
                         System.Xml.XmlElement kparam = (System.Xml.XmlElement) child;
@@ -413,28 +428,16 @@ namespace BrileRix.AgentSec.Keystore {
                         string provider = KeystoreBase.IfNullEmpty(kparam.GetAttribute(BrileRix.AgentSec.Keystore.MSCertKeystore.PROVIDER_ATTR));
                         string location = KeystoreBase.IfNullEmpty(kparam.GetAttribute(BrileRix.AgentSec.Keystore.MSCertKeystore.LOCATION_ATTR));
                         BrileRix.Xmlaccess.Xml.XMLCreator xml = new BrileRix.Xmlaccess.Xml.XMLCreator(false);
-                        int lvl = xml.BeginElement("ap:CertificateNames");
+                        int lvl = xml.BeginElement(keysOnly ? "ap:KeyNames" : "ap:CertificateNames");
                         try {
                             Microsoft.Web.Services.Security.X509.X509CertificateStore store = OpenCertificateStore(location, provider, name);
                             Microsoft.Web.Services.Security.X509.X509CertificateCollection coll = store.Certificates;
                             // The counter is advanced at the end of the body, after the entry is
                             // written.
                             for (int i = 0; i < coll.Count;) {
-                                string subject = coll [i].GetName();
-                                string issuer = coll [i].GetIssuerName();
-                                string eff = coll [i].GetEffectiveDateString();
-                                string exp = coll [i].GetExpirationDateString();
-                                byte[] id = coll [i].GetKeyIdentifier();
-                                string idRep = System.Convert.ToBase64String(id, 0, id.Length);
-                                xml.BeginElement("ap:certificate");
-                                xml.AddAttr("supportEncryption", coll [i].SupportsDataEncryption ? "true" : "false");
-                                xml.AddAttr("supportSignature", coll [i].SupportsDigitalSignature ? "true" : "false");
-                                xml.WriteElement("ap:name", subject);
-                                xml.WriteElement("ap:issuerName", issuer);
-                                xml.WriteElement("ap:effectiveDate", eff);
-                                xml.WriteElement("ap:expirationDate", exp);
-                                xml.WriteElement("ap:identifier", idRep);
-                                xml.EndElement();
+                                if (!keysOnly || coll [i].Key != null) {
+                                    WriteCertificate(xml, coll [i]);
+                                }
                                 i++;
                             }
                         } catch (BrileRix.Util.KeystoreConfigException ex) {
@@ -446,6 +449,26 @@ namespace BrileRix.AgentSec.Keystore {
                 }
             }
             return null;
+        }
+        /// <summary>
+        /// Writes one certificate entry of a list answer.
+        /// </summary>
+        private static void WriteCertificate(BrileRix.Xmlaccess.Xml.XMLCreator xml, Microsoft.Web.Services.Security.X509.X509Certificate cert) {
+            string subject = cert.GetName();
+            string issuer = cert.GetIssuerName();
+            string eff = cert.GetEffectiveDateString();
+            string exp = cert.GetExpirationDateString();
+            byte[] id = cert.GetKeyIdentifier();
+            string idRep = System.Convert.ToBase64String(id, 0, id.Length);
+            xml.BeginElement("ap:certificate");
+            xml.AddAttr("supportEncryption", cert.SupportsDataEncryption ? "true" : "false");
+            xml.AddAttr("supportSignature", cert.SupportsDigitalSignature ? "true" : "false");
+            xml.WriteElement("ap:name", subject);
+            xml.WriteElement("ap:issuerName", issuer);
+            xml.WriteElement("ap:effectiveDate", eff);
+            xml.WriteElement("ap:expirationDate", exp);
+            xml.WriteElement("ap:identifier", idRep);
+            xml.EndElement();
         }
         private void _AP_Init() {
             this._keystoreShelfLife = KeystoreBase.DEFAULT_REFRESH_INTERVAL;

@@ -24,13 +24,14 @@ namespace BrileRix.Security.PRP
 		public const int PFILTER = 0x0000ff00;
 
 		/// <summary>
-		/// The state of a policy that the accessor's cache manages: POLICY_MODE is the action
-		/// byte and CACHE the progress byte that PRPCache gives a cached policy. A policy handed
-		/// to the broker for adding or updating is put in that state first (CACHE_IGNORE,
-		/// IGNORE_ALL_EXCEPT_PENDING), so the cache treats it like its own.
+		/// The states of a policy that the accessor manages: POLICY_MODE is the action byte of a
+		/// kept policy, CACHE the progress byte the broker gives it once the store has it (added
+		/// or fetched), PENDING the one PRPCache gives it while a change waits to be saved. A
+		/// policy handed to the broker for adding or updating is put in the pending state first
+		/// (CACHE_IGNORE, IGNORE_ALL_EXCEPT_PENDING), so an unsaved change is listed for saving.
 		/// </summary>
-		public const int POLICY_MODE = 2;
-		public const int CACHE = 0x00000100;
+		public const int POLICY_MODE = UPDATE;
+		public const int CACHE = PROCESSED;
 		public const int CACHE_IGNORE = POLICY_MODE;
 		public const int IGNORE_ALL_EXCEPT_PENDING = PENDING;
 	}

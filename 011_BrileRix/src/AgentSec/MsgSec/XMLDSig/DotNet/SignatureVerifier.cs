@@ -266,19 +266,39 @@ namespace BrileRix.AgentSec.MsgSec.XMLDSig.DotNet {
 				throw new BrileRix.Common.MsgSec.XmlDSig.XmlDsigRuntimeException(Errors.GetText("no-key-info"));
 			}
 			keyInfo.LoadXml(keyInfoElem);
-			System.Collections.ArrayList chain = new System.Collections.ArrayList();
+			// The first certificate is the signer's; the others are only offered as its issuers.
+			System.Security.Cryptography.X509Certificates.X509Certificate2 signer = null;
+			System.Security.Cryptography.X509Certificates.X509Chain path = new System.Security.Cryptography.X509Certificates.X509Chain();
+			path.ChainPolicy.RevocationMode = System.Security.Cryptography.X509Certificates.X509RevocationMode.NoCheck;
 			foreach(System.Security.Cryptography.Xml.KeyInfoClause clause in keyInfo) {
 				if(clause is System.Security.Cryptography.Xml.KeyInfoX509Data) {
 					foreach(System.Security.Cryptography.X509Certificates.X509Certificate c in ((System.Security.Cryptography.Xml.KeyInfoX509Data) clause).Certificates) {
-						chain.Add(new JX509Certificate(new Microsoft.Web.Services.Security.X509.X509Certificate(new System.Security.Cryptography.X509Certificates.X509Certificate2(c))));
+						if(signer == null) {
+							signer = new System.Security.Cryptography.X509Certificates.X509Certificate2(c);
+						} else {
+							path.ChainPolicy.ExtraStore.Add(new System.Security.Cryptography.X509Certificates.X509Certificate2(c));
+						}
 					}
 				} else if(clause is System.Security.Cryptography.Xml.RSAKeyValue && this.asymmetricKey == null) {
 					this.asymmetricKey = ((System.Security.Cryptography.Xml.RSAKeyValue) clause).Key;
 				}
 			}
-			this.SigningCertChain = (JX509Certificate[]) chain.ToArray(typeof(JX509Certificate));
+			// The chain is the signer's certificate and the issuers it really chains to: it ends at
+			// the first certificate that its issuer's key does not verify. Without a certificate
+			// it stays null, so the trust model judges the bare key.
+			if(signer != null) {
+				path.Build(signer);
+				System.Collections.ArrayList chain = new System.Collections.ArrayList();
+				foreach(System.Security.Cryptography.X509Certificates.X509ChainElement link in path.ChainElements) {
+					chain.Add(new JX509Certificate(new Microsoft.Web.Services.Security.X509.X509Certificate(link.Certificate)));
+					if(System.Array.Exists(link.ChainElementStatus, s => (s.Status & System.Security.Cryptography.X509Certificates.X509ChainStatusFlags.NotSignatureValid) != 0)) {
+						break;
+					}
+				}
+				this.SigningCertChain = (JX509Certificate[]) chain.ToArray(typeof(JX509Certificate));
+			}
 			// The certificate's key wins over a bare key value, so the key checked is the one trusted.
-			if(this.SigningCertChain.Length > 0) {
+			if(this.SigningCertChain != null) {
 				this.SigningKey = this.SigningCertChain[0].GetPublicKey();
 				this.asymmetricKey = this.SigningKey.PublicKey;
 			} else if(this.asymmetricKey != null) {
