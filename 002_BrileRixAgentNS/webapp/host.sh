@@ -3,7 +3,8 @@
 # nginx-light answers HTTP in front of it. The start scripts of the agent, the page framework and
 # the console lay out their applications and call it.
 #
-#   host.sh start RUN PORT FCGI_PORT [SERVER_SOFTWARE]   serves RUN/webapp; the servers' files go in RUN
+#   host.sh start RUN PORT FCGI_PORT [SERVER_SOFTWARE]   serves RUN/webapp; the servers' files go in RUN,
+#                                                        and returns once the application answers
 #   host.sh stop RUN
 #
 # SERVER_SOFTWARE, when given, is the server software the application is told (nginx's by default).
@@ -56,3 +57,12 @@ nohup fastcgi-mono-server4 /applications=/:"$RUN/webapp/" /socket=tcp:127.0.0.1:
   > "$RUN/fastcgi.log" 2>&1 &
 echo $! > "$RUN/fastcgi.pid"
 nginx -c "$RUN/nginx/nginx.conf" -p "$RUN/nginx"
+# nginx answers 502 until mono-fastcgi-server4 listens and the application has loaded.
+for i in $(seq 1 120); do
+  case $(curl -s -o /dev/null -m 60 -w '%{http_code}' "http://127.0.0.1:$PORT/") in
+    000|502) sleep 1 ;;
+    *) exit 0 ;;
+  esac
+done
+echo "The application on http://127.0.0.1:$PORT/ did not answer; see $RUN/fastcgi.log" >&2
+exit 1

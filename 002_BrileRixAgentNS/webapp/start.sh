@@ -42,4 +42,6 @@ if [ -n "$BRILERIX_APP_FILES" ]; then
 fi
 
 sh "$HERE/host.sh" start "$RUN" "$PORT" "$FCGI_PORT"
-echo "BrileRix agent ($AGENT_TYPE) on http://127.0.0.1:$PORT/ ; management at http://127.0.0.1:$PORT/brilerix/management"
+MANAGEMENT=/brilerix/management
+[ "$AGENT_TYPE" = "inProxy" ] && MANAGEMENT=/management
+echo "BrileRix agent ($AGENT_TYPE) on http://127.0.0.1:$PORT/ ; management at http://127.0.0.1:$PORT$MANAGEMENT"

@@ -4,7 +4,6 @@ using System.IO;
 using System.Net;
 using System.Runtime.CompilerServices;
 using System.Text;
-using System.Threading;
 using BrileRix.AgentNS.BackplaneNS.Servlet;
 
 namespace BrileRix.Tests.AgentNS
@@ -40,11 +39,11 @@ namespace BrileRix.Tests.AgentNS
         private readonly string Port;
         private readonly string FcgiPort;
 
-        public AgentHost(string agentType, string port, string fcgiPort)
+        public AgentHost(string agentType, string port, string fcgiPort, string appFiles = null)
         {
             Port = port;
             FcgiPort = fcgiPort;
-            string repo = Path.GetFullPath(Path.Combine(SourceDirectory(), "../.."));
+            string repo = Repository;
             Script = Path.Combine(repo, "002_BrileRixAgentNS/webapp/start.sh");
             Run = Path.Combine(Path.GetTempPath(), "brilerix-agent-test-" + port);
             if (Directory.Exists(Run))
@@ -54,23 +53,15 @@ namespace BrileRix.Tests.AgentNS
             BaseUrl = "http://127.0.0.1:" + port;
             ManagementUrl = BaseUrl + (agentType == "inProxy" ? "/management" : "/brilerix/management");
             Shell("start", agentType, new Uri(typeof(AgentHttpModule).Assembly.CodeBase).LocalPath,
-                  Path.Combine(repo, "tests/002_BrileRixAgentNS/webapp"));
-            for (int i = 0; i < 120; i++)
+                  appFiles ?? Path.Combine(repo, "tests/002_BrileRixAgentNS/webapp"));
+            // start.sh returns once the application answers: its first request is served.
+            if (!Management("<ap:pingAgent xmlns:ap=\"" + AMF + "\"/>").Contains("pingAgentOkay"))
             {
-                try
-                {
-                    if (Management("<ap:pingAgent xmlns:ap=\"" + AMF + "\"/>").Contains("pingAgentOkay"))
-                    {
-                        return;
-                    }
-                }
-                catch (WebException)
-                {
-                }
-                Thread.Sleep(1000);
+                throw new InvalidOperationException("The agent's web application did not start: " + File.ReadAllText(Path.Combine(Run, "fastcgi.log")));
             }
-            throw new InvalidOperationException("The agent's web application did not start: " + File.ReadAllText(Path.Combine(Run, "fastcgi.log")));
         }
+
+        public static readonly string Repository = Path.GetFullPath(Path.Combine(SourceDirectory(), "../.."));
 
         private static string SourceDirectory([CallerFilePath] string path = "")
         {

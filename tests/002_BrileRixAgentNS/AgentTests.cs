@@ -86,6 +86,49 @@ namespace BrileRix.Tests.AgentNS
             Assert.Matches(new Regex("<ap:response[^>]*><!\\[CDATA\\[.*echo: through the agent"), history);
         }
 
+        private string Configure(string ns, string settings, string operations)
+        {
+            Assert.Contains("configurationOkay", Host.Management(Registration("urn:test:regs")));
+            return Host.Management(Configuration(ns, settings, operations));
+        }
+
+        private string Configuration(string ns, string settings, string operations)
+        {
+            return "<ap:putConfiguration xmlns:ap=\"" + AMF + "\" ignoreVersion=\"true\"><ap:webServiceConfiguration targetNamespace=\"" + ns + "\" version=\"1\""
+                + " webServiceName=\"reg:Echo\" xmlns:reg=\"urn:test:regs\" xmlns:t=\"" + ns + "\"><ap:import targetNamespace=\"urn:test:regs\"/>"
+                + settings + "<ap:operationEvents>" + operations + "</ap:operationEvents></ap:webServiceConfiguration></ap:putConfiguration>";
+        }
+
+        [Fact]
+        public void FileLogKeepsItsNameWhenConfiguredAgain()
+        {
+            string log = "<ap:logDestination name=\"traffic\"><ap:fileLog>echoTraffic.xml</ap:fileLog></ap:logDestination>";
+            string operations = "<ap:operation name=\"echo\"><ap:input><ap:log><ap:input><ap:request/></ap:input><ap:logDestination ref=\"t:traffic\"/></ap:log></ap:input></ap:operation>";
+            Assert.Contains("configurationOkay", Configure("urn:test:filelog", log, operations));
+            // The file is open with the same content type: it is shared, not renamed.
+            string again = Host.Management(Configuration("urn:test:filelog", log, operations));
+            Assert.Contains("configurationOkay", again);
+            Assert.DoesNotContain("echoTraffic-1", again);
+        }
+
+        [Fact]
+        public void FailedResponseProcessingIsAnsweredWithAFault()
+        {
+            Assert.Contains("configurationOkay", Configure("urn:test:plain", "<ap:logDestination name=\"seen\"><ap:programLog/></ap:logDestination>",
+                "<ap:operation name=\"plain\"><ap:output><ap:log><ap:input><ap:response/></ap:input><ap:logDestination ref=\"t:seen\"/></ap:log></ap:output></ap:operation>"));
+            // The application answers text, which the output phase cannot take.
+            string answer = Host.Soap(Host.BaseUrl + "/Echo.asmx", "<plain xmlns=\"urn:test:echo\"><text>unprocessed</text></plain>", "urn:test:echo/plain");
+            Assert.Contains("Server.UnexpectedException", answer);
+            Assert.Contains("not XML", answer);
+        }
+
+        [Fact]
+        public void AgentRunsOnceTheRequestIsAuthenticated()
+        {
+            // The web application's Global.asax authenticates "?user=" requests.
+            Assert.Contains("user=\"alice\"", Host.Soap(Host.ManagementUrl + "?user=alice", "<ap:simpleLogin xmlns:ap=\"" + AMF + "\"/>", null));
+        }
+
         [Fact]
         public void PivotAnswersInTheInputPhaseWithTheActionStatus()
         {
@@ -147,6 +190,8 @@ namespace BrileRix.Tests.AgentNS
             string operation = Proxy.Soap(Proxy.BaseUrl + "/service/Echo", "<nope xmlns=\"urn:test:echo\"/>", null);
             Assert.Contains("Server.UnknownOperation", operation);
             Assert.Contains("<ap:name>Echo.echo</ap:name>", operation);
+            // The fault's text comes from the agent's error bundle, not the bare key.
+            Assert.Contains("<faultstring>The web service Echo has no operation nope.</faultstring>", operation);
             string url = Proxy.Soap(Proxy.BaseUrl + "/no/such/service", "<echo xmlns=\"urn:test:echo\"/>", null);
             Assert.Contains("Server.UnknownOperation", url);
         }

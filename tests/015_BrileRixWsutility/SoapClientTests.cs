@@ -12,13 +12,15 @@ namespace BrileRix.Tests.Wsutility {
 		private static readonly string REQUEST =
 			QuoteService.Envelope("<q:GetQuote xmlns:q='" + QuoteService.NS + "'><q:symbol>ACME</q:symbol></q:GetQuote>");
 
-		/// <summary>Calls GetQuote on the port the WSDL gives for the service.</summary>
-		private static XmlDocument Call(QuoteService service) {
+		private static WebServiceClient Client(QuoteService service) {
 			WSDLReader reader = QuoteService.Read(QuoteService.Wsdl(service.Url));
 			Port port = reader.GetService(new QName(QuoteService.NS, "QuoteService")).GetPort("QuoteSoap");
-			WSEndpoint endpoint = WSClient.CreateEndpoint(new WSDLDestination(port, port.FindOperationBaseName("GetQuote")));
-			WebServiceClient client = new WebServiceClient(endpoint);
-			return client.Call(new HTTPSession(), DocumentInstanceFactory.Create(REQUEST, false)).GetDOM();
+			return new WebServiceClient(WSClient.CreateEndpoint(new WSDLDestination(port, port.FindOperationBaseName("GetQuote"))));
+		}
+
+		/// <summary>Calls GetQuote on the port the WSDL gives for the service.</summary>
+		private static XmlDocument Call(QuoteService service) {
+			return Client(service).Call(new HTTPSession(), DocumentInstanceFactory.Create(REQUEST, false)).GetDOM();
 		}
 
 		private static string Text(XmlDocument doc, string localName) {
@@ -33,6 +35,23 @@ namespace BrileRix.Tests.Wsutility {
 
 				Assert.Equal("42.5", reply.GetElementsByTagName("price", QuoteService.NS)[0].InnerText);
 				Assert.Equal("\"urn:test:quote#GetQuote\"", service.ReceivedSoapAction);
+				Assert.Contains("ACME", service.ReceivedBody);
+			}
+		}
+
+		[Fact]
+		public void SendsAMessageSetFromText() {
+			using (QuoteService service = new QuoteService(200, "text/xml; charset=utf-8",
+					QuoteService.Envelope("<q:GetQuoteResponse xmlns:q='" + QuoteService.NS + "'><q:price>7</q:price></q:GetQuoteResponse>"))) {
+				// As the monitoring ping sends its message: the text goes out as UTF-8.
+				WebServiceClient client = Client(service);
+				HTTPSession session = new HTTPSession();
+				WSMessage message = client.CreateMessage(session);
+				message.SetContentString(REQUEST);
+				WSMessage reply = client.Call(session, message);
+
+				Assert.Null(reply.GetError());
+				Assert.Equal("7", reply.GetContentDocument().GetDOM().GetElementsByTagName("price", QuoteService.NS)[0].InnerText);
 				Assert.Contains("ACME", service.ReceivedBody);
 			}
 		}

@@ -1,8 +1,14 @@
 using System;
+using System.IO;
+using System.Text;
+using System.Web;
+using System.Web.Hosting;
+using BrileRix.Framework.Servlet;
 using System.Xml;
 using BrileRix.Protocol.Mime;
 using BrileRix.Wsutility.Messaging.Messages;
 using BrileRix.Wsutility.Messaging.Transports.Http;
+using BrileRix.Wsutility.Messaging.Transports.Http.Servlet;
 using BrileRix.Wsutility.Wsdl;
 using BrileRix.Wsutility.Wsdl.Converters;
 using BrileRix.Xmlaccess;
@@ -11,6 +17,28 @@ using Xunit;
 
 namespace BrileRix.Tests.Wsutility {
 	public class SoapConverterTests {
+		/// <summary>A POST with a body of the given length, as ASP.NET hands it on.</summary>
+		private class Post : SimpleWorkerRequest {
+			private readonly int Length;
+			internal Post(int length) : base("/", Path.GetTempPath(), "quote", "", new StringWriter()) { Length = length; }
+			public override string GetHttpVerbName() { return "POST"; }
+			public override string GetKnownRequestHeader(int index) {
+				return index == HeaderContentLength ? Length.ToString() : index == HeaderContentType ? "text/xml" : null;
+			}
+		}
+
+		[Fact]
+		public void ListenerRequestKeepsItsBodyWhenItsPathIsRewritten() {
+			byte[] body = Encoding.UTF8.GetBytes(QuoteService.Envelope("<GetQuote xmlns='" + QuoteService.NS + "'/>"));
+			JHttpServletRequest request = new JHttpServletRequest(new HttpContext(new Post(body.Length)).Request, null, new MemoryStream(body));
+			ServletListenerRequestMessage message = new ServletListenerRequestMessage(null, request);
+
+			message.SetRequestPath("/other");
+
+			Assert.Equal("/other", message.GetRequestPath());
+			Assert.Equal(body, message.GetMessageContent().GetBytesContent());
+		}
+
 		[Fact]
 		public void ConvertsAnAbstractDocumentToASoapEnvelopeAndBack() {
 			WSDLReader reader = QuoteService.Read(QuoteService.Wsdl("http://127.0.0.1:1/quote"));

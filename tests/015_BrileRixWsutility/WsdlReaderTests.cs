@@ -1,4 +1,5 @@
 using System;
+using BrileRix.Framework.Util;
 using BrileRix.Wsutility.Wsdl;
 using BrileRix.Xmlaccess.Xml;
 using Xunit;
@@ -28,6 +29,22 @@ namespace BrileRix.Tests.Wsutility {
 
 			Assert.True(reader.HasErrors());
 			Assert.Contains("Port type", reader.GetErrors().ToString());
+		}
+
+		[Fact]
+		public void MatchesOverloadedOperationsOfBindingAndPortType() {
+			// A second GetQuote, one-way: port type and binding name both by their unnamed phases.
+			string wsdl = QuoteService.Wsdl("http://127.0.0.1:1/quote")
+				.Replace("</operation></portType>", "</operation><operation name='GetQuote'><input message='tns:GetQuoteOut'/></operation></portType>")
+				.Replace("</operation></binding>", "</operation><operation name='GetQuote'><soap:operation soapAction='urn:test:quote#Note'/>"
+					+ "<input><soap:body use='literal'/></input></operation></binding>");
+			WSDLReader reader = QuoteService.Read(wsdl);
+
+			Assert.False(reader.HasErrors(), reader.GetErrors().ToString());
+			string names = "";
+			for (IJIterator i = reader.GetService(new QName(QuoteService.NS, "QuoteService")).GetPort("QuoteSoap").GetBinding().GetOperations().Iterator(); i.HasNext(); )
+				names += ((OperationExtension) i.Next()).GetOperation().GetName() + " ";
+			Assert.Equal("GetQuote(GetQuoteRequest,GetQuoteResponse) GetQuote(GetQuote) ", names);
 		}
 
 		[Fact]

@@ -153,8 +153,8 @@ namespace BrileRix.Wsutility.Wsclient
 			M_doc = null;
 			M_node = null;
 			M_string = content;
-			// Strings are always stored as UTF-8 bytes; M_encoding is left from earlier content
-			// and is not set to UTF-8 here.
+			// Strings are always stored as UTF-8 bytes.
+			M_encoding = UTF_8_ENCODING;
 			BytesFromString(UTF_8_ENCODING);
 			M_hasContent = true;
 		}

@@ -149,7 +149,7 @@ namespace BrileRix.Wsutility.Wsdl
 				if (pe.Type == Phase.Type.INPUT) {
 					isReq = true;
 					// An output placed before the input makes the order ambiguous.
-					if (resName != null) {
+					if (isRes) {
 						ambigReq = true;
 					}
 
@@ -168,19 +168,19 @@ namespace BrileRix.Wsutility.Wsdl
 			if (reqName == null && isReq) {
 				// make a Request variant
 				if (isRes) {
+					// As on the port type: an operation "Op" with unnamed phases gives
+					// "Op(OpRequest,OpResponse)" in input-first order and
+					// "Op(OpResponse,OpSolicit)" when output comes first.
 					if (ambigReq) {
-						// For example, an operation "Op" with unnamed phases gives
-						// "Op(OpResponse,OpSolicit)" in input-first order and
-						// "Op(OpRequest,OpResponse)" when output comes first.
-						reqName = Support.ToString(Name) + "Request";
+						reqName = Support.ToString(Name) + "Response";
 					}
 					else {
-						reqName = Support.ToString(Name) + "Response";
+						reqName = Support.ToString(Name) + "Request";
 					}
 				}
 				else {
 					// With only an input or only an output, that phase takes the bare name, e.g.
-					// "Op(Op,)".
+					// "Op(Op)".
 					reqName = Name;
 				}
 			}
@@ -189,10 +189,10 @@ namespace BrileRix.Wsutility.Wsdl
 				// make Response/Solicit variants
 				if (isReq) {
 					if (ambigReq) {
-						resName = Support.ToString(Name) + "Response";
+						resName = Support.ToString(Name) + "Solicit";
 					}
 					else {
-						resName = Support.ToString(Name) + "Solicit";
+						resName = Support.ToString(Name) + "Response";
 					}
 				}
 				else {
@@ -200,7 +200,7 @@ namespace BrileRix.Wsutility.Wsdl
 				}
 			}
 
-			OverloadName = Support.ToString(Name) + "(" + Support.ToString(reqName != null ? reqName : "") + "," + Support.ToString(resName != null ? resName : "") + ")";
+			OverloadName = Support.ToString(Name) + "(" + Support.ToString(reqName != null ? reqName : "") + (resName != null ? "," : "") + Support.ToString(resName != null ? resName : "") + ")";
 		}
 
 		public virtual Binding GetBinding() {

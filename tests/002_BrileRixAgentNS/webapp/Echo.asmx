@@ -16,4 +16,14 @@ public class Echo : WebService
     {
         return text.ToUpper();
     }
+
+    // Answers with text, not XML.
+    [WebMethod]
+    public string plain(string text)
+    {
+        Context.Response.ContentType = "text/plain";
+        Context.Response.Write(text);
+        Context.Response.End();
+        return null;
+    }
 }

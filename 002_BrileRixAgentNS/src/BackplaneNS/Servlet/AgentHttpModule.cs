@@ -10,6 +10,7 @@ using BrileRix.Wsutility.Messaging.Messages;
 using BrileRix.Wsutility.Messaging.Service;
 using BrileRix.Wsutility.Messaging.Transports.Http;
 using BrileRix.Wsutility.Messaging.Transports.Http.Servlet;
+using BrileRix.Xmlaccess;
 
 namespace BrileRix.AgentNS.BackplaneNS.Servlet
 {
@@ -32,7 +33,7 @@ namespace BrileRix.AgentNS.BackplaneNS.Servlet
 
         public void Init(HttpApplication app)
         {
-            app.BeginRequest += OnBeginRequest;
+            app.PostAuthenticateRequest += OnAuthenticatedRequest;
             app.EndRequest += OnEndRequest;
         }
 
@@ -56,7 +57,7 @@ namespace BrileRix.AgentNS.BackplaneNS.Servlet
             }
         }
 
-        private void OnBeginRequest(object sender, EventArgs e)
+        private void OnAuthenticatedRequest(object sender, EventArgs e)
         {
             HttpApplication app = (HttpApplication) sender;
             HttpRequest httpRequest = app.Context.Request;
@@ -64,8 +65,20 @@ namespace BrileRix.AgentNS.BackplaneNS.Servlet
             // stream is first made: the agent runs the request there, and the application reads
             // what the filter hands on, the request as the input actions left it.
             bool answered = false;
-            httpRequest.Filter = new RequestFilter(httpRequest.Filter, delegate(byte[] body) { answered = Service(app, app.Context, ref body); return body; });
+            RequestFilter filter = new RequestFilter(httpRequest.Filter, delegate(byte[] body) { answered = Service(app, app.Context, ref body); return body; });
+            httpRequest.Filter = filter;
             httpRequest.InputStream.Position = 0;
+            if (!filter.Done)
+            {
+                // A module before the agent (the traffic tap) made the input stream already, so the
+                // filter is never read: the agent runs on that stream, and the application gets the
+                // body as it came.
+                MemoryStream original = new MemoryStream();
+                httpRequest.InputStream.CopyTo(original);
+                httpRequest.InputStream.Position = 0;
+                byte[] body = original.ToArray();
+                answered = Service(app, app.Context, ref body);
+            }
             if (answered)
             {
                 app.CompleteRequest();
@@ -127,7 +140,7 @@ namespace BrileRix.AgentNS.BackplaneNS.Servlet
         {
             private readonly Stream Source;
             private readonly Func<byte[], byte[]> Rewrite;
-            private bool Done;
+            internal bool Done;
 
             internal RequestFilter(Stream source, Func<byte[], byte[]> rewrite)
             {
@@ -210,7 +223,13 @@ namespace BrileRix.AgentNS.BackplaneNS.Servlet
                 catch (Exception e)
                 {
                     Logger.Log(Level.SEVERE, "Response processing failed: {0}", e);
-                    bytes = Collected.ToArray();
+                    // The application's response is not sent unprocessed: the agent answers with
+                    // the fault, as for a request it fails on.
+                    DocumentInstance fault = XMLUtil.BuildFault("Server.UnexpectedException",
+                        "Unexpected exception \"" + e.Message + "\" while processing the response.", null, e);
+                    bytes = fault.GetSource();
+                    Response.StatusCode = 500;
+                    Response.ContentType = "text/xml; charset=" + fault.GetEncoding();
                 }
                 Sink.Write(bytes, 0, bytes.Length);
                 Sink.Flush();

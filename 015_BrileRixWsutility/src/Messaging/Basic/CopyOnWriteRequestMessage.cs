@@ -130,8 +130,7 @@ namespace BrileRix.Wsutility.Messaging.Basic
 
 		public virtual MessageContent GetMessageContent()
 		{
-			// Content is read through the header message, not the body message.
-			return M_headerMessage.GetMessageContent();
+			return M_bodyMessage.GetMessageContent();
 		}
 
 		/// <summary>

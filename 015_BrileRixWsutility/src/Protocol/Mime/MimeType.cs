@@ -215,6 +215,28 @@ namespace BrileRix.Protocol.Mime
             return sb.ToString();
         }
 
+        /// <summary>
+        /// True when the other type has the same type, subtype and parameters; names compare
+        /// without regard to case, parameter values exactly and in any order.
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            MimeType other = obj as MimeType;
+            if (other == null || !IsType(other.M_primaryType, other.M_subType) || other.M_params.Count != M_params.Count)
+                return false;
+            foreach (DictionaryEntry e in M_params)
+            {
+                if (!Equals(e.Value, other.M_params[e.Key]))
+                    return false;
+            }
+            return true;
+        }
+
+        public override int GetHashCode()
+        {
+            return StringComparer.OrdinalIgnoreCase.GetHashCode(M_primaryType ?? "") ^ StringComparer.OrdinalIgnoreCase.GetHashCode(M_subType ?? "");
+        }
+
         private static bool IsToken(string s)
         {
             if (s.Length == 0)
