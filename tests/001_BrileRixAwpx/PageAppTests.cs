@@ -73,6 +73,7 @@ namespace BrileRix.Tests.Awpx
         {
             Assert.Contains("function awpxValidateWithDialog(", App.Get("/awpx/html/js/awpxValidate.js"));
             Assert.Contains("function awpxPopupClose(", App.Get("/awpx/html/js/awpxPopup.js"));
+            Assert.Contains("function awpxHelp_displayHelpUrl(", App.Get("/awpx/html/js/awpxHelp.js"));
         }
 
         [Fact]
