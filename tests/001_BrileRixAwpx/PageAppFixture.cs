@@ -121,7 +121,8 @@ namespace BrileRix.Tests.Awpx
             return Send(request, Encoding.UTF8.GetBytes(body.ToString()));
         }
 
-        private static string Send(HttpWebRequest request, byte[] body)
+        /// <summary>Sends the request with the body, if any; returns the response text, whatever the status.</summary>
+        internal static string Send(HttpWebRequest request, byte[] body)
         {
             request.Timeout = 120000;
             request.UserAgent = "BrileRix.Tests";

@@ -91,36 +91,13 @@ namespace BrileRix.Tests.AgentNS
             HttpWebRequest request = (HttpWebRequest) WebRequest.Create(url);
             request.Method = "POST";
             request.ContentType = "text/xml; charset=utf-8";
-            request.Timeout = 120000;
             if (soapAction != null)
             {
                 request.Headers.Add("SOAPAction", "\"" + soapAction + "\"");
             }
-            byte[] bytes = Encoding.UTF8.GetBytes(
+            return BrileRix.Tests.Awpx.PageAppFixture.Send(request, Encoding.UTF8.GetBytes(
                 "<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body>"
-                + body + "</soap:Body></soap:Envelope>");
-            using (Stream s = request.GetRequestStream())
-            {
-                s.Write(bytes, 0, bytes.Length);
-            }
-            HttpWebResponse response;
-            try
-            {
-                response = (HttpWebResponse) request.GetResponse();
-            }
-            catch (WebException e)
-            {
-                if (e.Response == null)
-                {
-                    throw;
-                }
-                response = (HttpWebResponse) e.Response;
-            }
-            using (response)
-            using (StreamReader reader = new StreamReader(response.GetResponseStream()))
-            {
-                return reader.ReadToEnd();
-            }
+                + body + "</soap:Body></soap:Envelope>"));
         }
 
         public string Management(string body)

@@ -27,23 +27,34 @@ namespace BrileRix.Tests.Wsm
 			return bundle;
 		}
 
+		private static WSOpContextDef QuoteContext(ExceptionManager model, ApplicationDef app)
+		{
+			WSOpContextDef context = model.GetModelFactory().NewContextInstance(app, model.FindWebServiceOperationDef("StockQuoteService", "GetQuote"));
+			app.AddContext(context);
+			return context;
+		}
+
+		private static ExceptionEngine Load(ExceptionManager model)
+		{
+			XmlDocument doc = DocumentInstanceFactory.NewDocument();
+			model.PopulateDocument(doc);
+			ExceptionEngine engine = ExceptionEngine.GetInstance("engine-test");
+			engine.LoadFromDocument(DocumentInstanceFactory.Create(doc, false), 1, 1);
+			return engine;
+		}
+
 		[Fact]
 		public void FaultTriggerRaisesAnExceptionUntilCleared()
 		{
 			ExceptionManager model = ModelTests.NewModel();
 			ApplicationDef app = (ApplicationDef) model.GetApplications().Get(0);
-			WSOpContextDef context = model.GetModelFactory().NewContextInstance(app, model.FindWebServiceOperationDef("StockQuoteService", "GetQuote"));
-			app.AddContext(context);
+			WSOpContextDef context = QuoteContext(model, app);
 			ExceptionTemplate template = new ExceptionTemplate(app.GetIdNumber(), "QuoteFault", "");
 			TriggerRuleDef rule = new TriggerRuleDef("QuoteFault", "fault.exists", context, "fault", "QuoteFault");
 			context.AddTriggerCondition(rule);
 			template.AddTriggerCondition(rule);
 			app.AddExceptionHandler(template);
-			XmlDocument doc = DocumentInstanceFactory.NewDocument();
-			model.PopulateDocument(doc);
-
-			ExceptionEngine engine = ExceptionEngine.GetInstance("engine-test");
-			engine.LoadFromDocument(DocumentInstanceFactory.Create(doc, false), 1, 1);
+			ExceptionEngine engine = Load(model);
 			engine.ProcessMsg("StockQuoteService", "GetQuote", Message(Request, 1, false), Message(Response, 2, false));
 			Assert.Null(engine.GetExceptions());
 
@@ -60,8 +71,7 @@ namespace BrileRix.Tests.Wsm
 		{
 			ExceptionManager model = ModelTests.NewModel();
 			ApplicationDef app = (ApplicationDef) model.GetApplications().Get(0);
-			WSOpContextDef context = model.GetModelFactory().NewContextInstance(app, model.FindWebServiceOperationDef("StockQuoteService", "GetQuote"));
-			app.AddContext(context);
+			WSOpContextDef context = QuoteContext(model, app);
 			ComputedContextPropertyDef symbol = new ComputedContextPropertyDef("quoteSymbol",
 				"ctx.StockQuoteService.GetQuote.request[0].Body[0].GetQuote[0].symbol[0].text().toLowerCase()");
 			symbol.SetECMAScript(true);
@@ -71,11 +81,7 @@ namespace BrileRix.Tests.Wsm
 			context.AddTriggerCondition(rule);
 			template.AddTriggerCondition(rule);
 			app.AddExceptionHandler(template);
-			XmlDocument doc = DocumentInstanceFactory.NewDocument();
-			model.PopulateDocument(doc);
-
-			ExceptionEngine engine = ExceptionEngine.GetInstance("engine-test");
-			engine.LoadFromDocument(DocumentInstanceFactory.Create(doc, false), 1, 1);
+			ExceptionEngine engine = Load(model);
 			engine.ClearExceptions("IbmQuoted");
 			engine.ProcessMsg("StockQuoteService", "GetQuote", Message(Request, 1, false), null);
 			IJList exceptions = engine.GetExceptions();
@@ -89,8 +95,7 @@ namespace BrileRix.Tests.Wsm
 		{
 			ExceptionManager model = ModelTests.NewModel();
 			ApplicationDef app = (ApplicationDef) model.GetApplications().Get(0);
-			WSOpContextDef context = model.GetModelFactory().NewContextInstance(app, model.FindWebServiceOperationDef("StockQuoteService", "GetQuote"));
-			app.AddContext(context);
+			WSOpContextDef context = QuoteContext(model, app);
 			ExceptionTemplate template = new ExceptionTemplate(app.GetIdNumber(), "IbmRequested", "");
 			TriggerRuleDef rule = new TriggerRuleDef("IbmRequested",
 				"ctx.StockQuoteService.GetQuote.request[0].Body[0].GetQuote[0].symbol[0].text() == 'IBM'", context, "request", "IbmRequested");
@@ -98,11 +103,7 @@ namespace BrileRix.Tests.Wsm
 			context.AddTriggerCondition(rule);
 			template.AddTriggerCondition(rule);
 			app.AddExceptionHandler(template);
-			XmlDocument doc = DocumentInstanceFactory.NewDocument();
-			model.PopulateDocument(doc);
-
-			ExceptionEngine engine = ExceptionEngine.GetInstance("engine-test");
-			engine.LoadFromDocument(DocumentInstanceFactory.Create(doc, false), 1, 1);
+			ExceptionEngine engine = Load(model);
 			engine.ClearExceptions("IbmRequested");
 			engine.ProcessMsg("StockQuoteService", "GetQuote", Message(Request, 1, false), null);
 			IJList exceptions = engine.GetExceptions();
@@ -116,18 +117,13 @@ namespace BrileRix.Tests.Wsm
 		{
 			ExceptionManager model = ModelTests.NewModel();
 			ApplicationDef app = (ApplicationDef) model.GetApplications().Get(0);
-			WSOpContextDef context = model.GetModelFactory().NewContextInstance(app, model.FindWebServiceOperationDef("StockQuoteService", "GetQuote"));
-			app.AddContext(context);
+			WSOpContextDef context = QuoteContext(model, app);
 			ExceptionTemplate template = new ExceptionTemplate(app.GetIdNumber(), "QuoteFault", "");
 			TriggerRuleDef rule = new TriggerRuleDef("QuoteFault", "fault.exists", context, "fault", "QuoteFault");
 			context.AddTriggerCondition(rule);
 			template.AddTriggerCondition(rule);
 			app.AddExceptionHandler(template);
-			XmlDocument doc = DocumentInstanceFactory.NewDocument();
-			model.PopulateDocument(doc);
-
-			ExceptionEngine engine = ExceptionEngine.GetInstance("engine-test");
-			engine.LoadFromDocument(DocumentInstanceFactory.Create(doc, false), 1, 1);
+			ExceptionEngine engine = Load(model);
 			engine.ProcessMsg("StockQuoteService", "GetQuote", Message(Request, 3, false), Message(Fault, 4, true));
 			IJList exceptions = engine.GetExceptions();
 			Assert.Equal(1, exceptions.Size());
