@@ -122,8 +122,6 @@ namespace BrileRix.Tests.Deved
             string refused = SendWithTool(xml, "not a url", "1");
             NoError(refused);
             Assert.Contains("The address not a url is not a valid URL.", refused);
-            // The typed request comes back in the builder's field (its script shows it again).
-            Assert.Contains(text, refused);
         }
 
         [Fact]

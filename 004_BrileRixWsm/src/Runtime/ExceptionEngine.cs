@@ -1112,7 +1112,10 @@ namespace BrileRix.Wsm.Runtime
 
          }
 
-         if (prop != null) { ((DetectionRuleProperty) prop).SetExplainMode(false); }
+         if (prop != null) 
+         {
+            ((DetectionRuleProperty) prop).SetExplainMode(false);
+         }
 
          return message;
 

@@ -2,8 +2,6 @@ namespace BrileRix.Framework.Text {
   using System;
   using System.Globalization;
   using System.Text;
-  using BrileRix.Framework.Lang;
-  using BrileRix.Framework.Util;
 
   /// <summary>
   /// Description of JMessageFormat.
@@ -47,8 +45,8 @@ namespace BrileRix.Framework.Text {
       // "{0}" and quotes stay literal.
       if (arguments == null || arguments.Length == 0) return pattern;
       JMessageFormat.fixupEntries(arguments);
-      // Java MessageFormat rules: '' is a quote, text between single quotes is literal, and {n},
-      // {n,type} or {n,type,style} puts in argument n. A pattern that breaks them gives a
+      // Java MessageFormat rules: '' is a quote, text between single quotes is literal, and {n}
+      // puts in argument n. A pattern that breaks them or names a format type gives a
       // FormatException.
       StringBuilder buf = new StringBuilder();
       bool inQuote = false;
@@ -95,84 +93,9 @@ namespace BrileRix.Framework.Text {
       }
       // An argument that is not given is written as its place, as Java does.
       if (n >= arguments.Length) return "{" + n + "}";
-      Object arg = arguments[n];
-      string type = parts[1] == null ? "" : parts[1].Trim().ToLowerInvariant();
-      string style = parts[2] == null ? "" : parts[2];
-      string key = style.Trim().ToLowerInvariant();
-      // A null argument (made "null" above) is written as "null" whatever its format.
-      if (type.Length == 0 || "null".Equals(arg)) return String.Format("{0}", arg);
-      switch (type) {
-        case "number":
-          double d = toDouble(arg);
-          if (key == "currency") return d.ToString("C");
-          if (key == "integer") d = Math.Round(d);
-          string fmt = key == "" ? "#,##0.###" : key == "integer" ? "#,##0" : key == "percent" ? "#,##0%" : style;
-          return new JDecimalFormat(fmt).Format(d);
-        case "date":
-        case "time":
-          JDate date = arg is DateTime ? JDate.CreateDateFromLocal((DateTime) arg) : arg as JDate;
-          if (date == null) throw new FormatException("Cannot format given Object as a Date");
-          JDateFormat df;
-          if (key == "" || key == "short" || key == "medium" || key == "long" || key == "full") {
-            int ds = key == "short" ? JDateFormat.SHORT : JDateFormat.LONG;
-            df = type == "date" ? JDateFormat.GetDateInstance(ds) : JDateFormat.GetTimeInstance(ds);
-          } else {
-            df = new JSimpleDateFormat(style);
-          }
-          return df.Format(date);
-        case "choice":
-          // A chosen text that holds a '{' is formatted again with the same arguments.
-          string text = formatChoice(toDouble(arg), style);
-          return text.IndexOf('{') >= 0 ? realFormat(text, arguments) : text;
-        default:
-          throw new FormatException("unknown format type: " + parts[1]);
-      }
-    }
-
-    private static double toDouble(Object arg) {
-      if (arg is JNumber) return ((JNumber) arg).DoubleValue();
-      TypeCode t = Type.GetTypeCode(arg.GetType());
-      if (t < TypeCode.SByte || t > TypeCode.Decimal) {
-        throw new FormatException("Cannot format given Object as a Number");
-      }
-      return Convert.ToDouble(arg, CultureInfo.InvariantCulture);
-    }
-
-    /// <summary>
-    /// A choice style is "limit#text|limit<text|...": '#' takes numbers from the limit on, '<'
-    /// numbers above it; the last limit the number reaches chooses, else the first text.
-    /// </summary>
-    private static string formatChoice(double d, string style) {
-      StringBuilder seg = new StringBuilder();
-      string result = null;
-      double limit = 0;
-      bool above = false, inQuote = false, inText = false, done = false;
-      for (int i = 0; i <= style.Length; i++) {
-        char c = i < style.Length ? style[i] : '|';
-        if (c == '\'' && i + 1 < style.Length && style[i + 1] == '\'') {
-          seg.Append(style[++i]);
-        } else if (c == '\'') {
-          inQuote = !inQuote;
-        } else if (inQuote && i < style.Length) {
-          seg.Append(c);
-        } else if (!inText && (c == '#' || c == '<' || c == '\u2264')) {
-          string s = seg.ToString().Trim();
-          limit = s == "\u221E" ? double.PositiveInfinity : s == "-\u221E" ? double.NegativeInfinity
-                                 : double.Parse(s, CultureInfo.InvariantCulture);
-          above = c == '<';
-          inText = true;
-          seg.Length = 0;
-        } else if (c == '|') {
-          if (!inText) throw new FormatException("Each interval must contain a number before a format");
-          if (!done && (result == null || (above ? d > limit : d >= limit))) result = seg.ToString();
-          else done = true;
-          inText = false;
-          seg.Length = 0;
-        } else {
-          seg.Append(c);
-        }
-      }
-      return result;
+      // A format type ({n,number} and the like) is not supported.
+      if (parts[1] != null) throw new FormatException("unknown format type: " + parts[1]);
+      return String.Format("{0}", arguments[n]);
     }
   }
 }
