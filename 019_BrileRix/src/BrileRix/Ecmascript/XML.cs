@@ -6,6 +6,7 @@ using BrileRix.Framework.Lang;
 using BrileRix.Framework.Util;
 using BrileRix.Logging;
 using BrileRix.System_Mappings;
+using BrileRix.Util;
 
 using String = System.String;
 using StringBuilder = System.Text.StringBuilder;
@@ -520,14 +521,15 @@ namespace BrileRix.Ecmascript
 					sb.Append(xa.GetName());
 					sb.Append('=');
 					sb.Append('\"');
-					sb.Append(xa.GetValue());
+					StringUtil.XmlEscape(sb, '\"', xa.GetValue());
 					sb.Append('\"');
 				}
 			}
 		}
 		
 		/// <summary>
-		/// Two spaces per indent level; forceTag false omits the tags only when the node has text.
+		/// Two spaces per indent level; forceTag false omits the tags only when the node has text,
+		/// and then prints the text as it is: inside tags text and attribute values are escaped.
 		/// A node with text prints no children, and a node with children prints its tags either
 		/// way.
 		/// </summary>
@@ -555,7 +557,12 @@ namespace BrileRix.Ecmascript
 					sb.Append('>');
 				}
 
-				sb.Append(M_text);
+				if (forceTag) {
+					StringUtil.XmlEscape(sb, 0, M_text);
+				}
+				else {
+					sb.Append(M_text);
+				}
 					
 				if (forceTag) {
 					sb.Append('<');
@@ -614,6 +621,7 @@ namespace BrileRix.Ecmascript
 					sb.Append(':');
 				}
 				sb.Append(LocalTagName);
+				FillAttributes(sb);
 				sb.Append('/');
 				sb.Append('>');
 			}
