@@ -120,9 +120,14 @@ namespace BrileRix.Stubs.ExmManagement
                     }
                     break;
                 case "fetchExceptions":
+                    // After skip records, at most resultSize of them; 0 or less (the client's -1) is all.
+                    int skip = int.Parse(op.GetAttribute("skip")), size = int.Parse(op.GetAttribute("resultSize")), taken = 0;
                     foreach (XmlElement e in Matching(op))
                     {
-                        content.Append(e.OuterXml);
+                        if (skip-- <= 0 && (size <= 0 || taken++ < size))
+                        {
+                            content.Append(e.OuterXml);
+                        }
                     }
                     break;
                 case "updateException":

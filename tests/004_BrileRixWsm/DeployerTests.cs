@@ -20,6 +20,7 @@ namespace BrileRix.Tests.Wsm
 				server.AddException("<exception><id>112</id><correlation-id>41</correlation-id><type>1.NewCorrelation_Fault</type><status>Open</status>" +
 					"<trigger>StockQuoteService.GetQuote.Response 2002-09-03 17:53:10-0600</trigger></exception>");
 				server.AddException("<exception><id>7001</id><correlation-id>42</correlation-id><type>1.NewCorrelation_Fault</type><status>Open</status></exception>");
+				server.AddException("<exception><id>6990</id><correlation-id>43</correlation-id><type>1.NewCorrelation_Fault</type><status>Open</status></exception>");
 				server.Start();
 				Deployer deployer = Deployer.GetInstance();
 				deployer.Bootstrap(Url);
@@ -36,6 +37,10 @@ namespace BrileRix.Tests.Wsm
 				IJList found = deployer.FetchExceptions(DeployOps_Constants.QUERY_ADHOC, 0, -1, new GTCriterion("id", 7000));
 				Assert.Equal(1, found.Size());
 				Assert.Equal(7001, ((ExcInstance) found.Get(0)).GetID());
+				IJList page = deployer.FetchExceptions(DeployOps_Constants.QUERY_ADHOC, 1, 1, null);
+				Assert.Equal(1, page.Size());
+				Assert.Equal(7001, ((ExcInstance) page.Get(0)).GetID());
+				deployer.RemoveExcInstance(6990);
 				deployer.RemoveExcInstance(112);
 				deployer.RemoveExceptions(new GTCriterion("id", 7000));
 				Assert.Equal(0, deployer.FetchExceptions().Size());
