@@ -516,14 +516,18 @@ namespace BrileRix.Timerutil {
 				realStart.SetTimeZone(MStartTime.GetTimeZone());
 			}
 			// No time past the schedule's own stop time is given; the regular requests are still
-			// found up to the asked stop, so the alert before realStart can be looked back on.
+			// found up to the asked stop, so the alert before realStart can be looked back on, and
+			// past the stop time the next and previous alert look back from just after it.
 			ScheduleDate askedStop = stop;
 			if (MStopTime != null && MStopTime.GetTime() < stop.GetTime()) {
 				stop = MStopTime;
 			}
 	
 			if (realStart.GetTime() >= stop.GetTime()) {
-				return;
+				if (loopCnt != 1) {
+					return;
+				}
+				realStart.SetTime(stop.GetTime() + 1);
 			}
 	
 			if (FindRegularRepeat(requests, realStart, askedStop, 0)) {  
@@ -995,9 +999,7 @@ namespace BrileRix.Timerutil {
 			// Description
 			if (GetDescription() != null) {
 				StringBuilder.append(s, "<ap:" + "description" + ">");
-				// The description and the start and stop times are appended without escaping, so
-				// XML-special characters in them reach the output as they are.
-				StringBuilder.append(s, GetDescription());
+				XMLCreator.AppendText(s, GetDescription());
 				StringBuilder.append(s, "</ap:" + "description" + ">\n");
 			}
 			

@@ -58,19 +58,24 @@ namespace BrileRix.Tests.Timerutil
             Assert.Equal(At("2026-01-06T09:00:00Z").GetTime(), ((ScheduleDate)starts.Get(1)).GetTime());
             Assert.Null(daily.GetNextAlert(At("2026-01-06T10:00:00Z")));
             Assert.Equal(At("2026-01-06T09:00:00Z").GetTime(), daily.GetPreviousAlert(At("2026-01-06T10:00:00Z")).GetTime());
+            // Past the stop time the previous alert is the last one before it, and there is no next.
+            Assert.Equal(At("2026-01-06T09:00:00Z").GetTime(), daily.GetPreviousAlert(At("2026-01-09T12:00:00Z")).GetTime());
+            Assert.Null(daily.GetNextAlert(At("2026-01-09T12:00:00Z")));
         }
 
         [Fact]
         public void ScheduleXmlParsesBackToTheSameSchedule()
         {
             JArrayList errors = new JArrayList();
-            ScheduleDef stopped = XMLScheduleParser.GetSchedule(errors, Schedule("<ap:minute>15</ap:minute><ap:stopTime>2026-02-01T00:00:00Z</ap:stopTime>"));
+            ScheduleDef stopped = XMLScheduleParser.GetSchedule(errors, Schedule("<ap:minute>15</ap:minute><ap:stopTime>2026-02-01T00:00:00Z</ap:stopTime>")
+                .Replace("standup", "R&amp;D &lt;review&gt;"));
             ScheduleDef unstarted = XMLScheduleParser.GetSchedule(errors, "<ap:schedule " + AP + "><ap:minute>15</ap:minute></ap:schedule>");
             foreach (ScheduleDef schedule in new ScheduleDef[] { stopped, unstarted })
             {
                 ScheduleDef back = XMLScheduleParser.GetSchedule(errors, schedule.ToXML(true));
                 Assert.Equal(0, errors.Size());
                 Assert.Equal(schedule.ToXML(true), back.ToXML(true));
+                Assert.Equal(schedule.GetDescription(), back.GetDescription());
                 Assert.Equal(schedule.GetNextAlert(At("2026-01-06T09:20:00Z")).GetTime(), back.GetNextAlert(At("2026-01-06T09:20:00Z")).GetTime());
             }
         }
