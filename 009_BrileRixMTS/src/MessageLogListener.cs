@@ -217,7 +217,9 @@ namespace BrileRix.MTS
 			// There is one bookmark file per log name. Two readers configured with the same log
 			// name share this file.
 			BookmarkFile = new JFile(BookmarkDir, RdrCfg.GetLogName());
-			CurrentLogBookmark = ReadLogBookmark();
+			// A start that is not at the bookmark begins with no bookmark: the file may name an
+			// entry of an earlier log of the same name, and only ids above it would be kept.
+			CurrentLogBookmark = StringSupport.EqualsIgnoreCase(/*LOC*/"bookmark", RdrCfg.GetStartPosition()) ? ReadLogBookmark() : null;
 		}
 
 		// deployment-time configuration

@@ -9,8 +9,9 @@ using Xunit;
 
 namespace BrileRix.Tests.MTS {
 	public class BookmarkTests {
-		private static MessageLogListener Listener(string dir) {
+		private static MessageLogListener Listener(string dir, string startAt = "bookmark") {
 			XmlElement rdrElem = new XmlDocument().CreateElement("ap", "mtsLogReader", "http://namespace.brilerix.com/amf");
+			rdrElem.SetAttribute("startReadingAt", startAt);
 			MessageLogListener l = new MessageLogListener();
 			l.Config(null, new JFile(Path.Combine(dir, "bookmarks")), new MessageLogListener.Configuration(rdrElem, new JFile(dir)));
 			l.PrepareToBeStarted();
@@ -40,6 +41,11 @@ namespace BrileRix.Tests.MTS {
 			Assert.Equal(second.GetExchangeId(), bookmark);
 			r.Position(bookmark);
 			Assert.Null(r.ReadNextEntry(0));
+
+			// A start that is not at the bookmark forgets it, as a new log of the same name starts at 1.1 again.
+			r.PositionBeforeFirstEntry();
+			new MessageLogExchange(Listener(dir, "beginning"), null, r.ReadNextEntry(0)).SetListenerBookmark();
+			Assert.Equal(first.GetExchangeId(), Listener(dir).GetCurrentLogBookmark());
 		}
 	}
 }
