@@ -152,6 +152,8 @@ namespace BrileRix.Tests.Security
 			Configure(Dsig("trustCAs"), CheckSignature);
 			Assert.Contains("Client.SignatureUntrusted", SignedEcho("selfmade", Pfx("mallory.pfx"), false, TestKeys.Signer));
 			Assert.Contains("echo: issued", SignedEcho("issued", Pfx("issued.pfx"), false, TestKeys.Signer));
+			Assert.Contains("echo: alone", SignedEcho("alone", Pfx("issued.pfx"), false));
+			Assert.Contains("Client.SignatureUntrusted", SignedEcho("eve", Pfx("eve.pfx"), false, new X509Certificate2(TestKeys.DataFile("leo.cer")), TestKeys.Signer));
 		}
 
 		[Fact]

@@ -284,12 +284,25 @@ namespace BrileRix.AgentSec.MsgSec.XMLDSig.DotNet {
 				}
 			}
 			// The chain is the signer's certificate and the issuers it really chains to: it ends at
-			// the first certificate that its issuer's key does not verify. Without a certificate
-			// it stays null, so the trust model judges the bare key.
+			// the first certificate that its issuer's key does not verify, and before an issuer
+			// that is no CA. Without a certificate it stays null, so the trust model judges the bare key.
 			if(signer != null) {
+				// Issuers are also looked up in the personal stores, as Windows' chain engine does.
+				foreach(System.Security.Cryptography.X509Certificates.StoreLocation where in new System.Security.Cryptography.X509Certificates.StoreLocation[] { System.Security.Cryptography.X509Certificates.StoreLocation.CurrentUser, System.Security.Cryptography.X509Certificates.StoreLocation.LocalMachine }) {
+					System.Security.Cryptography.X509Certificates.X509Store personal = new System.Security.Cryptography.X509Certificates.X509Store(System.Security.Cryptography.X509Certificates.StoreName.My, where);
+					try {
+						personal.Open(System.Security.Cryptography.X509Certificates.OpenFlags.ReadOnly | System.Security.Cryptography.X509Certificates.OpenFlags.OpenExistingOnly);
+						path.ChainPolicy.ExtraStore.AddRange(personal.Certificates);
+						personal.Close();
+					} catch(System.Security.Cryptography.CryptographicException) {
+					}
+				}
 				path.Build(signer);
 				System.Collections.ArrayList chain = new System.Collections.ArrayList();
 				foreach(System.Security.Cryptography.X509Certificates.X509ChainElement link in path.ChainElements) {
+					if(chain.Count > 0 && System.Array.Exists(link.ChainElementStatus, s => (s.Status & System.Security.Cryptography.X509Certificates.X509ChainStatusFlags.InvalidBasicConstraints) != 0)) {
+						break;
+					}
 					chain.Add(new JX509Certificate(new Microsoft.Web.Services.Security.X509.X509Certificate(link.Certificate)));
 					if(System.Array.Exists(link.ChainElementStatus, s => (s.Status & System.Security.Cryptography.X509Certificates.X509ChainStatusFlags.NotSignatureValid) != 0)) {
 						break;
