@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -108,6 +109,12 @@ namespace BrileRix.Tests.Deved
             Assert.NotEqual(ExchangeId(first), ExchangeId(next));
             form = Regex.Match(next, "<form id=\"statement\" action=\"([^\"]*)\"").Groups[1].Value;
             Assert.Equal(ExchangeId(first), ExchangeId(App.Post(form, "~action", tab + "~~prevExch", "~vs", "")));
+
+            // A fault's code and reason show in the tool's response and in the newest exchange's detail.
+            string faulting = xml.Replace("<soap:Body>", "<soap:Header><x soap:mustUnderstand=\"1\" xmlns=\"urn:x\"/></soap:Header><soap:Body>");
+            Assert.Contains("<span class=\"value\">soap:MustUnderstand</span>", SendWithTool(faulting, "http://127.0.0.1:8121/Echo.asmx", "1"));
+            detail = Regex.Match(App.Get("/ui/main.xhtml?" + Op + "&~n~Tab=messages"), "<a href=\"([^\"]*op.exchangeId=[^\"]*)\"").Groups[1].Value;
+            Assert.Contains("<span class=\"value\">System.Web.Services.Protocols.SoapHeaderException: ", App.Get(detail.Replace("&amp;", "&")));
         }
 
         [Fact]
@@ -118,10 +125,29 @@ namespace BrileRix.Tests.Deved
             string xml = "<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body>"
                 + "<echo xmlns=\"urn:test:echo\"><text>" + text + "</text></echo></soap:Body></soap:Envelope>";
             Assert.Contains("The number of messages must be a positive number.", SendWithTool(xml, "http://127.0.0.1:8121/Echo.asmx", "-1"));
+            // A count that is no number is refused by the page framework, and nothing is sent.
+            string notANumber = SendWithTool(xml, "http://127.0.0.1:8121/Echo.asmx", "two");
+            Assert.Contains("could not set this.messageCount", notANumber);
+            Assert.DoesNotContain("echo: " + text, notANumber);
             Assert.Contains("The request is not well-formed XML.", SendWithTool(xml.Substring(0, 60), "http://127.0.0.1:8121/Echo.asmx", "1"));
             string refused = SendWithTool(xml, "not a url", "1");
             NoError(refused);
             Assert.Contains("The address not a url is not a valid URL.", refused);
+        }
+
+        [Fact]
+        public void VsManageDeploymentUnmanagesAndDeactivatesOrManagesTheDeployment()
+        {
+            Manage();
+            using (WebClient client = new WebClient())
+            {
+                client.DownloadString(App.BaseUrl + "/ui/VSManageDeploymentPageHandler.awpx?~n~deployment=agent&~n~manage=false");
+                Assert.Equal("OK", client.ResponseHeaders["APStatus"]);
+            }
+            Assert.Contains("agent [inactive]", App.Get("/ui/manager.awpx?list="));
+            Assert.Contains("<h3>Set up management</h3>", App.Get("/ui/main.xhtml?" + Ws));
+            App.Get("/ui/VSManageDeploymentPageHandler.awpx?~n~deployment=agent&~n~manage=true");
+            Assert.Contains("<li class=\"selected\">Performance</li>", App.Get("/ui/main.xhtml?" + Ws));
         }
 
         [Fact]

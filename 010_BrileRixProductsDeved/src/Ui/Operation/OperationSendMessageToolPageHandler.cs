@@ -388,9 +388,9 @@ namespace BrileRix.Products.Deved.Ui.Operation
 				}
 			} // end doDocBuilderValidation
 
-			// Only a failed "done" parse forwards to render the editor; every other case continues
-			// with normal processing.
-			return  doRenderForward ? CreateForwardToRender() : null ;
+			// A failed "done" parse or a value that could not be bound (the Count) forwards to
+			// render the editor; every other case continues with normal processing.
+			return  (doRenderForward || errors != null) ? CreateForwardToRender() : null ;
 			
 		}
 

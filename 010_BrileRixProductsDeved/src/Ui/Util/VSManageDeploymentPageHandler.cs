@@ -62,9 +62,6 @@ try  {
         DevedLogger.GetLogger().Finer(">>> VSManageDeploymentPageHandler: Before KomContainerFactory.create().");
         }
 
-    if (!(manage || created))  {
-        return;
-        }
     container = KomContainerFactory.Create(new KomContainerInfo(requestContext));
 
     if (created)  {
