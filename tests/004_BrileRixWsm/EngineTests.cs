@@ -34,8 +34,13 @@ namespace BrileRix.Tests.Wsm
 			return context;
 		}
 
-		private static ExceptionEngine Load(ExceptionManager model)
+		/// <summary>The rule raises the exception its template names; the engine is loaded with both.</summary>
+		private static ExceptionEngine Load(ExceptionManager model, ApplicationDef app, WSOpContextDef context, TriggerRuleDef rule)
 		{
+			context.AddTriggerCondition(rule);
+			ExceptionTemplate template = new ExceptionTemplate(app.GetIdNumber(), rule.GetExcTemplName(), "");
+			template.AddTriggerCondition(rule);
+			app.AddExceptionHandler(template);
 			XmlDocument doc = DocumentInstanceFactory.NewDocument();
 			model.PopulateDocument(doc);
 			ExceptionEngine engine = ExceptionEngine.GetInstance("engine-test");
@@ -43,26 +48,31 @@ namespace BrileRix.Tests.Wsm
 			return engine;
 		}
 
+		private static ExceptionInstance Raised(ExceptionEngine engine, string name)
+		{
+			IJList exceptions = engine.GetExceptions();
+			Assert.Equal(1, exceptions.Size());
+			Assert.Equal(name, ((ExceptionInstance) exceptions.Get(0)).GetTemplateName());
+			return (ExceptionInstance) exceptions.Get(0);
+		}
+
 		[Fact]
-		public void FaultTriggerRaisesAnExceptionUntilCleared()
+		public void FaultTriggerRaisesAnExceptionThatItsConfirmationConfirmsUntilCleared()
 		{
 			ExceptionManager model = ModelTests.NewModel();
 			ApplicationDef app = (ApplicationDef) model.GetApplications().Get(0);
 			WSOpContextDef context = QuoteContext(model, app);
-			ExceptionTemplate template = new ExceptionTemplate(app.GetIdNumber(), "QuoteFault", "");
 			TriggerRuleDef rule = new TriggerRuleDef("QuoteFault", "fault.exists", context, "fault", "QuoteFault");
-			context.AddTriggerCondition(rule);
-			template.AddTriggerCondition(rule);
-			app.AddExceptionHandler(template);
-			ExceptionEngine engine = Load(model);
+			ExceptionEngine engine = Load(model, app, context, rule);
 			engine.ProcessMsg("StockQuoteService", "GetQuote", Message(Request, 1, false), Message(Response, 2, false));
 			Assert.Null(engine.GetExceptions());
 
 			engine.ProcessMsg("StockQuoteService", "GetQuote", Message(Request, 3, false), Message(Fault, 4, true));
-			IJList exceptions = engine.GetExceptions();
-			Assert.Equal(1, exceptions.Size());
-			Assert.Equal("QuoteFault", ((ExceptionInstance) exceptions.Get(0)).GetTemplateName());
-			engine.ClearException((ExceptionInstance) exceptions.Get(0));
+			ExceptionInstance raised = Raised(engine, "QuoteFault");
+			Application instance = (Application) ((ApplicationRuntimeDef) engine.GetModel().GetApplications().Get(0)).FindAppIns(null).Get(0);
+			Assert.Equal("fault.exists{true}", engine.IsExceptionConfirmed(instance, "StockQuoteService", "GetQuote", 4, rule.GetFullName()));
+			Assert.Equal(1, engine.GetExceptions().Size());
+			engine.ClearException(raised);
 			Assert.Null(engine.GetExceptions());
 		}
 
@@ -76,18 +86,11 @@ namespace BrileRix.Tests.Wsm
 				"ctx.StockQuoteService.GetQuote.request[0].Body[0].GetQuote[0].symbol[0].text().toLowerCase()");
 			symbol.SetECMAScript(true);
 			app.AddContextPropertyDef(symbol);
-			ExceptionTemplate template = new ExceptionTemplate(app.GetIdNumber(), "IbmQuoted", "");
 			TriggerRuleDef rule = new TriggerRuleDef("IbmQuoted", "quoteSymbol == \"ibm\"", context, "request", "IbmQuoted");
-			context.AddTriggerCondition(rule);
-			template.AddTriggerCondition(rule);
-			app.AddExceptionHandler(template);
-			ExceptionEngine engine = Load(model);
+			ExceptionEngine engine = Load(model, app, context, rule);
 			engine.ClearExceptions("IbmQuoted");
 			engine.ProcessMsg("StockQuoteService", "GetQuote", Message(Request, 1, false), null);
-			IJList exceptions = engine.GetExceptions();
-			Assert.Equal(1, exceptions.Size());
-			Assert.Equal("IbmQuoted", ((ExceptionInstance) exceptions.Get(0)).GetTemplateName());
-			engine.ClearException((ExceptionInstance) exceptions.Get(0));
+			engine.ClearException(Raised(engine, "IbmQuoted"));
 		}
 
 		[Fact]
@@ -96,42 +99,13 @@ namespace BrileRix.Tests.Wsm
 			ExceptionManager model = ModelTests.NewModel();
 			ApplicationDef app = (ApplicationDef) model.GetApplications().Get(0);
 			WSOpContextDef context = QuoteContext(model, app);
-			ExceptionTemplate template = new ExceptionTemplate(app.GetIdNumber(), "IbmRequested", "");
 			TriggerRuleDef rule = new TriggerRuleDef("IbmRequested",
 				"ctx.StockQuoteService.GetQuote.request[0].Body[0].GetQuote[0].symbol[0].text() == 'IBM'", context, "request", "IbmRequested");
 			rule.SetECMAScript(true);
-			context.AddTriggerCondition(rule);
-			template.AddTriggerCondition(rule);
-			app.AddExceptionHandler(template);
-			ExceptionEngine engine = Load(model);
+			ExceptionEngine engine = Load(model, app, context, rule);
 			engine.ClearExceptions("IbmRequested");
 			engine.ProcessMsg("StockQuoteService", "GetQuote", Message(Request, 1, false), null);
-			IJList exceptions = engine.GetExceptions();
-			Assert.Equal(1, exceptions.Size());
-			Assert.Equal("IbmRequested", ((ExceptionInstance) exceptions.Get(0)).GetTemplateName());
-			engine.ClearException((ExceptionInstance) exceptions.Get(0));
-		}
-
-		[Fact]
-		public void FaultOnAnOperationRaisesItsExceptionAndItsConfirmationConfirmsIt()
-		{
-			ExceptionManager model = ModelTests.NewModel();
-			ApplicationDef app = (ApplicationDef) model.GetApplications().Get(0);
-			WSOpContextDef context = QuoteContext(model, app);
-			ExceptionTemplate template = new ExceptionTemplate(app.GetIdNumber(), "QuoteFault", "");
-			TriggerRuleDef rule = new TriggerRuleDef("QuoteFault", "fault.exists", context, "fault", "QuoteFault");
-			context.AddTriggerCondition(rule);
-			template.AddTriggerCondition(rule);
-			app.AddExceptionHandler(template);
-			ExceptionEngine engine = Load(model);
-			engine.ProcessMsg("StockQuoteService", "GetQuote", Message(Request, 3, false), Message(Fault, 4, true));
-			IJList exceptions = engine.GetExceptions();
-			Assert.Equal(1, exceptions.Size());
-			Assert.Equal("QuoteFault", ((ExceptionInstance) exceptions.Get(0)).GetTemplateName());
-			Application instance = (Application) ((ApplicationRuntimeDef) engine.GetModel().GetApplications().Get(0)).FindAppIns(null).Get(0);
-			Assert.Equal("fault.exists{true}", engine.IsExceptionConfirmed(instance, "StockQuoteService", "GetQuote", 4, rule.GetFullName()));
-			Assert.Equal(1, engine.GetExceptions().Size());
-			engine.ClearException((ExceptionInstance) exceptions.Get(0));
+			engine.ClearException(Raised(engine, "IbmRequested"));
 		}
 	}
 }
