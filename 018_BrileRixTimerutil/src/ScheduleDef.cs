@@ -281,7 +281,7 @@ namespace BrileRix.Timerutil {
 				MSchedOffs = ScheduleUtil.CalcOffset(2,
 					    MPatterns, MTimerName);
 				ScheduledTimeRequest req;
-				req = GenNextCronRequest(start2, MStopTime, true, MSchedOffs, (long)0);
+				req = GenNextCronRequest(start2, MStopTime, false, MSchedOffs, (long)0);
 				reqs.Add(req);
 			}
 	
@@ -380,11 +380,18 @@ namespace BrileRix.Timerutil {
 					alert = alert2;
 				}
 			} else if (scheduleTimes.Size() == 2) { // at most two alerts
-				if (isPrevious) {
-					alert = (ScheduleDate)scheduleTimes.Get(0);
-				} else {
-					alert = (ScheduleDate)scheduleTimes.Get(1);
+				ScheduleDate alert1 = (ScheduleDate)scheduleTimes.Get(0);
+				ScheduleDate alert2 = (ScheduleDate)scheduleTimes.Get(1);
+				// Both times may be after the inquiry (no previous alert yet) or before it (no
+				// next one); a second time equal to the inquiry is taken as the next.
+				if (alert1.GetTime() > inquiryTime.GetTime()) {
+					alert2 = alert1;
+					alert1 = null;
+				} else if (alert2.GetTime() < inquiryTime.GetTime()) {
+					alert1 = alert2;
+					alert2 = null;
 				}
+				alert = isPrevious ? alert1 : alert2;
 			} else if (scheduleTimes.Size() == 1) {
 				ScheduleDate tmp = (ScheduleDate)scheduleTimes.Get(0);
 	
@@ -594,7 +601,7 @@ namespace BrileRix.Timerutil {
 				}
 	
 				MSchedOffs = ScheduleUtil.CalcOffset(2, MPatterns, MTimerName);
-				ScheduledTimeRequest nextReq = GenNextCronRequest(realStart, stop, true, MSchedOffs, 0);
+				ScheduledTimeRequest nextReq = GenNextCronRequest(realStart, stop, false, MSchedOffs, 0);
 				if (nextReq != null) {
 					requests.Add(nextReq);
 				}

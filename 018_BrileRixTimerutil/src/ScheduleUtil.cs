@@ -38,7 +38,7 @@ public class ScheduleUtil {
 
   public static bool CronScheduleImpl (ScheduleDef schedDefinition) {
     // Holds a calendar-style schedule only when a day-of-month pattern exists and neither index 6
-    // nor index 7 is set, and the offset from MONTH down is determinable.
+    // nor index 7 is set, and the offset from the day of month down is determinable.
     SchedulePattern[] fpatterns = schedDefinition.GetSchedulePatterns();
 
     if (fpatterns[TimerConsts.DAY] == null ||
@@ -48,7 +48,7 @@ public class ScheduleUtil {
     }
     // CalcOffset returns -1 when a finer pattern has more than one value, so such a schedule has
     // no single fixed offset and is rejected.
-    if (CalcOffset(TimerConsts.MONTH,
+    if (CalcOffset(SchedulePattern.DAY_MONTH_PATTERN,
              fpatterns,
              schedDefinition.GetTimerName())
         == -1) {
@@ -368,6 +368,7 @@ public class ScheduleUtil {
 
     int quotingDayofYear  = -1;
     int quotingDayofWeek  = -1;
+    bool dayFits = false;
 
     // With no day-of-month pattern every day of the current month qualifies, so the weekday
     // pattern alone decides.
@@ -416,12 +417,12 @@ public class ScheduleUtil {
       int dom = DOMs.Get(curDOMIndex);
       curDOMIndex += directionUnit;
       int maxDay = cal.GetActualMaximum(5);
-      // When afterStart is false a too-large day is clamped to the month's last day instead of
-      // skipping the month.
-      if (dom > maxDay) {
-        dom = maxDay;
+      // A month without the listed day is skipped: the search goes on with the next listed day
+      // in the search direction, or in the month beyond.
+      dayFits = dom <= maxDay;
+      if (dayFits) {
+        cal.Set(5, dom);
       }
-      cal.Set(5, dom);
 
 
       if (isLoggable) {
@@ -435,7 +436,7 @@ public class ScheduleUtil {
       // The weekday is derived from the day of year, not from the calendar's own day-of-week
       // field.
       quotingDayofWeek = SchedulePattern.CalDOWToPatternVal(quotingDayofYear);
-    } while (DOWs != null && !DOWs.Contains(quotingDayofWeek));
+    } while (!dayFits || DOWs != null && !DOWs.Contains(quotingDayofWeek));
   }
 
   //
@@ -480,10 +481,10 @@ public class ScheduleUtil {
           break;
         }
         cal.Set(5, tDOM);
-        // The candidate must be strictly later than startTime going forward and strictly earlier
-        // going backward; equal times never match.
+        // The candidate must be later than startTime going forward, or equal to it unless
+        // afterStart is set, and strictly earlier going backward.
         bool checkTime =  (k > 0 &&
-            cal.GetTime().CompareTo(startTime) > 0) ||
+            cal.GetTime().CompareTo(startTime) >= (afterStart ? 1 : 0)) ||
             (k < 0 &&
             cal.GetTime().CompareTo(startTime) < 0);
         if (checkTime) {

@@ -709,8 +709,9 @@ namespace BrileRix.Timerutil {
 				csInfo.AddASchedule(schedInfo);
 			} else {
 				// Schedules are gathered by tag at any depth under the conjunction, so nested
-				// union, intersect or subtract elements are flattened into one list under the
-				// outer op.
+				// unions are flattened into one list under the outer op; a nested intersect or
+				// subtract inside a union becomes the op below, so it is refused like a top-level
+				// one.
 				XmlNodeList nodeList = cerf.GetElementsByTagName(SCHEDULE_TAG, AMF_NS_URI);
 				for (int i = 0; i < nodeList.Count; i++) {
 					ScheduleDef schedInfo = new ScheduleDef();
@@ -739,6 +740,13 @@ namespace BrileRix.Timerutil {
 								SUBTRACT_TAG, tmrName
 							    }));
 						}
+					}
+				}
+				if (csInfo.GetConjunctionOp() == 0) {
+					if (cerf.GetElementsByTagName(INTERSECT_TAG, AMF_NS_URI).Count > 0) {
+						csInfo.SetConjunctionOp(1);
+					} else if (cerf.GetElementsByTagName(SUBTRACT_TAG, AMF_NS_URI).Count > 0) {
+						csInfo.SetConjunctionOp(2);
 					}
 				}
 			}

@@ -121,10 +121,17 @@ namespace BrileRix.Tests.Timers
         public void VirtualClockMovesTheTimersAhead()
         {
             Assert.Contains("configurationOkay", PutTimerFacility("<ap:timedActions><ap:timer name=\"clocked\"><ap:schedule><ap:second>0-59</ap:second>"
+                + "</ap:schedule><ap:actions/></ap:timer><ap:timer name=\"Clocked\"><ap:schedule><ap:second>0-59</ap:second>"
                 + "</ap:schedule><ap:actions/></ap:timer></ap:timedActions>"));
             WaitFor(() => Host.Management("<ap:getTimers xmlns:ap=\"" + AMF + "\"/>"), "clocked\">\\s*<numberOfAlerts>[1-9]");
 
             DateTime ahead = DateTime.UtcNow.AddHours(1);
+            // A timer named in the set moves alone; a name differing only in case is another timer.
+            Host.Management("<ap:timerVirtualClockSet xmlns:ap=\"" + AMF + "\" xmlns:t=\"" + TIMERS_NS + "\"><ap:timerName>t:clocked</ap:timerName>"
+                + "<ap:timerVirtualClock>" + XsdTime(ahead.AddMinutes(-30)) + "</ap:timerVirtualClock></ap:timerVirtualClockSet>");
+            string named = Host.Management("<ap:getTimers xmlns:ap=\"" + AMF + "\"/>");
+            Assert.Contains("virtualTime", Regex.Match(named, ":clocked\">[\\s\\S]*?</timer>").Value);
+            Assert.DoesNotContain("virtualTime", Regex.Match(named, ":Clocked\">[\\s\\S]*?</timer>").Value);
             string set = Host.Management("<ap:timerVirtualClockSet xmlns:ap=\"" + AMF + "\"><ap:timerVirtualClock>" + XsdTime(ahead)
                 + "</ap:timerVirtualClock></ap:timerVirtualClockSet>");
             Assert.Contains("timerVirtualClockSetResponse", set);

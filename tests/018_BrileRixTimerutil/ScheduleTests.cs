@@ -45,6 +45,34 @@ namespace BrileRix.Tests.Timerutil
             // Several values in two patterns are a shape the engine does not compute.
             ScheduleDef irregular = XMLScheduleParser.GetSchedule(errors, Schedule("<ap:minute>0,30</ap:minute><ap:hour>9-10</ap:hour>"));
             Assert.Equal("schedule-enoimp", Assert.Throws<AgentTimerException>(() => irregular.GetNextAlert(inquiry)).GetMessageId());
+            ScheduleDef monthlyTwice = XMLScheduleParser.GetSchedule(errors, Schedule("<ap:dayOfMonth>1</ap:dayOfMonth><ap:hour>8,12</ap:hour><ap:minute>0</ap:minute>"));
+            Assert.Equal("schedule-enoimp", Assert.Throws<AgentTimerException>(() => monthlyTwice.GetNextAlert(inquiry)).GetMessageId());
+
+            // Two times found, both after the inquiry: the first is the next alert and there is no previous one.
+            ScheduleDef twiceDaily = XMLScheduleParser.GetSchedule(errors, Schedule("<ap:minute>0</ap:minute><ap:hour>8,12</ap:hour>")
+                .Replace("2026-01-05T00:00:00Z", "2026-01-06T10:00:00Z"));
+            Assert.Equal(At("2026-01-06T12:00:00Z").GetTime(), twiceDaily.GetNextAlert(At("2026-01-06T10:17:30Z")).GetTime());
+            Assert.Null(twiceDaily.GetPreviousAlert(At("2026-01-06T10:17:30Z")));
+        }
+
+        [Fact]
+        public void CalendarScheduleSkipsMonthsWithoutItsDayAndIncludesItsStart()
+        {
+            ScheduleDef last = XMLScheduleParser.GetSchedule(null, Schedule("<ap:dayOfMonth>31</ap:dayOfMonth><ap:hour>0</ap:hour><ap:minute>0</ap:minute>"));
+            Assert.Equal(At("2026-03-31T00:00:00Z").GetTime(), last.GetPreviousAlert(At("2026-05-15T00:00:00Z")).GetTime());
+            JArrayList starts = new JArrayList();
+            last.GetScheduledTimes(At("2026-04-01T00:00:00Z"), At("2026-09-01T00:00:00Z"), starts, new JArrayList());
+            Assert.Equal(3, starts.Size());
+            Assert.Equal(At("2026-07-31T00:00:00Z").GetTime(), ((ScheduleDate)starts.Get(1)).GetTime());
+
+            // An alert on the start time is the first one, with or without a fixed month.
+            foreach (string month in new string[] { "4", null })
+            {
+                ScheduleDef first = XMLScheduleParser.GetSchedule(null, "<ap:schedule " + AP + ">" + (month == null ? "" : "<ap:month>" + month + "</ap:month>")
+                    + "<ap:dayOfMonth>1</ap:dayOfMonth><ap:hour>9</ap:hour><ap:minute>0</ap:minute><ap:startTime>2030-04-01T09:00:00Z</ap:startTime></ap:schedule>");
+                Assert.Equal(At("2030-04-01T09:00:00Z").GetTime(), first.GetNextAlert(At("2030-03-15T00:00:00Z")).GetTime());
+                Assert.Equal(At("2030-04-01T09:00:00Z").GetTime(), ((ScheduledTimeRequest)first.GetRequest().Get(0)).StartTime().GetTime());
+            }
         }
 
         [Fact]
@@ -61,6 +89,10 @@ namespace BrileRix.Tests.Timerutil
             // Past the stop time the previous alert is the last one before it, and there is no next.
             Assert.Equal(At("2026-01-06T09:00:00Z").GetTime(), daily.GetPreviousAlert(At("2026-01-09T12:00:00Z")).GetTime());
             Assert.Null(daily.GetNextAlert(At("2026-01-09T12:00:00Z")));
+            ScheduleDef twice = XMLScheduleParser.GetSchedule(null, Schedule("<ap:minute>0</ap:minute><ap:hour>8,12</ap:hour>"
+                + "<ap:stopTime>2026-01-06T23:00:00Z</ap:stopTime>"));
+            Assert.Equal(At("2026-01-06T12:00:00Z").GetTime(), twice.GetPreviousAlert(At("2026-01-09T12:00:00Z")).GetTime());
+            Assert.Null(twice.GetNextAlert(At("2026-01-09T12:00:00Z")));
         }
 
         [Fact]
@@ -111,6 +143,13 @@ namespace BrileRix.Tests.Timerutil
             AgentTimerException e = Assert.Throws<AgentTimerException>(() => intersection.GetNextAlert(At("2026-01-06T09:00:00Z")));
             Assert.Equal("comp-op-notimp", e.GetMessageId());
             Assert.Contains("intersect", e.Message);
+            // An intersect or subtract nested in a union is refused the same way.
+            foreach (string nested in new string[] { "intersect", "subtract" })
+            {
+                CompoundScheduleDef inUnion = XMLScheduleParser.GetCompoundSchedule("<ap:period " + AP + "><ap:union>" + Schedule("<ap:minute>0</ap:minute><ap:hour>12</ap:hour>")
+                    + "<ap:" + nested + ">" + morning + evening + "</ap:" + nested + "></ap:union></ap:period>");
+                Assert.Contains(nested, Assert.Throws<AgentTimerException>(() => inUnion.GetNextAlert(At("2026-01-06T09:00:00Z"))).Message);
+            }
 
             JArrayList errors = new JArrayList();
             Assert.Null(XMLScheduleParser.GetCompoundSchedule(errors,

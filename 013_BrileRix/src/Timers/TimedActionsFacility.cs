@@ -519,9 +519,8 @@ public class TimedActionsFacility : Facility {
             IJIterator tmrIter = allTimers.Iterator();
             while (tmrIter.HasNext()) {
                 ACFTimer ati = (ACFTimer)tmrIter.Next();
-                // Names are compared as strings without case, so a QName differing only in case
-                // still matches.
-                if (null == qname || StringSupport.EqualsIgnoreCase(qname.ToString(), ati.GetName().ToString())) {
+                // Names are QNames and match exactly, namespace and local name.
+                if (null == qname || qname.Equals(ati.GetName())) {
                     // A clock time at or before a timer's last alert time stops the whole call by
                     // throwing; because matching timers are only collected in this loop, no timer
                     // has been adjusted yet when that happens.
