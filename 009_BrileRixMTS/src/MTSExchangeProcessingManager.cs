@@ -90,20 +90,19 @@ namespace BrileRix.MTS
 
         /// <summary>
         /// Replaces the limits under the lock. Thread count must be positive and the timeout
-        /// non-negative, or an ArgumentException is thrown after earlier fields were already
-        /// overwritten.
+        /// non-negative, or an ArgumentException is thrown and the earlier values stay.
         /// </summary>
         internal virtual void UseNewConfig(MTSModuleConfigurator mtsCfg)
         {
 
             lock (this)
             {
-                MtsMaxNumberOfThreads = mtsCfg.GetNumMtsThreads();
-                if (MtsMaxNumberOfThreads <= 0)
+                if (mtsCfg.GetNumMtsThreads() <= 0)
                     throw new ArgumentException("Number of MTS Threads to use must be greater than zero.");
-                ResponseTimeoutMillis = mtsCfg.GetResponseTimeoutMillis();
-                if (ResponseTimeoutMillis < 0)
+                if (mtsCfg.GetResponseTimeoutMillis() < 0)
                     throw new ArgumentException("The Response Timeout Period cannot be less than zero.");
+                MtsMaxNumberOfThreads = mtsCfg.GetNumMtsThreads();
+                ResponseTimeoutMillis = mtsCfg.GetResponseTimeoutMillis();
 
                 // A queue size of zero or less disables the queue limit in AddMsgExchange.
                 MaxExchangeQueueSize = mtsCfg.GetMaxExchangeQueueSize();

@@ -26,5 +26,12 @@ namespace BrileRix.Tests.DataStore
 				config.Convert("ddl-create-table t (a long ddl-not-null, b text255 ddl-null, c text ddl-null)"));
 			Assert.Equal("datetime", config.Convert("timestamp", DBMSConfig.DB_TYPE_MSSQL));
 		}
+
+		[Fact]
+		public void OnlyWholeWordsAreTypeMacros()
+		{
+			Assert.Equal("create table t (longitude bigint null, context text null)",
+				TestDatabase.NewConfig().Convert("ddl-create-table t (longitude long ddl-null, context text ddl-null)"));
+		}
 	}
 }

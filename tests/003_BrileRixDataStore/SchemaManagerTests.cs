@@ -74,6 +74,16 @@ namespace BrileRix.Tests.DataStore
 		}
 
 		[Fact]
+		public void IndexOfANewColumnComesWithItsVersion()
+		{
+			XmlNode indexed = Load(Descriptor.Replace("</ap:table>", "<ap:index name='ix_schema_note' column='note' unique='true' version='2'/></ap:table>"));
+			Assert.Equal(2, new SchemaManager().Load(indexed, config, "1.0").ToDDL().Size());
+			SchemaStatus status = new SchemaManager().Load(indexed, config, "1.0", "2.0");
+			Assert.Equal("alter table t_schema add column note varchar(512) null", status.ToDDL().Get(0));
+			Assert.Equal("create unique index ix_schema_note on t_schema(note)", status.ToDDL().Get(1));
+		}
+
+		[Fact]
 		public void BadDescriptorsAreRefusedOrReported()
 		{
 			Assert.Throws<InvalidOperationException>(() => new SchemaManager().Load(Load("<ap:schema xmlns:ap='http://namespace.brilerix.com/amf'/>"), config));

@@ -91,6 +91,14 @@ namespace BrileRix.Tests.MTS {
 			Assert.Matches("<ap:request[^>]*><!\\[CDATA\\[.*replayed by the MTS", history);
 			Assert.Matches("<ap:response[^>]*><!\\[CDATA\\[.*echo: replayed by the MTS", history);
 
+			// A refused thread count keeps the threads running: what is recorded next is replayed and bookmarked.
+			Assert.Contains("Completing the configuration failed", Proxy.Management(MtsConfig(
+				"<ap:mtsLogReader logName=\"DefaultLog\" logLocation=\"" + logs + "\" startReadingAt=\"bookmark\" logReaderWaitMillis=\"200\"/>").Replace("numberMtsThreads=\"2\"", "numberMtsThreads=\"0\"")));
+			TapEcho(dir, "after a refused configuration");
+			string bookmark = Path.Combine(Path.GetTempPath(), "brilerix-agent-test-8119/storage/brilerix/MessageLogBookmarks/DefaultLog");
+			for (int i = 0; i < 20 && File.ReadAllText(bookmark).Trim() != "2.2"; i++) Thread.Sleep(500);
+			Assert.Equal("2.2", File.ReadAllText(bookmark).Trim());
+
 			// Stopped and started again, the reader goes on after the last exchange it replayed.
 			Assert.Contains("configurationOkay", Proxy.Management(MtsConfig("").Replace("enable=\"true\"", "enable=\"false\"")));
 			TapEcho(dir, "after the bookmark");

@@ -40,6 +40,14 @@ namespace BrileRix.Tests.Wsutility {
 		}
 
 		[Fact]
+		public void HeaderNamesAreFoundInAnyLetterCase() {
+			BasicHttpRequestMessage message = new BasicHttpRequestMessage();
+			message.AddMessageHeader("X-Shop", "acme");
+			Assert.Equal("acme", message.GetMessageHeader("x-shop"));
+			Assert.Null(message.GetMessageHeader("x-tier"));
+		}
+
+		[Fact]
 		public void ConvertsAnAbstractDocumentToASoapEnvelopeAndBack() {
 			WSDLReader reader = QuoteService.Read(QuoteService.Wsdl("http://127.0.0.1:1/quote"));
 			Port port = reader.GetService(new QName(QuoteService.NS, "QuoteService")).GetPort("QuoteSoap");

@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 using System.Xml;
 using BrileRix.DataStore.Util;
 using BrileRix.DOM;
@@ -466,15 +467,14 @@ namespace BrileRix.DataStore.Store.DBMS
 			{
 				string macro = (string) e.Next();
 
-				// Plain substring matching: a macro that is part of a longer name, such as "text"
-				// inside "text255", is also replaced, so the key iteration order can change the
-				// result.
+				// Only whole words are macros: "text" inside "text255" or "long" inside
+				// "longitude" is left as it is.
 				if (query.IndexOf(macro) != -1)
 				{
 					// If the resource gives a type no value attribute, the value read here may be
-					// null; it is passed to ReplaceAll as it is.
+					// null; the macro is then removed.
 					string val = _dbi.getType(dbType, macro).getType();
-					query = UtilityMethods.ReplaceAll(query, macro, val);
+					query = Regex.Replace(query, @"\b" + Regex.Escape(macro) + @"\b", m => val);
 				}
 			}
 

@@ -325,9 +325,9 @@ namespace BrileRix.DataStore.Store.DBMS
 				}
 				System.String indSearch = BuildSearchTag(INDEX_ELEMENT);
 				// Indexes are read after all columns of the table, so an index element may come
-				// before its column in the file. Indexes are not filtered by version. AddIndex
-				// throws InvalidOperationException if the named column is not in the table,
-				// including a column skipped by the version check.
+				// before its column in the file. Indexes newer than the requested version are
+				// skipped like columns. AddIndex throws InvalidOperationException if the named
+				// column is not in the table.
 				cols = Xmlaccess.Xml.DOM.GetNodeIterator(node, indSearch);
 				//find indexes
 				while ((child = cols.NextNode()) != null)
@@ -339,6 +339,16 @@ namespace BrileRix.DataStore.Store.DBMS
 						//The schema descriptor doesn't impose version requirements for indexes
 						//use the table version assigned for it
 						indVersion = versionValue;
+					}
+					try
+					{
+						if ((versionNumberValue != - 1) && !Undefined(indVersion) && JInteger.ParseInt(indVersion) > versionNumberValue)
+							continue;
+					}
+					catch (System.FormatException nfExc)
+					{
+						schema.SetException(nfExc);
+						return schema;
 					}
 					System.String indName = ind.GetAttribute(NAME_ATTR);
 					System.String columnName = ind.GetAttribute(COLUMN_ATTR);
@@ -542,10 +552,17 @@ namespace BrileRix.DataStore.Store.DBMS
 								Column col = (Column)missingColumns.Get(idx);
 								status.Log("The column " + Support.ToString(col.GetName()) + "(" + Support.ToString(col.GetSqlType()) + ") needs to be added to " + Support.ToString(newTable.GetName()) + " (version " + Support.ToString(curSchema.VersionName(col.GetVersion())) + ")");
 							}
-							// The update table holds only the missing columns and no indexes.
-							// BuildDDL with DDL_ALTER turns each column into one ALTER statement.
+							// The update table holds the missing columns and their indexes.
+							// BuildDDL with DDL_ALTER turns each column into one ALTER statement,
+							// followed by the index statements.
 							Table upgradeSchema = new Table(newTable.GetName());
 							upgradeSchema.AddAll(missingColumns);
+							for (int idx = 0; idx < newTable.GetIndexes().Size(); idx ++)
+							{
+								Index index = (Index)newTable.GetIndexes().Get(idx);
+								if (upgradeSchema.GetColumn(index.GetColumnName()) != null)
+									upgradeSchema.AddIndex(index);
+							}
 							status.AddTablesToUpdate(upgradeSchema);
 						}
 					}
@@ -657,7 +674,7 @@ namespace BrileRix.DataStore.Store.DBMS
 			else if (command == DDL_ALTER)
 			{
 				// One ALTER statement per column in the table. Analyze builds update tables
-				// holding only the missing columns, so nothing else is altered.
+				// holding only the missing columns and their indexes, so nothing else is altered.
 				for (int j = 0; j < table.Size(); j++)
 				{
 					stmt = new System.Text.StringBuilder();
@@ -691,6 +708,10 @@ namespace BrileRix.DataStore.Store.DBMS
 					}
 					statements.Add(converter.Convert(stmt.ToString()));
 				}
+				// The index statements follow, as after a CREATE TABLE (its statement comes first).
+				JArrayList created = BuildDDL(table, DDL_CREATE, converter);
+				created.Remove(0);
+				statements.AddAll(created);
 			}
 			// This is a separate if, not part of the chain above. DDL_CREATE and DDL_ALTER never
 			// reach it, and stmt is still empty here. Any other command value returns an empty

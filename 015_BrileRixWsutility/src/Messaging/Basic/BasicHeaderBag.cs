@@ -32,14 +32,13 @@ namespace BrileRix.Wsutility.Messaging.Basic
     /// <inheritdoc />
     public virtual string GetMessageHeader(string name)
     {
-      // Name lookup is exact and case-sensitive; only the first occurrence is returned.
-      int index = M_names.IndexOf(name);
+      // Header names have no letter case; only the first occurrence is returned.
+      for (int index = 0; index < M_names.Size(); index++)
+        if (string.Equals((string) M_names.Get(index), name, StringComparison.OrdinalIgnoreCase))
+          return (string) M_values.Get(index);
       
-      if (index < 0)
-        // not found
-        return null;
-      
-      return (string) M_values.Get(index);
+      // not found
+      return null;
     }
         
     /// <inheritdoc />
