@@ -159,14 +159,18 @@ namespace BrileRix.Tests.Deved
             Assert.Contains("second", all);
             Assert.Contains("echo: first", all);
             Assert.Contains("True", all);
-            // A filter on the response type becomes a constraint the agent applies.
-            KomQuery faults = new ShowStatementExpressionEvaluator("responseType() = 'Fault'", JTimeZone.GetDefault()).CreateQuery(echo.GetLog());
+            // A filter on the response type, in any case, becomes a constraint the agent applies.
+            KomQuery faults = new ShowStatementExpressionEvaluator("responseType() = 'fault'", JTimeZone.GetDefault()).CreateQuery(echo.GetLog());
             Assert.Contains("ap:equals", faults.ToString());
             faults.SetStartTime(start);
             Assert.Equal(1, faults.Execute().GetResults().Size());
             KomQuery valid = new ShowStatementExpressionEvaluator("responseType() = 'Valid'", JTimeZone.GetDefault()).CreateQuery(echo.GetLog());
             valid.SetStartTime(start);
             Assert.Equal(2, valid.Execute().GetResults().Size());
+            // A bound written number first filters as its mirror does.
+            KomQuery slow = new ShowStatementExpressionEvaluator("100000 < responseTime()", JTimeZone.GetDefault()).CreateQuery(echo.GetLog());
+            slow.SetStartTime(start);
+            Assert.Equal(0, slow.Execute().GetResults().Size());
             // The manager's flushLog: the agent writes the history out.
             echo.GetLog().Flush();
         }

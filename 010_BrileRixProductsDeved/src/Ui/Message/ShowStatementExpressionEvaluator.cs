@@ -646,7 +646,21 @@ namespace BrileRix.Products.Deved.Ui.Message {
             public virtual string BinaryOpValue(OperatorToken t, string arg1,
                                                 string arg2) {
                 string operatorStr = GetOperatorAsString(t);
-                switch (t.GetOperator().Type) {
+                int op = t.GetOperator().Type;
+                // A bound written number first is read as its mirror: 500 > responseTime() as
+                // responseTime() < 500.
+                if (arg2.Equals(FUNC_RESPONSE_TIME + "()") || arg2.Equals(FUNC_REQUEST_SIZE + "()") ||
+                    arg2.Equals(FUNC_RESPONSE_SIZE + "()")) {
+                    int[] mirrors = { Operator.LT, Operator.GT, Operator.LE, Operator.GE, Operator.EQ, Operator.EQ };
+                    int i = Array.IndexOf(mirrors, op);
+                    if (i >= 0) {
+                        op = mirrors[i ^ 1];
+                        string number = arg1;
+                        arg1 = arg2;
+                        arg2 = number;
+                    }
+                }
+                switch (op) {
                     case Operator.AND:
                         // true() is the neutral element of AND and false() absorbs it. Anything
                         // not folded here falls through to the generic parenthesized form.
@@ -674,21 +688,19 @@ namespace BrileRix.Products.Deved.Ui.Message {
                         break;
                     case Operator.LE:
                     case Operator.LT:
-                        // Only the form property-call on the left, number on the right is
-                        // recognized. Example: responseTime() < 500 gives an exclusive maximum of
-                        // 500 ms, while 500 > responseTime() stays in the remainder. A repeated
-                        // bound overwrites the earlier one.
+                        // Example: responseTime() < 500 gives an exclusive maximum of 500 ms. A
+                        // repeated bound overwrites the earlier one.
                         if (arg1.Equals("" + FUNC_RESPONSE_TIME + "()")) { 
                             // The flag is true only for LE, which makes the bound inclusive.
-                            this.outer._maxRespTimeMs = new NumericRelation(ParseInt(arg2), (t.GetOperator().Type == Operator.LE));
+                            this.outer._maxRespTimeMs = new NumericRelation(ParseInt(arg2), (op == Operator.LE));
                             return "true()";
                         }
                         else if (arg1.Equals("" + FUNC_REQUEST_SIZE + "()")) {
-                            this.outer._maxReqSize = new NumericRelation(ParseInt(arg2), (t.GetOperator().Type == Operator.LE));
+                            this.outer._maxReqSize = new NumericRelation(ParseInt(arg2), (op == Operator.LE));
                             return "true()";
                         }
                         else if (arg1.Equals("" + FUNC_RESPONSE_SIZE + "()")) {
-                            this.outer._maxRespSize = new NumericRelation(ParseInt(arg2), (t.GetOperator().Type == Operator.LE));
+                            this.outer._maxRespSize = new NumericRelation(ParseInt(arg2), (op == Operator.LE));
                             return "true()";
                         }
                         break;
@@ -696,15 +708,15 @@ namespace BrileRix.Products.Deved.Ui.Message {
                     case Operator.GT:
                         // The flag is true only for GE, so GT gives an exclusive minimum.
                         if (arg1.Equals("" + FUNC_RESPONSE_TIME + "()")) { 
-                            this.outer._minRespTimeMs = new NumericRelation(ParseInt(arg2), (t.GetOperator().Type == Operator.GE));
+                            this.outer._minRespTimeMs = new NumericRelation(ParseInt(arg2), (op == Operator.GE));
                             return "true()";
                         }
                         else if (arg1.Equals("" + FUNC_REQUEST_SIZE + "()")) {
-                            this.outer._minReqSize = new NumericRelation(ParseInt(arg2), (t.GetOperator().Type == Operator.GE));
+                            this.outer._minReqSize = new NumericRelation(ParseInt(arg2), (op == Operator.GE));
                             return "true()";
                         }
                         else if (arg1.Equals("" + FUNC_RESPONSE_SIZE + "()")) {
-                            this.outer._minRespSize = new NumericRelation(ParseInt(arg2), (t.GetOperator().Type == Operator.GE));
+                            this.outer._minRespSize = new NumericRelation(ParseInt(arg2), (op == Operator.GE));
                             return "true()";
                         }
                         break;
@@ -731,15 +743,13 @@ namespace BrileRix.Products.Deved.Ui.Message {
                             return "true()";
                         }
                         else if (arg1.Equals("" + FUNC_RESPONSE_TYPE + "()")) {
-                            // The value is stored as it was typed, while the check against Valid,
-                            // Fault and Any ignores case.
+                            // Valid, Fault and Any are matched without case and stored as spelled here.
                             string val = Unquote(arg2);
-                            if (StringSupport.EqualsIgnoreCase(val, RESPONSE_VALID) ||
-                                StringSupport.EqualsIgnoreCase(val, RESPONSE_FAULT) ||
-                                StringSupport.EqualsIgnoreCase(val, RESPONSE_ANY))
-                            {
-                                this.outer._responseType = val;
-                                return "true()";
+                            foreach (string type in new string[] { RESPONSE_VALID, RESPONSE_FAULT, RESPONSE_ANY }) {
+                                if (StringSupport.EqualsIgnoreCase(val, type)) {
+                                    this.outer._responseType = type;
+                                    return "true()";
+                                }
                             }
                             return "false('ILLEGAL RESPONSE TYPE: " + val + "')";
                         } 
