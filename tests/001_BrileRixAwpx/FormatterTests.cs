@@ -36,6 +36,10 @@ namespace BrileRix.Tests.Awpx
             AwpxFormatter nonPositive = AwpxFormatterFactory.Create(null, "nonPositiveDouble");
             Assert.Equal(0.0, ((JNumber) nonPositive.Parse(null, "0")).DoubleValue());
             Assert.Equal("formatter-incorrect-format formatter-incorrect-regex", ErrorOf(nonPositive, "abc"));
+            // A whole number is checked against fractional bounds as they are.
+            AwpxFormatter range = new AwpxDoubleFormatter(new JDouble(2.5), null, new JDouble(9.5), null);
+            Assert.Equal("formatter-min-value-inclusive-violated", ErrorOf(range, "2"));
+            Assert.Equal(9L, ((JNumber) range.Parse(null, "9")).LongValue());
         }
 
         [Fact]

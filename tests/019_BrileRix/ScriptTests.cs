@@ -77,14 +77,16 @@ namespace BrileRix.Tests.Ecmascript
                 "function shape() {\n" +
                 "  var r = SE.CreateXML('<r><c>3</c></r>');\n" +
                 "  r.prependChild(SE.CreateXML('<l><a>1</a><b>2</b></l>').children());\n" +
+                "  var o = SE.CreateXML('<o id=\"7\"><i>2</i></o>');\n" +
+                "  o.innerXML(o.children());\n" +
                 "  return SE.CreateXML(\"<o><j b='y'/><q k='x&quot;y'>a &amp; b &lt; c</q></o>\").toXMLString() + ' ' +\n" +
-                "         SE.CreateXML('<p>one <!--c-->two<![CDATA[ & three]]></p>').text() + ' ' + r.toXMLString();\n" +
+                "         SE.CreateXML('<p>one <!--c-->two<![CDATA[ & three]]></p>').text() + ' ' + r.toXMLString() + ' ' + o.toXMLString();\n" +
                 "}", "xml.js");
             script.Enter();
             try
             {
                 script.Execute();
-                Assert.Equal("<o>\n  <j b=\"y\"/>\n  <q k=\"x&quot;y\">a &amp; b &lt; c</q>\n</o> one two & three <r>\n  <a>1</a>\n  <b>2</b>\n  <c>3</c>\n</r>",
+                Assert.Equal("<o>\n  <j b=\"y\"/>\n  <q k=\"x&quot;y\">a &amp; b &lt; c</q>\n</o> one two & three <r>\n  <a>1</a>\n  <b>2</b>\n  <c>3</c>\n</r> <o id=\"7\">\n  <i>2</i>\n</o>",
                              script.Call("shape", null));
             }
             finally

@@ -145,9 +145,8 @@ namespace BrileRix.Awpx.Format
         protected internal virtual IJMap ValidateValue(JNumber value){
             IJMap errors = new JHashMap();
             if (MinValueInc != null) {
-                // The value's type picks the comparison; a fractional bound checked against an
-                // integral value is truncated to long first, so a minimum of 2.5 compares as 2.
-                if (IsIntegralValue(value)) {
+                // Integral values and bounds compare as long, any other pair as double.
+                if (IsIntegralValue(value) && IsIntegralValue(MinValueInc)) {
                     if (GetLongValue(MinValueInc).CompareTo(GetLongValue(value)) > 0) {
                         AddError(errors,"formatter-min-value-inclusive-violated",MinValueInc.ToString());
                     }
@@ -159,7 +158,7 @@ namespace BrileRix.Awpx.Format
             }
 
             if (MinValueExc != null) {
-                if (IsIntegralValue(value)) {
+                if (IsIntegralValue(value) && IsIntegralValue(MinValueExc)) {
                     // Exclusive bounds fail on equality, hence >= and <= here where the inclusive
                     // checks use > and <.
                     if (GetLongValue(MinValueExc).CompareTo(GetLongValue(value)) >= 0) {
@@ -173,7 +172,7 @@ namespace BrileRix.Awpx.Format
             }
 
             if (MaxValueInc != null) {
-                if (IsIntegralValue(value)) {
+                if (IsIntegralValue(value) && IsIntegralValue(MaxValueInc)) {
                     if (GetLongValue(MaxValueInc).CompareTo(GetLongValue(value)) < 0) {
                         AddError(errors,"formatter-max-value-inclusive-violated",MaxValueInc.ToString());
                     }
@@ -185,7 +184,7 @@ namespace BrileRix.Awpx.Format
             }
 
             if (MaxValueExc != null) {
-                if (IsIntegralValue(value)) {
+                if (IsIntegralValue(value) && IsIntegralValue(MaxValueExc)) {
                     if (GetLongValue(MaxValueExc).CompareTo(GetLongValue(value)) <= 0) {
                         AddError(errors,"formatter-max-value-exclusive-violated",MaxValueExc.ToString());
                     }

@@ -474,10 +474,7 @@ namespace BrileRix.Awpx.Utils
   /// </summary>
   public class AwpxTraceEntry
   {
-    /// <summary>
-    /// The 12-hour pattern has no AM/PM marker, so entry times half a day apart print alike.
-    /// </summary>
-    private static readonly JSimpleDateFormat TIME_FORMAT = new JSimpleDateFormat("hh:mm:ss.SSS");
+    private static readonly JSimpleDateFormat TIME_FORMAT = new JSimpleDateFormat("HH:mm:ss.SSS");
     private String Type;
     private String Text;
     private Object Value;

@@ -12,11 +12,7 @@ namespace BrileRix.Products.Deved.Ui.Common {
         private JArrayList Samples;
         private int BufferId;
 
-        /// <summary>
-        /// Pattern "ddMMMyyyy-hhmmss" uses a 12-hour clock, so times twelve hours apart produce the
-        /// same file name stamp.
-        /// </summary>
-        private static readonly JDateFormat Sdf = new JSimpleDateFormat("ddMMMyyyy-hhmmss");
+        private static readonly JDateFormat Sdf = new JSimpleDateFormat("ddMMMyyyy-HHmmss");
 
         /// <summary> Generates an ExcelData object based on relevant data in samples XML.
         ///

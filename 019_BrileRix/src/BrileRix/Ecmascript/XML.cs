@@ -937,11 +937,10 @@ namespace BrileRix.Ecmascript
 		}
 		
 		private void ClearContents() {
-			// next is saved before the links are cleared. Descendants are cleared first, then the
-			// child's DOM element is removed from Element.
+			// next is saved before the links are cleared. The child keeps its own content (it may
+			// be the new content); its DOM element is removed from Element.
 			for (XML xi = FirstChild, next = null; xi != null; xi = next) {
 				next = xi.NextSibling;
-				xi.ClearContents();
 				if (xi.Element != null) {
 					// Element must be set whenever a child has one; the tree is only linked to the
 					// DOM through built nodes.
@@ -953,10 +952,6 @@ namespace BrileRix.Ecmascript
 			}
 			FirstChild = LastChild = null;
 			M_text = null;
-			// Attributes and namespaces are dropped from the object; the backing XmlElement keeps
-			// its attributes.
-			Attrs = null;
-			Nspaces = null;
 		}
 
 		// Discard all of target's content and use obj (an XML or XMLList) as the new content.
