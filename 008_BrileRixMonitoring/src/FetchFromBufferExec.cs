@@ -22,8 +22,8 @@ public class FetchFromBufferExec : FunctionExecutor {
   private static Logger M_logger = Logger.GetLogger(CLASS_NAME);
   private static TextManager Errors = Package.Errors;
 
-  // contextID->JTimestamp of last fetch
-  // used to only dump entries since the last fetch for that context ID
+  // buffer name and contextID->JTimestamp of last fetch
+  // used to only dump entries since the last fetch from that buffer for that context ID
   private IJMap M_fetchContextID;
   private Object M_fetchContextID_Lock;
 
@@ -52,10 +52,6 @@ public class FetchFromBufferExec : FunctionExecutor {
       // An empty id counts as no id: the fetch is unbounded and nothing is recorded for it.
       if(dialogueId.Equals("")) {
         dialogueId = null;
-      } else {
-        lock(M_fetchContextID_Lock) {
-          lastFetchTimestamp = (JTimestamp) M_fetchContextID.Get(dialogueId);
-        }
       }
     }
 
@@ -86,6 +82,12 @@ public class FetchFromBufferExec : FunctionExecutor {
       if(!(((BaseMap)snapBufferIJMap).IsEmpty())) {
         SnapshotBufferHandler snapBuffer = (SnapshotBufferHandler) ((BaseMap)snapBufferIJMap).Get(docName);
         if(snapBuffer != null) {
+          String key = docName.ToTraxString() + " " + dialogueId;
+          if(dialogueId != null) {
+            lock(M_fetchContextID_Lock) {
+              lastFetchTimestamp = (JTimestamp) M_fetchContextID.Get(key);
+            }
+          }
           // localname -> value pair
           XMLCreator serializer = new XMLCreator(false);
           serializer.BeginElement(((String)("ap")) + ":fetchFromSnapshotBuffer");
@@ -108,11 +110,11 @@ public class FetchFromBufferExec : FunctionExecutor {
             retVal = XPathObjectFactory.Create(((String) serializer.ToString()));
           }
 
-          // store that the fetch occurred now, so that later fetches don't
-          // pick up entries in this fetch
+          // store the newest record's time (FetchFromBuffer moved the timestamp to it), so that
+          // later fetches don't pick up entries in this fetch
           if(dialogueId != null && thisFetchTimestamp != null) {
             lock(M_fetchContextID_Lock) {
-              M_fetchContextID.Put(dialogueId, thisFetchTimestamp);
+              M_fetchContextID.Put(key, thisFetchTimestamp);
             }
           }
         }

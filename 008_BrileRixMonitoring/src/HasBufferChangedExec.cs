@@ -19,8 +19,8 @@ namespace BrileRix.Monitoring
         private static Logger M_logger = Logger.GetLogger(CLASS_NAME);
         private static readonly TextManager Errors = Package.Errors;
         /// <summary>
-        /// Maps caller id to the buffer timestamp that caller last saw. Keys are caller ids only,
-        /// not buffer names, so one id shared across buffers shares a single timestamp.
+        /// Maps buffer name and caller id to the buffer timestamp that caller last saw in that
+        /// buffer, so one id used on several buffers keeps a timestamp for each.
         /// </summary>
         private IJMap M_fetchContextID;
         private Object M_fetchContextID_Lock;
@@ -57,13 +57,6 @@ namespace BrileRix.Monitoring
                 {
                     M_contextID = null;
                 }
-                else
-                {
-                    lock (M_fetchContextID_Lock)
-                    {
-                        M_LastFetchTS = (JTimestamp)M_fetchContextID.Get(M_contextID);
-                    }
-                }
                 Context docCtx = (Context)finder.GetOwner();
                 BrileRix.AgentNS.AgentConfig aConfig = docCtx.GetConfig();
                 MonitoringConfigurer fConfig = (MonitoringConfigurer)aConfig.GetFacilityConfig("com.brilerix.monitoring");
@@ -94,6 +87,14 @@ namespace BrileRix.Monitoring
                         if (sbh != null)
                         {
                             JTimestamp bufferTS = sbh.GetLastTS();
+                            String key = instQName.ToTraxString() + " " + M_contextID;
+                            if (M_contextID != null)
+                            {
+                                lock (M_fetchContextID_Lock)
+                                {
+                                    M_LastFetchTS = (JTimestamp)M_fetchContextID.Get(key);
+                                }
+                            }
                             // A buffer that has never received data (null timestamp) always
                             // reports false. Strict Before means an equal timestamp counts as
                             // unchanged.
@@ -107,7 +108,7 @@ namespace BrileRix.Monitoring
                             {
                                 lock (M_fetchContextID_Lock)
                                 {
-                                    M_fetchContextID.Put(M_contextID, bufferTS);
+                                    M_fetchContextID.Put(key, bufferTS);
                                 }
                             }
                         }

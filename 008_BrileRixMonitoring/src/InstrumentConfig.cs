@@ -694,12 +694,12 @@ namespace BrileRix.Monitoring
 
         private int GetDescription(XmlElement elm_top, string indexKey)
         {
-            XmlNodeList nl_descriptions = elm_top.GetElementsByTagName("description", AgentConfig_Constants.NAMESPACE);
-            if (nl_descriptions.Count > 0)
+            // Only the first description child is used; one nested under indexValues belongs to
+            // that index value.
+            XmlNode descNode = XMLUtil.GetChild(elm_top, AgentConfig_Constants.NAMESPACE, "description");
+            if (descNode != null)
             {
-                // Only the first description element is used; GetElementsByTagName also finds
-                // descendants, so on the top element it can pick one nested under indexValues.
-                M_descriptions.Put(indexKey, XMLUtils.GetNodeString(nl_descriptions.Item(0)));
+                M_descriptions.Put(indexKey, XMLUtils.GetNodeString(descNode));
             }
             else
             {
@@ -725,12 +725,14 @@ namespace BrileRix.Monitoring
             if (curValues == null)
                 curValues = new JTreeMap(InstrumentValue.NameComparator.GetInstance());	// Instrument Value, String
 
-            // On the top element this search also reaches configuredValue elements under
-            // indexValues, so those are applied to the master as well.
+            // Only direct children count: configuredValue elements under indexValues belong to
+            // that index value.
             XmlNodeList nl_confValues = elm_top.GetElementsByTagName("configuredValue", AgentConfig_Constants.NAMESPACE);
             for (int idx = 0; idx < nl_confValues.Count; idx++)
             {
                 XmlElement elm_confValue = (XmlElement)nl_confValues.Item(idx);
+                if (elm_confValue.ParentNode != elm_top)
+                    continue;
                 string valueName = M_conf.GetRequiredAttr(elm_confValue, null, "name", "configured value name");
                 if (valueName == null)
                 {

@@ -63,7 +63,7 @@ namespace BrileRix.Monitoring {
         DocumentInstanceManager docMgr;
         docMgr = GetDocManager(this.Ctx);
         // The scalar member's instruments are listed with their index values. Indexed members are
-        // listed once each, by master instrument, with index names only.
+        // listed once each, by master instrument, with index names only; both are filtered by kind.
         AppendInstruments(docMgr.GetScalarMember(), kind);
         IJList /* IJDocumentInstanceMember */arrayList;
         IJIterator /* IJDocumentInstanceMember */arrayList2;
@@ -72,6 +72,9 @@ namespace BrileRix.Monitoring {
         while (arrayList2.HasNext()) {
           DocumentInstanceMember curMember;
           curMember = (DocumentInstanceMember)arrayList2.Next();
+          if (kind != null && (!curMember.GetMasterInstrument().HasKeyword(kind))) {
+            continue;
+          }
           AppendInstrumentDesc(curMember.GetMasterInstrument(), curMember.GetQName(), false);
         }
         M_creator.EndElement();
@@ -102,8 +105,6 @@ namespace BrileRix.Monitoring {
             Instrument curInst;
             currentElement = (InstrumentElement)iterator.Next();
             curInst = currentElement.GetInstrument();
-            // The kind filter applies only to the scalar member's instruments. Indexed members are
-            // always listed.
             if (kind != null && (!curInst.HasKeyword(kind))) {
               continue;
             }
@@ -598,11 +599,13 @@ namespace BrileRix.Monitoring {
             return;
           }
 
-          // A repeated instrument name replaces the earlier map, so only the last instrumentValue
-          // for a name takes effect.
+          // A repeated instrument name adds its values to the map of the earlier ones.
           JTreeMap instMap;
-          instMap = new JTreeMap();
-          insts.Put(name, instMap);
+          instMap = (JTreeMap)insts.Get(name);
+          if (instMap == null) {
+            instMap = new JTreeMap();
+            insts.Put(name, instMap);
+          }
 
           string prefix;
           prefix = InstrumentElement.GetPrefix(instrument);

@@ -237,9 +237,11 @@ public class PingAction : BrileRix.AgentNS.Action {
         public override void Send(Context ctx, String message, 
             PingMessageTest theTest, PingInstrument instrument) {
 
-            // Static-result targets come only from "*" expansion and are used only for port tests,
-            // so a message ping must never reach them.
-            throw new InvalidOperationException("PingAction - send called on PingStaticResultTarget"); 
+            // Static-result targets come only from "*" expansion and are not contacted, so a
+            // message ping records their fixed result as a port test does.
+            if (instrument != null) {
+                instrument.Notify(M_result, M_targetName);
+            }
         }
 
         public override void PingPort(Context ctx, PingPortTest theTest, 

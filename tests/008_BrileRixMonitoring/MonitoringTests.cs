@@ -1,5 +1,9 @@
 using System;
 using System.Text.RegularExpressions;
+using BrileRix.Framework.Lang;
+using BrileRix.Framework.Util;
+using BrileRix.Monitoring;
+using BrileRix.Xmlaccess.Xml;
 using BrileRix.Tests.AgentNS;
 using BrileRix.Tests.Wsutility;
 using Xunit;
@@ -127,6 +131,34 @@ namespace BrileRix.Tests.Monitoring
         }
 
         [Fact]
+        public void IndexValueSettingsStayWithTheirIndexValue()
+        {
+            string ns = "urn:test:mon:indexed";
+            Assert.Contains("configurationOkay", Configure(ns, "<ap:instrument instrumentName=\"perWho\" type=\"counter\"><ap:index name=\"who\"/>"
+                + "<ap:indexValues><ap:indexValue name=\"who\" value=\"Zoe\"/><ap:description>Zoe only</ap:description>"
+                + "<ap:configuredValue name=\"initialValue\">100</ap:configuredValue></ap:indexValues>"
+                + "<ap:indexValues><ap:indexValue name=\"who\" value=\"Bob\"/></ap:indexValues><ap:description>per name</ap:description></ap:instrument>", "", ""));
+            string shown = Show(ns, "perWho");
+            Assert.Matches("who=\"Zoe\">\\s*<count>100</count>", shown);
+            Assert.Matches("who=\"Bob\">\\s*<count>0</count>", shown);
+
+            // The kind filter holds for indexed instruments too.
+            string users = Host.Management("<ap:listInstruments xmlns:ap=\"" + AMF + "\" kind=\"user\"/>");
+            Assert.Matches("perWho\"[^>]*>\\s*<ap:index name=\"who\"></ap:index>\\s*<ap:description>per name</ap:description>", users);
+            Assert.DoesNotContain("InstrumentInstanceCount", users);
+            Assert.DoesNotContain(ns, Host.Management("<ap:listInstruments xmlns:ap=\"" + AMF + "\" kind=\"facility\"/>"));
+
+            // Two instrumentValue elements of one name both apply.
+            string values = "<count>{1}</count><initialValue/><maxLimit>1000</maxLimit><maximum>{1}</maximum><minLimit>0</minLimit><minimum>0</minimum>";
+            string set = "<ap:instrumentValue name=\"m:perWho\"><m:perWho ap:type=\"counter\" ap:state=\"normal\" who=\"{0}\">" + values + "</m:perWho></ap:instrumentValue>";
+            Assert.Contains("setInstrumentOkay", Host.Management("<ap:setInstruments xmlns:ap=\"" + AMF + "\" xmlns:m=\"" + ns + "\">"
+                + string.Format(set, "Zoe", 50) + string.Format(set, "Bob", 60) + "</ap:setInstruments>"));
+            shown = Show(ns, "perWho");
+            Assert.Matches("who=\"Zoe\">\\s*<count>50</count>", shown);
+            Assert.Matches("who=\"Bob\">\\s*<count>60</count>", shown);
+        }
+
+        [Fact]
         public void RecordValueFillsTheSnapshotBufferThatFetchReads()
         {
             string ns = "urn:test:mon:buffer";
@@ -177,6 +209,43 @@ namespace BrileRix.Tests.Monitoring
         }
 
         [Fact]
+        public void OneReaderIdKeepsAMarkForEachBuffer()
+        {
+            string ns = "urn:test:mon:marks";
+            string record = "<ap:recordValue snapshotBufferName=\"m:{0}\"><ap:instrument ref=\"m:hits\" reset=\"false\"/></ap:recordValue>";
+            string buffer = "<ap:snapshotBuffer name=\"{0}\"><ap:expirationPeriod>0:1:0:0</ap:expirationPeriod></ap:snapshotBuffer>";
+            Assert.Contains("configurationOkay", Configure(ns,
+                "<ap:instrument instrumentName=\"hits\" type=\"counter\"/><ap:instrument instrumentName=\"changed\" type=\"condition\"/>"
+                + "<ap:instrument instrumentName=\"records\" type=\"text\"/>",
+                "<ap:updateInstrument instrumentName=\"m:hits\"><ap:methodCall methodName=\"increment\"/></ap:updateInstrument>",
+                string.Format(record, "one") + string.Format(record, "two")
+                + Update("changed", "set", "ap:hasSnapshotBufferChanged('m:two','id') and ap:hasSnapshotBufferChanged('m:one','id')")
+                + Update("records", "set", "concat(ap:fetchFromSnapshotBuffer('m:two','id'), ap:fetchFromSnapshotBuffer('m:one','id'))"),
+                string.Format(buffer, "one") + string.Format(buffer, "two")));
+
+            Echo("a");
+            Assert.Contains("<condition>true</condition>", Show(ns, "changed"));
+            string records = Show(ns, "records");
+            Assert.Contains("name=\"m:two\"", records);
+            Assert.Contains("name=\"m:one\"", records);
+        }
+
+        [Fact]
+        public void AFetchMovesTheReadersMarkToTheNewestRecordItReturned()
+        {
+            SnapshotBufferHandler buffer = new SnapshotBufferHandler(new QName("urn:test:mon:mark", "b"), 3600000);
+            long now = JSystem.CurrentTimeMillis();
+            buffer.RecordToBuffer("<first/>", now);
+            JTimestamp mark = new JTimestamp(now + 1000);
+            Assert.Contains("<first/>", buffer.FetchFromBuffer(null, mark));
+            // Stamped after the record returned but before the fetch's own clock reading.
+            buffer.RecordToBuffer("<second/>", now + 500);
+            string next = buffer.FetchFromBuffer(mark, new JTimestamp(now + 2000));
+            Assert.Contains("<second/>", next);
+            Assert.DoesNotContain("<first/>", next);
+        }
+
+        [Fact]
         public void ValueChangesAndThresholdCrossingsRunTheirActions()
         {
             string ns = "urn:test:mon:react";
@@ -221,6 +290,13 @@ namespace BrileRix.Tests.Monitoring
             Echo("b");
             // Every successful ping adds the default success value 1.
             Assert.Contains("<count>2</count>", Show(ns, "up"));
+
+            // A message test records the fixed result of a service the agent manages itself.
+            Assert.Contains("configurationOkay", Configure(ns + ":message", "<ap:instrument instrumentName=\"up\" type=\"counter\"/>",
+                "<ap:ping><ap:target webServiceName=\"*\"/><ap:availabilityTest type=\"message\"><ap:message>&lt;x/&gt;</ap:message></ap:availabilityTest>"
+                + "<ap:statusReporting instrumentName=\"m:up\"/></ap:ping>", ""));
+            Echo("c");
+            Assert.Contains("<count>1</count>", Show(ns + ":message", "up"));
         }
 
         [Fact]

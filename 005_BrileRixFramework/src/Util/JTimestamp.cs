@@ -9,7 +9,8 @@ namespace BrileRix.Framework.Util
 	public class JTimestamp : JDate
 	{ 
 		/// <summary>
-		/// Held alongside the base value. Ordering, equality and hashing use only this field.
+		/// Held alongside the base value and set with it. Ordering, equality and hashing use only
+		/// this field.
 		/// </summary>
 		private long time;
             
@@ -73,6 +74,12 @@ namespace BrileRix.Framework.Util
         public override long GetTime()
         {
             return time;
+        }
+
+        public override void SetTime(long millis)
+        {
+            base.SetTime(millis);
+            time = millis;
         }
 	}
 }
