@@ -219,8 +219,8 @@ namespace BrileRix.Instruments
                     // 10 to 20 includes thresholds 20 and 15 but not 10; falling 20 to 10 includes
                     // 10 but not 20.
                     if (fromCompare >= 0 && toCompare <= 0 &&
-                        (((fromCompare > 0 && toCompare < 0) || (fromCompare == 0 && upAvgDown)
-                           || (toCompare == 0 && !upAvgDown))))
+                        (((fromCompare > 0 && toCompare < 0) || (fromCompare == 0 && !upAvgDown)
+                           || (toCompare == 0 && upAvgDown))))
                     {
                         // Rising changes list names in ascending order; falling changes insert at
                         // the front so the list runs in the order the value crossed them, highest

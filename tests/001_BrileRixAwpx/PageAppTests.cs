@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -33,6 +35,25 @@ namespace BrileRix.Tests.Awpx
         {
             Assert.Matches("Hallo\\s*Welt</p>", App.Get("/test/pages/Hello.xhtml?name=Welt", "de-DE,de;q=0.9"));
             Assert.Contains("Hello World</p>", App.Get("/test/pages/Hello.xhtml?name=World", "en-US"));
+        }
+
+        [Fact]
+        public void PageFilePutBackToAnOlderCopyIsReadAgain()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "brilerix-awpx-test/webapp/test/pages/Hello_de.xhtml");
+            string text = File.ReadAllText(file);
+            DateTime time = File.GetLastWriteTimeUtc(file);
+            Assert.Matches("Hallo\\s*Welt</p>", App.Get("/test/pages/Hello.xhtml?name=Welt", "de"));
+            try
+            {
+                File.WriteAllText(file, text.Replace("Hallo", "Servus"));
+                File.SetLastWriteTimeUtc(file, time.AddHours(-1));
+                Assert.Matches("Servus\\s*Welt</p>", App.Get("/test/pages/Hello.xhtml?name=Welt", "de"));
+            }
+            finally
+            {
+                File.WriteAllText(file, text);
+            }
         }
 
         [Fact]

@@ -136,7 +136,7 @@ namespace BrileRix.Tests.Instruments
             Counter counter = new Counter("ap:hits", "Hits");
             QName setName = new QName(AMF, "load");
             InstrumentThresholds thresholds = new InstrumentThresholds(new string[] { "busy" });
-            thresholds.SetThresholdValue("busy", new JDouble(2.5));
+            thresholds.SetThresholdValue("busy", new JDouble(3));
             counter.SetThreshold(setName, thresholds);
 
             Recorder values = new Recorder();
@@ -149,9 +149,13 @@ namespace BrileRix.Tests.Instruments
             Assert.Empty(crossings.Seen);
             counter.Increment();
             Assert.Equal(new[] { "thresholdCrossing:busy" }, crossings.Seen);
+            // A value crosses a threshold when it reaches it, not when it leaves it.
             counter.DecrementBy(3);
-            Assert.Equal(2, crossings.Seen.Count);
-            Assert.Equal(4, values.Seen.FindAll(s => s.StartsWith("valueChange")).Count);
+            Assert.Single(crossings.Seen);
+            counter.IncrementBy(5);
+            counter.DecrementBy(2);
+            Assert.Equal(3, crossings.Seen.Count);
+            Assert.Equal(6, values.Seen.FindAll(s => s.StartsWith("valueChange")).Count);
         }
 
         [Fact]

@@ -48,6 +48,29 @@ namespace BrileRix.Tests.Wsutility {
 		}
 
 		[Fact]
+		public void HttpBindingValuesComeBackAsGiven() {
+			string wsdl = QuoteService.Wsdl("http://127.0.0.1:1/quote")
+				.Replace("xmlns:soap=", "xmlns:http='http://schemas.xmlsoap.org/wsdl/http/' xmlns:xs='http://www.w3.org/2001/XMLSchema' xmlns:soap=")
+				.Replace("<message name='GetQuoteIn'><part name='body' element='tns:GetQuote'/>",
+					"<message name='GetQuoteIn'><part name='name' type='xs:string'/><part name='city' type='xs:string'/>")
+				.Replace("</binding>", "</binding><binding name='QuoteGet' type='tns:QuotePort'><http:binding verb='GET'/>"
+					+ "<operation name='GetQuote'><http:operation location='/GetQuote'/><input><http:urlEncoded/></input>"
+					+ "<output><mime:mimeXml xmlns:mime='http://schemas.xmlsoap.org/wsdl/mime/' part='body'/></output></operation></binding>")
+				.Replace("</service>", "<port name='QuoteHttp' binding='tns:QuoteGet'><http:address location='http://127.0.0.1:1/quote'/></port></service>");
+			WSDLReader reader = QuoteService.Read(wsdl);
+			Port port = reader.GetService(new QName(QuoteService.NS, "QuoteService")).GetPort("QuoteHttp");
+			Phase input = port.FindOperationBaseName("GetQuote").GetOperation().GetInput();
+			Converter converter = Converter.Create(reader, port);
+			BasicHttpRequestMessage message = new BasicHttpRequestMessage();
+			converter.ToConcrete(input, DocumentInstanceFactory.Create(
+				"<GetQuoteIn><name>Ada Lovelace &amp; co</name><city>Z\u00fcrich</city></GetQuoteIn>", false), message);
+
+			XmlElement back = converter.ToAbstract(input, message).GetDOM().DocumentElement;
+			Assert.Equal("Ada Lovelace & co", back.SelectSingleNode("name").InnerText);
+			Assert.Equal("Z\u00fcrich", back.SelectSingleNode("city").InnerText);
+		}
+
+		[Fact]
 		public void ConvertsAnAbstractDocumentToASoapEnvelopeAndBack() {
 			WSDLReader reader = QuoteService.Read(QuoteService.Wsdl("http://127.0.0.1:1/quote"));
 			Port port = reader.GetService(new QName(QuoteService.NS, "QuoteService")).GetPort("QuoteSoap");

@@ -44,13 +44,14 @@ namespace BrileRix.Framework.Lang
                                               + "for radix " + radix);
                 }
 
-                // There is no overflow check here, so too many digits wrap silently instead of
-                // throwing.
-                result = result * radix + v;
+                // A negative number is built up as a negative value, so long's whole range is read;
+                // too many digits are refused.
+                try {
+                    result = checked(result * radix + (negative ? -v : v));
+                } catch (OverflowException) {
+                    throw new FormatException("Numeric string " + s + " is outside the range of long");
+                }
             }
-
-            // Negation happens last, so the magnitude is built up as a positive value first.
-            if (negative) result = -result;
 
             return result;
         }

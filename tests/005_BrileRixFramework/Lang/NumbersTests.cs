@@ -14,6 +14,8 @@ namespace BrileRix.Tests.Lang {
 			Assert.Throws<FormatException>(() => JInteger.ParseInt("2147483648"));
 			Assert.Throws<FormatException>(() => JInteger.ParseInt("9", 8));
 			Assert.Equal(JLong.MAX_VALUE, JLong.ParseLong("9223372036854775807"));
+			Assert.Equal(JLong.MIN_VALUE, JLong.ParseLong("-9223372036854775808"));
+			Assert.Throws<FormatException>(() => JLong.ParseLong("12345678901234567890"));
 			Assert.Throws<FormatException>(() => JShort.ValueOf("40000"));
 		}
 

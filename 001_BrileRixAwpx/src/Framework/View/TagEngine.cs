@@ -513,10 +513,9 @@ namespace BrileRix.Awpx.Framework.View {
                 pageDescriptor = (PageDescriptor)PageDescriptorHashByName.Get(pageName);
                 if (pageDescriptor != null) {
                     long lastModified = file.LastModified();
-                    // A file newer than the cached copy is dropped and read again; a file that has
-                    // since been deleted reports an older time, so the cached copy keeps being
-                    // served.
-                    if (lastModified > pageDescriptor.GetLastModified()) {
+                    // A file whose time differs from the cached copy's (older, newer, or deleted)
+                    // is dropped and read again.
+                    if (lastModified != pageDescriptor.GetLastModified()) {
                         // remove the obsolete page ...
                         GetLogger(rc).Fine("Discarding obsolete page " + Support.ToString(pageName));
                         this.PageDescriptorHashByName.Remove(pageName);

@@ -521,7 +521,7 @@ namespace BrileRix.Wsutility.Wsdl.Converters
                         partValue = StringSupport.Substring(location, locationIndex, endTokenLocationIndex);
                     }
 
-                    map.Put(partName, partValue);
+                    map.Put(partName, JURLDecoder.Decode(partValue));
                     // Skips the placeholder in the pattern, i.e. the name plus its two
                     // parentheses, while the location advances by the captured value's length.
                     patternIndex += partName.Length + 2; // "(".length() + ")".length()
@@ -552,12 +552,12 @@ namespace BrileRix.Wsutility.Wsdl.Converters
                     string attrValue = null;
                     int idx = attrAssignment.IndexOf('=');
                     // Requires a non-empty name before "=". A token without "=", or one starting
-                    // with "=", is stored whole as the name with an empty value. Values are not
-                    // URL-decoded here.
+                    // with "=", is stored whole as the name with an empty value. Values are
+                    // URL-decoded, as ToConcrete encodes them.
                     if (idx > 0)
                     {
                         attrName = attrAssignment.Substring(0, idx);
-                        attrValue = attrAssignment.Substring(idx + 1);
+                        attrValue = JURLDecoder.Decode(attrAssignment.Substring(idx + 1));
                     }
                     else
                     {
