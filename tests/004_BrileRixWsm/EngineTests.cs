@@ -76,6 +76,50 @@ namespace BrileRix.Tests.Wsm
 			Assert.Null(engine.GetExceptions());
 		}
 
+		private static XPathContextPropertyDef Property(WSOpContextDef context, string name, string element, string phase)
+		{
+			XPathContextPropertyDef property = new XPathContextPropertyDef(name, context, "//*[local-name()='" + element + "']", phase);
+			context.AddProperty(property);
+			return property;
+		}
+
+		[Fact]
+		public void UncorrelatedExchangesGetInstancesOfTheirOwnThatExpire()
+		{
+			ExceptionManager model = ModelTests.NewModel();
+			ApplicationDef app = (ApplicationDef) model.GetApplications().Get(0);
+			app.SetAppTimeout(1);
+			WSOpContextDef context = QuoteContext(model, app);
+			Property(context, "symbolVal", "symbol", "request");
+			ExceptionEngine engine = Load(model, app, context, new TriggerRuleDef("Msft", "symbolVal == 'MSFT'", context, "request", "Msft"));
+			engine.ClearExceptions(null);
+			engine.ProcessMsg("StockQuoteService", "GetQuote", Message(Request, 1, false), Message(Response, 2, false));
+			// A second request in the same millisecond is an exchange of its own.
+			engine.ProcessMsg("StockQuoteService", "GetQuote", Message(Request.Replace("IBM", "MSFT"), 1, false), Message(Response, 3, false));
+			engine.ClearException(Raised(engine, "Msft"));
+			Assert.Equal(2, engine.FindAppIns(app.GetIdNumber(), null).Size());
+			engine.ProcessMsg("StockQuoteService", "GetQuote", Message(Request, 3600000, false), Message(Response, 3600001, false));
+			Assert.Equal(1, engine.FindAppIns(app.GetIdNumber(), null).Size());
+			engine.Reset();
+			Assert.Equal(0, engine.FindAppIns(app.GetIdNumber(), null).Size());
+		}
+
+		[Fact]
+		public void LaterExchangeOfAnInstanceGivesItsRequestWithItsFraction()
+		{
+			ExceptionManager model = ModelTests.NewModel();
+			ApplicationDef app = (ApplicationDef) model.GetApplications().Get(0);
+			WSOpContextDef context = QuoteContext(model, app);
+			context.DesignateKeyProperty(Property(context, "symbol", "symbol", "request"), false);
+			Property(context, "qtyVal", "qty", "request");
+			ExceptionEngine engine = Load(model, app, context, new TriggerRuleDef("BigQty", "qtyVal > 12.5", context, "request", "BigQty"));
+			engine.ClearExceptions(null);
+			engine.ProcessMsg("StockQuoteService", "GetQuote", Message(Request.Replace("</symbol>", "</symbol><qty>6</qty>"), 1, false), Message(Response, 2, false));
+			Assert.Null(engine.GetExceptions());
+			engine.ProcessMsg("StockQuoteService", "GetQuote", Message(Request.Replace("</symbol>", "</symbol><qty>12.7</qty>"), 3, false), Message(Response, 4, false));
+			engine.ClearException(Raised(engine, "BigQty"));
+		}
+
 		[Fact]
 		public void EcmaScriptPropertyGivesTheValueThatATriggerTests()
 		{

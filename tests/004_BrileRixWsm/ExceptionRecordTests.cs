@@ -30,6 +30,8 @@ namespace BrileRix.Tests.Wsm
 			Assert.Equal(42, exc.GetGroupDefnId());
 			Assert.Equal("StockQuoteService.GetQuote.Request", exc.GetTriggerMsg());
 			Assert.Equal("2002-09-03 17:53:10", exc.GetTriggerMsgTime());
+			Assert.Equal("2002-09-03 17:53:10", Parse(Record.Replace("-0600", "+0100")).GetTriggerMsgTime());
+			Assert.Equal("2002-09-03 23:53:10", Parse(Record.Replace("17:53:10-0600", "23:53:10+00:00")).GetTriggerMsgTime());
 			Assert.False(exc.IsResolved());
 
 			exc.SetStatus(ExcInstance_Constants.STATUS_RESOLVED);

@@ -25,6 +25,19 @@ namespace BrileRix.Tests.Wsm
 		public void ModelIsWrittenAndLoadedBackWithItsServicesAgentsAndApplications()
 		{
 			ExceptionManager model = NewModel();
+			ApplicationDef app = (ApplicationDef) model.GetApplications().Get(0);
+			SQLStatementDef sql = new SQLStatementDef();
+			sql.SetId("custLimit");
+			sql.SetStatement("select credit_limit from customer where id = 7");
+			app.AddSQLStatement(sql);
+			app.AddContextPropertyDef(new SQLContextPropertyDef("limit", sql));
+			HTTPMessageDef http = new HTTPMessageDef();
+			http.SetId("rate");
+			http.SetUrl("http://127.0.0.1:8080/rate");
+			app.AddHTTPMessage(http);
+			HTTPContextPropertyDef rate = new HTTPContextPropertyDef("rateVal", http);
+			rate.SetXPath("/r/v");
+			app.AddContextPropertyDef(rate);
 			JArrayList errors = new JArrayList();
 			model.Validate(errors);
 			Assert.Equal(0, errors.Size());
@@ -40,7 +53,11 @@ namespace BrileRix.Tests.Wsm
 			Assert.Same(agent, ws.GetAgent());
 			Assert.Equal("StockQuotePort", ws.GetPort());
 			Assert.NotNull(ws.GetWebServiceOperationDef("GetQuote"));
-			Assert.Equal("NewCorrelation", ((ApplicationDef) loaded.GetApplications().Get(0)).GetFullName());
+			ApplicationDef loadedApp = (ApplicationDef) loaded.GetApplications().Get(0);
+			Assert.Equal("NewCorrelation", loadedApp.GetFullName());
+			Assert.Equal("select credit_limit from customer where id = 7", loadedApp.FindSQLStatement("custLimit").GetStatement());
+			Assert.Equal("http://127.0.0.1:8080/rate", loadedApp.FindHTTPMessage("rate").GetUrl());
+			Assert.Equal(2, loadedApp.GetContextProperties().Size());
 
 			ExceptionManager clone = loaded.CloneModel();
 			Assert.NotNull(clone.FindWebServiceOperationDef("StockQuoteService", "GetQuote"));
@@ -54,6 +71,35 @@ namespace BrileRix.Tests.Wsm
 			JArrayList errors = new JArrayList();
 			model.Validate(errors);
 			Assert.Contains("Web service StockQuoteService has a null agent reference", ToStrings(errors));
+		}
+
+		[Fact]
+		public void QualifiedNamesResolveAndAResponseKeyIsReportedForARequestTrigger()
+		{
+			ExceptionManager model = NewModel();
+			ApplicationDef app = (ApplicationDef) model.GetApplications().Get(0);
+			WSOpContextDef context = model.GetModelFactory().NewContextInstance(app, model.FindWebServiceOperationDef("StockQuoteService", "GetQuote"));
+			app.AddContext(context);
+			XPathContextPropertyDef symbol = new XPathContextPropertyDef("symbol", context, "//*[local-name()='symbol']", "request");
+			context.AddProperty(symbol);
+			XPathContextPropertyDef price = new XPathContextPropertyDef("requestPrice", context, "//*[local-name()='price']", "response");
+			context.AddProperty(price);
+			Assert.Same(price, context.FindProperty("StockQuoteService.GetQuote.response.requestPrice"));
+			context.AddTriggerCondition(new TriggerRuleDef("Ibm", "symbol == 'IBM'", context, "request", "Ibm"));
+			// The map keyed on the request comes first, the one keyed on the response last.
+			foreach (XPathContextPropertyDef key in new XPathContextPropertyDef[] { symbol, price })
+			{
+				CorrelationSet set = new CorrelationSet();
+				set.SetName("by" + key.GetFullName());
+				set.AddCorrelationProperty("key", "xsd:string");
+				app.AddCorrelationSet(set);
+				CorrelationMap map = new CorrelationMap(context, set);
+				map.AddCorrelationProperty(key);
+				context.AddCorrelationMap(map);
+			}
+			JArrayList errors = new JArrayList();
+			model.Validate(errors);
+			Assert.Equal("Operation  StockQuoteService.GetQuote: Cannot trigger condition evaluation on a request message if the correlation key is defined on the response\n", ToStrings(errors));
 		}
 
 		private static string ToStrings(IJList list)

@@ -54,6 +54,14 @@ namespace BrileRix.Tests.Util
         }
 
         [Fact]
+        public void StringTooLargeForADoubleIsStillAString()
+        {
+            Expression e = new Expression("'8E310' == '8E310' AND '1e400' != 'A1'", new Variables());
+            e.Compile();
+            Assert.True(e.Evaluate().GetAsBoolean());
+        }
+
+        [Fact]
         public void BadExpressionIsASyntaxError()
         {
             Expression e = new Expression("x * 2)", new Variables());

@@ -29,5 +29,18 @@ namespace BrileRix.Tests.XmlSchema
             names.EmitXML("", sb);
             Assert.Equal("<m:names xmlns:m=\"urn:m\" kind=\"short\">\n  <n>Ann</n>\n  <n>Bob</n>\n</m:names>\n", sb.ToString());
         }
+
+        [Fact]
+        public void HrefIsMappedFromTheElementWithThatId()
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(
+                "<s:Envelope xmlns:s='http://schemas.xmlsoap.org/soap/envelope/'><s:Body>" +
+                "<m:placeOrder xmlns:m='urn:m'><order href='#id0'/></m:placeOrder>" +
+                "<multiRef id='id0'><sku>A1</sku><qty>12</qty></multiRef></s:Body></s:Envelope>");
+            VNode root = new VNode();
+            root.BuildMap(null, doc.DocumentElement);
+            Assert.Equal("12", root.GetChildByName("Body").GetChildByName("placeOrder").GetChildByName("order").GetChildByName("qty").GetValue());
+        }
     }
 }

@@ -94,6 +94,25 @@ namespace BrileRix.Tests.Ecmascript
         }
 
         [Fact]
+        public void DotNameSearchLooksInsideAMatchingElement()
+        {
+            ScriptContext script = new ScriptContext(Logger.GetLogger("test.ecmascript"));
+            script.Compile("function parts(order) { return '' + order['.part'].length; }", "parts.js");
+            XML order = XML.Build(DocumentInstanceFactory.Create(
+                "<order><part><part/></part><box><part><part/></part></box></order>", false));
+            script.Enter();
+            try
+            {
+                script.Execute();
+                Assert.Equal("4", script.Call("parts", new object[] { order }));
+            }
+            finally
+            {
+                script.Exit();
+            }
+        }
+
+        [Fact]
         public void ScriptErrorsReachTheCaller()
         {
             ScriptContext script = new ScriptContext(Logger.GetLogger("test.ecmascript"));

@@ -1547,8 +1547,7 @@ namespace BrileRix.Wsm.Model
         public virtual ApplicationDef Clone(ExceptionManager model)
         {
             // Copies the definition by writing it to XML and parsing it back. The copy holds only
-            // what PopulateDocument writes and ParseApplication reads. The parse order also drops
-            // SQL statements, HTTP messages and any property that refers to them.
+            // what PopulateDocument writes and ParseApplication reads.
             XmlDocument doc = Xmlaccess.DocumentInstanceFactory.NewDocument();
             XmlDocumentFragment parent = doc.CreateDocumentFragment();
 
@@ -1689,10 +1688,9 @@ namespace BrileRix.Wsm.Model
             LoadConditions(di, appElement, appDef);
             LoadCSets(di, appElement, appDef);
             LoadContextDefns(di, appElement, appDef, model);
-            // SQL statements and HTTP messages are never loaded here, so FindSQLStatement and
-            // FindHTTPMessage return null inside LoadProperties and every sql-statement or
-            // http-message property is only logged and dropped. Computed expressions are the only
-            // properties rebuilt from XML.
+            // SQL statements and HTTP messages are loaded before the properties that refer to them.
+            LoadSqlStatements(di, appElement, appDef);
+            LoadHTTPMessages(di, appElement, appDef);
             LoadProperties(di, appElement, appDef);
             return appDef;
         }

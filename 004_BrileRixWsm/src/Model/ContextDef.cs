@@ -1006,11 +1006,9 @@ namespace BrileRix.Wsm.Model
 			public CxtNameGrok(ContextDef context, string name)
 			{
 				_AP_Init();
-				// A name qualifies only when a phase word is found; CheckPhase runs in order
-				// request, response, fault and each call overwrites the state, so a name
-				// containing "request" but whose match is not dot-delimited falls through to the
-				// next phase check. A partially qualified name ("request.x") needs no service or
-				// operation check.
+				// A name qualifies only when a dot-delimited phase word is found; CheckPhase runs
+				// in order request, response, fault and each call overwrites the state. A
+				// partially qualified name ("request.x") needs no service or operation check.
 				if (!(CheckPhase(name, "request", MsgCxtPropertyDef.APP_MSG_REQUEST)
 					|| CheckPhase(name, "response", MsgCxtPropertyDef.APP_MSG_RESPONSE)
 					|| CheckPhase(name, "fault", MsgCxtPropertyDef.APP_MSG_FAULT))
@@ -1036,12 +1034,10 @@ namespace BrileRix.Wsm.Model
 
 			private bool CheckPhase(string name, string phase, int phaseCode)
 			{
-				// Only the first occurrence of the phase word is examined, so a name such as
-				// "requestor.request.x" is judged by the "requestor" match and is not qualified.
-				int nameMatchPos = name.IndexOf(phase);
+				// Only a dot-delimited phase word counts, so "svc.op.response.requestTotal" is
+				// judged by "response" and "requestor.request.x" by its second word.
+				int nameMatchPos = ("." + name).IndexOf("." + phase + ".");
 
-				// Indexing past the phase word assumes the name continues after it; a name that is
-				// exactly "request" would index past its end.
 				if (nameMatchPos == 0 && name[phase.Length] == '.') {
 
 					MPhaseCode = phaseCode;
@@ -1063,8 +1059,8 @@ namespace BrileRix.Wsm.Model
 					MStatus = NOT_QUALIFIED;
 				}
 
-				// The return value is true when the word occurs anywhere, even when it is not
-				// dot-delimited, so the remaining phase checks are then skipped.
+				// The return value is true when the word was found, so the remaining phase checks
+				// are then skipped.
 				return nameMatchPos >= 0;
 			}
 

@@ -238,12 +238,12 @@ namespace BrileRix.Wsm.Model
                     break;
                 }
             }
-            bool requestDefFound = false;
             it = (CorrelationMap).Iterator();
             while (it.HasNext()) {
                 CorrelationMap cm = (CorrelationMap) it.Next();
                 cm.Validate(model, errors);
                 if (requestContextPropFound) {
+                    bool requestDefFound = false;
                     for (int j = 0; j < cm.GetNumCorrelations(); ++j) {
                         IMsgProperty prop = cm.GetContextPropertyDef(j);
                         if (prop.GetPhaseCode() == 0) {
@@ -251,8 +251,6 @@ namespace BrileRix.Wsm.Model
                             break;
                         }
                     }
-                    // requestDefFound is never reset between maps. Once one map has a
-                    // request-phase property, later maps are not reported.
                     isNull = requestDefFound;
                     if (!isNull) {
                         errors.Add("Operation  " + BrileRix.Framework.Support.ToString(GetWebServiceId()) + "." + BrileRix.Framework.Support.ToString(GetOperationName()) + ": Cannot trigger condition evaluation on a request message if the correlation key is defined on the response");

@@ -513,6 +513,21 @@ namespace BrileRix.Wsm.Runtime {
 		}
 
 		/// <summary>
+		/// True when the last message of the operation is a request, so no response or fault has
+		/// followed it yet. </summary>
+		public virtual bool IsAwaitingResponse(WebServiceOperationContextRuntimeDef wsocDef) {
+			lock (MesgProperties) {
+				for (int i = MesgProperties.Size() - 1; i >= 0; i--) {
+					MsgCxtProperty mcp = (MsgCxtProperty) MesgProperties.Get(i);
+					if (mcp.GetServiceName().Equals(wsocDef.GetWebServiceId()) && mcp.GetOperationName().Equals(wsocDef.GetOperationName())) {
+						return mcp.GetPhaseCode() == IMsgProperty_Constants.REQUEST_PHASE;
+					}
+				}
+			}
+			return false;
+		}
+
+		/// <summary>
 		/// Returns the first Message in this Application given it's web service name, operation name and phase. </summary>
 		/// <param name="svc"> the name of the web service </param>
 		/// <param name="op"> the name of the operation </param>
@@ -970,10 +985,11 @@ namespace BrileRix.Wsm.Runtime {
 				// first deal with the request
 				string propName = MsgCxtPropertyDef.GenMsgPropertyName(wsocDef, "request");
 				RequestContextProperty reqProp = (RequestContextProperty) GetContextProperty(propName);
-				// The request is recorded when it is missing, when it has no value, or when no
-				// response accompanies it. A request that already has a value and arrives with a
-				// response is left as it is, and only the response is added.
-				if (reqProp == null || !reqProp.HasValue() || respBundle == null) {
+				// The request is recorded when it is missing, when it has no value, when no
+				// response accompanies it, or when the request held has been answered already. A
+				// request still awaiting the response that arrives with it is left as it is, and
+				// only the response is added.
+				if (reqProp == null || !reqProp.HasValue() || respBundle == null || !IsAwaitingResponse(wsocDef)) {
 					// a property that exists but holds no data yet is reused,
 					// otherwise a new property is created
 					if (reqProp == null || reqProp.HasValue()) {

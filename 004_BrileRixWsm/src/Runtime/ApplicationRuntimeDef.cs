@@ -318,8 +318,8 @@ namespace BrileRix.Wsm.Runtime
 		}
 
 		/// <summary>
-		/// Collects every correlated instance whose time has run out at curTime, then disposes them
-		/// in a second pass.
+		/// Collects every correlated and non-correlated instance whose time has run out at curTime,
+		/// then disposes them in a second pass.
 		/// </summary>
 		protected internal virtual void  GarbageCollectInstances(long curTime)
 		{
@@ -351,17 +351,31 @@ namespace BrileRix.Wsm.Runtime
 						}
 					}
 				}
-
-				// Disposal runs only after both loops over the entry sets have finished, so the
-				// maps are not walked while instances are being disposed. Only correlated
-				// instances are checked; the non-correlated map is never swept here.
-				if (disposers != null) 
+			}
+			if (NonCorrelatedHash != null) 
+			{
+				for (IJIterator hshIter = NonCorrelatedHash.EntrySet().Iterator(); hshIter.HasNext(); ) 
 				{
-					for (IJIterator it = disposers.Iterator(); it.HasNext(); ) 
+					Application app = (Application) ((IJMap_Entry) hshIter.Next()).GetValue();
+					if (app.IsTimeToDie(curTime)) 
 					{
-						Application app = (Application) it.Next();
-						app.Dispose();
+						if (disposers == null) 
+						{
+							disposers = new JArrayList();
+						}
+						disposers.Add(app);
 					}
+				}
+			}
+
+			// Disposal runs only after the loops over the entry sets have finished, so the
+			// maps are not walked while instances are being disposed.
+			if (disposers != null) 
+			{
+				for (IJIterator it = disposers.Iterator(); it.HasNext(); ) 
+				{
+					Application app = (Application) it.Next();
+					app.Dispose();
 				}
 			}
 		}
@@ -470,6 +484,7 @@ namespace BrileRix.Wsm.Runtime
 		public virtual  void  Reset()
 		{
 			CsetHash = null;
+			NonCorrelatedHash = null;
 		}
 		
 		public virtual  void  AddAppInstance(Application app, CorrelationSet correlationSet, string correlationKey)

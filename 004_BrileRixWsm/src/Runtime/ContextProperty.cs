@@ -214,9 +214,8 @@ public class ContextProperty
 
                  if(MType==SdType.AnyType) // property type undetermined ?
                  {
-                    // The type is fixed by the first non-null value only; later values keep it, so
-                    // a property first seen as Long turns a non-integral string into a truncated
-                    // long below.
+                    // The type is fixed by the first non-null value; only a later fraction widens
+                    // a Long to a Double below.
                     MType = DetermineType(_value);
                  }
                 
@@ -233,9 +232,15 @@ public class ContextProperty
                         
                         case SdType.Long:                            
                             double jdblValue = JDouble.ParseDouble((string)_value);
-                            // The cast drops the fraction, e.g. "12.7" is stored as 12.
                             long iValue = (long)jdblValue;
-                            Value = new JLong(iValue);         
+                            // A fraction, e.g. "12.7", turns the property into a Double.
+                            if(jdblValue==iValue)
+                                Value = new JLong(iValue);
+                            else
+                            {
+                                MType = SdType.Double;
+                                Value = new JDouble(jdblValue);
+                            }
                             break;                        
                         case SdType.DateTime:
                           Value =  new JLong(TimestampMgr.ConvertToSystemTime((string)_value));                              

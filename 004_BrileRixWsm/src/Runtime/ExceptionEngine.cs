@@ -975,8 +975,7 @@ namespace BrileRix.Wsm.Runtime
       } //End method
 
       /// <summary>
-      /// Matches only by exact equality of the request arrival time, so two requests arriving in
-      /// the same millisecond cannot be told apart.
+      /// Matches the instance whose request arrived at that time and still awaits its response.
       /// </summary>
       private Application FindUncorrelatedApp(long requestArrTime, WebServiceOperationContextRuntimeDef wsocDef)
       {
@@ -993,7 +992,7 @@ namespace BrileRix.Wsm.Runtime
 
             MsgCxtProperty prop = (MsgCxtProperty) instance.GetContextProperty(name);
 
-            if (prop != null && prop.GetArrivalTime() == requestArrTime)
+            if (prop != null && prop.GetArrivalTime() == requestArrTime && instance.IsAwaitingResponse(wsocDef))
 
                return instance;
 

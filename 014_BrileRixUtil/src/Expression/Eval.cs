@@ -213,11 +213,14 @@ namespace BrileRix.Util.Expression
 						{
 							ValueAsDouble = 0.0;
 						}
+						catch (OverflowException)
+						{
+							// A number too large for a double, e.g. "8E310", is infinite.
+							ValueAsDouble = value.Trim().StartsWith("-") ? Double.NegativeInfinity : Double.PositiveInfinity;
+						}
 				
 						try
 						{
-							// Only FormatException is caught, so a value that overflows the parse
-							// may throw a different exception out of the constructor.
 							ValueAsLong = JLong.ParseLong(value);
 						}
 						catch (FormatException)

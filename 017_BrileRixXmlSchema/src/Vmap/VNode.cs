@@ -849,12 +849,18 @@ namespace BrileRix.XmlSchema.Vmap
 					// Drops the first character of the href, such as the leading '#' in "#id1",
 					// leaving "id1". A one-character href gives an empty id.
 					IdValue = BrileRix.System_Mappings.String.substring(hrefAttr, 1);
-					// GetElementById only finds elements whose id attribute is declared as an ID
-					// type, so a plain "id" attribute usually leaves HrefElement null and the node
-					// is built from its own attributes and children.
-					HrefElement = Node.OwnerDocument.GetElementById(IdValue);
+					// The target is the element whose plain "id" attribute holds the id.
+					HrefElement = null;
+					foreach (XmlElement candidate in Node.OwnerDocument.GetElementsByTagName("*"))
+					{
+						if (IdValue.Equals(candidate.GetAttribute(ID_ATTR_NAME)))
+						{
+							HrefElement = candidate;
+							break;
+						}
+					}
 					if (HrefElement == null)
-					{ // href not resolved by document, XmlDocument ignores "id" attribute
+					{ // href not resolved by document
 						IdValue = null;
 					}
 					else

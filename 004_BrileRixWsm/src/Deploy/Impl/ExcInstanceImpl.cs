@@ -215,9 +215,9 @@ namespace BrileRix.Wsm.Deploy.Impl
 		}
 		
 		/// <summary>
-		/// Takes the text after the first space up to the last '-', which drops the zone offset;
-		/// e.g. "2002-09-03 17:53:10-0600" gives "2002-09-03 17:53:10". Gives "" when there is no
-		/// space.
+		/// Takes the text after the first space up to the last '+' or '-', which drops the zone
+		/// offset; e.g. "2002-09-03 17:53:10-0600" gives "2002-09-03 17:53:10". Gives "" when there
+		/// is no space.
 		/// </summary>
 		public virtual System.String GetTriggerMsgTime()
 		{
@@ -227,7 +227,7 @@ namespace BrileRix.Wsm.Deploy.Impl
 			if (index != - 1)
 			{
 				prop = BrileRix.System_Mappings.String.substring(prop, index + 1);
-				retStr = StringSupport.Substring(prop, 0, prop.LastIndexOf('-'));
+				retStr = StringSupport.Substring(prop, 0, prop.LastIndexOfAny(new char[] {'+', '-'}));
 			}
 			return retStr;
 		}

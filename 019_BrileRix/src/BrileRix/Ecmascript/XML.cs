@@ -363,8 +363,7 @@ namespace BrileRix.Ecmascript
 				}
 			
 				bool includeDescendants = false;
-				// ".name" searches descendants too; a matching child is added but not searched
-				// below.
+				// ".name" searches descendants too, below a matching child as well.
 				if (name.StartsWith(".")) {
 					name = name.Substring(1);
 					includeDescendants = true;
@@ -381,10 +380,8 @@ namespace BrileRix.Ecmascript
 					if (name.Equals(xi.LocalTagName)) {
 						toReturn.Add(xi);
 					}
-					else {
-						if (includeDescendants) {
-							DescendAndSearch(toReturn, xi, name);
-						}
+					if (includeDescendants) {
+						DescendAndSearch(toReturn, xi, name);
 					}
 				}
 
@@ -399,16 +396,14 @@ namespace BrileRix.Ecmascript
 		}
 		
 		/// <summary>
-		/// Depth-first and in document order; it stops at the first match on each branch.
+		/// Depth-first and in document order; a match is searched below too.
 		/// </summary>
 		private void DescendAndSearch(XMLList xl, XML xroot, String name) {
 			for (XML xx = xroot.FirstChild; xx != null; xx = xx.NextSibling) {
 				if (name.Equals(xx.LocalTagName)) {
 					xl.Add(xx);
 				}
-				else {
-					DescendAndSearch(xl, xx, name);
-				}
+				DescendAndSearch(xl, xx, name);
 			}
 		}
 
