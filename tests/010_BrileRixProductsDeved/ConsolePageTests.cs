@@ -1,6 +1,9 @@
 using System;
+using System.Linq;
 using System.Net;
+using System.Text;
 using System.Text.RegularExpressions;
+using BrileRix.Tests.Awpx;
 using Xunit;
 
 namespace BrileRix.Tests.Deved
@@ -115,6 +118,47 @@ namespace BrileRix.Tests.Deved
             Assert.Contains("<span class=\"value\">soap:MustUnderstand</span>", SendWithTool(faulting, "http://127.0.0.1:8121/Echo.asmx", "1"));
             detail = Regex.Match(App.Get("/ui/main.xhtml?" + Op + "&~n~Tab=messages"), "<a href=\"([^\"]*op.exchangeId=[^\"]*)\"").Groups[1].Value;
             Assert.Contains("<span class=\"value\">System.Web.Services.Protocols.SoapHeaderException: ", App.Get(detail.Replace("&amp;", "&")));
+        }
+
+        /// <summary>Gets the URL, or posts the action to it, in one browser session (the list's results live there).</summary>
+        private string InSession(CookieContainer session, string url, string action)
+        {
+            HttpWebRequest request = (HttpWebRequest) WebRequest.Create(App.BaseUrl + url);
+            request.CookieContainer = session;
+            if (action == null)
+            {
+                return PageAppFixture.Send(request, null);
+            }
+            request.Method = "POST";
+            request.ContentType = "application/x-www-form-urlencoded";
+            return PageAppFixture.Send(request, Encoding.UTF8.GetBytes("~action=" + Uri.EscapeDataString(action) + "&~vs="));
+        }
+
+        private string Step(CookieContainer session, string page, string action)
+        {
+            string form = Regex.Match(page, "<form id=\"statement\" action=\"([^\"]*)\"").Groups[1].Value;
+            string tab = Regex.Match(page, "'([^']*)~~nextExch'").Groups[1].Value;
+            return InSession(session, form, tab + "~~" + action);
+        }
+
+        [Fact]
+        public void NextAndPreviousGoOnPastTheFirstPageOfMessages()
+        {
+            Manage();
+            string xml = "<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body>"
+                + "<echo xmlns=\"urn:test:echo\"><text>paged</text></echo></soap:Body></soap:Envelope>";
+            SendWithTool(xml, "http://127.0.0.1:8121/Echo.asmx", "52");
+            CookieContainer session = new CookieContainer();
+            MatchCollection rows = Regex.Matches(InSession(session, "/ui/main.xhtml?" + Op + "&~n~Tab=messages", null), "<a href=\"([^\"]*op.exchangeId=[^\"]*)\"");
+            // The last row of the first page; Next loads the next batch, then goes on in it.
+            string last = InSession(session, rows[rows.Count - 1].Groups[1].Value.Replace("&amp;", "&"), null);
+            string next = Step(session, last, "nextExch");
+            string after = Step(session, next, "nextExch");
+            NoError(after);
+            Assert.Equal(3, new[] { ExchangeId(last), ExchangeId(next), ExchangeId(after) }.Distinct().Count());
+            string back = Step(session, after, "prevExch");
+            Assert.Equal(ExchangeId(next), ExchangeId(back));
+            Assert.Equal(ExchangeId(last), ExchangeId(Step(session, back, "prevExch")));
         }
 
         [Fact]

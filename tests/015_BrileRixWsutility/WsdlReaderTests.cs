@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using BrileRix.Framework.Util;
 using BrileRix.Wsutility.Wsdl;
 using BrileRix.Xmlaccess.Xml;
@@ -45,6 +46,42 @@ namespace BrileRix.Tests.Wsutility {
 			for (IJIterator i = reader.GetService(new QName(QuoteService.NS, "QuoteService")).GetPort("QuoteSoap").GetBinding().GetOperations().Iterator(); i.HasNext(); )
 				names += ((OperationExtension) i.Next()).GetOperation().GetName() + " ";
 			Assert.Equal("GetQuote(GetQuoteRequest,GetQuoteResponse) GetQuote(GetQuote) ", names);
+		}
+
+		[Fact]
+		public void KeepsTheSoapBindingAndAddressBeforeOtherExtensions() {
+			// The order WCF writes: wsaw:UsingAddressing after soap:binding, an EndpointReference after soap:address.
+			string wsdl = QuoteService.Wsdl("http://127.0.0.1:1/quote")
+				.Replace("/><operation", "/><wsaw:UsingAddressing xmlns:wsaw='http://www.w3.org/2006/05/addressing/wsdl'/><operation")
+				.Replace("/></port>", "/><wsa10:EndpointReference xmlns:wsa10='http://www.w3.org/2005/08/addressing'/></port>");
+			WSDLReader reader = QuoteService.Read(wsdl);
+
+			Assert.False(reader.HasErrors(), reader.GetErrors().ToString());
+			Port port = reader.GetService(new QName(QuoteService.NS, "QuoteService")).GetPort("QuoteSoap");
+			Assert.IsType<SOAPBinding>(port.GetBinding().GetExtension());
+			Assert.Equal("http://127.0.0.1:1/quote", ((SOAPAddress) port.GetAddress()).GetLocation());
+		}
+
+		[Fact]
+		public void CollectsASchemaRedefine() {
+			string red = Path.Combine(Path.GetTempPath(), "red-" + Guid.NewGuid() + ".xsd");
+			File.WriteAllText(red, "<xsd:schema xmlns:xsd='http://www.w3.org/2001/XMLSchema' targetNamespace='" + QuoteService.NS + "'/>");
+			string wsdl = Path.ChangeExtension(red, ".wsdl");
+			File.WriteAllText(wsdl, QuoteService.Wsdl("http://127.0.0.1:1/quote").Replace("<message name='GetQuoteIn'>",
+				"<types><xsd:schema xmlns:xsd='http://www.w3.org/2001/XMLSchema' targetNamespace='" + QuoteService.NS + "'>"
+				+ "<xsd:redefine schemaLocation='" + Path.GetFileName(red) + "'/></xsd:schema></types><message name='GetQuoteIn'>"));
+			try {
+				WSDLReader reader = new WSDLReader();
+				reader.SetCollectIncludes(true);
+				reader.SetCollectSchema(true);
+				reader.Read(wsdl);
+				IJIterator i = reader.GetIncludes().Iterator();
+				Assert.True(i.HasNext());
+				Assert.EndsWith(Path.GetFileName(red), ((WSDLInclude) i.Next()).GetAbsoluteUri());
+			} finally {
+				File.Delete(red);
+				File.Delete(wsdl);
+			}
 		}
 
 		[Fact]

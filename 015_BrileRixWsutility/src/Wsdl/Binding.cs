@@ -51,9 +51,13 @@ namespace BrileRix.Wsutility.Wsdl
         {
           if (!childns.Equals("http://schemas.xmlsoap.org/wsdl/")) //$NON-NLS-1$
           {
-            // Every non-WSDL namespaced child creates an extension; if several exist, the last one
-            // wins.
-            Extension = BindingExtension.Create(reader, this, (XmlElement) child);
+            // Every non-WSDL namespaced child creates an extension; an unknown one (such as
+            // wsaw:UsingAddressing) never replaces a known one, whatever their order.
+            BindingExtension ext = BindingExtension.Create(reader, this, (XmlElement) child);
+            if (Extension == null || !(ext is BindingExtension.UnknownBinding))
+            {
+              Extension = ext;
+            }
           }
         }
         child = child.NextSibling;

@@ -44,15 +44,17 @@ namespace BrileRix.Wsutility.Wsdl {
                 // returns null.
                 Binding = new Binding(bindingName);
             }
-            // Every child outside the WSDL namespace is treated as an address; with several, the
-            // last one wins.
+            // Every child outside the WSDL namespace is treated as an address; an unknown one (such
+            // as wsa10:EndpointReference) never replaces a known one, whatever their order.
             for (System.Xml.XmlNode pe = portElement.FirstChild; pe != null; pe = pe.NextSibling) {
                 System.String ns = NodeSupport.GetNamespaceURI(pe);
                 if (ns == null)
                     continue;
                 else if (ns.Equals("http://schemas.xmlsoap.org/wsdl/")) continue;
                 else {
-                    Address = AddressExtension.Create(reader, this, (XmlElement) pe);
+                    AddressExtension address = AddressExtension.Create(reader, this, (XmlElement) pe);
+                    if (Address == null || !(address is AddressExtension.UnknownAddress))
+                        Address = address;
                 }
             }
             if (Address != null) {

@@ -534,9 +534,9 @@ namespace BrileRix.Wsutility.Wsdl{
 			map.Add("xsd", XSD_SCHEMA);
 			try
 			{
-				// One XPath union gathers the schemaLocation attributes of import, include and the
-				// third element name in a single pass over each schema.
-				expr = BrileRix.Xmlaccess.XPathExpressionFactory.Create("//xsd:import/@schemaLocation" + "|" + "//xsd:include/@schemaLocation" + "|" + "//xsd:redefin/@schemaLocation", (BrileRix.Xmlaccess.NamespaceResolver)map);
+				// One XPath union gathers the schemaLocation attributes of import, include and
+				// redefine in a single pass over each schema.
+				expr = BrileRix.Xmlaccess.XPathExpressionFactory.Create("//xsd:import/@schemaLocation" + "|" + "//xsd:include/@schemaLocation" + "|" + "//xsd:redefine/@schemaLocation", (BrileRix.Xmlaccess.NamespaceResolver)map);
 			}
 			catch (System.Exception e)
 			{

@@ -923,7 +923,8 @@ namespace BrileRix.Products.Deved.Ui.Message
                     // results, and FetchNextPage then appended a new batch. So list[size - 1] is
                     // the exchange that was selected before, list[size] is the first newly loaded
                     // one, and list[size + 1] is the next one if it exists. This relies on the
-                    // fetch having added at least one result.
+                    // fetch having added at least one result. The sentinel is then replaced by the
+                    // selected exchange's id, so later requests neither advance nor fetch again.
                     if (NEXT_WITH_LOAD.Equals(GetExchangeId()))
                     {
                         KomExchange previous =
@@ -935,6 +936,7 @@ namespace BrileRix.Products.Deved.Ui.Message
                                         ? list.Get(size + 1)
                                         : null);
                         SetDetailExchange(selected);
+                        SetExchangeId(selected.GetId());
                         _previousId = previous.GetId();
                         _nextId = next != null ? next.GetId() : null;
                     }
