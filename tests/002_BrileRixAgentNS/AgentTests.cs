@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -97,6 +98,60 @@ namespace BrileRix.Tests.AgentNS
             return "<ap:putConfiguration xmlns:ap=\"" + AMF + "\" ignoreVersion=\"true\"><ap:webServiceConfiguration targetNamespace=\"" + ns + "\" version=\"1\""
                 + " webServiceName=\"reg:Echo\" xmlns:reg=\"urn:test:regs\" xmlns:t=\"" + ns + "\"><ap:import targetNamespace=\"urn:test:regs\"/>"
                 + settings + "<ap:operationEvents>" + operations + "</ap:operationEvents></ap:webServiceConfiguration></ap:putConfiguration>";
+        }
+
+        private const string HistoryOperations = "<ap:operation name=\"echo\">"
+            + "<ap:input><ap:log><ap:input><ap:request/></ap:input><ap:logDestination ref=\"t:history\"/></ap:log></ap:input>"
+            + "<ap:output><ap:log><ap:input><ap:response/></ap:input><ap:logDestination ref=\"t:history\"/></ap:log></ap:output></ap:operation>";
+
+        private static string History(string name)
+        {
+            return "<ap:logDestination name=\"history\"><ap:messageHistoryLog><ap:name>" + name + "</ap:name><ap:numTables>2</ap:numTables>"
+                + "<ap:expiration><ap:messages>100</ap:messages></ap:expiration></ap:messageHistoryLog></ap:logDestination>";
+        }
+
+        /// <summary>The results of the exchanges a read of the history answers, in order.</summary>
+        private string ReadHistory(string name, string search)
+        {
+            string read = Host.Management("<ap:readFromMessageHistory xmlns:ap=\"" + AMF + "\"><ap:trafficLogName>" + name + "</ap:trafficLogName>"
+                + "<ap:search " + search + "</ap:search></ap:readFromMessageHistory>");
+            return string.Join(" ", Regex.Matches(read, "<ap:response[^>]*><!\\[CDATA\\[.*?<(?:echo|reverse)Result>([^<]*)<")
+                .Cast<Match>().Select(m => m.Groups[1].Value));
+        }
+
+        [Fact]
+        public void HistoryTimeLimitsAreExclusiveAndCentredReadsGiveTheCountAsked()
+        {
+            Assert.Contains("configurationOkay", Configure("urn:test:limits", History("limitsHistory"), HistoryOperations));
+            for (int i = 1; i <= 6; i++)
+            {
+                Echo("m" + i);
+            }
+            MatchCollection ids = Regex.Matches(Host.Management("<ap:readFromMessageHistory xmlns:ap=\"" + AMF + "\"><ap:trafficLogName>limitsHistory</ap:trafficLogName>"
+                + "<ap:search maxReturned=\"6\"><ap:direction>forward</ap:direction></ap:search></ap:readFromMessageHistory>"), "ap:messageID=\"(([0-9]+):[0-9]+)\"");
+            string id3 = ids[2].Groups[1].Value, time3 = ids[2].Groups[2].Value;
+            Assert.Equal("echo: m1 echo: m2", ReadHistory("limitsHistory", "maxReturned=\"9\"><ap:direction>backward</ap:direction><ap:limits><ap:end time=\"" + time3 + "\"/></ap:limits>"));
+            Assert.Equal("echo: m1 echo: m2 echo: m3", ReadHistory("limitsHistory", "maxReturned=\"9\"><ap:direction>backward</ap:direction>"
+                + "<ap:limits><ap:end time=\"" + time3 + "\" inclusive=\"true\"/></ap:limits>"));
+            Assert.Equal("echo: m4 echo: m5 echo: m6", ReadHistory("limitsHistory", "maxReturned=\"9\"><ap:direction>forward</ap:direction><ap:limits><ap:start time=\"" + time3 + "\"/></ap:limits>"));
+            // An even count is read in full around the entry it is centred on.
+            Assert.Equal("echo: m2 echo: m3 echo: m4 echo: m5", ReadHistory("limitsHistory", "maxReturned=\"4\"><ap:direction>centered</ap:direction>"
+                + "<ap:limits><ap:start messageID=\"" + id3 + "\"/></ap:limits>"));
+        }
+
+        [Fact]
+        public void HistoryKeepsEntriesOfAConfigurationDeletedAndPutBackAndOfTheOutputPhaseAlone()
+        {
+            string operations = HistoryOperations + "<ap:operation name=\"reverse\">"
+                + "<ap:output><ap:log><ap:input><ap:response/></ap:input><ap:logDestination ref=\"t:history\"/></ap:log></ap:output></ap:operation>";
+            Assert.Contains("configurationOkay", Configure("urn:test:kept", History("keptHistory"), operations));
+            Echo("before");
+            Assert.Contains("stressed", Host.Soap(Host.BaseUrl + "/Echo.asmx", "<reverse xmlns=\"urn:test:echo\"><text>desserts</text></reverse>", "urn:test:echo/reverse"));
+            Assert.Contains("configurationOkay", Host.Management("<ap:updateConfigurations xmlns:ap=\"" + AMF + "\" ignoreVersion=\"true\"><ap:deleteConfigurations>"
+                + "<ap:deleteConfiguration targetNamespace=\"urn:test:kept\"/></ap:deleteConfigurations></ap:updateConfigurations>"));
+            Assert.Contains("configurationOkay", Configure("urn:test:kept", History("keptHistory"), operations));
+            Echo("after");
+            Assert.Equal("echo: before stressed echo: after", ReadHistory("keptHistory", "maxReturned=\"9\"><ap:direction>forward</ap:direction>"));
         }
 
         [Fact]

@@ -71,6 +71,62 @@ namespace BrileRix.Tests.Xmlaccess
                 Assert.Equal(3, Directory.GetFiles(Path.Combine(dir, "traffic"), "*.idx1").Length);
                 bundle.DeleteAll();
                 Assert.Empty(Directory.GetFiles(Path.Combine(dir, "traffic"), "*.idx1"));
+
+                // A size limit is in kilobytes: 10k over 5 tables keeps eight entries of 1,400 bytes.
+                bundle = LogBundleFactory.Create("history", dir, "sized", new LoggingLimits(LoggingLimits.NO_LIMIT, 10, LoggingLimits.NO_LIMIT),
+                    5, 0, null, null, null, null);
+                for (int i = 0; i < 8; i++)
+                {
+                    bundle.Log(2, new byte[1400], null);
+                    System.Threading.Thread.Sleep(5);
+                }
+                Assert.Equal(7, bundle.GetFollowingEntries(bundle.GetOldestEntry(null), 10, null).Size());
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void ReadsFindEntriesLoggedByManyThreadsAndTheWantedTypeFromATime()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "brilerix-log-" + System.Guid.NewGuid().ToString("N"));
+            try
+            {
+                LogBundle bundle = LogBundleFactory.Create("history", dir, "traffic", new LoggingLimits(1000, LoggingLimits.NO_LIMIT, LoggingLimits.NO_LIMIT),
+                    2, -1, null, null, null, null);
+                System.Threading.ManualResetEvent go = new System.Threading.ManualResetEvent(false);
+                System.Threading.Thread[] threads = new System.Threading.Thread[8];
+                for (int t = 0; t < threads.Length; t++)
+                {
+                    threads[t] = new System.Threading.Thread(() => { go.WaitOne(); for (int i = 0; i < 100; i++) bundle.Log(1, new byte[] { 1 }, null); });
+                    threads[t].Start();
+                }
+                go.Set();
+                foreach (System.Threading.Thread thread in threads)
+                {
+                    thread.Join();
+                }
+                // Each step searches the index for the entry before it, which needs entries in id order.
+                int read = 0;
+                for (LogEntry entry = bundle.GetOldestEntry(null); entry != null; read++)
+                {
+                    IJList next = bundle.GetFollowingEntries(entry, 1, null);
+                    entry = next.Size() == 0 ? null : (LogEntry) next.Get(0);
+                }
+                Assert.Equal(800, read);
+
+                // A search from a time passes over entries of other types: the request after the
+                // time is skipped for the response after it.
+                bundle.Log(2, new byte[] { 2 }, null);
+                System.Threading.Thread.Sleep(5);
+                long time = BrileRix.Framework.Lang.JSystem.CurrentTimeMillis();
+                System.Threading.Thread.Sleep(5);
+                bundle.Log(1, new byte[] { 3 }, null);
+                LogEntryId response = bundle.Log(2, new byte[] { 4 }, null);
+                Assert.Equal(response.ToString(), bundle.GetLogEntryNear(time, new int[] { 2, 3 }).GetId().ToString());
+                bundle.Close();
             }
             finally
             {

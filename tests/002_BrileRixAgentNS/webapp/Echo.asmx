@@ -17,6 +17,14 @@ public class Echo : WebService
         return text.ToUpper();
     }
 
+    [WebMethod]
+    public string reverse(string text)
+    {
+        char[] letters = text.ToCharArray();
+        System.Array.Reverse(letters);
+        return new string(letters);
+    }
+
     // Answers with text, not XML.
     [WebMethod]
     public string plain(string text)

@@ -472,15 +472,16 @@ public class MessageHistoryHandler : LogHandler, AgentConfigurable {
                 properties.Put(PROP_RESPONSE_HAS_ATTACHMENTS, responseAttachments);
             }
 
-            // The RequestInfo is the one stored in this context's slot during the input phase. The
-            // reply therefore needs that earlier input call on the same context.
+            // The RequestInfo is the one stored in this context's slot during the input phase; a
+            // history that logs no input gets an empty one, and its reply has no request ID.
             ri = (RequestInfo)ctx.GetSlot(MessageHistoryManager.RequestSlot);
+            if (ri == null) ri = new RequestInfo();
             LogData requestData = ri.RequestData;
             LogEntryId requestId;
             long requestTime;
             // A held request is written now, just before its reply, and its start time is read
             // back from the properties captured at input. Otherwise the request was logged earlier
-            // and its log time serves as the start.
+            // and its log time serves as the start, or, with no request logged, the operation's.
             if (requestData != null) {
                 try {
                     requestId = Bundle.Log(requestData.Type,requestData.Bytes,requestData.Properties);
@@ -496,7 +497,7 @@ public class MessageHistoryHandler : LogHandler, AgentConfigurable {
                 }
             } else {
                 requestId = ri.RequestId;
-                requestTime = requestId.GetLogTime();
+                requestTime = (requestId != null) ? requestId.GetLogTime() : JLong.ParseLong(ContextDocInfo.GetInfo(ctx, OPINFO_DOC, START));
             }
 
 

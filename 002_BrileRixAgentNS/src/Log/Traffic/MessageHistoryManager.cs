@@ -55,7 +55,16 @@ namespace BrileRix.AgentNS.Log.Traffic
 		/// </summary>
 		public virtual void ConfigurationComplete(AgentConfig newConf)
 		{
-			BrileRix.Framework.Util.IJIterator it = NewHandlers.EntrySet().Iterator();
+			BrileRix.Framework.Util.IJIterator it = Handlers.EntrySet().Iterator();
+			// A handler absent from the new configuration has its bundle synced, so a later
+			// bundle in its directory reads every entry it wrote.
+			while (it.HasNext())
+			{
+				BrileRix.Framework.Util.IJMap_Entry entry = (BrileRix.Framework.Util.IJMap_Entry) it.Next();
+				if (!NewHandlers.ContainsKey(entry.GetKey()))
+					((MessageHistoryHandler) entry.GetValue()).FlushHistory();
+			}
+			it = NewHandlers.EntrySet().Iterator();
 			
 			while (it.HasNext())
 			{
@@ -66,8 +75,6 @@ namespace BrileRix.AgentNS.Log.Traffic
 				MessageHistoryHandler oldHandler = (MessageHistoryHandler) Handlers.Get(name);
 				handler.Activate(oldHandler);
 			}
-			// Names absent from the new configuration are dropped here without being activated
-			// again.
 			Handlers = NewHandlers;
 		}
 		public virtual void ConfigurationAbort(AgentConfig newConf)
@@ -332,7 +339,8 @@ namespace BrileRix.AgentNS.Log.Traffic
 						}
 						else if (startLimit.IsTimeLimit())
 						{
-							first = Bundle.GetLogEntryNear(startLimit.GetTime(), TYPES);
+							// An exclusive limit starts after its own millisecond.
+							first = Bundle.GetLogEntryNear(startLimit.GetTime() + (startLimit.IsInclusive() ? 0 : 1), TYPES);
 							inclusive = true;
 						}
 						else
@@ -363,11 +371,11 @@ namespace BrileRix.AgentNS.Log.Traffic
 						}
 						else if (endLimit.IsTimeLimit())
 						{
-							// A time end limit looks up the entry near time+1 and excludes it, so
-							// entries at exactly the end time stay in range; if there is none, the
-							// search begins at the newest entry.
+							// A time end limit looks up the first entry past the range (after its
+							// time when inclusive, at its time when exclusive) and excludes it; if
+							// there is none, the search begins at the newest entry.
 							inclusive = false;
-							last = Bundle.GetLogEntryNear(endLimit.GetTime() + 1, TYPES);
+							last = Bundle.GetLogEntryNear(endLimit.GetTime() + (endLimit.IsInclusive() ? 1 : 0), TYPES);
 							if (last == null)
 							{
 								/* newestEntry */
@@ -412,15 +420,15 @@ namespace BrileRix.AgentNS.Log.Traffic
 						{
 							
 							// Splits the result limit around the reentry entry: with maxReturned
-							// 9, 4 are read backward and 5 forward, the reentry entry counted in
-							// the forward half; maxSearched 10 gives 5 per side.
+							// 9, 4 are read backward and 5 forward (with 4: 1 and 3), the reentry
+							// entry counted in the forward half; maxSearched 10 gives 5 per side.
 							int toGet = (Search.GetMaxReturned() - 1) / 2;
 							int toSearch = Search.GetMaxSearched() / 2;
 							// The earlier half is added first, so the combined list stays in time
 							// order.
 							data = GoBackward(reentry, null, false, toGet, toSearch);
 							/* NOTE: special case for search order both: inclusive of reentry */
-							((BrileRix.Framework.Util.IJCollection) data).AddAll(GoForward(reentry, null, true, toGet + 1, toSearch));
+							((BrileRix.Framework.Util.IJCollection) data).AddAll(GoForward(reentry, null, true, Search.GetMaxReturned() - toGet, toSearch));
 						}
 					}
 					

@@ -77,13 +77,13 @@ namespace BrileRix.Util.Logging {
             return new StandardLogTable(this, baseName);
         }
         /// <summary>
-        /// The id is generated before the lock, so ids are ordered by generation, not by write
+        /// The id is generated inside the lock that writes the entry, so ids follow the write
         /// order into the table.
         /// </summary>
         public virtual LogEntryId Log(int entryType, byte[] entry, IJMap properties) {
             LogEntryId id;
-            id = GenerateEntryId();
             lock(this) {
+                    id = GenerateEntryId();
                     Active.Log(id, entryType, entry, properties);
                     if (NeedsRotation(Active))
                         DoRotate();
@@ -138,7 +138,7 @@ namespace BrileRix.Util.Logging {
                 }
                 if (Limits.Kbytes != LoggingLimits.NO_LIMIT) {
                     kbytes += table.GetTotalSize();
-                    if (kbytes >= Limits.Kbytes) {
+                    if (kbytes >= Limits.Kbytes * 1000) {
                         last = indx - 1;
                         break;
                     }

@@ -303,13 +303,13 @@ namespace BrileRix.Util.Logging
 			}
 		}
 		
-		/// <summary>An inexact search for a log entry that searches backward from the id matching it.
+		/// <summary>An inexact search for a log entry that searches forward from the id matching it.
 		/// </summary>
 		/// <param name="time">The time of the entry to search for
 		/// </param>
 		/// <param name="types">Log entry type to limit search to. Use UNSET_TYPE for all types
 		/// </param>
-		/// <returns> The entry at or before that time or null if none was found
+		/// <returns> The entry at or after that time or null if none was found
 		/// </returns>
 		virtual protected internal LogEntry GetLogEntryNear(long time, int[] types)
 		{
@@ -318,7 +318,8 @@ namespace BrileRix.Util.Logging
 			try
 			{
 				// Sequence 0 is used so the search starts at the lowest id for that time, and the
-				// last argument selects the inexact search that walks backwards.
+				// last argument selects the inexact search that returns the first entry of a wanted
+				// type at or after it.
 				return Primary.GetLogEntry(new StandardLogEntryId(time, 0), types, true);
 			}
 			finally

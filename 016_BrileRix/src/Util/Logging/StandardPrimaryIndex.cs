@@ -342,6 +342,9 @@ internal class StandardPrimaryIndex : AbstractLogFile, System.IComparable {
 		if (id.CompareTo(First.GetId()) < 0 || id.CompareTo(Last.GetId()) > 0)
 			return null;
 		PrimaryIndexEntry pe = BinarySearch(id, 0, EntryCount-1, closeIsOK);
+		// An entry of another type is passed over for the next one of a wanted type.
+		while (pe != null && !Matches(types, pe.GetEntryType()))
+			pe = GetIndexEntry(pe.GetIndex() + 1);
 		if (pe == null)
 			return null;
 		return CreateLogEntry(pe);
