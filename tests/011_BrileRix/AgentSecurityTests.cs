@@ -167,6 +167,15 @@ namespace BrileRix.Tests.Security
 		private const string CheckSignature = "<ap:operation name=\"echo\"><ap:input><ap:checkSignature/></ap:input></ap:operation>";
 
 		[Fact]
+		public void CheckSignatureFindsTheSignedDataByElementId()
+		{
+			Configure(Dsig("trustIDs"), "<ap:operation name=\"echo\"><ap:input><ap:checkSignature><ap:signedData><ap:elementID ref=\"body\"/></ap:signedData></ap:checkSignature></ap:input></ap:operation>");
+			Assert.Contains("echo: byid", SignedEcho("byid", TestKeys.Signer, false));
+			Assert.Contains("Client.Unsigned", Post(Host.BaseUrl + "/Echo.asmx", "<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\">"
+				+ "<soap:Body Id=\"body\"><echo xmlns=\"urn:test:echo\"><text>unsigned</text></echo></soap:Body></soap:Envelope>"));
+		}
+
+		[Fact]
 		public void ResponseIsEncryptedForTheConfiguredCertificate()
 		{
 			Configure("<ap:xmlencConfiguration enabled=\"true\"><ap:encryptionKeys><ap:useKeystore ref=\"s:ks\"/></ap:encryptionKeys>"
@@ -189,6 +198,19 @@ namespace BrileRix.Tests.Security
 			Assert.Contains(keyId, answer);
 			Assert.Contains(keyId, Host.Management("<ap:keystoreQuery xmlns:ap=\"" + AMF + "\"><ap:listKeyNames>"
 				+ "<ap:msKeystore provider=\"System\" location=\"CurrentUser\" name=\"MyStore\"/></ap:listKeyNames></ap:keystoreQuery>"));
+		}
+
+		[Fact]
+		public void KeystoreQueryFindsAKeystoreByNameInEveryDocument()
+		{
+			Configure(Dsig("trustIDs"), "");
+			Assert.Contains("configurationOkay", Host.Management("<ap:putConfiguration xmlns:ap=\"" + AMF + "\" ignoreVersion=\"true\">"
+				+ "<ap:managementConfiguration targetNamespace=\"urn:test:secmgmt\" version=\"1\"><ap:keystores><ap:keystore name=\"ksM\">"
+				+ "<ap:msKeystore provider=\"System\" location=\"CurrentUser\" name=\"MyStore\"/></ap:keystore></ap:keystores></ap:managementConfiguration></ap:putConfiguration>"));
+			foreach (string name in new string[] { "ks", "ksM" })
+			{
+				Assert.Contains("CN=brilerix-test-signer", Host.Management("<ap:keystoreQuery xmlns:ap=\"" + AMF + "\" name=\"" + name + "\"><ap:listCertificateNames/></ap:keystoreQuery>"));
+			}
 		}
 
 		[Fact]
@@ -292,9 +314,9 @@ namespace BrileRix.Tests.Security
 		public void PermitRolesLetsInTheRealmUsersOfARole()
 		{
 			Configure("<ap:userInfoTestModuleConfiguration enabled=\"true\"><ap:realm name=\"test\" type=\"" + APRealmFactory.DOM_REALM_URI_V1 + "\">"
-				+ "<ap:user name=\"alice\" password=\"wonder\" roles=\"admin\"/><ap:user name=\"bob\" password=\"builder\" roles=\"users\"/></ap:realm>"
+				+ "<ap:user name=\"alice\" password=\"wonder\" roles=\"admin\"/><ap:user name=\"bob\" password=\"builder\" roles=\"guests\"/></ap:realm>"
 				+ "</ap:userInfoTestModuleConfiguration>",
-				"<ap:operation name=\"echo\"><ap:input><ap:checkAccess><ap:strategy type=\"permitRoles\" allowedRoles=\"admin\"/></ap:checkAccess></ap:input></ap:operation>");
+				"<ap:operation name=\"echo\"><ap:input><ap:checkAccess><ap:strategy type=\"permitRoles\" allowedRoles=\"users, admin\"/></ap:checkAccess></ap:input></ap:operation>");
 			string echo = "<echo xmlns=\"urn:test:echo\"><text>roles</text></echo>";
 			try
 			{

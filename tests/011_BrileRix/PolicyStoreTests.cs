@@ -1,5 +1,7 @@
 using System;
+using System.Text;
 using System.Xml;
+using BrileRix.Framework.IO;
 using BrileRix.Security.PRP;
 using BrileRix.Security.PRP.Storekeeper;
 using Xunit;
@@ -52,7 +54,7 @@ namespace BrileRix.Tests.Security
 			Assert.Equal(PRPStatus_Constants.OK, Manager.CheckGroup("tests").GetStatus());
 			PRPAccessor writer = Manager.GetWriteAccessor("tests");
 			Policy policy = writer.NewPolicy();
-			policy.SetDescription("echo needs an administrator");
+			policy.SetDescription("echo needs an administrator, not ''");
 			policy.GetTarget().SetTarget(Service, "echo", Target_Constants.INPUT);
 			policy.GetRuleList().AddRule().SetRule("administrators only", "ap:isUserInRole('admin')", Rule_Constants.COND_NECESSARY);
 			Assert.Equal(PRPStatus_Constants.OK, writer.Add(policy).GetStatus());
@@ -63,7 +65,8 @@ namespace BrileRix.Tests.Security
 			Assert.Equal(PRPStatus_Constants.OK, found.GetStatus());
 			Assert.Equal(1, found.Size());
 			Policy stored = (Policy) found.Get(0);
-			Assert.Equal("echo needs an administrator", stored.GetDescription());
+			// Quotes, doubled ones too, come back as given.
+			Assert.Equal("echo needs an administrator, not ''", stored.GetDescription());
 			Assert.Equal("ap:isUserInRole('admin')", stored.GetRuleList().GetRule(0).GetExpression().GetAsString());
 			Assert.True(stored.GetRuleList().GetRule(0).IsNecessary());
 
@@ -76,6 +79,50 @@ namespace BrileRix.Tests.Security
 			Assert.Equal(PRPStatus_Constants.OK, writer.Remove(policy).GetStatus());
 			reader.ClearCache(true);
 			Assert.Equal(0, reader.GetPolicy(reader.NewTarget(Service, "echo", Target_Constants.INPUT)).Size());
+		}
+
+		private Policy NewPolicy(PRPAccessor writer, string operation)
+		{
+			Policy policy = writer.NewPolicy();
+			policy.GetTarget().SetTarget(Service, operation, Target_Constants.INPUT);
+			policy.GetRuleList().AddRule().SetRule("anyone", "true()", Rule_Constants.COND_SUFFICIENT);
+			return policy;
+		}
+
+		[Fact]
+		public void ReadsOfAGroupFollowRemovedPoliciesAndGroups()
+		{
+			string group = "g-" + Guid.NewGuid().ToString("N");
+			Assert.Equal(PRPStatus_Constants.OK, Manager.CheckGroup(group).GetStatus());
+			PRPAccessor writer = Manager.GetWriteAccessor(group);
+			Policy add = NewPolicy(writer, "add");
+			Assert.Equal(PRPStatus_Constants.OK, writer.Add(NewPolicy(writer, "greet")).GetStatus());
+			Assert.Equal(PRPStatus_Constants.OK, writer.Add(add).GetStatus());
+			PRPAccessor reader = Manager.GetReadAccessor(group);
+			Assert.Equal(2, reader.ListPolicies().Size());
+			Assert.Equal(PRPStatus_Constants.OK, writer.Remove(add).GetStatus());
+			PRPResult left = reader.ListPolicies();
+			Assert.Equal(1, left.Size());
+			Assert.Equal(Service + "::greet::input", ((Policy) left.Get(0)).GetTarget().GetAsString());
+
+			// A removed group, made again, is empty and takes the same policy once more.
+			Assert.Equal(PRPStatus_Constants.OK, Manager.RemoveGroup(group).GetStatus());
+			Assert.Equal(PRPStatus_Constants.OK, Manager.CheckGroup(group).GetStatus());
+			reader = Manager.GetReadAccessor(group);
+			Assert.Equal(0, reader.GetPolicy(reader.NewTarget(Service, "greet", Target_Constants.INPUT)).Size());
+			writer = Manager.GetWriteAccessor(group);
+			Assert.Equal(PRPStatus_Constants.OK, writer.Add(NewPolicy(writer, "greet")).GetStatus());
+			Manager.RemoveGroup(group);
+		}
+
+		[Fact]
+		public void ImportedPolicyKeepsItsTargetUnderAnyPrefix()
+		{
+			string export = "<p:policyStoreExport xmlns:p=\"" + AMF + "\"><p:policies><p:policyType>brilerix</p:policyType><p:version>1.1</p:version>"
+				+ "<p:policy><p:group>imported</p:group><p:target><p:name>" + Service + "</p:name><p:operation>greet</p:operation><p:phase>1</p:phase></p:target>"
+				+ "<p:rule><p:description>anyone</p:description><p:mode>100</p:mode><p:xpath pattern=\"true()\"/></p:rule></p:policy></p:policies></p:policyStoreExport>";
+			PRPResult imported = PRPResult.ImportPolicy(new JByteArrayInputStream(Encoding.UTF8.GetBytes(export)));
+			Assert.Equal(Service + "::greet::input", ((Policy) imported.Get(0)).GetTarget().GetAsString());
 		}
 
 		[Fact]

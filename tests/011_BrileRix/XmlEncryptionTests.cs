@@ -46,13 +46,16 @@ namespace BrileRix.Tests.Security
 			IJSet elems = new JHashSet();
 			elems.Add(ctx.GetDocument("request").GetElementsByTagName("card", "urn:test:pay")[0]);
 
-			Provider.GetEncryptor().DoEncryptions(ctx, "request", elems, Parameters(XmlEncConstants.EncryptionMethods.RSA_1_5), false, null);
+			Provider.GetEncryptor().DoEncryptions(ctx, "request", elems, Parameters(XmlEncConstants.EncryptionMethods.RSA_1_5), false, "cardEnc");
 
 			XmlDocument encrypted = ctx.GetDocument("request");
 			Assert.DoesNotContain("4111-1111", encrypted.OuterXml);
 			Assert.Equal(1, encrypted.GetElementsByTagName("EncryptedKey", XENC).Count);
 			XmlElement data = (XmlElement) encrypted.GetElementsByTagName("EncryptedData", XENC)[0];
 			Assert.True(Provider.GetDecryptor().IsEncryptedData(data));
+			// The encryptionRefId names the EncryptedData, and the key's reference points at it.
+			Assert.Equal("cardEnc", data.GetAttribute("Id"));
+			Assert.Equal("#cardEnc", ((XmlElement) encrypted.GetElementsByTagName("DataReference", XENC)[0]).GetAttribute("URI"));
 
 			IJSet toDecrypt = new JHashSet();
 			toDecrypt.Add(data);

@@ -1,13 +1,17 @@
+using System.Security.Cryptography.X509Certificates;
 using System.Xml;
 using BrileRix.AgentNS;
+using BrileRix.AgentSec.Keystore;
 using BrileRix.AgentSec.MsgSec;
 using BrileRix.AgentSec.MsgSec.XMLDSig;
 using BrileRix.Common.MsgSec.XmlDSig;
 using BrileRix.Common.Trust;
+using BrileRix.Framework.Security;
 using BrileRix.Framework.Security.Cert;
 using BrileRix.Framework.Util;
 using BrileRix.Security.Util;
 using BrileRix.Xmlaccess;
+using BrileRix.Xmlaccess.Xml;
 using Xunit;
 
 namespace BrileRix.Tests.Security
@@ -91,6 +95,37 @@ namespace BrileRix.Tests.Security
 			JX509Certificate stranger = new JX509Certificate(new Microsoft.Web.Services.Security.X509.X509Certificate(
 				System.IO.File.ReadAllBytes(TestKeys.DataFile("stranger.cer"))));
 			Assert.False(model.IsTrusted(new JX509Certificate[] { stranger }));
+		}
+
+		[Fact]
+		public void KeystoreIsReloadedAfterItsShelfLifeAndKeepsTheKeyOfARenewedCertificate()
+		{
+			X509Store store = new X509Store("Trust", StoreLocation.CurrentUser);
+			store.Open(OpenFlags.ReadWrite);
+			X509Certificate2 renewed = new X509Certificate2(TestKeys.DataFile("signer-renewed.cer"));
+			X509Certificate2 stranger = new X509Certificate2(TestKeys.DataFile("stranger.cer"));
+			store.Add(TestKeys.Signer);
+			try
+			{
+				Keystore ks = KeystoreBase.NewInstance(new QName(AMF, "trust"), TestKeys.Element("<ap:keystore xmlns:ap=\"" + AMF + "\" name=\"trust\">"
+					+ "<ap:msKeystore provider=\"System\" location=\"CurrentUser\" name=\"TrustStore\" shelfLife=\"1\"/></ap:keystore>"));
+				ks.RegisterKeyConfiguration("signer", new KeyConfig("signer", TestKeys.SignerKeyId));
+				ks.Validate();
+				store.Add(renewed);
+				store.Add(stranger);
+				System.Threading.Thread.Sleep(1500);
+				// Reloaded: the new certificate is there, and the alias keeps its key with one of its two certificates.
+				Assert.True(ks.ContainsCert(new JX509Certificate(new Microsoft.Web.Services.Security.X509.X509Certificate(stranger)).GetPublicKey()));
+				Assert.NotNull(ks.GetCertificate("signer"));
+				Assert.NotNull(((JPrivateKey) ks.GetKey("signer", null)).Key);
+			}
+			finally
+			{
+				store.Remove(TestKeys.Signer);
+				store.Remove(renewed);
+				store.Remove(stranger);
+				store.Close();
+			}
 		}
 
 		[Fact]

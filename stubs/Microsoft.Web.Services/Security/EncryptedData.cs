@@ -20,6 +20,7 @@ namespace Microsoft.Web.Services.Security
         private X509SecurityToken token;
         private string reference;
         private string type = ContentType;
+        private string id = "EncryptedContent-" + Guid.NewGuid().ToString();
         private XmlElement element;
         private EncryptedKey encryptedKey;
 
@@ -51,6 +52,16 @@ namespace Microsoft.Web.Services.Security
         {
             get { return type; }
             set { type = value; }
+        }
+
+        /// <summary>
+        /// The Id of the xenc:EncryptedData element made when the message is sent, which its
+        /// DataReference names; a generated one unless set.
+        /// </summary>
+        public string Id
+        {
+            get { return id; }
+            set { id = value; }
         }
 
         internal X509SecurityToken Token

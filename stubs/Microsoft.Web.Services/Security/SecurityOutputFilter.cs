@@ -53,7 +53,7 @@ namespace Microsoft.Web.Services.Security
                     XmlElement refList = envelope.CreateElement("xenc", "ReferenceList", XencNamespace);
                     foreach (EncryptedData data in (ArrayList) keysByToken[token])
                     {
-                        string id = "EncryptedContent-" + Guid.NewGuid().ToString();
+                        string id = data.Id;
                         XmlElement target = FindById(envelope, data.Reference.TrimStart('#'));
                         bool content = !EncryptedData.ElementType.Equals(data.Type);
                         EncryptedXml exml = new EncryptedXml(envelope);

@@ -71,9 +71,8 @@ namespace BrileRix.AgentSec.Authz
 				JStringTokenizer strtok = new JStringTokenizer(rolesCSV, ",");
 				while(strtok.HasMoreTokens())
 				{
-				    // CSV tokens are added as returned by the tokenizer, with no trimming or empty
-				    // check here.
-				    AllowedRoles.Add(strtok.NextToken());
+				    // CSV tokens are trimmed, as the realm trims its own list of roles.
+				    AllowedRoles.Add(strtok.NextToken().Trim());
 				}
 			}
 		}

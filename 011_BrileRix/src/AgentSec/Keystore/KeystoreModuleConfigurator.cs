@@ -413,10 +413,17 @@ namespace BrileRix.AgentSec.Keystore
 					if (keystoreName != null)
 					{
 						// Bare names are resolved in the namespace of the last configured
-						// keystore, so keystores defined in other namespaces cannot be reached by
-						// name here.
+						// keystore first, then among the keystores of every namespace.
 						BrileRix.Xmlaccess.Xml.QName keystoreQName = new BrileRix.Xmlaccess.Xml.QName(this.CurrentConfigNS, keystoreName);
 						BrileRix.AgentSec.Keystore.KeystoreBase keystore = (BrileRix.AgentSec.Keystore.KeystoreBase) this.Keystores.Get(keystoreQName);
+						for (BrileRix.Framework.Util.IJIterator names = this.Keystores.KeySet().Iterator(); keystore == null && names.HasNext(); )
+						{
+							BrileRix.Xmlaccess.Xml.QName name = (BrileRix.Xmlaccess.Xml.QName) names.Next();
+							if (keystoreName.Equals(name.GetLocalname()))
+							{
+								keystore = (BrileRix.AgentSec.Keystore.KeystoreBase) this.Keystores.Get(name);
+							}
+						}
 						if (keystore != null)
 						{
 							outBuf = new StringBuilder();

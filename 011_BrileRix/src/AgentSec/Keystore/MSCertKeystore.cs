@@ -43,6 +43,7 @@ namespace BrileRix.AgentSec.Keystore {
         /// when the attribute is absent or not an integer.
         /// </summary>
         private long _keystoreShelfLife;
+        private long _lastRefreshMillis;
         private System.Xml.XmlElement MsElem;
         public MSCertKeystore(BrileRix.Xmlaccess.Xml.QName qname, System.Xml.XmlElement elem)            : this(qname, elem, null) {
         }
@@ -133,8 +134,14 @@ namespace BrileRix.AgentSec.Keystore {
                 return true;
             }
         }
+        /// <summary>
+        /// Reloads the store once the shelf life (in seconds) has passed since the last load.
+        /// </summary>
         private void RealRefreshCheck() {
             lock (this) {
+                if (BrileRix.Framework.Lang.JSystem.CurrentTimeMillis() - this._lastRefreshMillis >= this._keystoreShelfLife * KeystoreBase.MILLIS_PER_SECOND) {
+                    this.Validate(true);
+                }
             }
         }
         public override bool ContainsCert(BrileRix.Framework.Security.JPublicKey pubKey) {
@@ -314,24 +321,28 @@ namespace BrileRix.AgentSec.Keystore {
                 if (uniqueId != null) {
                     Microsoft.Web.Services.Security.X509.X509CertificateCollection certCollection;
                     string str;
-                    // Only an exact single match is stored as the alias's certificate; zero or
-                    // several matches are logged and the alias gets no certificate.
+                    // Of several matches (a certificate renewed for the same key), the first one
+                    // that has the private key is stored as the alias's certificate, with that key
+                    // below; zero or several matches are logged.
                     certCollection = this.certificateStore.FindCertificateByKeyIdentifier(uniqueId);
-                    if (certCollection.Count == 1) {
-                        this.certificates.Add(alias, new BrileRix.Framework.Security.Cert.JX509Certificate(certCollection [0]));
-                    } else if (certCollection.Count > 1) {
+                    int found = 0;
+                    while (found < certCollection.Count - 1 && certCollection [found].Key == null) {
+                        found++;
+                    }
+                    if (certCollection.Count > 0) {
+                        this.certificates.Add(alias, new BrileRix.Framework.Security.Cert.JX509Certificate(certCollection [found]));
+                    }
+                    if (certCollection.Count > 1) {
                         str = MSCertKeystore.Errors.GetText("duplicate-cert-for-alias", alias, System.Convert.ToString(certCollection.Count));
                         MSCertKeystore.Logger.Log(BrileRix.Logging.Level.WARNING, str);
-                    } else {
+                    } else if (certCollection.Count == 0) {
                         str = MSCertKeystore.Errors.GetText("no-cert-for-alias", alias);
                         MSCertKeystore.Logger.Log(BrileRix.Logging.Level.WARNING, str);
                     }
-                    // Still reached after zero or several matches. With zero, indexing [0] throws
-                    // and is logged at FINEST. With several, the first certificate's key is taken
-                    // even though no certificate was stored. Non-RSA keys also fail the cast and
-                    // are logged the same way.
+                    // Still reached after zero matches, where indexing [0] throws and is logged at
+                    // FINEST. Non-RSA keys also fail the cast and are logged the same way.
                     try {
-                        this.keys.Add(alias, new BrileRix.Framework.Security.JPrivateKey((System.Security.Cryptography.RSA) certCollection [0].Key));
+                        this.keys.Add(alias, new BrileRix.Framework.Security.JPrivateKey((System.Security.Cryptography.RSA) certCollection [found].Key));
                     } catch (System.Exception ex) {
                         string trace = MSCertKeystore.Errors.GetText("cannot-access-ms-key", alias, ex.Message);
                         MSCertKeystore.Logger.Log(BrileRix.Logging.Level.FINEST, trace);
@@ -359,6 +370,7 @@ namespace BrileRix.AgentSec.Keystore {
                 // here, which would leave IsValid false.
                 this.certificates.Add(e.Key, e.Value);
             }
+            this._lastRefreshMillis = BrileRix.Framework.Lang.JSystem.CurrentTimeMillis();
             this.IsValid = true;
         }
         /// <summary>

@@ -172,7 +172,7 @@ namespace BrileRix.Security.PRP.Impl
         }
 
         /// <summary>
-        /// Cached accessors for the removed group stay in both maps.
+        /// Cached accessors for the removed group leave both maps once the broker reports success.
         /// </summary>
         public virtual PRPStatus RemoveGroup(string group)
         {
@@ -180,7 +180,13 @@ namespace BrileRix.Security.PRP.Impl
             {
                 Logger.Log(Level.FINE, group);
             }
-            return Dispatcher.Dispatch(14, group, null);
+            PRPStatus status = Dispatcher.Dispatch(14, group, null);
+            if (status.GetStatus() == 1)
+            {
+                RAccess.Remove(group);
+                WAccess.Remove(group);
+            }
+            return status;
         }
 
         public virtual PRPStatus SetActiveGroup(string group)

@@ -771,11 +771,16 @@ using Util = BrileRix.Security.PRP.Util;
 							
 							//--------------
 							IJIterator groupIt = msgResponse.GetElements();
+							PRPResult groupResult = new PRPResult();
 							while (groupIt.HasNext())
 							{
 								try
 								{
-									ProcessCache(cache, (PRPElement) groupIt.Next());
+									Policy policy = ProcessCache(cache, (PRPElement) groupIt.Next());
+									if (policy != null)
+									{
+										groupResult.Add(policy);
+									}
 								}
 								catch (PRPException ce)
 								{
@@ -791,8 +796,8 @@ using Util = BrileRix.Security.PRP.Util;
 									return prpResult;
 								}
 							}
-							// Returns everything in the cache, not only this group's policies.
-							return cache.GetAll();
+							// Returns the policies the store holds for this group.
+							return groupResult;
 						
 						default: 
 							throw new System.InvalidOperationException("Missed operation " + req.Op + " while processing response");

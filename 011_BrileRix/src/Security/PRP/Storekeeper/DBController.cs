@@ -722,12 +722,9 @@ namespace BrileRix.Security.PRP.Storekeeper {
             try {
                 System.Text.StringBuilder body = new System.Text.StringBuilder();
                 while (rs.Next()) {
+                    // Quotes are doubled only inside the SQL literal, so a stored chunk holds the
+                    // original text.
                     System.String curBody = rs.GetString(ColDataData);
-                    // Doubled quotes found in a stored chunk are collapsed back to single quotes
-                    // before the chunks are joined.
-                    if (curBody.IndexOf(ESC_QUOTE) != - 1) {
-                        curBody = Common.RestoreEscapedChar(curBody, ESC_QUOTE, QUOTE);
-                    }
                     StringBuilder.append(body, curBody);
                 }
                 newElt.SetConvert(body.ToString());

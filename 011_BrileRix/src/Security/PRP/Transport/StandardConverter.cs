@@ -154,8 +154,7 @@ namespace BrileRix.Security.PRP.Transport
 					p.SetVersion(JInteger.ParseInt(s));
 				}
 				System.Xml.XmlNode t = Common.GetPathNode(node, TARGET, "http://namespace.brilerix.com/amf");
-				// Unlike the neighbouring lookups, the name is read without passing the namespace.
-				s = Common.GetPathValue(t, NAME);
+				s = Common.GetPathValue(t, NAME, "http://namespace.brilerix.com/amf");
 				String o = Common.GetPathValue(t, OP, "http://namespace.brilerix.com/amf");
 				String ph = Common.GetPathValue(t, PHASE, "http://namespace.brilerix.com/amf");
 				// Phase is parsed without a check, unlike version.

@@ -2,7 +2,6 @@ namespace BrileRix.AgentSec.MsgSec.XMLDSig.DotNet {
     using BrileRix = global::BrileRix;
     /// <summary>
     /// Provider that verifies with SignatureVerifier and signs through the static Signer.
-    /// GetIDResolver returns null even though a resolver instance is built.
     /// </summary>
     public class DigSigProviderImpl : DigSigProvider, MsgSecProvider {
         private DigSigProviderImpl.SignerImpl SignerInstance;
@@ -14,7 +13,7 @@ namespace BrileRix.AgentSec.MsgSec.XMLDSig.DotNet {
             return this.SignerInstance;
         }
         public virtual SigIDResolver GetIDResolver() {
-            return null;
+            return this.IdResolver;
         }
         /// <summary>
         /// Forwards all arguments unchanged to Signer.Sign; the back-reference to the provider is
@@ -32,10 +31,11 @@ namespace BrileRix.AgentSec.MsgSec.XMLDSig.DotNet {
         internal class SigIDResolverImpl : SigIDResolver {
             private DigSigProviderImpl _AP_this;
             /// <summary>
-            /// Resolves nothing: every id lookup yields null.
+            /// The element whose Id attribute (such as wsu:Id) has the given value, as a signature
+            /// reference finds it; null when none has.
             /// </summary>
             public virtual System.Xml.XmlElement ResolveID(System.Xml.XmlDocument doc, string id) {
-                return null;
+                return new Microsoft.Web.Services.Security.SignedXml().GetIdElement(doc, id);
             }
             internal SigIDResolverImpl(DigSigProviderImpl _AP_this) {
                 this._AP_this = _AP_this;

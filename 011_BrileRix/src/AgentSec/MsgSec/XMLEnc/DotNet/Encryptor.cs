@@ -61,6 +61,9 @@ namespace BrileRix.AgentSec.MsgSec.XMLEnc.DotNet {
 				if(!doContentsOnly) {
 					encryptedData.Type = "http://www.w3.org/2001/04/xmlenc#Element";
 				}
+				if(encRefId != null) {
+					encryptedData.Id = encRefId;
+				}
 			}
 			Microsoft.Web.Services.Security.SecurityOutputFilter filter = new Microsoft.Web.Services.Security.SecurityOutputFilter();
 			string encryptedElementMessageForDebug = soapEnvelope.DocumentElement.OuterXml;
