@@ -118,6 +118,22 @@ namespace BrileRix.Tests.AgentNS
         }
 
         [Fact]
+        public void RedirectToAServiceThatIsDownIsAFaultEvenWithAnOutputTransform()
+        {
+            System.Net.Sockets.TcpListener probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((System.Net.IPEndPoint) probe.LocalEndpoint).Port;
+            probe.Stop();
+            Configure("urn:test:down", "<ap:operationEvents><ap:operation name=\"shout\"><ap:input><ap:redirect><ap:uri>http://127.0.0.1:" + port + "/down</ap:uri>"
+                + "<ap:outputTransformation><ap:xslt><![CDATA[<xsl:stylesheet version=\"1.0\" xmlns:xsl=\"http://www.w3.org/1999/XSL/Transform\"><xsl:template match=\"/\">"
+                + "<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body><shoutResponse xmlns=\"urn:test:echo\"><shoutResult>transformed</shoutResult></shoutResponse>"
+                + "</soap:Body></soap:Envelope></xsl:template></xsl:stylesheet>]]></ap:xslt></ap:outputTransformation></ap:redirect></ap:input></ap:operation></ap:operationEvents>");
+            string answer = Call("shout", "away");
+            Assert.Contains("Server.MessagingFailure", answer);
+            Assert.DoesNotContain("transformed", answer);
+        }
+
+        [Fact]
         public void GetWebServiceWsdlReturnsTheRegisteredWsdl()
         {
             string answer = Host.Management("<ap:getWebServiceWSDL xmlns:ap=\"" + AMF + "\" xmlns:reg=\"urn:test:regs\">"

@@ -1,4 +1,12 @@
+using System;
+using System.IO;
+using System.Net;
 using System.Text.RegularExpressions;
+using BrileRix.AgentNS.BackplaneNS.Messaging;
+using BrileRix.AgentNS.Storage.Impl;
+using BrileRix.Framework.IO;
+using BrileRix.Protocol.Mime;
+using BrileRix.Tests.Wsutility;
 using Xunit;
 
 namespace BrileRix.Tests.AgentNS
@@ -102,13 +110,48 @@ namespace BrileRix.Tests.AgentNS
         [Fact]
         public void FileLogKeepsItsNameWhenConfiguredAgain()
         {
-            string log = "<ap:logDestination name=\"traffic\"><ap:fileLog>echoTraffic.xml</ap:fileLog></ap:logDestination>";
-            string operations = "<ap:operation name=\"echo\"><ap:input><ap:log><ap:input><ap:request/></ap:input><ap:logDestination ref=\"t:traffic\"/></ap:log></ap:input></ap:operation>";
+            string log = "<ap:logDestination name=\"traffic\"><ap:fileLog>echoTraffic.xml</ap:fileLog></ap:logDestination>"
+                + "<ap:logDestination name=\"plain\"><ap:fileLog><ap:filename>echoPlain.txt</ap:filename><ap:contentType>text/plain</ap:contentType></ap:fileLog></ap:logDestination>";
+            string operations = "<ap:operation name=\"echo\"><ap:input><ap:log><ap:input><ap:request/></ap:input><ap:logDestination ref=\"t:traffic\"/></ap:log>"
+                + "<ap:log><ap:input><ap:request/></ap:input><ap:logDestination ref=\"t:plain\"/></ap:log></ap:input></ap:operation>";
             Assert.Contains("configurationOkay", Configure("urn:test:filelog", log, operations));
-            // The file is open with the same content type: it is shared, not renamed.
+            // The file is open with the same content type (a missing charset is the UTF-8 it was
+            // given): it is shared, not renamed.
             string again = Host.Management(Configuration("urn:test:filelog", log, operations));
             Assert.Contains("configurationOkay", again);
             Assert.DoesNotContain("echoTraffic-1", again);
+            Assert.DoesNotContain("echoPlain-1", again);
+        }
+
+        [Fact]
+        public void FetchedFileIsReadWholeAndItsStreamClosedAtOnce()
+        {
+            // Closing it frees the host's connection for the next file of the same WSDL.
+            ClosingStream fetched = new ClosingStream(System.Text.Encoding.UTF8.GetBytes("<schema/>"));
+            FileImpl file = new FileImpl(null, "http://127.0.0.1/a.xsd", 1, "a", fetched);
+            Assert.True(fetched.Closed);
+            Assert.Equal("<schema/>", System.Text.Encoding.UTF8.GetString(BrileRix.Util.FileUtil.CopyToBytes(file.GetInputStream())));
+        }
+
+        private class ClosingStream : JByteArrayInputStream
+        {
+            public bool Closed;
+            public ClosingStream(byte[] bytes) : base(bytes) { }
+            public override void Close() { Closed = true; base.Close(); }
+        }
+
+        [Fact]
+        public void UrlEncodedParameterWithoutValueKeepsTheNextOne()
+        {
+            Params parameters = new Params();
+            Assert.Contains("<verbose actualName=\"verbose\"></verbose><symbol actualName=\"symbol\">XYZ</symbol>", parameters.Of("verbose&symbol=XYZ"));
+            Assert.EndsWith("<token actualName=\"token\">abc==</token></urlEncoded>", parameters.Of("symbol=XYZ&token=abc=="));
+        }
+
+        private class Params : URLEncodingConverter
+        {
+            public Params() : base(new MimeType("text/xml")) { }
+            public string Of(string query) { return GenDoc(query).GetDOM().DocumentElement.OuterXml; }
         }
 
         [Fact]
@@ -181,6 +224,44 @@ namespace BrileRix.Tests.AgentNS
                 "<echo xmlns=\"urn:test:echo\"><text>via the proxy</text></echo>", "urn:test:echo/echo");
             Assert.Contains("echo: via the proxy", answer);
             Assert.Contains("definitions", Proxy.Get(Proxy.BaseUrl + "/service/Echo?wsdl"));
+            // At the root, the definitions import each service's WSDL.
+            Assert.Contains("/service/Echo?wsdl", Proxy.Get(Proxy.BaseUrl + "/?wsdl"));
+        }
+
+        [Fact]
+        public void ProxySendsHttpBoundOperationsAsTheirQueryAndForm()
+        {
+            using (QuoteService target = new QuoteService(200, "text/xml; charset=utf-8", "<quote xmlns=\"urn:test:stock\">21.60</quote>"))
+            {
+                string wsdl = Path.Combine(Path.GetTempPath(), "stock-" + Guid.NewGuid().ToString("N") + ".wsdl");
+                string binding = "<binding name='{0}' type='tns:P'><http:binding verb='{1}'/><operation name='getQuote'><http:operation location='/getQuote'/>"
+                    + "<input>{2}</input><output><mime:mimeXml part='Body'/></output></operation></binding>";
+                File.WriteAllText(wsdl, "<definitions xmlns='http://schemas.xmlsoap.org/wsdl/' xmlns:http='http://schemas.xmlsoap.org/wsdl/http/'"
+                    + " xmlns:mime='http://schemas.xmlsoap.org/wsdl/mime/' xmlns:s='http://www.w3.org/2001/XMLSchema' xmlns:tns='urn:test:stock' targetNamespace='urn:test:stock'>"
+                    + "<types><s:schema targetNamespace='urn:test:stock'><s:element name='quote' type='s:string'/></s:schema></types>"
+                    + "<message name='In'><part name='symbol' type='s:string'/><part name='verbose' type='s:string'/></message>"
+                    + "<message name='Out'><part name='Body' element='tns:quote'/></message>"
+                    + "<portType name='P'><operation name='getQuote'><input message='tns:In'/><output message='tns:Out'/></operation></portType>"
+                    + string.Format(binding, "G", "GET", "<http:urlEncoded/>") + string.Format(binding, "F", "POST", "<mime:content type='application/x-www-form-urlencoded'/>")
+                    + "<service name='Stock'><port name='QuoteGet' binding='tns:G'><http:address location='" + target.Url + "'/></port>"
+                    + "<port name='QuotePost' binding='tns:F'><http:address location='" + target.Url + "'/></port></service></definitions>");
+                string source = "<ap:webServiceRegistration name=\"{0}\"><ap:wsdlSource wsdl=\"file://" + wsdl + "\" service=\"Stock\" port=\"{0}\"/></ap:webServiceRegistration>";
+                Assert.Contains("configurationOkay", Proxy.Management("<ap:putConfiguration xmlns:ap=\"" + AMF + "\" ignoreVersion=\"true\">"
+                    + "<ap:webServiceRegistrations targetNamespace=\"urn:test:http\" version=\"1\">" + string.Format(source, "QuoteGet") + string.Format(source, "QuotePost")
+                    + "</ap:webServiceRegistrations></ap:putConfiguration>"));
+
+                // The target's XML answer is the proxy's answer.
+                Assert.Contains("21.60", Proxy.Get(Proxy.BaseUrl + "/service/QuoteGet/getQuote?symbol=ABC&verbose=yes"));
+                Assert.Equal("GET /quote/getQuote?symbol=ABC&verbose=yes", target.ReceivedRequest);
+                using (WebClient client = new WebClient())
+                {
+                    client.Headers["Content-Type"] = "application/x-www-form-urlencoded";
+                    Assert.Contains("21.60", client.UploadString(Proxy.BaseUrl + "/service/QuotePost/getQuote", "symbol=ABC&verbose=yes"));
+                }
+                Assert.Equal("POST /quote/getQuote", target.ReceivedRequest);
+                Assert.Equal("application/x-www-form-urlencoded", target.ReceivedContentType);
+                Assert.Equal("symbol=ABC&verbose=yes", target.ReceivedBody);
+            }
         }
 
         [Fact]

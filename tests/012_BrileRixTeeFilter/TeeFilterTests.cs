@@ -115,7 +115,7 @@ namespace BrileRix.Tests.TeeFilter {
 			MessageLogEntry logged = rdr.ReadNextEntry(0);
 			Assert.True(logged.IsRequest());
 			Assert.Equal("POST", logged.GetProp("ap:method"));
-			Assert.Equal("HTTP", logged.GetProp("ap:protocol"));
+			Assert.Equal("HTTP/1.0", logged.GetProp("ap:protocol"));
 			Assert.Equal("\"urn:op\"", logged.GetProp("ap:soapAction"));
 			Assert.Equal("text/xml; charset=utf-8", logged.GetProp("ap:mediaType"));
 			Assert.EndsWith("/app/svc.asmx", logged.GetProp("ap:requestURL"));

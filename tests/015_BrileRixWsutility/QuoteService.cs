@@ -57,6 +57,8 @@ namespace BrileRix.Tests.Wsutility {
 		public readonly string Url;
 		public string ReceivedSoapAction;
 		public string ReceivedBody;
+		public string ReceivedRequest;
+		public string ReceivedContentType;
 
 		public QuoteService(int status, string contentType, string reply)
 			: this(status, contentType, Encoding.UTF8.GetBytes(reply)) {
@@ -81,6 +83,8 @@ namespace BrileRix.Tests.Wsutility {
 				while (true) {
 					HttpListenerContext ctx = m_listener.GetContext();
 					ReceivedSoapAction = ctx.Request.Headers["SOAPAction"];
+					ReceivedRequest = ctx.Request.HttpMethod + " " + ctx.Request.RawUrl;
+					ReceivedContentType = ctx.Request.ContentType;
 					using (StreamReader r = new StreamReader(ctx.Request.InputStream))
 						ReceivedBody = r.ReadToEnd();
 					byte[] bytes = m_reply;

@@ -45,5 +45,15 @@ namespace BrileRix.Tests.Xmlaccess
             Assert.Contains("u", diff);
             Assert.Contains("while in two it's:", diff);
         }
+
+        [Fact]
+        public void CompareDocumentsLeavesCommentsOut()
+        {
+            XmlDocument gold = DocumentInstanceFactory.Create("<order><status>shipped</status></order>", false).GetDOM();
+            XmlDocument commented = DocumentInstanceFactory.Create("<order><status><!--shipped--></status></order>", false).GetDOM();
+            XmlDocument split = DocumentInstanceFactory.Create("<order><status>ship<!-- note -->ped</status></order>", false).GetDOM();
+            Assert.NotEqual(CompareDocuments.NO_DIFFS, CompareDocuments.Compare(gold, "gold", commented, "commented"));
+            Assert.Equal(CompareDocuments.NO_DIFFS, CompareDocuments.Compare(gold, "gold", split, "split"));
+        }
     }
 }

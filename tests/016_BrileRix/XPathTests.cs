@@ -116,6 +116,17 @@ namespace BrileRix.Tests.Xmlaccess
         }
 
         [Fact]
+        public void FunctionCalledWithoutArgumentsReadsTheContextNode()
+        {
+            foreach (string call in new[] { "string()", "name()", "position() = last()" })
+            {
+                BrileRix.Xmlaccess.XPath.ExpressionNode tree = XPathExpressionFactory.Create(call, Namespaces()).GetExpressionTree();
+                Assert.False(tree.IsOKOnMap() || tree.IsAbsolute() || tree.IsConstant(), call);
+            }
+            Assert.True(XPathExpressionFactory.Create("true()", Namespaces()).GetExpressionTree().IsConstant());
+        }
+
+        [Fact]
         public void ExpressionTreeToolWritesVariablesAndFunctionsAsXml()
         {
             string file = System.IO.Path.GetTempFileName();

@@ -217,9 +217,10 @@ for (; child != null; child = BrileRix.Xmlaccess.Xml.DOM.GetNextElement(child, n
 				}
 				this.Filename = fil.GetPath();
 				String charset = this.ContentType.GetParam("charset");
-				// The charset is upper-cased so content types from different handlers compare
-				// equal in ResolveFile despite differences in letter case.
-				if (charset != null) this.ContentType.SetParam("charset", charset.ToUpper());
+				// A missing charset becomes UTF-8, the one the file is then written in, and the
+				// charset is upper-cased, so content types from different handlers compare equal in
+				// ResolveFile despite differences in letter case or an omitted default.
+				this.ContentType.SetParam("charset", charset == null ? "UTF-8" : charset.ToUpper());
 			}
 			public virtual void Error(String msg, Object [] args) {
 				this.Conf.ReportError(ErrorList.ERROR, this.Root, null, msg, args);

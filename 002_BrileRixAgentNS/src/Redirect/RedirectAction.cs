@@ -116,6 +116,7 @@ namespace BrileRix.AgentNS.Redirect {
             }
 
             //call service
+            bool failed = false;
             try
             {
                 if (loggable) Logger.Log(Level.FINE, "Message before redirect to {0}:\n{1}\n", client.GetURI() ,requestMessage.GetContentString ());
@@ -135,6 +136,7 @@ namespace BrileRix.AgentNS.Redirect {
                 // Any exception from sending, including a null reply or a reply that is not a
                 // valid document, becomes a fault document instead of ending the action, so the
                 // fault check further down sees it.
+                failed = true;
                 response = ctx.BuildFault(
                     "Server.MessagingFailure",
                     e,
@@ -142,14 +144,12 @@ namespace BrileRix.AgentNS.Redirect {
                     client.GetURI(), e);
             }
 
-            //do output transformation
-            if (OutTransform != null) {
+            //do output transformation, which is skipped when the call failed so that the fault
+            //built above reaches the fault check as it is
+            if (OutTransform != null && !failed) {
                 byte[] bytes = null;
                 try {
                     XSLTTransformer xformer = OutTransform.NewTransformer ();
-                    // If the call failed, response holds the fault document built in the catch
-                    // above, so the output transform also runs over that fault rather than being
-                    // skipped.
                     bytes = ctx.TransformToBytes(xformer, response.GetDOM());
                     Logger.Log (Level.FINE, "Response after output transformation:\r\n{0}\r\n", StringSupport.CreateString(bytes));
                 }

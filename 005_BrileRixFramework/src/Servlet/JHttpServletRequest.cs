@@ -150,8 +150,11 @@ namespace BrileRix.Framework.Servlet {
       return JInteger.ParseInt(header);
     }
 
+    /// <summary>
+    /// The query as sent, without its "?" ("" when there is none); "?wsdl&amp;QA" gives "wsdl&amp;QA".
+    /// </summary>
     public string GetQueryString() {
-      return m_request.QueryString.ToString();
+      return m_request.ServerVariables["QUERY_STRING"];
     }
 
     public string GetMethod() {
@@ -347,12 +350,9 @@ namespace BrileRix.Framework.Servlet {
       return false;
     }
 
-    /// <summary>
-    /// Delegates to the session's cookie check.
-    /// </summary>
     public bool IsRequestedSessionIdFromURL() {
       if( m_session != null ) {
-        return m_session.IsRequestedSessionIdFromCookie();
+        return m_session.IsRequestedSessionIdFromURL();
       }
       return false;
     }
@@ -382,13 +382,10 @@ namespace BrileRix.Framework.Servlet {
     /// <p>Returns the host name of the Server to which the request was sent.
     /// It is the value of the part before ":" in the Host header value, if any,
     /// or the resolved server name, or the server IP address.
-    /// </p><p>
-    /// This method returns a machine name for the server,
-    /// not complying with the documented specification.
     /// </p>
     /// 
     public string GetServerName() {
-      return m_application.Server.MachineName;
+      return m_request.Url.Host;
     }
 
     /// <summary>
@@ -449,12 +446,12 @@ namespace BrileRix.Framework.Servlet {
     /// Returns the name and version of the protocol the request was sent with.
     /// </summary>
     public string GetProtocol() {
-      // Maps the URI scheme to a protocol name without a version. Schemes not listed are returned
-      // unchanged.
+      // HTTP and HTTPS give the request line's protocol and version, such as "HTTP/1.1"; other
+      // schemes map to a protocol name, and schemes not listed are returned unchanged.
       string scheme = m_request.Url.Scheme;
       string retVal = scheme;
       if( scheme != null ) {
-        if( scheme.Equals("http") || scheme.Equals("https") ) retVal = "HTTP";
+        if( scheme.Equals("http") || scheme.Equals("https") ) retVal = m_request.ServerVariables["SERVER_PROTOCOL"];
         else if( scheme.Equals("ftp") ) retVal = "FTP";
           else if( scheme.Equals("gopher") ) retVal = "Gopher";
             else if( scheme.Equals("mailto") ) retVal = "SMTP";

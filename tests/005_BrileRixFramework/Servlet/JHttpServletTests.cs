@@ -2,6 +2,7 @@ using System.IO;
 using System.Text;
 using System.Web;
 using System.Web.Hosting;
+using System.Web.SessionState;
 using BrileRix.Framework.IO;
 using BrileRix.Framework.Servlet;
 using BrileRix.Framework.Util;
@@ -22,6 +23,7 @@ namespace BrileRix.Tests.Servlet {
 			public override string GetKnownRequestHeader(int index) {
 				if (index == HeaderContentType && body != null) return "application/x-www-form-urlencoded";
 				if (index == HeaderContentLength && body != null) return body.Length.ToString();
+				if (index == HeaderHost) return "127.0.0.1:8123";
 				return null;
 			}
 			public override string[][] GetUnknownRequestHeaders() { return new[] { new[] { "X-Test", "v1" } }; }
@@ -63,6 +65,33 @@ namespace BrileRix.Tests.Servlet {
 			Assert.Equal("f", req.GetParameter("c"));
 			Assert.Equal(new[] { "q", "f" }, req.GetParameterValues("a"));
 			Assert.Equal("/x.aspx", req.GetPathInfo());
+		}
+
+		[Fact]
+		public void RequestLineIsGivenAsSent() {
+			HttpContext context = new HttpContext(new Worker("x.aspx", "wsdl&QA", "GET", null, new StringWriter()));
+			IJHttpServletRequest req = new JHttpServletRequest(context.Request, context.ApplicationInstance);
+
+			// The host the client named and the protocol with its version, not the machine's name.
+			Assert.Equal("127.0.0.1", req.GetServerName());
+			Assert.Equal("HTTP/1.0", req.GetProtocol());
+			Assert.Equal("wsdl&QA", req.GetQueryString());
+		}
+
+		[Fact]
+		public void SessionIdThatCameByCookieDidNotComeByUrl() {
+			HttpContext context = new HttpContext(new Worker("x.aspx", "", "GET", null, new StringWriter()));
+			SessionStateUtility.AddHttpSessionStateToContext(context, new HttpSessionStateContainer("id", new SessionStateItemCollection(),
+				new HttpStaticObjectsCollection(), 20, false, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
+			HttpContext.Current = context;
+			try {
+				JHttpServletRequest req = new JHttpServletRequest(context.Request, context.ApplicationInstance);
+				req.GetSession(true);
+				Assert.True(req.IsRequestedSessionIdFromCookie());
+				Assert.False(req.IsRequestedSessionIdFromURL());
+			} finally {
+				HttpContext.Current = null;
+			}
 		}
 
 		[Fact]

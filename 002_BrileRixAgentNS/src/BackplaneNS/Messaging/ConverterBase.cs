@@ -73,9 +73,9 @@ namespace BrileRix.AgentNS.BackplaneNS.Messaging
             DocumentInstance doc = null;
             Attachments a = null;
 
-            // With no media type on the message, the expected response type decides the output
-            // format.
-            if (type == null)
+            // The agent's own (listener) response, which starts as text/html, or a message with no
+            // media type takes the expected response type as its output format.
+            if (type == null || resp is ListenerResponseMessage)
             {
                 type = M_expectedResponseType;
             }

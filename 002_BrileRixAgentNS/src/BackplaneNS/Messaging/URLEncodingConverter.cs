@@ -119,21 +119,15 @@ namespace BrileRix.AgentNS.BackplaneNS.Messaging
                 urlParams.AppendChild(node);
                 node.SetAttribute("actualName", name);
 
-                if (st.HasMoreTokens())
+                // A name without "=" (for example "foo&bar") ends at its "&" and gets an empty
+                // value; after "=" the value runs to the next "&", so an "=" inside it (as in
+                // "t=abc==") is kept.
+                if (st.HasMoreTokens() && st.NextToken().Equals("="))
                 {
-                    // Skip the separator; a missing "=" (for example "foo&bar") is tolerated
-                    st.NextToken();
-                    
-                    if (st.HasMoreTokens())
+                    value = "";
+                    for (string tok; st.HasMoreTokens() && !(tok = st.NextToken()).Equals("&"); )
                     {
-                        value = st.NextToken();
-
-                        // A name followed by "=" and then "&" (as in "a=&b") gets an empty value,
-                        // and the "&" is consumed here.
-                        if (value.Equals("&"))
-                        {
-                            continue;
-                        }
+                        value += tok;
                     }
                 }
 

@@ -646,9 +646,9 @@ namespace BrileRix.AgentNS.BackplaneNS.Servlet
                 String managementHack = BrilerixPrefix + "/management";
                 String eXmWsdlre = BrilerixPrefix + "/management/ExM/vws";
 
-                // && binds tighter than ||. This matches a proxy agent with no path info, or a
-                // path equal to the prefix, and serves the whole WSDL.
-                if (BrilerixPrefix.Length == 0 && pathInfo == null ||
+                // && binds tighter than ||. This matches a proxy agent at its root (no path info,
+                // or "/"), or a path equal to the prefix, and serves the whole WSDL.
+                if (BrilerixPrefix.Length == 0 && (pathInfo == null || pathInfo.Equals("/")) ||
                     pathInfo!= null && StringSupport.EqualsIgnoreCase(pathInfo, BrilerixPrefix))
                 {
                     //For WebLogic we need to handle the default url

@@ -702,12 +702,14 @@ namespace BrileRix.AgentNS.Storage.Impl
         }
 
         /// <summary>
-        /// Close is ignored on the wrapper, so a reader closing the stream does not discard the
-        /// buffer needed for the next read or for WriteFile.
+        /// The fetched stream is read whole and closed at once, so its connection is free for the
+        /// next file fetched from the same host. Close is ignored on the wrapper, so a reader
+        /// closing the stream does not discard the buffer needed for the next read or for
+        /// WriteFile.
         /// </summary>
         internal virtual JInputStream SetInputStream(JInputStream strm)
         {
-            M_strm = new BrileRix.Util.RewindableStream(strm, true);
+            M_strm = new BrileRix.Util.RewindableStream(strm == null ? null : new JByteArrayInputStream(BrileRix.Util.FileUtil.CopyToBytes(strm, true)), true);
             M_strm.SetIgnoreClose(true);
             return M_strm;
         }

@@ -22,6 +22,12 @@ namespace BrileRix.Wsutility.Wsclient.Http
 		/// operation.
 		/// </summary>
 		private System.String M_verb;
+
+		/// <summary>
+		/// The destination matched by an HTTP binding, whose converter builds the request; null
+		/// for SOAP.
+		/// </summary>
+		private WSDLDestination M_httpDest;
 		
 		/// <summary>
 		/// Creates an endpoint from a URI.
@@ -53,6 +59,11 @@ namespace BrileRix.Wsutility.Wsclient.Http
 		public virtual System.String GetVerb()
 		{
 			return M_verb;
+		}
+
+		public virtual WSDLDestination GetHTTPDestination()
+		{
+			return M_httpDest;
 		}
 		
 		/// <summary>
@@ -93,6 +104,7 @@ namespace BrileRix.Wsutility.Wsclient.Http
 				}
 				// HTTP bindings carry no SOAPAction, so it is cleared.
 				Set(location, null);
+				M_httpDest = dest;
 				return true;
 			}
 			return false;

@@ -18,6 +18,9 @@ namespace BrileRix.Wsutility.Wsclient.Http
   using BrileRix.Framework.Lang;
   using BrileRix.Framework.Net;
   using BrileRix.Wsutility.Wsdl;
+  using BrileRix.Wsutility.Wsdl.Converters;
+  using BrileRix.Wsutility.Messaging.Messages;
+  using BrileRix.Wsutility.Messaging.Transports.Http;
 
   public class WebRequestSender : AbstractSender 
   {
@@ -47,6 +50,8 @@ namespace BrileRix.Wsutility.Wsclient.Http
     protected UserPasswordCredentials m_userPass;
     private MimeType m_mime;
     private bool m_isXML;
+    // The concrete request of an HTTP binding (null for SOAP): its path, query and form body.
+    private BasicHttpRequestMessage m_http;
     
     public WebRequestSender(WSSession session, WSEndpoint dest) : base (session, dest)
     {
@@ -225,8 +230,18 @@ namespace BrileRix.Wsutility.Wsclient.Http
       {
         // The request is created once and reused until read discards it; HttpWebRequest cannot be
         // sent twice, so read clears it after every response.
-        m_httpWebRequest = (System.Net.HttpWebRequest) WebRequest.Create (M_dest.GetLocation ());
-        m_httpWebRequest.Method = "POST";
+        // An HTTP binding's converter turns the message's parts into a GET query or a POST form;
+        // SOAP endpoints POST the message as it is.
+        WSDLDestination httpDest = ((BasicHTTPEndpoint) M_dest).GetHTTPDestination ();
+        m_http = null;
+        if (httpDest != null)
+        {
+          m_http = new BasicHttpRequestMessage ();
+          m_http.SetMessageContent (new BytesMessageContentCache ());
+          new HTTPConverter (httpDest.GetPort ().GetReader (), httpDest.GetPort ()).ToConcrete (httpDest.GetOperation ().GetInput (), reqMessage.GetContentDocument (), m_http);
+        }
+        m_httpWebRequest = (System.Net.HttpWebRequest) WebRequest.Create (m_http == null ? M_dest.GetLocation () : new Uri (new Uri (M_dest.GetLocation ()), m_http.GetRequestPath ()).ToString ());
+        m_httpWebRequest.Method = ((BasicHTTPEndpoint) M_dest).GetVerb ();
         m_httpWebRequest.KeepAlive = KeepAlive;
       }
       // -1 equals Timeout.Infinite, so a sender whose timeout was never set waits without limit.
@@ -258,9 +273,10 @@ namespace BrileRix.Wsutility.Wsclient.Http
         soapAction = "";
 
       WebHeaderCollection webHeaders = m_httpWebRequest.Headers;
-      // The SOAPAction value is always quoted; an absent action becomes the empty quoted string
-      // "".
-      webHeaders.Add (SOAP_ACTION, "\"" + soapAction + "\"");
+      // A SOAP request's SOAPAction value is always quoted; an absent action becomes the empty
+      // quoted string "". An HTTP binding's request has none.
+      if (m_http == null)
+        webHeaders.Add (SOAP_ACTION, "\"" + soapAction + "\"");
       m_httpWebRequest.Headers = webHeaders;
     }
 
@@ -269,13 +285,15 @@ namespace BrileRix.Wsutility.Wsclient.Http
     private void write(WSMessage reqMessage) 
     {
       string encoding  = reqMessage.GetContentEncoding ();
-      byte[] payload   = reqMessage.GetContentBytes (encoding);
+      byte[] payload   = m_http == null ? reqMessage.GetContentBytes (encoding)
+        : "GET".Equals (m_httpWebRequest.Method) ? null : Encoding.UTF8.GetBytes (m_http.GetMessageContent ().GetStringContent ());
       
       
       if (reqMessage.GetError() != null)
         return;
       
-      if (payload == null) 
+      // A GET has its parameters in the URL and no body.
+      if (payload == null && !"GET".Equals (m_httpWebRequest.Method)) 
       {
         reqMessage.SetError(
           new MessageException(10,
@@ -296,14 +314,17 @@ namespace BrileRix.Wsutility.Wsclient.Http
           atts.SetRootPart (payload, encoding);
           atts.WriteTo (new NativeOutputStream (m_httpWebRequest.GetRequestStream()));
         } 
-        else 
+        else if (payload != null)
         {
           setDefaultContent(encoding);
+          if (m_http != null)
+            m_httpWebRequest.ContentType = m_http.GetMediaType ().ToString ();
           m_httpWebRequest.GetRequestStream ().Write (payload, 0, payload.GetLength(0));
         }
 
         // Send the request, read the reply and get out
-        m_httpWebRequest.GetRequestStream ().Close ();
+        if (payload != null)
+          m_httpWebRequest.GetRequestStream ().Close ();
         m_httpWebResponse = (System.Net.HttpWebResponse) m_httpWebRequest.GetResponse ();
       } 
       catch (WebException webEx)

@@ -378,10 +378,9 @@ namespace BrileRix.Xmlaccess.Utils
 
             virtual internal System.String ProcessChildren(System.String parentName, XmlNode parent1, XmlNode parent2)
             {
-                // Adjacent character data is merged before counting children. XmlCharacterData
-                // covers text, CDATA, comments and whitespace nodes, so a text run split
-                // differently on each side, or interleaved with comments, still gives equal child
-                // counts and one combined text node to compare.
+                // Adjacent character data is merged before counting children, and comments are
+                // left out, so a text run split differently on each side, or interleaved with
+                // comments, still gives equal child counts and one combined text node to compare.
                 IJList first_nodes = MergeAdjacentText(parent1.ChildNodes);
                 IJList second_nodes = MergeAdjacentText(parent2.ChildNodes);
                 if (first_nodes.Size() != second_nodes.Size())
@@ -412,7 +411,7 @@ namespace BrileRix.Xmlaccess.Utils
 
             /// <summary>* Take a node list and return a new list in which
             ///  * adjacent character data nodes have been combined into
-            ///  * a single TEXT_NODE
+            ///  * a single TEXT_NODE, and comments dropped
             ///  *
             ///  </summary>
             virtual internal IJList MergeAdjacentText(XmlNodeList nodes)
@@ -429,6 +428,8 @@ namespace BrileRix.Xmlaccess.Utils
                 for (int i = 0; i < size; i++)
                 {
                     XmlNode node = nodes.Item(i);
+                    if (node is XmlComment)
+                        continue;
                     if (!(node is XmlCharacterData))
                     {
                         if (buf != null)

@@ -71,8 +71,9 @@ namespace BrileRix.Xmlaccess.XPath
 		}
 
 		/// <summary>
-		/// With zero arguments the loop never runs. IsOKOnMap, IsConstant and IsAbsolute all return
-		/// true in that case.
+		/// With zero arguments the loop never runs. A call such as string(), name() or position()
+		/// then reads the context node, so IsOKOnMap, IsConstant and IsAbsolute hold only for
+		/// true() and false().
 		/// </summary>
 		public override bool IsOKOnMap()		{
 			for (int i = 0; i < M_args.Length; i++)			{
@@ -80,7 +81,11 @@ namespace BrileRix.Xmlaccess.XPath
 					return false;
 				}
 			}
-			return true;
+			return M_args.Length > 0 || IsContextFree();
+		}
+
+		private bool IsContextFree()		{
+			return "true".Equals(GetName()) || "false".Equals(GetName());
 		}
 
 		public override bool IsConstant()		{
@@ -89,7 +94,7 @@ namespace BrileRix.Xmlaccess.XPath
 					return false;
 				}
 			}
-			return true;
+			return M_args.Length > 0 || IsContextFree();
 		}
 
 		public override bool IsAbsolute()		{
@@ -98,7 +103,7 @@ namespace BrileRix.Xmlaccess.XPath
 					return false;
 				}
 			}
-			return true;
+			return M_args.Length > 0 || IsContextFree();
 		}
 	}
 }
