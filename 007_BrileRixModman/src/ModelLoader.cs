@@ -669,18 +669,17 @@ namespace BrileRix.Modman {
          {
             return null;
          }
-         // The sentinels start unequal (-2 and -1) so the first pass can never stop on the "same
-         // count as last pass" test. The loop repeats until a pass changes nothing, a pass changes
-         // exactly as many things as the pass before it, or a conflict appears. Only the first of
-         // these yields a result: a run that stops on a repeated non-zero count returns null.
-         int oldModsChanged=-2;
-         int featsChanged=-1;
+         // The loop repeats until a pass finds nothing to change, a pass removes no module from
+         // the graph (its violations can't be resolved), or a conflict appears. Only the first of
+         // these yields a result: a run that stops with violations left returns null.
+         int oldModsLeft;
+         int featsChanged;
          // The order is computed once from the graph and reused by every pass. On success the same
          // list is returned, so callers see modules in this order.
          IJList orderedMods=g.GetReverseTopologicalOrder();
          do 
          {
-            oldModsChanged=featsChanged;
+            oldModsLeft=g.G.GetKeySet().Size();
             featsChanged=0;
             sel.Trace("applying module constraints");
             int oldLevel=sel.Nest();
@@ -697,7 +696,7 @@ namespace BrileRix.Modman {
             featsChanged+=ApplyFeatureConstraints(g,sel);
             featsChanged+=ApplyGlobalConstraints(g,sel);
          } 
-         while((featsChanged!=0)&&(featsChanged!=oldModsChanged)&&!sel.HasConflicts());
+         while((featsChanged!=0)&&(g.G.GetKeySet().Size()!=oldModsLeft)&&!sel.HasConflicts());
          if(!sel.HasConflicts()&&featsChanged==0) 
          {
             return orderedMods;

@@ -135,6 +135,48 @@ namespace BrileRix.Tests.Modman {
 			Assert.DoesNotContain("AuditorModule.Initialize", RecordingModule.Events);
 		}
 
+		/// <summary>Starts a list whose one selected feature includes every module given, each at its version.</summary>
+		private static List<string> StartFeature(params string[] modules) {
+			RecordingModule.Events.Clear();
+			StringBuilder list = new StringBuilder(HEAD), feature = new StringBuilder("<ap:feature name='server' version='1.0'>");
+			foreach (string m in modules) {
+				list.Append(m);
+				feature.Append("<ap:module include='" + m.Split('\'')[1] + "' version='" + m.Split('\'')[3] + "'/>");
+			}
+			ListBackplane bp = new ListBackplane(list + feature.ToString() + "</ap:feature><ap:featureSelection name='server' version='1.0'/>" + TAIL);
+			Assert.False(bp.Start().HasErrors());
+			return RecordingModule.Events.FindAll(e => e.EndsWith(".Initialize"));
+		}
+
+		private static string Version(string module, string version) {
+			return module.Replace("version='1.0'>", "version='" + version + "'>");
+		}
+
+		[Fact]
+		public void OfTwoVersionsOfAModuleTheHigherPriorityThenTheHigherVersionIsKept() {
+			string store = "<ap:capability name='store' version='1.0'/>";
+			// The priority decides, whatever the name (which sets the order the two are compared in).
+			foreach (string name in new[] { "Store", "Sec", "B" })
+				Assert.Equal(new List<string> { "FileStoreModule.Initialize" }, StartFeature(
+					Version(Module(name, "FileStoreModule", store), "1.0' priority='20"),
+					Version(Module(name, "DbStoreModule", store), "2.0' priority='10")));
+			// With equal priorities the higher version, also when it declares no capability.
+			Assert.Equal(new List<string> { "DbStoreModule.Initialize", "ReporterModule.Initialize" }, StartFeature(
+				Module("Cache", "FileStoreModule", store), Version(Module("Cache", "DbStoreModule", ""), "2.0"),
+				Module("Other", "ReporterModule", "")));
+		}
+
+		[Fact]
+		public void ConstraintsSettleOverPassesThatEachChangeOneModule() {
+			// Pass 1 drops Store 1.0, pass 2 the user of its capability, pass 3 changes nothing.
+			List<string> started = StartFeature(Module("Store", "FileStoreModule", "<ap:capability name='store' version='1.0'/>"),
+				Version(Module("Store", "DbStoreModule", "<ap:capability name='store2' version='1.0'/>"), "2.0"),
+				Module("User", "ReporterModule", "<ap:constraint set='modules' test=\"hasCapability('store')\" count='1'/>"),
+				Module("Other", "AuditorModule", ""));
+			started.Sort();
+			Assert.Equal(new List<string> { "AuditorModule.Initialize", "DbStoreModule.Initialize" }, started);
+		}
+
 		[Fact]
 		public void ReportsAModuleWhoseClassDoesNotExist() {
 			RecordingModule.Events.Clear();

@@ -1,10 +1,14 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using BrileRix.Framework.Util;
 using BrileRix.Tests.AgentNS;
+using BrileRix.Timers;
+using BrileRix.Timerutil;
 using Xunit;
 
 namespace BrileRix.Tests.Timers
@@ -137,6 +141,93 @@ namespace BrileRix.Tests.Timers
             Assert.Contains("Client.InvalidDocument", Host.Management("<ap:timerVirtualClockSet xmlns:ap=\"" + AMF + "\">"
                 + "<ap:timerVirtualClock>2020-01-01T00:00:00Z</ap:timerVirtualClock></ap:timerVirtualClockSet>"));
             Assert.Contains("Client.InvalidDocument", Host.Management("<ap:timerVirtualClockSet xmlns:ap=\"" + AMF + "\"/>"));
+        }
+
+        /// <summary>The given seconds from now, as a schedule's second list.</summary>
+        private static string SecondsFromNow(params int[] offsets)
+        {
+            int now = DateTime.UtcNow.Second;
+            return string.Join(",", offsets.Select(o => (now + o) % 60).OrderBy(s => s));
+        }
+
+        [Fact]
+        public void TimersWhoseNamesDifferByADigitKeepAllTheirRequests()
+        {
+            // w's eleventh request once had the id of w1's first, which then took its place.
+            Assert.Contains("configurationOkay", PutTimerFacility("<ap:timedActions><ap:timer name=\"w\"><ap:schedule><ap:second>"
+                + SecondsFromNow(5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15) + "</ap:second></ap:schedule><ap:actions/></ap:timer>"
+                + "<ap:timer name=\"w1\"><ap:schedule><ap:second>" + SecondsFromNow(40) + "</ap:second></ap:schedule><ap:actions/></ap:timer></ap:timedActions>"));
+            Assert.Matches("w\">\\s*<numberOfAlerts>11<", WaitFor(() => Host.Management("<ap:getTimers xmlns:ap=\"" + AMF + "\"/>"), "w\">\\s*<numberOfAlerts>11<"));
+        }
+
+        private class Calls : InternalCallback
+        {
+            public int Count;
+
+            public void Call(BrileRix.Xmlaccess.Xml.QName timerName, JDate alertTime)
+            {
+                Interlocked.Increment(ref Count);
+            }
+        }
+
+        private static ScheduleDef Schedule(string name, string seconds)
+        {
+            ScheduleDef sched = XMLScheduleParser.GetSchedule("<ap:schedule xmlns:ap=\"" + AMF + "\"><ap:second>"
+                + seconds + "</ap:second></ap:schedule>");
+            sched.SetTimerName(new BrileRix.Xmlaccess.Xml.QName(TIMERS_NS, name));
+            return sched;
+        }
+
+        [Fact]
+        public void InternalTimersWhoseNamesDifferByADigitKeepAllTheirRequests()
+        {
+            InternalTimerMgr timers = new InternalTimerMgr();
+            Calls t = new Calls();
+            timers.CreateTimer(Schedule("t", SecondsFromNow(3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13)), t);
+            timers.CreateTimer(Schedule("t1", SecondsFromNow(40)), new Calls());
+            Thread.Sleep(15000);
+            timers.CancelAllTimers();
+            Assert.Equal(11, t.Count);
+        }
+
+        [Fact]
+        public void AnAlertOutOfOrderTakesItsNextTimeInTheTracker()
+        {
+            JArrayList requests = new JArrayList();
+            foreach (long time in new[] { 1000L, 2000L })
+                requests.Add(new TimerRequest("r" + time, new JDate(time), new FacilityAlertMgr(), 0));
+            AlertTimesTracker tracker = new AlertTimesTracker(requests, new JDate(0));
+            tracker.AlertArrival(new JDate(2000), new JDate(3000));
+            Assert.Equal(1000, tracker.GetExpectedTime().GetTime());
+            tracker.AlertArrival(new JDate(1000), new JDate(4000));
+            Assert.Equal(3000, tracker.GetExpectedTime().GetTime());
+        }
+
+        [Fact]
+        public void VirtualClockMovesEachRequestOfATimerAheadAndACronTimerBack()
+        {
+            string showSeen = "<ap:showInstruments xmlns:ap=\"" + AMF + "\" xmlns:t=\"" + TIMERS_NS + "\"><ap:instrument name=\"t:seen\"/></ap:showInstruments>";
+            string seen = "<ap:instruments><ap:instrument instrumentName=\"seen\" type=\"text\"/></ap:instruments>";
+            string actions = "<ap:actions><ap:updateInstrument instrumentName=\"t:seen\"><ap:methodCall methodName=\"set\"><ap:methodParameter>"
+                + "<ap:xpath pattern=\"!request//ap:alertTime\"/></ap:methodParameter></ap:methodCall></ap:updateInstrument></ap:actions>";
+            Assert.Contains("configurationOkay", PutTimerFacility(seen + "<ap:timedActions><ap:timer name=\"thrice\"><ap:schedule><ap:second>"
+                + SecondsFromNow(6, 8, 10) + "</ap:second></ap:schedule>" + actions + "</ap:timer></ap:timedActions>"));
+            DateTime ahead = DateTime.UtcNow.AddHours(1);
+            Assert.Contains("<Okay>", Host.Management("<ap:timerVirtualClockSet xmlns:ap=\"" + AMF + "\"><ap:timerVirtualClock>" + XsdTime(ahead)
+                + "</ap:timerVirtualClock></ap:timerVirtualClockSet>"));
+            Assert.Matches("thrice\">\\s*<numberOfAlerts>3<", WaitFor(() => Host.Management("<ap:getTimers xmlns:ap=\"" + AMF + "\"/>"), "thrice\">\\s*<numberOfAlerts>3<"));
+            Func<DateTime> lastSeen = () => DateTimeOffset.Parse(Regex.Match(Host.Management(showSeen), "<text>([^<]+)<").Groups[1].Value).UtcDateTime;
+            Assert.InRange(lastSeen(), ahead, ahead.AddSeconds(12));
+
+            // A monthly timer due yesterday at this time, in a few seconds, alerts once the clock is a day back.
+            DateTime due = DateTime.Now.AddSeconds(6).AddDays(-1);
+            Assert.Contains("configurationOkay", PutTimerFacility(seen + "<ap:timedActions><ap:timer name=\"monthly\"><ap:schedule><ap:second>" + due.Second
+                + "</ap:second><ap:minute>" + due.Minute + "</ap:minute><ap:hour>" + due.Hour + "</ap:hour><ap:dayOfMonth>" + due.Day
+                + "</ap:dayOfMonth></ap:schedule>" + actions + "</ap:timer></ap:timedActions>"));
+            Assert.Contains("<Okay>", Host.Management("<ap:timerVirtualClockSet xmlns:ap=\"" + AMF + "\"><ap:timerVirtualClock>"
+                + XsdTime(DateTime.UtcNow.AddDays(-1)) + "</ap:timerVirtualClock></ap:timerVirtualClockSet>"));
+            Assert.Matches("monthly\">\\s*<numberOfAlerts>1<", WaitFor(() => Host.Management("<ap:getTimers xmlns:ap=\"" + AMF + "\"/>"), "monthly\">\\s*<numberOfAlerts>1<"));
+            Assert.Equal(due.ToUniversalTime().ToString("s"), lastSeen().ToString("s"));
         }
 
         [Fact]

@@ -289,11 +289,11 @@ namespace BrileRix.Modman.Model
      */
     public virtual bool BetterThan(ModuleDesc m, Selection sel)
     {
-      // Only a strictly higher priority wins outright; a lower one does not stop the later checks,
-      // so a lower-priority module with the same name and higher version still counts as better.
-      if (Compare(this.M_priority, m.M_priority, "higher priority", sel) > 0)
+      // A different priority decides outright; only equal priorities go on to the later checks.
+      int byPriority = Compare(this.M_priority, m.M_priority, "higher priority", sel);
+      if (byPriority != 0)
       {
-        return true;
+        return byPriority > 0;
       }
       if (this.M_name.Equals(m.M_name))
       {
@@ -307,11 +307,11 @@ namespace BrileRix.Modman.Model
       // capabilities.
       int overallCapabilityVersions = 0;
       int thisCapCount = (M_caps == null) ? 0 : M_caps.Size();
+      int otherCapCount = (m.M_caps == null) ? 0 : m.M_caps.Size();
       for (int i = 0; i < thisCapCount; i++)
       {
         Capability tmpCap1 = (Capability)M_caps.Get(i);
-        // m.M_caps is used without the null check applied to this module's M_caps.
-        for (int j = 0; j < m.M_caps.Size(); j++)
+        for (int j = 0; j < otherCapCount; j++)
         {
           Capability tmpCap2 = (Capability)m.M_caps.Get(j);
           if (tmpCap1.GetName().Equals(tmpCap2.GetName()))

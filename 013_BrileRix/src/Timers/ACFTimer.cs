@@ -301,14 +301,15 @@ namespace BrileRix.Timers
                 ScheduleDate start = confTime.CompareTo(MSched.Start()) < 0 ? MSched.Start() : confTime;
 
                 JArrayList reqs = new JArrayList();
-                // Regular repeats become one request each, with ids MAlertId0, MAlertId1 and so
-                // on; an irregular schedule falls back to a single cron request computed one alert
-                // at a time.
+                // Regular repeats become one request each, with ids "MAlertId 0", "MAlertId 1" and
+                // so on: a timer name holds no white space, so timers such as w and w1 never share
+                // an id. An irregular schedule falls back to a single cron request computed one
+                // alert at a time.
                 bool isRegular = MSched.FindRegularRepeat(reqs, start, MSched.Stop(), virtOffs);
 
                 for (int i = 0; i < reqs.Size(); i++) {
                     ScheduledTimeRequest timeR = (ScheduledTimeRequest) reqs.Get(i);
-                    TimerRequest atimeR = new TimerRequest(MAlertId + i, timeR, handler);
+                    TimerRequest atimeR = new TimerRequest(MAlertId + ' ' + i, timeR, handler);
                     MTimerReqs.Add(atimeR);
                 }
                 if (!isRegular) {
@@ -393,12 +394,17 @@ namespace BrileRix.Timers
 
         /// <summary>
         /// Rebuilds every request from the new start and offset. Requests with no future time are
-        /// dropped from the list, so the list may shrink or become empty; each replacement is
-        /// registered with the AgentTimer right away.
+        /// dropped from the list, so the list may shrink or become empty; each replacement keeps
+        /// its id and is registered with the AgentTimer right away. The alert tracker is rebuilt
+        /// from the new requests and the timer is filed again with its alert manager.
         /// </summary>
         protected internal virtual  void AdjustRequests(ScheduleDate start, long newOffs)
         {
             bool debug = SLogger.IsLoggable(Level.FINEST);
+            FacilityAlertMgr alertMgr = (MTimerReqs.Size() > 0) ?
+                ((TimerRequest) MTimerReqs.Get(0)).AlertHandler() as FacilityAlertMgr : null;
+            if (alertMgr != null)
+                alertMgr.RemoveTimer(this);
             lock (MTimerReqs) {
             for (IJListIterator iter = ((JArrayList) MTimerReqs).ListIterator ();
                                             iter.HasNext(); ) {
@@ -411,9 +417,14 @@ namespace BrileRix.Timers
                             oldReq.AlertHandler(), newOffs);
                         break;
                     case INTERVAL_SCHED:
+                        // Each request keeps its own place in the interval (e.g. second 7 of
+                        // each minute): its offset is how far its start lies before the grid.
+                        long offs = oldReq.StartTime().GetTime() - ScheduleUtil.AdjustStart(MSched,
+                            new ScheduleDate(oldReq.StartTime(), start.GetTimeZone()),
+                            oldReq.Interval(), oldReq.Multiple(), 0).GetTime();
                         newReq = GenOneRequest (start, MSched.Stop(),
                             oldReq.Interval(), oldReq.Multiple(), 
-                            MSchedOffs, 0,
+                            offs, oldReq.TimerId(),
                             oldReq.AlertHandler(), newOffs);
                         break;
                     case ONE_ALERT_SCHED:
@@ -444,6 +455,14 @@ namespace BrileRix.Timers
             }
             // Updated after all requests are rebuilt; requests already carry newOffs.
             MVirtOffs = newOffs;
+            if (MTimerReqs.Size() > 0) {
+                MTracker = new AlertTimesTracker(MTimerReqs, new JDate(MSchedType == CRON_SCHED ? 1 : 0));
+                lock (MDiags) {
+                    MDiags.MNextAlert = MTracker.GetExpectedTime();
+                }
+                if (alertMgr != null)
+                    alertMgr.AddNewTimer(this);
+            }
         }
 
         private void DoCronSchedule(IJList timerReqs, ScheduleDate start,
@@ -483,7 +502,7 @@ namespace BrileRix.Timers
             return ret;
         }
         private TimerRequest GenOneRequest(ScheduleDate start, ScheduleDate stop,
-            int interval, int multiple, long schedOffs, int nthReq, TimerAlert handler,
+            int interval, int multiple, long schedOffs, String id, TimerAlert handler,
             long virtOffs)
         {
             bool debug = SLogger.IsLoggable(Level.FINER);     
@@ -492,11 +511,6 @@ namespace BrileRix.Timers
             TimerRequest timerObj = null;
             // A stop equal to the adjusted start still yields a request.
             if (cstart.CompareTo(stop) <= 0) {
-                String id = MAlertId;
-                // Request 0 keeps the bare MAlertId; others get the index appended.
-                if (nthReq > 0) {
-                    id += JInteger.ToString(nthReq);
-                }
                 timerObj = new TimerRequest (id, cstart, stop,
                     interval, multiple, handler, virtOffs);
                 if (debug)

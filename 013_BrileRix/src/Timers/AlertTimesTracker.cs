@@ -90,8 +90,9 @@ public class AlertTimesTracker
     //   then can be sorted, but java1.1 doesn't have such a
     //   mapping, except with the use of seemingly-deprecated
     //   functions (the latter ones in the Hashtable class).
-    if (MOrderedTimes.Size() == 0 ||
-        ((JDate) MOrderedTimes.GetLast()).CompareTo(newTime) < 0)
+    // A caller's iterator would be spoilt by this append; the fallback below appends instead.
+    if (useIter == null && (MOrderedTimes.Size() == 0 ||
+        ((JDate) MOrderedTimes.GetLast()).CompareTo(newTime) < 0))
     {
       MOrderedTimes.AddLast(newTime);
     }

@@ -123,10 +123,10 @@ namespace BrileRix.Timers
 				for (int i = 0; i < totalRequests; i++)
 				{
 					ScheduledTimeRequest schedREq = (ScheduledTimeRequest) requests.Get(i);
-					// Each request id is the timer's full name with its index appended, so "a:t"
-					// with two requests gives "a:t0" and "a:t1". Names such as "t" and "t1" can
-					// produce the same id, and SetTimer then replaces the older task.
-					TimerRequest timerReq = new TimerRequest(timerName.GetFullname() + i, schedREq, alertHandler);
+					// Each request id is the timer's full name, a space and its index, so "a:t"
+					// with two requests gives "a:t 0" and "a:t 1"; names such as "t" and "t1"
+					// thus never produce the same id.
+					TimerRequest timerReq = new TimerRequest(timerName.GetFullname() + ' ' + i, schedREq, alertHandler);
 					addThese.Add(timerReq);
 				}
 

@@ -245,4 +245,26 @@ namespace BrileRix.Tests.Util {
 			}
 		}
 	}
+
+	public class TimerTests {
+		private class Flag : JTimerTask {
+			public readonly System.Threading.ManualResetEvent Ran = new System.Threading.ManualResetEvent(false);
+
+			public override void Run() {
+				Ran.Set();
+			}
+		}
+
+		[Fact]
+		public void ATaskDueInMoreThan25DaysLeavesTheTimerRunning() {
+			// One wait may not exceed Int32.MaxValue ms, about 24.8 days.
+			JTimer timer = new JTimer(true);
+			timer.Schedule(new Flag(), 30L * 24 * 3600 * 1000);
+			System.Threading.Thread.Sleep(200);
+			Flag near = new Flag();
+			timer.Schedule(near, 100L);
+			Assert.True(near.Ran.WaitOne(5000));
+			timer.Cancel();
+		}
+	}
 }
