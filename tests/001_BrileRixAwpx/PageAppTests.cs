@@ -49,6 +49,24 @@ namespace BrileRix.Tests.Awpx
         }
 
         [Fact]
+        public void QuotesOfTheSubmitHandlersAreEscapedInTheirAttributes()
+        {
+            // The input, the button and the anchor each pass the confirm text on as "Add?".
+            string form = App.Get("/test/pages/Counter.xhtml");
+            Assert.Equal(3, Regex.Matches(form, "onClick=\"return awpxSubmitHandler\\([^\"]*, &quot;Add\\?&quot;\\);\"", RegexOptions.IgnoreCase).Count);
+        }
+
+        [Fact]
+        public void FieldTheBrowserDoesNotSendKeepsTheValueThePageShowed()
+        {
+            // A disabled field is not sent: its formatter parses the value kept in the view state.
+            string form = App.Get("/test/pages/Counter.xhtml?~n~total=5");
+            string page = App.Post("/test/pages/Counter.xhtml?~n~total=5",
+                "~action", "root~~Add", "~vs", Field(form, "~vs"), "~ps", Field(form, "~ps"));
+            Assert.Matches("Total:\\s*6</p>", page);
+        }
+
+        [Fact]
         public void ValueTheFormatterRefusesIsReportedAndTheActionDoesNotRun()
         {
             string form = App.Get("/test/pages/Counter.xhtml?~n~total=5");

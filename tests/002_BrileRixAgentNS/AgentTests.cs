@@ -172,6 +172,21 @@ namespace BrileRix.Tests.AgentNS
         }
 
         [Fact]
+        public void InitialVersionInARunningAgentsUpdateIsVersioned()
+        {
+            string put = "<ap:putConfiguration xmlns:ap=\"" + AMF + "\"><ap:definitionConfiguration targetNamespace=\"urn:test:kept\" version=\"{0}\"/></ap:putConfiguration>";
+            Assert.Contains("configurationOkay", Host.Management(string.Format(put, 1)));
+            // "initial" is the agent's start only: here the new configuration gets version 1 and
+            // the update still moves the other one on and checks it.
+            string update = Host.Management("<ap:updateConfigurations xmlns:ap=\"" + AMF + "\"><ap:configurations>"
+                + "<ap:definitionConfiguration targetNamespace=\"urn:test:fresh\" version=\"initial\"/>"
+                + "<ap:definitionConfiguration targetNamespace=\"urn:test:kept\" version=\"1\"/></ap:configurations></ap:updateConfigurations>");
+            Assert.Matches("targetNamespace=\"urn:test:kept\"[^>]*version=\"2\"", update);
+            Assert.Matches("targetNamespace=\"urn:test:fresh\"[^>]*version=\"1\"", update);
+            Assert.DoesNotContain("configurationOkay", Host.Management(string.Format(put, 1)));
+        }
+
+        [Fact]
         public void ProxyForwardsToServiceOnAnotherPort()
         {
             // The proxy reads the in-server application's WSDL and publishes the service as

@@ -320,7 +320,7 @@ namespace BrileRix.Awpx.Tags {
 			String onClick = GenerateOnClick();
 			if (onClick != null) {
 				Out.Write(" onclick=\"");
-				Out.WriteEscapedText(onClick);
+				Out.Write(System.Net.WebUtility.HtmlEncode(onClick));
 				Out.Write("\"");
 			}
 

@@ -107,9 +107,7 @@ namespace BrileRix.Awpx.Tags {
 			}
 
 			if(OnClick != null) {
-				// onClick is written without escaping, so a double quote in the script would end
-				// the attribute early.
-				Out.Write(" onClick=\"" + OnClick + "\"");
+				Out.Write(" onClick=\"" + System.Net.WebUtility.HtmlEncode(OnClick) + "\"");
 			}
 
 			EmitUndefinedAttributes();

@@ -325,7 +325,7 @@ private string Formatter;
 				}
 			}
 		}
-		if(OnClick!=null) Out.Write(" onClick=\""+OnClick+"\"");
+		if(OnClick!=null) Out.Write(" onClick=\""+WebUtility.HtmlEncode(OnClick)+"\"");
 
 		// A client validator is emitted only when both the formatter and the event attribute name
 		// (for example onBlur) are given.

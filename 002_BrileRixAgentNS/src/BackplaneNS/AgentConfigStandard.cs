@@ -962,7 +962,9 @@ namespace BrileRix.AgentNS.BackplaneNS
 				{
 					if (curVersion == -1 && vValue.Equals("initial"))
 					{
-						M_initialConfig = true;
+						// Only the agent's start (the active configuration is the empty one) takes
+						// "initial" as the initial configuration; a running agent versions it as new.
+						M_initialConfig = ActiveConfig == null || ActiveConfig.GetVersion() == -1;
 						version = 0;
 					}
 					else
@@ -979,8 +981,8 @@ namespace BrileRix.AgentNS.BackplaneNS
 				}
 			}
 
-			// Once an "initial" version has been seen, this instance treats every later call the
-			// same way: version 0 and the attribute removed.
+			// Once an "initial" version has been seen at the agent's start, this instance treats
+			// every later call the same way: version 0 and the attribute removed.
 			if (M_initialConfig)
 			{
 				version = 0;

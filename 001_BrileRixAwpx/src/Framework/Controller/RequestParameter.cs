@@ -197,8 +197,9 @@ namespace BrileRix.Awpx.Framework.Controller
 			}
 			if (!IsArray())
 			{
-				// A missing parameter reaches the formatter as null here.
-				return GetFormatter(target).Parse(Context, GetValue());
+				// A missing parameter (a disabled field is not sent) is parsed from the value the
+				// page showed, kept in the view state.
+				return GetFormatter(target).Parse(Context, IsMissing() ? GetViewState().GetParameter(GetName()) : GetValue());
 			}
 			else
 			{
