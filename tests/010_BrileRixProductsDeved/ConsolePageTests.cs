@@ -107,7 +107,7 @@ namespace BrileRix.Tests.Deved
 
             // Next and Previous move from the shown exchange to its neighbours in the list.
             string form = Regex.Match(first, "<form id=\"statement\" action=\"([^\"]*)\"").Groups[1].Value;
-            string tab = Regex.Match(first, "'([^']*)~~nextExch'").Groups[1].Value;
+            string tab = Regex.Match(first, "&#39;([^&]*)~~nextExch&#39;").Groups[1].Value;
             string next = App.Post(form, "~action", tab + "~~nextExch", "~vs", "");
             Assert.NotEqual(ExchangeId(first), ExchangeId(next));
             form = Regex.Match(next, "<form id=\"statement\" action=\"([^\"]*)\"").Groups[1].Value;
@@ -137,7 +137,7 @@ namespace BrileRix.Tests.Deved
         private string Step(CookieContainer session, string page, string action)
         {
             string form = Regex.Match(page, "<form id=\"statement\" action=\"([^\"]*)\"").Groups[1].Value;
-            string tab = Regex.Match(page, "'([^']*)~~nextExch'").Groups[1].Value;
+            string tab = Regex.Match(page, "&#39;([^&]*)~~nextExch&#39;").Groups[1].Value;
             return InSession(session, form, tab + "~~" + action);
         }
 
