@@ -1,5 +1,6 @@
 using System.Text;
 using System.Xml;
+using BrileRix.Framework.Lang;
 using BrileRix.Framework.Util;
 using BrileRix.Wsm.Model;
 using BrileRix.Wsm.Runtime;
@@ -102,6 +103,19 @@ namespace BrileRix.Tests.Wsm
 			Assert.Equal(1, engine.FindAppIns(app.GetIdNumber(), null).Size());
 			engine.Reset();
 			Assert.Equal(0, engine.FindAppIns(app.GetIdNumber(), null).Size());
+		}
+
+		[Fact]
+		public void ValueTooLargeForADoubleIsInfinite()
+		{
+			ExceptionManager model = ModelTests.NewModel();
+			ApplicationDef app = (ApplicationDef) model.GetApplications().Get(0);
+			WSOpContextDef context = QuoteContext(model, app);
+			Property(context, "sku", "symbol", "request");
+			ExceptionEngine engine = Load(model, app, context, new TriggerRuleDef("OddSku", "sku == '8E310'", context, "request", "OddSku"));
+			engine.ProcessMsg("StockQuoteService", "GetQuote", Message(Request.Replace("IBM", "8E310"), 1, false), Message(Response, 2, false));
+			Application instance = (Application) engine.FindAppIns(app.GetIdNumber(), null).Get(0);
+			Assert.Equal(double.PositiveInfinity, ((JDouble) instance.GetContextProperty("StockQuoteService.GetQuote.request.sku").GetValue()).DoubleValue());
 		}
 
 		[Fact]

@@ -22,11 +22,19 @@ namespace BrileRix.Framework.Lang
 
         /// <summary>
         /// Parses a decimal number with optional exponent, "NaN" or "Infinity"; surrounding
-        /// white space is allowed. FormatException if s is not such a number.
+        /// white space is allowed. A number too large for a double, e.g. "8E310", gives Infinity
+        /// with its sign. FormatException if s is not such a number.
         /// </summary>
         public static double ParseDouble(String s)
         {
-            return double.Parse(s, NumberStyles.Float, CultureInfo.InvariantCulture);
+            try
+            {
+                return double.Parse(s, NumberStyles.Float, CultureInfo.InvariantCulture);
+            }
+            catch (OverflowException)
+            {
+                return s.Trim().StartsWith("-") ? double.NegativeInfinity : double.PositiveInfinity;
+            }
         }
 
         public static JDouble ValueOf(String s)

@@ -213,11 +213,6 @@ namespace BrileRix.Util.Expression
 						{
 							ValueAsDouble = 0.0;
 						}
-						catch (OverflowException)
-						{
-							// A number too large for a double, e.g. "8E310", is infinite.
-							ValueAsDouble = value.Trim().StartsWith("-") ? Double.NegativeInfinity : Double.PositiveInfinity;
-						}
 				
 						try
 						{
