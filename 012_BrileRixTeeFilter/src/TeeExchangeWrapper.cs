@@ -51,7 +51,7 @@ namespace BrileRix.TeeFilter {
         public override void WriteResponseBytes(byte[] bytes) {
             TeeFilterModule.ResponseCapture capture = ResponseStream() as TeeFilterModule.ResponseCapture;
             Stream dest = (capture == null) ? ResponseStream() : capture.Inner;
-            dest.Write(bytes, 0, bytes.Length);
+            if (bytes.Length > 0) dest.Write(bytes, 0, bytes.Length);
         }
 
         public override void Close() {

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Text;
 using Xunit;
 
@@ -60,6 +61,16 @@ namespace BrileRix.Tests.AgentNS
             Assert.Contains("<ap:getAgentInfoResponse ", log);
             Assert.Contains("<text>tapped</text>", log);
             Assert.Contains("echo: tapped", log);
+        }
+
+        [Fact]
+        public void AResponseWithNoBytesForTheTapPassesWithoutAnError()
+        {
+            // ASP.NET writes its 404 page for "/" past the response filter: the tap holds no bytes.
+            HttpWebRequest request = (HttpWebRequest) WebRequest.Create(Fixture.Host.BaseUrl + "/");
+            Assert.Contains("The resource cannot be found.", BrileRix.Tests.Awpx.PageAppFixture.Send(request, null));
+            string contextLog = string.Concat(Directory.GetFiles(Path.Combine(Path.GetTempPath(), "brilerix-agent-test-8200", "brilerix"), "*.txt").Select(File.ReadAllText));
+            Assert.DoesNotContain("\"T\" response failed", contextLog);
         }
     }
 }
