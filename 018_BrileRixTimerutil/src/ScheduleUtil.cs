@@ -260,11 +260,13 @@ public class ScheduleUtil {
     }
 
     // A fixed month without a fixed year searches by year for that month; every other case walks
-    // day by day within months.
+    // day by day within months. Going backward, the day's own alert counts when it is not after
+    // startTime.
     if (monSpec && !yrSpec) {
             MatchMonthandDoM(wkCal, ptns, inclusive, startTime, monthUnit);
     } else {
-            MatchDoMandDoW(wkCal, ptns, inclusive, monthUnit);
+            MatchDoMandDoW(wkCal, ptns,
+                monthUnit == 1 ? inclusive : wkCal.GetTime().CompareTo(startTime) <= 0, monthUnit);
     }
     if (!monSpec &&
         !yrSpec) {
@@ -378,18 +380,10 @@ public class ScheduleUtil {
     }
 
     int curDOMIndex = SearchDayOfMonth(cal, DOMs, afterStart);
-    // Going backward, an index past the end points at the last listed day, and a day before the
-    // first listed one sends the search into the previous month.
+    // Going backward, the start is the listed day before that index: the last one before today, or
+    // today's own when afterStart is set; -1 sends the search into the previous month.
     if (directionUnit == -1) {
-      if (curDOMIndex == DOMs.NumValues()) {
-        curDOMIndex--;
-      } else if (curDOMIndex == 0) {
-  int curDay = cal.Get(5);
-  int newDay = DOMs.Get(0);
-  if (curDay < newDay) {
-    curDOMIndex = -1;
-  }
-      }
+      curDOMIndex--;
     }
     do {
 
@@ -473,12 +467,12 @@ public class ScheduleUtil {
     do {
 
       int maxDay = cal.GetActualMaximum(5);
-      // Listed days are assumed sorted, so the first one over the month's length ends the scan in
-      // either direction.
+      // A listed day over the month's length is skipped; going backward the smaller ones are
+      // still tried.
       for (int d = i; IsDone(d,j,k); d += k) {
         int tDOM = DOMs.Get(d);
         if (tDOM > maxDay) {
-          break;
+          continue;
         }
         cal.Set(5, tDOM);
         // The candidate must be later than startTime going forward, or equal to it unless

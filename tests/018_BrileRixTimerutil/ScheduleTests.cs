@@ -76,6 +76,16 @@ namespace BrileRix.Tests.Timerutil
         }
 
         [Fact]
+        public void PreviousCalendarAlertIsTheLastListedDayBeforeTheInquiry()
+        {
+            ScheduleDef twiceMonthly = XMLScheduleParser.GetSchedule(null, Schedule("<ap:dayOfMonth>1,15</ap:dayOfMonth><ap:hour>9</ap:hour><ap:minute>30</ap:minute>"));
+            Assert.Equal(At("2026-03-01T09:30:00Z").GetTime(), twiceMonthly.GetPreviousAlert(At("2026-03-05T12:00:00Z")).GetTime());
+            // On a listed day, its own alert is the previous one only once its time has passed.
+            Assert.Equal(At("2026-02-15T09:30:00Z").GetTime(), twiceMonthly.GetPreviousAlert(At("2026-03-01T08:00:00Z")).GetTime());
+            Assert.Equal(At("2026-03-15T09:30:00Z").GetTime(), twiceMonthly.GetPreviousAlert(At("2026-03-15T12:00:00Z")).GetTime());
+        }
+
+        [Fact]
         public void NoAlertComesAfterTheScheduleStopTime()
         {
             ScheduleDef daily = XMLScheduleParser.GetSchedule(null, Schedule("<ap:minute>0</ap:minute><ap:hour>9</ap:hour>"
