@@ -1,5 +1,11 @@
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
 using BrileRix.Awpx.Format;
+using BrileRix.Awpx.Framework.Controller;
+using BrileRix.Awpx.Page;
 using BrileRix.Framework.Lang;
+using BrileRix.Framework.Util;
+using BrileRix.Util.Text;
 using Xunit;
 
 namespace BrileRix.Tests.Awpx
@@ -40,6 +46,41 @@ namespace BrileRix.Tests.Awpx
             AwpxFormatter range = new AwpxDoubleFormatter(new JDouble(2.5), null, new JDouble(9.5), null);
             Assert.Equal("formatter-min-value-inclusive-violated", ErrorOf(range, "2"));
             Assert.Equal(9L, ((JNumber) range.Parse(null, "9")).LongValue());
+        }
+
+        [Fact]
+        public void NumberWithAnExponentManyDigitsOrBlanksIsParsed()
+        {
+            AwpxFormatter number = AwpxFormatterFactory.Create(null, "double");
+            Assert.Equal(2000.0, ((JNumber) number.Parse(null, "2E3")).DoubleValue());
+            Assert.Equal(1e20, ((JNumber) number.Parse(null, number.Format(null, new JDouble(1e20)))).DoubleValue());
+            AwpxFormatter integral = AwpxFormatterFactory.Create(null, "long");
+            Assert.Equal(12L, ((JNumber) integral.Parse(null, "12 ")).LongValue());
+            Assert.Equal("formatter-incorrect-format", ErrorOf(integral, "9223372036854775808"));
+        }
+
+        /// <summary>A request context that gives the page framework's texts, as a page's context does.</summary>
+        private class TextsContext : RealProxy
+        {
+            public TextsContext() : base(typeof(AwpxRequestContext)) { }
+
+            public override IMessage Invoke(IMessage message)
+            {
+                TextManager texts = TextManager.GetRootTextManager("com.brilerix.awpx", "text", typeof(RequestContext));
+                return new ReturnMessage(texts, null, 0, null, (IMethodCallMessage) message);
+            }
+        }
+
+        [Fact]
+        public void MonthOfOneDigitIsParsedAndARefusedMonthNamesTheTextTyped()
+        {
+            AwpxRequestContext context = (AwpxRequestContext) new TextsContext().GetTransparentProxy();
+            IJMap properties = new JHashMap();
+            properties.Put("patternName", "gMonth");
+            AwpxFormatter month = AwpxFormatterFactory.Create(null, "dateTime", properties);
+            Assert.Equal("07", month.Format(context, month.Parse(context, "7")));
+            AwpxValidationException e = Assert.Throws<AwpxValidationException>(() => month.Parse(context, "13"));
+            Assert.Equal("13", e.GetValidationErrors().Get("formatter-incorrect-format"));
         }
 
         [Fact]

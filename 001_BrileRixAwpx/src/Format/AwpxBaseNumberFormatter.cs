@@ -254,12 +254,18 @@ namespace BrileRix.Awpx.Format
         public override Object Parse(AwpxRequestContext context, String formattedValue){
             IJMap errors = ValidateFormat(formattedValue);
             try {
-                JNumber parsed = Formatter.Parse(formattedValue);
+                // The blanks the regex allows around the number are not part of it.
+                JNumber parsed = Formatter.Parse(formattedValue.Trim());
                 errors.PutAll(ValidateValue(parsed));
                 // Bounds are checked on the parsed value before narrowing, so an out-of-range
                 // entry is reported rather than silently wrapped.
                 if (errors.Size() > 0) {
                     throw new AwpxValidationException(errors);
+                }
+                // An integral field takes only what parses as a long: digits past a long's range
+                // parse as a double, which would wrap when narrowed.
+                if (!IsIntegralValue(parsed) && IsIntegralValue(CoerceValueIntoType(parsed))) {
+                    throw new JParseException(formattedValue, -1);
                 }
                 return CoerceValueIntoType(parsed);
             } catch(JParseException ex){

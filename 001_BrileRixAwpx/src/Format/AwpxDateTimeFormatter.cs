@@ -123,7 +123,7 @@ namespace BrileRix.Awpx.Format
             try {
                 return Df.Parse(formattedValue);
             } catch(JParseException) {
-                throw new AwpxValidationException("formatter-incorrect-format",Pattern);
+                throw new AwpxValidationException("formatter-incorrect-format",formattedValue);
             }
         }
 

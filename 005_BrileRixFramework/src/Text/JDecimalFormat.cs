@@ -32,14 +32,15 @@ namespace BrileRix.Framework.Text {
     {
       try
       {
-        // Only a '.' marks a double, so "1e5" or "1,5" go to the integer parse.
-        if (value.IndexOf('.') != -1)
-        {
-          return new JDouble(value);
-        }
-        else
+        // A whole number that a long holds gives a JLong; any other number (a point, an
+        // exponent, more digits than a long holds) a JDouble, as the Java parse does.
+        try
         {
           return new JLong(value);
+        }
+        catch (FormatException)
+        {
+          return new JDouble(value);
         }
       }
       catch (FormatException e)

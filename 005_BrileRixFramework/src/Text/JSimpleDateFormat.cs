@@ -3,6 +3,7 @@ namespace BrileRix.Framework.Text {
 
   using System;
   using System.Globalization;
+  using System.Text.RegularExpressions;
 
 
   /// <summary>
@@ -36,9 +37,8 @@ namespace BrileRix.Framework.Text {
     /// </summary>
     public JSimpleDateFormat(string inFormat)
     {
-      // This array holds a single pattern because ParseExact's array overload needs one, and
-      // ApplyPattern keeps it in step.
-      formatArr = new string[1];
+      // The patterns ParseExact tries in turn; ApplyPattern keeps them in step.
+      formatArr = new string[2];
       ApplyPattern(inFormat);
     }
 
@@ -52,6 +52,10 @@ namespace BrileRix.Framework.Text {
     {
       theFormat = convertFormat(newFormat);
       formatArr[0] = theFormat;
+      // ParseExact reads exactly two digits for MM; the second pattern also reads a one-digit
+      // month, as the Java parse does ("%M" keeps a lone M from being a standard pattern).
+      string oneDigitMonth = Regex.Replace(theFormat, "(?<!M)MM(?!M)", "M");
+      formatArr[1] = oneDigitMonth == "M" ? "%M" : oneDigitMonth;
     }
 
     /// <summary>
