@@ -284,6 +284,35 @@ namespace BrileRix.Tests.Security
 			}
 		}
 
+		[Fact]
+		public void UsePolicyStorePermitsEveryAllowedCallOfConcurrentCallers()
+		{
+			Configure(PolicyStore() + "<ap:authorizationConfiguration><ap:strategy>usePolicyStore</ap:strategy>"
+				+ "<ap:policyStore><ap:ifNoRules>deny</ap:ifNoRules></ap:policyStore></ap:authorizationConfiguration>",
+				"<ap:operation name=\"echo\"><ap:input><ap:checkAccess/></ap:input></ap:operation>");
+			AccessManager manager = AccessManagerFactory.GetAccessManager(Host.ManagementUrl);
+			PRPAccessor writer = manager.GetWriteAccessor(manager.GetActiveGroup());
+			Policy policy = writer.NewPolicy();
+			policy.GetTarget().SetTarget("Echo(" + Host.BaseUrl + "/Echo.asmx?wsdl)", "echo", Target_Constants.INPUT);
+			policy.GetRuleList().AddRule().SetRule("greetings only", "contains(document::request, 'hello')", Rule_Constants.COND_NECESSARY);
+			Assert.Equal(PRPStatus_Constants.OK, writer.Add(policy).GetStatus());
+			ServicePointManager.DefaultConnectionLimit = 16;
+			// The policy shelf life is 0: every call refreshes the rules the other calls are judged by.
+			string[] answers = new string[160];
+			try
+			{
+				System.Threading.Tasks.Parallel.For(0, 160, new System.Threading.Tasks.ParallelOptions { MaxDegreeOfParallelism = 16 }, i => answers[i] = Echo("hello " + i));
+			}
+			finally
+			{
+				writer.Remove(policy);
+			}
+			for (int i = 0; i < 160; i++)
+			{
+				Assert.True(answers[i].Contains("echo: hello " + i + "<"), answers[i]);
+			}
+		}
+
 		/// <summary>Posts body with the test user-information module's credential header.</summary>
 		private static string SoapAs(string url, string user, string password, string body)
 		{

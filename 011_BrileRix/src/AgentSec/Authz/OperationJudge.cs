@@ -70,17 +70,23 @@ namespace BrileRix.AgentSec.Authz
 				return Verdict.STD_PERMIT;
 			}
 			// If shelf life time is expired, refresh the policy rule walls ...
-			if (JSystem.CurrentTimeMillis() > RefreshAtMillis)
+			IJList necRules, sufRules;
+			lock (this)
 			{
-				try
+				if (JSystem.CurrentTimeMillis() > RefreshAtMillis)
 				{
-					RefreshPolicyForTarget();
+					try
+					{
+						RefreshPolicyForTarget();
+					}
+					catch (System.Exception ex)
+					{
+						msg = Errors.GetText("prp-refresh-exception", ex);
+						return new Verdict(0, ctx.SetProcessingFault(action, "Client.AccessDenied", null, msg, null));
+					}
 				}
-				catch (System.Exception ex)
-				{
-					msg = Errors.GetText("prp-refresh-exception", ex);
-					return new Verdict(0, ctx.SetProcessingFault(action, "Client.AccessDenied", null, msg, null));
-				}
+				necRules = NecRules;
+				sufRules = SufRules;
 			}
 			IJIterator it = null;
 			Rule rule = null;
@@ -90,7 +96,7 @@ namespace BrileRix.AgentSec.Authz
 			// OK, now, we go through necessary rules.  If any goes BAD, we disallow
 			try
 			{
-				it = NecRules.Iterator();
+				it = necRules.Iterator();
 				while (it.HasNext())
 				{
 					rule = (Rule) it.Next();
@@ -131,7 +137,7 @@ namespace BrileRix.AgentSec.Authz
 				*  go, then it's a go.  Otherwise, it's not a go.
 				*/
 				int ct = 0;
-				it = SufRules.Iterator();
+				it = sufRules.Iterator();
 				while (it.HasNext())
 				{
 					rule = (Rule) it.Next();
@@ -177,9 +183,9 @@ namespace BrileRix.AgentSec.Authz
 			*  Good to go if we had no rules at all at this point ...
 			*/
 			bool defaultIsPermit = false;
-			if (SufRules.Size() == 0)
+			if (sufRules.Size() == 0)
 			{
-				if (NecRules.Size() > 0)
+				if (necRules.Size() > 0)
 				{
 					defaultIsPermit = true;
 				}
@@ -220,8 +226,8 @@ namespace BrileRix.AgentSec.Authz
 				throw new ActionException(msg);
 			}
 			long currTime = JSystem.CurrentTimeMillis();
-			NecRules.Clear();
-			SufRules.Clear();
+			NecRules = new JArrayList();
+			SufRules = new JArrayList();
 			IJIterator polIter, ruleIter;
 			Policy policy;
 			Rule rule;
