@@ -238,6 +238,48 @@ namespace BrileRix.Tests.Timers
         }
 
         [Fact]
+        public void TimersWhoseClockIsSetWithARequestDueAtOnceKeepAlerting()
+        {
+            // A request for every second but one: the one for the clock's own second is due at once,
+            // and once fired before its timer was filed again, it was cancelled for good. Each timer
+            // is set twice, as a first set finds the agent's code cold and seldom lost that race.
+            int skip = (DateTime.UtcNow.Second + 30) % 60;
+            string seconds = string.Join(",", Enumerable.Range(0, 60).Where(s => s != skip));
+            string[] names = { "m1", "m2", "m3" };
+            Assert.Contains("configurationOkay", PutTimerFacility("<ap:timedActions>" + string.Concat(names.Select(n => "<ap:timer name=\"" + n
+                + "\"><ap:schedule><ap:second>" + seconds + "</ap:second></ap:schedule><ap:actions/></ap:timer>")) + "</ap:timedActions>"));
+            WaitFor(() => Host.Management("<ap:getTimers xmlns:ap=\"" + AMF + "\"/>"), "m3\">\\s*<numberOfAlerts>[1-9]");
+            DateTime ahead = DateTime.UtcNow;
+            for (int hours = 1; hours <= 2; hours++)
+            {
+                ahead = DateTime.UtcNow.AddHours(hours);
+                foreach (string name in names)
+                    Assert.Contains("<Okay>", Host.Management("<ap:timerVirtualClockSet xmlns:ap=\"" + AMF + "\" xmlns:t=\"" + TIMERS_NS + "\"><ap:timerName>t:"
+                        + name + "</ap:timerName><ap:timerVirtualClock>" + XsdTime(ahead) + "</ap:timerVirtualClock></ap:timerVirtualClockSet>"));
+            }
+            Thread.Sleep(6000);
+            string timers = Host.Management("<ap:getTimers xmlns:ap=\"" + AMF + "\"/>");
+            foreach (string name in names)
+                Assert.InRange(DateTimeOffset.Parse(Regex.Match(timers, name + "\">[\\s\\S]*?<nextExpectedAlert>([^<]+)<").Groups[1].Value).UtcDateTime,
+                    ahead.AddSeconds(3), ahead.AddSeconds(30));
+        }
+
+        [Fact]
+        public void AlertsSkippedByAClockSetAheadCountAsMissed()
+        {
+            Assert.Contains("configurationOkay", PutTimerFacility("<ap:timedActions><ap:timer name=\"skipper\"><ap:schedule><ap:second>0-59</ap:second>"
+                + "</ap:schedule><ap:actions/></ap:timer></ap:timedActions>"));
+            WaitFor(() => Host.Management("<ap:getTimers xmlns:ap=\"" + AMF + "\"/>"), "skipper\">\\s*<numberOfAlerts>[1-9]");
+            DateTime ahead = DateTime.UtcNow.AddHours(1);
+            Assert.Contains("<Okay>", Host.Management("<ap:timerVirtualClockSet xmlns:ap=\"" + AMF + "\"><ap:timerVirtualClock>" + XsdTime(ahead)
+                + "</ap:timerVirtualClock></ap:timerVirtualClockSet>"));
+            string timers = Host.Management("<ap:getTimers xmlns:ap=\"" + AMF + "\"/>");
+            Assert.InRange(int.Parse(Regex.Match(timers, "<numberOfMissedAlerts>([0-9]+)<").Groups[1].Value), 3595, 3600);
+            Assert.InRange(DateTimeOffset.Parse(Regex.Match(timers, "<mostRecentMissedAlert>([^<]+)<").Groups[1].Value).UtcDateTime,
+                ahead.AddSeconds(-5), ahead);
+        }
+
+        [Fact]
         public void GetTimersFiltersByTheTimerQName()
         {
             Assert.Contains("configurationOkay", PutTimerFacility("<ap:timedActions><ap:timer name=\"first\"><ap:schedule><ap:minute>0</ap:minute>"

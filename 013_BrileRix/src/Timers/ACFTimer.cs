@@ -395,8 +395,9 @@ namespace BrileRix.Timers
         /// <summary>
         /// Rebuilds every request from the new start and offset. Requests with no future time are
         /// dropped from the list, so the list may shrink or become empty; each replacement keeps
-        /// its id and is registered with the AgentTimer right away. The alert tracker is rebuilt
-        /// from the new requests and the timer is filed again with its alert manager.
+        /// its id. The alert tracker is rebuilt from the new requests and the timer is filed again
+        /// with its alert manager before the requests are registered with the AgentTimer, so a
+        /// request already due finds the timer there.
         /// </summary>
         protected internal virtual  void AdjustRequests(ScheduleDate start, long newOffs)
         {
@@ -443,7 +444,6 @@ namespace BrileRix.Timers
                         SLogger.Log(Level.FINEST, "timer {0} new request {1}", MName,
                                                                 newReq.ToString());
                     iter.Set(newReq);
-                    MAgentTimer.SetTimer(newReq);
                 }
                 else {
                     iter.Remove();
@@ -456,12 +456,26 @@ namespace BrileRix.Timers
             // Updated after all requests are rebuilt; requests already carry newOffs.
             MVirtOffs = newOffs;
             if (MTimerReqs.Size() > 0) {
+                AlertTimesTracker oldTracker = MTracker;
                 MTracker = new AlertTimesTracker(MTimerReqs, new JDate(MSchedType == CRON_SCHED ? 1 : 0));
+                // The times the old tracker still expected before the first new one were skipped
+                // and, as in SynchToAlert, count as missed once an alert ran; a clock set back
+                // skips none.
+                int numSkipped = 0;
+                for (JDate expected; (expected = oldTracker.GetExpectedTime()).CompareTo(
+                        MTracker.GetExpectedTime()) < 0; numSkipped++)
+                    oldTracker.AlertArrival(expected, ScheduleUtil.CalcNextAlertTime(MSched,
+                        MSchedType, MSchedOffs, (TimerRequest) MTimerReqs.Get(0), expected));
                 lock (MDiags) {
                     MDiags.MNextAlert = MTracker.GetExpectedTime();
+                    if (MDiags.MNumAlerts > 0 && numSkipped > 0) {
+                        MDiags.MNumMissedAlerts += numSkipped;
+                        MDiags.MLastMissedAlert = oldTracker.GetLastAlertTimeMs();
+                    }
                 }
                 if (alertMgr != null)
                     alertMgr.AddNewTimer(this);
+                SetRequests();
             }
         }
 
