@@ -577,51 +577,57 @@ namespace BrileRix.Awpx.Utils {
         /// <summary>
         /// Cached lookup. A name with no getter is stored as null, which reads back the same as an
         /// absent entry, so that name is searched again on each call. The maps are plain hash maps
-        /// with no locking around the check-then-put.
+        /// shared by every request, so each lookup and put holds the class map's lock.
         /// </summary>
         private static MethodInfo GetGetterMethod(Type cls, string propName) {
-            IJMap map = (IJMap) GetterClassMap.Get(cls);
-            if (map == null) {
-                map = new JHashMap();
-                GetterClassMap.Put(cls, map);
+            lock (GetterClassMap) {
+                IJMap map = (IJMap) GetterClassMap.Get(cls);
+                if (map == null) {
+                    map = new JHashMap();
+                    GetterClassMap.Put(cls, map);
+                }
+                MethodInfo method = (MethodInfo) map.Get(propName);
+                if (method == null) {
+                    method = FindGetterMethod(cls, propName);
+                    map.Put(propName, method);
+                }
+                return method;
             }
-            MethodInfo method = (MethodInfo) map.Get(propName);
-            if (method == null) {
-                method = FindGetterMethod(cls, propName);
-                map.Put(propName, method);
-            }
-            return method;
         }
 
         private static MethodInfo GetSetterMethod(Type cls, string propName) {
-            IJMap map = (IJMap) SetterClassMap.Get(cls);
-            if (map == null) {
-                map = new JHashMap();
-                SetterClassMap.Put(cls, map);
+            lock (SetterClassMap) {
+                IJMap map = (IJMap) SetterClassMap.Get(cls);
+                if (map == null) {
+                    map = new JHashMap();
+                    SetterClassMap.Put(cls, map);
+                }
+                MethodInfo method = (MethodInfo) map.Get(propName);
+                if (method == null) {
+                    method = FindSetterMethod(cls, propName);
+                    map.Put(propName, method);
+                }
+                return method;
             }
-            MethodInfo method = (MethodInfo) map.Get(propName);
-            if (method == null) {
-                method = FindSetterMethod(cls, propName);
-                map.Put(propName, method);
-            }
-            return method;
         }
 
         /// <summary>
-        /// Same caching scheme as the getter and setter lookups.
+        /// Same caching scheme and locking as the getter and setter lookups.
         /// </summary>
         private static FieldInfo GetField(Type cls, string propName) {
-            IJMap map = (IJMap) FieldClassMap.Get(cls);
-            if (map == null) {
-                map = new JHashMap();
-                FieldClassMap.Put(cls, map);
+            lock (FieldClassMap) {
+                IJMap map = (IJMap) FieldClassMap.Get(cls);
+                if (map == null) {
+                    map = new JHashMap();
+                    FieldClassMap.Put(cls, map);
+                }
+                FieldInfo field = (FieldInfo) map.Get(propName);
+                if (field == null) {
+                    field = FindField(cls, propName);
+                    map.Put(propName, field);
+                }
+                return field;
             }
-            FieldInfo field = (FieldInfo) map.Get(propName);
-            if (field == null) {
-                field = FindField(cls, propName);
-                map.Put(propName, field);
-            }
-            return field;
         }
 
         /// <summary>

@@ -47,27 +47,30 @@ public class PageConfig : ConfigBaseWithClass {
 	}
 
 	/// <summary>
-	/// Normalizes View in place to start with "/moduleId", so later calls return the stored result.
+	/// Normalizes View to start with "/moduleId", working on one read of it and storing the result
+	/// once, so later calls, and requests running at the same time, return the same view.
 	/// With module "shop", "cart" becomes "/shop/cart", "/cart" becomes "/shop/cart", and
 	/// "shopcart" becomes "/shopcart" because the prefix test is a plain string match. Needs the
 	/// module config to be set.
 	/// </summary>
 	public virtual String GetView() {
-		if (View != null) {
+		String view = View;
+		if (view != null) {
 			String moduleId = GetModuleConfig().GetId();
-			if (View.StartsWith("/")) {
-				if (! View.StartsWith("/" + (moduleId))) {
-					View = "/" + (moduleId) + (View); // do not translate
+			if (view.StartsWith("/")) {
+				if (! view.StartsWith("/" + (moduleId))) {
+					view = "/" + (moduleId) + (view); // do not translate
 				}
 			} else {
-				if (!View.StartsWith(moduleId)) {
-					View = "/" + (moduleId) + "/" + (View); // do not translate
+				if (!view.StartsWith(moduleId)) {
+					view = "/" + (moduleId) + "/" + (view); // do not translate
 				} else {
-					View = "/" + (View); // do not translate
+					view = "/" + (view); // do not translate
 				}
 			}
+			View = view;
 		}
-		return View;
+		return view;
 	}
 
 	public override String ToString(String indent) {

@@ -90,18 +90,20 @@ namespace BrileRix.Awpx.Framework.View
 
 	  /// <summary>
 	  /// Builds the list once, from every attribute added so far, whether or not it is marked
-	  /// required. Attributes added after the first call are not included.
+	  /// required. Attributes added after the first call are not included. The list is stored only
+	  /// when it is full, so a render running at the same time never sees it part built.
 	  /// </summary>
 	  public virtual JArrayList GetRequiredAttributes()
 	  {
 		if (RequiredAttributes == null)
 		{
-		  RequiredAttributes = new JArrayList();
+		  JArrayList required = new JArrayList();
 		  IJIterator i = AttrHash.Values().Iterator();
 		  while (i.HasNext())
 		  {
-			RequiredAttributes.Add(i.Next());
+			required.Add(i.Next());
 		  }
+		  RequiredAttributes = required;
 		}
 		return RequiredAttributes;
 	  }
