@@ -17,9 +17,11 @@ public class JHttpServlet : JGenericServlet, IHttpHandler, IRequiresSessionState
 
 		public void ProcessRequest(HttpContext context)
 		{
-			// The first request creates the context, which also runs Init.
-			if (jsc == null) 
-				GetServletContext();
+			// The first request creates the context, which also runs Init; requests arriving with
+			// it wait until Init is done.
+			lock (this)
+				if (jsc == null) 
+					GetServletContext();
 		
             JHttpServletRequest request = new JHttpServletRequest(
 				context.Request, context.ApplicationInstance);
