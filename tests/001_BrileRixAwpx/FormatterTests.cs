@@ -34,6 +34,14 @@ namespace BrileRix.Tests.Awpx
         }
 
         [Fact]
+        public void ByteFormatterRefusesANumberPastItsRange()
+        {
+            AwpxFormatter formatter = AwpxFormatterFactory.Create(null, "byte");
+            Assert.Equal("100", formatter.Format(null, "100"));
+            Assert.Throws<AwpxValidationException>(() => formatter.Format(null, "300"));
+        }
+
+        [Fact]
         public void DoubleFormatterChecksExclusiveBounds()
         {
             AwpxFormatter positive = AwpxFormatterFactory.Create(null, "positiveDouble");

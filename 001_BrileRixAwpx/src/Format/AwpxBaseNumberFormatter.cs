@@ -242,8 +242,11 @@ namespace BrileRix.Awpx.Format
                     throw new AwpxException(ex);
                 }
             }
-            // The subclass narrows the result, so range checks in FormatNumber run on the already
-            // coerced value.
+            // Range checks run on the original value before the subclass narrows the result.
+            IJMap errors = ValidateValue(origNumber);
+            if (errors.Size() > 0) {
+                throw new AwpxValidationException(errors);
+            }
             return CoerceValueIntoType(origNumber);
         }
 
