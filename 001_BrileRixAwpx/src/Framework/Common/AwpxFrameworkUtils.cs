@@ -3,6 +3,7 @@ using BrileRix.System_Mappings;
 namespace BrileRix.Awpx.Framework.Common {
 using System;
 using System.Text;
+using System.Text.RegularExpressions;
 using BrileRix.Awpx.Framework.Config;
 using BrileRix.Awpx.Page;
 using BrileRix.Awpx.Utils;
@@ -36,6 +37,12 @@ public static Boolean IsStringArray(Object val)
   return (val is String[]);
 }
 
+// <summary> Keeps dumped text from closing an enclosing xmp element</summary>
+private static String NeutralizeXmpEnd(String s)
+{
+  return Regex.Replace(s, "</(xmp)", "&lt;/$1", RegexOptions.IgnoreCase);
+}
+
 // <summary> Appends a name/value pair for env. dump</summary>
 public static StringBuilder Append(StringBuilder ret, String name, Object value, Boolean truncateLongHtml)
 {
@@ -54,6 +61,7 @@ public static StringBuilder Append(StringBuilder ret, String name, Object value,
 		JsFunctionNameCounter++;
 		String elementName = DUMP_JS_FUNCTION_NAME + JsFunctionNameCounter;
 		String textElemName = DUMP_JS_FUNCTION_NAME + "src" + JsFunctionNameCounter;
+		str = NeutralizeXmpEnd(str);
 	    // Since there is a very strong possibility of cross-scripting attacks, we want to present the html
 	    // in this dump, but unable to interpret it. This is why we clearly separate the html into an xmp element
 	    // and propogate innerHTML to a newly rendered page. This way every closing and opening html/xhtml tag is
@@ -75,7 +83,7 @@ public static StringBuilder Append(StringBuilder ret, String name, Object value,
                                          .Append("return false;\n}\n</script>")
                                          .Append("<xmp>");
 	} else {
-	  ret.Append(value.ToString());
+	  ret.Append(truncateLongHtml ? NeutralizeXmpEnd(value.ToString()) : value.ToString());
 	  if (name != null) {
 		ret.Append("]");
 	  }
