@@ -132,6 +132,12 @@ namespace BrileRix.Tests.Awpx
         }
 
         [Fact]
+        public void HandlerKeepsWhatItsInitSetUpWhileItsPageRenders()
+        {
+            Assert.Contains("<p id=\"state\">initialized</p>", App.Get("/test/pages/Lifecycle.xhtml"));
+        }
+
+        [Fact]
         public void IncludeHandlerInsertsTheFileBesideItsParentsPage()
         {
             Assert.Matches("<p[^>]*>fragment of\\s*/test/pages/IncludeTest.xhtml</p>", App.Get("/test/pages/IncludeTest.xhtml"));

@@ -22,6 +22,7 @@ namespace BrileRix.Tests.Awpx
             DefinePage("pages", typeof(OtherPageHandler));
             DefinePage("pages", typeof(TabsTestPageHandler), true);
             DefinePage("pages", typeof(IncludeTestPageHandler), true);
+            DefinePage("pages", typeof(LifecyclePageHandler), true);
         }
     }
 
@@ -112,6 +113,28 @@ namespace BrileRix.Tests.Awpx
             base.Init();
             AwpxIncludeXhtmlHandler include = (AwpxIncludeXhtmlHandler) AddChildOfType("include", typeof(AwpxIncludeXhtmlHandler));
             include.SetXhtmlFile("Fragment.xhtml");
+        }
+    }
+
+    /// <summary>Shows what its Init set up, or that its Destroy ran.</summary>
+    public class LifecyclePageHandler : AwpxPageHandler
+    {
+        private string State = "new";
+
+        public override void Init()
+        {
+            base.Init();
+            State = "initialized";
+        }
+
+        public override void Destroy()
+        {
+            State = "destroyed";
+        }
+
+        public virtual string GetState()
+        {
+            return State;
         }
     }
 }

@@ -84,9 +84,10 @@ namespace BrileRix.Awpx.Framework.Controller
 				{
 					Init();
 				}
-				finally
+				catch
 				{
 					Destroy();
+					throw;
 				}
 				Initialized = true;
 			}
