@@ -797,7 +797,7 @@ namespace BrileRix.Awpx.Framework.Controller
 
 		private bool ShowApplicationInfo(RequestContext context)
 		{
-			if (context.GetParameter("awpxApplicationInfo") != null)
+			if (context.GetParameter("awpxApplicationInfo") != null && IsLocalRequest())
 			{
 				StringBuilder ret = new StringBuilder(512);
 				ret.Append("<h1>Application Info -- ").Append(Driver.GetApplication().GetId()).Append("</h1>");
@@ -816,7 +816,7 @@ namespace BrileRix.Awpx.Framework.Controller
 
 		private bool ShowModuleInfo(RequestContext context, ModuleBase module)
 		{
-			if (context.GetParameter("awpxModuleInfo") != null)
+			if (context.GetParameter("awpxModuleInfo") != null && IsLocalRequest())
 			{
 				StringBuilder ret = new StringBuilder(512);
 				ret.Append("<h1>Module Info -- ").Append(module.GetId()).Append("</h1>");
@@ -855,7 +855,7 @@ namespace BrileRix.Awpx.Framework.Controller
 
 		private bool ShowPageHandlerInfo(RequestContext context, PageHandlerBase pageHandler)
 		{
-			if (context.GetParameter("awpxPageHandlerInfo") != null)
+			if (context.GetParameter("awpxPageHandlerInfo") != null && IsLocalRequest())
 			{
 				StringBuilder ret = new StringBuilder(512);
 				DumpPageHandlerInfo(ret, pageHandler);
@@ -869,6 +869,12 @@ namespace BrileRix.Awpx.Framework.Controller
 			}
 			else
 				return false;
+		}
+
+		private static bool IsLocalRequest()
+		{
+			HttpContext httpContext = HttpContext.Current;
+			return httpContext != null && httpContext.Request.IsLocal;
 		}
 
 		private void SendPlainHtml(String body)
