@@ -260,11 +260,11 @@ namespace BrileRix.Awpx.Framework.Controller
 				System.Type c = AwpxReflectionUtil.GetWritePropertyType(target, GetBinding());
 				if (c.IsArray)
 				{
-					System.Object[] values = GetValues();
+					System.Object values = GetValues();
 					if (values == null)
 					{
 						//Zero length array
-						values = (System.Object[]) System.Array.CreateInstance(c.GetElementType(), 0);
+						values = System.Array.CreateInstance(c.GetElementType(), 0);
 					}
 					AwpxReflectionUtil.Set(target, binding, values);
 					return values;
