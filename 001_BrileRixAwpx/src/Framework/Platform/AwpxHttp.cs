@@ -173,9 +173,9 @@ namespace BrileRix.Awpx.Framework.Platform
 				}
 				else if (value is String[])
 				{
-				  // This header line is written without Append, so it gets no HTML formatting even
-				  // when htmlFormat is true.
-				  ret.Append("\nPARAMETER: " + name);
+				  // This header line is written without Append, so its name is escaped here when
+				  // htmlFormat is true.
+				  ret.Append("\nPARAMETER: " + (htmlFormat ? System.Security.SecurityElement.Escape(name) : name));
 					string[] newparams = (string[]) value;
 					for(int k=0; k<newparams.Length; k++)
 					  Append(ret, "  VALUE " + k + ": ", newparams[k], htmlFormat);
