@@ -297,8 +297,8 @@ namespace BrileRix.Awpx.Framework.View
 				}
 				
 				// Primitive setters need boxed .NET values; a null from an expression on a
-				// primitive-typed attribute would fail at the casts below.
-				if (ObjectUtil.IsDotNet())
+				// primitive-typed attribute is passed through as is.
+				if (ObjectUtil.IsDotNet() && attributeValue != null)
 				{
 					/* Primitive argument types need boxed .NET values for reflection. */
 					if (((System.Object) setMethodArgumentClass == (System.Object) typeof(System.Boolean)))
