@@ -114,7 +114,14 @@ namespace BrileRix.Awpx.Framework.View
 		try
 		{
 		  JFileInputStream @is = new JFileInputStream(f);
-		  di = DocumentInstanceFactory.Create(@is, false);
+		  try
+		  {
+			di = DocumentInstanceFactory.Create(@is, false);
+		  }
+		  finally
+		  {
+			@is.Close();
+		  }
 		  lm = f.LastModified();
 		  if (di != null)
 		  {
