@@ -273,10 +273,10 @@ namespace BrileRix.Awpx.Handlers
 			}
 			StringBuilder.append(sb, ");\n");
 
-			if (mustOutputType)
+			if (mustOutputType && baseValueTypeName != null)
 			{
-                // baseValueTypeName may be null here when no built-in base exists, and
-                // GetPrefixName would then be called with it.
+                // baseValueTypeName is null when no built-in base exists, and no xsi:type
+                // attribute is written in that case.
                 StringBuilder.append(StringBuilder.append(StringBuilder.append(StringBuilder.append(sb, instanceName), ".addAttribute(new AttributeType('xsi:type','string','"), EscapeJSString(GetPrefixName(baseValueTypeName))), "'));\n");
 			}
 			
@@ -495,7 +495,7 @@ namespace BrileRix.Awpx.Handlers
             // "xsd:string[]".
             XSAttributeDeclaration declaration = arrayComplexType.GetAttributeDeclaration(wsdlArrayTypeName);
             IJMap unhandledAttributes =
-                declaration.GetUnhandledAttributes();
+                declaration != null ? declaration.GetUnhandledAttributes() : null;
             if (unhandledAttributes == null)
             {
                 return null;
