@@ -407,7 +407,7 @@ namespace BrileRix.Awpx.Handlers
                 s = t.NextToken();
 
                 if (s.Trim().Length == 0) continue;
-                sb.Append(GetFormattedXmlName()).Append(" += \"").Append(s.Replace('"', '\'')).Append("\\n\";\n");
+                sb.Append(GetFormattedXmlName()).Append(" += \"").Append(s.Replace("\\", "\\\\").Replace('"', '\'').Replace("</", "<\\/")).Append("\\n\";\n");
             }
 
             return sb.ToString();
