@@ -191,6 +191,7 @@ namespace BrileRix.Awpx.Handlers
         public virtual void SetMessageInstance(DocumentInstance messageInstance)
         {
             _messageInstance = messageInstance;
+            _annotatedInstance = null;
         }
 
         /// <summary>
@@ -210,8 +211,8 @@ namespace BrileRix.Awpx.Handlers
 
         protected internal override XSElementNode GetAnnotatedInstance()
         {
-            // Built once and cached; it is never cleared here, so a new message instance set later
-            // keeps the old annotated tree until _annotatedInstance is reset.
+            // Built once and cached; SetMessageInstance clears it, so a new message instance gets
+            // its own annotated tree.
             if (_messageInstance != null && _annotatedInstance == null)
             {
                 IJMap schemas;
