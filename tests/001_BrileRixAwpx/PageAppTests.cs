@@ -132,6 +132,14 @@ namespace BrileRix.Tests.Awpx
         }
 
         [Fact]
+        public void TabTheHandlerNoLongerHasGivesWayToTheFirstTab()
+        {
+            string page = App.Get("/test/pages/TabsTest.xhtml?~n~Tab=gone");
+            Assert.Contains("<li class=\"selected\">Inner</li>", page);
+            Assert.Contains("<p>inner</p>", page);
+        }
+
+        [Fact]
         public void HandlerKeepsWhatItsInitSetUpWhileItsPageRenders()
         {
             Assert.Contains("<p id=\"state\">initialized</p>", App.Get("/test/pages/Lifecycle.xhtml"));

@@ -542,9 +542,9 @@ namespace BrileRix.Awpx.Handlers {
       if (selectedTabName != null) {
         selectedTab = this.GetTab(selectedTabName);
         if (selectedTab == null || selectedTab.IsDisabled()) {
-          // This runs while CanBeUnselected may be false, in which case SetSelectedTab(null)
-          // throws before the fallback selection below is reached.
-          this.SetSelectedTab(null);
+          // The stored state is cleared directly, since CanBeUnselected may be false here and the
+          // fallback selection below must still be reached.
+          this.RemoveNavigationStateAttribute(STATE_TAB);
           mustSelectTab = !this.IsCanBeUnselected();
         }
       }
