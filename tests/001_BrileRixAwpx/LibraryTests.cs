@@ -1,5 +1,6 @@
 using System;
 using BrileRix.Awpx.Handlers;
+using BrileRix.Awpx.Handlers.Choosable;
 using BrileRix.Awpx.Utils;
 using BrileRix.Framework.Util;
 using BrileRix.Logging;
@@ -17,6 +18,15 @@ namespace BrileRix.Tests.Awpx
             list.SetPossible(Arrays.AsList(new object[] { "red", "green", "blue" }));
             list.SetSelectedLabelsCommaSeparated("purple,blue");
             Assert.Equal(new object[] { "blue" }, list.GetSelected().ToArray());
+        }
+
+        [Fact]
+        public void TimeChooserGivesBackTheTimeItWasSet()
+        {
+            AwpxTimeChooser time = new AwpxTimeChooser();
+            time.SetUseSeconds(true);
+            Assert.Equal(" rest", time.SetExpressionString("'09:05:30 PM' rest"));
+            Assert.Equal("'09:05:30 PM'", time.GetExpressionString());
         }
 
         [Fact]

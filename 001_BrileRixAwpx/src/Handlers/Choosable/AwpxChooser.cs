@@ -142,16 +142,16 @@ namespace BrileRix.Awpx.Handlers.Choosable
 
         private static string EncodeQuote(string value)
         {
-            // Apostrophes are replaced first and double quotes second. Neither replacement adds a
-            // quote character, so the order does not change the result.
-            return Replace(Replace(value, "'", "&apos;"), "\"", "&quot;");
+            // Apostrophes, double quotes, backslashes and line breaks are replaced in turn. No
+            // replacement adds any of these characters, so the order does not change the result.
+            return Replace(Replace(Replace(Replace(Replace(value, "'", "&apos;"), "\"", "&quot;"), "\\", "&#92;"), "\r", "&#13;"), "\n", "&#10;");
         }
 
         private static string DecodeQuote(string value)
         {
             // This undoes EncodeQuote. A literal "&apos;" typed by the user is not escaped on the
             // way out, so it comes back as an apostrophe.
-            return Replace(Replace(value, "&apos;", "'"), "&quot;", "\"");
+            return Replace(Replace(Replace(Replace(Replace(value, "&apos;", "'"), "&quot;", "\""), "&#92;", "\\"), "&#13;", "\r"), "&#10;", "\n");
         }
 
         /// <summary>Returns a string expression for displaying the chooser in "edit" mode.
