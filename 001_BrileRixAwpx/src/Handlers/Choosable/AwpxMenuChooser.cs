@@ -91,8 +91,8 @@ namespace BrileRix.Awpx.Handlers.Choosable
 			public override IJList GetConstructorArgs(System.String displayId)
 			{ IJList args = new JLinkedList();
 				((IJCollection) args).Add("this");
-				((IJCollection) args).Add("'" + BrileRix.Framework.Support.ToString(GetLabel()) + "'");
-				((IJCollection) args).Add("'" + BrileRix.Framework.Support.ToString(GetValue()) + "'");
+				((IJCollection) args).Add("'" + EscapeJs(BrileRix.Framework.Support.ToString(GetLabel())) + "'");
+				((IJCollection) args).Add("'" + EscapeJs(BrileRix.Framework.Support.ToString(GetValue())) + "'");
 				// The arguments are the literal this, then the label and value in single quotes,
 				// e.g. label Size, value sz gives this,'Size','sz'.
 				return args;
@@ -480,7 +480,7 @@ namespace BrileRix.Awpx.Handlers.Choosable
 					BrileRix.System_Mappings.StringBuilder.append(definition, option.GetValue().GetExpressionInstance(prefix));
 					BrileRix.System_Mappings.StringBuilder.append(definition, '\n');
 					BrileRix.System_Mappings.StringBuilder.append(definition, "this.options[this.options.length] = ");
-					BrileRix.System_Mappings.StringBuilder.append(BrileRix.System_Mappings.StringBuilder.append(BrileRix.System_Mappings.StringBuilder.append(definition, "new MenuOption(this,'"), option.GetLabel()),
+					BrileRix.System_Mappings.StringBuilder.append(BrileRix.System_Mappings.StringBuilder.append(BrileRix.System_Mappings.StringBuilder.append(definition, "new MenuOption(this,'"), EscapeJs(option.GetLabel())),
 						"',");
 					// The fixed order is this, label, group variable, null, null, then the negated
 					// selectable and rendered flags. An option that is both selectable and
@@ -492,7 +492,7 @@ namespace BrileRix.Awpx.Handlers.Choosable
 					// The style class argument is emitted only when set, so the JavaScript call
 					// has one argument fewer otherwise.
 					if(option.GetStyleClass() != null)
-					{ BrileRix.System_Mappings.StringBuilder.append(BrileRix.System_Mappings.StringBuilder.append(BrileRix.System_Mappings.StringBuilder.append(definition, ",'"), option.GetStyleClass()), "');"); }
+					{ BrileRix.System_Mappings.StringBuilder.append(BrileRix.System_Mappings.StringBuilder.append(BrileRix.System_Mappings.StringBuilder.append(definition, ",'"), EscapeJs(option.GetStyleClass())), "');"); }
 					else
 					{ BrileRix.System_Mappings.StringBuilder.append(definition, ");"); }
 				}
@@ -544,6 +544,13 @@ namespace BrileRix.Awpx.Handlers.Choosable
 			BrileRix.System_Mappings.StringBuilder.append(ret, indent);
 			BrileRix.System_Mappings.StringBuilder.append(ret, "</AwpxMenuChooser>");
 			return ret.ToString();
+		}
+		
+		private static System.String EscapeJs(System.String s)
+		{
+			if(s == null)
+				return null;
+			return s.Replace("\\", "\\\\").Replace("'", "\\'").Replace("\"", "\\\"").Replace("\n", "\\n").Replace("\r", "\\r");
 		}
 		
 		private void  _AP_Init()
