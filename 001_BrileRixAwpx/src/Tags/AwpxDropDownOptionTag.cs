@@ -127,7 +127,7 @@ namespace BrileRix.Awpx.Tags
 			else
 			{
 				// Any other non-null binding selects only when its text is exactly "true".
-				if (bindTo.ToString().Equals("true"))
+				if (bindTo != null && bindTo.ToString().Equals("true"))
 				{
 					result = true;
 				}
