@@ -194,7 +194,7 @@ namespace BrileRix.Awpx.Tags
             }
 
             // calculate number of rows
-            rows = ((list.Size() - (int)1) / Columns) + (int)1;
+            rows = (list.Size() + Columns - (int)1) / Columns;
 
             if (wrapAcross)
             {
