@@ -278,7 +278,7 @@ namespace BrileRix.Awpx.Tags
                             }
                             SetElementAndIndex(ElementId, i, obj);
 
-                            Out.Write("<!-- Iterating: Index=" + i + " Element=" + Support.ToString(obj) + " -->");
+                            Out.Write("<!-- Iterating: Index=" + i + " Element=" + AwpxHtmlUtils.UrlEncode(Support.ToString(obj)) + " -->");
                             this.PageContext.ProcessContent();
                         }
                     }
@@ -301,7 +301,7 @@ namespace BrileRix.Awpx.Tags
                             }
                             SetElementAndIndex(ElementId, i, obj);
 
-                            Out.Write("<!-- Iterating: Index=" + i + " Element=" + Support.ToString(obj) + " -->");
+                            Out.Write("<!-- Iterating: Index=" + i + " Element=" + AwpxHtmlUtils.UrlEncode(Support.ToString(obj)) + " -->");
                             this.PageContext.ProcessContent();
                         }
                     }
@@ -337,7 +337,7 @@ namespace BrileRix.Awpx.Tags
                             PageContext.SetPageObject(ElementId, obj);
                         }
             
-                        Out.Write("<!-- Iterating: Element=" + Support.ToString(obj) + " -->");
+                        Out.Write("<!-- Iterating: Element=" + AwpxHtmlUtils.UrlEncode(Support.ToString(obj)) + " -->");
                         this.PageContext.ProcessContent();
                     }
                     ClearElement(ElementId);
@@ -354,7 +354,7 @@ namespace BrileRix.Awpx.Tags
                         obj = it.Next();
                         SetElementAndIndex(ElementId, index, obj);
 
-                        Out.Write("<!-- Iterating: Element=" + Support.ToString(obj) + " -->");
+                        Out.Write("<!-- Iterating: Element=" + AwpxHtmlUtils.UrlEncode(Support.ToString(obj)) + " -->");
                         this.PageContext.ProcessContent();
                     }
                     ClearElement(ElementId);
