@@ -71,7 +71,7 @@ namespace BrileRix.Awpx.Tags {
 
 		/// <summary>
 		/// The cache is static and shared by all requests, keyed by locale and then by reference.
-		/// Misses are cached as null too. Access is not synchronized.
+		/// Misses are cached as null too. Access is synchronized on the maps themselves.
 		/// </summary>
 		private static readonly IJMap LOCALIZED_CACHE = new JHashMap();
 
@@ -137,16 +137,21 @@ namespace BrileRix.Awpx.Tags {
 		/// <returns>The reference of the file found, otherwise null.</returns>
 		private String FindLocalized(String src) {
 			JLocale locale = PageContext.GetRequestContext().GetLocale();
-			IJMap locmap = (IJMap)LOCALIZED_CACHE.Get(locale);
-			if (locmap == null) {
-				locmap = new JHashMap();
-				LOCALIZED_CACHE.Put(locale, locmap);
+			IJMap locmap;
+			lock (LOCALIZED_CACHE) {
+				locmap = (IJMap)LOCALIZED_CACHE.Get(locale);
+				if (locmap == null) {
+					locmap = new JHashMap();
+					LOCALIZED_CACHE.Put(locale, locmap);
+				}
 			}
 
 			// ContainsKey is used rather than a null check, so a cached "not found" result skips
 			// the file probes.
-			if (locmap.ContainsKey(src))
-				return (String)locmap.Get(src);
+			lock (locmap) {
+				if (locmap.ContainsKey(src))
+					return (String)locmap.Get(src);
+			}
 
 			String ret = null;
 			String language = locale.GetLanguage();
@@ -207,7 +212,9 @@ namespace BrileRix.Awpx.Tags {
 				Lgr.Fine(sb.ToString());
 			}
 			
-			locmap.Put(src, ret);
+			lock (locmap) {
+				locmap.Put(src, ret);
+			}
 			
 			return ret;
 		}
