@@ -192,7 +192,7 @@ namespace BrileRix.Awpx.Tags {
 
                     scopeValue = parameter.GetValue();
                 } else {
-                    scopeValue = BindTo.ToString();
+                    scopeValue = (BindTo != null) ? BindTo.ToString() : "";
                 }
             }
 
