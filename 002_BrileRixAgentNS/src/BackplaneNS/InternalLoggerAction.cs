@@ -230,7 +230,15 @@ namespace BrileRix.AgentNS.BackplaneNS
             }
             else
             {
-                String logHandlerClassName = TraceClient.GetClassForHandlerType(handlerType).FullName;
+                Type hClass = TraceClient.GetClassForHandlerType(handlerType);
+                if (hClass == null)
+                {
+                    resp.BeginElement("badLoggerHandler");
+                    resp.WriteText("Unknown handler type " + Support.ToString(handlerType));
+                    resp.EndElement();
+                    return;
+                }
+                String logHandlerClassName = hClass.FullName;
 
                 Handler hh = null;
     
