@@ -231,7 +231,7 @@ public class MessageProcessorStandard : MessageProcessorImpl
       M_ctx.SetManagementDisabled(!webservice.IsManagementEnabled());
     } 
     
-    M_protocol = webservice.GetProtocol();
+    M_protocol = webservice != null ? webservice.GetProtocol() : null;
     
     // When building a context we may find that we don't have a complete configuration
     // (a non-core Action Configuration that the core one refers to can't be found with the
