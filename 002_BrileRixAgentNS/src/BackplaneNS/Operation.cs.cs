@@ -107,7 +107,7 @@ ConfigurationActions actions = new ConfigurationActions(null, list);
 ProcessingPhaseActions procActions = new ProcessingPhaseActions(Phase.INPUT, Subphase.FORWARD, PhaseInterval.DURING, actions);
 M_actions[Phase.INPUT.GetIndex()].Add(procActions);
 
-if(ActionStatus == OP_NOACTIONS) {
+if(ActionStatus == OP_NOACTIONS || ActionStatus == OP_FORWARDONLY) {
 ActionStatus = OP_INPUTONLY;
 }
 }
