@@ -73,11 +73,11 @@ namespace BrileRix.AgentNS.BackplaneNS.Servlet
 
 					if (parser.HasMoreTokens())
 					{
-						// This skips the "=" token, because the tokenizer returns delimiters as
-						// tokens.
-						parser.NextToken();
+						// This reads the separator after the name, because the tokenizer returns
+						// delimiters as tokens; a "&" there means the name has no value.
+						string sep = parser.NextToken();
 
-						if (parser.HasMoreTokens())
+						if (!sep.Equals("&") && parser.HasMoreTokens())
 						{
 							val = parser.NextToken();
 							// In "a=&b" the token after "=" is the next "&", so element a keeps no
