@@ -270,6 +270,7 @@ namespace BrileRix.AgentNS.BackplaneNS
 			{
 				ManagementURL = null;
 				BaseURL = null;
+				return;
 			}
 			// With prefixOnly the given URL is the base, and the management path for the agent
 			// type is appended to it.
