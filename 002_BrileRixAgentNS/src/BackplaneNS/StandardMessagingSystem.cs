@@ -483,8 +483,14 @@ namespace BrileRix.AgentNS.BackplaneNS
 
             DocumentInstance documentInstance = DocumentInstanceFactory.Create(doc, false);
 			
-            // Assumes logConfig is set; SetSaveContextSnapshot enables snapshots only when it is.
-            LogRecord rec = logConfig.NewRecord("contextSnapshot");
+            // A later configuration can leave logConfig unset while snapshots stay enabled; no
+            // snapshot is saved then.
+            LogConfig log = logConfig;
+            if (log == null)
+            {	
+                return;
+            }
+            LogRecord rec = log.NewRecord("contextSnapshot");
             IdentityTransformer identity = XSLTFactory.NewIdentityTransformer();
             // The XML declaration is left out because the encoding is stored with the record
             // bytes.
