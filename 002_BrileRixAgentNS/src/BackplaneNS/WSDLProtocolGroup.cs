@@ -153,7 +153,8 @@ namespace BrileRix.AgentNS.BackplaneNS
    {
     return false;
    }
-   // A null document or DOM from the content is not checked here.
+   // A null document or DOM from the content gives false, as a conversion failure does.
+   if (content == null || content.GetDOM() == null) return false;
    return AddFaultTo(config, body, content.GetDOM().DocumentElement, null);
   }
   
