@@ -179,6 +179,17 @@ namespace BrileRix.Tests.AgentNS
         }
 
         [Fact]
+        public void StandardOutputLogIsConfiguredAgainWithAnotherContentType()
+        {
+            string operations = "<ap:operation name=\"echo\"><ap:input><ap:log><ap:input><ap:request/></ap:input><ap:logDestination ref=\"t:out\"/></ap:log></ap:input></ap:operation>";
+            Assert.Contains("configurationOkay", Configure("urn:test:stdout", "<ap:logDestination name=\"out\"><ap:fileLog>-</ap:fileLog></ap:logDestination>", operations));
+            Assert.Contains("configurationOkay", Host.Management(Configuration("urn:test:stdout",
+                "<ap:logDestination name=\"out\"><ap:fileLog><ap:filename>-</ap:filename><ap:contentType>text/plain</ap:contentType></ap:fileLog></ap:logDestination>", operations)));
+            Assert.Contains("configurationOkay", Host.Management("<ap:updateConfigurations xmlns:ap=\"" + AMF + "\" ignoreVersion=\"true\"><ap:deleteConfigurations>"
+                + "<ap:deleteConfiguration targetNamespace=\"urn:test:stdout\"/></ap:deleteConfigurations></ap:updateConfigurations>"));
+        }
+
+        [Fact]
         public void FetchedFileIsReadWholeAndItsStreamClosedAtOnce()
         {
             // Closing it frees the host's connection for the next file of the same WSDL.

@@ -145,13 +145,15 @@ for (; child != null; child = BrileRix.Xmlaccess.Xml.DOM.GetNextElement(child, n
 				// configuration pass, so two handlers in one configuration disagree; that is
 				// reported as an error rather than renamed.
 				if (fs == ss) ctx.Error(ctx.EncodingNode, "The file {0} is already configured with content type {1}; cannot reopen it with content type {2}.  Either use a different filename or ensure that the content types match.", new Object [] {fi.Filename, fi.ContentType.ToString(), ctx.ContentType.ToString()});
+				// Standard output is no file to corrupt: a new instance on it takes the new content type.
+				else if (ctx.Filename.Equals("-")) fi = null;
 				else {
 					Filename filename = new Filename(fil);
 					String[] vals = new String[]{filename.GetParent(), filename.GetBasename(), null, filename.GetExtension()};
 					JMessageFormat fform = new JMessageFormat("{0}{1}-{2}{3}");
 					System.Text.StringBuilder fbuf = new System.Text.StringBuilder(ctx.Filename);
 					String fname = null;
-					for (int i = 0; fil.Exists(); fil = new JFile(fname)) {
+					for (int i = 0; fname == null || fil.Exists(); fil = new JFile(fname)) {
 						vals[2] = JInteger.ToString(++i);
 						StringBufferSupport.SetLength(fbuf, 0);
 						fform.Format(vals, fbuf, null);
