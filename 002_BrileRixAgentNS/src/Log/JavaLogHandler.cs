@@ -192,7 +192,10 @@ namespace BrileRix.AgentNS.Log
 
 		private void SetLevel(AgentConfig conf, XmlElement el)
 		{
-			String level = conf.GetRequiredText(el, JavaLogHandler.LEVEL_DESC).Trim();
+			String level = conf.GetRequiredText(el, JavaLogHandler.LEVEL_DESC);
+			if (level == null)
+				return;
+			level = level.Trim();
 
 			Level = GetLevel(conf, el, level);
 		}
