@@ -183,7 +183,9 @@ class LogDestinationImpl : AgentConfigItem, LogDestination, Referenceable {
         if (i > 0) {
         buf.Append(" ");
         }
+        if (h != null) {
         buf.Append(h.GetHandlerName());
+        }
         }
         if (Handlers.Size() > 1) {
         buf.Append(")");
@@ -222,7 +224,9 @@ class LogDestinationImpl : AgentConfigItem, LogDestination, Referenceable {
     public virtual void WsComplete(AgentConfig conf) {
         for (int i = 0, n = Handlers.Size(); i < n; i++) {
         LogHandler handler = (LogHandler) Handlers.Get(i);
+        if (handler != null) {
         handler.WsComplete(conf);
+        }
         }
     }
 
