@@ -82,6 +82,7 @@ namespace BrileRix.AgentNS.Log
         {
             Bytes[0] = bytes;
             Encodings[0] = encoding;
+            String = null;
             // Resetting the count to one drops earlier transcodings, so later lookups rebuild them
             // from the new bytes.
             NumTranscodings = 1;
