@@ -112,8 +112,15 @@ namespace BrileRix.AgentNS.Log
 				{
 					buf = M_transform.Evaluate(null, message.GetDOM().DocumentElement);
 				}
-				catch (XsltException)
+				catch (XsltException xe)
 				{
+					if (ctx != null)
+					{
+						ctx.SetErrorStatus(action, "Server.LogFailure", xe,
+						                   Errors.GetString(M_target.IsLegacy() ? "logging-ws-failure" : "logging-ws-target-failure"),
+						                   M_target.GetSynopsis());
+					}
+					return;
 				}
 			}
             try
