@@ -69,7 +69,11 @@ public class FileStorage : PersistentStorage {
       if (!files[i].Exists()) continue;
       try {
         JFileInputStream fis = new JFileInputStream(files[i]);
-        inst = DocumentInstanceFactory.Create(fis, false);
+        try {
+          inst = DocumentInstanceFactory.Create(fis, false);
+        } finally {
+          fis.Close();
+        }
         return inst;
       } catch (IOException e) {
         if (exns==null) exns = new JArrayList();
