@@ -500,12 +500,7 @@ namespace BrileRix.AgentNS.Storage.Impl
             {
                 if (!M_bad && M_topFile != null)
                 {
-                    // A URI already present as top-level keeps its existing entry.
-                    if (_AP_this.M_toplevel.Get(M_topFile.GetUri()) == null)
-                    {
-                        _AP_this.M_toplevel.Put(M_topFile.GetUri(), M_topFile);
-                        _AP_this.M_currentFiles.Put(M_topFile.GetUri(), M_topFile);
-                    }
+                    bool writeFailed = false;
                     IJIterator iter = M_newFiles.Values().Iterator();
                     while (iter.HasNext())
                     {
@@ -519,7 +514,14 @@ namespace BrileRix.AgentNS.Storage.Impl
                         catch (System.IO.IOException)
                         {
                             M_topFile.SetBad();
+                            writeFailed = true;
                         }
+                    }
+                    // A URI already present as top-level keeps its existing entry.
+                    if (!writeFailed && _AP_this.M_toplevel.Get(M_topFile.GetUri()) == null)
+                    {
+                        _AP_this.M_toplevel.Put(M_topFile.GetUri(), M_topFile);
+                        _AP_this.M_currentFiles.Put(M_topFile.GetUri(), M_topFile);
                     }
                     M_accepted = true;
                 }
