@@ -40,9 +40,12 @@ namespace BrileRix.AgentNS.Subscribe {
             bool fine=Logger.IsLoggable(Level.FINE);
             bool finest=Logger.IsLoggable(Level.FINEST);
        
-            // Sources is read without taking the publisher lock, so a source removed concurrently
-            // may still be found here and published to once more.
-            Source srcobj=(Source) Sources.Get(source);
+            // Sources is read under the publisher lock, but a source removed concurrently
+            // after this lookup may still be published to once more.
+            Source srcobj;
+            lock (this){
+                srcobj=(Source) Sources.Get(source);
+            }
             if (srcobj == null)
              throw new System.ArgumentException("Can't publish to source '" + P.ToString(source) + "': source doesn't exist");
 
@@ -245,9 +248,12 @@ namespace BrileRix.AgentNS.Subscribe {
         ///Returns <code>true</code> if source named name has at least one subscriber.
         ///</summary>
         public virtual bool HasSubscribers(QName name) {
-            // Read without the publisher lock; a missing source gives false rather than an
+            // Read under the publisher lock; a missing source gives false rather than an
             // exception.
-            Source src=(Source) Sources.Get(name);
+            Source src;
+            lock (this){
+                src=(Source) Sources.Get(name);
+            }
             return src != null && src.HasSubscribers();
         }
 
@@ -289,7 +295,9 @@ namespace BrileRix.AgentNS.Subscribe {
         }
 
         Source GetSource(QName name) {
-            return (Source) Sources.Get(name);
+            lock (this){
+                return (Source) Sources.Get(name);
+            }
         }
 
         public virtual void RemoveSource(Source s) {
