@@ -89,7 +89,7 @@ namespace BrileRix.AgentNS.Transform {
             // The node is copied into a fresh document so the stored context document does not
             // share nodes with the source.
             XmlDocument doc = DocumentInstanceFactory.NewDocument ();
-            XMLUtils.ImportNode (node, doc);
+            doc.AppendChild (XMLUtils.ImportNode (node, doc));
             DocImport (ctx, DocumentInstanceFactory.Create (doc, false));
         } else {
             throw new InvalidOperationException ("OutputSelector hasn't been configured!");
