@@ -843,6 +843,9 @@ namespace BrileRix.AgentNS {
             // The cache is shared by every target built from the same AgentConfig. Locking it
             // makes the lookup and the insert one step, so two threads never build separate
             // clients for the same operation and endpoint kind.
+            if (M_cache == null) {
+                M_cache = WSCCache.GetCache(config);
+            }
             lock (M_cache) {
                 // Clients are keyed by the operation extension and kept in separate maps for
                 // direct and managed endpoints. This lets one operation have both kinds cached at
