@@ -157,5 +157,35 @@ namespace BrileRix.Tests.DataStore
 			IJList all = StoreAndReadBack("shop", Holder("Item", "sku", "A1"), "Item");
 			Assert.Equal("A1", ((DataHolder) all.Get(0)).GetString("sku"));
 		}
+
+		[Fact]
+		public void DbmsBrokerStoresAListAfterAListThatFailed()
+		{
+			ADOConfig config = TestDatabase.NewConfig();
+			StoreChannelUnit unit = config.OpenStoreChannel().CheckOut(true);
+			unit.ExecuteCommand("drop table if exists t_person");
+			unit.Commit(null);
+			unit.Release();
+			config.CloseStoreChannel();
+
+			Broker broker = BrokerFactory.NewInstance("people", config);
+			broker.Initialize();
+			JArrayList failing = new JArrayList();
+			failing.Add(Person(broker, "Ann", 31));
+			// Longer than the 255 characters of its column, so the database refuses it.
+			failing.Add(Person(broker, new string('x', 300), 40));
+			Assert.ThrowsAny<Exception>(() => broker.Store(failing));
+			JArrayList next = new JArrayList();
+			next.Add(Person(broker, "Bob", 45));
+			broker.Store(next);
+			broker.Close();
+
+			Broker reader = BrokerFactory.NewInstance("people", TestDatabase.NewConfig());
+			reader.Initialize();
+			IJList all = reader.ReadAll("Person");
+			Assert.Equal(1, all.Size());
+			Assert.Equal("Bob", ((DataHolder) all.Get(0)).GetString("name"));
+			reader.Close();
+		}
 	}
 }

@@ -323,6 +323,8 @@ public class DBMSBroker : BaseBroker
       _sqlEngine = new SQLEngine(this, _storeAccessInit);
       // Option bit 2 restarts ids at 0; otherwise ids continue one past the largest id found
       // across all schemas, e.g. maxima 17 and 42 give 43.
+      lock(SyncID)
+      {
       if ((_options & 2) == 2)
       {
          UniqueID = 0;
@@ -339,6 +341,7 @@ public class DBMSBroker : BaseBroker
             }
          }
          UniqueID += 1;
+      }
       }
 	   // The startup channel and schema statuses are dropped once mapping is done; queries go
 	   // through the SQL engine from here on.
@@ -488,7 +491,18 @@ public class DBMSBroker : BaseBroker
             }
             else if (item is DataHolder) 
             {
-               _sqlEngine.UpdateObject((DataHolder) item,remove);
+               try
+               {
+                  _sqlEngine.UpdateObject((DataHolder) item,remove);
+               }
+               catch (Exception)
+               {
+                  if (!froze)
+                  {
+                     _sqlEngine.StopTransaction(false);
+                  }
+                  throw;
+               }
             }
             else {
                // A non-holder item rolls back the list's own transaction before throwing; inside a
