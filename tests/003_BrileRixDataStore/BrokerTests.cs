@@ -30,6 +30,18 @@ namespace BrileRix.Tests.DataStore
 			"<ap:domain name='people' ref='Person'/>" +
 			"</ap:domainDefinition>";
 
+		private const string Pets =
+			"<ap:domainDefinition xmlns:ap='http://namespace.brilerix.com/amf'>" +
+			"<ap:objects><ap:object name='Pet'>" +
+			"<ap:property name='name' type='string'/><ap:property name='oid' type='long'/>" +
+			"</ap:object></ap:objects>" +
+			"<ap:dbms><ap:schema><ap:versions><ap:version number='1' name='1.0'/></ap:versions>" +
+			"<ap:table name='t_pet'><ap:column name='oid' type='long' nullable='false' key='oid'/>" +
+			"<ap:column name='name' type='text255'/></ap:table></ap:schema>" +
+			"<ap:maps><ap:map object='Pet' schema='t_pet'/></ap:maps></ap:dbms>" +
+			"<ap:domain name='pets' ref='Pet'/>" +
+			"</ap:domainDefinition>";
+
 		private const string Orders =
 			"<ap:domainDefinition xmlns:ap='http://namespace.brilerix.com/amf'>" +
 			"<ap:objects><ap:object name='Order'><ap:property name='buyer' type='string'/></ap:object></ap:objects>" +
@@ -42,7 +54,7 @@ namespace BrileRix.Tests.DataStore
 
 		static BrokerTests()
 		{
-			foreach (string domain in new string[] { Domain, Orders, Items })
+			foreach (string domain in new string[] { Domain, Pets, Orders, Items })
 			{
 				BrokerFactory.AddRepository(new DomainsRepository(new JByteArrayInputStream(Encoding.UTF8.GetBytes(domain))));
 			}
@@ -89,6 +101,34 @@ namespace BrileRix.Tests.DataStore
 			broker.Remove(found.Get(0));
 			Assert.Equal(2, broker.ReadAll("Person").Size());
 			Assert.Throws<DomainBrokerException>(() => broker.Store("not a data holder"));
+			broker.Close();
+		}
+
+		[Fact]
+		public void DbmsBrokerRemovesByKeyWhenTheKeyIsNotTheFirstProperty()
+		{
+			ADOConfig config = TestDatabase.NewConfig();
+			StoreChannelUnit unit = config.OpenStoreChannel().CheckOut(true);
+			unit.ExecuteCommand("drop table if exists t_pet");
+			unit.Commit(null);
+			unit.Release();
+			config.CloseStoreChannel();
+
+			Broker broker = BrokerFactory.NewInstance("pets", config);
+			broker.Initialize();
+			DataHolder rex = broker.NewInstance("Pet");
+			rex.Set("name", "Rex");
+			DataHolder tom = broker.NewInstance("Pet");
+			tom.Set("name", "Tom");
+			JArrayList pets = new JArrayList();
+			pets.Add(rex);
+			pets.Add(tom);
+			broker.Store(pets);
+
+			broker.Remove(rex);
+			IJList left = broker.ReadAll("Pet");
+			Assert.Equal(1, left.Size());
+			Assert.Equal("Tom", ((DataHolder) left.Get(0)).GetString("name"));
 			broker.Close();
 		}
 

@@ -243,7 +243,7 @@ namespace BrileRix.DataStore.Broker.DBMS {
                 }
                 else if (prop.IsIndexed()) {
                     if (value != null) {
-                        context = SQLEngine.GetKeyValue(dh, _storeConfig);
+                        var childContext = SQLEngine.GetKeyValue(dh, _storeConfig);
 
                         var list1 = (IJList) value;
 
@@ -251,7 +251,7 @@ namespace BrileRix.DataStore.Broker.DBMS {
                             var d = (DataHolder) list1.Get(j);
 
                             if (d != null) {
-                                Process(d, context, mode == SQL_DELETE ? SQL_DELETE : SQL_NONE, trace);
+                                Process(d, childContext, mode == SQL_DELETE ? SQL_DELETE : SQL_NONE, trace);
                             }
                         }
                     }
@@ -325,7 +325,7 @@ namespace BrileRix.DataStore.Broker.DBMS {
                                 column = table.GetKeyColumn();
                                 buffer.Append(column.GetName()).Append("=");
 
-                                value = dh.Get(prop.GetName());
+                                value = SQLEngine.GetKeyValue(dh, _storeConfig);
                                 StringBufferSupport.Append(buffer, _converter.Convert(prop.GetTypeClass(), column.GetTypeClass(), value));
 
                                 i = propList.Size();
