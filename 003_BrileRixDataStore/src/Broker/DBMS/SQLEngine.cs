@@ -360,7 +360,7 @@ namespace BrileRix.DataStore.Broker.DBMS
 
 		/// <summary>
 		/// Recurses through every reference and indexed property, so the tree covers all types
-		/// reachable from the root.
+		/// reachable from the root; a type is not expanded again below itself.
 		/// </summary>
 		private void  GatherQueryNodes(SQLEngine.QueryDataNode qdn, DataHolderFactory dhf)
 		{
@@ -374,7 +374,20 @@ namespace BrileRix.DataStore.Broker.DBMS
 					DataHolderClass subClass = dhf.GetOjectDefinition(prop.GetTypeName());
 					SQLEngine.QueryDataNode child = new SQLEngine.QueryDataNode(this, qdn, subClass, prop.GetName());
 					qdn.AddChild(child);
-					GatherQueryNodes(child, dhf);
+					// A type already present among the ancestors gets its node but is not expanded
+					// again, so cycles between types end the recursion.
+					bool seen = false;
+					for (SQLEngine.QueryDataNode a = qdn; a != null; a = a.GetParent())
+					{
+						if (a._dhc.GetName().Equals(subClass.GetName()))
+						{
+							seen = true;
+						}
+					}
+					if (!seen)
+					{
+						GatherQueryNodes(child, dhf);
+					}
 				}
 			}
 		}
@@ -560,28 +573,41 @@ namespace BrileRix.DataStore.Broker.DBMS
 				Logger.Finer(query);
 			}
 
-			QueryResult result = unit.ExecuteQuery(query);
-			// A count query must return one row; if it returns none, an exception is thrown.
-			if (result.Next())
+			try
 			{
-				count = result.GetInt(1);
-			}
-			else
-			{
-				string msg = TxtMgr.GetText("count-no-result-err", query);
-				throw new InvalidOperationException(msg);
-			}
+				QueryResult result = unit.ExecuteQuery(query);
+				// A count query must return one row; if it returns none, an exception is thrown.
+				if (result.Next())
+				{
+					count = result.GetInt(1);
+				}
+				else
+				{
+					string msg = TxtMgr.GetText("count-no-result-err", query);
+					throw new InvalidOperationException(msg);
+				}
 
-			result.Release();
-			ReleaseChannelUnit(unit, false);
+				result.Release();
+			}
+			finally
+			{
+				ReleaseChannelUnit(unit, false);
+			}
 			return count;
 		}
 
 		internal virtual IJList Read(SQLQuery query, DataHolderFactory factory, int skip, int count)
 		{
 			StoreChannelUnit unit = GetChannelUnit(false);
-			IJList output = ProcessClass(query.ToSQL(), query.GetMainTypeName(), query, factory, unit, null, skip, count);
-			ReleaseChannelUnit(unit, false);
+			IJList output;
+			try
+			{
+				output = ProcessClass(query.ToSQL(), query.GetMainTypeName(), query, factory, unit, null, skip, count);
+			}
+			finally
+			{
+				ReleaseChannelUnit(unit, false);
+			}
 			return output;
 		}
 
@@ -797,7 +823,10 @@ namespace BrileRix.DataStore.Broker.DBMS
 				}
 				else if (col.GetHolderReference().GetTypeClass() == typeof(JLong))
 				{
-					dh.Set(propName, val.GetTime());
+					if (val != null)
+					{
+						dh.Set(propName, val.GetTime());
+					}
 				}
 				else if (col.GetHolderReference().GetTypeClass() == typeof(String))
 				{
