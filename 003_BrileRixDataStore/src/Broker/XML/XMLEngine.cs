@@ -329,7 +329,7 @@ using System.Xml;
                 else
                 {
                     // Write as attribute or XML element
-                    if (! propMap.IsAttribute())
+                    if (! propMap.IsAttribute() && value != null)
                     {
                         string valStr = _converter.Convert(prop.GetTypeClass(), typeof(string), value).ToString();
 
@@ -546,7 +546,7 @@ using System.Xml;
                             if (refProp.IsReference())
                             {
                                 ObjectInstanceContext oic = BuildFromNode(factory,
-                                                                          factory.GetOjectDefinition(name),
+                                                                          factory.GetOjectDefinition(refProp.GetTypeName()),
                                                                           cur,
                                                                           changes);
                                 // A deleted child is recorded as removed and the property marked
@@ -605,9 +605,9 @@ using System.Xml;
                                 // Special processing for java.util.Date instance
                                 if (refProp.GetTypeClass() == typeof(JDate))
                                 {
-                                    // The parsed number is stored as it is, not wrapped in a JDate
-                                    // as in the attribute branch above.
-                                    dh.Set(name, JLong.ParseLong(text));
+                                    // The parsed number is wrapped in a JDate as in the attribute
+                                    // branch above.
+                                    dh.Set(name, new JDate(JLong.ParseLong(text)));
                                 }
                                 else
                                 {
