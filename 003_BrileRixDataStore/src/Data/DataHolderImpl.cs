@@ -74,6 +74,9 @@ namespace BrileRix.DataStore.Data {
             else if (obj is String) {
                 return JLong.ParseLong((String)obj);
             }  
+            else if (obj is JInteger) {
+                return ((JInteger)obj).IntValue();
+            }  
             else if (obj is JLong) {
                 return ((JLong)obj).LongValue();
             }  
