@@ -218,6 +218,12 @@ namespace BrileRix.DataStore.Store.DBMS
 
             StringBuilder buf = new StringBuilder(url);
 
+            if ((url.IndexOf(ADO_USER_PROP) == -1 || url.IndexOf(ADO_PASSWD_PROP) == -1)
+                && buf.Length > 0 && buf[buf.Length - 1] != ';')
+            {
+                buf.Append(';');
+            }
+
             // User and password are appended only when their key text is absent, so parts removed
             // at construction are added back, e.g. "...;User ID=u;Password=p;".
             if (url.IndexOf(ADO_USER_PROP) == -1)
