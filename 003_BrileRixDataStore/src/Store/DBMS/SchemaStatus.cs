@@ -281,17 +281,36 @@ namespace BrileRix.DataStore.Store.DBMS
 					String txt = TxtMgr.GetText("exception-while-updating-err", t.Message, query);
 					Log(txt);
 					Log(t);
+					try
+					{
+						unit.Rollback(null);
+						unit.Release();
+					}
+					catch (System.Exception)
+					{
+					}
 					throw new DataStoreException(txt, t);
 				}
 			}
 			try
 			{
-				// Commit runs only after every statement succeeded; exceptions from commit and
-				// release are swallowed, so Upgrade returns normally even then.
+				// Commit runs only after every statement succeeded; a commit failure is logged and
+				// rethrown, while exceptions from release are swallowed.
 				unit.Commit(null);
 			}
 			catch (System.Exception t)
 			{
+				Log("Exception while committing the schema upgrade");
+				Log(t);
+				try
+				{
+					unit.Rollback(null);
+					unit.Release();
+				}
+				catch (System.Exception)
+				{
+				}
+				throw new DataStoreException("Failed to commit the schema upgrade", t);
 			}
 			try
 			{
