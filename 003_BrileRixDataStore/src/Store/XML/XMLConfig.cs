@@ -11,8 +11,8 @@ namespace BrileRix.DataStore.Store.XML
         
         public override StoreChannelConfig GetChannelConfig()
         {
-            // The XML store has no separate channel config; callers must handle a null result.
-            return null;
+            // The XML store has no separate channel config; this config serves as its own.
+            return this;
         }
         /// <summary> Constructs a default XML PS config.</summary>
         
