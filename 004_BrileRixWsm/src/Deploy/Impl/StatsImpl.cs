@@ -49,12 +49,12 @@ namespace BrileRix.Wsm.Deploy.Impl
     public virtual int GetCountResult(string name)
     {
       StatsImpl.StatInfo si = (StatsImpl.StatInfo)this.MStats.Get(name);
-      if(si == null)
+      if(si == null || si.GetResult() == null)
       {
         return - 1;
       }
-      // The result must already be set as an integer; a cleared result fails here rather than
-      // returning -1.
+      // The result must already be set as an integer; a missing or cleared result returns -1
+      // above.
       return ((JNumber)((JInteger)si.GetResult())).IntValue();
       
     }
