@@ -112,7 +112,7 @@ namespace BrileRix.Wsm.Model
         return null;
       }
       int index = this.MEndpoint.IndexOf('/', this.MEndpoint.IndexOf('/', this.MEndpoint.IndexOf('/') + 1) + 1);
-      return StringSupport.Substring(this.MEndpoint, 0, index);
+      return index < 0 ? this.MEndpoint : StringSupport.Substring(this.MEndpoint, 0, index);
       
     }
     
@@ -123,7 +123,7 @@ namespace BrileRix.Wsm.Model
         return null;
       }
       int index = this.MEndpoint.IndexOf("/management");
-      return StringSupport.Substring(this.MEndpoint, 0, index);
+      return index < 0 ? this.MEndpoint : StringSupport.Substring(this.MEndpoint, 0, index);
       
     }
     
