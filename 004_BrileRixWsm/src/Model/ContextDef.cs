@@ -877,7 +877,7 @@ namespace BrileRix.Wsm.Model
 
 			contextDef.Init(di, ctxElement, appDef);
 
-			return null;
+			return contextDef;
 		}
 
 		//  Smart iterator for ease in multiple Java-list iteration
