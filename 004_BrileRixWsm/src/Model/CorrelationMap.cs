@@ -77,10 +77,9 @@ namespace BrileRix.Wsm.Model
 			{
 				StringBufferSupport.SetLength(Sb, 0);
 			}
-			// Iterates over the set's count, not the list size, so a property whose expression
-			// failed to compile leaves fewer entries than correlations and Get(i) can run past the
-			// end.
-			for (int i = 0, n = Cs.GetNumCorrelations(); i < n; i++)
+			// Iterates over the compiled expressions, so a property whose expression failed to
+			// compile is left out of the key.
+			for (int i = 0, n = Xpath.Size(); i < n; i++)
 			{
 				xexpr xpath = (xexpr) Xpath.Get(i);
 				XPathContextPropertyDef xpcpDef = ((XPathContextPropertyDef) ContextPropertyDefinitions.Get(i));
