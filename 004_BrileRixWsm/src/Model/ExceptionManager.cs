@@ -625,8 +625,8 @@ namespace BrileRix.Wsm.Model
             DocumentPrettyPrinter pp = new DocumentPrettyPrinter(doc);
             try
             {
-                // An IOException is printed and swallowed, so a caller is not told that the write
-                // failed, and the stream is not closed when Write throws.
+                // An IOException is printed and passed on to the caller, and the stream is not
+                // closed when Write throws.
                 JFileOutputStream output = new JFileOutputStream(f);
                 output.Write(StringSupport.GetBytes(pp.ToString()));
                 output.Close();
@@ -634,6 +634,7 @@ namespace BrileRix.Wsm.Model
             catch (System.IO.IOException t)
             {
                 ThrowableSupport.printStackTraceToConsole(t);
+                throw;
             }
         }
         
