@@ -29,6 +29,7 @@ namespace BrileRix.Wsm.Model
     /// The content of one response callout will be replaced with the
     /// text in this message.
     /// </summary>
+    [Serializable()]
     public class HTTPMessageDef
     {
         private String Id;
