@@ -229,9 +229,9 @@ namespace BrileRix.Wsm.Model {
             // check web service
             WebServiceDef service = (WebServiceDef)GetWebService ();
             if (service == null) {
-                // Execution continues after this error, so service.GetId() below runs on a null
-                // service.
+                // Without a web service the model check below cannot run, so validation stops here.
                 errors.Add ("Operation definition has a null or empty web service definition");
+                return;
             }
 
             // check web service is still in model
