@@ -135,6 +135,21 @@ namespace BrileRix.Tests.Wsm
 		}
 
 		[Fact]
+		public void AttributeKeysTheInstanceAndGivesTheValueThatATriggerTests()
+		{
+			ExceptionManager model = ModelTests.NewModel();
+			ApplicationDef app = (ApplicationDef) model.GetApplications().Get(0);
+			WSOpContextDef context = QuoteContext(model, app);
+			XPathContextPropertyDef exchange = new XPathContextPropertyDef("exchange", context, "//*[local-name()='symbol']/@exchange", "request");
+			context.AddProperty(exchange);
+			context.DesignateKeyProperty(exchange, false);
+			ExceptionEngine engine = Load(model, app, context, new TriggerRuleDef("Nyse", "exchange == 'NYSE'", context, "request", "Nyse"));
+			engine.ClearExceptions(null);
+			engine.ProcessMsg("StockQuoteService", "GetQuote", Message(Request.Replace("<symbol>", "<symbol exchange=' NYSE '>"), 1, false), Message(Response, 2, false));
+			engine.ClearException(Raised(engine, "Nyse"));
+		}
+
+		[Fact]
 		public void EcmaScriptPropertyGivesTheValueThatATriggerTests()
 		{
 			ExceptionManager model = ModelTests.NewModel();

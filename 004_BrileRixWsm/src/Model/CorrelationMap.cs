@@ -108,14 +108,20 @@ namespace BrileRix.Wsm.Model
 					switch (xpo.GetTypeCode())
 					{
 						// Node-set results take the trimmed text of the first node only; any
-						// further matching nodes are ignored.
+						// further matching nodes are ignored. A node other than an element gives
+						// its trimmed inner text.
 						case 10:
 						case 11:
 						{
-							XmlElement elt = (XmlElement)xpo.AsNodeSet().NextNode();
+							obj first = xpo.AsNodeSet().NextNode();
+							XmlElement elt = first as XmlElement;
 							if (elt != null)
 							{
 								value_Renamed = DOM.GetTrimmedText(elt);
+							}
+							else if (first is XmlNode)
+							{
+								value_Renamed = ((XmlNode) first).InnerText.Trim();
 							}
 							break;
 						}

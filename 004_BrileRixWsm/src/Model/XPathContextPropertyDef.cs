@@ -184,11 +184,14 @@ public class XPathContextPropertyDef : MsgCxtPropertyDef {
 				// other result is converted with AsString.
 				case 10:
 				case 11:
-					// The cast assumes the first node is an element; an empty node set gives a
-					// null value.
-					XmlElement res2 = (XmlElement) res.AsNodeSet().NextNode();
+					// An element gives its trimmed text, any other node its trimmed inner text;
+					// an empty node set gives a null value.
+					object first = res.AsNodeSet().NextNode();
+					XmlElement res2 = first as XmlElement;
 					if(res2 != null){
 						val = DOM.GetTrimmedText(res2);
+					}else if(first is XmlNode){
+						val = ((XmlNode) first).InnerText.Trim();
 					}
 					break;
 				default:
