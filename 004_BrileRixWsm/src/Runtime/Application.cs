@@ -159,7 +159,7 @@ namespace BrileRix.Wsm.Runtime {
 				// MExceptions is allocated only in that case.
 				if (Ee == null) {
 					//transfer exceptions to root group instance
-					MExceptions.AddAll(app.GetExceptions());
+					GetRoot().GetExceptions().AddAll(app.GetExceptions());
 					app.ClearExceptions();
 				}
 				// The parent is set last, so GetRoot on the child still resolves to the child's
@@ -243,20 +243,15 @@ namespace BrileRix.Wsm.Runtime {
 				}
 
 				if (cp.HasValue()) {
-					// A resolved value on an always-resolvable rule still counts as outstanding,
-					// so such rules keep the result true.
-					if (detectionRule.IsAlwaysResolvable()) {
-						bResult = true;
-						if (bDebug) {
-							Lgr.Finer(Support.ToString(detectionRuleName) + " is always resolvable");
-						}
-						break;
-					}
-
 					if (bDebug) {
 						Lgr.Finer(Support.ToString(detectionRuleName) + " is resolved");
 					}
 
+				} else if (detectionRule.IsAlwaysResolvable()) {
+					// An unresolved always-resolvable rule does not count as outstanding.
+					if (bDebug) {
+						Lgr.Finer(Support.ToString(detectionRuleName) + " is always resolvable");
+					}
 				} else {
 					bResult = true;
 					if (bDebug) {
