@@ -115,6 +115,8 @@ namespace BrileRix.Wsm.Runtime
 				return;
 			if (ckeys == null || ckeys.Size() == 0)
 			{
+				if (CsetHash == null)
+					return;
 				IJSet hashKeys = CsetHash.EntrySet();
 				IJIterator keyIter = hashKeys.Iterator();
 				while (keyIter.HasNext()) {
@@ -218,7 +220,7 @@ namespace BrileRix.Wsm.Runtime
 		{
 			if (csetIndex == Application.NONCORRELATEDINDEX) 
 			{
-				return (Application) NonCorrelatedHash.Get(csetKey);
+				return NonCorrelatedHash == null ? null : (Application) NonCorrelatedHash.Get(csetKey);
 			} 
 			else 
 			{
