@@ -232,14 +232,15 @@ namespace BrileRix.Wsm.Runtime
                                     XMLList x_phase_msgs=null;
                                 
                                     object x_phase=so_op.Get(phase);
-                                    // The first message for a phase creates the phase list. It
-                                    // also replaces the operation's related map, which is shared
-                                    // by all phases of that operation.
+                                    // The first message for a phase creates the phase list. The
+                                    // operation's related map, which is shared by all phases of
+                                    // that operation, is created only once.
                                     if(x_phase is ScriptPropertyUndefined)
                                     {
                                         x_phase_msgs = new XMLList();
                                         so_op.Put(phase, x_phase_msgs);
-                                        so_op.SetRelatedObject(new JHashMap());//DocumentInstance to XML msg hash
+                                        if(so_op.GetRelatedObject()==null)
+                                            so_op.SetRelatedObject(new JHashMap());//DocumentInstance to XML msg hash
                                     }
                                     else
                                     {
