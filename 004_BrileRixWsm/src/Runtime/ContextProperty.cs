@@ -443,19 +443,22 @@ public class ContextProperty
         ComputeDependents();
 
         // propagate changes if necessary
-        if(Dependents!=null)
+        if(Dependents!=null && !Notifying)
         {
             if(dbg) { Lgr.Finer("  Notify Dependents"); }
 
+            Notifying = true;
+            try {
             for(int i=0,n=Dependents.Size();i<n;++i)
             {
                 ContextProperty prop = (ContextProperty)Dependents.Get(i);
                 
                 if(dbg) { Lgr.Finer("  Notify Property " + Support.ToString((object)prop.GetQualifiedName()) + " that dependency " + Support.ToString((object)GetQualifiedName())  + " has changed");}                                    
-                // Propagation is recursive and has no visited set; a cycle of evaluatable
-                // properties keeps notifying each other.
+                // Propagation is recursive; a property already notifying its dependents does not
+                // notify them again, so a cycle of evaluatable properties stops.
                 prop.DependencyHasChanged();
             }                        
+            } finally { Notifying = false; }
         }
     }
     else
@@ -561,6 +564,8 @@ public class ContextProperty
  private    bool BHasValue;
 
  private    bool MEvaluatable;
+
+ private    bool Notifying;
 
  private    Object Value;
 
