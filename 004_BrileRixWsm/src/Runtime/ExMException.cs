@@ -37,6 +37,7 @@ namespace BrileRix.Wsm.Runtime
             get
             {
                 // The text is looked up again each time Message is read and is never cached.
+                if ( ( object )MMessId == null ) return base.Message;
                 return SErrors.GetFormatted( MMessId, MParams );
             }
         }
