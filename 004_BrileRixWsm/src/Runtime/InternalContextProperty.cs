@@ -80,8 +80,9 @@ namespace BrileRix.Wsm.Runtime
 						val = new JLong( msgProp.GetArrivalTime() );
 					break;
 				case T_SENDER:
-					// Unlike the other cases, this assumes the message property exists.
-					val = msgProp.GetSender();
+					// The sender stays null while the message property does not exist.
+					if ( msgProp != null )
+						val = msgProp.GetSender();
 					break;
 				case T_COUNT:
 					// The count is the sum over all message properties this property depends on.
