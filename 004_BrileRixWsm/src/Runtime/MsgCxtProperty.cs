@@ -159,7 +159,7 @@ namespace BrileRix.Wsm.Runtime
 			DependencyHasChanged();
 
 			// a logged message is not kept in memory
-			if ( ( object )MLogAddress != null )
+			if ( HasLogAddress() )
 			{
 				base.SetValue( null );
 			}
