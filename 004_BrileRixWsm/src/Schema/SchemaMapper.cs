@@ -321,7 +321,7 @@ namespace BrileRix.Wsm.Schema {
 				vNode.SetTypeDefName(elemDecl.SchemaTypeName.Name);
 				vNode.SetValue(GetSampleValue(indent, schema, elemDecl));
 			} else {
-				Lgr.Warning("Element "+vNode.GetName()+" has unknown type definition "+elemType.GetType().FullName);
+				Lgr.Warning("Element "+vNode.GetName()+" has unknown type definition "+(elemType==null ? "null" : elemType.GetType().FullName));
 				return;
 			}
 		}
@@ -348,7 +348,7 @@ namespace BrileRix.Wsm.Schema {
 			} else if (complexParticle is XmlSchemaElement) {
 				VNode sub = new VNode();
 				vNode.AddChild(sub);
-				ExpressElement(vNode, elementsAreQualified, indent+" ", schema, (XmlSchemaElement)complexParticle);
+				ExpressElement(sub, elementsAreQualified, indent+" ", schema, (XmlSchemaElement)complexParticle);
 			} else {
 				Lgr.Fine(indent+"Particle Unknown"+complexParticle.GetType().FullName);
 			}
