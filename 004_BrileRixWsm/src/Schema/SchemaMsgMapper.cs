@@ -412,8 +412,11 @@ namespace BrileRix.Wsm.Schema {
                 if(typeDef is XSSimpleType)
                 {
                     XSSimpleType simpleDecl = (XSSimpleType)typeDef;
-                    Lgr.Finer(Support.ToString(indent) + "Generate Simple Element '" + Support.ToString(vNode.GetName()) + "' of SimpleType " + Support.ToString((simpleDecl.GetName()).ToString()));
-                    vNode.SetTypeDefName(simpleDecl.GetName().GetLocalname());
+                    Lgr.Finer(Support.ToString(indent) + "Generate Simple Element '" + Support.ToString(vNode.GetName()) + "' of SimpleType " + Support.ToString(simpleDecl.GetName()));
+                    if(simpleDecl.GetName() != null)
+                    {
+                        vNode.SetTypeDefName(simpleDecl.GetName().GetLocalname());
+                    }
                 }else
                 {
                     if(typeDef is XSAnyType)
@@ -620,6 +623,7 @@ namespace BrileRix.Wsm.Schema {
                     vNode.SetPrefix(vNode.GetPrefixByNamespace(tNamespace));
                 }
             }
+            vNode.SetTypeDef(typeDef);
             if(typeDef is XSComplexType)
             {
                 XSComplexType complexDecl = (XSComplexType)typeDef;
