@@ -64,5 +64,17 @@ namespace BrileRix.Tests.SAX {
 				File.Delete(path);
 			}
 		}
+
+		[Fact]
+		public void AMalformedDocumentWithoutAnErrorHandlerFailsTheParse() {
+			string path = Write("<a>\n<b></a>");
+			try {
+				XMLReader reader = XMLReaderFactory.CreateXMLReader();
+				reader.SetContentHandler(new Recorder());
+				Assert.Throws<SAXParseException>(() => reader.Parse(path));
+			} finally {
+				File.Delete(path);
+			}
+		}
 	}
 }

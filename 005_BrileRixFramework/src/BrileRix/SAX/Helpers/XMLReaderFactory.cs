@@ -312,6 +312,8 @@ namespace BrileRix.SAX.Helpers
 							SAXParseException spe = new SAXParseException( xe.Message, (Locator)this, xe );
 							errorHandler.FatalError( spe );
 						}
+						else
+							throw new SAXParseException( xe.Message, (Locator)this, xe );
 						return;
 					}
 
@@ -400,7 +402,7 @@ namespace BrileRix.SAX.Helpers
 						}
 					} break;
 
-						case XmlNodeType.Entity :
+						case XmlNodeType.EntityReference :
 					{
 						if( contentHandler != null )
 							contentHandler.SkippedEntity( reader.Name );
