@@ -62,7 +62,7 @@ namespace BrileRix.System_Mappings
 				//Initializes a new instance of the TimeSpan class to the timeout expressed in ticks
 				TimeSpan ts = new TimeSpan( Convert.ToInt64(arg1 * 10000 + arg2 / 100) );
 				// Ticks are 100 ns: 5 ms and 250000 ns give 50000 + 2500 = 52500 ticks.
-				System.Threading.Monitor.Wait(arg0, ts);
+				System.Threading.Monitor.Wait(arg0, arg1 == 0 && arg2 == 0 ? Timeout.InfiniteTimeSpan : ts);
 			}
 			catch(ArgumentNullException e)
 			{
@@ -82,7 +82,7 @@ namespace BrileRix.System_Mappings
 			{ 
 				// The cast to int cuts off the high bits of timeouts past int range, and -1 waits
 				// forever.
-				System.Threading.Monitor.Wait(arg0, (int)arg1);
+				System.Threading.Monitor.Wait(arg0, arg1 == 0 ? Timeout.Infinite : (int)arg1);
 			}
 			catch(ArgumentNullException e)
 			{
