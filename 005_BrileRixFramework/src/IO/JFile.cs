@@ -234,9 +234,11 @@ namespace BrileRix.Framework.IO
 
     public virtual JFile GetParentFile()
     {
-        // When GetParent returns null this constructor passes null to convert, which calls Replace
-        // on it.
-        return new JFile(GetParent());
+        // When GetParent returns null there is no parent file and null is returned.
+        String parent = GetParent();
+        if (parent == null)
+            return null;
+        return new JFile(parent);
     }
 
     public virtual String GetPath()
