@@ -136,8 +136,8 @@ namespace BrileRix.Framework.Lang
                 throw new FormatException("Illegal radix " + radix);
             }
 
-            // 25 slots is enough for radix 3 and up. Radix 2 can need up to 64 digits.
-            char[] tmp = new char[25];
+            // 64 slots is enough for any radix from 2 up.
+            char[] tmp = new char[64];
             if (l == 0L) return "0";
 
             bool negative = l < 0;
@@ -167,7 +167,7 @@ namespace BrileRix.Framework.Lang
                 throw new FormatException("Illegal radix " + i_radix);
             }
 
-            char[] tmp = new char[25];
+            char[] tmp = new char[64];
             if (l == 0L) return "0";
 
             int pos = 0;
