@@ -32,6 +32,7 @@ namespace BrileRix.Framework.Lang
             try {
                 // Converts a Java end index into the count that Remove expects. For example, start
                 // 2 and end 5 remove 3 characters.
+                if (end > sb.Length) end = sb.Length;
                 return sb.Remove(start, end - start);
             } catch (ArgumentOutOfRangeException e) {
                 // Only the inner exception is passed on, not the ArgumentOutOfRangeException
@@ -68,6 +69,7 @@ namespace BrileRix.Framework.Lang
         public static StringBuilder Replace(StringBuilder sb, int start, int end, string replaceWith)
         {
             try {
+                if (end > sb.Length) end = sb.Length;
                 sb.Remove(start, end - start);
                 return sb.Insert(start, replaceWith);
             } catch (ArgumentOutOfRangeException e) {
