@@ -16,7 +16,7 @@ namespace BrileRix.Framework.Security
 
 		public override int GetHashCode() 
 		{
-			return key.GetHashCode();
+			return key.ToXmlString(false).GetHashCode();
 		}
 
 		/// <summary>
