@@ -4,7 +4,7 @@ using BrileRix.Framework.Util;
 namespace BrileRix.Framework.Servlet
 {
 	/// <summary>
-	/// Yields dictionary keys; NextElement advances first, and reading Key past the end throws.
+	/// Yields dictionary keys; the enumerator is advanced one step ahead, and reading Key past the end throws.
 	/// </summary>
 	public class HashtableKeyEnumerator : IJEnumerator
 	{
@@ -14,6 +14,7 @@ namespace BrileRix.Framework.Servlet
 		public HashtableKeyEnumerator(IDictionaryEnumerator attrEnum)
 		{
 			m_attrEnum = attrEnum;
+			Move();
 		}
 
 		public bool HasMoreElements()
@@ -23,8 +24,9 @@ namespace BrileRix.Framework.Servlet
 
 		public object NextElement()
 		{
+			object key = m_attrEnum.Key;
 			Move();
-			return m_attrEnum.Key;
+			return key;
 		}
 
 		private void Move()

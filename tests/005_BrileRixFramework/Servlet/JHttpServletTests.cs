@@ -57,6 +57,17 @@ namespace BrileRix.Tests.Servlet {
 		}
 
 		[Fact]
+		public void RequestAttributesAreListedByName() {
+			HttpContext context = new HttpContext(new Worker("x.aspx", "", "GET", null, new StringWriter()));
+			IJHttpServletRequest req = new JHttpServletRequest(context.Request, context.ApplicationInstance);
+			req.SetAttribute("k", "v");
+			IJEnumerator names = req.GetAttributeNames();
+			Assert.True(names.HasMoreElements());
+			Assert.Equal("k", names.NextElement());
+			Assert.False(names.HasMoreElements());
+		}
+
+		[Fact]
 		public void PostQueryValuesComeBeforeFormValuesAndPathInfoDropsTheProtectedPrefix() {
 			HttpContext context = new HttpContext(new Worker("protected/x.aspx", "a=q", "POST", "a=f&c=f", new StringWriter()));
 			IJHttpServletRequest req = new JHttpServletRequest(context.Request, context.ApplicationInstance);
