@@ -42,6 +42,10 @@ namespace BrileRix.Framework.Servlet
 		public int GetMaxAge() 
 		{
 			DateTime dt = m_cookie.Expires;
+			if (dt == DateTime.MinValue) 
+			{
+				return -1;
+			}
 			long ticks = dt.Ticks;
 
 			dt = DateTime.Now;
