@@ -57,11 +57,14 @@ namespace BrileRix.Framework.Servlet {
       try {
         char dirSep = Path.DirectorySeparatorChar;
         // GetRealPath("/") gives the physical root ending in a separator. Trimming it and then
-        // cutting at the last separator gives its parent directory.
+        // cutting at the last separator, if any, gives its parent directory.
         string tempDir = GetRealPath("/");
         
         tempDir = tempDir.Substring(0, tempDir.Length - 1);
-        tempDir = tempDir.Substring(0, tempDir.LastIndexOf(dirSep));
+        int lastSep = tempDir.LastIndexOf(dirSep);
+        if (lastSep >= 0) {
+          tempDir = tempDir.Substring(0, lastSep);
+        }
 
         string contextName = GetServletContextName();
         // The result has the form parent\brilerix\appname, so each application gets its own folder
