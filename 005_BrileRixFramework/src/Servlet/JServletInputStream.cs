@@ -14,10 +14,22 @@ namespace BrileRix.Framework.Servlet {
 		}
 
 		/// <summary>
-		/// This reads up to len bytes without stopping at a newline.
+		/// This reads up to len bytes, stopping after a newline.
 		/// </summary>
 		public virtual int ReadLine(byte[] b, int off, int len) {
-			return Read(b, off, len);
+			int count = 0;
+			int n = 0;
+			while (count < len) {
+				n = Read(b, off + count, 1);
+				if (n <= 0) {
+					break;
+				}
+				count++;
+				if (b[off + count - 1] == (byte)'\n') {
+					break;
+				}
+			}
+			return count > 0 ? count : n;
 		}
 	}
 }

@@ -417,12 +417,6 @@ namespace BrileRix.Wsutility.Messaging.Transports.Http.Servlet {
                 }
             }
 
-            /// <summary>
-            /// This returns up to len bytes and does not stop at a line end.
-            /// </summary>
-            public override int ReadLine(byte[] b, int off, int len) {
-                return M_delegate.Read(b, off, len);
-            }
             public override int Available() {
                 return M_delegate.Available();
             }
