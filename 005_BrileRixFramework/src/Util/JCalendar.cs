@@ -223,15 +223,16 @@ namespace BrileRix.Framework.Util {
 			TimeZone previous = this.tz;
 
 			this.tz = tz;
+			this.jtz = null;
 
 			adjustAndSetTime(date, previous);
 		}
 
 		public void SetTimeZone(JTimeZone inJtz) {
-			this.jtz = inJtz;
-			// jtz has to be stored before the .NET zone is applied, because GetTimeZone returns it
+			// jtz has to be stored after the .NET zone is applied, because GetTimeZone returns it
 			// as it stands.
 			SetTimeZone(inJtz.GetNETTimeZone());			
+			this.jtz = inJtz;
 		}
 
 		public JTimeZone GetTimeZone() {
