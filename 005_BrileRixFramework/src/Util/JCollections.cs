@@ -623,15 +623,16 @@ namespace BrileRix.Framework.Util
 				// into the caller's array; otherwise the newly allocated array is used.
 				Object[] array2 = ( (array == inArr1) ? inArray : array);
 	      
-				for (int i=0; i < array.Length; i++) 
+				int size = Size();
+				for (int i=0; i < size; i++) 
 				{
 					array2[i] = new UnmodifiableEntryImpl ((IJMap_Entry)array [i]);
 				}
 	      
 				// When the array is longer than the set, the slot right after the last entry is
 				// set to null to mark the end, in the same way as the Java toArray.
-				if (array.Length < array2.Length)
-					array2[array.Length] = null;
+				if (size < array2.Length)
+					array2[size] = null;
 	      
 				return array2;
 			}
