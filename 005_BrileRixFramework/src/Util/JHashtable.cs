@@ -208,9 +208,11 @@ namespace BrileRix.Framework.Util
 		/// </summary>
 		public override int GetHashCode() 
 		{
-			// Object identity is used for the hash, not the contents, even though Equals compares
-			// the map.
-			return base.GetHashCode();
+			// The hash is taken from the contents, in the same way as Equals compares the map.
+			lock (this)
+			{
+				return this.theMap.GetHashCode();
+			}
 		}
 
 		/// <summary>
