@@ -328,7 +328,7 @@ namespace BrileRix.Framework.Util
 			{
 				char c = s[index++];
 				// Check if it's a '\' start of unicode/escape seq.
-				if(c=='\\')
+				if(c=='\\' && index<end)
 				{
 					// Skip this char and yank next char too
 					char nextC=s[index++];

@@ -244,6 +244,20 @@ namespace BrileRix.Tests.Util {
 				System.IO.File.Delete(path);
 			}
 		}
+
+		[Fact]
+		public void ALineEndingInABackslashLoadsWithTheRest() {
+			string path = System.IO.Path.GetTempFileName();
+			try {
+				System.IO.File.WriteAllText(path, "dir=logs\\\nlevel=INFO\n");
+				Properties props = new Properties();
+				props.Load(new BrileRix.Framework.IO.JFileInputStream(path));
+				Assert.StartsWith("logs", props.GetProperty("dir"));
+				Assert.Equal("INFO", props.GetProperty("level"));
+			} finally {
+				System.IO.File.Delete(path);
+			}
+		}
 	}
 
 	public class TimerTests {
