@@ -757,7 +757,12 @@ namespace BrileRix.Framework.Util
 				{
 					throw new InvalidOperationException("The iterator has no current member");
 				}
+				bool wasMinimum = currentMember == master.minimum;
+				if (currentMember.Left != null && currentMember.Right != null)
+					nextMember = currentMember;
 				master.performDelete(currentMember);
+				if (wasMinimum)
+					master.minimum = nextMember;
 				// Cleared so a second Remove without an intervening Next throws.
 				currentMember = null;
 				masterModCount = master.GetModCount();

@@ -203,6 +203,22 @@ namespace BrileRix.Tests.Util {
 		}
 
 		[Fact]
+		public void TreeIteratorRemoveVisitsEachElementOnceAndMovesTheFirst() {
+			JTreeSet set = new JTreeSet();
+			for (int k = 1; k <= 9; k++) set.Add(k);
+			IJIterator it = set.Iterator();
+			int seen = 0;
+			while (it.HasNext()) {
+				int k = (int) it.Next();
+				seen++;
+				if (k == 1 || k % 2 == 0) it.Remove();
+			}
+			Assert.Equal(9, seen);
+			Assert.Equal("[3,5,7,9]", set.ToString());
+			Assert.Equal(3, set.First());
+		}
+
+		[Fact]
 		public void HashSetsAreEqualRegardlessOfOrder() {
 			JHashSet a = new JHashSet();
 			JHashSet b = new JHashSet();
