@@ -619,6 +619,8 @@ namespace BrileRix.Framework.Util
 			private IJIterator masterIter;
 			private Object nextObject;
 			private Object currentObject;
+			// True when Next has returned currentObject but masterIter has not yet moved past it.
+			private bool advancePending;
 	 
 			internal SubSetImplIterator(SubSetImpl set)
 			{
@@ -637,7 +639,10 @@ namespace BrileRix.Framework.Util
 					// This object is lower than our start point, look for the next one
 					if (subset.hasFrom &&
 						Utils.Compare(subset.comparer,subset.fromElm,nextObject) > 0)
+					{
+						nextObject=null;
 						continue;
+					}
 
 					// See if this object overshoots the toElm mark
 					if(subset.hasTo &&
@@ -652,31 +657,35 @@ namespace BrileRix.Framework.Util
 
 			public bool HasNext()
 			{
+				if (advancePending)
+				{
+					advancePending = false;
+					// The lower bound is not rechecked here because master order is ascending.
+					if (masterIter.HasNext())
+					{
+						nextObject=masterIter.Next();
+						if(subset.hasTo && Utils.Compare(subset.comparer,subset.toElm,nextObject)<=0)
+						{
+							// Overshot, no next object
+							nextObject=null;
+						}
+					}
+					else
+						nextObject=null;
+				}
 				// null is the end marker, so a null element in master ends iteration early.
 				return ! (nextObject==null);
 			}
 
 			public object Next()
 			{
-				if (nextObject==null)
+				if (!HasNext())
 				{
 					throw new InvalidOperationException("Iterator past end");
 				}
 				
 				currentObject = nextObject;
-
-				// The lower bound is not rechecked here because master order is ascending.
-				if (masterIter.HasNext())
-				{
-					nextObject=masterIter.Next();
-					if(subset.hasTo && Utils.Compare(subset.comparer,subset.toElm,nextObject)<=0)
-					{
-						// Overshot, no next object
-						nextObject=null;
-					}
-				}
-				else
-					nextObject=null;
+				advancePending = true;
 		
 				return currentObject;
 			}
@@ -686,7 +695,16 @@ namespace BrileRix.Framework.Util
 				// Remove needs a preceding Next, and calling it twice in a row throws.
 				if (currentObject == null)
 					throw new InvalidOperationException("The iterator has no current member");
-				masterIter.Remove();
+				if (advancePending)
+					masterIter.Remove();
+				else
+				{
+					// masterIter has already moved past currentObject; reposition it after removal.
+					subset.master.Remove(currentObject);
+					masterIter=subset.master.Iterator();
+					if (nextObject != null)
+						while (masterIter.HasNext() && masterIter.Next() != nextObject) ;
+				}
 				// Blank the current object (so we don't allow a second remove of the same item.
 				currentObject=null;
 			}

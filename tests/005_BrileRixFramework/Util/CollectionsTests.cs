@@ -170,6 +170,15 @@ namespace BrileRix.Tests.Util {
 		}
 
 		[Fact]
+		public void ClearingASubSetRemovesOnlyItsRange() {
+			JTreeSet set = new JTreeSet();
+			foreach (int k in new[] { 1, 2, 3, 4, 5 }) set.Add(k);
+			Assert.Equal("[]", set.TailSet(6).ToString());
+			set.SubSet(2, 4).Clear();
+			Assert.Equal("[1,4,5]", set.ToString());
+		}
+
+		[Fact]
 		public void TreeMapUsesItsComparator() {
 			JTreeMap map = new JTreeMap(System.Collections.Comparer.Default);
 			JTreeMap reversed = new JTreeMap(new Reverse());
