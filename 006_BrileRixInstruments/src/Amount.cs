@@ -449,9 +449,9 @@ namespace BrileRix.Instruments {
 			bool succeeded = base.SetFrozenValue(indices, value);
 			if (succeeded)
 			{
-				// Reads the frozen maximum from the indexed member and stores it on this
-				// instrument, not on the member.
-				M_frozenAmount = GetFrozenMaximum(indices);
+				// Reads the frozen maximum from the indexed member and stores it on that
+				// member.
+				((Amount) FindInstrument(indices)).M_frozenAmount = GetFrozenMaximum(indices);
 			}
 			
 			return succeeded;

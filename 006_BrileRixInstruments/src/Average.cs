@@ -323,7 +323,7 @@ namespace BrileRix.Instruments
 			bool ok = base.SetFrozenValue(indexValues, value);
 			if (ok)
 			{
-				M_frozenAverage = GetFrozenMaximum(indexValues);
+				((Average) FindInstrument(indexValues)).M_frozenAverage = GetFrozenMaximum(indexValues);
 			}
 			return ok;
 		}
