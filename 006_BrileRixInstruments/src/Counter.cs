@@ -697,6 +697,7 @@ namespace BrileRix.Instruments {
 
         public virtual bool IncrementBy (int increment)
         {
+            lock (this) {
             // The addition is not checked for overflow, so a count near int.MaxValue wraps around
             // to negative numbers.
             Count += increment;
@@ -706,6 +707,7 @@ namespace BrileRix.Instruments {
                 Max = Count;
             if (Count < Min)
                 Min = Count;
+            }
 
             // Any increment other than zero counts as a change; an increment of 0 reports that
             // nothing changed.
