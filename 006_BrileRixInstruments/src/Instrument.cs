@@ -592,7 +592,11 @@ public abstract class Instrument {
         }
         
         public void SetState(string state) {
-            _setState(GetStateCode(state));
+            int code = GetStateCode(state);
+            if ((code < 0)) {
+                throw new SystemException(Errors.GetText("unknown-state", new JInteger(code)));
+            }
+            _setState(code);
         }
         
         /// <summary>
@@ -998,6 +1002,7 @@ public abstract class Instrument {
                 if ((deleteAll && (M_docHandle != null)))
                 {
                     IJList chgRecs = new JArrayList();
+                    lock (this)
                     lock (M_memberAccessLock)
                     {
                         IJIterator it = GetMemberInstances().Values().Iterator();
