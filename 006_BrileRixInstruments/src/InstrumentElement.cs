@@ -81,7 +81,7 @@ namespace BrileRix.Instruments
 			{
 				M_inst = inst;
 				M_qname = BuildQName(inst, uri);
-				M_elm = CreateElement(inst, M_qname, GetPrefix(inst), docInst.GetDOM(), false);
+				M_elm = CreateElement(inst, M_qname, GetPrefix(inst), docInst.GetDOM(), setDummyValues);
 
 				if (inst.IsAnIndexedInstrument())
 				{
