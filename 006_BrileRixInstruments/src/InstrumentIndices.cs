@@ -338,7 +338,17 @@ namespace BrileRix.Instruments {
     /// same string to stay consistent.
     /// </summary>
     public override System.Boolean Equals(System.Object o) {
-      return CompareTo(o) == 0;
+      if (System.Object.ReferenceEquals(this, o))
+        return true;
+      InstrumentIndices ii = o as InstrumentIndices;
+      if (ii == null)
+        return false;
+      try {
+        return CompareTo(ii) == 0;
+      }
+      catch (System.SystemException) {
+        return false;
+      }
     }
     public override System.Int32 GetHashCode() {
       return GetCombinedIndexValues().GetHashCode();
