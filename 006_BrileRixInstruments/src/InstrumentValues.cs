@@ -102,6 +102,7 @@ namespace BrileRix.Instruments
 			{
 				base.SetInvalid();
 				Average = double.NaN;
+				SumSquares = 0;
 			}
 		}
 
