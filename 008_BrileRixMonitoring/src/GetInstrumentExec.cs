@@ -10,6 +10,7 @@ using BrileRix.Xmlaccess.Intrinsics;
 using BrileRix.Xmlaccess.Xml;
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using System.Xml;
 
 namespace BrileRix.Monitoring
@@ -26,15 +27,16 @@ namespace BrileRix.Monitoring
         private static Logger M_logger = Logger.GetLogger(CLASS_NAME);
         private static readonly TextManager Errors = Package.Errors;
         /// <summary>
-        /// Maps instrument QName to the version number last put into the context, so a later call
-        /// can tell whether the document needs reloading.
+        /// Maps each context to its own map of instrument QName to the version number last put into
+        /// that context, so a later call can tell whether the document needs reloading. A context's
+        /// entry goes away with the context.
         /// </summary>
-        private IJMap M_docVersion;
+        private ConditionalWeakTable<Context, IJMap> M_docVersion;
         private Object M_docVersion_Lock;
 
         public GetInstrumentExec() : base() 
         {
-            M_docVersion = new JHashMap();
+            M_docVersion = new ConditionalWeakTable<Context, IJMap>();
             M_docVersion_Lock = new Object();
         }
 
@@ -141,6 +143,7 @@ namespace BrileRix.Monitoring
                     foundViaGuess = true;
                 }
                 DocumentInstance di = docCtx.Get(instrDocName);
+                IJMap ctxVersion = M_docVersion.GetValue(docCtx, k => new JHashMap());
 
                 if (di == null)
                 {
@@ -150,7 +153,7 @@ namespace BrileRix.Monitoring
                     {
                         di = docMember.GetDocumentInstance();
                         docCtx.Add(instrDocName, di);
-                        M_docVersion.Put(instQName, new JInteger(docMember.GetVersionNumber()));
+                        ctxVersion.Put(instQName, new JInteger(docMember.GetVersionNumber()));
                         if (isLoggable)
                         {
                             M_logger.Log(Level.FINER, Errors.GetText("add-to-context", new object[] { instrDocName }));
@@ -163,16 +166,16 @@ namespace BrileRix.Monitoring
                     {
                         lock (M_docVersion_Lock)
                         {
-                            // The null-context path above always records a version before this
-                            // branch can be reached for the same name.
-                            JInteger showCurrentVersion = (JInteger)M_docVersion.Get(instQName);
-                            if (docMember.GetVersionNumber() != showCurrentVersion.IntValue())
+                            // A document that another path put into this context has no version
+                            // recorded here yet, so it is reloaded too.
+                            JInteger showCurrentVersion = (JInteger)ctxVersion.Get(instQName);
+                            if (showCurrentVersion == null || docMember.GetVersionNumber() != showCurrentVersion.IntValue())
                             {
                                 di = docMember.GetDocumentInstance();
                                 docCtx.Add(instrDocName, di);
                                 // The Remove before Put keeps the map holding one entry per QName.
-                                M_docVersion.Remove(instQName);
-                                M_docVersion.Put(instQName, new JInteger(docMember.GetVersionNumber()));
+                                ctxVersion.Remove(instQName);
+                                ctxVersion.Put(instQName, new JInteger(docMember.GetVersionNumber()));
                                 if (isLoggable)
                                 {
                                     M_logger.Log(Level.FINER, Errors.GetText("readd-to-context", new object[] { instrDocName }));
