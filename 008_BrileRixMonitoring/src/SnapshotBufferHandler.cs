@@ -43,7 +43,7 @@ namespace BrileRix.Monitoring {
 			bool LG_FINEST = M_logger.IsLoggable(Level.FINEST);
 
 			// This count check is read outside the lock, so another thread may change the list
-			// between the check and the removal loop.
+			// between the check and the removal loop; the list is checked again under the lock.
 			if((!(M_Buffer).IsEmpty())
 				&& (M_Buffer_Size < GetEntryCount()))
 			{
@@ -57,7 +57,7 @@ namespace BrileRix.Monitoring {
 
 				lock(M_Buffer_Lock)
 				{
-				first_elem = (SnapshotBufferHandler.BufferElement)M_Buffer.GetFirst();
+				first_elem = M_Buffer.IsEmpty() ? null : (SnapshotBufferHandler.BufferElement)M_Buffer.GetFirst();
 				while(first_elem != null 
 					&& first_elem.M_Timestamp.Before(olderThan))
 				{
@@ -258,7 +258,7 @@ namespace BrileRix.Monitoring {
 				else if(curTS.After(curTSV.M_Timestamp))
 					index = FindInsertPosition(curTS, curInd, end);
 				else
-					index = -1;
+					index = curInd;
 			}
 
 			return index;

@@ -176,6 +176,19 @@ namespace BrileRix.Tests.Monitoring
             Assert.Contains("Client.fetchFromSnapshotBufferFault", Host.Management("<ap:fetchFromSnapshotBuffer xmlns:ap=\"" + AMF + "\" name=\"nothing\"/>"));
         }
 
+        [Fact]
+        public void ARecordWithTheTimeOfAMiddleRecordIsKept()
+        {
+            SnapshotBufferHandler buffer = new SnapshotBufferHandler(new QName(null, "history"), 3600000);
+            long now = JSystem.CurrentTimeMillis();
+            for (int i = 0; i < 5; i++)
+            {
+                buffer.RecordToBuffer("<r" + i + "/>", now + i * 1000);
+            }
+            buffer.RecordToBuffer("<again/>", now + 2000);
+            Assert.Equal(6, buffer.GetEntryCount());
+        }
+
         private static string Update(string instrument, string method, string xpath)
         {
             return "<ap:updateInstrument instrumentName=\"m:" + instrument + "\"><ap:methodCall methodName=\"" + method + "\"><ap:methodParameter>"
