@@ -97,7 +97,7 @@ namespace BrileRix.Monitoring
 		                    // are keyed by their indices, so a repeated key replaces the earlier
 		                    // entry.
 		                    if (valueIndices != null) // indexed values
-		                        valuesMap.Put(valueIndices, values);
+		                        valuesMap.Put(OrderIndices(protoInst, valueIndices), values);
 		                    else // non-indexed values
 		                        nonIndexedValues = values;
 		                }
@@ -163,7 +163,7 @@ namespace BrileRix.Monitoring
 		    }
 		    else
 		    {
-		        ret = VerifyThresholdValues(defined, thresholds);
+		        ret = VerifyThresholdValues(defined, thresholds) && ret;
 		    }
 		    return ret;
 		}
@@ -207,12 +207,23 @@ namespace BrileRix.Monitoring
 		    return ret;
 		}
 
+		private InstrumentIndices OrderIndices(Instrument inst, InstrumentIndices curIndices)
+		{
+		    InstrumentIndices orderedIndices = new InstrumentIndices(inst.GetIndices());
+		    String[] names = inst.GetIndices().GetIndexNames();
+		    for (int nCount = 0; nCount < names.Length; nCount++)
+		        orderedIndices.SetIndexValue(names[nCount], curIndices.GetIndexValue(names[nCount]));
+		    return orderedIndices;
+		}
+
 		/// <summary>
 		/// Each name in the defined set must appear in the current thresholds. Names that are not
 		/// in the set are not reported here.
 		/// </summary>
 		private bool VerifyThresholdValues(InstrumentThresholds definedThresholds, InstrumentThresholds currentThresholds)
 		{
+		    if (currentThresholds == null)
+		        return false;
 		    String[] definedNames = definedThresholds.GetThresholds();
 		    String[] currentNames = currentThresholds.GetThresholds();
 		    bool ret = true;
@@ -305,7 +316,6 @@ namespace BrileRix.Monitoring
 		            {
 		                M_config.ReportError(AgentConfig_Constants.ERROR, currentRoot, null, Errors, "dup-threshold", new Object[] { aName, M_setName });
 		            }
-		            namesList.Add(aName);
 		            JDouble value = new JDouble(thld);
 		            // A duplicate value is reported and is not added to the value list.
 		            if (!IsValueOK(valuesList, value))
@@ -313,7 +323,10 @@ namespace BrileRix.Monitoring
 		                M_config.ReportError(AgentConfig_Constants.ERROR, currentRoot, null, Errors, "dup-threshold-value", new Object[] { value, M_setName });
 		            }
 		            else
+		            {
+		                namesList.Add(aName);
 		                valuesList.Add(value);
+		            }
 		        }
 		        ret = new InstrumentThresholds((String[])namesList.ToArray(new String[0]));
 		        for (int nCount = 0; nCount < valuesList.Size(); nCount++)

@@ -282,6 +282,21 @@ namespace BrileRix.Tests.Monitoring
         }
 
         [Fact]
+        public void ThresholdValuesWithIndicesInAnotherOrderGoToTheirMember()
+        {
+            string ns = "urn:test:mon:order";
+            Assert.Contains("configurationOkay", Configure(ns,
+                "<ap:instrument instrumentName=\"perPair\" type=\"counter\"><ap:index name=\"a\"/><ap:index name=\"b\"/>"
+                + "<ap:indexValues><ap:indexValue name=\"a\" value=\"1\"/><ap:indexValue name=\"b\" value=\"2\"/></ap:indexValues></ap:instrument>", "", "",
+                "<ap:instrumentThresholdSet name=\"load\"><ap:threshold name=\"busy\"/></ap:instrumentThresholdSet>"
+                + "<ap:instrumentThresholdMapping name=\"pairLoad\" instrumentName=\"m:perPair\" thresholdSet=\"m:load\"><ap:values>"
+                + "<ap:index name=\"b\" value=\"2\"/><ap:index name=\"a\" value=\"1\"/><ap:threshold name=\"busy\" value=\"1.5\"/>"
+                + "</ap:values></ap:instrumentThresholdMapping>"));
+            // The values name the one member a=1, b=2; no second member is made for them.
+            Assert.Equal(1, Regex.Matches(Show(ns, "perPair"), "<count>").Count);
+        }
+
+        [Fact]
         public void ManagementUrlInstrumentShowsTheAgentsUrl()
         {
             string ns = "urn:test:mon:url";
