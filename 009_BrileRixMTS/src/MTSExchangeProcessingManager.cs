@@ -107,6 +107,8 @@ namespace BrileRix.MTS
                 // A queue size of zero or less disables the queue limit in AddMsgExchange.
                 MaxExchangeQueueSize = mtsCfg.GetMaxExchangeQueueSize();
                 MtsConfigured = true;
+
+                MaxOutMTSThreads();
             }
         }
 
