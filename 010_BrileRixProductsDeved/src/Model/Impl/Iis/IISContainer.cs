@@ -329,8 +329,9 @@ namespace BrileRix.Products.Deved.Model.Impl.Iis {
                             var comp = new KomUndiscoveredDeploymentImpl( relpath );
                             comp.AddMessage( "Cannot activate a deployment with a missing Web.config file." );
                             AddUndiscoveredDeployment( comp );
+                            return false;
                         }
-                        return false;
+                        return true;
                     }
 
                     // The read-only bit is masked out and compared with ReadOnly itself, so the
