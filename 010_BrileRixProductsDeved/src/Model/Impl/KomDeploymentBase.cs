@@ -70,6 +70,8 @@ namespace BrileRix.Products.Deved.Model.Impl
 			{
 				KomLogger.GetLogger().Info("Found custom WSDL file [" + customWSDLs + "]");
 				JBufferedReader reader = new JBufferedReader(new JFileReader(customWSDLs));
+				try
+				{
 				while (reader.Ready())
 				{
 					string wsdlUrl = reader.ReadLine();
@@ -96,6 +98,11 @@ namespace BrileRix.Products.Deved.Model.Impl
 							}
 						}
 					}
+				}
+				}
+				finally
+				{
+					reader.Close();
 				}
 			}
 		}		
