@@ -176,6 +176,13 @@ namespace BrileRix.Tests.Deved
         }
 
         [Fact]
+        public void ALastDurationWithADecimalPointIsRead()
+        {
+            ShowStatementExpressionEvaluator last = new ShowStatementExpressionEvaluator("last(true('AFTER'),300000.0)", JTimeZone.GetDefault());
+            Assert.Equal(300000L, last.GetEndDate().GetTime() - last.GetStartDate().GetTime());
+        }
+
+        [Fact]
         public void SendsATestMessageThroughTheAgent()
         {
             KomWebService echo = Echo();

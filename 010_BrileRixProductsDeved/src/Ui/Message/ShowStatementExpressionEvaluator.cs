@@ -97,14 +97,14 @@ namespace BrileRix.Products.Deved.Ui.Message {
         /// to IS_FAULT false and Fault to IS_FAULT true.
         /// </summary>
         private KomQueryCriterion AddRespTypeCriterion() {
-            if (RESPONSE_ANY.Equals(this._responseType)) {
+            if (StringSupport.EqualsIgnoreCase(RESPONSE_ANY, this._responseType)) {
                 return null;
             }
             bool val = false;
-            if (RESPONSE_VALID.Equals(this._responseType)) {
+            if (StringSupport.EqualsIgnoreCase(RESPONSE_VALID, this._responseType)) {
                 val = false;
             }
-            else if (RESPONSE_FAULT.Equals(this._responseType)) {
+            else if (StringSupport.EqualsIgnoreCase(RESPONSE_FAULT, this._responseType)) {
                 val = true;
             }
             return new EQCriterion(KomPredefinedProperty.IS_FAULT, new KomQueryValue(val));
@@ -503,7 +503,7 @@ namespace BrileRix.Products.Deved.Ui.Message {
                     // Only the second argument is used. It is subtracted directly from the current
                     // time in milliseconds. Example: 60000 gives a window from one minute ago
                     // until now.
-                    int duration = JInteger.ParseInt((string)processedArgs.Get(1));
+                    int duration = ParseInt((string)processedArgs.Get(1));
                     this.outer._endDate = new JDate();
                     this.outer._startDate = new JDate(this.outer._endDate.GetTime() - duration);
                     return "true()";
