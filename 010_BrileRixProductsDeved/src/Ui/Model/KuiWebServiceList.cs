@@ -42,9 +42,10 @@ namespace BrileRix.Products.Deved.Ui.Model {
 							uniqueNameMap.Put(displayName, wssKuiWs);
 						}
 					} catch (KuiWebServiceNotFoundException e) {
-						// The exception is created for logging and not thrown, so the service is
-						// still listed below; displayName may still be null.
+						// The exception is created for logging and not thrown, and the service is
+						// not listed; displayName may still be null.
 						new LoggedDevedException("Web Service [" + Support.ToString(displayName) + "] will not be used", e);
+						continue;
 					}
 					List.Put(wssKuiWs.GetId(), wssKuiWs);
 				}
@@ -77,13 +78,33 @@ namespace BrileRix.Products.Deved.Ui.Model {
 		}
 		internal class WebServiceComparator : IComparer {
 			private KuiWebServiceList _AP_this;
+			private JHashMap _known = new JHashMap();
 			internal WebServiceComparator(KuiWebServiceList _AP_this) {
 				this._AP_this = _AP_this;
 			}
+			private KomWebService Lookup(string id) {
+				KomWebService ws = (KomWebService)_known.Get(id);
+				if (null == ws) {
+					ws = KuiModel.GetContainer().GetWebService(id);
+					if (null != ws) {
+						_known.Put(id, ws);
+					}
+				}
+				return ws;
+			}
 			public virtual int Compare(object oLeft, object oRight) {
-				// Each comparison looks both ids up in the container again.
-				KomWebService left = KuiModel.GetContainer().GetWebService((string)oLeft);
-				KomWebService right = KuiModel.GetContainer().GetWebService((string)oRight);
+				// Each id is looked up in the container once and then remembered.
+				KomWebService left = Lookup((string)oLeft);
+				KomWebService right = Lookup((string)oRight);
+				if (null == left || null == right) {
+					if (null != left) {
+						return - 1;
+					}
+					if (null != right) {
+						return 1;
+					}
+					return string.CompareOrdinal((string)oLeft, (string)oRight);
+				}
 				if (left.IsManaged()) {
 					if (! right.IsManaged()) {
 						return - 1;
