@@ -119,7 +119,7 @@ public override void Render() {
 	    writer.Println();
 	    }
 
-	if (PARAM_DUMP.Equals(_action))  {
+	if (PARAM_DUMP.Equals(_action) && KomContainerFactory.GetContainer() != null)  {
 	    writer.Println(KomContainerFactory.GetContainer().Dump());
 	    }
 
@@ -138,7 +138,12 @@ public virtual String Dump() {
     StringBuilder builder = new StringBuilder();
     builder.Append("Deployments:\n\n");
 
-    IJList deployments = new JArrayList(KomContainerFactory.GetContainer().GetDeployments());
+    KomContainer container = KomContainerFactory.GetContainer();
+    if (container == null)  {
+	return builder.ToString();
+	}
+
+    IJList deployments = new JArrayList(container.GetDeployments());
     JCollections.Sort(deployments, new Sorter());
 
     IJIterator it = deployments.Iterator();
