@@ -132,8 +132,11 @@ namespace BrileRix.AgentSec.Authz {
     }
     // --------------------------------------------------------------------------
     private Strategy GetEffectiveStrategy() {
-      // A per-element strategy takes priority; without one, the facility strategy is read at each
-      // call, not captured at construction.
+      // A per-element strategy takes priority; a reference uses the strategy of the action it
+      // resolves to; otherwise the facility strategy is read at each call, not captured at construction.
+      if (Strategy == null && IsAnyReference() && Resolve() is CheckAccessAction) {
+        return ((CheckAccessAction)Resolve()).GetEffectiveStrategy();
+      }
       if (Strategy == null) {
         return AzCfg.GetFacilityStrategy();
 
