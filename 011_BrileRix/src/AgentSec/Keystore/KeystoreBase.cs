@@ -168,20 +168,21 @@ namespace BrileRix.AgentSec.Keystore
             XmlElement ksInnerElem =
                 DOM.GetFirstChildElement(elem, AMF_NAMESPACE);
 
-            if (DOM.IsNodeNamed(ksInnerElem, AMF_NAMESPACE, JAVA_KEYSTORE_TAG))
+            if (ksInnerElem != null && DOM.IsNodeNamed(ksInnerElem, AMF_NAMESPACE, JAVA_KEYSTORE_TAG))
             {
                 return new JavaKeystore(qname, ksInnerElem, encryptor);
             }
 
-            if (DOM.IsNodeNamed(ksInnerElem, AMF_NAMESPACE, MSCERT_KEYSTORE_TAG))
+            if (ksInnerElem != null && DOM.IsNodeNamed(ksInnerElem, AMF_NAMESPACE, MSCERT_KEYSTORE_TAG))
             {
                 return new MSCertKeystore(qname, ksInnerElem, encryptor);
             }
 
-            // This also covers a first child named differently; ksInnerElem must be non-null here,
-            // or reading its Name fails.
+            // This also covers a first child named differently; with no such child the outer
+            // element is reported instead.
+            XmlElement badElem = ksInnerElem != null ? ksInnerElem : elem;
             throw new KeystoreConfigException("Unknown keystore style: " +
-                                              Support.ToString(ksInnerElem.Name), ksInnerElem);
+                                              Support.ToString(badElem.Name), badElem);
         }
 
         private static Keystore CreateDefaultInstance()
@@ -291,8 +292,8 @@ namespace BrileRix.AgentSec.Keystore
          */
         public virtual void RegisterKeyConfiguration(String alias, KeyConfig keyConf)
         {
-            // Only the configuration map changes, so PwdsByAliases can still hold an older
-            // password for this alias, and GetPrivateKey keeps using that old one.
+            // Both maps are written so that GetPrivateKey sees the alias with its current password.
+            PwdsByAliases.Put(alias, keyConf != null ? keyConf.GetPassword() : null);
             KeyConfigByAliases.Put(alias, keyConf);
         }
 
