@@ -12,6 +12,6 @@ public class XmlEncRuntimeException : RuntimeExceptionWithCause, BrileRix.Common
   private Exception Cause;
   public XmlEncRuntimeException() { Cause = this; }
   public XmlEncRuntimeException(string message) : base(message) { Cause = this; }
-  public XmlEncRuntimeException(string message, Exception cause) : base(message) { Cause = this; }
+  public XmlEncRuntimeException(string message, Exception cause) : base(message, cause) { Cause = cause; }
 }
 }
