@@ -276,8 +276,15 @@ namespace BrileRix.Security.PIP.Netegrity
 		System_String uidenErrMsg = null;
 		System_String urolErrMsg = null;
 		XmlNode child = root.FirstChild;
-		while (child != null)
+		XmlNode resumeAt = null;
+		while (child != null || resumeAt != null)
 			{
+			if (child == null)
+				{
+				child = resumeAt.NextSibling;
+				resumeAt = null;
+				continue;
+				}
 			if (child.NodeType != XmlNodeType.Element)
 				{
 				child = child.NextSibling;
@@ -371,11 +378,14 @@ namespace BrileRix.Security.PIP.Netegrity
 						XmlNode attChild = child;
 						if (attChild != null && attChild.FirstChild != null)
 							{
+							resumeAt = attChild;
 							child = attChild.FirstChild;
+							continue;
 							}
 						else
 							{
-							break;
+							child = child.NextSibling;
+							continue;
 							}
 						}
 					else if (ctn.Equals(ATTRIBUTE_SELECTOR_TAG))
@@ -945,18 +955,20 @@ namespace BrileRix.Security.PIP.Netegrity
 						{
 						int index =
 							pattern.IndexOf( _AP_this.PatternWildCard );
-						if (index == 0)
+						if (index == 0 && pattern.EndsWith(_AP_this.PatternWildCard))
+							Contains.Add(cur);
+						else if (index == 0)
 							Ends = cur;
 						else
 							Starts = cur;
 						break;
 						}
-					if (i == last)
+					if (i == last && !pattern.StartsWith(_AP_this.PatternWildCard))
 						{
 						Starts = cur;
 						continue;
 						}
-					if (i == count)
+					if (i == count && !pattern.EndsWith(_AP_this.PatternWildCard))
 						{
 						Ends = cur;
 						break;
