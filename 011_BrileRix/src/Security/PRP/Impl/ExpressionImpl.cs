@@ -77,7 +77,7 @@ namespace BrileRix.Security.PRP.Impl
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return ExpressionText == null ? 0 : ExpressionText.GetHashCode();
         }
 
         /// <summary>
