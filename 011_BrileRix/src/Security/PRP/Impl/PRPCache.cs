@@ -203,7 +203,7 @@ namespace BrileRix.Security.PRP.Impl
 			{
 				if (Logger.IsLoggable(Level.FINEST))
 				{
-					Logger.Log(Level.FINEST, target == null?"null":((PolicyImpl) target).Dump());
+					Logger.Log(Level.FINEST, target == null?"null":target.GetAsString());
 				}
 				
 				string key = target.GetAsString();
@@ -301,7 +301,7 @@ namespace BrileRix.Security.PRP.Impl
             {
                 if (Logger.IsLoggable(Level.FINEST))
                 {
-                    Logger.Log(Level.FINEST, target == null ? "null" : ((PolicyImpl)target).Dump());
+                    Logger.Log(Level.FINEST, target == null ? "null" : target.GetAsString());
                 }
 
                 string key = target.GetAsString();
@@ -424,6 +424,8 @@ namespace BrileRix.Security.PRP.Impl
 		/// </summary>
 		internal virtual IJList ListPending()
 		{
+            lock (this)
+            {
             // return list of policies that are in the cached progress state
             JArrayList list = new JArrayList();
             IJIterator it = ((BaseMap)ListAP).Values().Iterator();
@@ -439,6 +441,7 @@ namespace BrileRix.Security.PRP.Impl
             // arrived in thsi PEP.
             JCollections.Sort(list, new PolicyOrderComparator(this));
             return list;
+            }
         }
 
         /// <summary>
