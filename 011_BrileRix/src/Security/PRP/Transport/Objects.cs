@@ -131,10 +131,12 @@ namespace BrileRix.Security.PRP.Transport
                 {
                     wrapper = (PRPWrapper)(JClassLoader.NewInstance(Cls));
                 }
-                catch (Exception)
+                catch (Exception t)
                 {
-                    // If the wrapper cannot be built, null is returned and the position does not
-                    // move, so the next call tries the same node again.
+                    // If the wrapper cannot be built, the error is printed, the current node is
+                    // passed over and null is returned.
+                    ThrowableSupport.printStackTraceToConsole(t);
+                    Node = GoNext(Node, true);
                     return null;
                 }
                 wrapper.SetNode(Node);
