@@ -148,7 +148,7 @@ namespace BrileRix.Security.PRP.Transport
 
         public virtual System.String GetError()
         {
-            return Reason;
+            return Reason ?? "";
         }
 
         public virtual void SetErrorInfo(System.String info)

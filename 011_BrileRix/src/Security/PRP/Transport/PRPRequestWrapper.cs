@@ -226,7 +226,7 @@ namespace BrileRix.Security.PRP.Transport
 
         public virtual System.String GetError()
         {
-            return Common.GetPathValue(Node, ERROR + "/" + REASON, "http://namespace.brilerix.com/amf");
+            return Common.GetPathValue(Node, ERROR + "/" + REASON, "http://namespace.brilerix.com/amf") ?? "";
         }
 
         public virtual void SetErrorInfo(System.String info)
