@@ -260,7 +260,7 @@ namespace BrileRix.Security.Util
 		/// </summary>
 		public static void CopyBytes(byte[] from, int start, byte[] to, int offset)
 		{
-			CopyBytes(from, start, from.Length, to, offset);
+			CopyBytes(from, start, from.Length - start, to, offset);
 		}
 
 		/// <summary>
