@@ -106,7 +106,11 @@ namespace BrileRix.TeeFilter {
 	if ( ! tryOrder[i].Exists() ) continue;
 	try {
 	  JFileInputStream fis = new JFileInputStream( tryOrder[i] );
-	  result = DocumentInstanceFactory.Create( fis, false );
+	  try {
+	    result = DocumentInstanceFactory.Create( fis, false );
+	  } finally {
+	    fis.Close();
+	  }
 	  return result;           
 	} catch ( IOException ioe ) {
 	  if ( exceptions == null ) exceptions = new JArrayList();
