@@ -95,6 +95,7 @@ public class AlertTimesTracker
         ((JDate) MOrderedTimes.GetLast()).CompareTo(newTime) < 0))
     {
       MOrderedTimes.AddLast(newTime);
+      return;
     }
 
     IJListIterator iter = (useIter == null) ? MOrderedTimes.ListIterator()
