@@ -198,6 +198,27 @@ namespace BrileRix.Tests.Timers
         }
 
         [Fact]
+        public void InternalTimerWithNoTimeLeftAfterItsClockIsSetStopsAlerting()
+        {
+            InternalTimerMgr timers = new InternalTimerMgr();
+            Calls calls = new Calls();
+            DateTime stop = DateTime.UtcNow.AddMinutes(5);
+            ScheduleDef sched = XMLScheduleParser.GetSchedule("<ap:schedule xmlns:ap=\"" + AMF + "\"><ap:second>0-59</ap:second>"
+                + "<ap:stopTime>" + XsdTime(stop) + "</ap:stopTime></ap:schedule>");
+            sched.SetTimerName(new BrileRix.Xmlaccess.Xml.QName(TIMERS_NS, "stopping"));
+            timers.CreateTimer(sched, calls);
+            Thread.Sleep(2500);
+            Assert.True(calls.Count > 0);
+            // A clock past the stop time leaves no further time: the timer's requests end.
+            timers.SetVirtualClock(sched.GetTimerName(), new ScheduleDate(BrileRix.Framework.Lang.JSystem.CurrentTimeMillis() + 3600000L, (JTimeZone) null));
+            Thread.Sleep(500);
+            int count = calls.Count;
+            Thread.Sleep(3000);
+            timers.CancelAllTimers();
+            Assert.Equal(count, calls.Count);
+        }
+
+        [Fact]
         public void AnAlertOutOfOrderTakesItsNextTimeInTheTracker()
         {
             JArrayList requests = new JArrayList();

@@ -331,6 +331,7 @@ namespace BrileRix.Timers
 						}
 						else
 						{
+							MInternalTimer.CancelTimer(request.TimerId());
 							it.Remove();
 							if (Log)
 							{
