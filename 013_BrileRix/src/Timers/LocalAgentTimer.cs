@@ -396,11 +396,11 @@ namespace BrileRix.Timers
 				else
 				{
 					// Fixed-rate tasks are repeated by JTimer itself; only one-shot tasks are
-					// rescheduled by hand. The next time is passed without removing the virtual
-					// offset.
+					// rescheduled by hand. The virtual offset is removed from the next time, as in
+					// GetStartTime.
 					if (!TimerConsts.IsRepeatableClockUnit(MTimerReq.Interval()))
 					{
-						JDate nextTime = new JDate(schedTime);
+						JDate nextTime = new JDate(schedTime - MTimerReq.GetVirtOffs());
 						outerInstance.Schedule(this, nextTime);
 						if (logFinest)
 						{
