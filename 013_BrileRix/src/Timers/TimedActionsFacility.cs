@@ -216,6 +216,12 @@ public class TimedActionsFacility : Facility {
             SLogger.Log(Level.FINEST, "destroy: cancelling configured timers");
         // Cancel the configured timers
         oldFacConf.CancelAllTimers(oldFacConf.GetACFTimers());
+        IJIterator upIter = oldFacConf.GetUpgradedTimers().Iterator();
+        while (upIter.HasNext()) {
+            ACFTimer upTimer = (ACFTimer)upIter.Next();
+            upTimer.CancelRequests();
+            MAlertMgr.RemoveTimer(upTimer);
+        }
 
         // Destroy all Internal Timers
         if (null != MInternalTimerMgr) {
@@ -478,9 +484,13 @@ public class TimedActionsFacility : Facility {
                         }
                     } else {
                         // A second timer with a name already placed is reported as an error, yet
-                        // it is still registered and replaces the earlier entry in the map.
-                        if (MACFTimers.Get(tGen.GetName()) != null) {
+                        // it is still registered and replaces the earlier entry in the map; the
+                        // earlier timer is cancelled first.
+                        ACFTimer prevTimer = (ACFTimer)MACFTimers.Get(tGen.GetName());
+                        if (prevTimer != null) {
                             conf.ReportError(AgentConfig_Constants.ERROR, tconf.GetRootNode(), null, SErrors.GetString("dup-timer-name"), tGen.GetName());
+                            prevTimer.CancelRequests();
+                            _AP_this.MAlertMgr.RemoveTimer(prevTimer);
                         }
                         _AP_this.MAlertMgr.AddNewTimer(tGen);
                         MACFTimers.Put(tGen.GetName(), tGen);
