@@ -57,6 +57,10 @@ namespace BrileRix.Timerutil
 		{
 			get 
 			{
+				if (MMessId == null)
+				{
+					return base.Message;
+				}
 				return SErrors.GetFormatted(MMessId, MParams);
 			
 			} 
