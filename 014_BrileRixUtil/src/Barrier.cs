@@ -63,6 +63,11 @@ namespace BrileRix.Util
 
 			lock(Lock){
 				Threads.Remove(key);
+				if (Waiting > 0 && Waiting >= Threads.Size())
+				{
+					Waiting = 0;
+					BrileRix.System_Mappings.Object.notifyAll(Lock);
+				}
 			}
 		}
 
