@@ -640,7 +640,10 @@ namespace BrileRix.Util
                         int bufPos = (int)(fileOffset - len);
                         // A start beyond the buffered data yields 0 bytes, not an error.
                         int n = Math.Max(0, Math.Min(remCount, BufOffset - bufPos));
-                        JSystem.Arraycopy(Buffer, bufPos, arr, arrOffset, n);
+                        if (n > 0)
+                        {
+                            JSystem.Arraycopy(Buffer, bufPos, arr, arrOffset, n);
+                        }
                         remCount -= n;
                     }
                     catch (Exception t)
