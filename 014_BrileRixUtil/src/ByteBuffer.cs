@@ -343,9 +343,13 @@ namespace BrileRix.Util
 
             public virtual void CopyToStream(BrileRix.Framework.IO.JOutputStream @out)
             {
-                // This copies the parent's current contents, which may extend past the snapshot
-                // length of this stream.
-                parent.CopyToStream(@out);
+                // This copies the bytes of this stream's snapshot that have not yet been read.
+                byte[] buf = new byte[4096];
+                int len;
+                while ((len = Read(buf)) >= 0)
+                {
+                    @out.Write(buf, 0, len);
+                }
             }
         }
     }
