@@ -20,7 +20,7 @@ namespace BrileRix.Util.CommandLine
                 // Every descriptor is registered under its short name. Entries with a 0 short name
                 // overwrite each other, and later entries replace earlier ones.
                 Snames.Put(new JCharacter(od.ShortName), od);
-                if (od.LongName != null)
+                if (od.LongName != null && od.LongName.Length > 0)
                 {
                     Lnames.Put(od.LongName, od);
                 }
