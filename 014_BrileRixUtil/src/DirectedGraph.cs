@@ -416,6 +416,11 @@ namespace BrileRix.Util
 							}
 							catch (PartialOrderException p)
 							{
+								// The child still took an order before reporting the partial order.
+								if (leastOrder < 0 || (child.order < leastOrder))
+								{
+									leastOrder = child.order;
+								}
 								if (partialException != null)
 								{
 									partialException.Add(p);
