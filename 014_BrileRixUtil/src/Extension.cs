@@ -106,7 +106,15 @@ namespace BrileRix.Util
 					Properties p = new Properties();
 					// A missing or unreadable file throws, and the catch below turns that into a
 					// fall-through to the next source.
-					p.Load(new JFileInputStream(propertyFile));
+					JFileInputStream fis = new JFileInputStream(propertyFile);
+					try
+					{
+						p.Load(fis);
+					}
+					finally
+					{
+						fis.Close();
+					}
 					property = p.GetProperty(key);
 					if (property != null)
 					{
@@ -141,7 +149,15 @@ namespace BrileRix.Util
 				// through.
 				string propertyFile = "" + JSystem.GetProperty("java.home") + JFile.Separator + "lib" + JFile.Separator + component + ".properties";
 				Properties p = new Properties();
-				p.Load(new JFileInputStream(propertyFile));
+				JFileInputStream fis = new JFileInputStream(propertyFile);
+				try
+				{
+					p.Load(fis);
+				}
+				finally
+				{
+					fis.Close();
+				}
 				property = p.GetProperty(key);
 				if (property != null)
 				{
