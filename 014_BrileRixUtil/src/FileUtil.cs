@@ -273,7 +273,20 @@ namespace BrileRix.Util
 			JByteArrayOutputStream outStream = new JByteArrayOutputStream();
 			// Closing a byte array stream has no effect on ToByteArray, so the bytes are still
 			// available afterwards.
-			Copy(inStream, outStream, closeStream);
+			if (closeStream)
+			{
+				Copy(inStream, outStream, closeStream);
+			}
+			else
+			{
+				byte[] data = new byte[8192];
+				int count = inStream.Read(data);
+				while (count > 0)
+				{
+					outStream.Write(data, 0, count);
+					count = inStream.Read(data);
+				}
+			}
 			return outStream.ToByteArray();
 		}
 
