@@ -18,9 +18,9 @@ namespace BrileRix.Util
 		public Filename(JFile f)
 		{
 
-			// The parent is concatenated with a separator, so a file with no parent gets a dirname
-			// of the separator alone (null becomes empty).
-			Dirname = "" + f.GetParent() + PATH_SEPARATOR;
+			// The parent is concatenated with a separator; a file with no parent gets an
+			// empty dirname.
+			Dirname = f.GetParent() == null ? "" : "" + f.GetParent() + PATH_SEPARATOR;
 			Basename = f.GetName();
 			int idot = Basename.LastIndexOf('.');
 			// A leading dot (hidden file) or a trailing dot is not treated as an extension;
