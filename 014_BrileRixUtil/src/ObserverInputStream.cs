@@ -68,10 +68,10 @@ namespace BrileRix.Util
 			byte[] junk = new byte[8192];
 			long total = 0;
 			// Skipped bytes are read and echoed rather than skipped, so the observer still sees
-			// every byte; the count can exceed n by up to one buffer.
+			// every byte; no more than n bytes are consumed.
 			while (total < n)
 			{
-				int nr = M_real.Read(junk, 0, junk.Length);
+				int nr = M_real.Read(junk, 0, (int)System.Math.Min(junk.Length, n - total));
 				if (nr < 0)
 				{
 					break;
