@@ -166,16 +166,16 @@ namespace BrileRix.Util.Pool
                         M_outstanding--;
                         item.MarkIdle();
                         M_items.AddLast(item);
-                        // Wakes one waiter, which will either take this item or find room to
+                        // Wakes all waiters; one will either take this item or find room to
                         // create a new one.
-                        System_Mappings.Object.notify(M_items);
+                        System_Mappings.Object.notifyAll(M_items);
                     }
                     else
                     {
                         M_outstanding--;
                         // Even a discarded item frees a slot, so a waiter is woken to let the
                         // policy create a replacement.
-                        System_Mappings.Object.notify(M_items);
+                        System_Mappings.Object.notifyAll(M_items);
                     }
                 }
                 if (!reusable)
@@ -200,6 +200,7 @@ namespace BrileRix.Util.Pool
             lock (M_items)
             {
                 M_outstanding--;
+                System_Mappings.Object.notifyAll(M_items);
             }
         }
 
@@ -253,7 +254,7 @@ namespace BrileRix.Util.Pool
         {
             lock (M_items)
             {
-                // Relies on PutPoolable's notify to re-check the count; Destroyed does not notify.
+                // Relies on the notify from PutPoolable or Destroyed to re-check the count.
                 while (M_outstanding > 0)
                 {
                     try
