@@ -151,7 +151,7 @@ namespace BrileRix.Util
                 rc = GetRefCount(Thread.CurrentThread);
                 // A thread that already reads re-enters without waiting, even if writers are
                 // queued, to avoid deadlocking on itself.
-                if (rc.ReadCount == 0)
+                if (rc.ReadCount == 0 && rc.WriteCount == 0)
                 {
                     // New readers also wait while any writer is queued, so a stream of readers
                     // cannot starve writers.
