@@ -298,7 +298,7 @@ namespace BrileRix.Util
 				String name;
 				while ((name = br.ReadLine()) != null) {
 					name = name.Trim();
-					if (name.StartsWith(ASSEMBLY_LIST_COMMENT)) // skip comments
+					if (name.Length == 0 || name.StartsWith(ASSEMBLY_LIST_COMMENT)) // skip blank lines and comments
 						continue;
 					bfr.Add(name);
 					myLogger.Log(Level.FINEST, "Adding assembly name to assembly-list " + name);
