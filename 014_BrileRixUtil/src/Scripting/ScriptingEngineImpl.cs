@@ -157,7 +157,11 @@ namespace BrileRix.Util.Scripting {
 					}
 				} else {
 					Type type = compiledAssembly.GetType(engine.RootNamespace + ".Script");
-					MethodInfo mInfo = type.GetMethod(functionName);
+					MethodInfo mInfo = type == null ? null : type.GetMethod(functionName);
+					if(mInfo == null) {
+						Lgr.Severe("Method '"+functionName + "' not found within class " + engine.RootNamespace + ".Script");
+						return errors;
+					}
 
 					for(int i = 0; args != null && i<args.Length; i++) {
 						args[i] = Framework.Lang.ReflectionSupport.Unbox(args[i]);
