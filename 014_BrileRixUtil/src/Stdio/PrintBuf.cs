@@ -887,6 +887,7 @@ namespace BrileRix.Util.Stdio
             this.PadLeft(length);
             StringBuilder.append(this.M_buf, str);
             this.PadRight(length);
+            this.M_put = this.M_buf.Length - this.M_bufStart;
             // Moves on to the literal text after this conversion directly, without the count check
             // done in PadAndCompleteConversion.
             this.CopyFromFormat();
@@ -1018,10 +1019,9 @@ namespace BrileRix.Util.Stdio
                             // A lone '%' at the end of the format is rejected.
                             throw new ArgumentException("Invalid format string '" + Support.ToString(this.M_fmt) + "'");
                         }
-                        // "%%" writes a single '%'. The decrement offsets the increment below.
+                        // "%%" writes a single '%', which is counted by the increment below.
                         if (formatChar == 0x25)
                         {
-                            this.M_put--;
                         }
                         else
                         {
