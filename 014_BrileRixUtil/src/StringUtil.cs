@@ -355,13 +355,15 @@ namespace BrileRix.Util
 				return false;
 
 			// Only lengths are matched, not counts; {"a","a","b"} and {"a","b","b"} compare true
-			// because only distinct keys of right are looked up in left.
+			// because only the sets of distinct keys are compared.
 			if (right.Length != left.Length)
 				return false;
 
 			// Only key sets are compared, so order and the stored positions do not matter.
 			IJSet rightkeys = MakeMap (right).KeySet();
 			IJSet leftkeys = MakeMap (left).KeySet();
+			if (rightkeys.Size() != leftkeys.Size())
+				return false;
 			IJIterator keys = rightkeys.Iterator();
 			while (keys.HasNext())
 			{
