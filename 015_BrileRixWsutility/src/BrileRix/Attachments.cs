@@ -177,11 +177,13 @@ namespace BrileRix
                 {
                     DimeAttachment    da = _theCollection[partNum];
                     Stream          stre = da.Stream;
-                    // Assumes the attachment stream reports its Length; a single Read fills the
-                    // buffer, and the cast limits a part to int range.
+                    // Assumes the attachment stream reports its Length; reads repeat until the
+                    // buffer is filled, and the cast limits a part to int range.
                     buffer               = new byte     [stre.Length];
 
-                    stre.Read(buffer, 0, (int) stre.Length);
+                    int total = 0, n;
+                    while (total < buffer.Length && (n = stre.Read(buffer, total, buffer.Length - total)) > 0)
+                        total += n;
                     retval               = new MemoryStream (buffer, false);
                     // The cache key is the part index, so any change to the collection order must
                     // clear the cache, as SetRootPart does.
@@ -330,7 +332,7 @@ namespace BrileRix
 
                         header = doc.CreateElement (HEADER_TAG, "http://namespace.brilerix.com/amf");
                         header.SetAttribute (NAME_TAG, "Content-Length");
-                        header.AppendChild (doc.CreateTextNode(da.ChunkSize.ToString()));
+                        header.AppendChild (doc.CreateTextNode(getAttachmentStream(i).Length.ToString()));
                         attach.AppendChild (header);
 
 
