@@ -37,7 +37,10 @@ namespace BrileRix.Wsutility.Messaging.Messages
             {
                 // Reports the bytes facet only while the stream is held; once it is dropped, the
                 // base decides.
-                return ( M_stream != null);
+                if (M_stream != null)
+                {
+                    return true;
+                }
             }
             return base.HasFacet(facet);
         }
