@@ -98,11 +98,12 @@ namespace BrileRix.Wsutility.Messaging.Messages
 			
 			String externalEncoding = GetEncoding();
 			
-			// With no declared charset, parsing the document is used to find one; the parse is
-			// expected to set the owner's charset.
+			// With no declared charset, parsing the document is used to find one; the parsed
+			// document's charset is then stored on the owner.
 			if (externalEncoding == null)
 			{
 				SetDocFromBytes(); // generate M_doc from M_bytes
+				SetEncoding(M_doc.GetEncoding());
 				if (GetEncoding() == null)
 					throw new System.InvalidOperationException("Failed to determine the encoding of a document by " + "parsing it.");
 				return BuildBytesFromDoc(encoding);
