@@ -66,7 +66,14 @@ namespace BrileRix.Wsutility.Messaging.Packagings.Dime.Wse
 		{
 			throw new MessageException("Couldn\'t access file " + path, ex);
 		}
-		return new WseDimeMessagePartList(fin);
+		try
+		{
+			return new WseDimeMessagePartList(fin);
+		}
+		finally
+		{
+			fin.Close();
+		}
 	}
 
 	public WseDimeMessagePartList()
