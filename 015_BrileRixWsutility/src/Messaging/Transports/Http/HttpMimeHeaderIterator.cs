@@ -36,7 +36,8 @@ namespace BrileRix.Wsutility.Messaging.Transports.Http
                         // Once the underlying headers run out, the iterator is dropped and the
                         // next branch adds the MIME-Version entry.
                         M_iter = null;
-                        return false;
+                        M_seenMimeVersion = false;
+                        return Next();
                     }
                     string name = M_iter.Name();
                     if (StringSupport.EqualsIgnoreCase(HttpUtils.MIME_VERSION, name))
