@@ -198,9 +198,11 @@ namespace BrileRix.Wsutility.Messaging.Transports.Http.Servlet {
                 if (!M_outer.M_mutableHeaders) {
                     return base.GetIntHeader(name);
                 }
-                // A missing or non-numeric header goes straight to ParseInt, so no -1 default
-                // applies here.
+                // A missing header gives -1. A non-numeric header goes straight to ParseInt.
                 string val = GetHeader(name);
+                if ( val == null ) {
+                    return -1;
+                }
                 return JInteger.ParseInt(val);
             }
 
