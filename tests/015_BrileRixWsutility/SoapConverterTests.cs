@@ -40,6 +40,17 @@ namespace BrileRix.Tests.Wsutility {
 		}
 
 		[Fact]
+		public void ServletOutputWrittenAfterResetIsTheBody() {
+			ServletResponseMessage message = new ServletResponseMessage(null, null);
+			IJHttpServletResponse response = message.GetHttpServletResponse();
+			response.GetOutputStream().Write(Encoding.UTF8.GetBytes("<old/>"));
+			response.Reset();
+			response.GetOutputStream().Write(Encoding.UTF8.GetBytes("<new/>"));
+
+			Assert.Equal("<new/>", Encoding.UTF8.GetString(message.GetMessageContent().GetBytesContent()));
+		}
+
+		[Fact]
 		public void HeaderNamesAreFoundInAnyLetterCase() {
 			BasicHttpRequestMessage message = new BasicHttpRequestMessage();
 			message.AddMessageHeader("X-Shop", "acme");

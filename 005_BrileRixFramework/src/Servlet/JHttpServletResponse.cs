@@ -135,8 +135,7 @@ namespace BrileRix.Framework.Servlet {
 		}
 
 		public void AddDateHeader(string name, long val) {
-			// The date goes out as the raw number converted to text, not as an HTTP date string.
-			AddHeader(name, JLong.ToString(val));
+			AddHeader(name, new System.DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc).AddMilliseconds(val).ToString("r", System.Globalization.CultureInfo.InvariantCulture));
 		}
 
 		public void AddIntHeader(string name, int val) {

@@ -185,7 +185,7 @@ public class ServletResponseMessage : BrileRix.Wsutility.Messaging.Transports.Ht
             }
 
             public virtual void  AddDateHeader(string name, long value) {
-                AddHeader(name, BrileRix.Framework.Lang.JLong.ToString(value));
+                AddHeader(name, new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds(value).ToString("r", System.Globalization.CultureInfo.InvariantCulture));
             }
 
             public virtual void  AddHeader(string name, string value) {
@@ -236,7 +236,7 @@ public class ServletResponseMessage : BrileRix.Wsutility.Messaging.Transports.Ht
             }
 
             public virtual void  SetDateHeader(string name, long value) {
-                SetHeader(name, BrileRix.Framework.Lang.JLong.ToString(value));
+                SetHeader(name, new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds(value).ToString("r", System.Globalization.CultureInfo.InvariantCulture));
             }
 
             public virtual void  SetHeader(string name, string value) {
@@ -294,8 +294,8 @@ public class ServletResponseMessage : BrileRix.Wsutility.Messaging.Transports.Ht
             }
 
             /// <summary>
-            /// Clears status, headers and content on the message, but the wrapper's stream still
-            /// points at the old buffer, so later writes through it do not reach the new content.
+            /// Clears status, headers and content on the message, and points the wrapper's stream
+            /// at the new buffer, so later writes through it reach the new content.
             /// </summary>
             public virtual void  Reset() {
                 if (M_committed) {
@@ -303,7 +303,10 @@ public class ServletResponseMessage : BrileRix.Wsutility.Messaging.Transports.Ht
                 }
                 _AP_this.SetHttpStatusCode(200);
                 _AP_this.M_headers.ClearHeaders();
-                _AP_this.SetMessageContent(new BytesMessageContentCache());
+                JByteArrayOutputStream baos = new JByteArrayOutputStream();
+                _AP_this.SetMessageContent(new BytesStreamMessageContentCache(_AP_this, baos));
+                M_stream.M_delegate = baos;
+                M_stream.M_writer = new JPrintWriter(baos);
             }
 
             /// <summary>
