@@ -231,13 +231,14 @@ namespace BrileRix.Wsutility.Wsclient
 				{
 					throw new TransportException(4, 268435456, "Missing address location in SOAP address for WSDL port " + Support.ToString(dest.GetPort().GetName()));
 				}
-				// Without an operation extension the location is read and checked but never
-				// applied, yet the binding still counts as matched.
+				// Without an operation extension the location is still applied, with no
+				// SOAPAction, and the binding counts as matched.
+				soapAction = null;
 				if (operation != null)
 				{
 					soapAction = ((SOAPOperation)operation).GetSOAPAction();
-					Set(location, soapAction);
 				}
+				Set(location, soapAction);
 				return true;
 			}
 			return false;
