@@ -661,9 +661,9 @@ namespace BrileRix.Wsutility.Wsclient
 			{
 				try
 				{
-					// On success M_encoding is left as it was; callers are responsible for keeping
-					// it consistent with the new bytes.
+					// On success M_encoding is updated so it stays consistent with the new bytes.
 					M_bytes = StringSupport.GetBytes(M_string, encoding);
+					M_encoding = encoding;
 				}
 				catch (JUnsupportedEncodingException exc)
 				{
