@@ -94,8 +94,9 @@ namespace BrileRix.Wsutility.Wsclient.Http
 
 				if (operation != null)
 				{
-					// The operation's verb replaces the binding default even when it is null.
-					M_verb = ((HTTPOperation)operation).GetVerb();
+					// The operation's verb replaces the binding default when it declares one.
+					if (((HTTPOperation)operation).GetVerb() != null)
+						M_verb = ((HTTPOperation)operation).GetVerb();
 					httpLocation = ((HTTPOperation)operation).GetLocation();
 					if (httpLocation != null)
 					{
