@@ -334,10 +334,14 @@ namespace BrileRix.Wsutility.Wsclient.Http
         if (webEx.Response as System.Net.HttpWebResponse != null)
           m_httpWebResponse = (System.Net.HttpWebResponse) webEx.Response;
         else
+        {
+          m_httpWebRequest = null;
           throw new MessageException (1, 0x10000000, webEx.Message, webEx);
+        }
       }
       catch (Exception e)
       {
+        m_httpWebRequest = null;
         throw new MessageException (1, 0x10000000, e.Message, e);
       }
     }
