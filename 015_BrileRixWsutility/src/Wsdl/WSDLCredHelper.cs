@@ -55,6 +55,7 @@ namespace BrileRix.Wsutility.Wsdl
 					if (!statusIsOK(status))
 					{
 						string message = status.ToString() + " ... " + hresp.StatusDescription;
+						hresp.Close();
 
 						if (status == System.Net.HttpStatusCode.Unauthorized)
 							throw new WSDLReader.WSDLAuthException(message);
