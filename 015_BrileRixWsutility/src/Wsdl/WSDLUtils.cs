@@ -78,10 +78,12 @@ namespace BrileRix.Wsutility.Wsdl {
         while (portsIter.HasNext()) {
           Port soapPort = (Port) portsIter.Next();
           SOAPAddress soapAddr = (SOAPAddress)soapPort.GetAddress();
-          // val is reassigned for every port examined, so the value returned comes from the last
-          // port visited in the last matching service.
-          val = soapAddr.GetLocation();
-          if (val == null) {
+          // val is reassigned for every port with an address, so the value returned comes from the
+          // last such port visited in the last matching service.
+          String location = soapAddr.GetLocation();
+          if (location != null) {
+            val = location;
+          } else {
             errMsg = Errors.GetText("wsdl-no-endpoint", service.GetLocalname());
             Logger.Warning(errMsg); // no endpoint in this port, keep looking to be robust against WSDL generators that include redundant ports
             continue;
