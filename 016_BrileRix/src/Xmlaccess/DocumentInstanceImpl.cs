@@ -319,6 +319,8 @@ namespace BrileRix.Xmlaccess
 		private static string LoadDocument(XmlDocument doc, string src, ParserFeatures features)
 		{
 			XmlTextReader tmp = new XmlTextReader(src);
+			try
+			{
 			// This is taken before any node is read. When it is null, ExtractEncoding uses the
 			// declaration's encoding attribute instead.
 			Encoding detected = tmp.Encoding;
@@ -330,6 +332,11 @@ namespace BrileRix.Xmlaccess
 			string enc = ExtractEncoding(doc, detected);
 			MakeStandard(doc);
 			return enc;
+			}
+			finally
+			{
+				tmp.Close();
+			}
 		}
 
 		internal static string LoadDocument(XmlDocument doc, XmlReader src)
