@@ -509,7 +509,7 @@ for(Int32 i=0; i<argno; i++) {
 gen.Emit(OpCodes.Ldloc, XPathObjectSupport);
 gen.Emit(OpCodes.Ldc_I4, i);
 // Argument 0 is this, so stylesheet argument i is at index i+1.
-gen.Emit(OpCodes.Ldarg, i+1);
+gen.Emit(OpCodes.Ldarg, (short)(i+1));
 gen.Emit(OpCodes.Call, createXPO);
 gen.Emit(OpCodes.Stelem_Ref);
 }
