@@ -24,6 +24,16 @@ namespace BrileRix.Tests.Xmlaccess
         }
 
         [Fact]
+        public void AFaultDocumentWithAnXmlDeclarationIsFound()
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml("<?xml version='1.0' encoding='utf-8'?><e:Envelope xmlns:e='" + SOAPCreator.SOAPNamespace + "'><e:Body><e:Fault>"
+                + "<faultcode>e:Server</faultcode><faultstring>out of stock</faultstring></e:Fault></e:Body></e:Envelope>");
+            Assert.True(SOAPFaultGrok.IsSOAPFault(doc));
+            Assert.Equal("out of stock", new SOAPFaultGrok(doc).GetString());
+        }
+
+        [Fact]
         public void TheSealMatchesOnlyTheContentItWasMadeFor()
         {
             XmlElement config = DocumentInstanceFactory.Create("<config><a x='1'>text</a></config>", false).GetDOM().DocumentElement;

@@ -33,11 +33,10 @@ public class SOAPFaultGrok {
     // if msg is an XML document with a single SOAP body that holds exactly
     // one SOAP fault then return that SOAP fault.  Otherwise return null.
     private static XmlElement FindFault(XmlNode msg) {
-        // For a document, only the first child is checked. A leading comment or processing
-        // instruction there means no fault is found.
+        // For a document, only the root element is checked.
         XmlNode child = null;
         if (msg is XmlDocument) {
-            child = msg.FirstChild;
+            child = ((XmlDocument) msg).DocumentElement;
         } else {
             child = msg;
         }
