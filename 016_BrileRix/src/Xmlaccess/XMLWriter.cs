@@ -16,7 +16,7 @@ internal class XMLWriter:XmlTextWriter
 	private bool omitXMLDecl;
 
 	internal XMLWriter(Stream strm, String encoding, bool noXMLDecl, bool indent):
-		base(strm, Encoding.GetEncoding(encoding))
+		base(strm, encoding == null ? null : Encoding.GetEncoding(encoding))
 	{
 		omitXMLDecl = noXMLDecl;
 		if (indent)
