@@ -442,9 +442,9 @@ namespace BrileRix.Xmlaccess.XPath
 		{
 			if (M_predicates == null)
 			{
-				// A null array is replaced by an empty one, so afterwards GetPredicate throws for
-				// every index instead of returning UnknownNode.
-				M_predicates = new ExpressionNode[0];
+				// A null array is reported as an empty one and is left as is, so GetPredicate
+				// still returns UnknownNode.
+				return new ExpressionNode[0];
 			}
 			// A copy is returned, so changing the returned array does not affect this node.
 			ExpressionNode[] ret = new ExpressionNode[M_predicates.Length];
