@@ -40,6 +40,16 @@ namespace BrileRix.Tests.Xmlaccess
         }
 
         [Fact]
+        public void NodeIteratorTakesAWholeDocumentAsItsContext()
+        {
+            System.Xml.XmlDocument doc = DocumentInstanceFactory.Create("<r><v>2</v><v>4</v></r>", false).GetDOM();
+            BrileRix.DOM.NodeIterator it = BrileRix.Xmlaccess.Xml.DOM.GetNodeIterator(doc, "r/v");
+            Assert.Equal("2", it.NextNode().InnerText);
+            Assert.Equal("4", it.NextNode().InnerText);
+            Assert.Null(it.NextNode());
+        }
+
+        [Fact]
         public void ValidatingParseChecksTheDocumentAgainstTheGivenSchema()
         {
             string xsd = System.IO.Path.GetTempFileName();

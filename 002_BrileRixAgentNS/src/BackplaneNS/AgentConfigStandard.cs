@@ -2020,7 +2020,7 @@ namespace BrileRix.AgentNS.BackplaneNS
 			}
 			else
 			{
-				di = DocumentInstanceFactory.Create(node.OwnerDocument, false);
+				di = DocumentInstanceFactory.Create((node as XmlDocument) ?? node.OwnerDocument, false);
 			}
 
 			try

@@ -45,7 +45,7 @@ namespace BrileRix.Wsutility.Wsdl {
       }
       NamespaceResolver nr = new ArrayResolver(namespaces);
       try {
-        DocumentInstance doc = DocumentInstanceFactory.Create(node.OwnerDocument, false);
+        DocumentInstance doc = DocumentInstanceFactory.Create((node as XmlDocument) ?? node.OwnerDocument, false);
         XPathExpression expr = XPathExpressionFactory.Create(xpathExpr, nr);
         XPathObject obj = doc.Evaluate(expr, node);
         return obj.AsNodeSet();

@@ -30,9 +30,9 @@ namespace BrileRix.Xmlaccess.Xml
 		{
 			try
 			{
-				// The query is evaluated against d's owning document. A d that is itself an
-				// XmlDocument has a null OwnerDocument.
-				DocumentInstance document = DocumentInstanceFactory.Create(d.OwnerDocument, false);
+				// The query is evaluated against d's owning document, or against d itself when d
+				// is an XmlDocument, which has a null OwnerDocument.
+				DocumentInstance document = DocumentInstanceFactory.Create((d as XmlDocument) ?? d.OwnerDocument, false);
 
 				XPathExpression xpath = null;
 				xpath = XPathExpressionFactory.Create(s, new Namespace());
@@ -279,9 +279,8 @@ namespace BrileRix.Xmlaccess.Xml
 					{
 						System.String localName = node.LocalName;
                         System.String nodeNS = NodeSupport.GetNamespaceURI(node);
-                        // This is a prefix test on the namespace URI, not an equality test. An
-                        // element whose URI only begins with ns also matches.
-                        if (nodeNS != null && nodeNS.StartsWith(ns) && localName != null )
+                        // The namespace URI must equal ns exactly.
+                        if (nodeNS != null && nodeNS.Equals(ns) && localName != null )
 						{
 							return (XmlElement) node;
 						}
@@ -474,8 +473,8 @@ namespace BrileRix.Xmlaccess.Xml
 		public static XmlElement GetChildElement(XmlElement elem, System.String ns, System.String childName)
 		{
 			XmlElement child = GetFirstChildElement(elem, ns);
-			// The name test requires an exact namespace match. The element scan before it uses
-			// prefix matching on the namespace.
+			// The name test requires an exact namespace match, as does the element scan before
+			// it.
 			while (child != null && !IsNodeNamed(child, ns, childName))
 			{
 				child = GetNextElement(child, ns);
@@ -909,7 +908,7 @@ namespace BrileRix.Xmlaccess.Xml
 		{
 			XmlElement child = DOM.GetFirstChildElement(el, ns);
 			// Only the local name is compared here, and the namespace is checked solely by the
-			// prefix test in the element scan. This is looser than DOM.GetChildElement.
+			// element scan. This is looser than DOM.GetChildElement.
 			while (child != null && !child.LocalName.Equals(childName))
 			{
 				child = DOM.GetNextElement(child, ns);
