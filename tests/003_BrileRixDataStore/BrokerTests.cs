@@ -60,6 +60,17 @@ namespace BrileRix.Tests.DataStore
 			}
 		}
 
+		private static ADOConfig ConfigWithoutTable(string table)
+		{
+			ADOConfig config = TestDatabase.NewConfig();
+			StoreChannelUnit unit = config.OpenStoreChannel().CheckOut(true);
+			unit.ExecuteCommand("drop table if exists " + table);
+			unit.Commit(null);
+			unit.Release();
+			config.CloseStoreChannel();
+			return config;
+		}
+
 		private static DataHolder Person(Broker broker, string name, int age)
 		{
 			DataHolder dh = broker.NewInstance("Person");
@@ -71,12 +82,7 @@ namespace BrileRix.Tests.DataStore
 		[Fact]
 		public void DbmsBrokerStoresQueriesUpdatesAndRemoves()
 		{
-			ADOConfig config = TestDatabase.NewConfig();
-			StoreChannelUnit unit = config.OpenStoreChannel().CheckOut(true);
-			unit.ExecuteCommand("drop table if exists t_person");
-			unit.Commit(null);
-			unit.Release();
-			config.CloseStoreChannel();
+			ADOConfig config = ConfigWithoutTable("t_person");
 
 			Broker broker = BrokerFactory.NewInstance("people", config);
 			broker.Initialize();
@@ -107,12 +113,7 @@ namespace BrileRix.Tests.DataStore
 		[Fact]
 		public void DbmsBrokerRemovesByKeyWhenTheKeyIsNotTheFirstProperty()
 		{
-			ADOConfig config = TestDatabase.NewConfig();
-			StoreChannelUnit unit = config.OpenStoreChannel().CheckOut(true);
-			unit.ExecuteCommand("drop table if exists t_pet");
-			unit.Commit(null);
-			unit.Release();
-			config.CloseStoreChannel();
+			ADOConfig config = ConfigWithoutTable("t_pet");
 
 			Broker broker = BrokerFactory.NewInstance("pets", config);
 			broker.Initialize();
@@ -201,12 +202,7 @@ namespace BrileRix.Tests.DataStore
 		[Fact]
 		public void DbmsBrokerStoresAListAfterAListThatFailed()
 		{
-			ADOConfig config = TestDatabase.NewConfig();
-			StoreChannelUnit unit = config.OpenStoreChannel().CheckOut(true);
-			unit.ExecuteCommand("drop table if exists t_person");
-			unit.Commit(null);
-			unit.Release();
-			config.CloseStoreChannel();
+			ADOConfig config = ConfigWithoutTable("t_person");
 
 			Broker broker = BrokerFactory.NewInstance("people", config);
 			broker.Initialize();
