@@ -44,9 +44,8 @@ namespace BrileRix.XmlSchema.Dom{
         public override  string GetXPathExpression(XPathExpressionOptions options) {
             var buffer = new System.Text.StringBuilder();
             StringBuilder.append(buffer, GetElement().GetXPathExpression(options));
-            StringBuilder.append(buffer,"@[");
+            StringBuilder.append(buffer,"/@");
             StringBuilder.append(buffer,GetAttribute().Name);
-            StringBuilder.append(buffer,"]");
             return buffer.ToString();
         }
 
