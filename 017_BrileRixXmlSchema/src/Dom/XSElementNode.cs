@@ -247,9 +247,8 @@ namespace BrileRix.XmlSchema.Dom
 			        XSType pType = parent.GetActualType();
 			        if (pType is XSComplexType) 
 					{
-				        // The call checks this node's simple content, not that of the element
-				        // being tested.
-				        if (!IsSimpleContent()) {
+				        // The call checks the simple content of the element being tested.
+				        if (!elNode.IsSimpleContent()) {
 					        QName pTypeName = pType.GetName();
 					        if (pTypeName != null) {
 						        string localname = pTypeName.GetLocalname();
