@@ -73,5 +73,12 @@ namespace BrileRix.Tests.XmlSchema
             Assert.True(Attribute(order, "paid").IsIllegalValue());
             Assert.False(Attribute(order, "id").IsIllegalValue());
         }
+
+        [Fact]
+        public void BooleanOneIsTrue()
+        {
+            XSElementNode order = Root(SchemaTests.Load(), ShopSchema.Order("3", "1"));
+            Assert.Same(JBoolean.TRUE, Attribute(order, "paid").GetLegalValue());
+        }
     }
 }

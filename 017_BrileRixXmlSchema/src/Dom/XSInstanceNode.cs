@@ -186,12 +186,12 @@ namespace BrileRix.XmlSchema.Dom{
                             return (string[])(object[])((IJCollection)list).ToArray(new string[0]);
                         case TARGET_BOOLEAN:
                             rawValue = rawValue.Trim();
-                            // Only "true" and "false", in any letter case, are accepted; anything
-                            // else is flagged illegal here without throwing.
-                            if (StringSupport.EqualsIgnoreCase("true", rawValue)) {
+                            // Only "true" and "false", in any letter case, and "1" and "0" are
+                            // accepted; anything else is flagged illegal here without throwing.
+                            if (StringSupport.EqualsIgnoreCase("true", rawValue) || "1".Equals(rawValue)) {
                                 return JBoolean.TRUE;
                             }
-                            if (StringSupport.EqualsIgnoreCase("false", rawValue)) {
+                            if (StringSupport.EqualsIgnoreCase("false", rawValue) || "0".Equals(rawValue)) {
                                 return JBoolean.FALSE;
                             }
                             _illegalValue = true;
