@@ -48,9 +48,8 @@ namespace BrileRix.XmlSchema.Impl
 		/// <summary>Returns the collection of the unhandled XML attributes</summary>
 		/// <returns>collection of the unhandled XML attributes</returns>
 		public IJMap GetUnhandledAttributes() {
-			// Unlike GetId, this does not check for a null Annotated, so it needs a wrapped schema
-			// object.
-			XmlAttribute[] list = Annotated.UnhandledAttributes;
+			// Like GetId, this tolerates a null Annotated, and then returns an empty map.
+			XmlAttribute[] list = Annotated != null ? Annotated.UnhandledAttributes : null;
 			IJMap map = new JHashMap();
 			if (list != null) {
 				foreach (XmlAttribute attribute in list) {
@@ -66,7 +65,7 @@ namespace BrileRix.XmlSchema.Impl
 		public String GetNamespace(String prefix) {
 			// Prefixes declared on this object take precedence, and the schema-level declarations
 			// are consulted only when none matches.
-			String result = GetNamespace(Annotated.Namespaces, prefix);
+			String result = Annotated != null ? GetNamespace(Annotated.Namespaces, prefix) : null;
 			if (result == null)
 				result = GetNamespace(Schema.Namespaces, prefix);
 
