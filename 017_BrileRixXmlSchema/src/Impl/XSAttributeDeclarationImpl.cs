@@ -94,7 +94,7 @@ namespace BrileRix.XmlSchema.Impl {
 		/// <summary>Check if the attribute is optional only</summary>
 		/// <returns>true if the attribute is optional, false otherwise</returns>
 		public bool IsOptional() {
-			return (Attribute.Use == XmlSchemaUse.Optional);
+			return (Attribute.Use == XmlSchemaUse.Optional || Attribute.Use == XmlSchemaUse.None);
 		}
 
 		/// <summary>Check if the attribute is prohibited only</summary>
