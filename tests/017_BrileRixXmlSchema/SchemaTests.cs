@@ -103,5 +103,16 @@ namespace BrileRix.Tests.XmlSchema
             Assert.True(dateTime.IsBuiltInType());
             Assert.Same(dateTime, dateTime.GetBuiltInBaseType());
         }
+
+        [Fact]
+        public void AttributeGroupListsTheAttributesOfTheGroupsItReferences()
+        {
+            XSSchema schema = XSSchemaFactory.Load(new InputSource(new JStringReader(
+                "<xs:schema xmlns:xs='" + XSD + "' xmlns:a='urn:a' targetNamespace='urn:a'>" +
+                "<xs:attributeGroup name='base'><xs:attribute name='id' type='xs:int'/></xs:attributeGroup>" +
+                "<xs:attributeGroup name='all'><xs:attributeGroup ref='a:base'/>" +
+                "<xs:attribute name='lang' type='xs:string'/></xs:attributeGroup></xs:schema>")));
+            Assert.Equal(2, schema.GetAttributeGroup(new QName("urn:a", "all")).GetAttributes().Size());
+        }
     }
 }

@@ -50,10 +50,15 @@ namespace BrileRix.XmlSchema.Impl
 		public IJCollection GetAttributes() {
 			IJList list = new JLinkedList();
 			
-			// This loop assumes only XmlSchemaAttribute items; a nested group reference in
-			// Attributes would make the cast throw.
-			foreach (XmlSchemaAttribute attribute in AttributeGroup.Attributes) {
-				list.Add(new XSAttributeDeclarationImpl(Schema,attribute));
+			// A nested group reference is resolved against the schema's global attribute groups,
+			// as complex types do, and contributes its member attributes.
+			foreach (XmlSchemaObject item in AttributeGroup.Attributes) {
+				if (item is XmlSchemaAttributeGroupRef) {
+					XmlQualifiedName refName = ((XmlSchemaAttributeGroupRef)item).RefName;
+					list.AddAll(new XSAttributeGroupImpl(Schema,refName,(XmlSchemaAttributeGroup)Schema.AttributeGroups[refName]).GetAttributes());
+				} else {
+					list.Add(new XSAttributeDeclarationImpl(Schema,(XmlSchemaAttribute)item));
+				}
 			}
 			return list;
 		}
