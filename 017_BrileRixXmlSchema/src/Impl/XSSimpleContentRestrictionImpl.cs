@@ -46,15 +46,16 @@ namespace BrileRix.XmlSchema.Impl
     public IJCollection GetFacets(bool includeInherited)
     {
       IJList retval = new JLinkedList();
-      // Inherited facets go first so that a local facet of the same kind is skipped below, leaving
-      // the inherited one in place.
+      IJList inherited = new JLinkedList();
+      // Inherited facets go first, except those of a kind that a local facet restates, so the local
+      // facet takes their place.
       if (includeInherited) {
 	XSSimpleType stype = GetBaseType();
 	if (stype != null) {
 	  XSSimpleTypeContent c = GetBaseType().GetContent();
 	  if (c is XSSimpleTypeContentRestriction) {
 	    XSSimpleTypeContentRestriction rest = (XSSimpleTypeContentRestriction)c;
-	    retval.AddAll(rest.GetFacets(true));
+	    inherited.AddAll(rest.GetFacets(true));
 	  }
 	}
       }
@@ -68,7 +69,16 @@ namespace BrileRix.XmlSchema.Impl
 	  retval.Add(new XSFacetImpl(Schema, facet));
 	}
       }
-      return retval;
+      IJList merged = new JLinkedList();
+      IJIterator i = inherited.Iterator();
+      while (i.HasNext()) {
+	XSFacetImpl f = (XSFacetImpl)i.Next();
+	if (f.Facet is XmlSchemaEnumerationFacet || !XSSimpleTypeContentRestrictionImpl.HasFacet(retval, f.Facet)) {
+	  merged.Add(f);
+	}
+      }
+      merged.AddAll(retval);
+      return merged;
     }
 
     // met: String toString(String indent);
