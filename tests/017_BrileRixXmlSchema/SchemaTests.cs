@@ -56,7 +56,7 @@ namespace BrileRix.Tests.XmlSchema
             XSFacet first = (XSFacet)it.Next();
             Assert.Equal("minInclusive", first.GetName());
             Assert.Equal("1", first.GetValue());
-            Assert.Equal("100", ((XSFacet)it.Next()).GetValue());
+            Assert.Equal("10", ((XSFacet)it.Next()).GetValue());
 
             XSSimpleType size = schema.GetSimpleType(new QName(ShopSchema.NS, "Size"));
             Assert.Equal(2, ((XSSimpleTypeContentUnion)size.GetContent()).GetMemberTypes().Size());

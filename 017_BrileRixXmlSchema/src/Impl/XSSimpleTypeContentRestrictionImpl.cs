@@ -41,15 +41,16 @@ namespace BrileRix.XmlSchema.Impl
     public IJCollection GetFacets(bool includeInherited)
     {
       IJList retval = new JLinkedList();
-      // Inherited facets are gathered recursively down the restriction chain and added first, so
-      // they take precedence over local ones of the same kind.
+      IJList inherited = new JLinkedList();
+      // Inherited facets are gathered recursively down the restriction chain and added first, but
+      // local ones of the same kind take precedence over them.
       if (includeInherited) {
 	XSSimpleType stype = GetBaseType();
 	if (stype != null) {
 	  XSSimpleTypeContent c = GetBaseType().GetContent();
 	  if (c is XSSimpleTypeContentRestriction) {
 	    XSSimpleTypeContentRestriction rest = (XSSimpleTypeContentRestriction)c;
-	    retval.AddAll(rest.GetFacets(true));
+	    inherited.AddAll(rest.GetFacets(true));
 	  }
 	}
       }
@@ -63,7 +64,16 @@ namespace BrileRix.XmlSchema.Impl
 	  retval.Add(new XSFacetImpl(Schema, facet));
 	}
       }
-      return retval;
+      IJList merged = new JLinkedList();
+      IJIterator i = inherited.Iterator();
+      while (i.HasNext()) {
+	XSFacetImpl f = (XSFacetImpl)i.Next();
+	if (f.Facet is XmlSchemaEnumerationFacet || !HasFacet(retval, f.Facet)) {
+	  merged.Add(f);
+	}
+      }
+      merged.AddAll(retval);
+      return merged;
     }
 
     /// <summary>
