@@ -462,8 +462,15 @@ namespace BrileRix.XmlSchema.Vmap
 		/// </summary>
 		public virtual void  Reset()
 		{
-			// Only this node's links are cleared. The children keep their Parent and sibling
-			// links, and namespaces are kept.
+			// The children are detached from this node. Namespaces are kept.
+			for (VNode c = FirstChild; c != null; )
+			{
+				VNode next = c.NextSibling;
+				c.Parent = null;
+				c.PrevSibling = null;
+				c.NextSibling = null;
+				c = next;
+			}
 			FirstChild = null;
 			LastChild = null;
 			Attributes = null;
@@ -662,6 +669,13 @@ namespace BrileRix.XmlSchema.Vmap
 			}
 		}
 		
+		private static string EscapeXml(string s)
+		{
+			if (s == null)
+				return null;
+			return s.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;");
+		}
+		
 		public virtual void  EmitXML(string indent, System.Text.StringBuilder sb)
 		{
 			string elementName;
@@ -696,7 +710,7 @@ namespace BrileRix.XmlSchema.Vmap
 					{
 						key = Support.ToString(prefix) + ":" + Support.ToString(key);
 					}
-					StringBuilder.append(sb, " " + Support.ToString(key) + "=\"" + Support.ToString(attr.GetValue()) + "\"");
+					StringBuilder.append(sb, " " + Support.ToString(key) + "=\"" + EscapeXml(Support.ToString(attr.GetValue())) + "\"");
 				}
 			}
 			// Text is written only for leaves. The Value of a node that has children is not
@@ -710,8 +724,8 @@ namespace BrileRix.XmlSchema.Vmap
 				}
 				else
 				{
-					// Values and attribute values are written without escaping.
-					StringBuilder.append(sb, ">" + Support.ToString(GetValue()) + "</" + Support.ToString(elementName) + ">\n");
+					// Values and attribute values are written with XML escaping.
+					StringBuilder.append(sb, ">" + EscapeXml(Support.ToString(GetValue())) + "</" + Support.ToString(elementName) + ">\n");
 				}
 			}
 			else
