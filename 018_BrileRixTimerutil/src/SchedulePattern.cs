@@ -355,7 +355,14 @@ namespace BrileRix.Timerutil
 	    {
 		    // An empty pattern counts as a wildcard, the same as a full one.
 		    return IsEmpty()
-		    || MNelems == (SMaxValues[MWhich] - SMinValues[MWhich] + 1);
+		    || MNelems == RangeSize();
+	    }
+
+	    private int RangeSize()
+	    {
+		    // Sunday is stored once, so day of week holds at most seven distinct values.
+		    return (MWhich == DAY_WEEK_PATTERN) ? (SUNDAY_HIGH - MIN_DOW)
+			    : (SMaxValues[MWhich] - SMinValues[MWhich] + 1);
 	    }
 
 	    /**
@@ -383,7 +390,7 @@ namespace BrileRix.Timerutil
 	    {
 		    bool NANFO = SLogger.IsLoggable(Level.FINEST);
 		    // A full range means every unit matches, which gives a step of 1.
-		    if ( MNelems == (SMaxValues[MWhich] - SMinValues[MWhich] + 1) ) {
+		    if ( MNelems == RangeSize() ) {
 			    if (NANFO) {
 				    SLogger.Finest("pattern multiple: 1");
 			    }
@@ -406,7 +413,7 @@ namespace BrileRix.Timerutil
 		    // The step must also wrap around the range. For example, with minutes {0,20,40} and a
 		    // range of 60, 40+20-60 = 0, which equals the first value, so the step is 20. With
 		    // {0,20}, 20+20-60 is not 0, so the result is -1.
-		    int maxval = SMaxValues[MWhich] - SMinValues[MWhich] + 1;
+		    int maxval = RangeSize();
 		    if ( last + delta - maxval != first ) {
 			    delta = -1;
 		    }
@@ -435,9 +442,8 @@ namespace BrileRix.Timerutil
 	    
 	    public virtual long CalcOffset()
 	    {
-		    // On an empty pattern this reads MValues[0] from a zero-length array and throws before
-		    // the MNelems check in CalcOffset(int) is reached.
-		    return CalcOffset(MValues[0]);
+		    // An empty pattern has no first value and gives an offset of 0.
+		    return (MNelems == 0) ? 0 : CalcOffset(MValues[0]);
 	    }
 
 	    /**

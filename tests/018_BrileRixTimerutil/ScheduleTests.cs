@@ -86,6 +86,16 @@ namespace BrileRix.Tests.Timerutil
         }
 
         [Fact]
+        public void WeekdayScheduleKeepsEachListedDayAndAnEmptyPatternIsIgnored()
+        {
+            // Sunday, Tuesday, Thursday and Saturday: after Friday the 9th comes Saturday the 10th.
+            ScheduleDef weekdays = XMLScheduleParser.GetSchedule(null, Schedule("<ap:dayOfWeek>0,2,4,6</ap:dayOfWeek><ap:hour>9</ap:hour><ap:minute>0</ap:minute>"));
+            Assert.Equal(At("2026-01-10T09:00:00Z").GetTime(), weekdays.GetNextAlert(At("2026-01-09T10:00:00Z")).GetTime());
+            ScheduleDef emptyHour = XMLScheduleParser.GetSchedule(null, Schedule("<ap:minute>15</ap:minute><ap:hour></ap:hour>"));
+            Assert.Equal(At("2026-01-09T10:15:00Z").GetTime(), emptyHour.GetNextAlert(At("2026-01-09T10:00:00Z")).GetTime());
+        }
+
+        [Fact]
         public void NoAlertComesAfterTheScheduleStopTime()
         {
             ScheduleDef daily = XMLScheduleParser.GetSchedule(null, Schedule("<ap:minute>0</ap:minute><ap:hour>9</ap:hour>"
