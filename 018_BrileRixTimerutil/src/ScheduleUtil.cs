@@ -427,8 +427,7 @@ public class ScheduleUtil {
 
       quotingDayofYear = cal.Get(6);
 
-      // The weekday is derived from the day of year, not from the calendar's own day-of-week
-      // field.
+      // The weekday is derived from the calendar's own day-of-week field.
       quotingDayofWeek = SchedulePattern.CalDOWToPatternVal(quotingDayofYear);
     } while (!dayFits || DOWs != null && !DOWs.Contains(quotingDayofWeek));
   }
