@@ -877,10 +877,14 @@ namespace BrileRix.Timerutil {
 			}
 			// duration
 			nodeList = schedElm.GetElementsByTagName(DURATION_TAG, AMF_NS_URI);
-			// Duration is optional, and when it is absent the method returns here before the valid
-			// flag and type are set; the string-based and element-based GetSchedule wrappers set
-			// them again when there are no errors.
+			// Duration is optional, and when it is absent the method returns here after setting the
+			// valid flag and type on a clean parse; the string-based and element-based GetSchedule
+			// wrappers set them again when there are no errors.
 			if (nodeList.Count == 0) {
+				if (nErrors == 0) {
+					schedInfo.SetValid(true);
+					schedInfo.SetType();
+				}
 				return nErrors;
 			}
 			if (nodeList.Count > 1) {
