@@ -50,8 +50,9 @@ namespace BrileRix.Timerutil
 		}
 
 		/// <summary>
-		/// The text is looked up by message id on each read, so it follows the current error
-		/// resources rather than the text passed to the base constructor.
+		/// When a message id is set, the text is looked up by it on each read, so it follows the
+		/// current error resources rather than the text passed to the base constructor; without an
+		/// id, that text is returned.
 		/// </summary>
 		public override string Message
 		{
