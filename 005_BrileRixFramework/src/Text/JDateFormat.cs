@@ -133,9 +133,9 @@ namespace BrileRix.Framework.Text {
 
       // Adjust for DST
       if (localIsDST && !calIsDST)
-        diffInMS += 3600000;
+        diffInMS += VerySimpleTimeZone.MILLIS_IN_HOUR;
       else if (!localIsDST && calIsDST)
-        diffInMS -=3600000;
+        diffInMS -=VerySimpleTimeZone.MILLIS_IN_HOUR;
  
       // Milliseconds are multiplied by 10000 to give .NET ticks of 100 ns.
       timeSpan = new System.TimeSpan(diffInMS * 10000);

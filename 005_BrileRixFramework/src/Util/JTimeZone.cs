@@ -78,7 +78,7 @@ namespace BrileRix.Framework.Util
 			rawOffset = System.Convert.ToInt32(rawMilliseconds);
 			if (tz.IsDaylightSavingTime(date)) 
 			{
-				rawOffset -= 3600000;
+				rawOffset -= VerySimpleTimeZone.MILLIS_IN_HOUR;
 			}
 			return rawOffset;
 		}
