@@ -138,7 +138,7 @@ namespace BrileRix.Framework.Text {
         diffInMS -=VerySimpleTimeZone.MILLIS_IN_HOUR;
  
       // Milliseconds are multiplied by 10000 to give .NET ticks of 100 ns.
-      timeSpan = new System.TimeSpan(diffInMS * 10000);
+      timeSpan = new System.TimeSpan(diffInMS * System.TimeSpan.TicksPerMillisecond);
 
       return origDate.Add(timeSpan);
     }

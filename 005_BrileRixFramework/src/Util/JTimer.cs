@@ -343,7 +343,7 @@ namespace BrileRix.Framework.Util
 							// 250 ms gives 2500000 ticks. One wait is at most Int32.MaxValue ms
 							// (about 24.8 days). The loop then re-reads the earliest entry, since
 							// a pulse may have added an earlier one, and waits again if it is early.
-							waitTime = new TimeSpan(10000*Math.Min(desiredTime - itIsNow, Int32.MaxValue));
+							waitTime = new TimeSpan(TimeSpan.TicksPerMillisecond*Math.Min(desiredTime - itIsNow, Int32.MaxValue));
 							Monitor.Wait(theLock, waitTime);  
 							continue;
 						}

@@ -60,7 +60,7 @@ namespace BrileRix.System_Mappings
 			try
 			{ 
 				//Initializes a new instance of the TimeSpan class to the timeout expressed in ticks
-				TimeSpan ts = new TimeSpan( Convert.ToInt64(arg1 * 10000 + arg2 / 100) );
+				TimeSpan ts = new TimeSpan( Convert.ToInt64(arg1 * TimeSpan.TicksPerMillisecond + arg2 / 100) );
 				// Ticks are 100 ns: 5 ms and 250000 ns give 50000 + 2500 = 52500 ticks.
 				System.Threading.Monitor.Wait(arg0, arg1 == 0 && arg2 == 0 ? Timeout.InfiniteTimeSpan : ts);
 			}
