@@ -138,7 +138,7 @@ namespace BrileRix.Framework.Servlet {
 
     public IJEnumerator GetHeaderNames() {
       NameValueCollection headers = m_request.Headers;
-      IEnumerator enumVal = (IEnumerator)headers.GetEnumerator();
+      IEnumerator enumVal = headers.GetEnumerator();
       return new EnumeratorWrapper(enumVal);
     }
 

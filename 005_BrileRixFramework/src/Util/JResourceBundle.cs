@@ -74,17 +74,17 @@ namespace BrileRix.Framework.Util
 	public static JResourceBundle GetBundle(String bundleName, System.Object theObj)
 	{
 		// With no locale, lookups follow the current UI culture.
-		return GetBundle(bundleName,(JLocale)null,(System.Object) theObj);
+		return GetBundle(bundleName,(JLocale)null,theObj);
 	}
 
 	public static JResourceBundle GetBundle(String bundleName, Type theClass)
 	{
-		return GetBundle(bundleName,(JLocale) null,(Type) theClass);
+		return GetBundle(bundleName,(JLocale) null,theClass);
 	}
 	
 	public static JResourceBundle GetBundle(String bundleName, JLocale locale, System.Object theObj)
 	{
-		return GetBundle(bundleName,locale,(Type) theObj.GetType());
+		return GetBundle(bundleName,locale,theObj.GetType());
 	}
 	
 	public static JResourceBundle GetBundle(String bundleName, JLocale locale, Type theClass)

@@ -154,7 +154,7 @@ namespace BrileRix.Framework.Util
 		{
 			curToken++;
 			if (curToken < theTokens.Length)
-				return(String) theTokens[curToken];
+				return theTokens[curToken];
 			else
 				throw new InvalidOperationException("No more tokens left.");
 		}
