@@ -79,14 +79,12 @@ namespace BrileRix.Framework.Lang
         /// </summary>
         public static object Invoke(MethodInfo mi, object obj, object[] parameters)
         {
-            object ret_val = mi.Invoke(obj, parameters);
-            return Box(ret_val);
+            return Box(mi.Invoke(obj, parameters));
         }
 
         public static object GetFieldValue(FieldInfo fi, object obj)
         {
-            object ret_val = fi.GetValue(obj);
-            return Box(ret_val);
+            return Box(fi.GetValue(obj));
         }
 
         /// <summary>

@@ -138,8 +138,7 @@ namespace BrileRix.Framework.Servlet {
 
     public IJEnumerator GetHeaderNames() {
       NameValueCollection headers = m_request.Headers;
-      IEnumerator enumVal = headers.GetEnumerator();
-      return new EnumeratorWrapper(enumVal);
+      return new EnumeratorWrapper(headers.GetEnumerator());
     }
 
     /// <summary>

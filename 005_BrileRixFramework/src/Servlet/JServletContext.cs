@@ -141,8 +141,7 @@ namespace BrileRix.Framework.Servlet {
       try {
       	// This relies on the JUrl path being the local file path built in GetResource.
       	string fpath = jurl.GetPath();
-      	JInputStream jis = new JFileInputStream(fpath);
-      	  return (jis);
+      	return new JFileInputStream(fpath);
       } catch (Exception) {
         return(null);
       }
@@ -231,8 +230,7 @@ namespace BrileRix.Framework.Servlet {
           return null;
         }
 
-				string retval = properties[slookup];
-				return retval;
+				return properties[slookup];
 			} catch (Exception) {
 				return null;
 			}

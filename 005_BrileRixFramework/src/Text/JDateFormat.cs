@@ -56,9 +56,7 @@ namespace BrileRix.Framework.Text {
           pattern = (DateTimeFormatInfo.CurrentInfo.LongDatePattern);
           break;
       }
-      JSimpleDateFormat sdf = new JSimpleDateFormat(pattern);
-
-      return sdf;
+      return new JSimpleDateFormat(pattern);
     }
 
     public static JDateFormat GetTimeInstance(int style) {
@@ -76,9 +74,7 @@ namespace BrileRix.Framework.Text {
           pattern = DateTimeFormatInfo.CurrentInfo.LongTimePattern;
           break;
       }
-      JSimpleDateFormat sdf = new JSimpleDateFormat(pattern);
-
-      return sdf;
+      return new JSimpleDateFormat(pattern);
     }
 
     public static JDateFormat GetDateTimeInstance(int dateStyle, int timeStyle) {
@@ -88,9 +84,7 @@ namespace BrileRix.Framework.Text {
       // Each pattern has already passed through convertFormat, so it is converted again when the
       // combined string is parsed. Any letter 'a' inside a .NET pattern will become "tt".
       string pattern = (dt.ToPattern()) + " " + (tm.ToPattern());
-      JSimpleDateFormat sdf = new JSimpleDateFormat(pattern);
-
-      return sdf;
+      return new JSimpleDateFormat(pattern);
     }
 
     internal JDate BasicParse(String dateStr) {

@@ -244,9 +244,7 @@ namespace BrileRix.Framework.Util {
 			}
 
 			public override bool HasNext() {
-				bool b=base.HasNext();
-
-				return b;
+				return base.HasNext();
 			}
 		
 			public virtual bool HasPrevious() {

@@ -125,8 +125,7 @@ namespace BrileRix.Framework.Util
 		{
 			// Only the low 32 bits of the millisecond count are kept, so times exactly 2^32 ms
 			// apart give the same hash.
-			int h = (int)GetTime();
-			return h;
+			return (int)GetTime();
 		}
 
 		/// <summary>

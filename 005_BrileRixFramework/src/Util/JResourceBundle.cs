@@ -96,8 +96,7 @@ namespace BrileRix.Framework.Util
 		}
 		catch(MissingManifestResourceException exmissingmanifestresource)
 		{			
-			Exception retEx=new JMissingResourceException(exmissingmanifestresource.Message,exmissingmanifestresource);		
-			throw retEx;
+			throw new JMissingResourceException(exmissingmanifestresource.Message,exmissingmanifestresource);
 		}
 		return b;
 	}

@@ -43,8 +43,7 @@ namespace BrileRix.Framework.Util
       public virtual Object Pop() 
       { 
          checkIfEmpty(); 
-         Object item = this.Remove(this.size - 1); 
-         return item; 
+         return this.Remove(this.size - 1);
       } 
 
       public virtual Object Peek() 

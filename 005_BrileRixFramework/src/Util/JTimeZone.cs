@@ -109,8 +109,7 @@ namespace BrileRix.Framework.Util
 		/// </summary>
 		public bool InDaylightTime(JDate date) 
 		{
-			bool isDst=tz.IsDaylightSavingTime(date.GetLocalDateTime());
-			return isDst;			
+			return tz.IsDaylightSavingTime(date.GetLocalDateTime());
 		}
 	}
 }

@@ -415,8 +415,7 @@ namespace BrileRix.Framework.Util
 		public override object Clone()
 		{
 			// The clone shares this list's defaults object and does not copy it.
-			Properties retVal = new Properties(	defaults, (JHashtable)this);
-			return retVal;		
+			return new Properties(	defaults, (JHashtable)this);
 		}
 
 		/*

@@ -114,8 +114,7 @@ namespace BrileRix.Framework.Util
 		public override DateTime ToLocalTime(DateTime utcDate)
 		{
 			// The offset is added without regard to DateTime.Kind. In EST, 12:00 becomes 07:00.
-			DateTime retVal = utcDate.AddMilliseconds(rawOffset);
-			return retVal;
+			return utcDate.AddMilliseconds(rawOffset);
 		}
 
 
@@ -126,8 +125,7 @@ namespace BrileRix.Framework.Util
 		/// <returns>GMT date adjusted for this time zone</returns>
 		public override DateTime ToUniversalTime(DateTime localDate)
 		{
-			DateTime retVal = localDate.AddMilliseconds(-rawOffset);
-			return retVal;
+			return localDate.AddMilliseconds(-rawOffset);
 		}
 
 		/// <summary>
