@@ -212,7 +212,6 @@ namespace BrileRix.Framework.Util
 				&& ! x.Parent.Black)
 			{
 				RBNode y;
-				bool nd;
 				if (x.Parent.IsLeftChild())
 				{
 					y = x.Parent.Parent.Right;
@@ -220,10 +219,8 @@ namespace BrileRix.Framework.Util
 					// two levels up.
 					if (! RBNode.IsBlack(y))
 					{
-						InternalNode q;
-						y.Black = nd = true;
-						q = x.Parent;
-						q.Black = nd;
+						y.Black = true;
+						x.Parent.Black = true;
 						x.Parent.Parent.Black = false;
 						x = x.Parent.Parent;
 					}
@@ -246,10 +243,8 @@ namespace BrileRix.Framework.Util
 					y = x.Parent.Parent.Left;
 					if (! RBNode.IsBlack(y))
 					{
-						InternalNode q;
-						y.Black = nd = true;
-						q = x.Parent;
-						q.Black = nd;
+						y.Black = true;
+						x.Parent.Black = true;
 						x.Parent.Parent.Black = false;
 						x = x.Parent.Parent;
 					}
