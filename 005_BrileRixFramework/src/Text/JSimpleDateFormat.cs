@@ -114,7 +114,7 @@ namespace BrileRix.Framework.Text {
     /// <returns>A JDate object representing the given date string.</returns>
     public override JDate Parse(string dateStr)
     {
-      return MyParse(dateStr);
+      return PatternParse(dateStr);
     }
 
     /// <summary>
@@ -127,7 +127,7 @@ namespace BrileRix.Framework.Text {
     {
       JDate retVal;
       try {
-        retVal = MyParse(dateStr);
+        retVal = PatternParse(dateStr);
       } catch (JParseException) {
         // This overload reports failure with null instead of an exception.
         retVal = null;
@@ -135,7 +135,7 @@ namespace BrileRix.Framework.Text {
       return retVal;
     }
 
-    internal JDate MyParse(string dateStr)
+    internal JDate PatternParse(string dateStr)
     {
       try {
         System.DateTime sysDate = System.DateTime.ParseExact(dateStr,
