@@ -114,7 +114,7 @@ namespace BrileRix.Framework.Mail.Internet
             string[] addresses;
             char[] delim = {';'};
             string tos, ccs, bccs;
-            ArrayList arry = new ArrayList();
+            ArrayList recipients = new ArrayList();
 
             tos = _theMessage.To;
             ccs = _theMessage.Cc;
@@ -124,24 +124,24 @@ namespace BrileRix.Framework.Mail.Internet
                 addresses = tos.Split(delim);
                 for (int i=0; i<addresses.Length; i++) {
                     if (addresses[i] == "") continue;
-                    arry.Add(new JAddress(addresses[i]));
+                    recipients.Add(new JAddress(addresses[i]));
                 }
             }
             if (ccs != null) {
                 addresses = ccs.Split(delim);
                 for (int i=0; i<addresses.Length; i++) {
                     if (addresses[i] == "") continue;
-                    arry.Add(new JAddress(addresses[i]));
+                    recipients.Add(new JAddress(addresses[i]));
                 }
             }
             if (bccs!= null) {
                 addresses = bccs.Split(delim);
                 for (int i=0; i<addresses.Length; i++) {
                     if (addresses[i] == "") continue;
-                    arry.Add(new JAddress(addresses[i]));
+                    recipients.Add(new JAddress(addresses[i]));
                 }
             }
-            return (JAddress[]) arry.ToArray(new JAddress("").GetType());
+            return (JAddress[]) recipients.ToArray(new JAddress("").GetType());
         }
 		
         public void SetReplyTo(JAddress[] addresses)
