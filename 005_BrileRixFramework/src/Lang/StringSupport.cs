@@ -105,14 +105,14 @@ namespace BrileRix.Framework.Lang
 
         public static byte[] GetBytes(string s)
         {
-            char[] s2 = s.ToCharArray();
-            return MakeByteArray(Encoding.Default, s2, 0, s2.Length);
+            char[] chars = s.ToCharArray();
+            return MakeByteArray(Encoding.Default, chars, 0, chars.Length);
         }
 
         public static byte[] GetBytes(string s, string enc)
         {
-            char[] s2 = s.ToCharArray();
-            return MakeByteArray(GetEncoding(enc), s2, 0, s2.Length);
+            char[] chars = s.ToCharArray();
+            return MakeByteArray(GetEncoding(enc), chars, 0, chars.Length);
         }
 
         /// <summary>
