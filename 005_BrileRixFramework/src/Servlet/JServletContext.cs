@@ -181,7 +181,7 @@ namespace BrileRix.Framework.Servlet {
 			}
 		}
 		
-		public string GetRealPath(string targ) {
+		public string GetRealPath(string path) {
 			string realPath = null;
 			string appPath = null;
 			string physicalPath = null;
@@ -190,7 +190,7 @@ namespace BrileRix.Framework.Servlet {
 			// Returns null when no request is in progress, for example when called during startup.
 			if(ctx != null && ctx.Server != null && ctx.Request != null)
 			{
-				if(targ.Equals("/"))
+				if(path.Equals("/"))
 				{
 					appPath = ctx.Request.ApplicationPath;
 					// The virtual app path such as "/shop" becomes "\shop\" (with this system's
@@ -203,7 +203,7 @@ namespace BrileRix.Framework.Servlet {
 				}
 				else
 				{
-					realPath = ctx.Server.MapPath(targ);
+					realPath = ctx.Server.MapPath(path);
 				}
 			}
 			return realPath;
