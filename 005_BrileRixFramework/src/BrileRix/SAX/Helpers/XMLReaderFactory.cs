@@ -80,7 +80,7 @@ namespace BrileRix.SAX.Helpers
 			/// One entry per open element, holding the prefixes that element declared; pushed at
 			/// the start tag and popped in endElement.
 			/// </summary>
-			private Stack pStack;
+			private Stack prefixStack;
 
 			#endregion
 
@@ -99,7 +99,7 @@ namespace BrileRix.SAX.Helpers
 			{
 				systemID = null;
 				reader = null;
-				pStack = new Stack();
+				prefixStack = new Stack();
 			}
 
 			#endregion
@@ -364,7 +364,7 @@ namespace BrileRix.SAX.Helpers
 
 							// add this to the prefix stack so endElement can take care of calling the
 							// EndPrefixMapping methods.
-							pStack.Push(prefixes);
+							prefixStack.Push(prefixes);
 							// The push must happen first so the matching endElement, real or faked
 							// for an empty element, has an entry to pop.
 							contentHandler.StartElement( uri, local, qualified, attributes );
@@ -446,7 +446,7 @@ namespace BrileRix.SAX.Helpers
 
 				// EndPrefixMapping follows EndElement and is sent in the order the prefixes were
 				// declared.
-				IList prefixes = (IList)pStack.Pop();
+				IList prefixes = (IList)prefixStack.Pop();
 				for( int i = 0; i < prefixes.Count; i++ ) 
 				{
 					contentHandler.EndPrefixMapping( (string)prefixes[i] );
