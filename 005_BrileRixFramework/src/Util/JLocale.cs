@@ -55,17 +55,17 @@ namespace BrileRix.Framework.Util
 		{
 			String country="";
 			String ciLoc=ci.ToString();
-			int szIdx=ciLoc.IndexOf('-');
-			if(szIdx>-1)
+			int firstHyphen=ciLoc.IndexOf('-');
+			if(firstHyphen>-1)
 			{
-				int szIdx2=ciLoc.IndexOf('-',szIdx+1);
-				if(szIdx2>-1)
+				int secondHyphen=ciLoc.IndexOf('-',firstHyphen+1);
+				if(secondHyphen>-1)
 				{
-					country=ciLoc.Substring(szIdx+1,szIdx2-szIdx-1);
+					country=ciLoc.Substring(firstHyphen+1,secondHyphen-firstHyphen-1);
 				}
 				else
 				{
-					country=ciLoc.Substring(szIdx+1);
+					country=ciLoc.Substring(firstHyphen+1);
 				}
 			}
 			return country;
@@ -78,13 +78,13 @@ namespace BrileRix.Framework.Util
 		{
 			String variant="";
 			String ciLoc=ci.ToString();
-			int szIdx=ciLoc.IndexOf('-');
-			if(szIdx>-1)
+			int firstHyphen=ciLoc.IndexOf('-');
+			if(firstHyphen>-1)
 			{
-				int szIdx2=ciLoc.IndexOf('-',szIdx+1);
-				if(szIdx2>-1)
+				int secondHyphen=ciLoc.IndexOf('-',firstHyphen+1);
+				if(secondHyphen>-1)
 				{
-					variant=ciLoc.Substring(szIdx2+1);
+					variant=ciLoc.Substring(secondHyphen+1);
 				}
 			}
 			return variant;
