@@ -264,9 +264,8 @@ namespace BrileRix.Framework.Util {
 			case HOUR_OF_DAY:
 				return date.Hour;
 			case HOUR:
-				// DST_OFFSET is 12, so this is Hour % 12. At 15:00 it gives 3, and at noon it
-				// gives 0.
-				return date.Hour%DST_OFFSET;
+				// Hour % 12: at 15:00 it gives 3, and at noon it gives 0.
+				return date.Hour%12;
 			case MILLISECOND:
 				return date.Millisecond;
 			case MINUTE:
@@ -279,7 +278,7 @@ namespace BrileRix.Framework.Util {
 				return (GetTimeZone()).GetRawOffset(date);
 			case AM_PM:
 				// Hour / 12 is 0 before noon, which gives AM, and 1 from noon on, which gives PM.
-				return (((date.Hour)/DST_OFFSET)==0) ? AM : PM;
+				return (((date.Hour)/12)==0) ? AM : PM;
 			default:
 				throw new IndexOutOfRangeException();
 			}
