@@ -204,10 +204,6 @@ namespace BrileRix.Framework.Util
 
 				String buffer;
 
-				// Create a StringBuilder to accumulate the results, since
-				// we know that strings will be quite long.
-				StringBuilder sb=new StringBuilder();
-
 				// Each physical line is one property. Escapes are decoded before the split on '=',
 				// so "a\=b=c" becomes name "a" and value "b=c".
 				while ((buffer=lineBuff.ReadLine())!=null)
