@@ -401,7 +401,7 @@ namespace BrileRix.AgentSec.Keystore
 			MessagingHelper response = null;
 			if (msgBody == null)
 			{
-				response = new _AP_anon_1(this);
+				response = new NoMessageFault(this);
 			}
 			else
 			{
@@ -435,7 +435,7 @@ namespace BrileRix.AgentSec.Keystore
 						}
 						else
 						{
-							response = new _AP_anon_2(this, keystoreQName);
+							response = new UnknownKeystoreFault(this, keystoreQName);
 						}
 					}
 					else
@@ -481,12 +481,12 @@ namespace BrileRix.AgentSec.Keystore
 					if (outBuf != null)
 					{
 						System.String rs = outBuf.ToString();
-						response = new _AP_anon_3(this, rs);
+						response = new KeystoreQueryResponse(this, rs);
 					}
 				}
 				else
 				{
-					response = new _AP_anon_4(this, msgBody);
+					response = new UnknownMessageFault(this, msgBody);
 				}
 			}
 			response.GenerateResponse();
@@ -505,19 +505,19 @@ namespace BrileRix.AgentSec.Keystore
 			this.CurrentConfigNS = null;
 		}
 		
-		internal class _AP_anon_1 : BrileRix.AgentNS.MessagingHelper
+		internal class NoMessageFault : BrileRix.AgentNS.MessagingHelper
 		{
 			private KeystoreModuleConfigurator _AP_this;
 			public override void GenerateResponse()
 			{
 				this.M_creator = BrileRix.Xmlaccess.Soap.SOAPCreator.CreateFault("Client.UnknownMessage", "WatchMsgAction passed unknown msg: <null>");
 			}
-			internal _AP_anon_1(KeystoreModuleConfigurator _AP_this)
+			internal NoMessageFault(KeystoreModuleConfigurator _AP_this)
 			{
 				this._AP_this = _AP_this;
 			}
 		}
-		internal class _AP_anon_2 : BrileRix.AgentNS.MessagingHelper
+		internal class UnknownKeystoreFault : BrileRix.AgentNS.MessagingHelper
 		{
 			private BrileRix.Xmlaccess.Xml.QName qName;
 			private KeystoreModuleConfigurator _AP_this;
@@ -526,13 +526,13 @@ namespace BrileRix.AgentSec.Keystore
 				this.M_creator = BrileRix.Xmlaccess.Soap.SOAPCreator.CreateFault("Client.InvalidRequest", "The keystore instance name is unknown: " + (((BrileRix.Xmlaccess.Xml.QName) qName).ToString()));
 			}
 
-			internal _AP_anon_2(KeystoreModuleConfigurator _AP_this, BrileRix.Xmlaccess.Xml.QName _AP_local_qName)
+			internal UnknownKeystoreFault(KeystoreModuleConfigurator _AP_this, BrileRix.Xmlaccess.Xml.QName _AP_local_qName)
 			{
 				this._AP_this = _AP_this;
 				qName = _AP_local_qName;
 			}
 		}
-		internal class _AP_anon_3 : BrileRix.AgentNS.MessagingHelper
+		internal class KeystoreQueryResponse : BrileRix.AgentNS.MessagingHelper
 		{
 			private System.String rs;
 			private KeystoreModuleConfigurator _AP_this;
@@ -548,13 +548,13 @@ namespace BrileRix.AgentSec.Keystore
 				this.SoapTrailer();
 			}
 			
-			internal _AP_anon_3(KeystoreModuleConfigurator _AP_this, System.String _AP_local_rs)
+			internal KeystoreQueryResponse(KeystoreModuleConfigurator _AP_this, System.String _AP_local_rs)
 			{
 				this._AP_this = _AP_this;
 				this.rs = _AP_local_rs;
 			}
 		}		
-		internal class _AP_anon_4 : BrileRix.AgentNS.MessagingHelper
+		internal class UnknownMessageFault : BrileRix.AgentNS.MessagingHelper
 		{
 			private System.Xml.XmlNode msgBody;
 			private KeystoreModuleConfigurator _AP_this;
@@ -563,7 +563,7 @@ namespace BrileRix.AgentSec.Keystore
 				this.M_creator = BrileRix.Xmlaccess.Soap.SOAPCreator.CreateFault("Client.UnknownMessage", "Keystore handler was given an unknown msg: " + (msgBody.Name));
 			}
 			
-			internal _AP_anon_4(KeystoreModuleConfigurator _AP_this, System.Xml.XmlNode _AP_local_msgBody)
+			internal UnknownMessageFault(KeystoreModuleConfigurator _AP_this, System.Xml.XmlNode _AP_local_msgBody)
 			{
 				this._AP_this = _AP_this;
 				this.msgBody = _AP_local_msgBody;
