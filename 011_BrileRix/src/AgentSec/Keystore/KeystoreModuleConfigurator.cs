@@ -22,7 +22,7 @@ namespace BrileRix.AgentSec.Keystore
 	public class KeystoreModuleConfigurator : ExtensionConfig, Dereferencer
 	{
 		private const string CLASS_LOCAL = "KeystoreModuleConfigurator";
-		private static readonly string CLASS_NAME = (("com.brilerix.agent.keystore").ToString() + "." + (CLASS_LOCAL).ToString());
+		private static readonly string CLASS_NAME = ("com.brilerix.agent.keystore" + "." + CLASS_LOCAL);
 		private const string KEYSTORES_TAG = ("keystores");
 		private const string KEYSTORE_TAG = ("keystore");
 		private const string KEY_ACCESS_MAP_TAG = ("keyAccessMap");
@@ -36,7 +36,7 @@ namespace BrileRix.AgentSec.Keystore
 		/// Evaluates to ".//ap:keystores", so keystores sections are found at any depth below the
 		/// config node, not only as direct children.
 		/// </summary>
-		private static readonly string KEYSTORES_XPATH = ((".//").ToString() + ((String)("ap")).ToString() + ":" + ((String)(KEYSTORES_TAG)).ToString());
+		private static readonly string KEYSTORES_XPATH = (".//" + "ap" + ":" + KEYSTORES_TAG);
 		private static BrileRix.Logging.Logger Logger = BrileRix.Logging.Logger.GetLogger(CLASS_NAME);
 		private static BrileRix.Util.Text.TextManager Errors = BrileRix.AgentSec.Keystore.Package.Errors;
 		private KeystoreModule KsModule;
@@ -523,7 +523,7 @@ namespace BrileRix.AgentSec.Keystore
 			private KeystoreModuleConfigurator _AP_this;
 			public override void GenerateResponse()
 			{
-				this.M_creator = BrileRix.Xmlaccess.Soap.SOAPCreator.CreateFault("Client.InvalidRequest", "The keystore instance name is unknown: " + (((BrileRix.Xmlaccess.Xml.QName) qName).ToString()));
+				this.M_creator = BrileRix.Xmlaccess.Soap.SOAPCreator.CreateFault("Client.InvalidRequest", "The keystore instance name is unknown: " + (qName.ToString()));
 			}
 
 			internal UnknownKeystoreFault(KeystoreModuleConfigurator _AP_this, BrileRix.Xmlaccess.Xml.QName _AP_local_qName)
@@ -541,10 +541,10 @@ namespace BrileRix.AgentSec.Keystore
 				// Results from the keystores are written raw inside the response element, so they
 				// must already be well-formed XML.
 				this.SoapHeader();
-				((XMLCreator) this.M_creator).BeginElement(("ap").ToString() + ":" + ((System.String) ("keystoreQuery")).ToString() + "Response");
-				((XMLCreator) this.M_creator).AddAttr("xmlns:" + ((System.String)("ap")).ToString(), "http://namespace.brilerix.com/amf");
-				((XMLCreator) this.M_creator).WriteRaw(this.rs);
-				((XMLCreator) this.M_creator).EndElement();
+				this.M_creator.BeginElement("ap" + ":" + "keystoreQuery" + "Response");
+				this.M_creator.AddAttr("xmlns:" + "ap", "http://namespace.brilerix.com/amf");
+				this.M_creator.WriteRaw(this.rs);
+				this.M_creator.EndElement();
 				this.SoapTrailer();
 			}
 			

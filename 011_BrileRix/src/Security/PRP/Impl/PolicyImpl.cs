@@ -314,7 +314,7 @@ using BrileRix.Security.PRP.Util;
 				case UPDATE  : result = "update";break;
 				case REMOVE  : result = "remove";break;
 				case INVALID : result = "invalid";break;
-				default      : result= "?action= " + (int)(state & STATE_ACTION_MASK) + "?";break;
+				default      : result= "?action= " + (state & STATE_ACTION_MASK) + "?";break;
 
 			}
 			result += ".";

@@ -217,7 +217,7 @@ namespace BrileRix.Security.PRP.Impl
 			if (Expression != null)
 			{
 				// The expression is printed two spaces deeper than the rule line.
-				Expression.DumpIt(str, (System.String)indent + "  ", pretty);
+				Expression.DumpIt(str, indent + "  ", pretty);
 			}
 			else
 			{

@@ -144,7 +144,7 @@ namespace BrileRix.Security.PRP.Storekeeper {
         
         private System.Int32 VarcharMaxLength;
         
-        private static readonly System.String CLASS_NAME = ((System.String)(PACKAGE_NAME + ".DBController"));
+        private static readonly System.String CLASS_NAME = (PACKAGE_NAME + ".DBController");
         
         private static Logger Logger = Logger.GetLogger(CLASS_NAME);
         

@@ -101,7 +101,7 @@ namespace BrileRix.Security.PRP.Storekeeper
 		public static SKConfig NewInstance(XmlElement psConfigElem, Encryptor encryptor, Backplane bp) {
 			// factory to instantiate subclasses
 			
-			String controller = (String) Common.GetPathValue(psConfigElem, CONTROLLER_ELEM_NAME, "http://namespace.brilerix.com/amf");
+			String controller = Common.GetPathValue(psConfigElem, CONTROLLER_ELEM_NAME, "http://namespace.brilerix.com/amf");
 			if (controller == null) {
 				throw new PRPException("<" + CONTROLLER_TAG + "> tag not found in policy store configuration.");
 			}

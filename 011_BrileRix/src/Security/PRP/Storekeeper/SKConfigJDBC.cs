@@ -19,7 +19,7 @@ namespace BrileRix.Security.PRP.Storekeeper {
     public class SKConfigJDBC : SKConfig, BrileRix.Protocol.UserPasswordCredentials {
 
         private static readonly string NL                        = JSystem.GetProperty ("line.separator");
-        private static readonly string CLASS_NAME                = (((string) BrileRix.Security.PRP.Storekeeper.Package.NAME) + ".SKConfigJDBC");
+        private static readonly string CLASS_NAME                = (BrileRix.Security.PRP.Storekeeper.Package.NAME + ".SKConfigJDBC");
         private static BrileRix.Logging.Logger Logger          = BrileRix.Logging.Logger.GetLogger (CLASS_NAME);
         private static readonly TextManager Errors               = BrileRix.Security.PRP.Storekeeper.Package.Errors;
 
@@ -29,20 +29,20 @@ namespace BrileRix.Security.PRP.Storekeeper {
         public const string PASSWD_ELEM_NAME                     = "password";
         public const string ENCR_PASSWD_ELEM_NAME                = "encryptedPassword";
         public const string VARCHAR_MAX_ELEM_NAME                = "varcharMaxLength";
-        public static readonly string DRIVER_TAG                 = ((string) SKConfig.AP_PFX) + DRIVER_ELEM_NAME;
-        public static readonly string URL_TAG                    = ((string) SKConfig.AP_PFX) + URL_ELEM_NAME;
-        public static readonly string USER_TAG                   = ((string) SKConfig.AP_PFX) + USER_ELEM_NAME;
-        public static readonly string PASSWD_TAG                 = ((string) SKConfig.AP_PFX) + PASSWD_ELEM_NAME;
-        public static readonly string ENCR_PASSWD_TAG            = ((string) SKConfig.AP_PFX) + ENCR_PASSWD_ELEM_NAME;
-        public static readonly string VARCHAR_MAX_TAG            = ((string) SKConfig.AP_PFX) + VARCHAR_MAX_ELEM_NAME;
+        public static readonly string DRIVER_TAG                 = SKConfig.AP_PFX + DRIVER_ELEM_NAME;
+        public static readonly string URL_TAG                    = SKConfig.AP_PFX + URL_ELEM_NAME;
+        public static readonly string USER_TAG                   = SKConfig.AP_PFX + USER_ELEM_NAME;
+        public static readonly string PASSWD_TAG                 = SKConfig.AP_PFX + PASSWD_ELEM_NAME;
+        public static readonly string ENCR_PASSWD_TAG            = SKConfig.AP_PFX + ENCR_PASSWD_ELEM_NAME;
+        public static readonly string VARCHAR_MAX_TAG            = SKConfig.AP_PFX + VARCHAR_MAX_ELEM_NAME;
 
         // for path qering
-        internal static readonly string DRIVER_PATH              = ((string) SKConfig.CFGBASE)+"/"+ ((string)DRIVER_TAG);
-        internal static readonly string URL_PATH                 = ((string) SKConfig.CFGBASE)+"/"+ ((string)URL_TAG);
-        internal static readonly string USER_PATH                = ((string) SKConfig.CFGBASE)+"/"+ ((string)USER_TAG);
-        internal static readonly string PASSWD_PATH              = ((string) SKConfig.CFGBASE)+"/"+ ((string)PASSWD_TAG);
-        internal static readonly string ENCR_PASSWD_PATH         = ((string) SKConfig.CFGBASE)+"/"+ ((string)ENCR_PASSWD_TAG);
-        internal static readonly string VARCHAR_MAX_PATH         = ((string) SKConfig.CFGBASE)+"/"+ ((string)VARCHAR_MAX_TAG);
+        internal static readonly string DRIVER_PATH              = SKConfig.CFGBASE+"/"+ DRIVER_TAG;
+        internal static readonly string URL_PATH                 = SKConfig.CFGBASE+"/"+ URL_TAG;
+        internal static readonly string USER_PATH                = SKConfig.CFGBASE+"/"+ USER_TAG;
+        internal static readonly string PASSWD_PATH              = SKConfig.CFGBASE+"/"+ PASSWD_TAG;
+        internal static readonly string ENCR_PASSWD_PATH         = SKConfig.CFGBASE+"/"+ ENCR_PASSWD_TAG;
+        internal static readonly string VARCHAR_MAX_PATH         = SKConfig.CFGBASE+"/"+ VARCHAR_MAX_TAG;
 
 
         private string Driver;
@@ -67,7 +67,7 @@ namespace BrileRix.Security.PRP.Storekeeper {
             // null, and the varchar maximum as -1.
             _AP_Init();
             if (Logger.IsLoggable (Level.FINER))
-                Logger.Entering ((string) CLASS_NAME, "init");
+                Logger.Entering (CLASS_NAME, "init");
 
             string varcharmaxElemValue;
             XmlElement e;
@@ -154,7 +154,7 @@ namespace BrileRix.Security.PRP.Storekeeper {
                     Logger.Finest (NL + new DocumentPrettyPrinter (psConfigElem).ToString ());
             }
             if (Logger.IsLoggable (Level.FINER))
-                Logger.Exiting ((string) CLASS_NAME, "init");
+                Logger.Exiting (CLASS_NAME, "init");
         }
 
         /** Returns the configured JDBC driver. */

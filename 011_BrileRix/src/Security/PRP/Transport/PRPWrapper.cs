@@ -15,7 +15,7 @@ namespace BrileRix.Security.PRP.Transport
         /// Tag names are prefix-qualified. Lookups also pass the amf namespace URI, so the prefix
         /// and URI must stay paired.
         /// </summary>
-        internal static System.String AP_PFX = ((System.String) "ap") + ":";
+        internal static System.String AP_PFX = "ap" + ":";
         internal static System.String VERSION = AP_PFX + "version";
         internal static System.String MESSAGE = AP_PFX + "message";
         internal static System.String REQUEST = AP_PFX + "request";

@@ -29,7 +29,7 @@ namespace BrileRix.Security.PRP.Transport
     /// namespace URI, and ImportPolicy passes the same URI to its lookups, so the two must stay in
     /// step.
     /// </summary>
-    internal static System.String AP_PFX = ((System.String) "ap") + ":";
+    internal static System.String AP_PFX = "ap" + ":";
     internal static readonly System.String POLICYSTORE = AP_PFX + "policyStoreExport";
     internal static readonly System.String POLICIES = AP_PFX + "policies";
     internal static readonly System.String TYPE_VERSION = AP_PFX + "typeVersion";
@@ -245,7 +245,7 @@ namespace BrileRix.Security.PRP.Transport
             // Cleared before the write, so GetCurrentNamespace returns null outside an export.
             this.SetCurrentNamespace(null); 
              // The whole document is built in memory and written in a single call.
-             out_Renamed.Write(StringSupport.GetBytes(((Object)creator).ToString()));
+             out_Renamed.Write(StringSupport.GetBytes(creator.ToString()));
             
         }
     }

@@ -17,7 +17,7 @@ namespace BrileRix.AgentSec.MsgSec.XMLDSig.DotNet {
 		private const string REF_TAG  = "Reference";
 		private const string URI_ATTR = "URI";
 		private static readonly string NL = JSystem.GetProperty("line.separator");
-		private static readonly string CLASS_NAME =  (string)"com.brilerix.agent.msgsec.xmldsig.dotnet" + ".SignatureVerifier";
+		private static readonly string CLASS_NAME =  "com.brilerix.agent.msgsec.xmldsig.dotnet" + ".SignatureVerifier";
 		private static Logger Logger = Logger.GetLogger(SignatureVerifier.CLASS_NAME);
 		private static TextManager Errors = Package.Errors;
 

@@ -22,7 +22,7 @@ namespace BrileRix.AgentSec.MsgSec.XMLDSig.DotNet {
 	public class Signer {
 
 		private const string UNIQUE_ID_VALUE_PREFIX = "com-brilerix-generated-SignatureRef-element_id-";
-		private static readonly string CLASS_NAME = (string) "com.brilerix.agent.msgsec.xmldsig.dotnet" + ".Signer";
+		private static readonly string CLASS_NAME = "com.brilerix.agent.msgsec.xmldsig.dotnet" + ".Signer";
 		private static Logger Logger = Logger.GetLogger(Signer.CLASS_NAME);
 		private static TextManager Errors = Package.Errors;
 

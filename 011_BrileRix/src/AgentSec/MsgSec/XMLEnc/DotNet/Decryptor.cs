@@ -14,7 +14,7 @@ namespace BrileRix.AgentSec.MsgSec.XMLEnc.DotNet {
 	/// Decrypts XML Encryption elements of a message document.
 	/// </summary>
 	public class Decryptor {
-		private static readonly string CLASS_NAME =  (string)"com.brilerix.agent.msgsec.xmlenc.dotnet" + ".Decryptor";
+		private static readonly string CLASS_NAME =  "com.brilerix.agent.msgsec.xmlenc.dotnet" + ".Decryptor";
 		private static Logger Logger = Logger.GetLogger(Decryptor.CLASS_NAME);
 		private static TextManager Errors = Package.Errors;
 

@@ -19,7 +19,7 @@ namespace BrileRix.AgentSec.MsgSec.XMLEnc.DotNet {
 		private const int TRIPLEDES_KEYSIZE = 168;
 		private const string UNIQUE_ID_ENCDATA_PREFIX = "com-brilerix-generated-EncryptedData-element_id-";
 		private const string UNIQUE_ID_ENCKEY_PREFIX = "com-brilerix-generated-EncryptedKey-element_id-";
-		private static readonly string CLASS_NAME =  (string)"com.brilerix.agent.msgsec.xmlenc.dotnet" + ".Encryptor";
+		private static readonly string CLASS_NAME =  "com.brilerix.agent.msgsec.xmlenc.dotnet" + ".Encryptor";
 		private static Logger Logger = Logger.GetLogger(Encryptor.CLASS_NAME);
 		private static TextManager Errors = Package.Errors;
 

@@ -6,7 +6,7 @@ namespace BrileRix.AgentSec.MsgSec.XMLEnc.DotNet {
 	/// </summary>
 	public 	class Package {
 		public static readonly TextManager Errors;
-		public const string NAME = (string)"com.brilerix.agent.msgsec.xmlenc.dotnet";
+		public const string NAME = "com.brilerix.agent.msgsec.xmlenc.dotnet";
 
 		public Package(){}
 
