@@ -36,10 +36,10 @@ namespace BrileRix.AgentSec.MsgSec.XMLDSig
 
 		public SigNodeMapper()
 		{
-			NodesBySig= (IJMap) new JHashMap();
-			SigsByNode= (IJMap) new JHashMap();
-			AttachmentsBySig= (IJMap) new JHashMap();
-			SigsByAttachment= (IJMap) new JHashMap();
+			NodesBySig= new JHashMap();
+			SigsByNode= new JHashMap();
+			AttachmentsBySig= new JHashMap();
+			SigsByAttachment= new JHashMap();
 		}
 
 		public virtual void Add (SigHolder sh)
@@ -47,10 +47,10 @@ namespace BrileRix.AgentSec.MsgSec.XMLDSig
 			IJIterator iter = null;
 	
 			// cover nodes
-			if (!NodesBySig.ContainsKey ((Object) sh)) 
+			if (!NodesBySig.ContainsKey (sh)) 
 			{
 				IJSet covered_nodes = new JHashSet();
-				NodesBySig.Put ((Object)sh,(Object)covered_nodes);
+				NodesBySig.Put (sh,covered_nodes);
 				iter = NodeHolderIterator ();
 				while (iter.HasNext ())
 				{
@@ -60,17 +60,17 @@ namespace BrileRix.AgentSec.MsgSec.XMLDSig
 						covered_nodes.Add (node);
 						// Every known NodeHolder is a key of SigsByNode, so this lookup returns
 						// its set.
-						IJSet covering_sigs = (IJSet) SigsByNode.Get ((Object)node);
+						IJSet covering_sigs = (IJSet) SigsByNode.Get (node);
 						covering_sigs.Add (sh);
 					}
 				}
 			}
 
 			// cover attachments
-			if (!AttachmentsBySig.ContainsKey ((Object) sh)) 
+			if (!AttachmentsBySig.ContainsKey (sh)) 
 			{
 				IJSet covered_attachments=new JHashSet();
-				AttachmentsBySig.Put ((Object)sh,(Object)covered_attachments);
+				AttachmentsBySig.Put (sh,covered_attachments);
 				iter = AttachmentHolderIterator();
 				while (iter.HasNext ())
 				{
@@ -121,10 +121,10 @@ namespace BrileRix.AgentSec.MsgSec.XMLDSig
 		public virtual void Add (NodeHolder nh)
 		{
 			// cover nodes
-			if (!SigsByNode.ContainsKey ((Object) nh)) 
+			if (!SigsByNode.ContainsKey (nh)) 
 			{
 				IJSet covering_sigs = new JHashSet ();
-				SigsByNode.Put ((Object) nh, (Object) covering_sigs);
+				SigsByNode.Put (nh, covering_sigs);
 				var iter = SigHolderIterator ();
 				while (iter.HasNext ())
 				{
@@ -133,7 +133,7 @@ namespace BrileRix.AgentSec.MsgSec.XMLDSig
 					{
 						covering_sigs.Add (sh);
 						// Every SigHolder key in NodesBySig has a set, so this cannot be null.
-						IJSet covered_nodes=(IJSet) NodesBySig.Get ((Object)sh);
+						IJSet covered_nodes=(IJSet) NodesBySig.Get (sh);
 						covered_nodes.Add (nh);
 					}
 				}
@@ -143,10 +143,10 @@ namespace BrileRix.AgentSec.MsgSec.XMLDSig
 		public virtual void Add (AttachmentHolder ah)
 		{
 			// cover attachments
-			if (!SigsByAttachment.ContainsKey ((Object)ah)) 
+			if (!SigsByAttachment.ContainsKey (ah)) 
 			{
 				IJSet covering_sigs=new JHashSet();
-				SigsByAttachment.Put ((Object)ah,(Object)covering_sigs);
+				SigsByAttachment.Put (ah,covering_sigs);
 				var iter = SigHolderIterator();
 				while (iter.HasNext ())
 				{
@@ -154,7 +154,7 @@ namespace BrileRix.AgentSec.MsgSec.XMLDSig
 					if (sh.Covers (ah)) 
 					{
 						covering_sigs.Add (sh);
-						IJSet covered_attachments =(IJSet) AttachmentsBySig.Get ((Object)sh);
+						IJSet covered_attachments =(IJSet) AttachmentsBySig.Get (sh);
 						covered_attachments.Add (ah);
 					}
 				}
