@@ -459,10 +459,10 @@ public class ExternalTimer : Module, ExtensionConfig {
 	      
 	      public virtual void StartResponse() {
 		SoapHeader();
-		((XMLCreator)M_creator).BeginElement(Support.ToString(MMethod)+"Response",
+		M_creator.BeginElement(Support.ToString(MMethod)+"Response",
 		 "http://namespace.brilerix.com/amf");
-		((XMLCreator)M_creator).AddAttr("id", MTimerId==null?"null":MTimerId);
-		((XMLCreator)M_creator).AddAttr("xmlns:"+Support.ToString("ap"),
+		M_creator.AddAttr("id", MTimerId==null?"null":MTimerId);
+		M_creator.AddAttr("xmlns:"+Support.ToString("ap"),
 		    "http://namespace.brilerix.com/amf");
 	      }
 	      public virtual void FaultResponse(Exception t) {
@@ -477,7 +477,7 @@ public class ExternalTimer : Module, ExtensionConfig {
 	      }
 
 	      public virtual void CompleteResponse() {
-		((XMLCreator)M_creator).EndElement();
+		M_creator.EndElement();
 		SoapTrailer();
 	      }
 	    }
@@ -509,7 +509,7 @@ public class ExternalTimer : Module, ExtensionConfig {
 	      }
 	      public virtual void GenerateResponse(long lastAlertTime) {
 		StartResponse();
-		((XMLCreator)M_creator).WriteElement(
+		M_creator.WriteElement(
 		 Support.ToString("ap")+":lastAlertTime", JLong.ToString(lastAlertTime));
 		CompleteResponse();
 	      }
