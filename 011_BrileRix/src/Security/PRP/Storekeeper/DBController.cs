@@ -234,11 +234,11 @@ namespace BrileRix.Security.PRP.Storekeeper {
         }
         
         private System.String GetNameValue(System.Xml.XmlNode node, System.String name) {
-            System.String val_Renamed = DOM.GetPathValue(node, schemaURI, name);
-            if (val_Renamed == null) {
+            System.String value = DOM.GetPathValue(node, schemaURI, name);
+            if (value == null) {
                 throw new PRPException("Couldn't find table/column name '" + Support.ToString(name) + "'");
             }
-            return val_Renamed;
+            return value;
         }
         
         // Setup the names properties for storekeeper tables
@@ -402,8 +402,8 @@ namespace BrileRix.Security.PRP.Storekeeper {
                         Backplane backplane = cfg.GetBackplane();
                         if (backplane != null && backplane is StandardBackplane) {
                             try {
-                                System.String value_Renamed = ((StandardBackplane) backplane).GetContainer().GetPersistentDirectory();
-                                config.SetProperty(Configurator.PROP_DIRECTORY, value_Renamed);
+                                System.String directory = ((StandardBackplane) backplane).GetContainer().GetPersistentDirectory();
+                                config.SetProperty(Configurator.PROP_DIRECTORY, directory);
                             }
                             catch (System.NotSupportedException) {
                             }
@@ -683,15 +683,15 @@ namespace BrileRix.Security.PRP.Storekeeper {
         public virtual System.Boolean HasEntryById(WorkUnit wu, PRPElement elt, PRPResponse resp) {
             System.String sqlReq = JMessageFormat.Format(SELENTRY_BYID_PATTERN, new System.Object[]{SqlNumber(elt.GetUniqueId())});
             QueryResult rs = wu.ExecuteQuery(sqlReq, resp);
-            System.Boolean val_Renamed = false;
+            System.Boolean found = false;
             try {
-                val_Renamed = rs.Next();
+                found = rs.Next();
             }
             catch (DataStoreException dse) {
                 resp.SetError(PRPErrors.ERRTYPE_CONTROLLER, dse.Message);
             }
             rs.Release();
-            return val_Renamed;
+            return found;
         }
         
         private PRPElement GetElementById(WorkUnit wu, PRPElement elt, PRPResponse resp) {
@@ -753,9 +753,9 @@ namespace BrileRix.Security.PRP.Storekeeper {
             System.String sqlReq = JMessageFormat.Format(GETBYID_PATTERN, new System.Object[]{SqlNumber(elt.GetUniqueId())});
             QueryResult rs = wu.ExecuteQuery(sqlReq, resp);
             
-            PRPElement val_Renamed = GetElementFromRS(rs);
+            PRPElement element = GetElementFromRS(rs);
             rs.Release();
-            return val_Renamed;
+            return element;
         }
         
         /// <summary>
@@ -1170,10 +1170,10 @@ namespace BrileRix.Security.PRP.Storekeeper {
             System.String sqlReq = JMessageFormat.Format(SELPROP_PATTERN, new System.Object[]{EscapeSqlString(name)});
             // Unlike the other readers, a read error here is rethrown as PRPException.
             QueryResult rs = wu.ExecuteQuery(sqlReq, null);
-            System.String value_Renamed = null;
+            System.String value = null;
             try {
                 if (rs.Next()) {
-                    value_Renamed = rs.GetString(ColPropertiesValue);
+                    value = rs.GetString(ColPropertiesValue);
                 }
             }
             catch (DataStoreException e) {
@@ -1182,7 +1182,7 @@ namespace BrileRix.Security.PRP.Storekeeper {
             }
             
             rs.Release();
-            return value_Renamed;
+            return value;
         }
         
         /// <exception cref="PRPException">if there's an error inside the jdbc driver</exception>
@@ -1228,9 +1228,9 @@ namespace BrileRix.Security.PRP.Storekeeper {
         /// <exception cref="PRPException">if there's an error inside the jdbc driver</exception>
         public virtual System.Boolean DbHasTable(System.String tableName) {
             WorkUnit wu = Pool.CheckOut(false);
-            System.Boolean val_Renamed = DbHasTable(wu, tableName);
+            System.Boolean hasTable = DbHasTable(wu, tableName);
             wu.Release();
-            return val_Renamed;
+            return hasTable;
         }
         
         /// <summary>

@@ -162,10 +162,10 @@ namespace BrileRix.Security.PRP.Transport
         }
         
         /// <summary> Sets the fault code, localized string and detail. </summary>
-        public virtual void  SetError(QName code, System.String string_Renamed, System.String detail)
+        public virtual void  SetError(QName code, System.String @string, System.String detail)
         {
             this.FaultCode = code;
-            this.FaultReason = string_Renamed;
+            this.FaultReason = @string;
             this.FaultDetail = detail;
         }
         

@@ -240,12 +240,12 @@ namespace BrileRix.Security.PRP.Transport
         }
         
         /// <summary> Sets the fault code, localized string and detail. </summary>
-        public virtual void  SetError(QName code, System.String string_Renamed, System.String detail)
+        public virtual void  SetError(QName code, System.String @string, System.String detail)
         {
             // Fault fields live only on this wrapper object. They are not written to the XML, so a
             // new wrapper over the same node loses them.
             this.FaultCode = code;
-            this.FaultReason = string_Renamed;
+            this.FaultReason = @string;
             this.FaultDetail = detail;
         }
         

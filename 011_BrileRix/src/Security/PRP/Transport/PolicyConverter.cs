@@ -168,9 +168,9 @@ namespace BrileRix.Security.PRP.Transport
     /// </param>
     /// <throws>  java.lang.Exception if input stream is invalid.
     /// </throws>
-    public static void ImportPolicy(JInputStream in_Renamed, IJList policies)
+    public static void ImportPolicy(JInputStream @in, IJList policies)
     {
-          DocumentInstance xml = DocumentInstanceFactory.Create(in_Renamed, false);
+          DocumentInstance xml = DocumentInstanceFactory.Create(@in, false);
           XmlNode element = xml.GetDOM().DocumentElement; 
 
           // Each ap:policies element is one group: one type and version, followed by any number of
@@ -205,7 +205,7 @@ namespace BrileRix.Security.PRP.Transport
     /// <param name="policies">A list of policies being exported
     /// </param>
     /// <throws>  java.lang.Exception if any exception occurs. </throws>
-    public virtual void ExportPolicy(JOutputStream out_Renamed, IJList policies)
+    public virtual void ExportPolicy(JOutputStream @out, IJList policies)
     {
       // CurrentNamespace is set during an export and cleared at the end. Locking on this keeps two
       // exports on one instance from overlapping.
@@ -245,14 +245,14 @@ namespace BrileRix.Security.PRP.Transport
             // Cleared before the write, so GetCurrentNamespace returns null outside an export.
             this.SetCurrentNamespace(null); 
              // The whole document is built in memory and written in a single call.
-             out_Renamed.Write(StringSupport.GetBytes(creator.ToString()));
+             @out.Write(StringSupport.GetBytes(creator.ToString()));
             
         }
     }
     
-    protected internal virtual void SetCurrentNamespace(System.String namespace_Renamed)
+    protected internal virtual void SetCurrentNamespace(System.String @namespace)
     {
-      CurrentNamespace = namespace_Renamed;
+      CurrentNamespace = @namespace;
     }
 
     protected internal virtual System.String GetCurrentNamespace()
