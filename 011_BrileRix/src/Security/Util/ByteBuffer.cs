@@ -304,13 +304,13 @@ namespace BrileRix.Security.Util
 				// 125 is also shown as a character.
 				sbyte b = (sbyte) Buf[i];
 				string hex = JInteger.ToString(b, 16);
-				string foo = (b > 32 && b < 126) ? ("'" + ((char) b) + "'") : "   ";
+				string charText = (b > 32 && b < 126) ? ("'" + ((char) b) + "'") : "   ";
 				SbMapping.append(sb, "  [");
 				if (i < 10)
 				{
 					SbMapping.append(sb, ' ');
 				}
-				SbMapping.append(SbMapping.append(SbMapping.append(SbMapping.append(sb, i), "]="), foo), hex);
+				SbMapping.append(SbMapping.append(SbMapping.append(SbMapping.append(sb, i), "]="), charText), hex);
 			}
 
 			SbMapping.append(SbMapping.append(sb, NL), "          }");
