@@ -450,8 +450,8 @@ public class TimedActionsFacility : Facility {
 
             try {
                 MAgentTimer.CheckTimer("sanity");
-            } catch (Exception wtf) {
-                conf.ReportError(AgentConfig_Constants.ERROR, null, wtf, SErrors.GetFormatted("configured-timer-not-well"));
+            } catch (Exception e) {
+                conf.ReportError(AgentConfig_Constants.ERROR, null, e, SErrors.GetFormatted("configured-timer-not-well"));
             }
 
             IJIterator tconfs = MTimerConfigs.Iterator();
@@ -589,12 +589,12 @@ public class TimedActionsFacility : Facility {
 
             // Configuration request functional extension
             try {
-                ServiceWatcher winston = ServiceWatcher.GetInstance();
+                ServiceWatcher watcher = ServiceWatcher.GetInstance();
                 // A failing service watcher only yields a warning; the new configuration still
                 // completes.
-                winston.Reconfig(newConf, GetAllTimers());
-            } catch (SystemException snafu) {
-                newConf.ReportError(AgentConfig_Constants.WARNING, null, snafu, SErrors.GetFormatted("svc-watcher-failed"));
+                watcher.Reconfig(newConf, GetAllTimers());
+            } catch (SystemException e) {
+                newConf.ReportError(AgentConfig_Constants.WARNING, null, e, SErrors.GetFormatted("svc-watcher-failed"));
             }
 
             // Dropping the old timers, the old configurer and the timer configs lets the retired
