@@ -139,9 +139,9 @@ namespace BrileRix.Timers
 
         }
 
-        public virtual void SetAgentTimer(AgentTimer edgTimer)
+        public virtual void SetAgentTimer(AgentTimer agentTimer)
         {
-            MAgentTimer = edgTimer;
+            MAgentTimer = agentTimer;
         }
 
         public virtual QName GetName()

@@ -22,7 +22,7 @@ namespace BrileRix.Timers {
 		/// <summary>
 		/// Redeclared here so timer implementations state their own equality.
 		/// </summary>
-		bool Equals(Object edgTimer);
+		bool Equals(Object agentTimer);
 	}
 	
 	/// <summary>
