@@ -147,7 +147,7 @@ namespace BrileRix.Security.PRP.Util {
          * Builds a configuration from the given connection settings and
          * starts the local storekeeper with it.
          */
-        public virtual int Initialize(StringBuilder bla, string user, string password, string driver, string url) {
+        public virtual int Initialize(StringBuilder report, string user, string password, string driver, string url) {
             XMLCreator config;
             config = new XMLCreator(false);
             XMLCreator.XMLElm topCfgElm;
@@ -177,9 +177,9 @@ namespace BrileRix.Security.PRP.Util {
                 el= DocumentInstanceFactory.Create(config.ToString(), false);
             }
             catch (Exception e) {
-                bla.Append("\nfailed to create an XML document for the configuration:\n");
-                bla.Append(config.ToString());
-                AppendException(bla, e);
+                report.Append("\nfailed to create an XML document for the configuration:\n");
+                report.Append(config.ToString());
+                AppendException(report, e);
                 return STATUS_ERROR;
             }
             Config= SKConfig.NewInstance(el.GetDOM().DocumentElement);
@@ -189,24 +189,24 @@ namespace BrileRix.Security.PRP.Util {
                 InitializingDB= false;
             }
             catch (Exception e) {
-                bla.Append("\ninitialization failed for the configuration:\n");
-                bla.Append(config.ToString());
-                bla.Append("\n\n");
+                report.Append("\ninitialization failed for the configuration:\n");
+                report.Append(config.ToString());
+                report.Append("\n\n");
                 if (e is PRPException) {
-                    bla.Append(((PRPException)e).GetStringReason());
+                    report.Append(((PRPException)e).GetStringReason());
                 }
-                AppendException(bla, e);
+                AppendException(report, e);
                 return STATUS_DBERROR;
             }
             return STATUS_OK;
         }
-        public virtual int CompleteInitialize(StringBuilder bla) {
+        public virtual int CompleteInitialize(StringBuilder report) {
             try {
                 Controller.InitializeValues(Config);
                 return STATUS_OK;
             }
             catch (Exception e) {
-                AppendException(bla, e);
+                AppendException(report, e);
                 return STATUS_ERROR;
             }
         }
@@ -218,7 +218,7 @@ namespace BrileRix.Security.PRP.Util {
          * check if the storekeeper tables already exist in the underlying
          * database. If only some of them are found, it lists which ones.
          */
-        public virtual int CheckTables(StringBuilder bla) {
+        public virtual int CheckTables(StringBuilder report) {
             string[] tnames;
             tnames= Controller.ListTableNames();
             if (tnames .Length>0) {
@@ -230,32 +230,32 @@ namespace BrileRix.Security.PRP.Util {
                         tfound++;
                 }
                 if (tfound == 0) {
-                    bla.Append("no policy storekeeper table found");
+                    report.Append("no policy storekeeper table found");
                     return STATUS_NOTABLE;
                 }
                 else if (tfound < tnames.Length) {
-                    bla.Append("Only some of the policystorekeeper tables have ");
-                    bla.Append("been found. You need to either clean up your ");
-                    bla.Append("database because it contains a partial storekeeper");
-                    bla.Append("configuration, or change your database connection ");
-                    bla.Append("setting and configuration because it references ");
-                    bla.Append("another database using at least one table that ");
-                    bla.Append("has the same name:\n");
+                    report.Append("Only some of the policystorekeeper tables have ");
+                    report.Append("been found. You need to either clean up your ");
+                    report.Append("database because it contains a partial storekeeper");
+                    report.Append("configuration, or change your database connection ");
+                    report.Append("setting and configuration because it references ");
+                    report.Append("another database using at least one table that ");
+                    report.Append("has the same name:\n");
                     for (int i= 0; i<tnames.Length; i++) {
                         string tname= (string)tnames[i];
                         if (Controller.DbHasTable(tname))
-                            bla.Append("\nfound table name: "+Support.ToString(tname));
+                            report.Append("\nfound table name: "+Support.ToString(tname));
                         else
-                            bla.Append("\ncouldn't find table name: "+Support.ToString(tname));
+                            report.Append("\ncouldn't find table name: "+Support.ToString(tname));
                     }
                     return STATUS_SOMETABLE;
                 }
                 else return STATUS_OK;
             }
             else {
-                bla.Append("the storekeeper controller returned an empty list");
-                bla.Append("of table names. If the name of the tables have been");
-                bla.Append("customized, check the new table names configuration.");
+                report.Append("the storekeeper controller returned an empty list");
+                report.Append("of table names. If the name of the tables have been");
+                report.Append("customized, check the new table names configuration.");
                 return STATUS_DBERROR;
             }
         }
@@ -265,8 +265,8 @@ namespace BrileRix.Security.PRP.Util {
          * one after each other to figure out which one seems to work. If
          * remote is set, the report only holds the scripts that were used.
          */
-        public virtual int CreateTables(StringBuilder bla, bool remote) {
-            StringBuilder scriptbla= new StringBuilder();
+        public virtual int CreateTables(StringBuilder report, bool remote) {
+            StringBuilder scriptReport= new StringBuilder();
 
             string[] tnames;
             tnames= Controller.ListTableNames();
@@ -274,7 +274,7 @@ namespace BrileRix.Security.PRP.Util {
             string[] usedScripts= new string[tnames.Length];
             bool allOk= false;
             for (int idb= 0; idb<tnames.Length; idb++) {
-                bla.Append("  Trying to create table "+Support.ToString(tnames[idb])+"...");
+                report.Append("  Trying to create table "+Support.ToString(tnames[idb])+"...");
                 switch (idb) {
                     case 1:
                         createSdB= CreateEntryScripts;
@@ -298,29 +298,29 @@ namespace BrileRix.Security.PRP.Util {
                     try {
                         script= Controller.ConvertSQLString(createSdB[iscript]);
                         if (Controller.DbUpdate(script)) {
-                            scriptbla.Append("\nSuccessfully created table ");
-                            scriptbla.Append(tnames[idb]);
-                            scriptbla.Append(" with the following:\n");
-                            scriptbla.Append(script);
+                            scriptReport.Append("\nSuccessfully created table ");
+                            scriptReport.Append(tnames[idb]);
+                            scriptReport.Append(" with the following:\n");
+                            scriptReport.Append(script);
                             usedScripts[idb]= script;
                             scriptSucceeded= true;
                             break;
                         }
                     }
                     catch (Exception e) {
-                        scriptbla.Append("\nFailed to create the table ");
-                        scriptbla.Append(tnames[idb]);
-                        scriptbla.Append(" with the following:\n");
-                        scriptbla.Append(script);
-                        scriptbla.Append("\n with the following exception:\n");
-                        AppendException(scriptbla, e);
+                        scriptReport.Append("\nFailed to create the table ");
+                        scriptReport.Append(tnames[idb]);
+                        scriptReport.Append(" with the following:\n");
+                        scriptReport.Append(script);
+                        scriptReport.Append("\n with the following exception:\n");
+                        AppendException(scriptReport, e);
                     }
                 }
                 if (scriptSucceeded) {
-                    bla.Append("succeeded\n");
+                    report.Append("succeeded\n");
                 }
                 else {
-                    bla.Append("failed!\n");
+                    report.Append("failed!\n");
                     allOk= true;
                 }
             }
@@ -332,22 +332,22 @@ namespace BrileRix.Security.PRP.Util {
                     }
                     catch (Exception) {}
                 }
-                bla.Append("Failed to create the storekeeper tables:\n");
-                bla.Append(scriptbla);
+                report.Append("Failed to create the storekeeper tables:\n");
+                report.Append(scriptReport);
                 return STATUS_ERROR;
             }
-            bla.Append("\n  The tables have been created using:\n\n");
+            report.Append("\n  The tables have been created using:\n\n");
             if (remote)
-                StringBufferSupport.Delete(bla, 0, bla.Length);
+                StringBufferSupport.Delete(report, 0, report.Length);
             for (int i= 0; i<tnames.Length; i++) {
-                bla.Append("    ").Append(usedScripts[i]).Append("\n\n");
+                report.Append("    ").Append(usedScripts[i]).Append("\n\n");
             }
             return STATUS_OK;
         }
         /*
          * Drops the storekeeper's tables in the data source.
          */
-        public virtual int RemoveTables(StringBuilder bla) {
+        public virtual int RemoveTables(StringBuilder report) {
             bool allOk= false;
             string[] tnames;
             tnames= Controller.ListTableNames();
@@ -359,22 +359,22 @@ namespace BrileRix.Security.PRP.Util {
                 }
                 catch (Exception e) {
                     allOk= true;
-                    if (bla != null)
-                        bla.Append(e.Message);
+                    if (report != null)
+                        report.Append(e.Message);
                 }
             }
             return (allOk)?STATUS_ERROR:STATUS_OK;
         }
 
-        internal virtual bool IsOK(StringBuilder bla, PRPStatus status) {
+        internal virtual bool IsOK(StringBuilder report, PRPStatus status) {
             if (status.GetStatus() != PRPStatus_Constants.OK) {
-                bla.Append("test failed: ").Append(status.GetErrorInfo());
+                report.Append("test failed: ").Append(status.GetErrorInfo());
                 return false;
             }
             return true;
         }
 
-        private Policy AddPolicy(PRPAccessor wAC, string ps, StringBuilder bla) {
+        private Policy AddPolicy(PRPAccessor wAC, string ps, StringBuilder report) {
             Policy policy= wAC.NewPolicy();
             policy.GetTarget().SetTarget("ws"+Support.ToString(ps), "op", 1);
             policy.GetRuleList()
@@ -386,20 +386,20 @@ namespace BrileRix.Security.PRP.Util {
             map.Add("ap", "http://namespace.brilerix.com/amf");
             map.Add("myns"+Support.ToString(ps), "http://namespace.cosmos:1999/moonbase/"+Support.ToString(ps));
             PRPStatus ret= wAC.Add(policy);
-            if (!IsOK(bla, ret))
+            if (!IsOK(report, ret))
                 return null;
             return policy;
         }
         public static int MaxLoops= 500;
         public static int MaxThreads= 10;
-        public virtual int CompatibilityTestsMT(StringBuilder bla, JPrintStream @out, bool remote) {
+        public virtual int CompatibilityTestsMT(StringBuilder report, JPrintStream @out, bool remote) {
             AccessManager accessManager = AccessManagerFactory.GetAccessManager();
             Policy[] policies= new Policy[MaxThreads];
             ReaderThread[] readers= new ReaderThread[MaxThreads];
             PRPAccessor wpa= accessManager.GetWriteAccessor();
             wpa.SetAutoSave(true);
             for (int i= 0; i<policies.Length; i++) {
-                policies[i]= AddPolicy(wpa, JInteger.ToString(i), bla);
+                policies[i]= AddPolicy(wpa, JInteger.ToString(i), report);
                 if (policies[i] == null) {
                     return STATUS_ERROR;
                 }
@@ -408,7 +408,7 @@ namespace BrileRix.Security.PRP.Util {
                 readers[i]= new ReaderThread("RT-"+(i+1)+"/"+policies.Length,
                                              accessManager.GetReadAccessor(),
                                              policies[i],
-                                             bla);
+                                             report);
                 ThreadSupport.newRunnableThread(readers[i]).Start();
             }
 
@@ -468,8 +468,8 @@ namespace BrileRix.Security.PRP.Util {
             } while (!fini);
             int ret= STATUS_OK;
             if (sleepTimesLeft == 0) {
-                bla.Append("\nThe multi-threaded test timed out because ");
-                bla.Append("one or more threads didn't run to completion.");
+                report.Append("\nThe multi-threaded test timed out because ");
+                report.Append("one or more threads didn't run to completion.");
                 ret= STATUS_ERROR;
             }
             for (int i= 0; i<policies.Length; i++) {
@@ -488,12 +488,12 @@ namespace BrileRix.Security.PRP.Util {
             internal StringBuilder Bla;
             internal bool Done= false;
             internal int Count= 0;
-            public ReaderThread(string id, PRPAccessor rAC, Policy p, StringBuilder bla) {
+            public ReaderThread(string id, PRPAccessor rAC, Policy p, StringBuilder report) {
                 this.RAC= rAC;
                 this.Id= id;
                 Policy= (Policy)p.Clone();
                 Target= (Target)p.GetTarget().Clone();
-                this.Bla= bla;
+                this.Bla= report;
             }
             public virtual int GetCount() {
                 return Count;
@@ -545,7 +545,7 @@ namespace BrileRix.Security.PRP.Util {
                 Done= true;
             }
         }
-        public virtual int CompatibilityTests(StringBuilder bla) {
+        public virtual int CompatibilityTests(StringBuilder report) {
             AccessManager accessManager= AccessManagerFactory.GetAccessManager();
             string groupname= "MYmyMYdefaultGroup";
             string groupname2= "MYmyMYmyAnotherGroup";
@@ -556,10 +556,10 @@ namespace BrileRix.Security.PRP.Util {
             Target target= wAC.NewTarget("WSwsWS", "OPopOP", 1);
             PRPResult ret;
             ret= rAC.GetPolicy(target);
-            if (!IsOK(bla, ret))
+            if (!IsOK(report, ret))
                 return STATUS_ERROR;
             if (ret.Size() != 0) {
-                bla.Append("should have no elt instead of ").Append(ret.Size());
+                report.Append("should have no elt instead of ").Append(ret.Size());
                 return STATUS_ERROR;
             }
             Policy policy= wAC.NewPolicy();
@@ -567,14 +567,14 @@ namespace BrileRix.Security.PRP.Util {
             Rule rule= policy.GetRuleList().AddRule();
             rule.SetRule("Description", "count(//*)", 0);
             PRPStatus stat= wAC.Add(policy);
-            if (!IsOK(bla, stat))
+            if (!IsOK(report, stat))
                 return STATUS_ERROR;
 
             ret= rAC.GetPolicy(policy.GetTarget());
-            if (!IsOK(bla, ret))
+            if (!IsOK(report, ret))
                 return STATUS_ERROR;
             if (ret.Size() != 1) {
-                bla.Append("should have one elt instead of ").Append(ret.Size());
+                report.Append("should have one elt instead of ").Append(ret.Size());
                 return STATUS_ERROR;
             }
             policy= wAC.NewPolicy();
@@ -582,80 +582,80 @@ namespace BrileRix.Security.PRP.Util {
             rule= policy.GetRuleList().AddRule();
             rule.SetRule("Description2", "count_again(//*)", 100);
             stat= wAC.Add(policy);
-            if (!IsOK(bla, stat))
+            if (!IsOK(report, stat))
                 return STATUS_ERROR;
 
             rAC.ClearCache();
             ret= rAC.ListPolicies();
-            if (!IsOK(bla, ret))
+            if (!IsOK(report, ret))
                 return STATUS_ERROR;
             if (ret.Size() != 2) {
-                bla.Append("should have two elts instead of ").Append(ret.Size());
+                report.Append("should have two elts instead of ").Append(ret.Size());
                 return STATUS_ERROR;
             }
             string oldgroupname= accessManager.GetActiveGroup();
             stat= accessManager.CreateGroup(groupname2);
-            if (!IsOK(bla, stat))
+            if (!IsOK(report, stat))
                 return STATUS_ERROR;
 
             stat= accessManager.SetActiveGroup(groupname2);
-            if (!IsOK(bla, stat))
+            if (!IsOK(report, stat))
                 return STATUS_ERROR;
 
             stat= accessManager.RemoveGroup(groupname);
-            if (!IsOK(bla, stat))
+            if (!IsOK(report, stat))
                 return STATUS_ERROR;
 
             // creating an existing group must fail
             stat= accessManager.CreateGroup(groupname2);
             if (stat.GetStatus() == PRPStatus_Constants.OK) {
-                bla.Append("shouldn't be able to create again the same group name");
+                report.Append("shouldn't be able to create again the same group name");
                 return STATUS_ERROR;
             }
 
             stat= accessManager.CreateGroup(groupname3);
-            if (!IsOK(bla, stat))
+            if (!IsOK(report, stat))
                 return STATUS_ERROR;
 
             ret= accessManager.ListGroups();
-            if (!IsOK(bla, ret))
+            if (!IsOK(report, ret))
                 return STATUS_ERROR;
             if (ret.Size() != 3) {
-                bla.Append("should have three groups instead of ").Append(ret.Size());
+                report.Append("should have three groups instead of ").Append(ret.Size());
                 return STATUS_ERROR;
             }
             wAC= accessManager.GetWriteAccessor();
             Policy editPolicy= (Policy)policy.Clone();
             stat= wAC.Add(editPolicy);
-            if (!IsOK(bla, stat))
+            if (!IsOK(report, stat))
                 return STATUS_ERROR;
 
             editPolicy.SetDescription("desc4policy");
             stat= wAC.Update(editPolicy);
-            if (!IsOK(bla, stat))
+            if (!IsOK(report, stat))
                 return STATUS_ERROR;
 
             stat= wAC.Remove((Target)policy.GetTarget().Clone());
-            if (!IsOK(bla, stat))
+            if (!IsOK(report, stat))
                 return STATUS_ERROR;
 
             // removing the active group must fail
             stat= accessManager.RemoveGroup(groupname2);
             if (stat.GetStatus() == PRPStatus_Constants.OK) {
-                bla.Append("shouldn't be able to remove the active group");
+                report.Append("shouldn't be able to remove the active group");
                 return STATUS_ERROR;
             }
 
             stat= accessManager.SetActiveGroup(oldgroupname);
-            if (!IsOK(bla, stat))
+            if (!IsOK(report, stat))
                 return STATUS_ERROR;
 
             stat= accessManager.RemoveGroup(groupname2);
-            if (!IsOK(bla, stat))
+            if (!IsOK(report, stat))
                 return STATUS_ERROR;
 
             stat= accessManager.RemoveGroup(groupname3);
-            if (!IsOK(bla, stat))
+            if (!IsOK(report, stat))
                 return STATUS_ERROR;
 
             return STATUS_OK;
@@ -665,7 +665,7 @@ namespace BrileRix.Security.PRP.Util {
         }
 
         public static bool Validate(string username, string password, string jdbcDriver, string url, JPrintStream @out, bool interactive, bool initOnly, bool cmdLine) {
-            StringBuilder bla= new StringBuilder();
+            StringBuilder report= new StringBuilder();
             bool createdTables= false;
             DBValidator dn= new DBValidator();
             int ret;
@@ -677,32 +677,32 @@ namespace BrileRix.Security.PRP.Util {
             }
 
             @out.Println("\n1. initializing the policy storekeeper");
-            ret= dn.Initialize(bla, username, password, jdbcDriver, url);
+            ret= dn.Initialize(report, username, password, jdbcDriver, url);
             if (ret != STATUS_OK) {
-                @out.Println("error: failed to initialize the storekeeper:"+bla);
+                @out.Println("error: failed to initialize the storekeeper:"+report);
                 return false;
             }
             @out.Println("   storekeeper database connection initialized");
 
             @out.Println("\n2. checking for tables");
-            ret= dn.CheckTables(bla);
+            ret= dn.CheckTables(report);
             if (ret != STATUS_OK) {
                 if (ret == STATUS_NOTABLE) {
                     if (interactive && !IsOkFor("   storekeeper tables not found - should I try to create them?")) {
                         @out.Println("   storekeeper configuration canceled");
                         return false;
                     }
-                    bla= new StringBuilder("\n");
-                    ret= dn.CreateTables(bla, false);
+                    report= new StringBuilder("\n");
+                    ret= dn.CreateTables(report, false);
                     if (ret == STATUS_ERROR) {
-                        @out.Println("error: couln't find a script to create the tables:\n"+bla);
+                        @out.Println("error: couln't find a script to create the tables:\n"+report);
                         return false;
                     }
-                    @out.Println(bla.ToString());
+                    @out.Println(report.ToString());
                     createdTables= true;
                 }
                 else {
-                    @out.Println("error: "+Support.ToString(bla.ToString()));
+                    @out.Println("error: "+Support.ToString(report.ToString()));
                     return false;
                 }
             }
@@ -711,24 +711,24 @@ namespace BrileRix.Security.PRP.Util {
             }
 
             @out.Println("\n3. completing initialization");
-            if (dn.CompleteInitialize(bla) == STATUS_ERROR) {
-                @out.Println("   failed to complete initialization "+bla);
+            if (dn.CompleteInitialize(report) == STATUS_ERROR) {
+                @out.Println("   failed to complete initialization "+report);
                 return false;
             }
             @out.Println("   storekeeper initialization completed");
 
             if (!initOnly) {
                 @out.Println("\n4a. running SQL compatibility tests");
-                if (dn.CompatibilityTests(bla) == STATUS_ERROR) {
-                    @out.Println("error: compatibility tests failed "+bla);
+                if (dn.CompatibilityTests(report) == STATUS_ERROR) {
+                    @out.Println("error: compatibility tests failed "+report);
                 }
                 else {
                     @out.Println("    compatibility tests succeeded");
                 }
 
                 @out.Println("\n4b. running multi-threaded compatibility tests");
-                if (dn.CompatibilityTestsMT(bla, (cmdLine)?@out:null, false) == STATUS_ERROR) {
-                    @out.Println("error: compatibility tests failed "+bla);
+                if (dn.CompatibilityTestsMT(report, (cmdLine)?@out:null, false) == STATUS_ERROR) {
+                    @out.Println("error: compatibility tests failed "+report);
                 }
                 else {
                     @out.Println("    compatibility tests succeeded");
@@ -771,16 +771,16 @@ namespace BrileRix.Security.PRP.Util {
         internal static string ReadLine() {
             try {
                 JInputStreamReader inj= new JInputStreamReader(JSystem.In);
-                StringBuilder bla= new StringBuilder();
+                StringBuilder report= new StringBuilder();
                 while (true) {
                     int c= inj.Read();
                     if (c == -1 || c == '\n')
                         break;
                     if (c != '\r') {
-                        bla.Append((char)c);
+                        report.Append((char)c);
                     }
                 }
-                return bla.ToString();
+                return report.ToString();
             }
             catch (System.IO.IOException) {}
             return null;
@@ -807,7 +807,7 @@ namespace BrileRix.Security.PRP.Util {
                     return;
                 }
                 SendRemoteCommand(out0, SKC_EOC_OK);
-                StringBuilder bla= new StringBuilder();
+                StringBuilder report= new StringBuilder();
                 DBValidator dval= new DBValidator();
                 string username= null, password= null, driver= null, url= null;
                 int status;
@@ -838,15 +838,15 @@ namespace BrileRix.Security.PRP.Util {
                         url= WaitForRemoteCommand(bufInput);
                     }
                     else if (SKC_INIT_COMPLETE.Equals(cmd)) {
-                        status= dval.CompleteInitialize(bla);
+                        status= dval.CompleteInitialize(report);
                         if (status == STATUS_ERROR) {
-                            @out.Println("error: failed to complete initialization "+bla);
+                            @out.Println("error: failed to complete initialization "+report);
                         }
                     }
                     else if (SKC_INIT_START.Equals(cmd)) {
-                        status= dval.Initialize(bla, username, password, driver, url);
+                        status= dval.Initialize(report, username, password, driver, url);
                         if (status != STATUS_OK) {
-                            @out.Println("error: failed to initialize the storekeeper:"+bla);
+                            @out.Println("error: failed to initialize the storekeeper:"+report);
                         }
                         else
                             initialized= true;
@@ -860,26 +860,26 @@ namespace BrileRix.Security.PRP.Util {
                         @out.Println("\n"+Support.ToString(script.ConvertSQLString(CreatePropertyScripts[0])));
                     }
                     else if (SKC_CHECKTABLES.Equals(cmd)) {
-                        bla= new StringBuilder();
-                        status= dval.CheckTables(bla);
+                        report= new StringBuilder();
+                        status= dval.CheckTables(report);
                         if (status !=  STATUS_OK && status != STATUS_NOTABLE) {
-                                @out.Println(bla.ToString());
+                                @out.Println(report.ToString());
                         }
                     }
                     else if (SKC_CREATETABLES.Equals(cmd)) {
-                        bla= new StringBuilder();
-                        status= dval.CreateTables(bla, true);
-                        @out.Println(bla.ToString());
+                        report= new StringBuilder();
+                        status= dval.CreateTables(report, true);
+                        @out.Println(report.ToString());
                     }
                     else if (SKC_DROPTABLES.Equals(cmd)) {
-                        bla= new StringBuilder();
-                        status= dval.RemoveTables(bla);
+                        report= new StringBuilder();
+                        status= dval.RemoveTables(report);
                         if (status != STATUS_OK) {
-                            @out.Println(bla.ToString());
+                            @out.Println(report.ToString());
                         }
                     }
                     else if (SKC_SQLTEST.Equals(cmd)) {
-                        bla= new StringBuilder();
+                        report= new StringBuilder();
                         // log output is collected so it can be sent along with the result
                         JByteArrayOutputStream jout= new JByteArrayOutputStream();
                         JPrintStream pout= new JPrintStream(jout);
@@ -889,17 +889,17 @@ namespace BrileRix.Security.PRP.Util {
                         Logger.AddHandler(jh);
                         LoggerDB.SetLevel(Level.ALL);
                         LoggerDB.AddHandler(jh);
-                        if ((status= dval.CompatibilityTests(bla)) == STATUS_ERROR) {
+                        if ((status= dval.CompatibilityTests(report)) == STATUS_ERROR) {
                             @out.Println("error: compatibility tests failed "+
-                                            bla.ToString()+"\n"+jout.ToString());
+                                            report.ToString()+"\n"+jout.ToString());
                         }
                         Logger.RemoveHandler(jh);
                         LoggerDB.RemoveHandler(jh);
                     }
                     else if (SKC_MTTEST.Equals(cmd)) {
-                        status= dval.CompatibilityTestsMT(bla, @out, true);
+                        status= dval.CompatibilityTestsMT(report, @out, true);
                         if (status == STATUS_ERROR) {
-                            @out.Println("error: compatibility tests failed "+bla.ToString());
+                            @out.Println("error: compatibility tests failed "+report.ToString());
                         }
                     }
                     if (status != STATUS_OK)
