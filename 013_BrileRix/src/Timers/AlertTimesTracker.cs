@@ -133,8 +133,7 @@ public class AlertTimesTracker
   {
     // Placeholder "infinity" value, overwritten whenever the list has a first entry.
     long intrvl = 253402243200000L;
-    JLinkedList dummy;
-    lock (dummy = MOrderedTimes)
+    lock (MOrderedTimes)
     {
       JDate exp = (JDate) MOrderedTimes.GetFirst();
       // Example: next expected 5000, last alert 4200 gives 800.
@@ -146,8 +145,7 @@ public class AlertTimesTracker
 
   public virtual long GetLastAlertTimeMs()
   {
-    JLinkedList self;
-    lock (self = MOrderedTimes)
+    lock (MOrderedTimes)
     {
       return MLastAlertTime.GetTime();
     }
@@ -156,8 +154,7 @@ public class AlertTimesTracker
   public virtual JDate GetExpectedTime()
   {
     JDate exp = null;
-    JLinkedList dummy;
-    lock (dummy = MOrderedTimes)
+    lock (MOrderedTimes)
     {
       exp = (JDate) MOrderedTimes.GetFirst();
     }
@@ -168,8 +165,7 @@ public class AlertTimesTracker
   public virtual long GetLastAlertRealTime()
   {
     long lart;
-    JLinkedList dummy;
-    lock (dummy = MOrderedTimes)
+    lock (MOrderedTimes)
     {
       lart = MLastAlertRealTime.GetTime();
     }
@@ -200,8 +196,7 @@ public class AlertTimesTracker
     }
     
     bool ok = true;
-    JLinkedList dummy;
-    lock (dummy = MOrderedTimes)
+    lock (MOrderedTimes)
     {
       MLastAlertTime.SetTime(schedTime.GetTime());
       MLastAlertRealTime.SetTime(nowreal);

@@ -36,8 +36,7 @@ public class DelayedCallbackHelper: Object, ContextTimerAlert, TimerAlert, IRunn
   public static String GenerateId()
   {
     int count;
-    Object self;
-    lock (self = SGeneratedLock)
+    lock (SGeneratedLock)
     {
       count = SGeneratedCount++;
     }
