@@ -132,7 +132,7 @@ public class AlertTimesTracker
   public virtual long GetExpectedIntrvl()
   {
     // Placeholder "infinity" value, overwritten whenever the list has a first entry.
-    long intrvl = 253402243200000L;
+    long intrvl = BrileRix.Timerutil.TimerConsts.NEVER_MILLIS;
     lock (MOrderedTimes)
     {
       JDate exp = (JDate) MOrderedTimes.GetFirst();

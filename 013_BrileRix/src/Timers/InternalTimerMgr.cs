@@ -16,6 +16,7 @@ namespace BrileRix.Timers
 	using ScheduleUtil = BrileRix.Timerutil.ScheduleUtil;
 	using ScheduledTimeRequest = BrileRix.Timerutil.ScheduledTimeRequest;
 	using AgentTimerException = BrileRix.Timerutil.AgentTimerException;
+	using TimerConsts = BrileRix.Timerutil.TimerConsts;
 
 	/// <summary>
 	/// The Timer Mgr manages the timer lifecycle. It keeps track of
@@ -279,7 +280,7 @@ namespace BrileRix.Timers
 							lastSchedule = ScheduleUtil.GetCronSchedTime(sched, (JDate) clockTime, (JDate)sched.GetStopTime(), false, sched.GetSchedOffs());
 							// This sentinel from GetCronSchedTime means no further cron time
 							// exists before the stop time, so the request is dropped.
-							if (lastSchedule.GetTime() == 253402243200000L)
+							if (lastSchedule.GetTime() == TimerConsts.NEVER_MILLIS)
 							{
 								newRequest = null;
 							}

@@ -254,12 +254,12 @@ namespace BrileRix.Timers
 
 				// Only repeatable clock units get a real period, e.g. a 60000 ms unit times 5
 				// gives 300000 ms. Otherwise the sentinel period marks a one-shot FIXED_TIME task.
-				MPeriod = TimerConsts.IsRepeatableClockUnit(req.Interval()) ? (TimerConsts.ClockUnitToMsec(req.Interval()) * req.Multiple()) : 253402243200000L;
+				MPeriod = TimerConsts.IsRepeatableClockUnit(req.Interval()) ? (TimerConsts.ClockUnitToMsec(req.Interval()) * req.Multiple()) : TimerConsts.NEVER_MILLIS;
 
 				MTimerReq = req;
 
 				// A missing stop time becomes the same sentinel, which acts as never stopping.
-				MStopTime = (null != MTimerReq.StopTime()) ? MTimerReq.StopTime().GetTime() : 253402243200000L;
+				MStopTime = (null != MTimerReq.StopTime()) ? MTimerReq.StopTime().GetTime() : TimerConsts.NEVER_MILLIS;
 			}
 
 			public virtual long GetPeriod()
@@ -274,7 +274,7 @@ namespace BrileRix.Timers
 
 			public virtual int GetSchedType()
 			{
-				return (253402243200000L == MPeriod) ? FIXED_TIME : FIXED_RATE;
+				return (TimerConsts.NEVER_MILLIS == MPeriod) ? FIXED_TIME : FIXED_RATE;
 			}
 
 			public virtual JDate GetStartTime()
@@ -377,7 +377,7 @@ namespace BrileRix.Timers
 
 				// Stop when no next time exists or the next time is past the stop time; cancelling
 				// also removes the task from the map.
-				if ((253402243200000L == schedTime) || (schedTime > MStopTime))
+				if ((TimerConsts.NEVER_MILLIS == schedTime) || (schedTime > MStopTime))
 				{
 					if (logFinest)
 					{
@@ -390,7 +390,7 @@ namespace BrileRix.Timers
 
 					if (logFinest)
 					{
-						SLogger.Log(Level.FINEST, "final run for timer {0} stoptime {1} nexttime {2}", MTimerReq.TimerId(), (253402243200000L == MStopTime) ? "NEVER" : (new JDate(MStopTime)).ToString(), (253402243200000L == schedTime) ? "NEVER" : (new JDate(schedTime)).ToString());
+						SLogger.Log(Level.FINEST, "final run for timer {0} stoptime {1} nexttime {2}", MTimerReq.TimerId(), (TimerConsts.NEVER_MILLIS == MStopTime) ? "NEVER" : (new JDate(MStopTime)).ToString(), (TimerConsts.NEVER_MILLIS == schedTime) ? "NEVER" : (new JDate(schedTime)).ToString());
 					}
 				}
 				else

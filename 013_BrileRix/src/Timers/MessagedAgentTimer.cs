@@ -187,7 +187,7 @@ namespace BrileRix.Timers {
 			TimerRequest aTReq = null;
 			// 253402243200000 is the far-future sentinel that DiagResponse prints as "NEVER"; it
 			// is returned when the id is unknown or no time is reported.
-			long retTime = 253402243200000L;
+			long retTime = TimerConsts.NEVER_MILLIS;
 			lock(STimerHashMap) {
 				aTReq = (TimerRequest) STimerHashMap.Get(id);
 			}
@@ -715,7 +715,7 @@ namespace BrileRix.Timers {
 					
 					if (diags.MNextAlert != null) {
 						M_creator.WriteElement("nextExpectedAlert", 
-						                       (diags.MNextAlert.GetTime() == 253402243200000L) 
+						                       (diags.MNextAlert.GetTime() == TimerConsts.NEVER_MILLIS) 
 												? "NEVER" : MXmlDTF.SimpleFormat (diags.MNextAlert));
 					}
 					
