@@ -275,7 +275,7 @@ namespace BrileRix.Timers
 						// removed below.
 						switch (sched.getType())
 						{
-						case 1:
+						case TimerConsts.CRON_SCHEDULE:
 							JDate lastSchedule;
 							lastSchedule = ScheduleUtil.GetCronSchedTime(sched, (JDate) clockTime, (JDate)sched.GetStopTime(), false, sched.GetSchedOffs());
 							// This sentinel from GetCronSchedTime means no further cron time
@@ -290,7 +290,7 @@ namespace BrileRix.Timers
 							}
 							break;
 
-						case 2:
+						case TimerConsts.REPEAT_SCHEDULE:
 							ScheduleDate newStartTime;
 							newStartTime = ScheduleUtil.AdjustStart(sched, clockTime, request.Interval(), request.Multiple(), sched.GetSchedOffs());
 
