@@ -76,7 +76,7 @@ namespace BrileRix.Security.PRP.Impl
                 PRPStatus status = CheckGroup(group);
                 if (status.GetStatus() != 1)
                 {
-                    PRPException exception = new PRPException(status.GetErrorInfo(), 16);
+                    PRPException exception = new PRPException(status.GetErrorInfo(), PRPException.ACCESS_GROUP_FAILED);
                     if (status.IsSOAPFault())
                     {
                         exception.SetFault(status);

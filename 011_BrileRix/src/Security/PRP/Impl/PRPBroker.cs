@@ -109,7 +109,7 @@ using Util = BrileRix.Security.PRP.Util;
 			catch (System.UriFormatException iue)
 			{
 				ucException = iue;
-				rthe = new PRPException(REMOVEGROUP);
+				rthe = new PRPException(PRPException.INVALID_PRP_URL);
 				// Never true, since rthe is a new object; the wrapped exception is always thrown.
 				if ((object) rthe == (object) ucException)
 				{
@@ -120,7 +120,7 @@ using Util = BrileRix.Security.PRP.Util;
 			catch (SimpleLoginException spe)
 			{
 				ucException = spe;
-				rthe = new PRPException((System.Exception)spe, 15);
+				rthe = new PRPException((System.Exception)spe, PRPException.LOGIN_FAILED);
 				if ((object) rthe == (object) ucException)
 				{
 					throw;
@@ -130,7 +130,7 @@ using Util = BrileRix.Security.PRP.Util;
 			catch (SOAPBrokerException wse)
 			{
 				ucException = wse;
-				rthe = new PRPException((System.Exception)wse, 15);
+				rthe = new PRPException((System.Exception)wse, PRPException.LOGIN_FAILED);
 				if ((object) rthe == (object) ucException)
 				{
 					throw;
@@ -431,7 +431,7 @@ using Util = BrileRix.Security.PRP.Util;
 			{
 				if (null == RemoteAccess)
 				{
-					throw new PRPException(20);
+					throw new PRPException(PRPException.NEED_LOGIN);
 				}
 				if (Logger.IsLoggable(Level.FINEST))
 				{
@@ -570,7 +570,7 @@ using Util = BrileRix.Security.PRP.Util;
 					{
 						// A body that cannot be converted fails the whole response for this
 						// lookup.
-						throw new PRPException(17);
+						throw new PRPException(PRPException.CONVERT_ERROR);
 					}
 					return policy;
 				}

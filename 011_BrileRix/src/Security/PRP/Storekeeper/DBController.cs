@@ -440,7 +440,7 @@ namespace BrileRix.Security.PRP.Storekeeper {
                                     ThrowableSupport.printStackTraceToConsole(currentEx.InnerException);
                                     ThrowableSupport.printStackTraceToConsole(ex);
                                     JSystem.Out.Println("!!! Error message: " + Support.ToString(ex.Message));
-                                    throw new PRPException(ex.Message, 18);
+                                    throw new PRPException(ex.Message, PRPException.DBDEFAULT_FAILED);
                                 }
                                 else {
                                     JSystem.Out.Println("Storekeeper user already defined");
@@ -449,7 +449,7 @@ namespace BrileRix.Security.PRP.Storekeeper {
                             else {
                                 if (Logger.IsLoggable(Level.SEVERE))
                                     ThrowableSupport.printStackTraceToConsole(ex);
-                                throw new PRPException(ex.Message, 18);
+                                throw new PRPException(ex.Message, PRPException.DBDEFAULT_FAILED);
                             }
                         }
                     }
@@ -477,7 +477,7 @@ namespace BrileRix.Security.PRP.Storekeeper {
                         // Table creation counts as successful only when CreateTables returns 3;
                         // anything else fails with the collected message.
                         if (dbvalidator.CreateTables(msg, false) != 3) {
-                            throw new PRPException(msg.ToString(), 18);
+                            throw new PRPException(msg.ToString(), PRPException.DBDEFAULT_FAILED);
                         }
                         //flag the sk config as changed so that a flush may be triggered
                         skcfg.SetInitialConfiguration(true);
@@ -488,14 +488,14 @@ namespace BrileRix.Security.PRP.Storekeeper {
                     System.Exception ex = (System.Exception) e;
                     if (Logger.IsLoggable(Level.FINE))
                         ThrowableSupport.printStackTraceToConsole(ex);
-                    throw new PRPException(ex.Message, 18);
+                    throw new PRPException(ex.Message, PRPException.DBDEFAULT_FAILED);
                 }
                 Logger.Log(Level.FINE, "DBController initialized for " + Support.ToString(cfg.GetUserName()) + " @ " + Support.ToString(cfg.GetUrl()));
             }
             catch (System.Exception e) {
                 System.Exception ex = (System.Exception) e;
                 Logger.Throwing(GetType().FullName, "initialize", ex);
-                throw new PRPException(ex, 19);
+                throw new PRPException(ex, PRPException.INITDB_FAILED);
             }
         }
         
@@ -516,7 +516,7 @@ namespace BrileRix.Security.PRP.Storekeeper {
                 Logger.Log(Level.SEVERE, "DBController failed to get max ID");
                 wu.Release();
                 Pool.Close();
-                throw new PRPException(13);
+                throw new PRPException(PRPException.DBINITID_FAILED);
             }
             
             // On first use the active group property is set to "default" and that group is created
