@@ -219,7 +219,7 @@ namespace BrileRix.AgentSec.Authz
 			prpAccessor.ClearCache();
 			Target target = prpAccessor.NewTarget(webServiceName, operationName, messageContext);
 			PRPResult prpResult = prpAccessor.GetMatchingPolicies(target);
-			if (prpResult.GetStatus() != 1)
+			if (prpResult.GetStatus() != BrileRix.Security.PRP.PRPStatus_Constants.OK)
 			{
 				string msg = Errors.GetText("prp-fetch-policy-error");
 				Logger.Log(Level.SEVERE, msg);

@@ -74,7 +74,7 @@ namespace BrileRix.Security.PRP.Impl
             else
             {
                 PRPStatus status = CheckGroup(group);
-                if (status.GetStatus() != 1)
+                if (status.GetStatus() != PRPStatus_Constants.OK)
                 {
                     PRPException exception = new PRPException(status.GetErrorInfo(), PRPException.ACCESS_GROUP_FAILED);
                     if (status.IsSOAPFault())
@@ -138,7 +138,7 @@ namespace BrileRix.Security.PRP.Impl
             PRPStatus status = Dispatcher.Dispatch(13, Support.ToString(oldGroup) + ":" + Support.ToString(newGroup), null);
             // Cached accessors move to the new name only after the broker reports success. On
             // failure both caches are left as they were.
-            if (status.GetStatus() == 1)
+            if (status.GetStatus() == PRPStatus_Constants.OK)
             {
                 PRPAccessor reader = (PRPAccessor)RAccess.Get(oldGroup);
                 PRPAccessor writer = (PRPAccessor)WAccess.Get(oldGroup);
@@ -181,7 +181,7 @@ namespace BrileRix.Security.PRP.Impl
                 Logger.Log(Level.FINE, group);
             }
             PRPStatus status = Dispatcher.Dispatch(14, group, null);
-            if (status.GetStatus() == 1)
+            if (status.GetStatus() == PRPStatus_Constants.OK)
             {
                 RAccess.Remove(group);
                 WAccess.Remove(group);
@@ -207,9 +207,9 @@ namespace BrileRix.Security.PRP.Impl
             PRPResult result = (PRPResult)Dispatcher.Dispatch(10, null, null);
             if (Logger.IsLoggable(Level.FINE))
             {
-                Logger.Log(Level.FINE, result.GetStatus() == 1 ? (string)result.Get(0) : result.GetErrorInfo());
+                Logger.Log(Level.FINE, result.GetStatus() == PRPStatus_Constants.OK ? (string)result.Get(0) : result.GetErrorInfo());
             }
-            if (result.GetStatus() != 1)
+            if (result.GetStatus() != PRPStatus_Constants.OK)
             {
                 PRPException exception = new PRPException(result.GetErrorInfo());
                 if (result.IsSOAPFault())

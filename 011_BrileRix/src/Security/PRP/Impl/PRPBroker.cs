@@ -682,7 +682,7 @@ using Util = BrileRix.Security.PRP.Util;
 									{
 										Logger.Warning(MSG);
 									}
-									result.SetStatus(2);
+									result.SetStatus(PRPStatus_Constants.ERROR);
 									result.SetErrorInfo(MSG);
 									return result;
 								}

@@ -476,7 +476,7 @@ namespace BrileRix.Security.PRP.Storekeeper {
                         System.Text.StringBuilder msg = new System.Text.StringBuilder();
                         // Table creation counts as successful only when CreateTables returns 3;
                         // anything else fails with the collected message.
-                        if (dbvalidator.CreateTables(msg, false) != 3) {
+                        if (dbvalidator.CreateTables(msg, false) != DBValidator.STATUS_OK) {
                             throw new PRPException(msg.ToString(), PRPException.DBDEFAULT_FAILED);
                         }
                         //flag the sk config as changed so that a flush may be triggered
