@@ -126,16 +126,16 @@ namespace BrileRix.Security.PRP.Transport
         public virtual System.Boolean HasCompleted()
         {
             // Starts true, so a request with no messages counts as completed.
-            System.Boolean htr = true;
+            System.Boolean completed = true;
             for (int x = 0; x < Messages.Size(); x++)
             {
                 PRPMessage msg = (PRPMessage) Messages.Get(x);
                 // GetResponse creates a response if none exists. A message without a response then
                 // reads as not completed, since Done defaults to false.
                 PRPResponse resp = msg.GetResponse();
-                htr = htr && resp.HasCompleted();
+                completed = completed && resp.HasCompleted();
             }
-            return htr;
+            return completed;
         }
 
         /// <summary>
