@@ -123,11 +123,11 @@ namespace BrileRix.Timers
 
 				for (int i = 0; i < totalRequests; i++)
 				{
-					ScheduledTimeRequest schedREq = (ScheduledTimeRequest) requests.Get(i);
+					ScheduledTimeRequest schedReq = (ScheduledTimeRequest) requests.Get(i);
 					// Each request id is the timer's full name, a space and its index, so "a:t"
 					// with two requests gives "a:t 0" and "a:t 1"; names such as "t" and "t1"
 					// thus never produce the same id.
-					TimerRequest timerReq = new TimerRequest(timerName.GetFullname() + ' ' + i, schedREq, alertHandler);
+					TimerRequest timerReq = new TimerRequest(timerName.GetFullname() + ' ' + i, schedReq, alertHandler);
 					addThese.Add(timerReq);
 				}
 
