@@ -201,7 +201,7 @@ public class ExternalTimer : Module, ExtensionConfig {
 		     "set {0} alert time to {1}",id,alertString);
 		}
 		// deep copy the response node
-		XmlNode msg = (XmlNode)configed.GetResponse().CloneNode(true);
+		XmlNode msg = configed.GetResponse().CloneNode(true);
 		// queue up an alert for the send thread
 		ExtTimerQueued queued = new ExtTimerQueued(
 		      id,configed.GetWsClient(),msg);
