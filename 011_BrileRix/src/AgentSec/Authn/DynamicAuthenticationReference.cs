@@ -78,7 +78,7 @@ class DynamicAuthenticationReference
 		} catch (Exception e) {
 			throw new WebServiceTarget.UserCodingErrorException(
 				"Client.IllegalDocument",        //faultString
-				(Exception) e,
+				e,
 				M_errors.GetText("bad-authdef-expr"),
 				actionName);
 		}

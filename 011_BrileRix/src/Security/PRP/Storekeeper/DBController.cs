@@ -427,7 +427,7 @@ namespace BrileRix.Security.PRP.Storekeeper {
                             }
                         }
                         catch (System.Exception e) {
-                            System.Exception ex = (System.Exception) e;
+                            System.Exception ex = e;
                             if (ex is DataStoreException) {
                                 DataStoreException currentEx = (DataStoreException) ex;
                                 while (currentEx.InnerException != null && currentEx.InnerException is DataStoreException) {
@@ -485,7 +485,7 @@ namespace BrileRix.Security.PRP.Storekeeper {
                     }
                 }
                 catch (System.Exception e) {
-                    System.Exception ex = (System.Exception) e;
+                    System.Exception ex = e;
                     if (Logger.IsLoggable(Level.FINE))
                         ThrowableSupport.printStackTraceToConsole(ex);
                     throw new PRPException(ex.Message, PRPException.DBDEFAULT_FAILED);
@@ -493,7 +493,7 @@ namespace BrileRix.Security.PRP.Storekeeper {
                 Logger.Log(Level.FINE, "DBController initialized for " + Support.ToString(cfg.GetUserName()) + " @ " + Support.ToString(cfg.GetUrl()));
             }
             catch (System.Exception e) {
-                System.Exception ex = (System.Exception) e;
+                System.Exception ex = e;
                 Logger.Throwing(GetType().FullName, "initialize", ex);
                 throw new PRPException(ex, PRPException.INITDB_FAILED);
             }

@@ -295,7 +295,7 @@ namespace BrileRix.Security.PRP.Storekeeper
 					{
 						String msg = "Failed to import the default protection policies";
 						logger.Log(Level.WARNING, msg + ": " + e.Message);
-						newConf.ReportError(AgentConfig_Constants.WARNING, psConfigElem, (Exception) e, msg + " because of: {0}", new Object[] {e.Message});
+						newConf.ReportError(AgentConfig_Constants.WARNING, psConfigElem, e, msg + " because of: {0}", new Object[] {e.Message});
 					}
 				}
 				return true;
