@@ -485,7 +485,7 @@ namespace BrileRix.Security.PRP.Util {
             internal Target Target;
             internal PRPAccessor RAC;
             internal bool Faulted= false;
-            internal StringBuilder Bla;
+            internal StringBuilder Report;
             internal bool Done= false;
             internal int Count= 0;
             public ReaderThread(string id, PRPAccessor rAC, Policy p, StringBuilder report) {
@@ -493,7 +493,7 @@ namespace BrileRix.Security.PRP.Util {
                 this.Id= id;
                 Policy= (Policy)p.Clone();
                 Target= (Target)p.GetTarget().Clone();
-                this.Bla= report;
+                this.Report= report;
             }
             public virtual int GetCount() {
                 return Count;
@@ -505,8 +505,8 @@ namespace BrileRix.Security.PRP.Util {
                 return Faulted;
             }
             private void Log(string str) {
-                lock(Bla) {
-                    Bla.Append("ReaderThread ").Append(Id).Append(" faulted: ").Append(str);
+                lock(Report) {
+                    Report.Append("ReaderThread ").Append(Id).Append(" faulted: ").Append(str);
                 }
             }
             public virtual void Run() {
