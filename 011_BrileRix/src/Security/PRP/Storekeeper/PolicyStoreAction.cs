@@ -92,11 +92,9 @@ namespace BrileRix.Security.PRP.Storekeeper
 			catch (Exception e)
 			{
 				InvalidOperationException e2 = new InvalidOperationException("Failed to processed internal generated fault document: " + fault.ToString());
-				Exception ec1 = e;
-				Exception ec2 = e2;
 				// This comparison is never true because e2 is a new object, so the wrapping
 				// exception is always thrown.
-				if (ec2 == ec1)
+				if (e2 == e)
 				{
 					throw;
 				}
@@ -142,9 +140,7 @@ namespace BrileRix.Security.PRP.Storekeeper
 					catch (Exception e)
 					{
 						InvalidOperationException e2 = new InvalidOperationException("Failed to processe response document");
-						Exception ec1 = e;
-						Exception ec2 = e2;
-						if (ec2 == ec1)
+						if (e2 == e)
 						{
 							throw;
 						}
