@@ -13,7 +13,7 @@ namespace BrileRix.Common
 	/// </summary>
 	public class XMLHelper
 	{
-		private static readonly string CLASS_NAME = BrileRix.Framework.Support.ToString("com.brilerix.common") + ".XMLHelper";
+		private static readonly string CLASS_NAME = "com.brilerix.common" + ".XMLHelper";
 		private static BrileRix.Logging.Logger Logger = BrileRix.Logging.Logger.GetLogger(CLASS_NAME);
 		private static TextManager Errors = Package.Errors;
 	

@@ -29,12 +29,12 @@ namespace BrileRix.AgentSec.Authz {
     // --------------------------------------------------------------------------
     private static readonly string AUTHZ_CONFIG_XPATH =
       ".//" +
-      Support.ToString("ap") + ":" +
+      "ap" + ":" +
       Support.ToString(AUTHZ_CONFIG_TAG) ;
     
     private static readonly string CHECK_ACCESS_XPATH =
       ".//" +
-      Support.ToString("ap") + ":" +
+      "ap" + ":" +
       Support.ToString(CHECK_ACCESS_TAG) ;
     // --------------------------------------------------------------------------
     private AuthzFacility AuthzFac = null;

@@ -60,7 +60,7 @@ using Support = BrileRix.Framework.Support;
 				AP_NAMESPACE_MAP.Add("xslt", "http://www.w3.org/1999/XSL/Transform");
 			}
 
-			private static readonly System.String CLASS_NAME = Support.ToString("com.brilerix.agent.authz") + ".XMLHelper";
+			private static readonly System.String CLASS_NAME = "com.brilerix.agent.authz" + ".XMLHelper";
 			private static Logger Logger = Logger.GetLogger(CLASS_NAME);
 			private static TextManager Errors = Package.Errors;
 		} // XMLHelper

@@ -62,7 +62,7 @@ namespace BrileRix.AgentSec.Keystore
         protected internal const long DEFAULT_REFRESH_INTERVAL = 5 * SECONDS_PER_MINUTE;
 
         private static readonly String CLASS_NAME =
-            Support.ToString("com.brilerix.agent.keystore") + ".KeystoreBase";
+            "com.brilerix.agent.keystore" + ".KeystoreBase";
         private static Logging.Logger Logger = Logging.Logger.GetLogger(CLASS_NAME);
         private static BrileRix.Util.Text.TextManager Errors = Package.Errors;
         private void _AP_Init()

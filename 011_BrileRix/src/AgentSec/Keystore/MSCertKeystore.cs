@@ -32,7 +32,7 @@ namespace BrileRix.AgentSec.Keystore {
         /// The logger name ends in ".MSKeyKeystore", not the class name, so logging configuration
         /// must use that suffix.
         /// </summary>
-        private static readonly string CLASS_NAME = BrileRix.Framework.Support.ToString("com.brilerix.agent.keystore") + ".MSKeyKeystore";
+        private static readonly string CLASS_NAME = "com.brilerix.agent.keystore" + ".MSKeyKeystore";
         private static BrileRix.Logging.Logger Logger = BrileRix.Logging.Logger.GetLogger(MSCertKeystore.CLASS_NAME);
         private static BrileRix.Util.Text.TextManager Errors = BrileRix.AgentSec.Keystore.Package.Errors;
         private string certStoreName;

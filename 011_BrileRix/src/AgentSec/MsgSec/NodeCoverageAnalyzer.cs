@@ -20,7 +20,7 @@ namespace BrileRix.AgentSec.MsgSec
   /// </summary>
   public class NodeCoverageAnalyzer
   {
-    private static readonly string CLASS_NAME = Framework.Support.ToString("com.brilerix.agent.msgsec") + ".NodeCoverageAnalyzer";
+    private static readonly string CLASS_NAME = "com.brilerix.agent.msgsec" + ".NodeCoverageAnalyzer";
     private static Logger Logger = Logger.GetLogger(CLASS_NAME);
     private static TextManager Errors = Package.Errors;
     private static string NL = JSystem.GetProperty("line.separator");

@@ -31,7 +31,7 @@ namespace BrileRix.AgentSec.MsgSec.XMLEnc
 		{
 			return Errors;
 		}
-		private static readonly string CLASS_NAME = Support.ToString("com.brilerix.agent.msgsec.xmlenc") + ".DecryptAction";
+		private static readonly string CLASS_NAME = "com.brilerix.agent.msgsec.xmlenc" + ".DecryptAction";
 		private static Logger Logger = Logger.GetLogger(CLASS_NAME);
 		private static TextManager Errors =  Package.Errors;
 		private Instruments.Counter DecryptsPerformed;

@@ -16,7 +16,7 @@ public class EncryptionParameters
 {
   private const string CLASS_LOCAL_NAME  = "EncryptionParameters";
   private static readonly string NL     = JSystem.GetProperty("line.separator");
-  private static readonly string CLASS_NAME = Support.ToString("com.brilerix.common.msgsec.xmlenc") + "." + Support.ToString(CLASS_LOCAL_NAME);
+  private static readonly string CLASS_NAME = "com.brilerix.common.msgsec.xmlenc" + "." + Support.ToString(CLASS_LOCAL_NAME);
   private static Logger                               Logger      = Logger.GetLogger(CLASS_NAME);
   private static readonly TextManager                 Errors      = Package.Errors;
 

@@ -109,7 +109,7 @@ namespace BrileRix.Security.PRP.Impl
 			{
 				RuleImpl rule = (RuleImpl) GetRule(i);
 				if (rule != null)
-					rule.DumpIt(str, Support.ToString(indent) + Support.ToString("  "), pretty);
+					rule.DumpIt(str, Support.ToString(indent) + "  ", pretty);
 				else
 					((StringBuilder) ((StringBuilder) ((StringBuilder) ((StringBuilder) str).Append("\n  ")).Append(indent)).Append("rule n." + (i + 1))).Append(" is null");
 			}

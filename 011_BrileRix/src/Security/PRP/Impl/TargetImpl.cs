@@ -104,22 +104,22 @@ namespace BrileRix.Security.PRP.Impl
 		public virtual string GetAsString()
 		{
 			string s = WsName == null?"null":WsName;
-			s += Support.ToString("::");
+			s += "::";
 			s += Support.ToString(OpName == null?"null":OpName);
 			if (Phase != PHASE_NONE)
 			{
 				string ss = "";
 				if (HasPhase(PHASE_INPUT))
 				{
-					ss = Support.ToString(ss) + Support.ToString("::") + "input";
+					ss = Support.ToString(ss) + "::" + "input";
 				}
 				if (HasPhase(PHASE_OUTPUT))
 				{
-					ss = Support.ToString(ss) + Support.ToString("::") + "output";
+					ss = Support.ToString(ss) + "::" + "output";
 				}
 				if (HasPhase(PHASE_FAULT))
 				{
-					ss = Support.ToString(ss) + Support.ToString("::") + "fault";
+					ss = Support.ToString(ss) + "::" + "fault";
 				}
 				s += Support.ToString(ss);
 			}

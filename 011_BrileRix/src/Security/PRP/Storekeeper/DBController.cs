@@ -821,7 +821,7 @@ namespace BrileRix.Security.PRP.Storekeeper {
             // for the agent management service, then service::*::name, then the exact key. Every
             // hit is added, so one call can return up to four elements.
             if (!AGENT_MANAGEMENT_SERVICE.Equals(service)) {
-                newKey = Support.ToString("*") + Support.ToString("::") + Support.ToString("*") + Support.ToString("::") + Support.ToString(name);
+                newKey = "*" + "::" + "*" + "::" + Support.ToString(name);
                 elt.SetKey(newKey);
                 
                 newElt = GetElementByKey(wu, elt, resp);
@@ -830,7 +830,7 @@ namespace BrileRix.Security.PRP.Storekeeper {
                     resp.AddElement(newElt);
                 }
                 
-                newKey = Support.ToString("*") + Support.ToString("::") + Support.ToString(operation) + Support.ToString("::") + Support.ToString(name);
+                newKey = "*" + "::" + Support.ToString(operation) + "::" + Support.ToString(name);
                 elt.SetKey(newKey);
                 
                 newElt = GetElementByKey(wu, elt, resp);
@@ -839,7 +839,7 @@ namespace BrileRix.Security.PRP.Storekeeper {
                     resp.AddElement(newElt);
                 }
             }
-            newKey = Support.ToString(service) + Support.ToString("::") + Support.ToString("*") + Support.ToString("::") + Support.ToString(name);
+            newKey = Support.ToString(service) + "::" + "*" + "::" + Support.ToString(name);
             elt.SetKey(newKey);
             
             newElt = GetElementByKey(wu, elt, resp);

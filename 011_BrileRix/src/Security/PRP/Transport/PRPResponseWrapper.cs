@@ -49,7 +49,7 @@ namespace BrileRix.Security.PRP.Transport
 			// value in place. The type must be a valid index into ERRTYPE_STRING or the lookup
 			// throws.
 			Common.AddPathValue(Node, Support.ToString(ERROR)
-				+ '/' + Support.ToString("ap") + ':' + Support.ToString(PRPErrors.ERRTYPE_STRING[type])
+				+ '/' + "ap" + ':' + Support.ToString(PRPErrors.ERRTYPE_STRING[type])
 				+ '/' + Support.ToString(REASON), reason, "http://namespace.brilerix.com/amf");
 
 			Logger.Log(Level.FINER, "error: " + Support.ToString(PRPErrors.ERRTYPE_STRING[type])
@@ -59,7 +59,7 @@ namespace BrileRix.Security.PRP.Transport
 		public virtual void SetErrorInfo(int type, String info)
 		{
 			Common.SetPathValue(Node, Support.ToString(ERROR)
-				+ '/' + Support.ToString("ap") + ':' + Support.ToString(PRPErrors.ERRTYPE_STRING[type])
+				+ '/' + "ap" + ':' + Support.ToString(PRPErrors.ERRTYPE_STRING[type])
 				+ '/' + Support.ToString(INFO), info, "http://namespace.brilerix.com/amf");
 
 			Logger.Log(Level.FINER, "error info: "

@@ -880,9 +880,9 @@ public class Common  {
 						        // element, so "Ping" becomes "PingResponse".
 						        cmd += "Response";
 						    }
-						    String st = "<" + Support.ToString("ap") + ":" + Support.ToString(cmd) +
-						                " xmlns:" + Support.ToString("ap") + "=\"" + Support.ToString("http://namespace.brilerix.com/amf") + "\">",
-						           en = "</" + Support.ToString("ap") + ":" + Support.ToString(cmd) + ">",
+						    String st = "<" + "ap" + ":" + Support.ToString(cmd) +
+						                " xmlns:" + "ap" + "=\"" + "http://namespace.brilerix.com/amf" + "\">",
+						           en = "</" + "ap" + ":" + Support.ToString(cmd) + ">",
 						           ret = Support.ToString(SOAP_HEADER) + Support.ToString(st) + Support.ToString(dp.ToString()) +
 						                 Support.ToString(en) + Support.ToString(SOAP_TRAILER);
 
