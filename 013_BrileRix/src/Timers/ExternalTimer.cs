@@ -21,7 +21,7 @@ namespace BrileRix.Timers
 public class ExternalTimer : Module, ExtensionConfig {	
 	
 	private const string CLASS_LOCAL = "ExternalTimer";
-	private static readonly string CLASS_NAME = Support.ToString("com.brilerix.agent.timers")+"."+Support.ToString(CLASS_LOCAL);
+	private static readonly string CLASS_NAME = "com.brilerix.agent.timers"+"."+Support.ToString(CLASS_LOCAL);
 	private const string MODULE_NAME = "External Timer";
 	private const string MODULE_DESC = "Handle outsourced timer requests for agents in restrictive containers";
 	private const string MODULE_VERS = "1.0";
@@ -462,7 +462,7 @@ public class ExternalTimer : Module, ExtensionConfig {
 		M_creator.BeginElement(Support.ToString(MMethod)+"Response",
 		 "http://namespace.brilerix.com/amf");
 		M_creator.AddAttr("id", MTimerId==null?"null":MTimerId);
-		M_creator.AddAttr("xmlns:"+Support.ToString("ap"),
+		M_creator.AddAttr("xmlns:"+"ap",
 		    "http://namespace.brilerix.com/amf");
 	      }
 	      public virtual void FaultResponse(Exception t) {
@@ -510,7 +510,7 @@ public class ExternalTimer : Module, ExtensionConfig {
 	      public virtual void GenerateResponse(long lastAlertTime) {
 		StartResponse();
 		M_creator.WriteElement(
-		 Support.ToString("ap")+":lastAlertTime", JLong.ToString(lastAlertTime));
+		 "ap"+":lastAlertTime", JLong.ToString(lastAlertTime));
 		CompleteResponse();
 	      }
 	    }

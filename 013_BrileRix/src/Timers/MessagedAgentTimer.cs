@@ -56,7 +56,7 @@ namespace BrileRix.Timers {
 		/// Finds the lastAlertTime element anywhere in the status response, using the "ap" prefix
 		/// that StatusMessage binds to the amf namespace.
 		/// </summary>
-		private static readonly String LASTALERT_XPATH = "//" + Support.ToString("ap") + ":lastAlertTime";
+		private static readonly String LASTALERT_XPATH = "//" + "ap" + ":lastAlertTime";
 		
 		/**
 		 * returns the singleton MessagedAgentTimer
@@ -551,9 +551,9 @@ namespace BrileRix.Timers {
 				bool isFinest = SLogger.IsLoggable(Level.FINEST);
 				Reset();
 				SoapHeader();
-				BeginElement(Support.ToString("ap") + ":timerCancel");
+				BeginElement("ap" + ":timerCancel");
 				AddAttr("id", timerId);
-				AddAttr("xmlns:" + Support.ToString("ap"), 
+				AddAttr("xmlns:" + "ap", 
 				        "http://namespace.brilerix.com/amf");
 				EndElement();
 				SoapTrailer();
@@ -568,7 +568,7 @@ namespace BrileRix.Timers {
 				bool isFinest = SLogger.IsLoggable(Level.FINEST);
 				Reset();
 				SoapHeader();
-				BeginElement(Support.ToString("ap") + ":timerStatus");
+				BeginElement("ap" + ":timerStatus");
 				// The prefix is declared before the id attribute, unlike in the other messages,
 				// which add it after.
 				AddNamespaceAttr("ap", "http://namespace.brilerix.com/amf");
@@ -593,9 +593,9 @@ namespace BrileRix.Timers {
 				Reset();
 				SoapHeader();
 				
-				BeginElement(Support.ToString("ap") + ":timerRequest");
+				BeginElement("ap" + ":timerRequest");
 				tReq.GenElemAttrs(this);
-				AddAttr("xmlns:" + Support.ToString("ap"),
+				AddAttr("xmlns:" + "ap",
 				        "http://namespace.brilerix.com/amf");
 				
 				// alert message
@@ -626,17 +626,17 @@ namespace BrileRix.Timers {
 				// messages call Reset() with no argument.
 				helper.Reset(false);
 				helper.SoapHeader();
-				helper.BeginElement(Support.ToString("ap") + ":" + 
-				                    Support.ToString("timerAlert"));
-				helper.AddAttr("xmlns:" + Support.ToString("ap"),
+				helper.BeginElement("ap" + ":" + 
+				                    "timerAlert");
+				helper.AddAttr("xmlns:" + "ap",
 				               "http://namespace.brilerix.com/amf");
 					
-				helper.BeginElement(Support.ToString("ap") + ":timerId");
+				helper.BeginElement("ap" + ":timerId");
 				helper.WriteText(tReq.TimerId());
 				helper.EndElement(); //timerId
 				
 				// Left empty; the time of the alert is filled in by whoever sends it.
-				helper.BeginElement(Support.ToString("ap") + ":alertTime");
+				helper.BeginElement("ap" + ":alertTime");
 				helper.EndElement();
 							
 				helper.EndElement(); //timerAlert
@@ -661,7 +661,7 @@ namespace BrileRix.Timers {
 				                       "http://namespace.brilerix.com/amf");
 				
 				M_creator.AddAttr("id", MTimerId);
-				M_creator.AddAttr("xmlns:" + Support.ToString("ap"),
+				M_creator.AddAttr("xmlns:" + "ap",
 				                  "http://namespace.brilerix.com/amf");
 			   M_creator.BeginElement("Okay");
 			  M_creator.EndElement();
