@@ -10,7 +10,7 @@ namespace BrileRix.DataStore {
 
         private const string PACKAGE_NAME = "com.brilerix.datastore";
 
-        private static readonly string CLASS_NAME = BrileRix.Framework.Support.ToString(PACKAGE_NAME) + ".Configurator";
+        private static readonly string CLASS_NAME = PACKAGE_NAME + ".Configurator";
 
         private static Logger Logger = Logger.GetLogger(CLASS_NAME);
         /// <summary>

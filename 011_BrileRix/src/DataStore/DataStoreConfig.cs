@@ -13,7 +13,7 @@ namespace BrileRix.DataStore
 	public abstract class DataStoreConfig
 	{
 			private const string PACKAGE_NAME = "com.brilerix.datastore";
-			private static readonly string CLASS_NAME = BrileRix.Framework.Support.ToString(PACKAGE_NAME) + ".DataStoreConfig";
+			private static readonly string CLASS_NAME = PACKAGE_NAME + ".DataStoreConfig";
 			private static BrileRix.Logging.Logger Logger = BrileRix.Logging.Logger.GetLogger(CLASS_NAME);
 			public static string DELIMITER = ";";
 		private JHashMap Properties = null;

@@ -11,7 +11,7 @@ namespace BrileRix.DataStore {
 
     private const string PACKAGE_NAME = "com.brilerix.datastore";
 
-    private static readonly string CLASS_NAME = BrileRix.Framework.Support.ToString(PACKAGE_NAME) + ".WorkUnit";
+    private static readonly string CLASS_NAME = PACKAGE_NAME + ".WorkUnit";
 
     private static Logger Logger = Logger.GetLogger(CLASS_NAME);
 

@@ -40,12 +40,12 @@ namespace BrileRix.AgentSec.Authn {
 
     private const string UNIQUE_NAME_PREFIX = "com-brilerix-generated-authn-def-";
 
-    private static readonly string CLASS_NAME = Support.ToString(Package.NAME) + "." + Support.ToString(CLASS_LOCAL);
+    private static readonly string CLASS_NAME = Support.ToString(Package.NAME) + "." + CLASS_LOCAL;
 
     private static readonly string AUTHN_DEFS_XPATH =
       ".//" +
       Support.ToString(Package.PREFIX) + ":" +
-      Support.ToString(AUTHN_DEF_TAG);
+      AUTHN_DEF_TAG;
 
     private static Logger Logger = Logger.GetLogger(CLASS_NAME);
 

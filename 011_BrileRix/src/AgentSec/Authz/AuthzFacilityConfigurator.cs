@@ -23,19 +23,19 @@ namespace BrileRix.AgentSec.Authz {
     private const string POLICY_STORE_TAG = "policyStore";
     // --------------------------------------------------------------------------
     private static readonly string CLASS_NAME = Support.ToString(
-      "com.brilerix.agent.authz") + "." + Support.ToString(CLASS_LOCAL);
+      "com.brilerix.agent.authz") + "." + CLASS_LOCAL;
     private static Logger Logger = Logger.GetLogger(CLASS_NAME);
     private static TextManager Errors = Package.Errors;
     // --------------------------------------------------------------------------
     private static readonly string AUTHZ_CONFIG_XPATH =
       ".//" +
       "ap" + ":" +
-      Support.ToString(AUTHZ_CONFIG_TAG) ;
+      AUTHZ_CONFIG_TAG ;
     
     private static readonly string CHECK_ACCESS_XPATH =
       ".//" +
       "ap" + ":" +
-      Support.ToString(CHECK_ACCESS_TAG) ;
+      CHECK_ACCESS_TAG ;
     // --------------------------------------------------------------------------
     private AuthzFacility AuthzFac = null;
     // --------------------------------------------------------------------------

@@ -70,7 +70,7 @@ using Support = BrileRix.Framework.Support;
 		internal const System.String OBSOLETE_STRATEGY_TAG = "startupOverPolicy";
 		internal const System.String TYPE_ATTR = "type";
 
-		private static readonly System.String CLASS_NAME = "com.brilerix.agent.authz" + "." + Support.ToString(CLASS_LOCAL);
+		private static readonly System.String CLASS_NAME = "com.brilerix.agent.authz" + "." + CLASS_LOCAL;
 
 		private const System.String CLASS_LOCAL = "StrategyFactory";
 

@@ -80,7 +80,7 @@ using Support = BrileRix.Framework.Support;
 		private const System.String MODULE_VER = "1.0";
 		
 		// Logging, error handling utilities...
-		private static readonly System.String CLASS_NAME = "com.brilerix.agent.keystore" + "." + Support.ToString(CLASS_LOCAL);
+		private static readonly System.String CLASS_NAME = "com.brilerix.agent.keystore" + "." + CLASS_LOCAL;
 		private static Logger Logger = Logger.GetLogger(CLASS_NAME);
 		private static TextManager Errors = Package.Errors;
 		

@@ -34,11 +34,11 @@ namespace BrileRix.AgentSec.MsgSec
     private static Logger Logger = Logger.GetLogger(CLASS_NAME);
     private static TextManager Errors = Package.Errors;
 
-    private static readonly string SOAP_ENV_QTAG = "soapenv" + ":" + Framework.Support.ToString(SOAP_ENV_TAG);
-    private static readonly string SOAP_HDR_QTAG = "soapenv" + ":" + Framework.Support.ToString(SOAP_HDR_TAG);
-    private static readonly string WS_SEC_QTAG = "wsse" + ":" + Framework.Support.ToString(WS_SEC_TAG);
-    private static readonly string XENC_REF_LIST_QTAG = "xenc" + ":" + Framework.Support.ToString(XENC_REF_LIST_TAG);
-    private static readonly string XENC_DATA_REF_QTAG = "xenc" + ":" + Framework.Support.ToString(XENC_DATA_REF_TAG);
+    private static readonly string SOAP_ENV_QTAG = "soapenv" + ":" + SOAP_ENV_TAG;
+    private static readonly string SOAP_HDR_QTAG = "soapenv" + ":" + SOAP_HDR_TAG;
+    private static readonly string WS_SEC_QTAG = "wsse" + ":" + WS_SEC_TAG;
+    private static readonly string XENC_REF_LIST_QTAG = "xenc" + ":" + XENC_REF_LIST_TAG;
+    private static readonly string XENC_DATA_REF_QTAG = "xenc" + ":" + XENC_DATA_REF_TAG;
     private static readonly string NS_SOAP_ENV_ATTR = "xmlns:" + "soapenv";
     private static readonly string NS_WSSE_ATTR = "xmlns:" + "wsse";
     private static readonly string NS_XENC_ATTR = "xmlns:" + "xenc";

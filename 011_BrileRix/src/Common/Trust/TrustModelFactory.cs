@@ -55,7 +55,7 @@ namespace BrileRix.Common.Trust
 				// shows the prefix and local name actually found.
 				if (!BrileRix.Xmlaccess.Xml.Namespace.IsNodeNamed(root, "http://namespace.brilerix.com/amf", TRUST_MODEL_TAG))
 				{
-					throw new TrustModelConfigException("Expecting an <ap:" + BrileRix.Framework.Support.ToString(TRUST_MODEL_TAG) + "> element, got <" + BrileRix.Framework.Support.ToString((DOM.NodeSupport.GetPrefix(root))) + ":" + BrileRix.Framework.Support.ToString(root.LocalName) + ">.", root);
+					throw new TrustModelConfigException("Expecting an <ap:" + TRUST_MODEL_TAG + "> element, got <" + BrileRix.Framework.Support.ToString((DOM.NodeSupport.GetPrefix(root))) + ":" + BrileRix.Framework.Support.ToString(root.LocalName) + ">.", root);
 				}
 
 				// The "type" attribute.
@@ -84,7 +84,7 @@ namespace BrileRix.Common.Trust
 			}
 			else
 			{
-				throw new TrustModelConfigException("This <ap:" + BrileRix.Framework.Support.ToString(TRUST_MODEL_TAG) + "> element has no recognized \"" + BrileRix.Framework.Support.ToString(TYPE_ATTR) + "=\" attribute.", root);
+				throw new TrustModelConfigException("This <ap:" + TRUST_MODEL_TAG + "> element has no recognized \"" + TYPE_ATTR + "=\" attribute.", root);
 			}
 			return trustModel;
 		}

@@ -25,7 +25,7 @@ namespace BrileRix.AgentSec.MsgSec.XMLDSig
 		/// Built from a package prefix and CLASS_LOCAL, so the logger name follows the package path
 		/// rather than the C# namespace.
 		/// </summary>
-		private static readonly string CLASS_NAME = "com.brilerix.agent.msgsec.xmldsig" + "." + Support.ToString(CLASS_LOCAL);
+		private static readonly string CLASS_NAME = "com.brilerix.agent.msgsec.xmldsig" + "." + CLASS_LOCAL;
 		private static Logger Logger = Logger.GetLogger(CLASS_NAME);
 		private const string CLASS_LOCAL = "XmlDsigModuleConfigurator";
 		private static TextManager Errors =  Package.Errors;
@@ -34,11 +34,11 @@ namespace BrileRix.AgentSec.MsgSec.XMLDSig
 		/// Matches xmldsigConfiguration elements at any depth under the config node, using the "ap"
 		/// prefix the config iterator must resolve.
 		/// </summary>
-		private static readonly String XMLDSIG_CONFIG_XPATH = ".//" + "ap" + ":" +  Support.ToString(XMLDSIG_CONFIG_TAG);
+		private static readonly String XMLDSIG_CONFIG_XPATH = ".//" + "ap" + ":" +  XMLDSIG_CONFIG_TAG;
 		private const string CHECKSIG_TAG = "checkSignature";
-		private static readonly String CHECKSIG_XPATH = ".//" + "ap" + ":" + Support.ToString(CHECKSIG_TAG);
+		private static readonly String CHECKSIG_XPATH = ".//" + "ap" + ":" + CHECKSIG_TAG;
 		private const string SIGN_TAG = "sign";
-		private static readonly String SIGN_XPATH = ".//" + "ap" + ":" + Support.ToString(SIGN_TAG);
+		private static readonly String SIGN_XPATH = ".//" + "ap" + ":" + SIGN_TAG;
 		private XmlDsigModule XmlDsigModule;
 		private XmlDsigSettings XmlDsigSettings;
 		private IJList CheckSigActions;

@@ -32,7 +32,7 @@ namespace BrileRix.AgentSec.MsgSec.XMLEnc {
 		/// <summary>
 		/// The name of this class.
 		/// </summary>
-		private static readonly String CLASS_NAME = Support.ToString(Package.NAME) + "." + Support.ToString(CLASS_LOCAL);
+		private static readonly String CLASS_NAME = Support.ToString(Package.NAME) + "." + CLASS_LOCAL;
 
 		/// <summary>
 		/// The <code>Logger</code> for this instance.
@@ -62,17 +62,17 @@ namespace BrileRix.AgentSec.MsgSec.XMLEnc {
 		/// <summary>
 		/// XPath expression that matches all error config elements.
 		/// </summary>
-		private static readonly String XMLENC_CONFIG_XPATH = ".//" + Support.ToString(NS.AP_PREFIX) + ":" + Support.ToString(XMLENC_CONFIG_TAG);
+		private static readonly String XMLENC_CONFIG_XPATH = ".//" + Support.ToString(NS.AP_PREFIX) + ":" + XMLENC_CONFIG_TAG;
 
 		/// <summary>
 		/// XPath expression that matches all decrypt elements.
 		/// </summary>
-		private static readonly String DECRYPT_XPATH = ".//" + Support.ToString(NS.AP_PREFIX) + ":" + Support.ToString(DECRYPT_TAG);
+		private static readonly String DECRYPT_XPATH = ".//" + Support.ToString(NS.AP_PREFIX) + ":" + DECRYPT_TAG;
 
 		/// <summary>
 		/// XPath expression that matches all encrypt elements.
 		/// </summary>
-		private static readonly String ENCRYPT_XPATH = ".//" + Support.ToString(NS.AP_PREFIX) + ":" + Support.ToString(ENCRYPT_TAG);
+		private static readonly String ENCRYPT_XPATH = ".//" + Support.ToString(NS.AP_PREFIX) + ":" + ENCRYPT_TAG;
 
 		/// <summary>
 		/// The <code>XmlEncModule</code> that this configurator configures.

@@ -16,7 +16,7 @@ public class EncryptionParameters
 {
   private const string CLASS_LOCAL_NAME  = "EncryptionParameters";
   private static readonly string NL     = JSystem.GetProperty("line.separator");
-  private static readonly string CLASS_NAME = "com.brilerix.common.msgsec.xmlenc" + "." + Support.ToString(CLASS_LOCAL_NAME);
+  private static readonly string CLASS_NAME = "com.brilerix.common.msgsec.xmlenc" + "." + CLASS_LOCAL_NAME;
   private static Logger                               Logger      = Logger.GetLogger(CLASS_NAME);
   private static readonly TextManager                 Errors      = Package.Errors;
 
@@ -64,7 +64,7 @@ public class EncryptionParameters
       if(!BrileRix.Xmlaccess.Xml.Namespace.IsNodeNamed(root, "http://namespace.brilerix.com/amf", ENCRYPT_PARAMS_TAG))
       {
         msg = Errors.GetText("wrong-tag",
-                             "ap:" + Support.ToString(ENCRYPT_PARAMS_TAG),                   
+                             "ap:" + ENCRYPT_PARAMS_TAG,                   
                              Support.ToString(BrileRix.DOM.NodeSupport.GetPrefix(root)) + ":" + Support.ToString(root.LocalName));
         throw new XmlEncConfigException(msg, root);
       }

@@ -19,7 +19,7 @@ namespace BrileRix.Security.PIP.Default
 
 		private const string CLASS_LOCAL = "J2EEUserInfo";
 		private static readonly string CLASS_NAME
-			= Support.ToString(MODULE_NAME) + "." + Support.ToString(CLASS_LOCAL);
+			= MODULE_NAME + "." + CLASS_LOCAL;
 
 		private static Logger Logger = Logger.GetLogger(CLASS_NAME);
 		private static TextManager Errors = Package.Errors;

@@ -21,7 +21,7 @@ namespace BrileRix.Security.PIP.Default
 		/// <summary>The class name, for logging.</summary>
 		private const string CLASS_LOCAL = "J2EEUserInfoConfigurator";
 		private static readonly string CLASS_NAME
-			= Support.ToString(Package.NAME) + "." + Support.ToString(CLASS_LOCAL);
+			= Support.ToString(Package.NAME) + "." + CLASS_LOCAL;
 
 		private const string AMF_NS = "http://namespace.brilerix.com/amf";
 		private const string AMF_PREFIX = "ap";
@@ -37,13 +37,13 @@ namespace BrileRix.Security.PIP.Default
 
 
 		private static readonly string EDJ_PFX 
-			= Support.ToString(AMF_PREFIX) + ":";
+			= AMF_PREFIX + ":";
 		private static readonly string USER_ID 
-			= Support.ToString(EDJ_PFX) + Support.ToString(USER_ID_TAG);
+			= Support.ToString(EDJ_PFX) + USER_ID_TAG;
 		private static readonly string USER_ROLES 
-			= Support.ToString(EDJ_PFX) + Support.ToString(USER_ROLES_TAG);
+			= Support.ToString(EDJ_PFX) + USER_ROLES_TAG;
 		private static readonly string CLIENT_ADDRESS 
-			= Support.ToString(EDJ_PFX) + Support.ToString(CLIENT_ADDRESS_TAG);
+			= Support.ToString(EDJ_PFX) + CLIENT_ADDRESS_TAG;
 
 
 		// Logger

@@ -16,7 +16,7 @@ namespace BrileRix.Security.PRP.Impl
 			= "com.brilerix.security.prp.impl";
 		
 		private static readonly string CLASS_NAME
-			= Support.ToString(PACKAGE_NAME) + ".PRPAccessorImpl";
+			= PACKAGE_NAME + ".PRPAccessorImpl";
 
 		private static Logger Logger
 			= Logger.GetLogger(CLASS_NAME);

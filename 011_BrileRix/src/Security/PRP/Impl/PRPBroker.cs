@@ -42,7 +42,7 @@ using Util = BrileRix.Security.PRP.Util;
 		public const int RENAMEGROUP = 13;
 		public const int REMOVEGROUP = 14;
 		
-		private static readonly string CLASS_NAME = Support.ToString(PACKAGE_NAME) + ".PRPBroker";
+		private static readonly string CLASS_NAME = PACKAGE_NAME + ".PRPBroker";
 		private static Logger Logger = Logger.GetLogger(CLASS_NAME);
 		
 		private bool IsLocal;

@@ -498,7 +498,7 @@ namespace BrileRix.Security.PRP.Impl
 		/// </summary>
 		static PRPCache()
 		{
-			CLASS_NAME = Support.ToString(PACKAGE_NAME) + ".PRPCache";
+			CLASS_NAME = PACKAGE_NAME + ".PRPCache";
 			Logger = Logger.GetLogger(CLASS_NAME);
 		}
 	}

@@ -22,7 +22,7 @@ namespace BrileRix.Security.PRP.Storekeeper {
     public class SKDispatcher {
 
         private const string PACKAGE_NAME = "com.brilerix.security.prp.storekeeper";
-        private static readonly String CLASS_NAME = Support.ToString(PACKAGE_NAME) + ".SKDispatcher";
+        private static readonly String CLASS_NAME = PACKAGE_NAME + ".SKDispatcher";
         private static Logger Logger = Logger.GetLogger(CLASS_NAME);
        
         private SKProcessor Processor;

@@ -23,7 +23,7 @@ namespace BrileRix.Security.PRP.Storekeeper {
     public class SKProcessor {
 
         private const string PACKAGE_NAME = "com.brilerix.security.prp.storekeeper";
-        private static readonly String CLASS_NAME = Support.ToString(PACKAGE_NAME) + ".SKProcessor";
+        private static readonly String CLASS_NAME = PACKAGE_NAME + ".SKProcessor";
         private static Logger Logger = Logger.GetLogger(CLASS_NAME);
        
         private DataController Controller;

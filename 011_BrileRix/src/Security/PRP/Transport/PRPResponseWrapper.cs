@@ -17,7 +17,7 @@ namespace BrileRix.Security.PRP.Transport
 	{
 		private const String PACKAGE_NAME = "com.brilerix.security.prp.transport";
 		private static readonly String CLASS_NAME =
-			Support.ToString(PACKAGE_NAME) + ".PRPResponseWrapper";
+			PACKAGE_NAME + ".PRPResponseWrapper";
 		private static Logger Logger=Logger.GetLogger(CLASS_NAME);
 
 		public PRPResponseWrapper(System.Xml.XmlNode node) : base (node)

@@ -771,7 +771,7 @@ public class Common  {
 						    BrileRix.System_Mappings.StringBuilder.append(@out, "messages:\n");
 						    // Messages are indented one level deeper than the request header
 						    // lines.
-						    indent += Support.ToString(INDENT);
+						    indent += INDENT;
 						    for (IJIterator i = req.GetMessages(); i.HasNext();) {
 						        PRPMessage msg = (PRPMessage) i.Next();
 
@@ -813,7 +813,7 @@ public class Common  {
 						                PRPElement res = (PRPElement) elements.Next();
 						                // Response elements are indented one level deeper than the
 						                // message they belong to.
-						                DumpElement(res, @out, Support.ToString(INDENT) + Support.ToString(indent));
+						                DumpElement(res, @out, INDENT + Support.ToString(indent));
 						            }
 						        }
 						    }

@@ -50,7 +50,7 @@ namespace BrileRix.Security.PRP.Util {
         public static Logger Logger = Logger.GetLogger("com.brilerix.security.prp.storekeeper");
         public static Logger LoggerDB = Logger.GetLogger("com.brilerix.datastore");
         public static bool Debug;
-        private static readonly String CLASS_NAME = Support.ToString(PACKAGE_NAME) + ".DBValidator";
+        private static readonly String CLASS_NAME = PACKAGE_NAME + ".DBValidator";
         private static Logger Logrem = Logger.GetLogger(CLASS_NAME);
         public static string DOTNET_DRIVER_CLEANINIT = "cleanDotnet";
         public DBValidator() {
@@ -903,7 +903,7 @@ namespace BrileRix.Security.PRP.Util {
                         }
                     }
                     if (status != STATUS_OK)
-                        endOfCommand= Support.ToString(SKC_EOC_ERR)+":"+status;
+                        endOfCommand= SKC_EOC_ERR+":"+status;
                     SendRemoteCommand(out0, endOfCommand);
                 }
                 out0.Close();
