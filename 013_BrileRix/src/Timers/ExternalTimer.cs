@@ -21,7 +21,7 @@ namespace BrileRix.Timers
 public class ExternalTimer : Module, ExtensionConfig {	
 	
 	private const string CLASS_LOCAL = "ExternalTimer";
-	private static readonly string CLASS_NAME = "com.brilerix.agent.timers"+"."+Support.ToString(CLASS_LOCAL);
+	private static readonly string CLASS_NAME = "com.brilerix.agent.timers"+"."+CLASS_LOCAL;
 	private const string MODULE_NAME = "External Timer";
 	private const string MODULE_DESC = "Handle outsourced timer requests for agents in restrictive containers";
 	private const string MODULE_VERS = "1.0";
