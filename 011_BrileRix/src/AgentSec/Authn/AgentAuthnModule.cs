@@ -25,7 +25,7 @@ namespace BrileRix.AgentSec.Authn {
 
     private const string CLASS_LOCAL = "AgentAuthnModule";
 
-    private static readonly string CLASS_NAME = Support.ToString(Package.NAME) + "." + CLASS_LOCAL;
+    private static readonly string CLASS_NAME = Package.NAME + "." + CLASS_LOCAL;
 
     private static Logger Logger = Logger.GetLogger(CLASS_NAME);
 

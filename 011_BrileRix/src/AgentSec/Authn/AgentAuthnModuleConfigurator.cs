@@ -40,7 +40,7 @@ namespace BrileRix.AgentSec.Authn {
 
     private const string UNIQUE_NAME_PREFIX = "com-brilerix-generated-authn-def-";
 
-    private static readonly string CLASS_NAME = Support.ToString(Package.NAME) + "." + CLASS_LOCAL;
+    private static readonly string CLASS_NAME = Package.NAME + "." + CLASS_LOCAL;
 
     private static readonly string AUTHN_DEFS_XPATH =
       ".//" +

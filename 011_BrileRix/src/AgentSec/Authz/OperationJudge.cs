@@ -280,7 +280,7 @@ namespace BrileRix.AgentSec.Authz
 		static OperationJudge()
 		{
 			NL = JSystem.GetProperty("line.separator");
-			CLASS_NAME = Support.ToString(Package.NAME) + ".OperationJudge";
+			CLASS_NAME = Package.NAME + ".OperationJudge";
 			Logger = BrileRix.Logging.Logger.GetLogger(CLASS_NAME);
 			Errors = Package.Errors;
 		}

@@ -59,7 +59,7 @@ namespace BrileRix.AgentSec.Authz
 
 		static PRPStrategy()
 		{
-			CLASS_NAME = Support.ToString(Package.NAME) + ".PRPStrategy";
+			CLASS_NAME = Package.NAME + ".PRPStrategy";
 			Logger = BrileRix.Logging.Logger.GetLogger(CLASS_NAME);
 			Errors = Package.Errors;
 		}

@@ -302,7 +302,7 @@ namespace BrileRix.AgentSec.Authz
 
 		static PRPUsageDescriptor()
 		{
-			CLASS_NAME = Support.ToString(Package.NAME) + ".PRPUsageDescriptor";
+			CLASS_NAME = Package.NAME + ".PRPUsageDescriptor";
 			Logger = BrileRix.Logging.Logger.GetLogger(CLASS_NAME);
 			Errors = Package.Errors;
 		}

@@ -20,7 +20,7 @@ using Support = BrileRix.Framework.Support;
 		public const System.String ENCRYPTION_MODULE_NAME = "com.brilerix.Encryption";
 		
 		private const System.String CLASS_LOCAL = "EncryptionModuleBase";
-		private static readonly System.String CLASS_NAME = Support.ToString(Package.NAME) + "." + CLASS_LOCAL;
+		private static readonly System.String CLASS_NAME = Package.NAME + "." + CLASS_LOCAL;
 		private static readonly System.String ENCRYPTION_PWD_PROP = String.Concat(ENCRYPTION_MODULE_NAME, ".AgentEncryptionPassword");
 		private static readonly System.String ENCRYPTION_SCHEME_PROP = String.Concat(ENCRYPTION_MODULE_NAME, ".AgentEncryptionScheme");
 		static Logger Logger = Logger.GetLogger(CLASS_NAME);

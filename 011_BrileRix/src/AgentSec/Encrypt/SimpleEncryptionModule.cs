@@ -21,7 +21,7 @@ using Support = BrileRix.Framework.Support;
 		/// </summary>
 		public const System.String MODULE_NAME = "com.brilerix.Encryption";
 
-		private static readonly System.String CLASS_NAME = Support.ToString(Package.NAME) + "." + CLASS_LOCAL;
+		private static readonly System.String CLASS_NAME = Package.NAME + "." + CLASS_LOCAL;
 		private const System.String CLASS_LOCAL = "SimpleEncryptionModule";
 		private static Logger Logger = Logger.GetLogger(CLASS_NAME);
 		private static TextManager Errors = Package.Errors;

@@ -30,7 +30,7 @@ namespace BrileRix.AgentSec.MsgSec
     /// <summary>
     /// Logger category is named SignedData rather than WSSecurity.
     /// </summary>
-    private static readonly string CLASS_NAME = Framework.Support.ToString(Package.NAME) + ".SignedData";
+    private static readonly string CLASS_NAME = Package.NAME + ".SignedData";
     private static Logger Logger = Logger.GetLogger(CLASS_NAME);
     private static TextManager Errors = Package.Errors;
 

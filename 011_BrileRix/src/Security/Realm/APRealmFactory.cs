@@ -101,7 +101,7 @@ namespace BrileRix.Security.Realm
 
 		static APRealmFactory()
 		{
-			CLASS_NAME = Support.ToString(Package.NAME) + "." + CLASS_LOCAL;
+			CLASS_NAME = Package.NAME + "." + CLASS_LOCAL;
 			Logger = Logger.GetLogger(CLASS_NAME);
 			Errors = Security.Realm.Package.Errors;
 		}

@@ -266,7 +266,7 @@ namespace BrileRix.Security.Realm
 
 		static DOMRealmImpl()
 		{
-			CLASS_NAME = Support.ToString(Package.NAME) + ".DOMRealmImpl";
+			CLASS_NAME = Package.NAME + ".DOMRealmImpl";
 			Logger = Logger.GetLogger(CLASS_NAME);
 			Errors = Security.Realm.Package.Errors;
 		}

@@ -37,7 +37,7 @@ namespace BrileRix.AgentSec.MsgSec.XMLEnc {
 		/// <summary>
 		/// The name of this class.
 		/// </summary>
-		private static readonly String CLASS_NAME = Support.ToString(Package.NAME) + ".EncryptAction";
+		private static readonly String CLASS_NAME = Package.NAME + ".EncryptAction";
 
 		/// <summary>
 		/// The <code>Logger</code> for this instance.

@@ -33,7 +33,7 @@ namespace BrileRix.AgentSec.MsgSec.XMLEnc {
 		/// <summary>
 		/// The name of this class.
 		/// </summary>
-		private static readonly String CLASS_NAME = Support.ToString(Package.NAME) + "." + CLASS_LOCAL;
+		private static readonly String CLASS_NAME = Package.NAME + "." + CLASS_LOCAL;
 
 		/// <summary>
 		/// The name of this module.

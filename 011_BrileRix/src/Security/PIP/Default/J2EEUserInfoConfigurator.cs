@@ -21,7 +21,7 @@ namespace BrileRix.Security.PIP.Default
 		/// <summary>The class name, for logging.</summary>
 		private const string CLASS_LOCAL = "J2EEUserInfoConfigurator";
 		private static readonly string CLASS_NAME
-			= Support.ToString(Package.NAME) + "." + CLASS_LOCAL;
+			= Package.NAME + "." + CLASS_LOCAL;
 
 		private const string AMF_NS = "http://namespace.brilerix.com/amf";
 		private const string AMF_PREFIX = "ap";
