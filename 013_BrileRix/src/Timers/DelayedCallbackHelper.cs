@@ -41,7 +41,7 @@ public class DelayedCallbackHelper: Object, ContextTimerAlert, TimerAlert, IRunn
       count = SGeneratedCount++;
     }
 
-    return "delayedCallback" + Convert.ToString(JInteger.ToString(count));
+    return "delayedCallback" + JInteger.ToString(count);
   }
 
   public virtual int TimerAlert(String timerId, JDate scheduledTime)
