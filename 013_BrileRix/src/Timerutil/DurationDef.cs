@@ -1,4 +1,5 @@
 using BrileRix.Logging;
+using JCalendar = BrileRix.Framework.Util.JCalendar;
 
 namespace BrileRix.Timerutil
 {
@@ -147,7 +148,7 @@ namespace BrileRix.Timerutil
             DURATION_POSITIONS = new string[]{"seconds", "minutes", "hours", "days", "months", "years"};
             // Calendar field codes lined up with DURATION_POSITIONS; both arrays must keep the
             // order of the index constants.
-            DURATION_CALENDAR_MAP = new int[]{10, 9, 8, 4, 2, 1};
+            DURATION_CALENDAR_MAP = new int[]{JCalendar.SECOND, JCalendar.MINUTE, JCalendar.HOUR, JCalendar.DATE, JCalendar.MONTH, JCalendar.YEAR};
         }
 
         private void _AP_Init()
