@@ -16,7 +16,7 @@ public sealed class AgentAuthnUtils {
  private static Logger Logger = Logger.GetLogger(CLASS_NAME);
 
     public static AgentAuthnConfig GetAuthnConfig(AgentConfig config) {
-	return (AgentAuthnConfig) config.GetModuleConfig((String)AgentAuthnConfig_Constants.AUTHN_MODULE_NAME);
+	return (AgentAuthnConfig) config.GetModuleConfig(AgentAuthnConfig_Constants.AUTHN_MODULE_NAME);
     }
     
     /// <summary>

@@ -11,7 +11,7 @@ public class AgentFormatter : SimpleFormatter {
     /// <summary>
     /// Falls back to "\n" when the property is not set.
     /// </summary>
-    internal static readonly String LS = JSystem.GetProperty((String) "line.separator",
+    internal static readonly String LS = JSystem.GetProperty("line.separator",
 								"\n");
 	
     public override String Format(LogRecord record) {

@@ -275,7 +275,7 @@ namespace BrileRix.AgentNS {
             // picks the service's first operation.
             M_operationName = (opExt == null ?
                                (string) null : 
-                               (string) ((NamedWSDLElement) opExt.GetOperation()).GetName());
+                               ((NamedWSDLElement) opExt.GetOperation()).GetName());
 
             M_cache = WSCCache.GetCache(conf);
 
@@ -534,7 +534,7 @@ namespace BrileRix.AgentNS {
                         }
                         else {
                             opExt = (OperationExtension) operations[0];
-                            M_operationName = (string) ((NamedWSDLElement) 
+                            M_operationName = ((NamedWSDLElement) 
                                                            opExt.GetOperation()).GetName();
                         }
                     }
@@ -708,7 +708,7 @@ namespace BrileRix.AgentNS {
 
                     if (service == null) {
                         throw new UserCodingErrorException("Client.IllegalDocument", null,
-                                                           (string) M_errors.
+                                                           M_errors.
                                                            GetText("dyntarget-nowebservice"),
                                                            new object[] 
                                                            {ActionSynopsis(action),
@@ -738,7 +738,7 @@ namespace BrileRix.AgentNS {
                 
                     throw new UninitializedWSException(service != null ? service.GetQName() : serviceName,
                                                        "Server.IlegalState", 
-                                                       (string) M_errors.
+                                                       M_errors.
                                                        GetText("dyntarget-ws-uninitialized"),  
                                                        new object[] {ActionSynopsis(action), serviceName},
                                                        errorList);
@@ -748,7 +748,7 @@ namespace BrileRix.AgentNS {
             // Verify that it has an endpoint.
             if (! service.IsSendable()) {
                 throw new UserCodingErrorException("Client.IllegalDocument", null,
-                                                   (string) M_errors.GetText("no-endpoint"),
+                                                   M_errors.GetText("no-endpoint"),
                                        new object[] {ActionSynopsis(action), service.GetQName()});
             }
 
@@ -767,11 +767,11 @@ namespace BrileRix.AgentNS {
                 object[] operations = service.GetOperations().ToArray();
                 if (operations.Length == 0 || operations[0] == null) {
                     throw new UserCodingErrorException("Client.IllegalDocument", null,
-                                                       (string) M_errors.GetText("dyntarget-no-operations"),
+                                                       M_errors.GetText("dyntarget-no-operations"),
                                              new object[] {ActionSynopsis(action), service.GetQName()});
                 }
                 opExt = (OperationExtension) operations[0];
-                operationName = (string) ((NamedWSDLElement) opExt.GetOperation()).GetName();
+                operationName = ((NamedWSDLElement) opExt.GetOperation()).GetName();
             }
 
             if (opExt == null) {
@@ -783,7 +783,7 @@ namespace BrileRix.AgentNS {
                 }
 
                 throw new UserCodingErrorException("Client.IllegalDocument", null,
-                                                  (string) M_errors.GetText(msg),
+                                                  M_errors.GetText(msg),
                                                   new object[] {ActionSynopsis(action), service.GetQName(),
                                                       operationName, M_operationExpr});
             }
@@ -799,7 +799,7 @@ namespace BrileRix.AgentNS {
             // before any client is built.
             if (useUnmanaged && ! HasUnmanagedEndpoint(service, config)) {
                 throw new UserCodingErrorException("Client.IllegalDocument", null,
-                                                   (string)M_errors.GetText("no-unmanaged-endpoint"), 
+                                                   M_errors.GetText("no-unmanaged-endpoint"), 
                                                    new object[] 
                                                    {service.GetQName(), ActionSynopsis(action)});
             }
@@ -856,7 +856,7 @@ namespace BrileRix.AgentNS {
                         throw new TransportException
                               (TRANSPORT_SCHEME,
                                TRANSPORT_FAILURE,
-                               (string) M_errors.
+                               M_errors.
                                GetText("target-no-unmanaged-endpoint",
                                        new object[] {service.GetQName()}));
                     }
@@ -865,7 +865,7 @@ namespace BrileRix.AgentNS {
                         throw new TransportException
                               (TRANSPORT_SCHEME,
                                TRANSPORT_FAILURE, 
-                               (string) M_errors.GetText("target-no-endpoint",
+                               M_errors.GetText("target-no-endpoint",
                                                         new object[] {service.GetQName()}));
 
                     WSEndpoint endpoint;
@@ -883,7 +883,7 @@ namespace BrileRix.AgentNS {
                         throw new TransportException
                               (TRANSPORT_SCHEME, 
                                TRANSPORT_FAILURE,
-                               (string) M_errors.GetText("no-endpoint-for-service",
+                               M_errors.GetText("no-endpoint-for-service",
                                                         new object[] {service.GetQName()}));
 
                     wsc = new WebServiceClient(endpoint, service.IsEmbedded(config), 
@@ -934,7 +934,7 @@ namespace BrileRix.AgentNS {
                                 }
                                 throw new UninitializedWSException(M_service.GetQName(),
                                                                    "Server.IlegalState", 
-                                                                   (string) M_errors.GetText("target-ws-uninitialized"),  
+                                                                   M_errors.GetText("target-ws-uninitialized"),  
                                                                    new object[] {ActionSynopsis(action), M_service.GetQName()},
                                                                    errorList);
                             }

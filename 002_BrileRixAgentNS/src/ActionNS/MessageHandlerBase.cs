@@ -33,7 +33,7 @@ protected internal SOAPCreator Soap;
     /// </summary>
     public virtual String GetStringArg(XmlNode arg, String ns, String name, String desc) {
 	String text = null;
-	if (Digester.IsRequiredNode(arg.ParentNode, arg, (String) ns, (String) name, (String) desc))
+	if (Digester.IsRequiredNode(arg.ParentNode, arg, ns, name, desc))
 	    text = DOM.GetTrimmed(Digester.GetRequiredText(arg, desc));
 	return text;
     }
@@ -43,18 +43,18 @@ protected internal SOAPCreator Soap;
     /// </summary>
     public virtual JBoolean GetBooleanArg(XmlNode arg, String ns, String name, String desc) {
 	JBoolean @bool = null;
-	if (Digester.IsRequiredNode(arg.ParentNode, arg, (String) ns, (String) name, (String) desc)) {
+	if (Digester.IsRequiredNode(arg.ParentNode, arg, ns, name, desc)) {
 		String text = DOM.GetTrimmed(Digester.GetRequiredText(arg, desc));
 	if (text != null) {
-	    if (text.Equals((String) "false")) 
+	    if (text.Equals("false")) 
 		@bool = JBoolean.FALSE;
-	    else if (text.Equals((String) "true")) 
+	    else if (text.Equals("true")) 
 		@bool = JBoolean.TRUE;
 	    else
 		    Digester.ReportError(ErrorList.ERROR, arg,
 				      (Exception) null,
-				      (String) desc + " requires a boolean value, not \"{0}\"",
-				      (Object[]) new Object[] { text });
+				      desc + " requires a boolean value, not \"{0}\"",
+				      new Object[] { text });
 	}
 	}
 	return @bool;
@@ -68,18 +68,18 @@ protected internal SOAPCreator Soap;
 	Soap.SoapHeader();
 	Soap.BeginSoapFault("Client.InvalidRequest", (String)null,
 			    (String)null);
-	Soap.BeginElement((String) "detail");
-	Soap.AddNamespaceAttr("ap", (String) "http://namespace.brilerix.com/amf");
+	Soap.BeginElement("detail");
+	Soap.AddNamespaceAttr("ap", "http://namespace.brilerix.com/amf");
 	Digester.GetErrorList().ToXML(Soap);
 	Soap.EndElement();
 	Soap.SoapTrailer();
 	// A parse failure here means the generated reply itself is malformed, so it is raised as a
 	// system error rather than a processing fault.
 	try {
-	    Ctx.Add((String) "response",
+	    Ctx.Add("response",
 		    DocumentInstanceFactory.Create(Soap.ToString(), false));
 	} catch (Exception e) {
-	    throw new SystemException((String) "Generated response XML that failed to parse: " + e.Message);
+	    throw new SystemException("Generated response XML that failed to parse: " + e.Message);
 	}
 	
 	return Action.Result.PROCESSING_FAULT;
@@ -92,10 +92,10 @@ protected internal SOAPCreator Soap;
 	Soap.BeginElement(Parent.GetResponse());
 	Soap.SoapTrailer();
 	try {
-	    Ctx.Add((String) "response",
+	    Ctx.Add("response",
 		    DocumentInstanceFactory.Create(Soap.ToString(), false));
 	} catch (Exception e) {
-	    throw new SystemException((String) "Generated response XML that failed to parse: " + e.Message);
+	    throw new SystemException("Generated response XML that failed to parse: " + e.Message);
 	}
 	return Action.Result.STOP_PHASE;
     }
@@ -104,11 +104,11 @@ protected internal SOAPCreator Soap;
     /// </summary>
     public virtual Action.Result SendResponse(String response) {
 	try {
-	    Ctx.Add((String) "response",
+	    Ctx.Add("response",
 		    DocumentInstanceFactory.Create(response,
 						   false));
 	} catch (Exception e) {
-	    throw new SystemException((String) "Generated response XML that failed to parse: " + e.Message);
+	    throw new SystemException("Generated response XML that failed to parse: " + e.Message);
 	}
 	return Action.Result.STOP_PHASE;
     }

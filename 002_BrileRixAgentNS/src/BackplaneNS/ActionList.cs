@@ -67,7 +67,7 @@ public class ActionList : Action {
     /// <summary>
     /// Matches actionList elements at any depth under the configuration node, in the "ap" prefix.
     /// </summary>
-    public static readonly String ACTION_LIST_XPATH = @".//"+BrileRix.Framework.Support.ToString((System.String)"ap")+":"+BrileRix.Framework.Support.ToString((System.String)ACTION_LIST_TAG)+"";
+    public static readonly String ACTION_LIST_XPATH = @".//"+BrileRix.Framework.Support.ToString("ap")+":"+BrileRix.Framework.Support.ToString(ACTION_LIST_TAG)+"";
 	
     /// <summary>
     /// Pivot state starts uncomputed and is filled in lazily by ComputePivot.
@@ -179,7 +179,7 @@ Object key = entry.GetKey();
 		    return ctx.SetProcessingFault(this,  "Server.InvalidCall",
 				  (System.Exception)null,
 				  TxtMgr.GetText("invalid-use-of-parameters"),
-				  (Object[])new Object[]
+				  new Object[]
 				  { key });
 	    }
 	}
@@ -321,7 +321,7 @@ Object val = entry.GetValue();
 	// For a static reference, the parameter names it passes are checked against the target at
 	// compile time; dynamic references are checked in Dispatch.
 	if (IsStaticReference() && ParamValues != null) {
-	    Action action = (Action) Resolve();
+	    Action action = Resolve();
 	    if (action is ActionList) {
 		ActionList actionList = (ActionList) action;
 		IJMap callParams = actionList.ParamValues;

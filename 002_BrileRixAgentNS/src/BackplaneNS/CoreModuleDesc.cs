@@ -21,7 +21,7 @@ protected internal override bool HandleElement(System.Xml.XmlElement el, ErrorLi
    // to the base class.
    if (BrileRix.Xmlaccess.Xml.DOM.IsNodeNamed(el, "http://namespace.brilerix.com/amf", "subphases"))
    {
-      ModmanBackplane bp = (ModmanBackplane)GetLoader().GetBackplane();
+      ModmanBackplane bp = GetLoader().GetBackplane();
       // On any other backplane type the element is skipped, but it still counts as handled, so the
       // base class never sees it.
       if (bp is StandardBackplane)

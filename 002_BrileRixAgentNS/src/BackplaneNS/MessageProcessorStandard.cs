@@ -479,7 +479,7 @@ internal virtual Action.Result ProcessPhaseActions(ContextStandard ctx,
     for(IJIterator phases = phaseActions.Iterator(); 
 					phases.HasNext();) {
     	    ProcessingPhaseActions actions =
-                (ProcessingPhaseActions)(object)phases.Next();
+                (ProcessingPhaseActions)phases.Next();
 			ctx.SetProcessingPhase(actions);
 			// Scope name example: phase INPUT, subphase "a", service "S", operation "op" gives
 			// "INPUT.a of S.op".
@@ -497,7 +497,7 @@ internal virtual Action.Result ProcessPhaseActions(ContextStandard ctx,
 			for(IJIterator configurations = actions.GetConfigurationActions().Iterator();
 			   configurations.HasNext();) {
                 ConfigurationActions configActions =
-                    (ConfigurationActions)(object)configurations.Next();
+                    (ConfigurationActions)configurations.Next();
                 if (history) {
                     actionHistory.AddActionHistoryConfiguration(configActions);
                 }
@@ -531,9 +531,9 @@ internal static Action.Result ProcessActions(ContextStandard ctx,
         IJIterator vars = call.GetVariables();
         if (vars != null) {
             while(vars.HasNext()) {
-                IJMap_Entry entry = (IJMap_Entry)(object)vars.Next();
-                String varName = (String)(object)entry.GetKey();
-                XPathObject value = (XPathObject)(object)entry.GetValue();
+                IJMap_Entry entry = (IJMap_Entry)vars.Next();
+                String varName = (String)entry.GetKey();
+                XPathObject value = (XPathObject)entry.GetValue();
                 varMgr.SetVariable(varName, value);
             }
         }
@@ -576,7 +576,7 @@ internal static Action.Result ProcessActions(ContextStandard ctx,
     for(;
     actionIter.HasNext();)
     {
-        Action action = (Action)(object)actionIter.Next();
+        Action action = (Action)actionIter.Next();
 // Check to see if this is a management processing action and management is disabled for
     // this web service. the action will only execute if the flag is set
         if (isDisabled && !action.RunIfWSDisabled()) { continue; }

@@ -1028,7 +1028,7 @@ namespace BrileRix.AgentNS.BackplaneNS
 
 			public virtual void  AddOpsToSet(IJSet @set)
 			{
-				@set.Add((Operation) this.M_op);
+				@set.Add(this.M_op);
 
 				if (this.M_lessThan != null)
 					this.M_lessThan.AddOpsToSet(@set);

@@ -32,7 +32,7 @@ namespace BrileRix.AgentNS.BackplaneNS
 
 		private static readonly String NL = JSystem.GetProperty("line.separator");
 
-		private static readonly String CLASS_NAME = ((String) ("com.brilerix.agent.backplane" + ".StandardBackplane"));
+		private static readonly String CLASS_NAME = ("com.brilerix.agent.backplane" + ".StandardBackplane");
 
 		private static Logger  Logger = Logger.GetLogger(CLASS_NAME);
 
@@ -983,7 +983,7 @@ namespace BrileRix.AgentNS.BackplaneNS
 				}
 				catch (System.Exception t)
 				{
-					Exception exc = (System.Exception) t;
+					Exception exc = t;
 
 					newConfig.ReportError(AgentConfig_Constants.ERROR, null, exc, TxtMgr, "config-complete-exception", new System.Object[]{exc.ToString()});
 					Logger.Log(Level.SEVERE, "Unexpected exception \"{0}\" during configuration complete processing:\n{1}", exc, StackTrace.GetStackTrace(exc));

@@ -288,7 +288,7 @@ namespace BrileRix.AgentNS.BackplaneNS
             {	
                 // A second registration for the same operation name throws instead of replacing
                 // the first handler.
-                if (((JHashMap)BuiltInHandlers).Get(operationName) != null)
+                if (BuiltInHandlers.Get(operationName) != null)
                 {	
                     throw new System.ArgumentException("StandardMessagingSystem.registerMessageHandler:" + "The operation " + Support.ToString(operationName) + " already has a handler registered for it.");
                 }
@@ -535,7 +535,7 @@ namespace BrileRix.AgentNS.BackplaneNS
                 if (respDoc != null)
                 {	
                     DocumentPrettyPrinter ppr = new BrileRix.Xmlaccess.Xml.DocumentPrettyPrinter(respDoc.GetDOM());
-                    resp = ((BrileRix.Xmlaccess.Xml.DocumentPrettyPrinter)ppr).ToString();
+                    resp = ppr.ToString();
                 }
                 string message = TxtMgr.GetText("ex-ctx-doc-build", ex, resp);
                 Logger.Log(Level.WARNING, message, ex);

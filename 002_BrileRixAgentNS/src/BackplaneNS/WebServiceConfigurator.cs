@@ -226,7 +226,7 @@ namespace BrileRix.AgentNS.BackplaneNS
             wsrIter = conf.GetNodeIterator(elm, WEB_SVC_REG_XPATH);
             if (wsrIter != null)
             {
-                snode = (XmlNode) wsrIter.NextNode();
+                snode = wsrIter.NextNode();
             }
 
             while (snode != null)

@@ -334,7 +334,7 @@ namespace BrileRix.AgentNS.BackplaneNS
             M_port = wdlsrc.GetPort();
             M_credentials = wdlsrc.GetCredentials();
             M_runtimeURL = XMLUtil.GetAttr(root, null, "relativeURL");
-            M_authnRef = AgentAuthnUtils.ReadReference(newConf, (XmlElement)root);
+            M_authnRef = AgentAuthnUtils.ReadReference(newConf, root);
             M_logger.Log(Level.FINEST, "Authentication Definition "
                                        + Support.ToString(M_authnRef == null ? "not " : "")
                                        + "found for webService name \"{0}\"", GetName());

@@ -17,7 +17,7 @@ namespace BrileRix.AgentNS.Log {
 	public class FileHandler : LogHandler, AgentConfigurable {
 		private static readonly byte [] UTF16_BOM = {(byte)(0xfe), (byte)(0xff)};
 		private static readonly byte [] UTF32_BOM = {(byte)(0), (byte)(0), (byte)(0xfe), (byte)(0xff)};
-		private static readonly String LOG_TAG_OPEN_PARTIAL = ((String)("<" + "ap" + ":logEntries xmlns:" + "ap" + "=\"") + "http://namespace.brilerix.com/amf") + "\"";
+		private static readonly String LOG_TAG_OPEN_PARTIAL = ("<" + "ap" + ":logEntries xmlns:" + "ap" + "=\"" + "http://namespace.brilerix.com/amf") + "\"";
 		private static readonly String LOG_TAG_CLOSE = "</" + "ap" + ":logEntries>";
 		private const String DEFAULT_CONTENT_TYPE = "text/xml; charset=utf-8";
 		private const String XHTML_PUBLIC_ID = "-//W3C//DTD XHTML 1.0 Transitional//EN";

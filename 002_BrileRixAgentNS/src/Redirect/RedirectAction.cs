@@ -77,7 +77,7 @@ namespace BrileRix.AgentNS.Redirect {
                 return Action.Result.PROCESSING_FAULT;
 
             //Send message to web service.
-            DocumentInstance request = (DocumentInstance)ctx.Get("request");
+            DocumentInstance request = ctx.Get("request");
             bool loggable = Logger.IsLoggable(Level.FINEST);
             DocumentInstance response = null;
 
@@ -108,7 +108,7 @@ namespace BrileRix.AgentNS.Redirect {
                     // logged just above, and its output replaces the message content as UTF-8
                     // bytes.
                     bytes = ctx.TransformToBytes(xformer, request.GetDOM());
-                    requestMessage.SetContentBytes ((byte[]) bytes, "UTF-8");
+                    requestMessage.SetContentBytes (bytes, "UTF-8");
                 }
                 catch (XsltException e) {
                     return ctx.SetProcessingFault(this, "Server.UnexpectedException", e, "Error executing input transformation for a redirect.");

@@ -162,7 +162,7 @@ namespace BrileRix.AgentNS.Subscribe {
                     Source sourceObj= (Source)iter.Next();
                     // The result lists source names, not Source objects; it is empty when sub is
                     // subscribed nowhere.
-                    if (((Source)sourceObj).IsSubscribed(sub)){
+                    if (sourceObj.IsSubscribed(sub)){
                         sourceList.Add(sourceObj.GetName());
                     }
                 }

@@ -153,7 +153,7 @@ namespace BrileRix.AgentNS.BackplaneNS.Servlet
             {
                 // This condition is always true, so the abort is rethrown with its original stack
                 // and never swallowed by the general catch below.
-                if (tae == (ThreadAbortException)tae)
+                if (tae == tae)
                 {
                     throw;
                 }
@@ -207,7 +207,7 @@ namespace BrileRix.AgentNS.BackplaneNS.Servlet
             }
             catch (ThreadAbortException tae)
             {
-                if (tae == (ThreadAbortException)tae)
+                if (tae == tae)
                 {
                     throw;
                 }
@@ -224,7 +224,7 @@ namespace BrileRix.AgentNS.BackplaneNS.Servlet
                 Exception AP_CurrentExceptiontwo = new HttpException("eProxy error", ex);
                 // A newly created exception never equals the caught one, so this always throws the
                 // wrapping HttpException with the original as inner exception.
-                if (AP_CurrentExceptiontwo == (Exception)AP_CurrentException)
+                if (AP_CurrentExceptiontwo == AP_CurrentException)
                 {
                     throw;
                 }
@@ -372,7 +372,7 @@ namespace BrileRix.AgentNS.BackplaneNS.Servlet
                     }
                     catch (ThreadAbortException tae)
                     {
-                        if (tae == (ThreadAbortException)tae)
+                        if (tae == tae)
                         {
                             throw;
                         }
@@ -488,7 +488,7 @@ namespace BrileRix.AgentNS.BackplaneNS.Servlet
                       + Str.ToString(e));
                 // This comparison is never true, so a malformed URL always ends the thread with an
                 // InvalidOperationException.
-                if (AP_CurrentExceptiontwo == (Exception)AP_CurrentException)
+                if (AP_CurrentExceptiontwo == AP_CurrentException)
                 {
                     throw;
                 }
@@ -516,7 +516,7 @@ namespace BrileRix.AgentNS.BackplaneNS.Servlet
                 }
                 catch (ThreadAbortException tae)
                 {
-                    if (tae == (ThreadAbortException)tae)
+                    if (tae == tae)
                     {
                         throw;
                     }
@@ -818,7 +818,7 @@ namespace BrileRix.AgentNS.BackplaneNS.Servlet
             }
             catch (ThreadAbortException tae)
             {
-                if (tae == (ThreadAbortException)tae)
+                if (tae == tae)
                 {
                     throw;
                 }
@@ -836,7 +836,7 @@ namespace BrileRix.AgentNS.BackplaneNS.Servlet
                         STORAGE_DIRECTORY_PARAM + "\" context parameter to a writable directory for the web application " +
                         Str.ToString(appName), ex);
                 // This is never equal, so the wrapping HttpException is always thrown.
-                if (AP_CurrentException == (Exception)ex)
+                if (AP_CurrentException == ex)
                 {
                     throw;
                 }

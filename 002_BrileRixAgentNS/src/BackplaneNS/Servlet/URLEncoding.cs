@@ -175,7 +175,7 @@ namespace BrileRix.AgentNS.BackplaneNS.Servlet
                 if (list != null)
                 {
                     string[] ar = new string[list.Size()];
-                    paramMap.Put(name, (object[])list.ToArray(ar));
+                    paramMap.Put(name, list.ToArray(ar));
                 }
             }
 

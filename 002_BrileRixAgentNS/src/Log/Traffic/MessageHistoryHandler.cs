@@ -492,7 +492,7 @@ public class MessageHistoryHandler : LogHandler, AgentConfigurable {
                     Exception se = io;
                     
                     ActionException result = new ActionException("Error logging message", se);
-                    if (result == (Exception)se) throw;
+                    if (result == se) throw;
                     throw result;
                 }
             } else {
@@ -547,7 +547,7 @@ public class MessageHistoryHandler : LogHandler, AgentConfigurable {
                 Exception se = io;
                 
                 ActionException result = new ActionException("Error logging message", se);
-                if (result == (Exception)se) throw;
+                if (result == se) throw;
                 throw result;
             }
         }        

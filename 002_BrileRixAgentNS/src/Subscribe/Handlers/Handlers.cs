@@ -225,7 +225,7 @@ namespace BrileRix.AgentNS.Subscribe.Handlers
             // listed twice.
             for (int i = 0, j = this.Domains.Length; i < j; ++i)
             {
-                Domain d = (Domain)this.Domains[i];
+                Domain d = this.Domains[i];
                 Publisher p = this.GetPublisherFor( d );
                 // GetPublisherFor has already reported the unknown domain. Returning here discards
                 // the partly built message, so no partial listing is sent.
