@@ -564,9 +564,9 @@ internal static Action.Result ProcessActions(ContextStandard ctx,
                                         ContextStandard.ActionHistoryDocument actionHistory)
 {
     long startNS = 0;
-    bool vebose = false;
+    bool verbose = false;
     if (actionHistory != null) {
-        vebose = true;
+        verbose = true;
     }
     
     
@@ -582,8 +582,8 @@ internal static Action.Result ProcessActions(ContextStandard ctx,
         if (isDisabled && !action.RunIfWSDisabled()) { continue; }
         
         
-        bool historyAction = vebose && !action.IsInternal();
-        if (vebose) {
+        bool historyAction = verbose && !action.IsInternal();
+        if (verbose) {
             startNS = JSystem.CurrentTimeMillis();
         }
         if (localLogger != null) {
@@ -618,7 +618,7 @@ internal static Action.Result ProcessActions(ContextStandard ctx,
                 	ctx.ReportIllegalPivot(action);
                 } else if (actionResult == Action.Result.STOP_PHASE || 
                            actionResult == Action.Result.PROCESSING_FAULT) {
-                    if (vebose) {
+                    if (verbose) {
                         actionHistory.AddActionHistory(ctx, action, startNS,
                                    "CAUSED PIVOT", selector, checkSelectors);
                     }
@@ -639,7 +639,7 @@ internal static Action.Result ProcessActions(ContextStandard ctx,
                       "Unexpected exception \"{0}\" from action \"{1}\"\n{2}",
                       BrileRix.Util.ObjectUtil.ExcToString(exc),action.GetResolvedName(),
                       BrileRix.Util.StackTrace.GetStackTrace(exc));
-                if (vebose) {
+                if (verbose) {
 		            actionHistory.AddActionHistory(ctx, action, startNS,
 					                       "CAUSED FAULT", selector, checkSelectors);
                 }

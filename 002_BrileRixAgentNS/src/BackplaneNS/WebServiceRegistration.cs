@@ -293,18 +293,18 @@ namespace BrileRix.AgentNS.BackplaneNS
                 }
             }
 
-            WSDLSource wdlsrc = null;
+            WSDLSource wsdlSource = null;
             M_senderConfig = null;
             for (XmlElement elem = DOM.GetFirstChildElement(rootNode);
                  elem != null; elem = DOM.GetNextElement(elem)) {
                 if (DOM.IsNodeNamed(elem, "http://namespace.brilerix.com/amf", WSDL_SRC_TAG)) {
                     // Only the first wsdlSource is used. Later ones are reported and ignored.
-                    if (wdlsrc != null) {
+                    if (wsdlSource != null) {
                         newConf.ReportError(AgentConfig_Constants.ERROR,
                                             elem, null,
                                             M_txtMgr, "multi-wsdl-source");
                     } else {
-                        wdlsrc = ReadWSDLSource(newConf, elem);
+                        wsdlSource = ReadWSDLSource(newConf, elem);
                     }
                 } else if (SenderConfig.MatchesTag(elem)) {
                     M_senderConfig = SenderConfig.Read(newConf, elem);
@@ -323,16 +323,16 @@ namespace BrileRix.AgentNS.BackplaneNS
             }
 
             // Without a WSDL source M_wsdl stays null, and ReadWSDL then returns false at once.
-            if (wdlsrc == null) {
+            if (wsdlSource == null) {
                 newConf.ReportError(AgentConfig_Constants.ERROR, rootNode, null,
                                     M_txtMgr, "no-wsdl-source", name);
                 return;
             }
 
-            M_wsdl = wdlsrc.GetWSDL();
-            M_service = wdlsrc.GetService();
-            M_port = wdlsrc.GetPort();
-            M_credentials = wdlsrc.GetCredentials();
+            M_wsdl = wsdlSource.GetWSDL();
+            M_service = wsdlSource.GetService();
+            M_port = wsdlSource.GetPort();
+            M_credentials = wsdlSource.GetCredentials();
             M_runtimeURL = XMLUtil.GetAttr(root, null, "relativeURL");
             M_authnRef = AgentAuthnUtils.ReadReference(newConf, root);
             M_logger.Log(Level.FINEST, "Authentication Definition "
