@@ -37,7 +37,7 @@ namespace BrileRix.AgentNS.Ref
   /* see class docs */
   public virtual Referenceable Reference(QName name)
    {
-    Referenceable object_Renamed;
+    Referenceable referenced;
     // The key must already have been added; a missing name is treated as a configuration error
     // rather than returning null.
     if (! Map.ContainsKey(name))
@@ -45,34 +45,34 @@ namespace BrileRix.AgentNS.Ref
       throw new ReferenceException("Dangling reference to "
                                    + Support.ToString(name));
      }
-    object_Renamed = (Referenceable)Map.Get(name);
+    referenced = (Referenceable)Map.Get(name);
 
-    return object_Renamed;
+    return referenced;
    }
 
   /* see class docs */
   public virtual Referenceable Reference(XmlElement root)
    {
-    String namespace_Renamed = null;
+    String ns = null;
     String name;
     QName qname;
     if (root.GetAttributeNode(ReferenceableSupport.INT_NS) != null)
      {
-      namespace_Renamed = root.GetAttribute(ReferenceableSupport.INT_NS);
+      ns = root.GetAttribute(ReferenceableSupport.INT_NS);
      }
     // An element without this attribute gives an empty local name, which matches only an entry
     // stored under that same name.
     name = root.GetAttribute(ReferenceableSupport.INT_NAME);
-    qname = new QName(namespace_Renamed, name);
+    qname = new QName(ns, name);
 
     if (! Map.ContainsKey(qname))
      {
       throw new ReferenceException("Dangling reference to "
                                    + Support.ToString(qname));
      }
-    Referenceable object_Renamed = (Referenceable)Map.Get(qname);
+    Referenceable referenced = (Referenceable)Map.Get(qname);
 
-    return object_Renamed;
+    return referenced;
    }
 
   /* see class docs */
