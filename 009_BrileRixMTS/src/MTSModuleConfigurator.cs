@@ -203,14 +203,14 @@ public virtual void ConfigReadStep(AgentConfig newConf,
     }
 
     if (isRead) {
-	String[] foo = new String[] {
+	String[] settingArgs = new String[] {
 	    (MtsEnabled ? "is" : "is NOT"),
 	    "" + NumMtsThreads,
 	    "" + ResponseTimeoutMillis,
 	    "" + MaxExchangeQueueSize
 	};
 
-	msg = Errors.GetText("mts-module-settings", foo);
+	msg = Errors.GetText("mts-module-settings", settingArgs);
 
 	JSystem.Err.Println(msg);
 	Logger.Config(msg);
