@@ -737,7 +737,7 @@ namespace BrileRix.AgentNS.BackplaneNS.Servlet
         /// <param name="resp">Servlet response</param>
         internal virtual void BuildResponse(String what, String contentType,  IJHttpServletResponse resp)
         {
-            BuildResponse(StringSupport.GetBytes(what, "UTF-8"), 200, contentType, resp);
+            BuildResponse(StringSupport.GetBytes(what, "UTF-8"), IJHttpServletResponse_Constants.SC_OK, contentType, resp);
         }
 
         /// <summary>
@@ -779,7 +779,7 @@ namespace BrileRix.AgentNS.BackplaneNS.Servlet
         /// <param name="resp">HTTP servlet response to be filled out.</param>
         internal virtual void BuildEmptyResponse( IJHttpServletResponse resp)
         {
-            BuildResponse("", 200, CT_XML, resp);
+            BuildResponse("", IJHttpServletResponse_Constants.SC_OK, CT_XML, resp);
         }
 
         /// <summary>
