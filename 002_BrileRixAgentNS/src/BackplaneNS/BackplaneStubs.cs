@@ -78,11 +78,11 @@ namespace BrileRix.AgentNS.BackplaneNS
                 output.BeginElement("ap:build");
                     // The build details are fixed values written into every response, not read
                     // from the running agent.
-                    output.AddAttr("number", "3266");
-                    output.AddAttr("date", "2005-08-10");
-                    output.AddAttr("branch", "express-vs2005");
-                    output.AddAttr("label", "express_whidbey_beta_1");
-                    output.AddAttr("changelist", "47187");
+                    output.AddAttr("number", BrileRixBuild.BUILD_NUMBER);
+                    output.AddAttr("date", BrileRixBuild.BUILD_DATE);
+                    output.AddAttr("branch", BrileRixBuild.BUILD_BRANCH);
+                    output.AddAttr("label", BrileRixBuild.BUILD_LABEL);
+                    output.AddAttr("changelist", BrileRixBuild.BUILD_CHANGELIST);
                 output.EndElement();
                 output.BeginElement("ap:facilities");
                     // A null iterator is treated as an empty set, which still yields an empty

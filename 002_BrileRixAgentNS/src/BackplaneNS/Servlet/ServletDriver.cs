@@ -181,16 +181,16 @@ namespace BrileRix.AgentNS.BackplaneNS.Servlet
             StringBuilder.append(banner, "\" started:\n");
 
             StringBuilder.append(banner, "    build ");
-            StringBuilder.append(banner, "3266");
+            StringBuilder.append(banner, BrileRixBuild.BUILD_NUMBER);
             StringBuilder.append(banner, " of ");
-            StringBuilder.append(banner, "express-vs2005");
+            StringBuilder.append(banner, BrileRixBuild.BUILD_BRANCH);
             StringBuilder.append(banner, " (");
-            StringBuilder.append(banner, "express_whidbey_beta_1");
+            StringBuilder.append(banner, BrileRixBuild.BUILD_LABEL);
             StringBuilder.append(banner, "/");
-            StringBuilder.append(banner, "47187");
+            StringBuilder.append(banner, BrileRixBuild.BUILD_CHANGELIST);
             StringBuilder.append(banner, ")");
             StringBuilder.append(banner, " on ");
-            StringBuilder.append(banner, "2005-08-10");
+            StringBuilder.append(banner, BrileRixBuild.BUILD_DATE);
 
             mBuild = (banner.ToString());
 
