@@ -431,8 +431,7 @@ namespace BrileRix.AgentNS.BackplaneNS
             object[] largs = args.ToArray(new string[0]);
             
             System.Reflection.ConstructorInfo constr = ReflectionSupport.GetConstructor(handlerClass, types);
-            Handler handler = (Handler)constr.Invoke(largs);
-            return handler;
+            return (Handler)constr.Invoke(largs);
         }
 
         internal static void ProcessGetLoggers(XmlNode node, SOAPCreator resp)

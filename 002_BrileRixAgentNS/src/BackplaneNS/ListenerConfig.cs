@@ -170,8 +170,7 @@ namespace BrileRix.AgentNS.BackplaneNS
 		    SOAPOperation soapOp = (SOAPOperation) opExt;
 		    soapAction = soapOp.GetSOAPAction();
 		}
-		WSEndpoint endpt = WSClient.CreateEndpoint(location, soapAction);
-		return endpt;
+		return WSClient.CreateEndpoint(location, soapAction);
 	    }
 
 	    public virtual bool IsPassive()	{return false;}

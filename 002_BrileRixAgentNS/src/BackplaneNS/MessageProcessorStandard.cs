@@ -788,8 +788,7 @@ private static void AddComputedInstruments(InstrumentHolder holder) {
       // The angle runs 0 to 2π each minute. At 15000 ms into the minute, the angle is π/2 and the
       // value is 100.
       double angle =  ((curTime % period) *  Math.PI * 2)/period;
-      double instVal = Math.Sin(angle)*amplitude;
-      return instVal;
+      return Math.Sin(angle)*amplitude;
       
     }
     

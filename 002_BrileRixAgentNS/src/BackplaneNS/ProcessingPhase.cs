@@ -423,8 +423,7 @@ namespace BrileRix.AgentNS.BackplaneNS
                 Subphase sp = (Subphase)subphases.Get(i);
                 if (sp.IsNamed(ns, localName))
                 {
-                    ProcessingPhase pp = new ProcessingPhase(conf, n, op, phase, sp);
-                    return pp;
+                    return new ProcessingPhase(conf, n, op, phase, sp);
                 }
             }
             conf.ReportError(AgentConfig_Constants.ERROR, n, null, TxtMgr, "unknown-subphase", phase, (ns != null) ? ns : "", localName);

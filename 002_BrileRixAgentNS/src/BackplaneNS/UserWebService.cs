@@ -354,8 +354,7 @@ public class UserWebService : WebService
       if (M_senderConfig == null)
          return null;
       WSDLDestination dest = M_senderConfig.GetWSDLDestination(opExt);
-      WSEndpoint ep = WSClient.CreateEndpoint(dest);
-      return ep;
+      return WSClient.CreateEndpoint(dest);
    }
 
 
