@@ -213,8 +213,7 @@ namespace BrileRix.MTS
 				else
 				{
 					MtsManager.RemoveMsgExchange(this);
-					System.InvalidOperationException e = new System.InvalidOperationException("Message Processor is in an illegal state: " + procState.ToString());
-					throw e;
+					throw new System.InvalidOperationException("Message Processor is in an illegal state: " + procState.ToString());
 				}
 			}
 			LogDone();
@@ -409,8 +408,7 @@ namespace BrileRix.MTS
 				{
 					System.String errMsg = Errors.GetText("logged-protocol-not-http", new System.Object[]{ReqEntry.GetId(), listener.GetName(), requestProtocol});
 					MessageLogExchange.Logger.Warning(errMsg);
-					BrileRix.MsgLog.MessageLogRuntimeException e = new BrileRix.MsgLog.MessageLogRuntimeException(errMsg);
-					throw e;
+					throw new BrileRix.MsgLog.MessageLogRuntimeException(errMsg);
 				}
 				// The sequence number is only parsed when FINER logging is on, so it stays -1
 				// otherwise. An unparsable value also leaves -1.
