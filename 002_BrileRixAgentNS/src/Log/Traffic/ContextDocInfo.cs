@@ -31,10 +31,10 @@ public class ContextDocInfo {
 		{
 			string locname = path[pix].GetLocalname();
 
-			string namespac = path[pix].GetNamespace();
+			string ns = path[pix].GetNamespace();
 			// True when the name has a namespace; matching then uses local name plus namespace
 			// URI, otherwise the full node name.
-			bool nothing = (namespac != null);
+			bool hasNamespace = (ns != null);
 
 			System.Xml.XmlNode childpos = pos.FirstChild;
 
@@ -42,13 +42,13 @@ public class ContextDocInfo {
 			// after it are never reached.
 			for (; childpos != null; childpos = childpos.NextSibling)
 			{
-				if (nothing)
+				if (hasNamespace)
 				{
 					string sname = childpos.LocalName;
 					if (locname.Equals(sname))
 					{
 						string surl = DOM.NodeSupport.GetNamespaceURI(childpos);
-						if (namespac.Equals(surl))
+						if (ns.Equals(surl))
 						{
 							pos = childpos;
 							break;
