@@ -387,13 +387,13 @@ namespace BrileRix.AgentNS.BackplaneNS {
                     AgentConfig cfg = ctx.GetConfig();
                     WebService ws = cfg.GetWebService(wsQName);
                     if(ws == null) {
-                        String nespace = wsQName.GetNamespace();
-                        if(nespace == null) {
-                            nespace = M_txtMgr.GetText("unnamed-configuration");
+                        String ns = wsQName.GetNamespace();
+                        if(ns == null) {
+                            ns = M_txtMgr.GetText("unnamed-configuration");
                         }
                         SOAP.CreateFault(body, "Client", M_txtMgr.GetFormatted("webservice-not-found",
                             wsQName.GetLocalname() 
-                            , nespace),
+                            , ns),
                             null, null);
                     } else
                     {
