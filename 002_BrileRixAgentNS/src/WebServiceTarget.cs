@@ -815,7 +815,7 @@ namespace BrileRix.AgentNS {
                 wsc = FindOrBuildWSC(config, service, opExt, direct);
             }
             catch (TransportException te) {
-                Exception newhide = 
+                Exception wrapped = 
                        new EndpointException(
                                              service.GetQName(), 
                                              operationName,
@@ -825,11 +825,11 @@ namespace BrileRix.AgentNS {
                                              new object[] 
                                              {ActionSynopsis(action), service.GetQName(),
                                               operationName});
-                if (newhide == te) {
+                if (wrapped == te) {
                     throw;
                 }
                 else {
-                    throw newhide;
+                    throw wrapped;
                 }
             }
             
@@ -948,7 +948,7 @@ namespace BrileRix.AgentNS {
                                                    UseDirectEndpoint(M_config, M_service, M_useUnmanaged));
                         }
                         catch (TransportException te) {
-                            Exception newhide = 
+                            Exception wrapped = 
                                    new EndpointException(
                                                          M_service.GetQName(), 
                                                          M_operationName,
@@ -958,11 +958,11 @@ namespace BrileRix.AgentNS {
                                                          new object[] 
                                                          {ActionSynopsis(action), M_service.GetQName(),
                                                           M_operationName});
-                            if (newhide == te) {
+                            if (wrapped == te) {
                                 throw;
                             }
                             else {
-                                throw newhide;
+                                throw wrapped;
                             }
                         }
                     }
@@ -996,18 +996,18 @@ namespace BrileRix.AgentNS {
                 return ctx.Evaluate(expr);
             }
             catch (System.Xml.Xsl.XsltException e) {
-                Exception newhide = 
+                Exception wrapped = 
                        new UserCodingErrorException("Server.UnexpectedException", e,
                                                     M_errors.GetText("xpath-exception"), 
                                                     new object[] 
                                                     { ActionSynopsis(action),
                                                                  expr, 
                                                                  containingElement});
-                if (newhide == e) {
+                if (wrapped == e) {
                     throw;
                 }
                 else {
-                    throw newhide;
+                    throw wrapped;
                 }
             }
         }
@@ -1040,33 +1040,33 @@ namespace BrileRix.AgentNS {
                 return new QName(result);
             }
             catch (System.ArgumentException e) {
-                Exception newhide = 
+                Exception wrapped = 
                        new UserCodingErrorException("Client.IllegalDocument", e,
                                                     M_errors.GetText("xpath-qname-empty"), 
                                                     new object[] 
                                                     { ActionSynopsis(action), 
                                                                  containingElement});
                 
-                if (newhide == e) {
+                if (wrapped == e) {
                     throw;
                 }
                 else {
-                    throw newhide;
+                    throw wrapped;
                 }
             }
             catch (QName.UnknownNamespaceException e) {
-                Exception newhide = 
+                Exception wrapped = 
                        new UserCodingErrorException("Client.IllegalDocument", e,
                                                     M_errors.GetText("xpath-qname-exception"), 
                                                     new object[] 
                                                     { ActionSynopsis(action),
                                                                  containingElement, 
                                                                  e.GetQname(), e.GetPrefix()});
-                if (newhide == e) {
+                if (wrapped == e) {
                     throw;
                 }
                 else {
-                    throw newhide;
+                    throw wrapped;
                 }
             }
         }

@@ -217,20 +217,20 @@ namespace BrileRix.AgentNS.BackplaneNS.Servlet
             catch (Exception ex)
             {
 
-                Exception AP_CurrentException = ex;
+                Exception caught = ex;
                 Logger.Log(Level.SEVERE,
                           "Exception {0} during The BrileRix Agent startup\n {1}",
                           new object[]{ex, StackTrace.GetStackTrace(ex)}) ;
-                Exception AP_CurrentExceptiontwo = new HttpException("eProxy error", ex);
+                Exception wrapped = new HttpException("eProxy error", ex);
                 // A newly created exception never equals the caught one, so this always throws the
                 // wrapping HttpException with the original as inner exception.
-                if (AP_CurrentExceptiontwo == AP_CurrentException)
+                if (wrapped == caught)
                 {
                     throw;
                 }
                 else
                 {
-                    throw AP_CurrentExceptiontwo;
+                    throw wrapped;
                 }
 
             }
@@ -479,22 +479,22 @@ namespace BrileRix.AgentNS.BackplaneNS.Servlet
             }
             catch (UriFormatException e)
             {
-                Exception AP_CurrentException = e;
+                Exception caught = e;
                 Logger.Log(Level.INFO, "BrileRix Agent:Exception in sendFirstMessage : "
                                         + Str.ToString(e)) ;
 
-                Exception AP_CurrentExceptiontwo = new InvalidOperationException (
+                Exception wrapped = new InvalidOperationException (
                         "BrileRix Agent:Exception in sendFirstMessage : "
                       + Str.ToString(e));
                 // This comparison is never true, so a malformed URL always ends the thread with an
                 // InvalidOperationException.
-                if (AP_CurrentExceptiontwo == AP_CurrentException)
+                if (wrapped == caught)
                 {
                     throw;
                 }
                 else
                 {
-                    throw AP_CurrentExceptiontwo;
+                    throw wrapped;
                 }
             }
 
@@ -644,7 +644,7 @@ namespace BrileRix.AgentNS.BackplaneNS.Servlet
                 }
                 String soapAddress = null;
                 String managementHack = BrilerixPrefix + "/management";
-                String eXmWsdlre = BrilerixPrefix + "/management/ExM/vws";
+                String exmWsdlPath = BrilerixPrefix + "/management/ExM/vws";
 
                 // && binds tighter than ||. This matches a proxy agent at its root (no path info,
                 // or "/"), or a path equal to the prefix, and serves the whole WSDL.
@@ -674,7 +674,7 @@ namespace BrileRix.AgentNS.BackplaneNS.Servlet
                 else
                 {
                     //for ewm mgmt endpoint, must serve back the management WSDL, stored in exm
-                    if (pathInfo!= null && StringSupport.EqualsIgnoreCase(pathInfo, eXmWsdlre))
+                    if (pathInfo!= null && StringSupport.EqualsIgnoreCase(pathInfo, exmWsdlPath))
                     {
                         // The argument names a stored document: "?wsdl&abc" reads "EXM-abc.wsdl".
                         // When it is missing, empty or fails to load, the request falls through to
@@ -827,7 +827,7 @@ namespace BrileRix.AgentNS.BackplaneNS.Servlet
             }
             catch (Exception ex)
             {
-                Exception AP_CurrentException =
+                Exception wrapped =
                         new HttpException(
                         "The directory " + Str.ToString(storageDirectory) +
                         " could not be used for persistent storage (" +
@@ -836,11 +836,11 @@ namespace BrileRix.AgentNS.BackplaneNS.Servlet
                         STORAGE_DIRECTORY_PARAM + "\" context parameter to a writable directory for the web application " +
                         Str.ToString(appName), ex);
                 // This is never equal, so the wrapping HttpException is always thrown.
-                if (AP_CurrentException == ex)
+                if (wrapped == ex)
                 {
                     throw;
                 }
-                    throw AP_CurrentException;
+                    throw wrapped;
             }
             String dir = Str.ToString(storageDirectory) + Str.ToString(JFile.Separator)
                        + "ext";
