@@ -950,10 +950,9 @@ namespace BrileRix.AgentNS.BackplaneNS.Servlet
                     }
                     catch (Exception ex)
                     {
-                        Exception AP_CurrentException = ex;
                         // Formatting and writing failures go to ReportError, not through logging,
                         // so a failing handler cannot recurse into itself.
-                        ReportError(null, AP_CurrentException, 2);
+                        ReportError(null, ex, 2);
                         return;
                     }
 
@@ -963,8 +962,7 @@ namespace BrileRix.AgentNS.BackplaneNS.Servlet
                     }
                     catch (Exception ex)
                     {
-                        Exception AP_CurrentException = ex;
-                        ReportError(null, AP_CurrentException, 5);
+                        ReportError(null, ex, 5);
                     }
                 }
             }
