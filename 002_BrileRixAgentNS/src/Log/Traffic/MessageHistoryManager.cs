@@ -325,7 +325,7 @@ namespace BrileRix.AgentNS.Log.Traffic
 					BrileRix.Framework.Util.IJList data = null;
 					// A direction of 1 reads forward from the start limit, -1 reads backward from
 					// the end limit, and any other value reads both ways around the start limit.
-					if (direction == 1)
+					if (direction == SearchParameters.DIR_FORWARD)
 					{
 						
 						SearchParameters.Limit startLimit = Search.GetStart();
@@ -357,7 +357,7 @@ namespace BrileRix.AgentNS.Log.Traffic
 							data = GoForward(first, Search, inclusive, toGet, toSearch);
 						}
 					}
-					else if (direction == -1)
+					else if (direction == SearchParameters.DIR_BACKWARD)
 					{
 						
 						SearchParameters.Limit endLimit = Search.GetEnd();
