@@ -163,7 +163,7 @@ namespace BrileRix.AgentNS.BackplaneNS
          // Phase 1 is returned for every response that is not an HttpResponseMessage and for HTTP
          // statuses outside 400–599. Those responses also get no manifest. For example, 404 and
          // 503 give 2, while 200 and 302 give 1.
-         int retval = 1;
+         int retval = RESP_OUTPUT;
          ResponseMessage response = ctx.GetResponseMessage();
          if (response is HttpResponseMessage)
          {
@@ -171,7 +171,7 @@ namespace BrileRix.AgentNS.BackplaneNS
             int status = httpResponse.GetHttpStatusCode();
             if (status >= 400 && status <= 599)
             {
-               retval = 2;
+               retval = RESP_FAULT;
             }
 
             //Create response data

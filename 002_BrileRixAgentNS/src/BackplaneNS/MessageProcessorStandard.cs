@@ -439,7 +439,7 @@ public virtual void ProcessInternalResponse() {
 	}
 	IJCollection phaseActions;
     // Handle output or fault phases if they are configured.
-    if (M_protocol.GetResponsePhase(M_ctx) == 1) {
+    if (M_protocol.GetResponsePhase(M_ctx) == Protocol.RESP_OUTPUT) {
     	phaseActions = M_op.GetPhaseActions(Phase.OUTPUT); 
     }  else {
     	fault = true;

@@ -145,12 +145,12 @@ namespace BrileRix.AgentNS.BackplaneNS
             DocumentInstance doc = ctx.Get("response");
             if (doc == null)
             {
-                return 3;
+                return RESP_ERROR;
             }
             XmlElement root = doc.GetDOM().DocumentElement;
             if (!BrileRix.Xmlaccess.Xml.Namespace.IsNodeNamed(root, "http://schemas.xmlsoap.org/soap/envelope/", "Envelope"))
             {
-                return 3;
+                return RESP_ERROR;
             }
             XmlElement body = null;
             // Only the first element child named Body is used.
@@ -165,16 +165,16 @@ namespace BrileRix.AgentNS.BackplaneNS
                 }
 			
             if (body == null)
-                return 3;
+                return RESP_ERROR;
             // Any direct Fault child of the Body makes the response a fault, no matter where it
             // appears among the children.
             for (XmlNode child = body.FirstChild;
                 child != null; child = child.NextSibling)
                 if (BrileRix.Xmlaccess.Xml.Namespace.IsNodeNamed(child, "http://schemas.xmlsoap.org/soap/envelope/", "Fault"))
                 {
-                    return 2;
+                    return RESP_FAULT;
                 }
-            return 1;
+            return RESP_OUTPUT;
         }
 
         /// <summary>
