@@ -345,7 +345,7 @@ public class MessageProcessorStandard : MessageProcessorImpl
         UpdateRequest();
         // Action status 3 on a two-way operation waits for the endpoint's response; otherwise the
         // request is forwarded without processing the response.
-        if (M_op.GetActionStatus() == 3 && ! M_op.IsOneWay()) {
+        if (M_op.GetActionStatus() == Operation.OP_HASOUTPUT && ! M_op.IsOneWay()) {
             M_state = MessageProcessorState.NEED_RESPONSE;
         } else {
             M_state = MessageProcessorState.MUST_FORWARD;
@@ -701,7 +701,7 @@ internal static Action.Result RunNestedActions(Context iCtx,
 
 protected internal virtual void SetResponseState()
   {
-    if (M_op.GetActionStatus() == 3 && !M_op.IsOneWay()) {
+    if (M_op.GetActionStatus() == Operation.OP_HASOUTPUT && !M_op.IsOneWay()) {
         M_state = MessageProcessorState.NEED_RESPONSE;
     } else {
         M_state = MessageProcessorState.MUST_FORWARD;
