@@ -89,8 +89,8 @@ namespace BrileRix.AgentNS.BackplaneNS
         /// </summary>
         public virtual int GetManagementStyle()
         {
-            if (!IsManaged()) return 1;
-            else return 5;
+            if (!IsManaged()) return WebService_Constants.MGMT_STYLE_REGISTERED;
+            else return WebService_Constants.MGMT_STYLE_PROXIED;
         }
 
         public virtual string GetManagementStyleText()
@@ -103,9 +103,9 @@ namespace BrileRix.AgentNS.BackplaneNS
             switch (GetManagementStyle())
             {
                 // Styles 3 to 5 have a managed endpoint; only 5 is reachable from this class.
-                case 3:
-                case 4:
-                case 5:
+                case WebService_Constants.MGMT_STYLE_SYNTHETIC:
+                case WebService_Constants.MGMT_STYLE_EMBEDDED:
+                case WebService_Constants.MGMT_STYLE_PROXIED:
                     return true;
                 default:
                     return false;
@@ -116,7 +116,7 @@ namespace BrileRix.AgentNS.BackplaneNS
         {
             int style = GetManagementStyle();
             // Style 5 counts as having both a managed and an unmanaged endpoint.
-            return style == 1 || style == 5;
+            return style == WebService_Constants.MGMT_STYLE_REGISTERED || style == WebService_Constants.MGMT_STYLE_PROXIED;
         }
 		
         public virtual bool IsManagementPassive()

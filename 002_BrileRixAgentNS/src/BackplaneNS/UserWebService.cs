@@ -144,14 +144,14 @@ public class UserWebService : WebService
    public virtual int GetManagementStyle()
    {
       if (!IsManaged())
-         return 1;
+         return WebService_Constants.MGMT_STYLE_REGISTERED;
       if (IsManagementPassive())
-         return 2;
+         return WebService_Constants.MGMT_STYLE_LOG_READING;
       if (M_synthetic)
-         return 3;
+         return WebService_Constants.MGMT_STYLE_SYNTHETIC;
       if (M_embedded)
-         return 4;
-      return 5;
+         return WebService_Constants.MGMT_STYLE_EMBEDDED;
+      return WebService_Constants.MGMT_STYLE_PROXIED;
    }
    public virtual string GetManagementStyleText()
    {
@@ -165,9 +165,9 @@ public class UserWebService : WebService
       {
       default:
          return false;
-      case 3:
-      case 4:
-      case 5:
+      case WebService_Constants.MGMT_STYLE_SYNTHETIC:
+      case WebService_Constants.MGMT_STYLE_EMBEDDED:
+      case WebService_Constants.MGMT_STYLE_PROXIED:
          return true;
       }
    }
@@ -180,8 +180,8 @@ public class UserWebService : WebService
       {
       default:
          return false;
-      case 1:
-      case 5:
+      case WebService_Constants.MGMT_STYLE_REGISTERED:
+      case WebService_Constants.MGMT_STYLE_PROXIED:
          return true;
       }
    }
