@@ -861,9 +861,9 @@ namespace BrileRix.AgentNS.BackplaneNS
 						Major = defaultMajor;
 						Minor = 0;
 					}
-					else if (Major > 3)
+					else if (Major > AgentConfig_Constants.MAX_FORMAT)
 					{
-						ReportError(AgentConfig_Constants.WARNING, cfgElm, null, TxtMgr, "high-major-format", new object[]{fValue, new JInteger(Major), new JInteger(3)});
+						ReportError(AgentConfig_Constants.WARNING, cfgElm, null, TxtMgr, "high-major-format", new object[]{fValue, new JInteger(Major), new JInteger(AgentConfig_Constants.MAX_FORMAT)});
 						Major = defaultMajor;
 						Minor = 0;
 					}
@@ -3048,9 +3048,9 @@ namespace BrileRix.AgentNS.BackplaneNS
 		{
 			XmlElement retVal = oldConfig;
 
-			FormatNumber fnum = ReadFormat(oldConfig, 1);
+			FormatNumber fnum = ReadFormat(oldConfig, AgentConfig_Constants.INITIAL_FORMAT);
 
-			if (fnum.GetMajorFormatNumber() == 1)
+			if (fnum.GetMajorFormatNumber() == AgentConfig_Constants.INITIAL_FORMAT)
 			{
 				retVal = RunXSL("f2tof3.xsl", retVal, false);
 			}
@@ -3433,7 +3433,7 @@ namespace BrileRix.AgentNS.BackplaneNS
 				InitBlock();
 				TargetNS = tns;
 				Root = root;
-				M_formatNumber = Parent.ReadFormat(root, 1);
+				M_formatNumber = Parent.ReadFormat(root, AgentConfig_Constants.INITIAL_FORMAT);
 				DefaultNS = root.GetAttributeNode(DEFAULT_NS_TAG);
 				M_originalNodeInfo = nodeInfo;
 			}
