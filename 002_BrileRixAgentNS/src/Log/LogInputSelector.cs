@@ -61,17 +61,17 @@ public class LogInputSelector : Transform.InputSelector
 		{
 		// Only the first node of the set is used; an empty set gives null and reaches the
 		// exception below.
-		case 10:
+		case Xmlaccess.Intrinsics.XPathObject.NODE_SET:
 
 			DOM.NodeIterator nit = xobj.AsNodeSet();
 			node = nit.NextNode();
 
 			break;
 
-		case 1:
-		case 2:
-		case 3:
-		case 9:
+		case Xmlaccess.Intrinsics.XPathObject.BOOLEAN:
+		case Xmlaccess.Intrinsics.XPathObject.NUMBER:
+		case Xmlaccess.Intrinsics.XPathObject.STRING:
+		case Xmlaccess.Intrinsics.XPathObject.OBJECT:
 
 			// Scalar results become a text node owned by the "request" document; with no such
 			// document, node stays null and the empty-result exception is thrown.
