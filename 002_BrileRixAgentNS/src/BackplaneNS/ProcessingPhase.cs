@@ -169,7 +169,7 @@ namespace BrileRix.AgentNS.BackplaneNS
 			while (n != null)
 			{
 				// Only element nodes (type 1) are read as actions; text and comments are skipped.
-				if (NodeSupport.GetNodeType(n) == 1)
+				if (NodeSupport.GetNodeType(n) == NodeSupport.ELEMENT_NODE)
 				{
 					Action a = Action.ReadAction(newConf, n);
 					if (a != null)
