@@ -236,7 +236,7 @@ namespace BrileRix.MTS
                 }
 
                 // States used here are 1 when queued, 2 when given a thread, and 6 when done.
-                exchange.ExchangeState = 1;
+                exchange.ExchangeState = MessageLogExchange.REQ_READY;
                 MsgExchanges.Add(exchange);
                 // Counted before workers start, so GetExchangeQueueSize includes it at once.
                 NumUnfinishedExchanges++;
@@ -263,7 +263,7 @@ namespace BrileRix.MTS
                 MtsThreads.Remove(doneExchange.GetAssignedMtsThread());
                 NumUnfinishedExchanges--;
 
-                doneExchange.ExchangeState = 6;
+                doneExchange.ExchangeState = MessageLogExchange.DONE;
 
                 MsgExchanges.Remove(doneExchange);
 
@@ -303,7 +303,7 @@ namespace BrileRix.MTS
 
                         // Push exchange onto quickly developing thread
                         exch.AssignMtsThread(exchThread);
-                        exch.ExchangeState = 2;
+                        exch.ExchangeState = MessageLogExchange.PROCESSING_REQ;
                         exchThread.Start();
 
                     }
