@@ -602,10 +602,10 @@ namespace BrileRix.MTS
 			else
 			{
 				Logger.Finest(Errors.GetText(/*LOC*/"props"));
-				IJIterator keyJI = props.EntrySet().Iterator();
-				while (keyJI.HasNext())
+				IJIterator entryIter = props.EntrySet().Iterator();
+				while (entryIter.HasNext())
 				{
-					IJMap_Entry entry = (IJMap_Entry) keyJI.Next();
+					IJMap_Entry entry = (IJMap_Entry) entryIter.Next();
 					string key = (string) entry.GetKey();
 					string val = (string) entry.GetValue();
 					Logger.Finest(Errors.GetText(/*LOC*/"prop-value", key, val));
