@@ -594,14 +594,14 @@ namespace BrileRix.Modman {
          sel.ClearConflicts();
          // The set is cleared for each feature, so each graph holds only the modules of that one
          // feature.
-         JHashSet englobus=new JHashSet();
+         JHashSet featureModules=new JHashSet();
          IJSet included=M_allFeatures.GetIncluded();
          for(IJIterator i=included.Iterator();i.HasNext();) 
          {
-            englobus.Clear();
+            featureModules.Clear();
             FeatureDesc feature=(FeatureDesc)i.Next();
-            feature.AddIncludedModules(englobus);
-            Graph g=BuildGraph(englobus,sel.GetErrorList());
+            feature.AddIncludedModules(featureModules);
+            Graph g=BuildGraph(featureModules,sel.GetErrorList());
             // The result is unused; only the side effects of applying constraints matter here.
             // Conflicts are not cleared between features, so after the first conflict the
             // remaining features are skipped inside ApplyConstraints.
