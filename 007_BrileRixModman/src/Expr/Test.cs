@@ -98,13 +98,13 @@ namespace BrileRix.Modman.Expr
 		
 		/// <summary>
 		/// Stops at the first entity whose evaluation fails and returns false; entities matched
-		/// before that stay in out_Renamed.
+		/// before that stay in matches.
 		/// </summary>
-		virtual public bool Evaluate(IJIterator iter, IJSet out_Renamed)
+		virtual public bool Evaluate(IJIterator iter, IJSet matches)
 		{
 			while (iter.HasNext())
 			{
-				if (!Evaluate((NamedEntity) iter.Next(), out_Renamed))
+				if (!Evaluate((NamedEntity) iter.Next(), matches))
 					return false;
 			}
 			return true;
@@ -114,7 +114,7 @@ namespace BrileRix.Modman.Expr
 		/// Returns true whenever evaluation completes, whether or not the entity matched; false
 		/// means an error was reported through M_loc.
 		/// </summary>
-		virtual public bool Evaluate(NamedEntity ent, IJSet out_Renamed)
+		virtual public bool Evaluate(NamedEntity ent, IJSet matches)
 		{
 			try
 			{
@@ -122,7 +122,7 @@ namespace BrileRix.Modman.Expr
 				bool found = M_expr.Evaluate().GetAsBoolean();
 				if (found)
 				{
-                    ((IJCollection)out_Renamed).Add(M_evalEntity);
+                    ((IJCollection)matches).Add(M_evalEntity);
 				}
 				
 				return true;

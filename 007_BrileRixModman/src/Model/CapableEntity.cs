@@ -13,7 +13,7 @@ namespace BrileRix.Modman.Model
     abstract public class CapableEntity : ModelEntity
 	{
 		
-		public virtual void  Dump(System.String indent, BrileRix.Framework.IO.JPrintStream out_Renamed)
+		public virtual void  Dump(System.String indent, BrileRix.Framework.IO.JPrintStream @out)
 		{
 			// M_caps stays null until a capability element is read, so an entity with none prints
 			// nothing.
@@ -24,7 +24,7 @@ namespace BrileRix.Modman.Model
 			while (iter.HasNext())
 			{
 				Capability cap = (Capability) iter.Next();
-				out_Renamed.Println(indent + "has " + cap.ToString());
+				@out.Println(indent + "has " + cap.ToString());
 			}
 		}
 		

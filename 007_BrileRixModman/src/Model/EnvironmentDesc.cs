@@ -59,9 +59,9 @@ namespace BrileRix.Modman.Model
 		/// Invisible included environments are never left in the result: a match is replaced by
 		/// this environment unless this is the selecting root, in which case it is just removed.
 		/// </summary>
-		virtual public bool FindMatching(BrileRix.Modman.Expr.Test test, IJSet out_Renamed)
+		virtual public bool FindMatching(BrileRix.Modman.Expr.Test test, IJSet matches)
 		{
-			if (!test.Evaluate(this, out_Renamed))
+			if (!test.Evaluate(this, matches))
 			{
 				return false;
 			}
@@ -71,18 +71,18 @@ namespace BrileRix.Modman.Model
 				EnvironmentDesc uninvisibleEnv = (EnvironmentDesc) en.Next();
 				// Recursion follows the include graph with no visited set, so include cycles would
 				// not terminate.
-				if (!uninvisibleEnv.FindMatching(test, out_Renamed))
+				if (!uninvisibleEnv.FindMatching(test, matches))
 					return false;
                 if (!uninvisibleEnv.IsVisible())
 				{
-					if (this != M_selectedEnvs && ((IJCollection)out_Renamed).Contains(uninvisibleEnv))
+					if (this != M_selectedEnvs && ((IJCollection)matches).Contains(uninvisibleEnv))
 					{
-                        ((IJCollection)out_Renamed).Remove(uninvisibleEnv);
-                        ((IJCollection)out_Renamed).Add(this);
+                        ((IJCollection)matches).Remove(uninvisibleEnv);
+                        ((IJCollection)matches).Add(this);
 					}
 					else
 					{
-                        ((IJCollection)out_Renamed).Remove(uninvisibleEnv);
+                        ((IJCollection)matches).Remove(uninvisibleEnv);
 					}
 				}
 			}
@@ -129,11 +129,11 @@ namespace BrileRix.Modman.Model
 			return "environment " + BrileRix.Framework.Support.ToString(base.ToString());
 		}
 		
-		public override void  Dump(System.String indent, BrileRix.Framework.IO.JPrintStream out_Renamed)
+		public override void  Dump(System.String indent, BrileRix.Framework.IO.JPrintStream @out)
 		{
-			out_Renamed.Println(indent + ToString());
+			@out.Println(indent + ToString());
 			indent += "  ";
-			base.Dump(indent, out_Renamed);
+			base.Dump(indent, @out);
 			// A sorted copy gives a stable output order, since the hash set has none.
 			JArrayList a = new JArrayList(M_included);
 			JCollections.Sort(a);
@@ -141,7 +141,7 @@ namespace BrileRix.Modman.Model
 			while (iter.HasNext())
 			{
 				EnvironmentDesc env = (EnvironmentDesc) iter.Next();
-				env.Dump(indent, out_Renamed);
+				env.Dump(indent, @out);
 			}
 		}
 		

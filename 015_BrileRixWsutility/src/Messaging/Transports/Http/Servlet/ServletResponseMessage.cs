@@ -143,9 +143,9 @@ public class ServletResponseMessage : BrileRix.Wsutility.Messaging.Transports.Ht
                 byte[] mba = GetMessageContent().GetBytesContent();
                 ((JHttpServletResponse)M_servletResponse).SetContentLength(mba.Length);
                 try {
-                    JServletOutputStream out_Renamed = M_servletResponse.GetOutputStream();
-                    out_Renamed.Write(mba);
-                    out_Renamed.Close();
+                    JServletOutputStream outStream = M_servletResponse.GetOutputStream();
+                    outStream.Write(mba);
+                    outStream.Close();
                 }
                 catch (System.IO.IOException e)  {
                     throw new MessageException("IOException updating the ServletResponse for a ServletResponseMessage : " + e);
