@@ -159,7 +159,7 @@ public class ServletResponseMessage : BrileRix.Wsutility.Messaging.Transports.Ht
         /// the real response.
         /// </summary>
         internal class Wrapper : IJHttpServletResponse {
-            private ServletResponseMessage _AP_this;
+            private ServletResponseMessage M_outer;
             internal WrapperOutputStream M_stream;
             internal IJHttpServletResponse M_resp;
             internal JLocale M_locale;
@@ -168,20 +168,20 @@ public class ServletResponseMessage : BrileRix.Wsutility.Messaging.Transports.Ht
             internal bool M_hasError;
             internal string M_errorString;
 
-            internal Wrapper(ServletResponseMessage _AP_this, IJHttpServletResponse resp, JByteArrayOutputStream strm) {
-                this._AP_this = _AP_this;
+            internal Wrapper(ServletResponseMessage outer, IJHttpServletResponse resp, JByteArrayOutputStream strm) {
+                M_outer = outer;
                 {
                     M_committed = false;
                     M_hasError = false;
                     M_errorString = null;
                     M_bufferSize = BrileRix.Wsutility.Messaging.Transports.Http.Servlet.ServletResponseMessage.DEFAULT_BUFFER_SIZE;
                     M_resp = resp;
-                    M_stream = new WrapperOutputStream(this._AP_this, strm);
+                    M_stream = new WrapperOutputStream(M_outer, strm);
                 }
             }
 
             public virtual void  AddCookie(JCookie cookie) {
-                _AP_this.AddMessageCookie(cookie);
+                M_outer.AddMessageCookie(cookie);
             }
 
             public virtual void  AddDateHeader(string name, long value) {
@@ -189,7 +189,7 @@ public class ServletResponseMessage : BrileRix.Wsutility.Messaging.Transports.Ht
             }
 
             public virtual void  AddHeader(string name, string value) {
-                _AP_this.AddMessageHeader(name, value);
+                M_outer.AddMessageHeader(name, value);
             }
 
             public virtual void  AddIntHeader(string name, int value) {
@@ -197,7 +197,7 @@ public class ServletResponseMessage : BrileRix.Wsutility.Messaging.Transports.Ht
             }
 
             public virtual bool ContainsHeader(string name) {
-                return (_AP_this.GetMessageHeader(name) != null);
+                return (M_outer.GetMessageHeader(name) != null);
             }
 
             public virtual string EncodeRedirectUrl(string url) {
@@ -221,12 +221,12 @@ public class ServletResponseMessage : BrileRix.Wsutility.Messaging.Transports.Ht
             /// flushed. No exception is thrown and later writes are still buffered.
             /// </summary>
             public virtual void  SendError(int sc) {
-                _AP_this.SetHttpStatusCode(sc);
+                M_outer.SetHttpStatusCode(sc);
                 M_hasError = true;
             }
 
             public virtual void  SendError(int sc, string msg) {
-                _AP_this.SetHttpStatusCode(sc);
+                M_outer.SetHttpStatusCode(sc);
                 M_hasError = true;
                 M_errorString = msg;
             }
@@ -240,7 +240,7 @@ public class ServletResponseMessage : BrileRix.Wsutility.Messaging.Transports.Ht
             }
 
             public virtual void  SetHeader(string name, string value) {
-                _AP_this.SetMessageHeader(name, value);
+                M_outer.SetMessageHeader(name, value);
             }
 
             public virtual void  SetIntHeader(string name, int value) {
@@ -248,7 +248,7 @@ public class ServletResponseMessage : BrileRix.Wsutility.Messaging.Transports.Ht
             }
 
             public virtual void  SetStatus(int sc) {
-                _AP_this.SetHttpStatusCode(sc);
+                M_outer.SetHttpStatusCode(sc);
             }
 
             /// <summary>
@@ -301,10 +301,10 @@ public class ServletResponseMessage : BrileRix.Wsutility.Messaging.Transports.Ht
                 if (M_committed) {
                     throw new InvalidOperationException("ServletResponse.reset can not be invoked on a committed ServletResponse");
                 }
-                _AP_this.SetHttpStatusCode(200);
-                _AP_this.M_headers.ClearHeaders();
+                M_outer.SetHttpStatusCode(200);
+                M_outer.M_headers.ClearHeaders();
                 JByteArrayOutputStream baos = new JByteArrayOutputStream();
-                _AP_this.SetMessageContent(new BytesStreamMessageContentCache(_AP_this, baos));
+                M_outer.SetMessageContent(new BytesStreamMessageContentCache(M_outer, baos));
                 M_stream.M_delegate = baos;
                 M_stream.M_writer = new JPrintWriter(baos);
             }
@@ -329,12 +329,12 @@ public class ServletResponseMessage : BrileRix.Wsutility.Messaging.Transports.Ht
             }
 
             public virtual void  SetContentLength(int len) {
-                _AP_this.M_len = len;
+                M_outer.M_len = len;
             }
 
             public virtual void  SetContentType(string type) {
                 try {
-                    _AP_this.SetMediaType(new MimeType(type));
+                    M_outer.SetMediaType(new MimeType(type));
                 }
                 catch (MimeTypeFormatException e)  {
                     throw new System.ArgumentException("Error during HttpServletResponse.setContentType : " + e);
@@ -346,7 +346,7 @@ public class ServletResponseMessage : BrileRix.Wsutility.Messaging.Transports.Ht
             }
 
             public virtual void  FlushError() {
-                int sc = _AP_this.GetHttpStatusCode();
+                int sc = M_outer.GetHttpStatusCode();
                 if (M_errorString != null) {
                     M_resp.SendError(sc, M_errorString);
                 }
@@ -361,12 +361,12 @@ public class ServletResponseMessage : BrileRix.Wsutility.Messaging.Transports.Ht
         /// buffer, so text and raw bytes share one byte store.
         /// </summary>
         internal class WrapperOutputStream : JServletOutputStream {
-            private ServletResponseMessage _AP_this;
+            private ServletResponseMessage M_outer;
             internal JByteArrayOutputStream M_delegate;
             internal JPrintWriter M_writer;
 
-            internal WrapperOutputStream(ServletResponseMessage _AP_this, JByteArrayOutputStream strm) {
-                this._AP_this = _AP_this;
+            internal WrapperOutputStream(ServletResponseMessage outer, JByteArrayOutputStream strm) {
+                M_outer = outer;
                 M_delegate = strm;
                 M_writer = new JPrintWriter(M_delegate);
             }
