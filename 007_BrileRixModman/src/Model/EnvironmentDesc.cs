@@ -68,21 +68,21 @@ namespace BrileRix.Modman.Model
 			IJIterator en = M_included.Iterator();
 			while (en.HasNext())
 			{
-				EnvironmentDesc uninvisibleEnv = (EnvironmentDesc) en.Next();
+				EnvironmentDesc includedEnv = (EnvironmentDesc) en.Next();
 				// Recursion follows the include graph with no visited set, so include cycles would
 				// not terminate.
-				if (!uninvisibleEnv.FindMatching(test, matches))
+				if (!includedEnv.FindMatching(test, matches))
 					return false;
-                if (!uninvisibleEnv.IsVisible())
+                if (!includedEnv.IsVisible())
 				{
-					if (this != M_selectedEnvs && ((IJCollection)matches).Contains(uninvisibleEnv))
+					if (this != M_selectedEnvs && ((IJCollection)matches).Contains(includedEnv))
 					{
-                        ((IJCollection)matches).Remove(uninvisibleEnv);
+                        ((IJCollection)matches).Remove(includedEnv);
                         ((IJCollection)matches).Add(this);
 					}
 					else
 					{
-                        ((IJCollection)matches).Remove(uninvisibleEnv);
+                        ((IJCollection)matches).Remove(includedEnv);
 					}
 				}
 			}
