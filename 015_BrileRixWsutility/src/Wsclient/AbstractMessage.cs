@@ -237,9 +237,9 @@ namespace BrileRix.Wsutility.Wsclient
 					}
 					else
 					{
-						byte[] ropxml = rparts.GetRootPartBytes();
-						System.String rencoding = rparts.GetRootPartEncoding();
-						SetContentBytes(ropxml, rencoding);
+						byte[] rootPartBytes = rparts.GetRootPartBytes();
+						System.String rootPartEncoding = rparts.GetRootPartEncoding();
+						SetContentBytes(rootPartBytes, rootPartEncoding);
 						SetAttachments(rparts);
 						tryToParse = false;
 					}
