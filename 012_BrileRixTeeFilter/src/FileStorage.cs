@@ -156,20 +156,20 @@ namespace BrileRix.TeeFilter {
       }
       JFile current = new JFile( Directory, "CURRENT." + name );
       JFile previous = new JFile( Directory, "PREVIOUS." + name );
-      JFileOutputStream fous = new JFileOutputStream( inProgress );
+      JFileOutputStream outStream = new JFileOutputStream( inProgress );
       IdentityTransformer tf = XSLTFactory.NewIdentityTransformer();
       try {
-	fous.Write( tf.TransformToBytes( doc ) );
+	outStream.Write( tf.TransformToBytes( doc ) );
       } catch ( IOException ) {
-	fous.Close();                // close output stream
+	outStream.Close();                // close output stream
 	inProgress.Delete();         // remove signal
 	throw;                       // rethrow exception
       } catch ( System.Xml.Xsl.XsltException ) {
-	fous.Close();                // close output stream
+	outStream.Close();                // close output stream
 	inProgress.Delete();         // remove signal
 	throw;                       // rethrow exception
       }                                              
-      fous.Close();                                  // close output stream
+      outStream.Close();                                  // close output stream
       // Rotation order matters: PREVIOUS is deleted before CURRENT is renamed onto it, and the new
       // file becomes CURRENT only after both steps, so between renames a reader still finds the
       // new data under INPROGRESS.
