@@ -26,33 +26,33 @@ namespace BrileRix.Wsutility.Trace
 
 	//Mapping of java classes to handler names.
 	//Initialized in static body.
-	private static readonly String AP_PFX=(String)"ap"+":";
+	private static readonly String AP_PFX="ap"+":";
 	//Namespace names
-	private static readonly String TRACE_LOGGER=((String)AP_PFX)+"traceLogger";
-	private static readonly String LOGGER=((String)AP_PFX)+"logger";
-	private static readonly String NAME=((String)AP_PFX)+"name";
-	private static readonly String LEVEL=((String)AP_PFX)+"level";
+	private static readonly String TRACE_LOGGER=AP_PFX+"traceLogger";
+	private static readonly String LOGGER=AP_PFX+"logger";
+	private static readonly String NAME=AP_PFX+"name";
+	private static readonly String LEVEL=AP_PFX+"level";
 
-	private static readonly String LOGGER_LEVEL_SET=((String)AP_PFX)+"loggerLevelSet";
-	private static readonly String GET_LOGGERS=((String)AP_PFX)+"getLoggers";
-	private static readonly String LOGGER_LIST=((String)AP_PFX)+"loggerList";
-	private static readonly String GET_HANDLERS=((String)AP_PFX)+"getHandlers";
-	private static readonly String HANDLER_LIST=((String)AP_PFX)+"handlerList";
-	private static readonly String HANDLER=((String)AP_PFX)+"handler";
-	private static readonly String HANDLER_TYPE=((String)AP_PFX)+"handlerType";
-	private static readonly String HASH_CODE=((String)AP_PFX)+"hashCode";
-	private static readonly String INIT=((String)AP_PFX)+"init";
-	private static readonly String PARAM=((String)AP_PFX)+"param";
-	private static readonly String VALUE=((String)AP_PFX)+"value";
-	private static readonly String LOGGERS=((String)AP_PFX)+"loggers";
-	private static readonly String HANDLER_CREATED=((String)AP_PFX)+"handlerCreated";
-	private static readonly String HANDLER_ADDED=((String)AP_PFX)+"handlerAdded";
-	private static readonly String REMOVE_HANDLER=((String)AP_PFX)+"removeHandler";
-	private static readonly String HANDLER_REMOVED=((String)AP_PFX)+"handlerRemoved";
-	private static readonly String HANDLER_NOTFOUND=((String)AP_PFX)+"handlerNotFound";
-	private static readonly String LOGGER_NOTFOUND=((String)AP_PFX)+"loggerNotFound";
-	private static readonly String COUNT=((String)AP_PFX)+"count";
-	private static readonly String LIMIT=((String)AP_PFX)+"limit";
+	private static readonly String LOGGER_LEVEL_SET=AP_PFX+"loggerLevelSet";
+	private static readonly String GET_LOGGERS=AP_PFX+"getLoggers";
+	private static readonly String LOGGER_LIST=AP_PFX+"loggerList";
+	private static readonly String GET_HANDLERS=AP_PFX+"getHandlers";
+	private static readonly String HANDLER_LIST=AP_PFX+"handlerList";
+	private static readonly String HANDLER=AP_PFX+"handler";
+	private static readonly String HANDLER_TYPE=AP_PFX+"handlerType";
+	private static readonly String HASH_CODE=AP_PFX+"hashCode";
+	private static readonly String INIT=AP_PFX+"init";
+	private static readonly String PARAM=AP_PFX+"param";
+	private static readonly String VALUE=AP_PFX+"value";
+	private static readonly String LOGGERS=AP_PFX+"loggers";
+	private static readonly String HANDLER_CREATED=AP_PFX+"handlerCreated";
+	private static readonly String HANDLER_ADDED=AP_PFX+"handlerAdded";
+	private static readonly String REMOVE_HANDLER=AP_PFX+"removeHandler";
+	private static readonly String HANDLER_REMOVED=AP_PFX+"handlerRemoved";
+	private static readonly String HANDLER_NOTFOUND=AP_PFX+"handlerNotFound";
+	private static readonly String LOGGER_NOTFOUND=AP_PFX+"loggerNotFound";
+	private static readonly String COUNT=AP_PFX+"count";
+	private static readonly String LIMIT=AP_PFX+"limit";
 
 		
 	//How soon to kick in a new file
@@ -326,7 +326,7 @@ namespace BrileRix.Wsutility.Trace
 				String name=curr.GetName();
 				String levelname;
 				if(curr.GetLevel()!=null)
-					levelname=((String) curr.GetLevel().GetName());
+					levelname=curr.GetLevel().GetName();
 				else
 					levelname="null";
 				Req.BeginElement(LOGGER);
