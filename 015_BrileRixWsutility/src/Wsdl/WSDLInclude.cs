@@ -79,7 +79,7 @@ namespace BrileRix.Wsutility.Wsdl
         {
             // The hash uses only the address, matching Equals, so imports with the same address
             // collapse to one entry in hashed sets.
-            return (int)M_uri.GetHashCode();
+            return M_uri.GetHashCode();
         }
         
         /// <seealso cref="Object#equals"/>

@@ -177,7 +177,7 @@ namespace BrileRix.Wsutility.Wsdl.Converters
 				XmlElement root = abstractDocument.GetDOM().DocumentElement;
 				// Each child of the abstract root becomes one child of the body or wrapper, in
 				// document order.
-				IJIterator it = ((IJCollection)GetChildElements(root)).Iterator();
+				IJIterator it = GetChildElements(root).Iterator();
 				while (it.HasNext())
 				{
 					XmlElement child = (XmlElement)it.Next();
@@ -244,7 +244,7 @@ namespace BrileRix.Wsutility.Wsdl.Converters
 
 				DocumentInstance msgdi = BuildMessageWrapper(phase);
 				XmlElement root = msgdi.GetDOM().DocumentElement;
-				IJIterator it = ((IJCollection)GetChildElements(soapBodyEl)).Iterator();
+				IJIterator it = GetChildElements(soapBodyEl).Iterator();
 				while (it.HasNext())
 				{
 					XmlElement child = (XmlElement)it.Next();
