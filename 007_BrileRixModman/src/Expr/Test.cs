@@ -122,7 +122,7 @@ namespace BrileRix.Modman.Expr
 				bool found = M_expr.Evaluate().GetAsBoolean();
 				if (found)
 				{
-                    ((IJCollection)matches).Add(M_evalEntity);
+                    matches.Add(M_evalEntity);
 				}
 				
 				return true;

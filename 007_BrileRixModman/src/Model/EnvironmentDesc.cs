@@ -75,14 +75,14 @@ namespace BrileRix.Modman.Model
 					return false;
                 if (!includedEnv.IsVisible())
 				{
-					if (this != M_selectedEnvs && ((IJCollection)matches).Contains(includedEnv))
+					if (this != M_selectedEnvs && matches.Contains(includedEnv))
 					{
-                        ((IJCollection)matches).Remove(includedEnv);
-                        ((IJCollection)matches).Add(this);
+                        matches.Remove(includedEnv);
+                        matches.Add(this);
 					}
 					else
 					{
-                        ((IJCollection)matches).Remove(includedEnv);
+                        matches.Remove(includedEnv);
 					}
 				}
 			}
