@@ -757,7 +757,7 @@ namespace BrileRix.Modman {
             Constraint.Status res=cons.ApplyTo(null,g,included,sel);
             // Statuses are compared by reference. Every constraint not reported as SATISFIED
             // counts as one change, which keeps the caller's fixed-point loop running.
-            if((object)res!=(object)Constraint.SATISFIED) 
+            if(res!=Constraint.SATISFIED) 
             {
                globalChanged++;
             }

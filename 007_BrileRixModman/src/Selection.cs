@@ -119,10 +119,10 @@ namespace BrileRix.Modman
 		{
 			// A null list and an empty list after ClearConflicts both print the no conflicts line.
 			if (Conflicts == null || Conflicts.Size() == 0)
-				@out.Println(Support.ToString((object) indent) + "selection caused no conflicts");
+				@out.Println(Support.ToString(indent) + "selection caused no conflicts");
 			else
 			{
-				@out.Println(Support.ToString((object) indent) + "selection caused " + Conflicts.Size() + " conflicts: ");
+				@out.Println(Support.ToString(indent) + "selection caused " + Conflicts.Size() + " conflicts: ");
 				// Conflicts print one indent level deeper than the header.
 				indent += "  ";
 				for( IJIterator iter = Conflicts.Iterator(); iter.HasNext(); )

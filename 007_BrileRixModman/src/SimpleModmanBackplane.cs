@@ -55,7 +55,7 @@ namespace BrileRix.Modman
 			// when this throws.
 			if (Errors.HasErrors())
 			{
-				string errStr = "Modman has encountered errors while initializing: " + Support.ToString((object) JSystem.GetProperty("line.separator")) + Support.ToString((object) Errors.ToString(false));
+				string errStr = "Modman has encountered errors while initializing: " + Support.ToString(JSystem.GetProperty("line.separator")) + Support.ToString(Errors.ToString(false));
 				JSystem.Err.Println(errStr);
 				throw new System.InvalidOperationException(errStr);
 			}

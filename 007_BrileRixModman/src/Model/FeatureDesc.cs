@@ -209,7 +209,7 @@ public class FeatureDesc : CapableEntity, Constrainable
       Constraint c = (Constraint) iter.Next();
       Constraint.Status s = c.ApplyTo(null, g, active, sel);
       // Compared by reference, so only the shared SATISFIED instance counts as satisfied.
-      if ((object) s != (object) Constraint.SATISFIED)
+      if (s != Constraint.SATISFIED)
         ++count;
     }
     sel.Reset(cp);
@@ -239,7 +239,7 @@ public class FeatureDesc : CapableEntity, Constrainable
     }
 
     public virtual bool IsValid() {
-      return ((object) M_name != null) && (M_version != null);
+      return (M_name != null) && (M_version != null);
     }
 
     public virtual void Evaluate(ErrorList errs) {
@@ -273,7 +273,7 @@ public class FeatureDesc : CapableEntity, Constrainable
     }
 
     public virtual bool IsValid() {
-      return ((object) M_name != null) && (M_version != null);
+      return (M_name != null) && (M_version != null);
     }
 
     public virtual void Evaluate(ErrorList errs) {

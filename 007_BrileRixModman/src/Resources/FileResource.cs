@@ -18,7 +18,7 @@ namespace BrileRix.Modman.Resources
         
 		public virtual string GetName()
 		{
-			return ((object) M_file).ToString();
+			return M_file.ToString();
 		}
         
         

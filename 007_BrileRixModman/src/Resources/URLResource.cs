@@ -16,7 +16,7 @@ namespace BrileRix.Modman.Resources
         
 		public virtual string GetName()
 		{
-			return ((object) M_url).ToString();
+			return M_url.ToString();
 		}
         
         
