@@ -36,7 +36,7 @@ namespace BrileRix.Wsutility.Wsdl {
       if (M_verb == null) {
         // A missing verb is reported once and replaced by "UNKNOWN", so GetVerb never returns null
         // after construction.
-        reader.ReportErrorWithID(ErrorList.ERROR,  null, null, "no-verb-attribute", new object [2] {(object) Name, (object) GetBinding().GetName()});
+        reader.ReportErrorWithID(ErrorList.ERROR,  null, null, "no-verb-attribute", new object [2] {Name, GetBinding().GetName()});
         M_verb = "UNKNOWN";
       }
     }
@@ -73,7 +73,7 @@ namespace BrileRix.Wsutility.Wsdl {
             M_verb = ((HTTPBinding)GetBindingExtension()).GetVerbDefault();
           }
           if (M_verb == null) {
-            reader.ReportErrorWithID(ErrorList.ERROR, elm, null, "no-verb-attribute", new object [2] {(object) Name, (object) GetBinding().GetName()});
+            reader.ReportErrorWithID(ErrorList.ERROR, elm, null, "no-verb-attribute", new object [2] {Name, GetBinding().GetName()});
             M_verb = "UNKNOWN";
           }
         }

@@ -69,13 +69,13 @@ namespace BrileRix.Wsutility.Wsdl {
       if (Parts.Size() <= 0) {
         // The messages read SoapPhase, so this must only be called on an instance built with a
         // SOAP phase.
-        reader.ReportErrorWithID(ErrorList.ERROR, null, null, "no-mime-parts", new object [3] {(object) SoapPhase.Type.ToString(), (object) SoapPhase.GetSOAPOperation().GetOverloadName(), (object) SoapPhase.GetSOAPOperation().GetBinding().GetName()});
+        reader.ReportErrorWithID(ErrorList.ERROR, null, null, "no-mime-parts", new object [3] {SoapPhase.Type.ToString(), SoapPhase.GetSOAPOperation().GetOverloadName(), SoapPhase.GetSOAPOperation().GetBinding().GetName()});
         return soapBody;
       }
       MimePart part = (MimePart)Parts.Get(0);
       soapBody = part.GetSOAPBody();
       if (soapBody == null) {
-        reader.ReportErrorWithID(ErrorList.ERROR, null, null, "no-mime-soapbody", new object [3] {(object) SoapPhase.Type.ToString(), (object) SoapPhase.GetSOAPOperation().GetOverloadName(), (object) SoapPhase.GetSOAPOperation().GetBinding().GetName()});
+        reader.ReportErrorWithID(ErrorList.ERROR, null, null, "no-mime-soapbody", new object [3] {SoapPhase.Type.ToString(), SoapPhase.GetSOAPOperation().GetOverloadName(), SoapPhase.GetSOAPOperation().GetBinding().GetName()});
       }
       return soapBody;
     }

@@ -31,7 +31,7 @@ namespace BrileRix.Wsutility.Wsdl {
       if (PartName == null || PartName.Length == 0) {
         IJCollection parts = m.GetParts();
         if (parts.Size() != 1) {
-          reader.ReportErrorWithID(ErrorList.ERROR, Elm, null, "mimeXml-not-one-part", new object [1] {(object) m.GetName()});
+          reader.ReportErrorWithID(ErrorList.ERROR, Elm, null, "mimeXml-not-one-part", new object [1] {m.GetName()});
         } else {
           Part = (Part)parts.Iterator().Next();
         }
@@ -39,7 +39,7 @@ namespace BrileRix.Wsutility.Wsdl {
         // A named part that the message lacks is reported and Part stays null.
         Part = m.GetPart(PartName);
         if (Part == null) {
-          reader.ReportErrorWithID(ErrorList.ERROR, Elm, null, "mimeXml-unknown-part", new object [2] {(object) PartName, (object) m.GetName()});
+          reader.ReportErrorWithID(ErrorList.ERROR, Elm, null, "mimeXml-unknown-part", new object [2] {PartName, m.GetName()});
         }
       }
       // The element is only needed for error reporting, so it is released once the part is

@@ -62,7 +62,7 @@ namespace BrileRix.Wsutility.Wsdl{
     				}
     				else if (outerInstance.M_credentials != null)
     				{
-    					string msg = WSDLReader.TxtMgr.GetFormatted("protocol-not-http", (object)protocol);
+    					string msg = WSDLReader.TxtMgr.GetFormatted("protocol-not-http", protocol);
     					throw new WrappedWSDLException(new WSDLReader.WSDLFileException(msg));
     				}
     				else
@@ -332,7 +332,7 @@ namespace BrileRix.Wsutility.Wsdl{
     		// another name is still scanned for schemas and definitions.
     		if (!(isImport || "definitions".Equals(element.LocalName) && WSDL_URI.Equals(BrileRix.DOM.NodeSupport.GetNamespaceURI(element))))
     		{
-    			ReportErrorWithID(BrileRix.Xmlaccess.Utils.ErrorList.ERROR, element, null, "not-definition-element", (object)element.Name);
+    			ReportErrorWithID(BrileRix.Xmlaccess.Utils.ErrorList.ERROR, element, null, "not-definition-element", element.Name);
     			return ;
     		}
 
@@ -410,7 +410,7 @@ namespace BrileRix.Wsutility.Wsdl{
     		}
     		catch (System.UriFormatException e)
     		{
-    			ReportErrorWithID(BrileRix.Xmlaccess.Utils.ErrorList.ERROR, elm, e, "malformed-location", (object)location);
+    			ReportErrorWithID(BrileRix.Xmlaccess.Utils.ErrorList.ERROR, elm, e, "malformed-location", location);
     			return ;
     		}
 
@@ -431,17 +431,17 @@ namespace BrileRix.Wsutility.Wsdl{
     		}
     		catch (System.IO.IOException e)
     		{
-    			ReportErrorWithID(BrileRix.Xmlaccess.Utils.ErrorList.ERROR, elm, e, "import-io-error", (object)location);
+    			ReportErrorWithID(BrileRix.Xmlaccess.Utils.ErrorList.ERROR, elm, e, "import-io-error", location);
     			return ;
     		}
     		catch (System.Xml.XmlException e)
     		{
-    			ReportErrorWithID(BrileRix.Xmlaccess.Utils.ErrorList.ERROR, elm, e, "import-parse-error", (object)location);
+    			ReportErrorWithID(BrileRix.Xmlaccess.Utils.ErrorList.ERROR, elm, e, "import-parse-error", location);
     		}
 
     		if (importedDocI == null)
     		{
-    			ReportErrorWithID(BrileRix.Xmlaccess.Utils.ErrorList.ERROR, elm, null, "import-error", (object)location);
+    			ReportErrorWithID(BrileRix.Xmlaccess.Utils.ErrorList.ERROR, elm, null, "import-error", location);
     		}
     		else
     		{
