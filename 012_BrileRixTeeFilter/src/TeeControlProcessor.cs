@@ -166,7 +166,7 @@ namespace BrileRix.TeeFilter
 
                 contentType             = CT_NONE;
 
-                ct                      = ((IJServletRequest)_origReq).GetContentType();
+                ct                      = _origReq.GetContentType();
 
                 if (ct != null && (ct.Length > 0))
                 {
@@ -185,11 +185,11 @@ namespace BrileRix.TeeFilter
                     }
                 }
 
-                pEnum                   = ((IJServletRequest)_origReq).GetParameterNames();
+                pEnum                   = _origReq.GetParameterNames();
 
                 parameterFlag            = pEnum != null && pEnum.HasMoreElements();
 
-                contentLength            = ((IJServletRequest)_origReq).GetContentLength();
+                contentLength            = _origReq.GetContentLength();
 
                 //  Null query string will wind up "GET WSDL"
                 queryString              = _origReq.GetQueryString();
@@ -282,7 +282,7 @@ namespace BrileRix.TeeFilter
          */
         private void ProcessXmlRequest()
         {
-            JInputStream in1       = (((IJServletRequest)_origReq).GetInputStream());
+            JInputStream in1       = _origReq.GetInputStream();
 
             DocumentInstance controlRequestDocInst = null;
 
@@ -292,7 +292,7 @@ namespace BrileRix.TeeFilter
             }
             catch (XmlException saxEx)
             {
-                throw new System.IO.IOException("Got a SAXException trying to parse XML from the request content: " + Support.ToString((object)saxEx));
+                throw new System.IO.IOException("Got a SAXException trying to parse XML from the request content: " + Support.ToString(saxEx));
             }
 
             System.Xml.XmlElement    topElem        = controlRequestDocInst.GetDOM().DocumentElement;
@@ -426,7 +426,7 @@ namespace BrileRix.TeeFilter
             }
             else
             {
-                _origResp.SendError(500, "Unknown operation request: \"" + Support.ToString((object)opElem.Name) + "\"");
+                _origResp.SendError(500, "Unknown operation request: \"" + Support.ToString(opElem.Name) + "\"");
             }
         }
 
@@ -480,7 +480,7 @@ namespace BrileRix.TeeFilter
         {
             if (pEnum == null)
             {
-                pEnum                            = ((IJServletRequest)_origReq).GetParameterNames();
+                pEnum                            = _origReq.GetParameterNames();
             }
 
             ((BrileRix.Framework.Servlet.JHttpServletResponse)_origResp).SetContentType("text/html; charset=UTF-8");
@@ -516,7 +516,7 @@ namespace BrileRix.TeeFilter
                 {
                     string            tag   = (string) pEnum.NextElement();
 
-                    string[]          opts  = ((IJServletRequest)_origReq).GetParameterValues(tag);
+                    string[]          opts  = _origReq.GetParameterValues(tag);
 
                     if (StringSupport.EqualsIgnoreCase(TEE_CTL_POWER, tag))
                     {
@@ -689,7 +689,7 @@ namespace BrileRix.TeeFilter
 
             if (wsIn == null)
             {
-                throw new System.SystemException("Cannot find resource " + Support.ToString((object)TEE_CONTROL_WSDL));
+                throw new System.SystemException("Cannot find resource " + Support.ToString(TEE_CONTROL_WSDL));
             }
 
             StringBuilder       buf               = new StringBuilder();
@@ -711,7 +711,7 @@ namespace BrileRix.TeeFilter
             }
             catch (System.Exception resIOEx)
             {
-                throw new System.SystemException("Error reading resource " + Support.ToString((object)TEE_CONTROL_WSDL) + " - " + Support.ToString((object)resIOEx));
+                throw new System.SystemException("Error reading resource " + Support.ToString(TEE_CONTROL_WSDL) + " - " + Support.ToString(resIOEx));
             }
 
             rIn.Close();
@@ -723,17 +723,17 @@ namespace BrileRix.TeeFilter
 
         private void Green(JPrintWriter wrt, string msg)
         {
-            wrt.Print("<font color=\"#33CC33\">" + Support.ToString((object)msg) + "</font>");
+            wrt.Print("<font color=\"#33CC33\">" + Support.ToString(msg) + "</font>");
         }
 
         private void Orange(JPrintWriter wrt, string msg)
         {
-            wrt.Print("<font color=\"#FF9900\">" + Support.ToString((object)msg) + "</font>");
+            wrt.Print("<font color=\"#FF9900\">" + Support.ToString(msg) + "</font>");
         }
 
         private void Red(JPrintWriter wrt, string msg)
         {
-            wrt.Print("<font color=\"#FF0000\">" + Support.ToString((object)msg) + "</font>");
+            wrt.Print("<font color=\"#FF0000\">" + Support.ToString(msg) + "</font>");
         }
 
 
