@@ -37,7 +37,7 @@ namespace BrileRix.Wsutility.Wsdl
 			while (it.HasNext()) {
 				Phase p = (Phase)it.Next();
 				PhaseExtension pe = NewPhaseExt(p);
-				((BaseCollection)Phases).Add(pe);
+				Phases.Add(pe);
 			}
 		}
 
@@ -63,7 +63,7 @@ namespace BrileRix.Wsutility.Wsdl
 			while (it.HasNext()) {
 				Phase p = (Phase)it.Next();
 				PhaseExtension pe = null;
-				for (int index = 0; index < ((BaseCollection)Phases).Size(); index++) {
+				for (int index = 0; index < Phases.Size(); index++) {
 					PhaseExtension pext = (PhaseExtension)((BaseList)Phases).Get(index);
 					if (pext.MatchPhase(p)) {
 						pe = pext;
@@ -74,7 +74,7 @@ namespace BrileRix.Wsutility.Wsdl
 				if (pe == null) {
 					// new add to extension list
 					pe = NewPhaseExt(p);
-					((BaseCollection)Phases).Add(pe);
+					Phases.Add(pe);
 				}
 				else {
 					pe.SetPhase(reader, p);
@@ -82,7 +82,7 @@ namespace BrileRix.Wsutility.Wsdl
 			}
 
 			// finish with error reporting
-			it = ((BaseCollection)Phases).Iterator();
+			it = Phases.Iterator();
 			while (it.HasNext()) {
 				PhaseExtension pe = (PhaseExtension)it.Next();
 				if (pe.GetPhase() == null) {
@@ -109,7 +109,7 @@ namespace BrileRix.Wsutility.Wsdl
 					if (Phase.IsPhaseName(node.LocalName)) {
 						Phase.Type type = Phase.Type.Create(node.LocalName);
 						PhaseExtension pe = NewPhaseExt(reader, (XmlElement)node);
-						((BaseCollection)Phases).Add(pe);
+						Phases.Add(pe);
 					}
 				}
 
@@ -144,7 +144,7 @@ namespace BrileRix.Wsutility.Wsdl
 			bool ambigReq = false;
 			bool isReq = false;
 			bool isRes = false;
-			for (int i = 0; i < ((BaseCollection)Phases).Size(); i++) {
+			for (int i = 0; i < Phases.Size(); i++) {
 				PhaseExtension pe = (PhaseExtension)((BaseList)Phases).Get(i);
 				if (pe.Type == Phase.Type.INPUT) {
 					isReq = true;

@@ -45,7 +45,7 @@ namespace BrileRix.Wsutility.Wsdl
         /// <param name="doc">The associated WSDL document.</param>
         internal WSDLInclude(JUrl url, DocumentInstance doc)
         {
-            M_uri = ((JUrl)url).ToString();
+            M_uri = url.ToString();
             M_doc = doc;
         }
         
@@ -157,7 +157,7 @@ namespace BrileRix.Wsutility.Wsdl
             int chars;
             // Read returns -1 at end of input; each chunk holds at most 4096 characters, so a
             // 10000-character document is appended in three passes of 4096, 4096 and 1808.
-            while ((chars = ((JReader)reader).Read(tmp, 0, 4096)) != -1)
+            while ((chars = reader.Read(tmp, 0, 4096)) != -1)
             {
                 BrileRix.System_Mappings.StringBuilder.append(buf, tmp, 0, chars);
             }
