@@ -16,10 +16,10 @@ namespace BrileRix.Modman.Finders
         private String M_resourceName;
 		private Type M_resourceClass;
 		
-		public ServicesResourceModuleFinder(String rn, Type rl)
+		public ServicesResourceModuleFinder(String resourceName, Type resourceClass)
 		{
-			M_resourceName = rn;
-			M_resourceClass = rl;
+			M_resourceName = resourceName;
+			M_resourceClass = resourceClass;
 		}
 		
 		public virtual String GetSourceName()
