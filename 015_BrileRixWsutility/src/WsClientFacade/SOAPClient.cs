@@ -146,7 +146,7 @@ namespace BrileRix.Wsutility.WsClientFacade
 			{
 				// Any parse failure is wrapped with code 0 and the offending text attached as
 				// error information.
-				SOAPBrokerException exc = new SOAPBrokerException(e, 0);
+				SOAPBrokerException exc = new SOAPBrokerException(e, SOAPBrokerException.REQUEST_DOCUMENT_ERROR);
 				exc.SetErrorInformation(input);
 				throw exc;
 			}
@@ -164,7 +164,7 @@ namespace BrileRix.Wsutility.WsClientFacade
 			}
 			catch (System.Exception e)
 			{
-				SOAPBrokerException exc = new SOAPBrokerException(e, 0);
+				SOAPBrokerException exc = new SOAPBrokerException(e, SOAPBrokerException.REQUEST_DOCUMENT_ERROR);
 				// The raw bytes are turned back into text only for the error report.
 				exc.SetErrorInformation(StringSupport.CreateString(input));
 				throw exc;
@@ -516,7 +516,7 @@ namespace BrileRix.Wsutility.WsClientFacade
 			{
 				// Transport failures while obtaining a sender map to error code 6, the same code
 				// as message reason 5.
-				throw new SOAPBrokerException(e, 6);
+				throw new SOAPBrokerException(e, SOAPBrokerException.CANNOT_CONNECT);
 			}
 		}
 
@@ -544,7 +544,7 @@ namespace BrileRix.Wsutility.WsClientFacade
 				// code 3.
 				if ((!oneWay && !response.HasContent()))
 				{
-					throw new SOAPBrokerException(3);
+					throw new SOAPBrokerException(SOAPBrokerException.EMPTY_REPLY);
 				}
 				return response;
 			}
@@ -557,15 +557,15 @@ namespace BrileRix.Wsutility.WsClientFacade
 					case 11:
 						throw new SimpleLoginException(e);
 					case 5:
-						throw new SOAPBrokerException(e, 6);
+						throw new SOAPBrokerException(e, SOAPBrokerException.CANNOT_CONNECT);
 					case 7:
-						throw new SOAPBrokerException(e, 7);
+						throw new SOAPBrokerException(e, SOAPBrokerException.CONNECTION_RESET);
 					case 1:
-						throw new SOAPBrokerException(e, 2);
+						throw new SOAPBrokerException(e, SOAPBrokerException.REQUEST_SEND_FAILED);
 					case 10:
-						throw new SOAPBrokerException(e, 1);
+						throw new SOAPBrokerException(e, SOAPBrokerException.REPLY_DOCUMENT_ERROR);
 					default:
-						throw new SOAPBrokerException(e, 8);
+						throw new SOAPBrokerException(e, SOAPBrokerException.HTTP_ERROR);
 				}
 			}
 		}
