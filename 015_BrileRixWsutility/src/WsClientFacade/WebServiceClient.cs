@@ -114,7 +114,7 @@ namespace BrileRix.Wsutility.WsClientFacade {
                 // Reason 5 is the one failure that still escapes as an error: it surfaces as a
                 // SimpleLoginException instead of a fault document, so callers of SimpleLogin must
                 // catch it.
-                if (soape.GetReason() == 5) {
+                if (soape.GetReason() == SOAPBrokerException.UNAUTHORIZED) {
                     Exception ex = soape;
                     SimpleLoginException sle = soape as SimpleLoginException;
                     if (sle == null) {
