@@ -81,7 +81,6 @@ namespace BrileRix.Wsutility.WsClientFacade
 		/// GetResponseAttachments only sees it after the paths that keep it.
 		/// </summary>
 		private WSMessage M_lastResponse;
-		//Fix for bug 4872 (agentV26)
 		private bool M_isLocal;
 		private System.String M_targetName;
 
@@ -102,7 +101,6 @@ namespace BrileRix.Wsutility.WsClientFacade
 			}
 			catch (System.UriFormatException e)
 			{
-				//exception added to handle bug6398674
 				throw new System.ArgumentException();
 			}
 
@@ -125,7 +123,6 @@ namespace BrileRix.Wsutility.WsClientFacade
 			// With a ready endpoint no protected destination exists, so SimpleLogin and PingAgent
 			// pass a null endpoint to the session on clients built this way.
 			M_protectedDest = null;
-		//Fix for bug 4872	(agentV26)
 			M_isLocal = isLocal;
 			// A null target name is stored as an empty string, so GetTargetName never returns null
 			// for this constructor.
@@ -193,7 +190,7 @@ namespace BrileRix.Wsutility.WsClientFacade
 		}
 
 		/**
-		*  This is only needed for bug 6344101. We need a 'clean' non-namespace-processing parse of the SOAP response
+		*  We need a 'clean' non-namespace-processing parse of the SOAP response
 		*  So, we will use a non-namespace-processing and non-validating W4 unit to parse the Response Envelope and give
 		*  response back to client as a String
 		*
@@ -273,7 +270,7 @@ namespace BrileRix.Wsutility.WsClientFacade
 		}
 
 		/**
-		*  This is only needed for bug 6344101. We need a 'clean' non-namespace-processing parse of the SOAP response
+		*  We need a 'clean' non-namespace-processing parse of the SOAP response
 		*  So, we will use a non-namespace-processing and non-validating W4 unit to parse the Response Envelope and give
 		*  response back to client as a String
 		*
@@ -304,7 +301,6 @@ namespace BrileRix.Wsutility.WsClientFacade
 		{
 			WSSender sender = GetSender(session, M_dest);
 			WSMessage message = sender.CreateMessage();
-			//bug #4348251
 			message.SetContentNode(StringToNode(input));
 			WSMessage response = DoSend(sender, message, IsOpOneWay());
 			M_lastResponse = null;
@@ -322,7 +318,6 @@ namespace BrileRix.Wsutility.WsClientFacade
 		{
 			WSSender sender = GetSender(session, M_dest);
 			WSMessage message = sender.CreateMessage();
-			//bug #4348251
 			message.SetContentNode(StringToNode(input));
 			message.SetAttachments(attachments);
 			return DoSend(sender, message, IsOpOneWay()).GetContentDocument();
@@ -495,7 +490,7 @@ namespace BrileRix.Wsutility.WsClientFacade
 				}
 				return new JUri(protectedUrl);
 			}
-			catch (System.Exception e) //fix for bug4751421
+			catch (System.Exception e)
 			{
 				Logger.Log(Level.SEVERE, "Failed to build the protected URI", e);
 				// Any failure building the protected URI is logged and rethrown as SystemException
@@ -577,7 +572,6 @@ namespace BrileRix.Wsutility.WsClientFacade
 			return M_targetName;
 		}
 
-		//Fix for bug 4872 (agentV26)
 		public virtual bool IsPortAvailable(Session session)
 		{
 			//return true for Local Service
