@@ -21,14 +21,14 @@ namespace BrileRix.Modman.Expr {
                 return false;
             }
 
-            CapableEntity ment = (CapableEntity) ent;
+            CapableEntity capableEnt = (CapableEntity) ent;
             if (args.Size() < 1) {
                 loc.ReportError(ErrorList.ERROR, null, null, "Missing required {0} argument to {1}", "capability name", FUNC_NAME);
                 return false;
             }
 
-            String catname = ((OperandToken) args.Get(0)).GetAsString();
-            QName name = loc.CreateName(catname);
+            String capName = ((OperandToken) args.Get(0)).GetAsString();
+            QName name = loc.CreateName(capName);
             // Null bounds leave that end of the version range open; a second argument sets the
             // minimum, a third the maximum.
             Version minver = null;
@@ -47,7 +47,7 @@ namespace BrileRix.Modman.Expr {
 
             // A name that could not be resolved yields false rather than an error here.
             if (name != null) {
-                found = ment.HasCapability(name, minver, maxver);
+                found = capableEnt.HasCapability(name, minver, maxver);
             }
 
             return found;
