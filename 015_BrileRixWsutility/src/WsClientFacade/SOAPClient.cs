@@ -454,7 +454,7 @@ namespace BrileRix.Wsutility.WsClientFacade
 		private bool IsOpOneWay()
 		{
 			// Operation type 2 is treated as one-way; every other value means request-response.
-			bool oneWay = M_dest.GetOpType() == 2;
+			bool oneWay = M_dest.GetOpType() == AbstractEndpoint.OPTYPE_ONE_WAY;
 			return oneWay;
 		}
 
