@@ -14,8 +14,7 @@ namespace BrileRix.Wsutility.Messaging.Messages
 		public static BytesMessageContentCache Create(MessageContentOwner owner, JInputStream input, int len)
 		{
 			byte[] b = BytesMessageUtils.ReadBytes(input, len);
-			BytesMessageContentCache mc =  new BytesMessageContentCache(owner, b);
-			return mc;
+			return new BytesMessageContentCache(owner, b);
 		}
 
 		public BytesMessageContentCache()

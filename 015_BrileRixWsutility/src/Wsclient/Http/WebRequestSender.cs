@@ -162,8 +162,7 @@ namespace BrileRix.Wsutility.Wsclient.Http
     /// <seealso cref="WSSender.CreateMessage"></seealso>
     public override WSMessage CreateMessage()
     {
-      WSMessage mbb = new ByteMessage(this);
-      return mbb;
+      return new ByteMessage(this);
     }
     
     
