@@ -29,7 +29,7 @@ namespace BrileRix.Modman.Constraints {
 				if (c.Size() < M_min) {
 					return UNRESOLVED_TOO_FEW;
 				} else if (c.Size() > M_max) {
-					sel.AddConflict(new Conflict(1,
+					sel.AddConflict(new Conflict(Conflict.ENVIRONMENT_CONFLICT,
 						"There are too many environments with the same capability: only " + M_max
 						+ " are allowed with " + Support.ToString(M_testExpr), c));
 					return UNRESOLVED_TOO_MANY;

@@ -112,7 +112,7 @@ public class FeatureDesc : CapableEntity, Constrainable
       // The feature being changed is added to the set so the reported conflict names the choice
       // that caused it.
       conflicts.Add(this);
-      Conflict c = new Conflict(2, "Feature conflict", conflicts);
+      Conflict c = new Conflict(Conflict.FEATURE_CONFLICT, "Feature conflict", conflicts);
       sel.AddConflict(c);
     }
   }    
