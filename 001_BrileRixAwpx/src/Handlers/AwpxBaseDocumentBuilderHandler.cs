@@ -92,33 +92,33 @@ namespace BrileRix.Awpx.Handlers
 		{
 			return _maxTypeDepth;
 		}
-		protected internal virtual String GetPrefix(String namespace_Renamed)
+		protected internal virtual String GetPrefix(String @namespace)
 		{
-			return GetPrefix(null, namespace_Renamed);
+			return GetPrefix(null, @namespace);
 		}
-		protected internal virtual String GetPrefix(String recommnededPrefix, String namespace_Renamed)
+		protected internal virtual String GetPrefix(String recommnededPrefix, String @namespace)
 		{
 			String prefix;
 			//return null for the default- or unspecified namespace
-			if (namespace_Renamed == null || namespace_Renamed.Length == 0)
+			if (@namespace == null || @namespace.Length == 0)
 			{
 				return null;
 			}
 			//return null for the target namespace, since it is to be handled
 			//in the default namespace/case
-            if (namespace_Renamed.Equals(GetTargetNamespace()))
+            if (@namespace.Equals(GetTargetNamespace()))
             {
                 return null;
             }
             else
             {
                 //Reuse the cached prefix, if any
-                prefix = (String)_stdPrefixes.Get(namespace_Renamed);
+                prefix = (String)_stdPrefixes.Get(@namespace);
                 // Standard prefixes take precedence over prefixes assigned in this handler, so a
                 // recommended prefix can never rebind a namespace listed in _stdPrefixes.
                 if (prefix == null)
                 {
-                    prefix = (String)_prefixes.Get(namespace_Renamed);
+                    prefix = (String)_prefixes.Get(@namespace);
                 }
                 // The first prefix bound to a namespace is final. Later calls for the same
                 // namespace ignore recommnededPrefix and keep the cached prefix.
@@ -142,7 +142,7 @@ namespace BrileRix.Awpx.Handlers
                     }
 
                     //Reuse the prefix from now on
-                    _prefixes.Put(namespace_Renamed, prefix);
+                    _prefixes.Put(@namespace, prefix);
                 }
                 
                 return prefix;
@@ -176,14 +176,14 @@ namespace BrileRix.Awpx.Handlers
                 {
                     IJMap_Entry entry = (IJMap_Entry)namespaceMapIterator.Next();
                     String prefix = (String)entry.GetKey();
-                    String namespace_Renamed = (String)entry.GetValue();
+                    String @namespace = (String)entry.GetValue();
 
                     //Ignore attributes defined for the empty (=default-) namespace
                     if (prefix.Equals(""))
                         continue;
 
                     //Don't print static definitions
-                    if (prefix.Equals(((String)_stdPrefixes.Get(namespace_Renamed))) || prefix.Equals(((String)_prefixes.Get(namespace_Renamed))))
+                    if (prefix.Equals(((String)_stdPrefixes.Get(@namespace))) || prefix.Equals(((String)_prefixes.Get(@namespace))))
                         continue;
 
                     //Print reverse definitions
@@ -198,7 +198,7 @@ namespace BrileRix.Awpx.Handlers
                         {
                             StringBuilder.append(sb, "xmlns");
                         }
-                        StringBuilder.append(StringBuilder.append(StringBuilder.append(sb, "','string','"), EscapeJSString(namespace_Renamed)), "'));\n");
+                        StringBuilder.append(StringBuilder.append(StringBuilder.append(sb, "','string','"), EscapeJSString(@namespace)), "'));\n");
                     }
                 }
             }
@@ -208,11 +208,11 @@ namespace BrileRix.Awpx.Handlers
             while (prefixMapIterator.HasNext())
             {
                 IJMap_Entry entry = (IJMap_Entry)prefixMapIterator.Next();
-                String namespace_Renamed = (String)entry.GetKey();
+                String @namespace = (String)entry.GetKey();
                 String prefix = (String)entry.GetValue();
 
                 //Ignore attributes defined for the empty (=default-) namespace
-                if (namespace_Renamed == null || namespace_Renamed.Equals(GetTargetNamespace()))
+                if (@namespace == null || @namespace.Equals(GetTargetNamespace()))
                     continue;
 
                 //Print reverse definitions
@@ -225,7 +225,7 @@ namespace BrileRix.Awpx.Handlers
                 {
                     StringBuilder.append(sb, "xmlns");
                 }
-                StringBuilder.append(StringBuilder.append(StringBuilder.append(sb, "','string','"), EscapeJSString(namespace_Renamed)), "'));\n");
+                StringBuilder.append(StringBuilder.append(StringBuilder.append(sb, "','string','"), EscapeJSString(@namespace)), "'));\n");
             }
 
 			return sb.ToString();
@@ -521,8 +521,8 @@ namespace BrileRix.Awpx.Handlers
                 {
                     typeName = StringSupport.Substring(typeName, 0, typeName.Length - 2);
                 }
-                String namespace_Renamed = ((XSAnnotated)declaration).GetNamespace(typeNamespacePrefix);
-                return ((XSAnnotated)declaration).GetSchema().GetSchemaType(new QName(namespace_Renamed, typeName));
+                String @namespace = ((XSAnnotated)declaration).GetNamespace(typeNamespacePrefix);
+                return ((XSAnnotated)declaration).GetSchema().GetSchemaType(new QName(@namespace, typeName));
             }
             return null;
         }
@@ -722,10 +722,10 @@ namespace BrileRix.Awpx.Handlers
                     if (pos > 0)
                     {
                         String prefix = StringSupport.Substring(value, 0, pos);
-                        String namespace_Renamed = node.GetNamespaceMap().GetNamespaceForPrefix(prefix);
+                        String @namespace = node.GetNamespaceMap().GetNamespaceForPrefix(prefix);
                         // Passing the document's prefix as the recommendation makes it the cached
                         // prefix on first use, so the value usually stays unchanged.
-                        String preferedPrefix = GetPrefix(prefix, namespace_Renamed);
+                        String preferedPrefix = GetPrefix(prefix, @namespace);
                         if (!prefix.Equals(preferedPrefix))
                         {
                             if (preferedPrefix != null)

@@ -139,8 +139,8 @@ namespace BrileRix.Awpx.Tags {
 				if (handler != null) {
 					IJMap oldState = handler.GetNavigator().GetStateAsParameters();
 					IJMap newState = GetUncheckedAttributesAsMap();
-					IJMap params_Renamed =  AwpxNavigationStateHelper.GetNavigationStateWithOverrides(handler, oldState, newState);
-					Action = AwpxHtmlUtils.AppendQueryString(Action, params_Renamed);
+					IJMap parameters =  AwpxNavigationStateHelper.GetNavigationStateWithOverrides(handler, oldState, newState);
+					Action = AwpxHtmlUtils.AppendQueryString(Action, parameters);
 				}
 
 			}

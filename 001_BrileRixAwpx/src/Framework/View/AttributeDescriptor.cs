@@ -213,9 +213,9 @@ namespace BrileRix.Awpx.Framework.View
 				{
 					// A setter name is built from the attribute name, for example "maxRows" gives
 					// "setMaxRows"; an empty Name would make the Substring call fail.
-					System.Type[] params_Renamed = new System.Type[]{setMethodArgumentClass};
+					System.Type[] parameterTypes = new System.Type[]{setMethodArgumentClass};
 					MethodName = "set" + BrileRix.Framework.Support.ToString(BrileRix.Framework.Lang.StringSupport.Substring(Name, 0, 1).ToUpper()) + BrileRix.Framework.Support.ToString(BrileRix.System_Mappings.String.substring(Name, 1));
-					SetMethod = BrileRix.Framework.Lang.ReflectionSupport.GetMethod(th.GetType(), MethodName, System.Reflection.BindingFlags.IgnoreCase | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public, null, System.Reflection.CallingConventions.Any, params_Renamed, null);
+					SetMethod = BrileRix.Framework.Lang.ReflectionSupport.GetMethod(th.GetType(), MethodName, System.Reflection.BindingFlags.IgnoreCase | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public, null, System.Reflection.CallingConventions.Any, parameterTypes, null);
 				}
 				
 				/* calculate the attribute value object */
