@@ -636,7 +636,7 @@ namespace BrileRix.Awpx.Handlers
                 }
                 else if ("xmlns".Equals(value))
                 {
-                    prefixedName = (String)name.GetLocalname();
+                    prefixedName = name.GetLocalname();
                 }
             }
             else
@@ -757,7 +757,7 @@ namespace BrileRix.Awpx.Handlers
             while (child != null)
             {
                 nextChildId = AppendNodeInstanceJSDefinition(sb, childInstId, nextChildId, child);
-                child = (XSElementNode)child.GetNextSibling();
+                child = child.GetNextSibling();
             }	
             return (nextChildId);
         }

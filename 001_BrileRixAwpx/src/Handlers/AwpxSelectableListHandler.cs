@@ -353,7 +353,7 @@ namespace BrileRix.Awpx.Handlers
          IJList possible = new JArrayList( Possible );
          if (GetComparator() != null )
          {
-             JCollections.Sort( possible, new PossibleComparator( this, GetLabelProperty(), (IComparer) GetComparator()));
+             JCollections.Sort( possible, new PossibleComparator( this, GetLabelProperty(), GetComparator()));
          }
          return possible;
       }

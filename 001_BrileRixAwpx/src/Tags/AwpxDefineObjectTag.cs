@@ -29,7 +29,7 @@ namespace BrileRix.Awpx.Tags
 		/// </returns>
 		public virtual System.String GetId()
 		{
-			return (System.String) _Id;
+			return _Id;
 		}
 		
 		/// <summary> instance method Id set
@@ -49,7 +49,7 @@ namespace BrileRix.Awpx.Tags
 		/// </returns>
 		public virtual System.String GetClassname()
 		{
-			return (System.String) _Classname;
+			return _Classname;
 		}
 		
 		/// <summary> instance method Classname set
@@ -69,7 +69,7 @@ namespace BrileRix.Awpx.Tags
 		/// </returns>
 		public virtual System.String GetScope()
 		{
-			return (System.String) _Scope;
+			return _Scope;
 		}
 		
 		/// <summary> instance method Scope set

@@ -17,7 +17,7 @@ namespace BrileRix.Awpx.Tags
 		/// <summary>instance method Value get method</summary>
 		public virtual string GetValue()
 		{
-			return (string) _Value;
+			return _Value;
 		}
 
 		/// <summary>instance method Value set method</summary>
@@ -35,7 +35,7 @@ namespace BrileRix.Awpx.Tags
 		/// </exception>
 		private AwpxDropDownTag GetDropDownTag()
 		{
-			AwpxBaseTag droppingTag = (AwpxBaseTag) ((AwpxBaseTag) GetParentTagHandler());
+			AwpxBaseTag droppingTag = (AwpxBaseTag) GetParentTagHandler();
 			
 			// Walks up past any tags in between, so the option need not be a direct child of the
 			// drop-down.

@@ -139,10 +139,10 @@ namespace BrileRix.Awpx.Tags
             // a bad attribute is reported ahead of a name clash.
             System.Object obj = PageContext.GetPageObject(ElementId);
 
-            int rows = (int)0;
+            int rows = 0;
 
             // check the number of columns
-            if (Columns < (int)1)
+            if (Columns < 1)
                 throw new TagEngineException(PageContext.GetTextOrKey("forTable-bad-columns", new System.Object[]{new JInteger(Columns)}));
 
             // check the "wrap" attribute
@@ -194,7 +194,7 @@ namespace BrileRix.Awpx.Tags
             }
 
             // calculate number of rows
-            rows = (list.Size() + Columns - (int)1) / Columns;
+            rows = (list.Size() + Columns - 1) / Columns;
 
             if (wrapAcross)
             {
@@ -247,7 +247,7 @@ namespace BrileRix.Awpx.Tags
                         int offset = ((col - 1) * rows) + (row - 1);
                         if (offset < list.Size())
                         {
-                            obj = (System.Object)(list.Get(offset));
+                            obj = list.Get(offset);
                             colList.Add(obj);
                             PageContext.SetPageObject(Support.ToString(ElementId) + "_col" + col, obj);
 

@@ -211,15 +211,15 @@ namespace BrileRix.Awpx.Tags
 
                 // An empty list or array renders nothing and skips all range checks, including the
                 // zero-increment check.
-                if (length > (int)0)
+                if (length > 0)
                 {
                     // make sure that the optional parameters were either not set 
                     // or set with valid values
-                    if (Increment == (int)0)
+                    if (Increment == 0)
                         throw new TagEngineException(PageContext.GetTextOrKey("for-increment-zero"));
 
                     // max element offset in array collectionId         
-                    int max = length - (int)1;
+                    int max = length - 1;
 
                     // calculate value of "Start" attribute if not defined
                     // if "Increment" is negative, this defaults to "max"
@@ -228,7 +228,7 @@ namespace BrileRix.Awpx.Tags
                         // Defaults follow the direction: a positive increment walks 0 to max and a
                         // negative one walks max down to 0, e.g. 5 items with increment -2 visit
                         // 4, 2, 0.
-                        if (Increment > (int)0)
+                        if (Increment > 0)
                         {
                             Start = 0;
                         }
@@ -241,7 +241,7 @@ namespace BrileRix.Awpx.Tags
                     // if "Increment" is negative, this defaults to 0
                     if (!EndSet)
                     {
-                        if (Increment > (int)0)
+                        if (Increment > 0)
                         {
                             End = max;
                         }
@@ -252,14 +252,14 @@ namespace BrileRix.Awpx.Tags
                     }
 
                     // validate Start
-                    if (Start < (int)0 || Start > max)
+                    if (Start < 0 || Start > max)
                         throw new TagEngineException(PageContext.GetTextOrKey("for-bad-value", new System.Object[]{"start", new JInteger(Start), new JInteger(max)}));
 
                     // validate End
-                    if (End < (int)0 || End > max)
+                    if (End < 0 || End > max)
                         throw new TagEngineException(PageContext.GetTextOrKey("for-bad-value", new System.Object[]{"end", new JInteger(End), new JInteger(max)}));
 
-                    if (Increment > (int)0)
+                    if (Increment > 0)
                     {
                         // A positive step needs end >= start, otherwise the loop would never run.
                         if (End < Start)
@@ -319,7 +319,7 @@ namespace BrileRix.Awpx.Tags
                 if (this.CollectionObj is IJMap)
                 {
                     IJMap map = (IJMap)this.CollectionObj;
-                    IJIterator it = (IJIterator)map.EntrySet().Iterator();
+                    IJIterator it = map.EntrySet().Iterator();
                     while (it.HasNext())
                     {
                         IJMap_Entry entry = (IJMap_Entry)it.Next();

@@ -136,7 +136,7 @@ public class AwpxHtmlUtils {
         if (s != null) {
             JStringTokenizer st = new JStringTokenizer(s, "&");
             while (st.HasMoreTokens()) {
-                String pair = (String)st.NextToken();
+                String pair = st.NextToken();
                 int pos = pair.IndexOf('=');
                 // Pairs with no '=' are dropped.
                 if (pos >= 0) {

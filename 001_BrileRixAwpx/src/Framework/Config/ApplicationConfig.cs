@@ -142,7 +142,7 @@ namespace BrileRix.Awpx.Framework.Config {
 
 			// GetAttribute returns an empty string when absent, so StaticRoot is never null after
 			// this line.
-			StaticRoot = (String) el.GetAttribute(XML_ATTR_STATIC_ROOT);
+			StaticRoot = el.GetAttribute(XML_ATTR_STATIC_ROOT);
 
 			// 
 			// Get module classes for this application.
@@ -168,7 +168,7 @@ namespace BrileRix.Awpx.Framework.Config {
 			// 
 			// Last, we always add the handler library module.
 			// 
-			(ModuleClasses as APIJCollection).Add((Type) typeof(AwpxHandlerLibrary));
+			(ModuleClasses as APIJCollection).Add(typeof(AwpxHandlerLibrary));
 
 		}
 

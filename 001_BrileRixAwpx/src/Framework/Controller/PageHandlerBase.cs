@@ -69,7 +69,7 @@ namespace BrileRix.Awpx.Framework.Controller
 
 		public void PerformInit()
 		{
-			Logger = AwpxLoggerUtil.GetApplicationLogger((string) GetRequestContext().GetApplicationId());
+			Logger = AwpxLoggerUtil.GetApplicationLogger(GetRequestContext().GetApplicationId());
 			if (!Initialized)
 			{
 				RestorePageSession();

@@ -66,13 +66,13 @@ namespace BrileRix.Awpx.Framework.View {
         /**
          * Tag library and tag definition namespaces
          */
-        public static readonly string AWP_NAMESPACE       = (string)("http://namespace.vendor.example") + "/awp/";
+        public static readonly string AWP_NAMESPACE       = "http://namespace.vendor.example" + "/awp/";
         /// <summary>
         /// Namespace of the tag definition files; the engine maps it to the "ap" prefix for its own
         /// lookups.
         /// </summary>
-        public static readonly string AWPTDF_NAMESPACE    = (string)("http://namespace.vendor.example") + "/awptdf/";
-        public static readonly string AWPUNCHECKED_NAMESPACE = (string)("http://namespace.vendor.example") + "/awpunc/";
+        public static readonly string AWPTDF_NAMESPACE    = "http://namespace.vendor.example" + "/awptdf/";
+        public static readonly string AWPUNCHECKED_NAMESPACE = "http://namespace.vendor.example" + "/awpunc/";
 
         protected internal bool InTestMode;
 
@@ -163,7 +163,7 @@ namespace BrileRix.Awpx.Framework.View {
                 // strings or the casts will throw.
                 IJIterator it = headers.EntrySet().Iterator();
                 while (it.HasNext()) {
-                    IJMap_Entry kvp = (IJMap_Entry)(object)it.Next();
+                    IJMap_Entry kvp = (IJMap_Entry)it.Next();
                     response.AddHeader((string)kvp.GetKey(), (string)kvp.GetValue());
                 }
             }

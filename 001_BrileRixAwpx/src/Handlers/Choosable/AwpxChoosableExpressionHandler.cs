@@ -82,7 +82,7 @@ namespace BrileRix.Awpx.Handlers.Choosable {
   /// of this chooser.</summary>
   /// <returns>Returns the expression used.</returns>
   public virtual AwpxChoosableExpression GetExpression()
-  {return (AwpxChoosableExpression) _expression;} //end method GetExpression
+  {return _expression;} //end method GetExpression
 
   /// <summary>A convenience method that sets the given expression string prior 
   /// to any embedding.  The <code>GetExpressionString()</code> method 
