@@ -796,7 +796,7 @@ namespace BrileRix.Ecmascript
 		public virtual System.Object Namespaces() {
 			AJArrayList allNamespaces = new AJArrayList();
 			BuildNamespaceList(allNamespaces);
-			return Context.GetContext().NewArray(this.GetPrototype().GetParentScope(), (System.Object[]) allNamespaces.ToArray());
+			return Context.GetContext().NewArray(this.GetPrototype().GetParentScope(), allNamespaces.ToArray());
 		}
 		
 		public virtual String NamespaceURI() {
