@@ -811,11 +811,10 @@ namespace BrileRix.Awpx.Utils {
                             newValue = new BrileRix.Framework.Lang.JByte(buf);
                         }
                         catch (FormatException ex) {
-                            Exception ex2 = ex;
                             Exception ex3 = FailedToCoerce(propertyType, valueType);
                             // A new exception is never the caught one, so an unparsable string is
                             // always reported as a coercion failure.
-                            if (ex3 == ex2) {
+                            if (ex3 == ex) {
                                 throw;
                             }
                             throw ex3;
@@ -861,9 +860,8 @@ namespace BrileRix.Awpx.Utils {
                             newValue = new BrileRix.Framework.Lang.JInteger(buf);
                         }
                         catch (FormatException ex) {
-                            Exception ex2 = ex;
                             Exception ex3 = FailedToCoerce(propertyType, valueType);
-                            if (ex3 == ex2) {
+                            if (ex3 == ex) {
                                 throw;
                             }
                             throw ex3;
@@ -907,9 +905,8 @@ namespace BrileRix.Awpx.Utils {
                             newValue = new BrileRix.Framework.Lang.JShort(buf);
                         }
                         catch (FormatException ex) {
-                            Exception ex2 = ex;
                             Exception ex3 = FailedToCoerce(propertyType, valueType);
-                            if (ex3 == ex2) {
+                            if (ex3 == ex) {
                                 throw;
                             }
                             throw ex3;
@@ -953,9 +950,8 @@ namespace BrileRix.Awpx.Utils {
                             newValue = new BrileRix.Framework.Lang.JLong(buf);
                         }
                         catch (FormatException ex) {
-                            Exception ex2 = ex;
                             Exception ex3 = FailedToCoerce(propertyType, valueType);
-                            if (ex3 == ex2) {
+                            if (ex3 == ex) {
                                 throw;
                             }
                             throw ex3;
@@ -999,9 +995,8 @@ namespace BrileRix.Awpx.Utils {
                             newValue = new BrileRix.Framework.Lang.JDouble(buf);
                         }
                         catch (FormatException ex) {
-                            Exception ex2 = ex;
                             Exception ex3 = FailedToCoerce(propertyType, valueType);
-                            if (ex3 == ex2) {
+                            if (ex3 == ex) {
                                 throw;
                             }
                             throw ex3;
@@ -1045,9 +1040,8 @@ namespace BrileRix.Awpx.Utils {
                             newValue = new BrileRix.Framework.Lang.JFloat(buf);
                         }
                         catch (FormatException ex) {
-                            Exception ex2 = ex;
                             Exception ex3 = FailedToCoerce(propertyType, valueType);
-                            if (ex3 == ex2) {
+                            if (ex3 == ex) {
                                 throw;
                             }
                             throw ex3;

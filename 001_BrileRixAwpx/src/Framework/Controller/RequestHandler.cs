@@ -441,9 +441,8 @@ namespace BrileRix.Awpx.Framework.Controller
 			}
 			catch (Exception t)
 			{
-				Exception checkT = t;
 				AwpxException checkT2 = TranslateException(trace, t);
-				if (checkT2 == checkT)
+				if (checkT2 == t)
 				{
 					throw;
 				}
@@ -492,9 +491,8 @@ namespace BrileRix.Awpx.Framework.Controller
 			}
 			catch (Exception t)
 			{
-				Exception checkT = t;
 				AwpxException checkT2 = TranslateException("setFromRequestError", t);
-				if (checkT2 == checkT)
+				if (checkT2 == t)
 				{
 					throw;
 				}
@@ -569,9 +567,8 @@ namespace BrileRix.Awpx.Framework.Controller
 						}
 						catch (Exception t)
 						{
-							Exception checkT = t;
 							AwpxException checkT2 = TranslateException("submitHandler", t);
-							if (checkT2 == checkT)
+							if (checkT2 == t)
 							{
 								throw;
 							}
@@ -593,9 +590,8 @@ namespace BrileRix.Awpx.Framework.Controller
 						}
 						catch (Exception t)
 						{
-							Exception checkT3 = t;
 							AwpxException checkT4 = TranslateException("defaultHandler", t);
-							if (checkT4 == checkT3)
+							if (checkT4 == t)
 							{
 								throw;
 							}
