@@ -811,13 +811,13 @@ namespace BrileRix.Awpx.Utils {
                             newValue = new BrileRix.Framework.Lang.JByte(buf);
                         }
                         catch (FormatException ex) {
-                            Exception ex3 = FailedToCoerce(propertyType, valueType);
+                            Exception coercionError = FailedToCoerce(propertyType, valueType);
                             // A new exception is never the caught one, so an unparsable string is
                             // always reported as a coercion failure.
-                            if (ex3 == ex) {
+                            if (coercionError == ex) {
                                 throw;
                             }
-                            throw ex3;
+                            throw coercionError;
                         }
                     }
                 }
@@ -860,11 +860,11 @@ namespace BrileRix.Awpx.Utils {
                             newValue = new BrileRix.Framework.Lang.JInteger(buf);
                         }
                         catch (FormatException ex) {
-                            Exception ex3 = FailedToCoerce(propertyType, valueType);
-                            if (ex3 == ex) {
+                            Exception coercionError = FailedToCoerce(propertyType, valueType);
+                            if (coercionError == ex) {
                                 throw;
                             }
-                            throw ex3;
+                            throw coercionError;
                         }
                     }
                 }
@@ -905,11 +905,11 @@ namespace BrileRix.Awpx.Utils {
                             newValue = new BrileRix.Framework.Lang.JShort(buf);
                         }
                         catch (FormatException ex) {
-                            Exception ex3 = FailedToCoerce(propertyType, valueType);
-                            if (ex3 == ex) {
+                            Exception coercionError = FailedToCoerce(propertyType, valueType);
+                            if (coercionError == ex) {
                                 throw;
                             }
-                            throw ex3;
+                            throw coercionError;
                         }
                     }
                 }
@@ -950,11 +950,11 @@ namespace BrileRix.Awpx.Utils {
                             newValue = new BrileRix.Framework.Lang.JLong(buf);
                         }
                         catch (FormatException ex) {
-                            Exception ex3 = FailedToCoerce(propertyType, valueType);
-                            if (ex3 == ex) {
+                            Exception coercionError = FailedToCoerce(propertyType, valueType);
+                            if (coercionError == ex) {
                                 throw;
                             }
-                            throw ex3;
+                            throw coercionError;
                         }
                     }
                 }
@@ -995,11 +995,11 @@ namespace BrileRix.Awpx.Utils {
                             newValue = new BrileRix.Framework.Lang.JDouble(buf);
                         }
                         catch (FormatException ex) {
-                            Exception ex3 = FailedToCoerce(propertyType, valueType);
-                            if (ex3 == ex) {
+                            Exception coercionError = FailedToCoerce(propertyType, valueType);
+                            if (coercionError == ex) {
                                 throw;
                             }
-                            throw ex3;
+                            throw coercionError;
                         }
                     }
                 }
@@ -1040,11 +1040,11 @@ namespace BrileRix.Awpx.Utils {
                             newValue = new BrileRix.Framework.Lang.JFloat(buf);
                         }
                         catch (FormatException ex) {
-                            Exception ex3 = FailedToCoerce(propertyType, valueType);
-                            if (ex3 == ex) {
+                            Exception coercionError = FailedToCoerce(propertyType, valueType);
+                            if (coercionError == ex) {
                                 throw;
                             }
-                            throw ex3;
+                            throw coercionError;
                         }
                     }
                 }

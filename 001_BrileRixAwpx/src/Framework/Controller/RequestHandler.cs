@@ -441,14 +441,14 @@ namespace BrileRix.Awpx.Framework.Controller
 			}
 			catch (Exception t)
 			{
-				AwpxException checkT2 = TranslateException(trace, t);
-				if (checkT2 == t)
+				AwpxException translated = TranslateException(trace, t);
+				if (translated == t)
 				{
 					throw;
 				}
 				else
 				{
-					throw checkT2;
+					throw translated;
 				}
 			}
 		}
@@ -491,14 +491,14 @@ namespace BrileRix.Awpx.Framework.Controller
 			}
 			catch (Exception t)
 			{
-				AwpxException checkT2 = TranslateException("setFromRequestError", t);
-				if (checkT2 == t)
+				AwpxException translated = TranslateException("setFromRequestError", t);
+				if (translated == t)
 				{
 					throw;
 				}
 				else
 				{
-					throw checkT2;
+					throw translated;
 				}
 			}
 			finally
@@ -567,14 +567,14 @@ namespace BrileRix.Awpx.Framework.Controller
 						}
 						catch (Exception t)
 						{
-							AwpxException checkT2 = TranslateException("submitHandler", t);
-							if (checkT2 == t)
+							AwpxException translated = TranslateException("submitHandler", t);
+							if (translated == t)
 							{
 								throw;
 							}
 							else
 							{
-								throw checkT2;
+								throw translated;
 							}
 						}
 					}
@@ -590,14 +590,14 @@ namespace BrileRix.Awpx.Framework.Controller
 						}
 						catch (Exception t)
 						{
-							AwpxException checkT4 = TranslateException("defaultHandler", t);
-							if (checkT4 == t)
+							AwpxException translated = TranslateException("defaultHandler", t);
+							if (translated == t)
 							{
 								throw;
 							}
 							else
 							{
-								throw checkT4;
+								throw translated;
 							}
 						}
 					}
