@@ -10,7 +10,7 @@ using APIJList = global::BrileRix.Framework.Util.IJList;
 using APIJMap = global::BrileRix.Framework.Util.IJMap;
 using APIJCollection = global::BrileRix.Framework.Util.IJCollection;
 using APJHashMap = global::BrileRix.Framework.Util.JHashMap;
-using APJineServer = global::BrileRix.Framework.Util.JLinkedList;
+using APJLinkedList = global::BrileRix.Framework.Util.JLinkedList;
 using AP = global::BrileRix.System_Mappings;
 using JavaString = global::BrileRix.System_Mappings.String;
 using JavaStringBuilder = global::BrileRix.System_Mappings.StringBuilder;
@@ -412,7 +412,7 @@ namespace BrileRix.Awpx.Framework.Config {
 			// Starts as an empty string; the constructor overwrites it with the attribute value,
 			// which is also "" when absent.
 			StaticRoot = "";
-			ModuleClasses = new APJineServer();
+			ModuleClasses = new APJLinkedList();
 			ModuleConfigs = new APJHashMap();
 			ExceptionPageHandlerClass = null;
 			DriverContext = null;

@@ -9,7 +9,7 @@ using APIJList = global::BrileRix.Framework.Util.IJList;
 using APIJMap = global::BrileRix.Framework.Util.IJMap;
 using APIJCollection = global::BrileRix.Framework.Util.IJCollection;
 using APJHashMap = global::BrileRix.Framework.Util.JHashMap;
-using APJineServer = global::BrileRix.Framework.Util.JLinkedList;
+using APJLinkedList = global::BrileRix.Framework.Util.JLinkedList;
 using APStringSupport = global::BrileRix.Framework.Lang.StringSupport;
 using AP = global::BrileRix.System_Mappings;
 using JavaString = global::BrileRix.System_Mappings.String;
@@ -365,7 +365,7 @@ namespace BrileRix.Awpx.Framework.Config {
 			Id = null;
 			// The log list must exist before the constructor body runs, since the derived
 			// constructors add to it through the base constructor.
-			LogConfigs = new APJineServer();
+			LogConfigs = new APJLinkedList();
 
 		}
 

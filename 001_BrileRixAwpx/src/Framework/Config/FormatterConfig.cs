@@ -12,7 +12,7 @@ using APIJMap = global::BrileRix.Framework.Util.IJMap;
 using APIJMap_Entry = global::BrileRix.Framework.Util.IJMap_Entry;
 using APIJCollection = global::BrileRix.Framework.Util.IJCollection;
 using APJHashMap = global::BrileRix.Framework.Util.JHashMap;
-using APJineServer = global::BrileRix.Framework.Util.JLinkedList;
+using APJLinkedList = global::BrileRix.Framework.Util.JLinkedList;
 using APStringSupport = global::BrileRix.Framework.Lang.StringSupport;
 using AP = global::BrileRix.System_Mappings;
 using JavaString = global::BrileRix.System_Mappings.String;
@@ -223,7 +223,7 @@ namespace BrileRix.Awpx.Framework.Config {
 		// Instance variable initializer.
 		// 
 		private void _AP_Init() {
-			PropConfigs = new APJineServer();
+			PropConfigs = new APJLinkedList();
 
 		}
 		
