@@ -3,7 +3,6 @@ using System.Text;
 using BrileRix.Framework;
 using BrileRix.Framework.Util;
 using BrileRix.Framework.Lang;
-using Impl = BrileRix.Framework.Util.JLinkedList;
 
 namespace BrileRix.Awpx.Handlers.Choosable
 {
@@ -25,7 +24,7 @@ namespace BrileRix.Awpx.Handlers.Choosable
 		/// instances and passed in by display id. A null list gives an empty group.
 		/// </summary>
 		public AwpxGroupChooser (IJList choosers, bool useTable) : base ("Chooser", useTable ? "TableGroup" : "Group") {
-            _elements = new Impl();
+            _elements = new JLinkedList();
             _useSpacer = true;
             SetPredefined (true);
             if (choosers != null) {
@@ -38,7 +37,7 @@ namespace BrileRix.Awpx.Handlers.Choosable
 		/// The protected constructors leave the predefined flag unset, so a subclass decides it.
 		/// </summary>
 		protected internal AwpxGroupChooser (string jsClass, bool useTable) : base (useTable ? "TableGroup" : "Group", jsClass) {
-            _elements = new Impl();
+            _elements = new JLinkedList();
             _useSpacer = true;
         }
 		protected internal AwpxGroupChooser (string jsClass) : this (jsClass, false) { }
@@ -108,7 +107,7 @@ namespace BrileRix.Awpx.Handlers.Choosable
 		/// predefined gets no arguments.
 		/// </summary>
 		public override IJList GetConstructorArgs (string displayId) {
-			IJList args = new Impl ();
+			IJList args = new JLinkedList ();
 			if (IsPredefined ()) {
 				StringBuilder b = new StringBuilder ();
 				b.Append ("[ ");
