@@ -6,7 +6,6 @@ using IJList = BrileRix.Framework.Util.IJList;
 using AwpxPageHandler = BrileRix.Awpx.Page.AwpxPageHandler;
 using AwpxNavigator = BrileRix.Awpx.Page.AwpxNavigator;
 using AwpxHtmlUtils = BrileRix.Awpx.Utils.AwpxHtmlUtils;
-using URLEncoder = System.Web.HttpUtility;
 
 namespace BrileRix.Awpx.Framing {
     /// <summary>
