@@ -64,8 +64,8 @@ namespace BrileRix.Ecmascript{
 		}
 		public virtual void AddGlobalObject(String name, Object obj)
 		{
-			Scriptable catalogSpaces = Context.ToObject(obj, Scope);
-			Scope.Put(name, Scope, catalogSpaces);
+			Scriptable wrapped = Context.ToObject(obj, Scope);
+			Scope.Put(name, Scope, wrapped);
 		}
 		/// <summary>
 		/// The map is created lazily on first use and then kept on the engine context.
