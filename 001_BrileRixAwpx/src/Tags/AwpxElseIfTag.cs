@@ -30,18 +30,18 @@ namespace BrileRix.Awpx.Tags
 
             switch( PageContext.GetIfState( crntNode ) )
             {
-                case 0:
+                case PageContext.NO_PENDING_IF:
                     // initial state: no preceding <if> or <elseif>
                     throw new TagEngineException( "&lt;elseif&gt; tags must follow an &lt;if&gt; or &lt;elseif&gt;");
                 // An earlier branch won, so this one is skipped whatever its expression is.
-                case 1:
+                case PageContext.LAST_IF_WAS_TRUE:
                     // do nothing, this element gets skipped no matter what
                     break;
-                case -1:
+                case PageContext.LAST_IF_WAS_FALSE:
                     // no earlier branch has matched yet
                     if( this.Expr )
                     {
-                        PageContext.SetIfState( crntNode, 1 ) ;
+                        PageContext.SetIfState( crntNode, PageContext.LAST_IF_WAS_TRUE ) ;
                         PageContext.ProcessContent();
                     }
                     break;

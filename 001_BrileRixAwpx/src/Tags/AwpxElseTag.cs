@@ -15,18 +15,18 @@ namespace BrileRix.Awpx.Tags
             System.Xml.XmlNode crntNode = GetCurrentNode().ParentNode ;
             switch( PageContext.GetIfState( crntNode ) )
             {
-                case 0:
+                case PageContext.NO_PENDING_IF:
                     // initial state: no preceding <if> or <elseif>
                     throw new TagEngineException( "&lt;else&gt; tags must follow an &lt;if&gt; or &lt;elseif&gt;");
-                case 1:
+                case PageContext.LAST_IF_WAS_TRUE:
                     // do nothing, this element gets skipped no matter what
                     break;
-                case -1:
+                case PageContext.LAST_IF_WAS_FALSE:
                     // no earlier branch has matched
                     PageContext.ProcessContent();
                     // Resets to 0 after the body runs. Any later else or elseif under the same if
                     // then throws.
-                    PageContext.SetIfState( crntNode, 0 ) ;
+                    PageContext.SetIfState( crntNode, PageContext.NO_PENDING_IF ) ;
                     break;
             }
         }

@@ -22,7 +22,7 @@ namespace BrileRix.Awpx.Tags {
             // The state is 1 when this branch rendered and -1 when it did not.
             PageContext.SetIfState(
                 ifNode,
-                !Expr ? 1 : -1);
+                !Expr ? PageContext.LAST_IF_WAS_TRUE : PageContext.LAST_IF_WAS_FALSE);
             if (!Expr) {
                 PageContext.ProcessContent();
             }

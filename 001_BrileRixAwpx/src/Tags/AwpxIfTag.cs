@@ -21,7 +21,7 @@ namespace BrileRix.Awpx.Tags {
             XmlNode ifNode = this.GetCurrentNode().ParentNode;
             PageContext.SetIfState(
                 ifNode,
-                Expr ? 1 : -1);
+                Expr ? PageContext.LAST_IF_WAS_TRUE : PageContext.LAST_IF_WAS_FALSE);
             if (Expr) {
                 PageContext.ProcessContent();
             }

@@ -8,17 +8,17 @@ namespace BrileRix.Awpx.Tags {
             // State 0 means no switch is active on the parent, 1 means a branch has already
             // matched, and -1 means no branch has matched yet.
             switch (PageContext.GetSwitchState(switchNode)) {
-                case 0:
+                case PageContext.NO_PENDING_SWITCH:
                     throw new TagEngineException(
                         "&lt;otherwise&gt; tags must be inside &lt;switch&gt; tags");
-                case 1:
+                case PageContext.PREVIOUS_CASE_MATCHED:
                     break;
-                case -1:
+                case PageContext.NO_CASE_MATCHED:
                     // Marks the switch as matched before processing, so later siblings are
                     // skipped.
                     PageContext.SetSwitchState(
                         switchNode,
-                        1);
+                        PageContext.PREVIOUS_CASE_MATCHED);
                     PageContext.ProcessContent();
                     break;
             }

@@ -23,14 +23,14 @@ namespace BrileRix.Awpx.Tags {
             // The state starts at -1, meaning no branch has matched yet.
             PageContext.SetSwitchState(
                 switchNode,
-                -1);
+                PageContext.NO_CASE_MATCHED);
 
             PageContext.SetSwitchValue(switchNode, Expr);
             PageContext.ProcessContent();
             // Resetting the state to 0 makes otherwise tags outside an active switch fail.
             PageContext.SetSwitchState(
                 switchNode,
-                0);
+                PageContext.NO_PENDING_SWITCH);
             PageContext.SetSwitchValue(switchNode, null);
         }
     }
