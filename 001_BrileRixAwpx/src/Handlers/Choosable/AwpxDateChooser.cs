@@ -101,9 +101,9 @@ namespace BrileRix.Awpx.Handlers.Choosable {
    cal.SetTime(_date);
 
    /*note that cal expects 0-11 month values*/
-   int mon = cal.Get(2);
-   int day = cal.Get(4);
-   int yr = cal.Get(1);
+   int mon = cal.Get(JCalendar.MONTH);
+   int day = cal.Get(JCalendar.DATE);
+   int yr = cal.Get(JCalendar.YEAR);
 
    // The month stays in the calendar's zero-based form, which is also what the JavaScript Date
    // constructor takes. Example: mon 2, day 15 and yr 2024 give "new Date(2024,2,15)".
@@ -144,9 +144,9 @@ namespace BrileRix.Awpx.Handlers.Choosable {
    cal.SetTime(_date);
    // The month is read in the same zero-based form GetExpressionString writes, so no conversion is
    // needed.
-   cal.Set(2, mon);
-   cal.Set(4, day);
-   cal.Set(1, yr);
+   cal.Set(JCalendar.MONTH, mon);
+   cal.Set(JCalendar.DATE, day);
+   cal.Set(JCalendar.YEAR, yr);
    _date = cal.GetTime();
    // The remainder starts after the closing quote and can be empty.
    return BrileRix.System_Mappings.String.substring(expression, i);
@@ -160,9 +160,9 @@ namespace BrileRix.Awpx.Handlers.Choosable {
    JCalendar cal = JCalendar.GetInstance();
    cal.SetTime(_date);
    /*note that cal expects 0-11 month values*/
-   int mon = cal.Get(2);
-   int day = cal.Get(4);
-   int yr = cal.Get(1);
+   int mon = cal.Get(JCalendar.MONTH);
+   int day = cal.Get(JCalendar.DATE);
+   int yr = cal.Get(JCalendar.YEAR);
    System.Text.StringBuilder ret = new System.Text.StringBuilder();
    ret.Append('\'');
    // Month and day are zero-padded to two digits so SetExpressionString's fixed offsets line up.
