@@ -491,12 +491,12 @@ namespace BrileRix.Awpx.Handlers.Choosable
         /// These are calendar field numbers passed to JCalendar. Get and Set must use the same
         /// ones.
         /// </summary>
-        private const int HourField = 7;
-        private const int MinuteField = 9;
-        private const int SecondField = 10;
-        private const int AmPmField = 14;
-        private const int Am = 0;
-        private const int Pm = 1;
+        private const int HourField = JCalendar.HOUR_OF_DAY;
+        private const int MinuteField = JCalendar.MINUTE;
+        private const int SecondField = JCalendar.SECOND;
+        private const int AmPmField = JCalendar.AM_PM;
+        private const int Am = JCalendar.AM;
+        private const int Pm = JCalendar.PM;
 
 	    private JDate _date;
         private bool _useSeconds;
