@@ -489,11 +489,11 @@ namespace BrileRix.Awpx.Framework.View {
                     throw new TagEngineException(pageName, rc.GetTextOrKey("page-not-found", new object[] { pages[0] }));
                 } else {
                     StringBuilder buf = new StringBuilder();
-                    for (int l_x = 0; l_x < langMask; l_x++) {
+                    for (int i = 0; i < langMask; i++) {
                         BrileRix.System_Mappings.StringBuilder.append(buf, '\n');
                         BrileRix.System_Mappings.StringBuilder.append(buf, ' ');
                         BrileRix.System_Mappings.StringBuilder.append(buf, ' ');
-                        buf.Append(pages[l_x]);
+                        buf.Append(pages[i]);
                     }
                     throw new TagEngineException(pageName, rc.GetTextOrKey("pages-not-found", new object[] { buf.ToString() }));
                 }
@@ -563,18 +563,18 @@ namespace BrileRix.Awpx.Framework.View {
                 JHashMap newTaglibs = new JHashMap();
                 if (UiRootDir.IsDirectory()) {
                     string[] paths = UiRootDir.List();
-                    for ( int l_x = 0; l_x < paths.Length; l_x++){
-                        JFile f = new JFile(UiRootDir, paths[l_x]);
+                    for ( int i = 0; i < paths.Length; i++){
+                        JFile f = new JFile(UiRootDir, paths[i]);
                         if (f.IsDirectory()) {
-                            if ( ! paths[l_x].Equals( "WEB-INF")) {
+                            if ( ! paths[i].Equals( "WEB-INF")) {
                                 JFile tagsDir = new JFile(f, "tags");
                                 AwpxLoggerUtil.GetLifecycleLogger().Fine("Search Taglib directory " + Support.ToString(tagsDir.GetAbsolutePath()));
                                 if (tagsDir.Exists() && tagsDir.IsDirectory()) {
                                     string[] tags = tagsDir.List();
-                                    for ( int l_y = 0; l_y < tags.Length; l_y++) {
+                                    for ( int j = 0; j < tags.Length; j++) {
                                         // The suffix match is case-sensitive.
-                                        if (tags[l_y].EndsWith(".tdf")) {
-                                            JFile tdf = new JFile(tagsDir, tags[l_y]);
+                                        if (tags[j].EndsWith(".tdf")) {
+                                            JFile tdf = new JFile(tagsDir, tags[j]);
                                             AwpxLoggerUtil.GetLifecycleLogger().Fine("Process Tag Definition File " + Support.ToString(tdf.GetAbsolutePath()));
                                             TaglibDescriptor taglib = TaglibDescriptor.LoadTaglib(this, tdf);
                                             if (taglib != null) {

@@ -204,8 +204,8 @@ namespace BrileRix.Awpx.Framework.View {
                 // Renders each undefined attribute as name="value" after the tag name. Expressions
                 // are evaluated first, and double quotes in the value become &quot;; no other
                 // characters are escaped.
-                for ( int l_x = 0, s = UndefinedAttributes.Size(); l_x < s; l_x++) {
-                    XmlAttribute attr = (XmlAttribute) UndefinedAttributes.Get(l_x);
+                for ( int i = 0, s = UndefinedAttributes.Size(); i < s; i++) {
+                    XmlAttribute attr = (XmlAttribute) UndefinedAttributes.Get(i);
                     string attrName = attr.Name;
                     string attrValue = attr.Value;
                     if (GetPageContext().HasExpression(attrValue)) {
