@@ -415,19 +415,19 @@ namespace BrileRix.Awpx.Handlers
       {
     	  if (GetLabelProperty() != null)
     	  {
-        System.Object par_rec;
-    		  par_rec = AwpxReflectionUtil.Get(entry, GetLabelProperty());
-    		  if (par_rec == null)
+        System.Object label;
+    		  label = AwpxReflectionUtil.Get(entry, GetLabelProperty());
+    		  if (label == null)
     		  {
     			  return null;
     		  }
-    		  else if (par_rec is System.String)
+    		  else if (label is System.String)
     		  {
-    			  return (System.String) par_rec;
+    			  return (System.String) label;
     		  }
     		  else
     		  {
-    			  return par_rec.ToString();
+    			  return label.ToString();
     		  }
     	  }
     	  else
