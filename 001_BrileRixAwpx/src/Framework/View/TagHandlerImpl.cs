@@ -218,14 +218,13 @@ namespace BrileRix.Awpx.Framework.View {
                           // On a failed evaluation an ERROR placeholder attribute is written and
                           // the tag is closed before rethrowing, so the markup written so far
                           // stays well-formed.
-                          object ignore = e;
                           Out.Write(" ");
                           Out.Write(attrName);
                           Out.Write("=\"ERROR\" />");
                           // Wrapped again as a TagEngineException so the outer handler in
                           // TagEngine catches it and can unwrap the original cause.
                           AwpxException outere = new TagEngineException(e);
-                          if (outere == ignore)
+                          if (outere == e)
                             throw;
                           else
                             throw (TagEngineException)outere;
