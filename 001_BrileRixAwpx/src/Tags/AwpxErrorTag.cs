@@ -51,9 +51,9 @@ namespace BrileRix.Awpx.Tags
                 // then to "root".
                 String path = this.GetSource() ;
                 if( path == null ) {
-                    AwpxPageHandler doco = ((RequestContext)context).GetPageHandlerRendered();
-                    if (doco != null) {
-                        path = doco.GetHandlerPath();
+                    AwpxPageHandler renderedHandler = ((RequestContext)context).GetPageHandlerRendered();
+                    if (renderedHandler != null) {
+                        path = renderedHandler.GetHandlerPath();
                     }                    
                     else
                         path = "root";

@@ -255,12 +255,12 @@ namespace BrileRix.Awpx.Utils
 				// Rethrows the original exception unchanged when translation returns the same
 				// object, which keeps its stack trace. Otherwise the translated exception is
 				// thrown.
-				Exception tt = AwpxFrameworkUtils.TranslateException( t );
-				if (tt == t)
+				Exception translated = AwpxFrameworkUtils.TranslateException( t );
+				if (translated == t)
 				{
 					throw;
 				}
-				throw tt;
+				throw translated;
 			}
 		}
 

@@ -111,8 +111,8 @@ public class ModuleConfig : ConfigBaseWithClass {
 		// Write out the formatter configurations.
 		iter = FormatterConfigs.Values().Iterator();
 		while (iter.HasNext()) {
-			FormatterConfig ffc = (FormatterConfig) iter.Next();
-			sb.Append(ffc.ToString(newIndent));
+			FormatterConfig formatterConfig = (FormatterConfig) iter.Next();
+			sb.Append(formatterConfig.ToString(newIndent));
 			sb.Append(NEWLINE);
 		}
 		// Write out the end tag.

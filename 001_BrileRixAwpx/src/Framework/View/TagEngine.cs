@@ -262,13 +262,13 @@ namespace BrileRix.Awpx.Framework.View {
                 // In production the error goes to the caller wrapped as an AwpxException, and no
                 // diagnostic HTML is written.
                 if (AwpxFrameworkUtils.IsProductionMode()) {
-                    AwpxException outerte = new AwpxException(te);
+                    AwpxException wrapped = new AwpxException(te);
                     // Rethrows the original only in the case where wrapping yields the same
                     // object.
-                    if (outerte == te) {
+                    if (wrapped == te) {
                         throw;
                     } else {
-                        throw outerte;
+                        throw wrapped;
                     }
                 }
 
@@ -345,11 +345,11 @@ namespace BrileRix.Awpx.Framework.View {
             } catch (Exception th) {
                 // Same production rule as above: rethrow wrapped and write no details.
                 if (AwpxFrameworkUtils.IsProductionMode()) {
-                    AwpxException outere = new AwpxException(th);
-                    if (outere == th) {
+                    AwpxException wrapped = new AwpxException(th);
+                    if (wrapped == th) {
                         throw;
                     } else {
-                        throw outere;
+                        throw wrapped;
                     }
                 }
                 // The stack trace is captured before any HTML is written.

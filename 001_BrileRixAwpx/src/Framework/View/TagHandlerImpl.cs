@@ -223,11 +223,11 @@ namespace BrileRix.Awpx.Framework.View {
                           Out.Write("=\"ERROR\" />");
                           // Wrapped again as a TagEngineException so the outer handler in
                           // TagEngine catches it and can unwrap the original cause.
-                          AwpxException outere = new TagEngineException(e);
-                          if (outere == e)
+                          AwpxException wrapped = new TagEngineException(e);
+                          if (wrapped == e)
                             throw;
                           else
-                            throw (TagEngineException)outere;
+                            throw (TagEngineException)wrapped;
                         }
                     }
                     Out.Write(" ");
