@@ -11,7 +11,7 @@ namespace BrileRix.XmlSchema.Impl {
 		}
 
 		protected XmlSchemaAttribute Attribute {
-			get { return (XmlSchemaAttribute)(Object)Annotated; }
+			get { return (XmlSchemaAttribute)Annotated; }
 		}		
 
 		/// <summary>Returns the attribute type</summary>
@@ -115,7 +115,7 @@ namespace BrileRix.XmlSchema.Impl {
 			XmlQualifiedName qname = Attribute.RefName;
 			// The lookup keys the schema's global attributes by RefName, so the schema must have
 			// been compiled for the table to be filled.
-			return new XSAttributeDeclarationImpl(Schema,(XmlSchemaAttribute)(Object)Schema.Attributes[qname]);
+			return new XSAttributeDeclarationImpl(Schema,(XmlSchemaAttribute)Schema.Attributes[qname]);
 		}
 
 		public override String ToString(String indent) {

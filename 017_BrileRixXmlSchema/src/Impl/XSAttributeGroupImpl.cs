@@ -32,7 +32,7 @@ namespace BrileRix.XmlSchema.Impl
 		}
 
 		public XmlSchemaAttributeGroup AttributeGroup {
-			get { return (XmlSchemaAttributeGroup)(Object)Annotated; }
+			get { return (XmlSchemaAttributeGroup)Annotated; }
 		}
 
 		/// <summary>Returns the QName of the group</summary>

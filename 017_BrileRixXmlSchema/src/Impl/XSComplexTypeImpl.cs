@@ -11,7 +11,7 @@ namespace BrileRix.XmlSchema.Impl {
 		}
 
 		protected XmlSchemaComplexType ComplexType {
-			get { return (XmlSchemaComplexType)(Object)Annotated; }
+			get { return (XmlSchemaComplexType)Annotated; }
 		}
 
 
@@ -32,15 +32,15 @@ namespace BrileRix.XmlSchema.Impl {
 			// groups contribute their member attributes.
 			foreach (XmlSchemaObject obj in ComplexType.AttributeUses.Values) {
 				if (obj is XmlSchemaAttribute) {
-					list.Add(new XSAttributeDeclarationImpl(Schema,(XmlSchemaAttribute)(Object)obj));
+					list.Add(new XSAttributeDeclarationImpl(Schema,(XmlSchemaAttribute)obj));
 				} else if (obj is XmlSchemaAttributeGroup){
-					XSAttributeGroup ag = new XSAttributeGroupImpl(Schema,null,(XmlSchemaAttributeGroup)(Object)obj);
+					XSAttributeGroup ag = new XSAttributeGroupImpl(Schema,null,(XmlSchemaAttributeGroup)obj);
 					list.AddAll(ag.GetAttributes());
 				} else if (obj is XmlSchemaAttributeGroupRef) {
-					XmlSchemaAttributeGroupRef agr = (XmlSchemaAttributeGroupRef)(Object)obj;
+					XmlSchemaAttributeGroupRef agr = (XmlSchemaAttributeGroupRef)obj;
 					// A group reference is resolved against the schema's global attribute groups
 					// and named with the reference's QName.
-					XmlSchemaAttributeGroup global_ag = (XmlSchemaAttributeGroup)(Object)Schema.AttributeGroups[agr.RefName];
+					XmlSchemaAttributeGroup global_ag = (XmlSchemaAttributeGroup)Schema.AttributeGroups[agr.RefName];
 					XSAttributeGroup ag = new XSAttributeGroupImpl(Schema,agr.RefName,global_ag);
 					list.AddAll(ag.GetAttributes());
 				}

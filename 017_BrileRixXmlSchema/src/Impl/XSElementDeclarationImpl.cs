@@ -47,7 +47,7 @@ namespace BrileRix.XmlSchema.Impl {
 		public XSElementDeclaration GetReference() {
 			if (IsReference()) {
 				// Find the global element
-				XmlSchemaElement result = (XmlSchemaElement)(Object)Schema.Elements[Element.RefName];
+				XmlSchemaElement result = (XmlSchemaElement)Schema.Elements[Element.RefName];
 				return new XSElementDeclarationImpl(Schema,result);
 			}
 			return null;

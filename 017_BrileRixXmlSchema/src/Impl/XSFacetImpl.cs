@@ -7,7 +7,7 @@ namespace BrileRix.XmlSchema.Impl {
 		public XSFacetImpl(System.Xml.Schema.XmlSchema schema, XmlSchemaFacet facet) : base(schema,facet) {}
 
 		public XmlSchemaFacet Facet {
-			get { return (XmlSchemaFacet)(Object)Annotated; }
+			get { return (XmlSchemaFacet)Annotated; }
 		}
 
 		public String GetName() {

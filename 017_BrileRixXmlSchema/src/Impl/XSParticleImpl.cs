@@ -44,12 +44,12 @@ namespace BrileRix.XmlSchema.Impl {
     
 		public static XSParticle Construct(System.Xml.Schema.XmlSchema schema, XmlSchemaParticle particle) {
 			if (particle is XmlSchemaElement) {
-				return new XSElementDeclarationImpl(schema, (XmlSchemaElement)(Object)particle);
+				return new XSElementDeclarationImpl(schema, (XmlSchemaElement)particle);
 			} else if (particle is XmlSchemaGroupBase || particle is XmlSchemaGroupRef) {
 				// Compositors and group references both get the same group wrapper.
 				return new XSGroupImpl(schema, particle);
 			} else if (particle is XmlSchemaAny) {
-				return new XSWildcardImpl(schema, (XmlSchemaAny)(Object)particle);
+				return new XSWildcardImpl(schema, (XmlSchemaAny)particle);
 			}
 
 			// Null is returned for null and for particle kinds without a case here, and callers

@@ -104,16 +104,14 @@ namespace BrileRix.XmlSchema.Impl {
 		public static XSType Construct(
 				System.Xml.Schema.XmlSchema schema,
 				XmlSchemaType type){
-			// The double casts through Object only change the static type, because the type test
-			// has already passed.
 			if (type is XmlSchemaSimpleType) {
-				return new XSSimpleTypeImpl(schema,(XmlSchemaSimpleType)(Object)type);
+				return new XSSimpleTypeImpl(schema,(XmlSchemaSimpleType)type);
 			} else if (type is XmlSchemaComplexType) {
-				XmlSchemaComplexType ct = (XmlSchemaComplexType)(Object)type;
+				XmlSchemaComplexType ct = (XmlSchemaComplexType)type;
 				if (IsAnyType(ct)) {
 					return new XSAnyTypeImpl(schema);
 				} else 
-					return new XSComplexTypeImpl(schema,(XmlSchemaComplexType)(Object)type);
+					return new XSComplexTypeImpl(schema,(XmlSchemaComplexType)type);
 			}
 			return null;
 		}
