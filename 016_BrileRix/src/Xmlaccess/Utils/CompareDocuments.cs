@@ -97,7 +97,7 @@ namespace BrileRix.Xmlaccess.Utils
         {
             // A reference check first, which also makes two null nodes equal before the
             // single-null checks run.
-            if ((System.Object) first == (System.Object) second)
+            if (first == second)
                 return NO_DIFFS;
             if (first == null)
                 return Support.ToString(name1) + " is null";
@@ -142,11 +142,11 @@ namespace BrileRix.Xmlaccess.Utils
                     // message.
                     System.String FORMAT2 = "In {0}, {1} is a {2}, while in {3} it''s a {4}";
                     return JMessageFormat.Format(FORMAT2,
-                        new Object[]{(Object) Name1,
-                                        (Object) nodeID,
-                                        (Object) XMLUtils.NodeTypeString(NodeSupport.GetNodeType(first)),
-                                        (Object) Name2,
-                                        (Object) XMLUtils.NodeTypeString(NodeSupport.GetNodeType(second))});
+                        new Object[]{Name1,
+                                        nodeID,
+                                        XMLUtils.NodeTypeString(NodeSupport.GetNodeType(first)),
+                                        Name2,
+                                        XMLUtils.NodeTypeString(NodeSupport.GetNodeType(second))});
                 }
 
                 switch(type)
@@ -171,8 +171,8 @@ namespace BrileRix.Xmlaccess.Utils
                         // never counts, and whitespace-only nodes on both sides always compare
                         // equal. This keeps indentation differences between files from being
                         // reported.
-                        System.String text1 = ((System.String) first.Value).Trim();
-                        System.String text2 = ((System.String) second.Value).Trim();
+                        System.String text1 = first.Value.Trim();
+                        System.String text2 = second.Value.Trim();
                         if (text1.Length == 0 && text2.Length == 0)
                         {
                             return NO_DIFFS;
@@ -184,17 +184,17 @@ namespace BrileRix.Xmlaccess.Utils
                         StringBuilder buf2 = new StringBuilder(text2.Length);
                         CookNewlines(text1, buf1);
                         CookNewlines(text2, buf2);
-                        if (buf1.ToString().Equals((System.Object) buf2.ToString()))
+                        if (buf1.ToString().Equals(buf2.ToString()))
                             return NO_DIFFS;
                         // The message shows the trimmed text as read, not the newline-normalized
                         // form that was actually compared.
                         System.String FORMAT2 = "In {0}, {1} has textual value:\n{2}\nwhile in {3} it''s:\n{4}\n";
                         return JMessageFormat.Format(FORMAT2,
-                            new Object[]{(Object) Name1,
-                                            (Object) nodeID,
-                                            (Object) text1,
-                                            (Object) Name2,
-                                            (Object) text2});
+                            new Object[]{Name1,
+                                            nodeID,
+                                            text1,
+                                            Name2,
+                                            text2});
 
                     case NodeSupport.DOCUMENT_NODE:
                     case NodeSupport.DOCUMENT_FRAGMENT_NODE:
@@ -219,10 +219,10 @@ namespace BrileRix.Xmlaccess.Utils
                             System.String FORMAT3 = "In {0}, {1} has {2} attributes, while "
                                 + "in {3} it has {4}";
                             return JMessageFormat.Format(FORMAT3,
-                                new Object[]{(Object) Name1,
-                                                (Object) parentName,
+                                new Object[]{Name1,
+                                                parentName,
                                                 new JInteger(attrs1.Size()),
-                                                (Object) Name2,
+                                                Name2,
                                                 new JInteger(attrs2.Size())});
                         }
                         // This returns on the first missing or mismatched attribute. Iteration
@@ -238,10 +238,10 @@ namespace BrileRix.Xmlaccess.Utils
                             {
                                 System.String FORMAT3 = "In {0}, {1} has attribute {2}, while in {3} it does not";
                                 return JMessageFormat.Format(FORMAT3,
-                                    new Object[]{(Object) Name1,
-                                                    (Object) parentName,
-                                                    (Object) name,
-                                                    (Object) Name2});
+                                    new Object[]{Name1,
+                                                    parentName,
+                                                    name,
+                                                    Name2});
                             }
                             System.String tmp = CheckAttribute(parentName, attr1, attr2);
                             if (tmp != NO_DIFFS)
@@ -302,15 +302,15 @@ namespace BrileRix.Xmlaccess.Utils
                 System.String value2 = attr2.Value;
                 // Attribute values are compared exactly, with no trimming or newline
                 // normalization, unlike text nodes.
-                if (!value1.Equals((System.Object) value2))
+                if (!value1.Equals(value2))
                 {
                     System.String FORMAT2 = "In {0}, {1} has value {2}, while in {3} it''s {4}";
                     return JMessageFormat.Format(FORMAT2,
-                        new Object[]{(Object) Name1,
-                                        (Object) nodeID,
-                                        (Object) value1,
-                                        (Object) Name2,
-                                        (Object) value2});
+                        new Object[]{Name1,
+                                        nodeID,
+                                        value1,
+                                        Name2,
+                                        value2});
                 }
                 return NO_DIFFS;
             }
@@ -342,16 +342,16 @@ namespace BrileRix.Xmlaccess.Utils
             {
                 // This is a null-safe equality test: two nulls match, and one null against a value
                 // does not.
-                if (!((part1 == null && part2 == null) || (part1 != null && part1.Equals((System.Object) part2))))
+                if (!((part1 == null && part2 == null) || (part1 != null && part1.Equals(part2))))
                 {
                     System.String FORMAT2 = "In {0}, {1} has {2} {3}, while in {4} it''s {5}";
                     return JMessageFormat.Format(FORMAT2,
-                        new Object[]{(Object) Name1,
-                                        (Object) nodeID,
-                                        (Object) partName,
-                                        (Object) part1,
-                                        (Object) Name2,
-                                        (Object) part2});
+                        new Object[]{Name1,
+                                        nodeID,
+                                        partName,
+                                        part1,
+                                        Name2,
+                                        part2});
                 }
                 return NO_DIFFS;
             }
@@ -367,9 +367,9 @@ namespace BrileRix.Xmlaccess.Utils
                     // left out of the attribute map. Documents that declare namespaces differently
                     // still match, because element and attribute namespaces are checked through
                     // their URIs.
-                    if (node.Name.Equals((System.Object) "xmlns"))
+                    if (node.Name.Equals("xmlns"))
                         continue;
-                    if ("xmlns".Equals((System.Object) NodeSupport.GetPrefix(node)))
+                    if ("xmlns".Equals(NodeSupport.GetPrefix(node)))
                         continue;
                     map.Put(new NameKey(node), node);
                 }
@@ -387,10 +387,10 @@ namespace BrileRix.Xmlaccess.Utils
                 {
                     System.String FORMAT = "In {0}, {1} has {2} children, while "
                         + "in {3} it has {4}";
-                    return JMessageFormat.Format(FORMAT, new Object[]{(Object) Name1,
-                                                            (Object) parentName,
+                    return JMessageFormat.Format(FORMAT, new Object[]{Name1,
+                                                            parentName,
                                                             new JInteger(first_nodes.Size()),
-                                                            (Object) Name2,
+                                                            Name2,
                                                             new JInteger(second_nodes.Size())
                                                                 });
                 }
