@@ -214,7 +214,7 @@ namespace BrileRix.Xmlaccess.Utils
               IJIterator it = nsResolver.GetMappings();
               while(it.HasNext() && nodeName == null) {
                 IJMap_Entry me = (IJMap_Entry) it.Next();
-                if(((object)me.GetValue()).Equals(nodeNS)) {
+                if(me.GetValue().Equals(nodeNS)) {
                   // This is a plain prefix test on the qualified name, so a key "a" also matches a
                   // name "ab:x"; an empty key matches every name.
                   if(qName.StartsWith((String) me.GetKey()))
@@ -222,8 +222,8 @@ namespace BrileRix.Xmlaccess.Utils
                     nodeName = qName;
                   }
                   else {
-                    nodeName = Support.ToString((object)me.GetKey()) + ":" + Support.
-                               ToString((object)currNode.LocalName);
+                    nodeName = Support.ToString(me.GetKey()) + ":" + Support.
+                               ToString(currNode.LocalName);
                   }
                 }
               }
@@ -269,14 +269,14 @@ namespace BrileRix.Xmlaccess.Utils
             System_Mappings.StringBuilder.append(currPath, "/text()");
           }
           else if(NodeSupport.GetNodeType(node) == (short)XmlNodeType.Attribute) {
-            System_Mappings.StringBuilder.append(currPath, ("/@" + Support.ToString((object)((
+            System_Mappings.StringBuilder.append(currPath, ("/@" + Support.ToString(((
                                XmlAttribute)node).Name)));
           }
 
           string finalpath;
           // When a document name is given, the result has the form "!name/a[1]/b[1]".
           if(docName != null) {
-            finalpath = "!" + Support.ToString((object)docName) + Support.ToString((object)currPath.ToString());
+            finalpath = "!" + Support.ToString(docName) + Support.ToString(currPath.ToString());
           }
           else {
             finalpath = currPath.ToString();
@@ -835,7 +835,7 @@ namespace BrileRix.Xmlaccess.Utils
           int pos = nodeClassName.LastIndexOf('.');
           nodeClassName = System_Mappings.String.substring(nodeClassName, pos + 1);
 
-          System_Mappings.StringBuilder.append(sb, "\n" + Support.ToString((object)indent));
+          System_Mappings.StringBuilder.append(sb, "\n" + Support.ToString(indent));
           // Handle certain subtypes of node up to one level of subclassing:
           if (node is XmlCharacterData){
             if (node is XmlText) {
@@ -854,14 +854,14 @@ namespace BrileRix.Xmlaccess.Utils
                 }
                 System_Mappings.StringBuilder.append(sb, "'");
               } else {
-                System_Mappings.StringBuilder.append(sb, "Text: '" + Support.ToString((object)text) + "'");
+                System_Mappings.StringBuilder.append(sb, "Text: '" + Support.ToString(text) + "'");
               }
             } else {
-              System_Mappings.StringBuilder.append(sb, Support.ToString((object)nodeClassName) + ": '" + Support.ToString((object)node.Value) + "'");
+              System_Mappings.StringBuilder.append(sb, Support.ToString(nodeClassName) + ": '" + Support.ToString(node.Value) + "'");
             }
 
           } else if (node is XmlElement) {
-            System_Mappings.StringBuilder.append(sb, "Element: " + Support.ToString((object)node.LocalName) + " ");
+            System_Mappings.StringBuilder.append(sb, "Element: " + Support.ToString(node.LocalName) + " ");
             XmlNamedNodeMap attrs = node.Attributes;
             if (attrs != null) {
               for(int i = 0; i < attrs.Count; i++) {
@@ -877,15 +877,15 @@ namespace BrileRix.Xmlaccess.Utils
           } else if (node is XmlDocument) {
             System_Mappings.StringBuilder.append(sb, "Document: ");
           } else if (node is XmlEntityReference) {
-            System_Mappings.StringBuilder.append(sb, "EntityReference: &" + Support.ToString((object)node.Name) + ";");
+            System_Mappings.StringBuilder.append(sb, "EntityReference: &" + Support.ToString(node.Name) + ";");
 
           } else {
-            System_Mappings.StringBuilder.append(sb, Support.ToString((object)nodeClassName) + ": ");
+            System_Mappings.StringBuilder.append(sb, Support.ToString(nodeClassName) + ": ");
           }
 
           if (node.HasChildNodes) {
             XmlNode child = node.FirstChild;
-            indent = Support.ToString((object)indent) + "  ";
+            indent = Support.ToString(indent) + "  ";
             while (child != null) {
               // The next sibling is read before recursing, so the walk does not depend on the
               // child it has just visited.
