@@ -437,7 +437,7 @@ namespace BrileRix.Util.Logging
 							// The primary indexes are collected, not the tables, so sorting uses
 							// the index's own ordering; each table is read back through Parent
 							// afterwards.
-							sorted.Add((System.Object) primary);
+							sorted.Add(primary);
 						}
 					}
 					catch (System.IO.IOException ioe)
