@@ -1013,14 +1013,14 @@ namespace BrileRix.Timerutil {
 			// Start Time
 			if (GetStartTime() != null) {
 				StringBuilder.append(s, "<ap:" + "startTime" + ">");
-				StringBufferSupport.Append(s, (object) GetStartTime());
+				StringBufferSupport.Append(s, GetStartTime());
 				StringBuilder.append(s, "</ap:" + "startTime" + ">\n");
 			}
 			
 			// Stop Time
 			if (GetStopTime() != null) {
 				StringBuilder.append(s, "<ap:" + "stopTime" + ">");
-				StringBufferSupport.Append(s, (object) GetStopTime());
+				StringBufferSupport.Append(s, GetStopTime());
 				StringBuilder.append(s, "</ap:" + "stopTime" + ">\n");
 			}
 			
