@@ -39,7 +39,7 @@ internal class XMLWriter:XmlTextWriter
 	{
 		if (data == null)
 		{
-			base.WriteCData((String)data);
+			base.WriteCData(data);
 		}
 		else
 		{
