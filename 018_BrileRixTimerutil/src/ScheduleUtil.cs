@@ -182,11 +182,11 @@ public class ScheduleUtil {
     cal.SetTime(startTime);
     // Clearing these fields drops the time of day, so the search starts from the date alone and
     // schedOffs later supplies the clock time.
-    cal.Clear(11);
-    cal.Clear(10);
-    cal.Clear(9);
-    cal.Clear(7);
-    cal.Clear(8);
+    cal.Clear(JCalendar.MILLISECOND);
+    cal.Clear(JCalendar.SECOND);
+    cal.Clear(JCalendar.MINUTE);
+    cal.Clear(JCalendar.HOUR_OF_DAY);
+    cal.Clear(JCalendar.HOUR);
     if (isLoggable) {
       SLogger.Log(Level.FINEST,
                 "after clearing cal time is {0}",
@@ -201,8 +201,8 @@ public class ScheduleUtil {
 
     JCalendar wkCal = JCalendar.GetInstance(cal.GetTimeZone());
     wkCal.SetTime(cal.GetTime());
-    int month   = wkCal.Get(2);
-    int year    = wkCal.Get(1);
+    int month   = wkCal.Get(JCalendar.MONTH);
+    int year    = wkCal.Get(JCalendar.YEAR);
 
     bool monSpec  = false;
     bool yrSpec   = false;
@@ -223,14 +223,14 @@ public class ScheduleUtil {
     // cleared so the later match starts from the year's beginning and not from today's date.
     if (yearPatt != null && yearPatt.NumValues() == 1) {
       year = yearPatt.Get(0);
-      wkCal.Clear(1);
-      wkCal.Set(1, year);
-      if (cal.Get(1) < year) {
+      wkCal.Clear(JCalendar.YEAR);
+      wkCal.Set(JCalendar.YEAR, year);
+      if (cal.Get(JCalendar.YEAR) < year) {
   // remove month and day from the calendar because they may not be going to be the same
   // as the schedule as specifying a year pattern does not invoke the intersection
   // algorithm for deciding day and month, especially important for just yearly schedules
-        wkCal.Clear(2);
-        wkCal.Clear(5);
+        wkCal.Clear(JCalendar.MONTH);
+        wkCal.Clear(JCalendar.DAY_OF_MONTH);
       }
       yrSpec = true;
     }
@@ -278,7 +278,7 @@ public class ScheduleUtil {
         // The month match can wrap into another month or year, so the result is checked against
         // the expected month and the stop time before it is used.
         if (!IsValidAlert(wkCal,
-              2,
+              JCalendar.MONTH,
               month,
               inclusive,
               startTime,
@@ -288,7 +288,7 @@ public class ScheduleUtil {
       }
       if (isFirst && yrSpec) {
         if (!IsValidAlert(wkCal,
-              1,
+              JCalendar.YEAR,
               year,
               inclusive,
               startTime,
@@ -314,14 +314,14 @@ public class ScheduleUtil {
   static void SetMonth (JCalendar wkCal, int month) {
     // Setting the day to 1 first stops the month change from rolling over; e.g. 31 with September
     // becomes 1 then 30 September, not 1 October.
-    int curDay = wkCal.Get(5);
-    wkCal.Set(5, 1);
-    wkCal.Set(2, month);
-    int maxDay = wkCal.GetActualMaximum(5);
+    int curDay = wkCal.Get(JCalendar.DAY_OF_MONTH);
+    wkCal.Set(JCalendar.DAY_OF_MONTH, 1);
+    wkCal.Set(JCalendar.MONTH, month);
+    int maxDay = wkCal.GetActualMaximum(JCalendar.DAY_OF_MONTH);
     if (maxDay < curDay) {
       curDay = maxDay;
     }
-    wkCal.Set(5, curDay);
+    wkCal.Set(JCalendar.DAY_OF_MONTH, curDay);
   }
 
   //
@@ -391,8 +391,8 @@ public class ScheduleUtil {
           // go on to next month if nothing in pattern
         if (curDOMIndex == DOMs.NumValues() ||
               (afterStart &&
-              DOMs.Get(curDOMIndex) > cal.GetActualMaximum(5))) {
-          cal.Add(2, directionUnit);
+              DOMs.Get(curDOMIndex) > cal.GetActualMaximum(JCalendar.DAY_OF_MONTH))) {
+          cal.Add(JCalendar.MONTH, directionUnit);
           curDOMIndex = 0;
           if (isLoggable) {
             SLogger.Finest("going to next month");
@@ -400,7 +400,7 @@ public class ScheduleUtil {
         }
       } else {
         if (curDOMIndex < 0) {
-          cal.Add(2, directionUnit);
+          cal.Add(JCalendar.MONTH, directionUnit);
           curDOMIndex = DOMs.NumValues() - 1;
           if (isLoggable) {
             SLogger.Finest("going to previous month");
@@ -410,12 +410,12 @@ public class ScheduleUtil {
 
       int dom = DOMs.Get(curDOMIndex);
       curDOMIndex += directionUnit;
-      int maxDay = cal.GetActualMaximum(5);
+      int maxDay = cal.GetActualMaximum(JCalendar.DAY_OF_MONTH);
       // A month without the listed day is skipped: the search goes on with the next listed day
       // in the search direction, or in the month beyond.
       dayFits = dom <= maxDay;
       if (dayFits) {
-        cal.Set(5, dom);
+        cal.Set(JCalendar.DAY_OF_MONTH, dom);
       }
 
 
@@ -425,7 +425,7 @@ public class ScheduleUtil {
               cal.GetTime().ToString());
       }
 
-      quotingDayofYear = cal.Get(6);
+      quotingDayofYear = cal.Get(JCalendar.DAY_OF_WEEK);
 
       // The weekday is derived from the calendar's own day-of-week field.
       quotingDayofWeek = SchedulePattern.CalDOWToPatternVal(quotingDayofYear);
@@ -465,7 +465,7 @@ public class ScheduleUtil {
     int quotingDayofWeek  = -1;
     do {
 
-      int maxDay = cal.GetActualMaximum(5);
+      int maxDay = cal.GetActualMaximum(JCalendar.DAY_OF_MONTH);
       // A listed day over the month's length is skipped; going backward the smaller ones are
       // still tried.
       for (int d = i; IsDone(d,j,k); d += k) {
@@ -473,7 +473,7 @@ public class ScheduleUtil {
         if (tDOM > maxDay) {
           continue;
         }
-        cal.Set(5, tDOM);
+        cal.Set(JCalendar.DAY_OF_MONTH, tDOM);
         // The candidate must be later than startTime going forward, or equal to it unless
         // afterStart is set, and strictly earlier going backward.
         bool checkTime =  (k > 0 &&
@@ -485,7 +485,7 @@ public class ScheduleUtil {
             foundAValidDate = true;
             break;
           }
-          quotingDayofYear = cal.Get(6);
+          quotingDayofYear = cal.Get(JCalendar.DAY_OF_WEEK);
           quotingDayofWeek = SchedulePattern.CalDOWToPatternVal(quotingDayofYear);
           if (DOWs.Contains(quotingDayofWeek)) {
             foundAValidDate = true;
@@ -494,7 +494,7 @@ public class ScheduleUtil {
         }
       }
       if (!foundAValidDate) {
-        cal.Add(1, k); // subtract year if going back in time
+        cal.Add(JCalendar.YEAR, k); // subtract year if going back in time
       }
     } while (foundAValidDate == false);
   }
@@ -517,7 +517,7 @@ public class ScheduleUtil {
 	
   static SchedulePattern GenerateDOM(JCalendar cal) {
     SchedulePattern domPatt = new SchedulePattern(TimerConsts.DAY);
-    int lm = cal.GetActualMaximum(5);
+    int lm = cal.GetActualMaximum(JCalendar.DAY_OF_MONTH);
     domPatt.Add(1, lm);
     return domPatt;
   }
@@ -525,7 +525,7 @@ public class ScheduleUtil {
   public static int SearchDayOfMonth (JCalendar cal,
           SchedulePattern domPatt,
           bool afterStart) {
-    int dayOfMonth = cal.Get(5);
+    int dayOfMonth = cal.Get(JCalendar.DAY_OF_MONTH);
     // A negative result is taken as -(insertion point)-1, so -i-1 gives the index of the first
     // larger listed day. On an exact hit, afterStart skips today's entry.
     int i = domPatt.Search(dayOfMonth);
