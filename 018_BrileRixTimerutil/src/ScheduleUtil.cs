@@ -368,7 +368,7 @@ public class ScheduleUtil {
     SchedulePattern DOMs = patterns[4];//TimerConsts.DAY
     SchedulePattern DOWs = patterns[3];//TimerConsts.WEEK
 
-    int quotingDayofYear  = -1;
+    int calDayofWeek  = -1;
     int quotingDayofWeek  = -1;
     bool dayFits = false;
 
@@ -425,10 +425,10 @@ public class ScheduleUtil {
               cal.GetTime().ToString());
       }
 
-      quotingDayofYear = cal.Get(JCalendar.DAY_OF_WEEK);
+      calDayofWeek = cal.Get(JCalendar.DAY_OF_WEEK);
 
       // The weekday is derived from the calendar's own day-of-week field.
-      quotingDayofWeek = SchedulePattern.CalDOWToPatternVal(quotingDayofYear);
+      quotingDayofWeek = SchedulePattern.CalDOWToPatternVal(calDayofWeek);
     } while (!dayFits || DOWs != null && !DOWs.Contains(quotingDayofWeek));
   }
 
@@ -461,7 +461,7 @@ public class ScheduleUtil {
       k = -1;
     }
 
-    int quotingDayofYear  = -1;
+    int calDayofWeek  = -1;
     int quotingDayofWeek  = -1;
     do {
 
@@ -485,8 +485,8 @@ public class ScheduleUtil {
             foundAValidDate = true;
             break;
           }
-          quotingDayofYear = cal.Get(JCalendar.DAY_OF_WEEK);
-          quotingDayofWeek = SchedulePattern.CalDOWToPatternVal(quotingDayofYear);
+          calDayofWeek = cal.Get(JCalendar.DAY_OF_WEEK);
+          quotingDayofWeek = SchedulePattern.CalDOWToPatternVal(calDayofWeek);
           if (DOWs.Contains(quotingDayofWeek)) {
             foundAValidDate = true;
             break;
