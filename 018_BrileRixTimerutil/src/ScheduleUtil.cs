@@ -41,9 +41,9 @@ public class ScheduleUtil {
     // nor index 7 is set, and the offset from the day of month down is determinable.
     SchedulePattern[] fpatterns = schedDefinition.GetSchedulePatterns();
 
-    if (fpatterns[TimerConsts.DAY] == null ||
-      fpatterns[7] != null ||
-      fpatterns[6] != null) {
+    if (fpatterns[SchedulePattern.DAY_MONTH_PATTERN] == null ||
+      fpatterns[SchedulePattern.YEARS_PATTERN] != null ||
+      fpatterns[SchedulePattern.MONTHS_PATTERN] != null) {
       return false;
     }
     // CalcOffset returns -1 when a finer pattern has more than one value, so such a schedule has
@@ -103,27 +103,27 @@ public class ScheduleUtil {
     int which = -1;
 
     // Index 5 is never checked, so a pattern held only there leaves the result at -1.
-    if (patterns[7] != null &&
-            !patterns[7].IsEmpty()) {
-      which = 7;
-    } else if (patterns[6] != null &&
-            !patterns[6].IsEmpty()) {
-      which = 6;
-    } else if (patterns[4] != null &&
-            !patterns[4].IsEmpty()) {
-      which = 4;
-    } else if (patterns[3] != null &&
-            !patterns[3].IsEmpty()) {
-      which = 3;
-    } else if (patterns[2] != null &&
-            !patterns[2].IsEmpty()) {
-      which = 2;
-    } else if (patterns[1] != null &&
-            !patterns[1].IsEmpty()) {
-      which = 1;
-    } else if (patterns[0] != null &&
-            !patterns[0].IsEmpty()) {
-      which = 0;
+    if (patterns[SchedulePattern.YEARS_PATTERN] != null &&
+            !patterns[SchedulePattern.YEARS_PATTERN].IsEmpty()) {
+      which = SchedulePattern.YEARS_PATTERN;
+    } else if (patterns[SchedulePattern.MONTHS_PATTERN] != null &&
+            !patterns[SchedulePattern.MONTHS_PATTERN].IsEmpty()) {
+      which = SchedulePattern.MONTHS_PATTERN;
+    } else if (patterns[SchedulePattern.DAY_MONTH_PATTERN] != null &&
+            !patterns[SchedulePattern.DAY_MONTH_PATTERN].IsEmpty()) {
+      which = SchedulePattern.DAY_MONTH_PATTERN;
+    } else if (patterns[SchedulePattern.DAY_WEEK_PATTERN] != null &&
+            !patterns[SchedulePattern.DAY_WEEK_PATTERN].IsEmpty()) {
+      which = SchedulePattern.DAY_WEEK_PATTERN;
+    } else if (patterns[SchedulePattern.HOURS_PATTERN] != null &&
+            !patterns[SchedulePattern.HOURS_PATTERN].IsEmpty()) {
+      which = SchedulePattern.HOURS_PATTERN;
+    } else if (patterns[SchedulePattern.MINUTES_PATTERN] != null &&
+            !patterns[SchedulePattern.MINUTES_PATTERN].IsEmpty()) {
+      which = SchedulePattern.MINUTES_PATTERN;
+    } else if (patterns[SchedulePattern.SECONDS_PATTERN] != null &&
+            !patterns[SchedulePattern.SECONDS_PATTERN].IsEmpty()) {
+      which = SchedulePattern.SECONDS_PATTERN;
     }
     if (isLoggable) {
       SLogger.Finest("non empty pattern #: "
@@ -195,9 +195,9 @@ public class ScheduleUtil {
 
     SchedulePattern[] ptns = mSched.GetSchedulePatterns();
 
-    SchedulePattern monthPatt = ptns[6];
-    SchedulePattern yearPatt  = ptns[7];
-    SchedulePattern domPatt   = ptns[TimerConsts.DAY];
+    SchedulePattern monthPatt = ptns[SchedulePattern.MONTHS_PATTERN];
+    SchedulePattern yearPatt  = ptns[SchedulePattern.YEARS_PATTERN];
+    SchedulePattern domPatt   = ptns[SchedulePattern.DAY_MONTH_PATTERN];
 
     JCalendar wkCal = JCalendar.GetInstance(cal.GetTimeZone());
     wkCal.SetTime(cal.GetTime());
@@ -365,8 +365,8 @@ public class ScheduleUtil {
         int directionUnit) {
     bool isLoggable = SLogger.IsLoggable(Level.FINEST);
 
-    SchedulePattern DOMs = patterns[4];//TimerConsts.DAY
-    SchedulePattern DOWs = patterns[3];//TimerConsts.WEEK
+    SchedulePattern DOMs = patterns[SchedulePattern.DAY_MONTH_PATTERN];
+    SchedulePattern DOWs = patterns[SchedulePattern.DAY_WEEK_PATTERN];
 
     int calDayofWeek  = -1;
     int quotingDayofWeek  = -1;
@@ -444,8 +444,8 @@ public class ScheduleUtil {
              int directionUnit) {
     bool isLoggable = SLogger.IsLoggable(Level.FINEST);
 
-    SchedulePattern DOMs = patterns[4];//TimerConsts.DAY
-    SchedulePattern DOWs = patterns[3];//TimerConsts.WEEK
+    SchedulePattern DOMs = patterns[SchedulePattern.DAY_MONTH_PATTERN];
+    SchedulePattern DOWs = patterns[SchedulePattern.DAY_WEEK_PATTERN];
 
     bool foundAValidDate  = false;
 
@@ -516,7 +516,7 @@ public class ScheduleUtil {
   }
 	
   static SchedulePattern GenerateDOM(JCalendar cal) {
-    SchedulePattern domPatt = new SchedulePattern(TimerConsts.DAY);
+    SchedulePattern domPatt = new SchedulePattern(SchedulePattern.DAY_MONTH_PATTERN);
     int lm = cal.GetActualMaximum(JCalendar.DAY_OF_MONTH);
     domPatt.Add(1, lm);
     return domPatt;

@@ -806,30 +806,30 @@ namespace BrileRix.Timerutil {
 			    SCHEDULE_TAG_STOPTIME, schedInfo.GetStopTime());
 			nErrors += ProcessPattern(errList,
 			    schedInfo.GetSchedulePatterns(), schedElm, tmrName, SCHEDULE_TAG_SECOND,
-			    0, 0, 59);
+			    SchedulePattern.SECONDS_PATTERN, 0, 59);
 			nErrors += ProcessPattern(errList,
 			    schedInfo.GetSchedulePatterns(), schedElm, tmrName, SCHEDULE_TAG_MINUTE,
-			    1, 0, 59);
+			    SchedulePattern.MINUTES_PATTERN, 0, 59);
 			nErrors += ProcessPattern(errList,
 			    schedInfo.GetSchedulePatterns(), schedElm, tmrName, SCHEDULE_TAG_HOUR,
-			    2, 0, 23);
+			    SchedulePattern.HOURS_PATTERN, 0, 23);
 			// Day of week accepts 0 through 7, eight values, so both ends may name the same day;
 			// day of month and month start at 1.
 			nErrors += ProcessPattern(errList,
 			    schedInfo.GetSchedulePatterns(), schedElm, tmrName, SCHEDULE_TAG_DAYOFWEEK,
-			    3, 0, 7);
+			    SchedulePattern.DAY_WEEK_PATTERN, 0, 7);
 			nErrors += ProcessPattern(errList,
 			    schedInfo.GetSchedulePatterns(), schedElm, tmrName, SCHEDULE_TAG_DAYOFMONTH,
-			    4, 1, 31);
+			    SchedulePattern.DAY_MONTH_PATTERN, 1, 31);
 			// Position 5 is skipped here; positions are passed as given to SchedulePattern and
 			// used as indexes into the pattern array.
 			nErrors += ProcessPattern(errList,
 			    schedInfo.GetSchedulePatterns(), schedElm, tmrName, SCHEDULE_TAG_MONTH,
-			    6, 1, 12);
+			    SchedulePattern.MONTHS_PATTERN, 1, 12);
 			// Year is bounded 0 to 3000 in this parser.
 			nErrors += ProcessPattern(errList,
 			    schedInfo.GetSchedulePatterns(), schedElm, tmrName, SCHEDULE_TAG_YEAR,
-			    7, 0, 3000);
+			    SchedulePattern.YEARS_PATTERN, 0, 3000);
 
 			// need at least one valid sched pattern
 			bool validPatts = false;
