@@ -266,9 +266,9 @@ namespace BrileRix.XmlSchema.Dom{
             } else if (value is string) {
                 return (string)value;
             } else if (value is byte[]) {
-                return StringSupport.CreateString((byte[])(object)value);
+                return StringSupport.CreateString((byte[])value);
             } else if (value is string[]) {
-                var array = (string[])(object)value;
+                var array = (string[])value;
                 var text = new System.Text.StringBuilder();
                 for (var i=0; i<array.Length; i++) {
                     if (i > 0) {
@@ -292,7 +292,7 @@ namespace BrileRix.XmlSchema.Dom{
                 StringBuilder.append(buffer, ZeroPad2(calendar.Get(11)));
                 // The zone offset is in milliseconds; zero prints as Z. For example, -19800000
                 // prints as -05:30.
-                var offset = (int)calendar.Get(13);
+                var offset = calendar.Get(13);
                 if (offset == 0) {
                     StringBuilder.append(buffer,'Z');
                 } else {
