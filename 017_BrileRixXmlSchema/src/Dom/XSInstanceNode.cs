@@ -219,15 +219,14 @@ namespace BrileRix.XmlSchema.Dom{
                             var gdayParser = new  XSDateParser(rawValue.Trim());
                             var gDate = JCalendar.GetInstance();
                             gDate.SetTime(gdayParser.GetDate());
-                            // Calendar field 5 is read as the day of the month.
-                            return new JInteger(gDate.Get(5));
+                            return new JInteger(gDate.Get(JCalendar.DAY_OF_MONTH));
                         case TARGET_GMONTH:
                             var gMonthParser = new  XSDateParser(rawValue.Trim());
                             var gMonthCalendar = JCalendar.GetInstance();
                             gMonthCalendar.SetTime(gMonthParser.GetDate());
-                            // Calendar field 2 is zero-based, so 1 is added; a value in the first
+                            // The month field is zero-based, so 1 is added; a value in the first
                             // month gives 1.
-                            return new JInteger(gMonthCalendar.Get(2)+1);
+                            return new JInteger(gMonthCalendar.Get(JCalendar.MONTH)+1);
                         case TARGET_DURATION:
                             var durationParser = new  XSDurationParser(rawValue.Trim());
                             return durationParser.GetDuration();
@@ -283,16 +282,16 @@ namespace BrileRix.XmlSchema.Dom{
                 var buffer = new System.Text.StringBuilder();
                 // Writes year-month-day, then time and zone, e.g. 2004-03-07 09:05:02.00Z.
                 // Single-digit fields are padded to two digits.
-                StringBuilder.append(StringBuilder.append(buffer, calendar.Get(1)),'-');
-                StringBuilder.append(StringBuilder.append(buffer, ZeroPad2(calendar.Get(2)+1)),'-');
-                StringBuilder.append(StringBuilder.append(buffer, ZeroPad2(calendar.Get(5))),' ');
-                StringBuilder.append(StringBuilder.append(buffer, ZeroPad2(calendar.Get(7))),':');
-                StringBuilder.append(StringBuilder.append(buffer, ZeroPad2(calendar.Get(9))),':');
-                StringBuilder.append(StringBuilder.append(buffer, ZeroPad2(calendar.Get(10))),'.');
-                StringBuilder.append(buffer, ZeroPad2(calendar.Get(11)));
+                StringBuilder.append(StringBuilder.append(buffer, calendar.Get(JCalendar.YEAR)),'-');
+                StringBuilder.append(StringBuilder.append(buffer, ZeroPad2(calendar.Get(JCalendar.MONTH)+1)),'-');
+                StringBuilder.append(StringBuilder.append(buffer, ZeroPad2(calendar.Get(JCalendar.DAY_OF_MONTH))),' ');
+                StringBuilder.append(StringBuilder.append(buffer, ZeroPad2(calendar.Get(JCalendar.HOUR_OF_DAY))),':');
+                StringBuilder.append(StringBuilder.append(buffer, ZeroPad2(calendar.Get(JCalendar.MINUTE))),':');
+                StringBuilder.append(StringBuilder.append(buffer, ZeroPad2(calendar.Get(JCalendar.SECOND))),'.');
+                StringBuilder.append(buffer, ZeroPad2(calendar.Get(JCalendar.MILLISECOND)));
                 // The zone offset is in milliseconds; zero prints as Z. For example, -19800000
                 // prints as -05:30.
-                var offset = calendar.Get(13);
+                var offset = calendar.Get(JCalendar.ZONE_OFFSET);
                 if (offset == 0) {
                     StringBuilder.append(buffer,'Z');
                 } else {
