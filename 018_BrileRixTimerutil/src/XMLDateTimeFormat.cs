@@ -110,9 +110,9 @@ public class XMLDateTimeFormat : JSimpleDateFormat {
     JCalendar cal = JCalendar.GetInstance(tz);
     cal.SetTime(date);
 
-    // Field 13 plus field 12 are taken as the DST and raw zone offsets in milliseconds; e.g.
+    // The zone offset plus the DST offset, in milliseconds; e.g.
     // 19800000 prints +05:30.
-    int offset = cal.Get(13) + cal.Get(12);
+    int offset = cal.Get(JCalendar.ZONE_OFFSET) + cal.Get(JCalendar.DST_OFFSET);
 
     if (offset < 0) {
       StringBuilderMapping.append(result, '-');
