@@ -18,8 +18,8 @@ namespace BrileRix.XmlSchema.Dom
   {
     private const int CAL_YEAR = 1;
     private const int CAL_MONTH = 2;
-    private const int CAL_DATE = 5;
-    private const int CAL_HOUR = 7;
+    private const int CAL_DAY_OF_MONTH = 5;
+    private const int CAL_HOUR_OF_DAY = 7;
     private const int CAL_MINUTE = 9;
     private const int CAL_SECOND = 10;
     private const int CAL_MILLISECOND = 11;
@@ -144,7 +144,7 @@ namespace BrileRix.XmlSchema.Dom
         _cal.Set(CAL_MONTH, JInteger.ParseInt(month) - 1);
       
       if (day != null && day.Length > 0)
-        _cal.Set(CAL_DATE, JInteger.ParseInt(day));
+        _cal.Set(CAL_DAY_OF_MONTH, JInteger.ParseInt(day));
     }
 
     /// <summary>
@@ -189,7 +189,7 @@ namespace BrileRix.XmlSchema.Dom
       }
 
       if (hrsStr != null)
-        _cal.Set(CAL_HOUR, JInteger.ParseInt(hrsStr));
+        _cal.Set(CAL_HOUR_OF_DAY, JInteger.ParseInt(hrsStr));
       
       if (minStr != null)
         _cal.Set(CAL_MINUTE, JInteger.ParseInt(minStr));

@@ -14,8 +14,8 @@ namespace BrileRix.XmlSchema.Dom
   {
     private const int CAL_YEAR = 1;
     private const int CAL_MONTH = 2;
-    private const int CAL_DATE = 5;
-    private const int CAL_HOUR_OF_DAY = 8;
+    private const int CAL_DAY_OF_MONTH = 5;
+    private const int CAL_HOUR = 8;
     private const int CAL_MINUTE = 9;
     private const int CAL_SECOND = 10;
     private const int CAL_MILLISECOND = 11;
@@ -188,10 +188,10 @@ namespace BrileRix.XmlSchema.Dom
         cal.Add(CAL_MONTH, IsNegative()? -_monthOffset : _monthOffset);
       
       if (_dayOffset > 0)
-        cal.Add(CAL_DATE, IsNegative()? -_dayOffset : _dayOffset);
+        cal.Add(CAL_DAY_OF_MONTH, IsNegative()? -_dayOffset : _dayOffset);
 
       if (_hourOffset > 0)
-        cal.Add(CAL_HOUR_OF_DAY, IsNegative()? -_hourOffset : _hourOffset);
+        cal.Add(CAL_HOUR, IsNegative()? -_hourOffset : _hourOffset);
       
       if (_minOffset > 0)
         cal.Add(CAL_MINUTE, IsNegative()? -_minOffset : _minOffset);
