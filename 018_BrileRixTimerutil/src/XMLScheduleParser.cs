@@ -214,7 +214,7 @@ namespace BrileRix.Timerutil {
 					// whatever conjunctions the inputs used.
 					if (i == 0) {
 						csReturn.SetType(cs.getType());
-						csReturn.SetConjunctionOp(0);
+						csReturn.SetConjunctionOp(TimerConsts.UNION_OP);
 					}
 					for (int j = 0; j < cs.GetScheduleCount(); j++) {
 						ScheduleDef o = cs.GetSchedule(j);
@@ -650,10 +650,10 @@ namespace BrileRix.Timerutil {
 			}
 
 			if (csElm.LocalName.Equals(PERIOD_TAG)) {
-				csInfo.SetType(0);
+				csInfo.SetType(TimerConsts.PERIOD);
 			} else {
 				if (csElm.LocalName.Equals(EVENT_TAG)) {
-					csInfo.SetType(1);
+					csInfo.SetType(TimerConsts.EVENT);
 				}
 			}
 
@@ -664,16 +664,16 @@ namespace BrileRix.Timerutil {
 			// single child in step.
 			for (; child != null; child = BrileRix.Xmlaccess.Xml.DOM.GetNextElement(child, AMF_NS_URI)) {
 				if (child.LocalName.Equals(UNION_TAG)) {
-					csInfo.SetConjunctionOp(0);
+					csInfo.SetConjunctionOp(TimerConsts.UNION_OP);
 					al.Add(child);
 				} else if (child.LocalName.Equals(INTERSECT_TAG)) {
-					csInfo.SetConjunctionOp(1);
+					csInfo.SetConjunctionOp(TimerConsts.INTERSECT_OP);
 					al.Add(child);
 				} else if (child.LocalName.Equals(SUBTRACT_TAG)) {
-					csInfo.SetConjunctionOp(2);
+					csInfo.SetConjunctionOp(TimerConsts.SUBTRACT_OP);
 					al.Add(child);
 				} else if (child.LocalName.Equals(SCHEDULE_TAG)) {
-					csInfo.SetConjunctionOp(3);
+					csInfo.SetConjunctionOp(TimerConsts.NONE_OP);
 					al.Add(child);
 				}
 			}
@@ -703,7 +703,7 @@ namespace BrileRix.Timerutil {
 			}
 
 			XmlElement cerf = (XmlElement)al.Get(0);
-			if (csInfo.GetConjunctionOp() == 3) {
+			if (csInfo.GetConjunctionOp() == TimerConsts.NONE_OP) {
 				ScheduleDef schedInfo = new ScheduleDef();
 				nErrors = ParseSchedule(errList, schedInfo, cerf, tmrName);
 				csInfo.AddASchedule(schedInfo);
@@ -731,7 +731,7 @@ namespace BrileRix.Timerutil {
 				// The two-operand rule for subtract is checked only when the schedules themselves
 				// parsed cleanly, to avoid piling a second message on top of their errors.
 				if (nErrors == 0) {
-					if (csInfo.GetConjunctionOp() == 2 &&
+					if (csInfo.GetConjunctionOp() == TimerConsts.SUBTRACT_OP &&
 					    nodeList.Count != 2) {
 						nErrors++;
 						if (errListFlag) {
@@ -742,11 +742,11 @@ namespace BrileRix.Timerutil {
 						}
 					}
 				}
-				if (csInfo.GetConjunctionOp() == 0) {
+				if (csInfo.GetConjunctionOp() == TimerConsts.UNION_OP) {
 					if (cerf.GetElementsByTagName(INTERSECT_TAG, AMF_NS_URI).Count > 0) {
-						csInfo.SetConjunctionOp(1);
+						csInfo.SetConjunctionOp(TimerConsts.INTERSECT_OP);
 					} else if (cerf.GetElementsByTagName(SUBTRACT_TAG, AMF_NS_URI).Count > 0) {
-						csInfo.SetConjunctionOp(2);
+						csInfo.SetConjunctionOp(TimerConsts.SUBTRACT_OP);
 					}
 				}
 			}
