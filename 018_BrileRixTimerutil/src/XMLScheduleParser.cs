@@ -702,17 +702,17 @@ namespace BrileRix.Timerutil {
 				return nErrors;
 			}
 
-			XmlElement cerf = (XmlElement)al.Get(0);
+			XmlElement conjunctionElm = (XmlElement)al.Get(0);
 			if (csInfo.GetConjunctionOp() == TimerConsts.NONE_OP) {
 				ScheduleDef schedInfo = new ScheduleDef();
-				nErrors = ParseSchedule(errList, schedInfo, cerf, tmrName);
+				nErrors = ParseSchedule(errList, schedInfo, conjunctionElm, tmrName);
 				csInfo.AddASchedule(schedInfo);
 			} else {
 				// Schedules are gathered by tag at any depth under the conjunction, so nested
 				// unions are flattened into one list under the outer op; a nested intersect or
 				// subtract inside a union becomes the op below, so it is refused like a top-level
 				// one.
-				XmlNodeList nodeList = cerf.GetElementsByTagName(SCHEDULE_TAG, AMF_NS_URI);
+				XmlNodeList nodeList = conjunctionElm.GetElementsByTagName(SCHEDULE_TAG, AMF_NS_URI);
 				for (int i = 0; i < nodeList.Count; i++) {
 					ScheduleDef schedInfo = new ScheduleDef();
 					XmlElement scheduleElm = (XmlElement)nodeList.Item(i);
@@ -724,7 +724,7 @@ namespace BrileRix.Timerutil {
 					nErrors++;
 					if (errListFlag) {
 						errList.Add(SErrors.GetText("missing-req-child",
-						    new object[] { SCHEDULE_TAG, cerf.LocalName }));
+						    new object[] { SCHEDULE_TAG, conjunctionElm.LocalName }));
 					}
 				}
 
@@ -743,9 +743,9 @@ namespace BrileRix.Timerutil {
 					}
 				}
 				if (csInfo.GetConjunctionOp() == TimerConsts.UNION_OP) {
-					if (cerf.GetElementsByTagName(INTERSECT_TAG, AMF_NS_URI).Count > 0) {
+					if (conjunctionElm.GetElementsByTagName(INTERSECT_TAG, AMF_NS_URI).Count > 0) {
 						csInfo.SetConjunctionOp(TimerConsts.INTERSECT_OP);
-					} else if (cerf.GetElementsByTagName(SUBTRACT_TAG, AMF_NS_URI).Count > 0) {
+					} else if (conjunctionElm.GetElementsByTagName(SUBTRACT_TAG, AMF_NS_URI).Count > 0) {
 						csInfo.SetConjunctionOp(TimerConsts.SUBTRACT_OP);
 					}
 				}
