@@ -202,13 +202,13 @@ namespace BrileRix.Timerutil {
 			}
 	
 			if (!specificPatterns) {
-				MType = 1;
+				MType = TimerConsts.CRON_SCHEDULE;
 				return;
 			}
 	
 			// The type starts at 1 (one-time / cron) and becomes 2 (regular) only when an offset
 			// other than -1 can be calculated.
-			MType = 1;
+			MType = TimerConsts.CRON_SCHEDULE;
 			int multiple = -1;
 	
 			// A single value in the top pattern repeats once per unit of the next higher pattern;
@@ -225,7 +225,7 @@ namespace BrileRix.Timerutil {
 			if (multiple != -1) {
 				schoff = ScheduleUtil.CalcOffset(p, MPatterns, MTimerName);
 				if (schoff != -1) {
-					MType = 2;
+					MType = TimerConsts.REPEAT_SCHEDULE;
 				}
 			} else {
 				schoff = 0;
@@ -238,7 +238,7 @@ namespace BrileRix.Timerutil {
 					schoff = ScheduleUtil.CalcOffset(p, MPatterns, MTimerName);
 				}
 				if (schoff != -1) {
-					MType = 2;
+					MType = TimerConsts.REPEAT_SCHEDULE;
 				}
 			}
 		}
@@ -824,11 +824,11 @@ namespace BrileRix.Timerutil {
 
 			// A type of 0 means it has not been worked out yet; it is worked out once on first use
 			// and cached, so changing the patterns later does not reset it.
-			if (MType == 0) {
+			if (MType == TimerConsts.UNKNOWN_SCHEDULE) {
 				SetType();
 			}
 	
-			if (MType == 1) {
+			if (MType == TimerConsts.CRON_SCHEDULE) {
 				return false;
 			}
 	
@@ -1074,7 +1074,7 @@ namespace BrileRix.Timerutil {
 			MDescription = "";
 			MValid = false;
 			MTimerName = null;
-			MType = 0;
+			MType = TimerConsts.UNKNOWN_SCHEDULE;
 			MSchedOffs = (long) 0;
 			MSchedReqs = new JArrayList();
 		}
