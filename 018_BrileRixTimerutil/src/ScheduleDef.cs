@@ -270,7 +270,7 @@ namespace BrileRix.Timerutil {
 			}
 	
 			ScheduleDate start2 = new ScheduleDate(strt, MStartTime.GetTimeZone());
-			if (!FindRegularRepeat(reqs, start2, MStopTime, (long)0)) {
+			if (!FindRegularRepeat(reqs, start2, MStopTime, 0L)) {
 	            if (!ScheduleUtil.CronScheduleImpl(this) && !CronScheduleImpl())
 	            {
 	                throw new AgentTimerException("schedule-enoimp", new object[] { MTimerName });
@@ -281,7 +281,7 @@ namespace BrileRix.Timerutil {
 				MSchedOffs = ScheduleUtil.CalcOffset(2,
 					    MPatterns, MTimerName);
 				ScheduledTimeRequest req;
-				req = GenNextCronRequest(start2, MStopTime, false, MSchedOffs, (long)0);
+				req = GenNextCronRequest(start2, MStopTime, false, MSchedOffs, 0L);
 				reqs.Add(req);
 			}
 	
@@ -1075,7 +1075,7 @@ namespace BrileRix.Timerutil {
 			MValid = false;
 			MTimerName = null;
 			MType = TimerConsts.UNKNOWN_SCHEDULE;
-			MSchedOffs = (long) 0;
+			MSchedOffs = 0L;
 			MSchedReqs = new JArrayList();
 		}
 	}

@@ -155,15 +155,15 @@ public class TimerConsts {
   public static long ClockUnitToMsec (int clockUnit) {
     switch (clockUnit) {
   case SECOND:
-      return (long) 1000;
+      return 1000L;
   case MINUTE:
-      return (long) 60000;
+      return 60000L;
   case HOUR:
-      return (long) 3600000;
+      return 3600000L;
   case DAY:
-      return (long) 86400000;
+      return 86400000L;
   case WEEK:
-      return (long) 604800000;
+      return 604800000L;
   default:
       throw new ArgumentException(JInteger.ToString(clockUnit));
     }
