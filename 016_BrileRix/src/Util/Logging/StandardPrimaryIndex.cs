@@ -19,7 +19,7 @@ using BrileRix.Framework; using BrileRix.Framework.IO; using BrileRix.Logging; u
 internal class StandardPrimaryIndex : AbstractLogFile, System.IComparable {
     
 		
-	private const int MAGIC = (int)0x7EAFBEAD;
+	private const int MAGIC = 0x7EAFBEAD;
 		
 	private const string EXTENSION = ".idx1";
 	

@@ -18,7 +18,7 @@ using BrileRix.Framework; using BrileRix.Framework.IO; using BrileRix.Logging; u
  */
 internal class StandardSecondaryIndex : AbstractLogFile {
     
-  private const int MAGIC = (int)0x7EEFDEED;
+  private const int MAGIC = 0x7EEFDEED;
   private const string EXTENSION = ".idx2";
   private JDataOutputStream Output;
   private IJMap Properties;
