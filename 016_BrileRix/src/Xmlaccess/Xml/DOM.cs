@@ -102,7 +102,7 @@ namespace BrileRix.Xmlaccess.Xml
 		{
 			XmlDocument doc = parent.OwnerDocument;
 			System.String namespaceLocal = qname.GetNamespace();
-			System.String value_Renamed = qname.GetLocalname();
+			System.String value = qname.GetLocalname();
 			XmlElement el = CreateElement(doc, ns, prefix, name);
 			XmlNodeMapping.appendChild(parent, el);
 			if (namespaceLocal != null)
@@ -111,34 +111,34 @@ namespace BrileRix.Xmlaccess.Xml
 				// A value in no namespace is written as its bare local name with no declaration.
 				System.String genPrefix = "tns";
 				AddNamespaceAttr(el, genPrefix, namespaceLocal);
-				value_Renamed = genPrefix + ":" + value_Renamed;
+				value = genPrefix + ":" + value;
 			}
-			XmlNodeMapping.appendChild(el, doc.CreateTextNode(value_Renamed));
+			XmlNodeMapping.appendChild(el, doc.CreateTextNode(value));
 			return el;
 		}
 
 		public static void  CreateQNameAttribute(XmlElement parent, System.String ns, System.String prefix, System.String name, QName qname)
 		{
 			System.String namespaceLocal = qname.GetNamespace();
-			System.String value_Renamed = qname.GetLocalname();
+			System.String value = qname.GetLocalname();
 			if (namespaceLocal != null)
 			{
 				System.String genPrefix = "tns";
 				// The declaration goes on parent, so it can replace an earlier "tns" declaration
 				// there that has a different URI.
 				AddNamespaceAttr(parent, genPrefix, namespaceLocal);
-				value_Renamed = genPrefix + ":" + value_Renamed;
+				value = genPrefix + ":" + value;
 			}
 			if (ns != null)
 			{
 				AddNamespaceAttr(parent, prefix, ns);
 				// When ns is given, prefix is expected to be non-null. A null prefix would produce
 				// a name beginning with ":".
-				ElementSupport.SetAttributeNS(parent, ns, prefix + ":" + name, value_Renamed);
+				ElementSupport.SetAttributeNS(parent, ns, prefix + ":" + name, value);
 			}
 			else
 			{
-				XmlElementMapping.setAttribute(parent, name, value_Renamed);
+				XmlElementMapping.setAttribute(parent, name, value);
 			}
 		}
 
