@@ -201,8 +201,8 @@ namespace BrileRix.Timerutil
 	    
 	    public virtual void Add ( int fromVal, int toVal )
 	    {
-		    bool NANFO = SLogger.IsLoggable(Level.FINEST);
-		    if (NANFO)
+		    bool isLoggable = SLogger.IsLoggable(Level.FINEST);
+		    if (isLoggable)
 		    {
 			    SLogger.Log(Level.FINEST, "adding pattern vals from {0} to {1}", JInteger.ToString(fromVal), JInteger.ToString(toVal));
 		    }
@@ -228,8 +228,8 @@ namespace BrileRix.Timerutil
 	    
 	    public virtual void Add ( int value )
 	    {
-		    bool NANFO = SLogger.IsLoggable(Level.FINEST);
-		    if ( NANFO ) {
+		    bool isLoggable = SLogger.IsLoggable(Level.FINEST);
+		    if ( isLoggable ) {
 			    SLogger.Log(Level.FINEST, "adding pattern val {0}", JInteger.ToString(value));
 		    }
 
@@ -250,17 +250,17 @@ namespace BrileRix.Timerutil
                 throw new System.ArgumentException("value too large: " + Support.ToString(JInteger.ToString(value)));
 		    }
 		    
-		    bool NANFO = SLogger.IsLoggable(Level.FINEST);
+		    bool isLoggable = SLogger.IsLoggable(Level.FINEST);
 		    // Year values 0 to 99 are taken as two-digit years, so 25 becomes 2025. The
 		    // MAX_PATTERN_VAL check runs before this shift.
 		    if ( MWhich == YEARS_PATTERN && value <= MAX_ABBREV_YEAR ) {
-			    if ( NANFO ) {
+			    if ( isLoggable ) {
 				    SLogger.Finest("adjusting 'yy style year input");
 			    }
 			    value += MIN_YEAR;
 		    }
 		    if ( MWhich == DAY_WEEK_PATTERN && value == SUNDAY_HIGH ) {
-			    if ( NANFO ) {
+			    if ( isLoggable ) {
 				    SLogger.Finest("adjusting sunday 'high' value");
 			    }
 			    value = SUNDAY;
@@ -291,7 +291,7 @@ namespace BrileRix.Timerutil
 			    MValues[insertIndex] = value;
 			    MNelems++;
 		    } else {
-			    if ( NANFO ) {
+			    if ( isLoggable ) {
 				    SLogger.Log(Level.FINEST, "eliminating dup pattern {0}",
 					    JInteger.ToString(value));
 			    }
@@ -388,10 +388,10 @@ namespace BrileRix.Timerutil
 	    
 	    public virtual int FindMultiple()
 	    {
-		    bool NANFO = SLogger.IsLoggable(Level.FINEST);
+		    bool isLoggable = SLogger.IsLoggable(Level.FINEST);
 		    // A full range means every unit matches, which gives a step of 1.
 		    if ( MNelems == RangeSize() ) {
-			    if (NANFO) {
+			    if (isLoggable) {
 				    SLogger.Finest("pattern multiple: 1");
 			    }
 			    return 1;
@@ -417,7 +417,7 @@ namespace BrileRix.Timerutil
 		    if ( last + delta - maxval != first ) {
 			    delta = -1;
 		    }
-		    if ( NANFO ) {
+		    if ( isLoggable ) {
 			    SLogger.Log(Level.FINEST, "pattern multiple: {0}", JInteger.ToString(delta));
 		    }
 		    return delta;
@@ -454,7 +454,7 @@ namespace BrileRix.Timerutil
 	    
 	    public virtual long CalcOffset(int value)
 	    {
-		    bool NANFO = SLogger.IsLoggable(Level.FINEST);
+		    bool isLoggable = SLogger.IsLoggable(Level.FINEST);
 		    if ( MNelems == 0 ) {
 			    return 0;
 		    }
@@ -463,7 +463,7 @@ namespace BrileRix.Timerutil
 		    // hour clock unit in ms. The product is computed in int before it widens to long.
 		    int vdiff = value - SMinValues[MWhich];
 		    long msecDiff = vdiff * TimerConsts.ClockUnitToMsec(SClockUnits[MWhich]);
-		    if ( NANFO ) {
+		    if ( isLoggable ) {
 			    SLogger.Log(Level.FINEST, "pattern offset: {0}", JLong.ToString(msecDiff));
 		    }
 		    return msecDiff;
