@@ -75,16 +75,16 @@ IHasXmlNode n = (IHasXmlNode) refs;
 // Now check all children for proper naming
 while (true) {
 if (refs.NodeType == XPathNodeType.Element) {
-Boolean checkit;
+Boolean nameMatches;
 if (uri == null) {
 // Without a URI the qualified Name is compared, so a prefixed child matches only when the prefix
 // is written in the argument too.
-checkit = wildcard || refs.Name.Equals(name);
+nameMatches = wildcard || refs.Name.Equals(name);
 }
 else {
-checkit = uri.Equals(refs.NamespaceURI) && (wildcard || refs.LocalName.Equals(name));
+nameMatches = uri.Equals(refs.NamespaceURI) && (wildcard || refs.LocalName.Equals(name));
 }
-if (checkit) {
+if (nameMatches) {
 XmlNode refNode = n.GetNode();
 ////
 // Dereference the ref
