@@ -112,9 +112,9 @@ namespace BrileRix.Xmlaccess.XPath
 				while (it.HasNext())				{
 					JSystem.Out.Println("prefix " + Framework.Support.ToString(it.Next()));
 				}
-				IJIterator doit = tree.GetAllDocNames().Iterator();
-				while (doit.HasNext())				{
-					JSystem.Out.Println("document " + Framework.Support.ToString(doit.Next()));
+				IJIterator docIt = tree.GetAllDocNames().Iterator();
+				while (docIt.HasNext())				{
+					JSystem.Out.Println("document " + Framework.Support.ToString(docIt.Next()));
 				}
 				// Without the prompt flag the loop runs exactly once.
 				isDone = !doPrompt;
