@@ -522,14 +522,14 @@ internal class StandardPrimaryIndex : AbstractLogFile, System.IComparable {
 	}
 	
 	public virtual bool RefreshIndex() {
-		bool cameReal = false;
+		bool reloaded = false;
 		// Reloads only when the file changed since the last Init or write; returns whether it
 		// reloaded, not whether Init succeeded.
 		if (File.LastModified() > LastModifiedTime) {
 			Init();
-			cameReal = true;
+			reloaded = true;
 		}
-		return cameReal;
+		return reloaded;
 	}
 
 } // class StandardPrimaryIndex
