@@ -17,8 +17,8 @@ internal static XNodeSet MakeDocument(String text, DocumentFinder finder) {
 try {
 // Any failure to parse the text is rethrown as XsltException so the transform reports it with its
 // own message.
-DocumentInstance tvd = DocumentInstanceFactory.Create(text, false);
-XPathNodeIterator iter = Iterators.GetSingletonIterator(tvd.GetDOM().CreateNavigator());
+DocumentInstance doc = DocumentInstanceFactory.Create(text, false);
+XPathNodeIterator iter = Iterators.GetSingletonIterator(doc.GetDOM().CreateNavigator());
 return new XNodeSet(iter);
 } catch (Exception e) {
 throw new XsltException(e.Message, e);
