@@ -819,12 +819,12 @@ namespace BrileRix.XmlSchema.Vmap
 			XmlNode child = node.FirstChild;
 			while (child != null)
 			{
-				if (NodeSupport.GetNodeType(child) == 1)
+				if (NodeSupport.GetNodeType(child) == NodeSupport.ELEMENT_NODE)
 				{
 					VNode childvnode = new VNode();
 					childvnode.BuildFromXML(this, (XmlElement) child);
 				}
-				else if (NodeSupport.GetNodeType(child) == 3)
+				else if (NodeSupport.GetNodeType(child) == NodeSupport.TEXT_NODE)
 				{
 					// Text node?  Add inner text of this node to this xnode
 					string text = DOM.GetTrimmedText(node);
@@ -984,7 +984,7 @@ namespace BrileRix.XmlSchema.Vmap
 			XmlNode child = node.FirstChild;
 			while (child != null)
 			{
-				if (NodeSupport.GetNodeType(child) == 1)
+				if (NodeSupport.GetNodeType(child) == NodeSupport.ELEMENT_NODE)
 				{
 					if (child is XmlElement)
 					{
@@ -1005,7 +1005,7 @@ namespace BrileRix.XmlSchema.Vmap
 						childvnode.BuildMap(this, child);
 					}
 				}
-				else if (NodeSupport.GetNodeType(child) == 3)
+				else if (NodeSupport.GetNodeType(child) == NodeSupport.TEXT_NODE)
 				{
 					// Text node?  Add inner text of this node to this xnode
 					string text = DOM.GetTrimmedText(node);
