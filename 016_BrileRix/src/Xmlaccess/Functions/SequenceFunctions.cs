@@ -185,7 +185,7 @@ namespace BrileRix.Xmlaccess.Functions
 
                 // Type codes up to 9 are handled as scalars, and any higher code is read as a
                 // sequence.
-                if (args[0].GetTypeCode() <= 9)
+                if (args[0].GetTypeCode() <= XPathObject.OBJECT)
                 {
                     M_scalar1 = args[0];
                 }
@@ -193,7 +193,7 @@ namespace BrileRix.Xmlaccess.Functions
                 {
                     M_sequence1 = args[0].AsSequence();
                 }
-                if (args[1].GetTypeCode() <= 9)
+                if (args[1].GetTypeCode() <= XPathObject.OBJECT)
                 {
                     M_scalar2 = args[1];
                 }

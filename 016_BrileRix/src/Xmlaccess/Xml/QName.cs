@@ -196,7 +196,7 @@ namespace BrileRix.Xmlaccess.Xml
 		{
 			// Type codes up to 9 are read as string-like values, and anything higher is read as a
 			// node set. The exact split depends on XPathObject's numbering.
-			if (xp.GetTypeCode() <= 9)
+			if (xp.GetTypeCode() <= XPathObject.OBJECT)
 			{
 				OriginalName = xp.AsString();
 				// Clark notation "{uri}local" is parsed without a context; any other string is
