@@ -14,10 +14,10 @@ namespace BrileRix.XmlSchema.Impl {
 			// The facet name is derived from the CLR class name by stripping "XmlSchema" and
 			// "Facet" and lowercasing the first letter; for example, XmlSchemaMaxLengthFacet gives
 			// "maxLength".
-			String tmp = Facet.GetType().Name;
-			String tmp1 = tmp.Substring(("XmlSchema").Length);
-			String tmp2 = tmp1.Substring(0,tmp1.Length-("Facet").Length);
-			return Char.ToLower(tmp2[0])+tmp2.Substring(1);
+			String className = Facet.GetType().Name;
+			String afterPrefix = className.Substring(("XmlSchema").Length);
+			String stem = afterPrefix.Substring(0,afterPrefix.Length-("Facet").Length);
+			return Char.ToLower(stem[0])+stem.Substring(1);
 		}
 
 		public String GetValue() {
