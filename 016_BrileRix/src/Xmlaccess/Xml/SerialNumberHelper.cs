@@ -54,21 +54,21 @@ namespace BrileRix.Xmlaccess.Xml
 			System.Boolean aresame = false;
 			// A missing attribute compares "" against a non-empty digest, so the result is false.
 			XmlAttribute sna = n.GetAttributeNode(AP_SERIAL_NUMBER);
-			System.String str2;
-			System.String str1;
-			str1 = "";
-			str2 = "";
+			System.String stored;
+			System.String computed;
+			computed = "";
+			stored = "";
 
 			if (sna != null)
 			{
-				str2 = sna.Value;
+				stored = sna.Value;
 			}
 
 			// The serial attribute is excluded from the byte stream, so recomputing it with the
 			// attribute present gives the same value as when it was set.
-			str1 = GenerateSerialNumber(n);
+			computed = GenerateSerialNumber(n);
 
-			aresame = str1.Equals(str2);
+			aresame = computed.Equals(stored);
 
 			return aresame;
 		}
@@ -206,19 +206,19 @@ namespace BrileRix.Xmlaccess.Xml
 
 		private static System.Byte[] GetFullName(XmlNode n)
 		{
-			System.String s1;
-			System.String s3 = NodeSupport.GetNamespaceURI(n);
-			if (s3 != null)
+			System.String fullName;
+			System.String nsUri = NodeSupport.GetNamespaceURI(n);
+			if (nsUri != null)
 			{
 				// The URI and local name are joined with no separator, so "urn:a" + "b" and "urn:"
 				// + "ab" give the same bytes.
-				s1 = s3 + n.LocalName;
+				fullName = nsUri + n.LocalName;
 			}
 			else
 			{
-				s1 = n.Name;
+				fullName = n.Name;
 			}
-			return StringSupport.GetBytes(s1);
+			return StringSupport.GetBytes(fullName);
 			
 		}
 	}
