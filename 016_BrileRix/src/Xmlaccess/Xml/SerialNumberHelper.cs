@@ -114,13 +114,13 @@ namespace BrileRix.Xmlaccess.Xml
 				System.String v = ((XmlCharacterData)n).Data;
 				if (v != null)
 				{
-					System.Boolean has_value1 = true;
+					System.Boolean hasValue = true;
 					// Whitespace-only text adds nothing, so indentation changes do not alter the
 					// serial. Concatenation has no separators, so moving text between adjacent
 					// nodes can give the same bytes.
 					v = v.Trim();
-					has_value1 = v.Length > 0;
-					if (has_value1)
+					hasValue = v.Length > 0;
+					if (hasValue)
 					{
 						b.Append(StringSupport.GetBytes(v));
 					}
@@ -135,10 +135,10 @@ namespace BrileRix.Xmlaccess.Xml
 				System.String v = ((XmlCharacterData)n).Data;
 				if (v != null)
 				{
-					System.Boolean has_value1 = true;
+					System.Boolean hasValue = true;
 					v = v.Trim();
-					has_value1 = v.Length > 0;
-					if (has_value1)
+					hasValue = v.Length > 0;
+					if (hasValue)
 					{
 						b.Append(StringSupport.GetBytes(v));
 					}
@@ -160,32 +160,32 @@ namespace BrileRix.Xmlaccess.Xml
 						// list changes the serial.
 						for (System.Int32 i = 0; i < AttrMap.Count; i ++)
 						{
-							XmlNode n2 = AttrMap.Item(i);
-							System.String s = NodeSupport.GetNamespaceURI(n2);
-							System.String s2 = "";
-							if (s != null)
+							XmlNode attr = AttrMap.Item(i);
+							System.String nsUri = NodeSupport.GetNamespaceURI(attr);
+							System.String attrName = "";
+							if (nsUri != null)
 							{
-								s2 = n2.LocalName;
+								attrName = attr.LocalName;
 							}
 							else
 							{
-								s2 = n2.Name;
+								attrName = attr.Name;
 							}
-							if (s2 != null)
+							if (attrName != null)
 							{
 								// Matches the unprefixed attribute name, or the local name of a
 								// namespaced one, so a namespaced attribute with local name
 								// apSerialNumber is skipped too.
-								if (!s2.Equals(AP_SERIAL_NUMBER))
+								if (!attrName.Equals(AP_SERIAL_NUMBER))
 								{
-									b.Append(GetFullName(n2));
-									System.String v = n2.Value;
-									System.Boolean has_value1 = true;
+									b.Append(GetFullName(attr));
+									System.String v = attr.Value;
+									System.Boolean hasValue = true;
 									// Unlike the text branches there is no null check here;
 									// attribute values are taken to be non-null.
 									v = v.Trim();
-									has_value1 = v.Length > 0;
-									if (has_value1)
+									hasValue = v.Length > 0;
+									if (hasValue)
 									{
 										b.Append(StringSupport.GetBytes(v));
 									}
