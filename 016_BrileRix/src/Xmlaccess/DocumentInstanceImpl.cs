@@ -146,8 +146,7 @@ namespace BrileRix.Xmlaccess
 
         internal static XmlDocument NewDocument()
         {
-			XmlDocument newDoc = NewXmlDocument();
-	        return newDoc;
+			return NewXmlDocument();
         }
 
 		public override XmlDocument GetDOM(){

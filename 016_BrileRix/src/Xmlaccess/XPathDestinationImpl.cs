@@ -118,8 +118,7 @@ namespace BrileRix.Xmlaccess
 
 			map.Invalidate(Document);
 
-			XmlElement e = Evaluate(docInst);
-			return e;
+			return Evaluate(docInst);
 		}
 
 		/// <summary>

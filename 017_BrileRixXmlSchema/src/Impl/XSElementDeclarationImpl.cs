@@ -58,8 +58,7 @@ namespace BrileRix.XmlSchema.Impl {
 		/// <returns>element type</returns>
 		public XSType GetElementType() {
 			if (IsReference()) {
-				XSType result =  GetReference().GetElementType();
-				return result;
+				return GetReference().GetElementType();
 			} 
 
 			Object type = Element.ElementType;

@@ -386,8 +386,7 @@ internal class StandardPrimaryIndex : AbstractLogFile, System.IComparable {
 				// A close index past the last entry means the id is newer than all entries, so
 				// nothing is returned.
 				if (closeIndex >= 0 && closeIndex < EntryCount) {
-					PrimaryIndexEntry pie = GetIndexEntry(closeIndex, data, input);
-					return pie;
+					return GetIndexEntry(closeIndex, data, input);
 				} else {
 					return null;
 				}

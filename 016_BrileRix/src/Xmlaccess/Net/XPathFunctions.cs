@@ -62,8 +62,7 @@ public override String LookupNamespace(String prefix) {
 // Atomising through the name table lets the base lookup match prefixes that were added as the same
 // string instances.
 String key = NameTable.Get(prefix);
-String result = base.LookupNamespace(key);
-return result;
+return base.LookupNamespace(key);
 }
 
 ////

@@ -438,8 +438,7 @@ namespace BrileRix.Xmlaccess.Utils {
     /// base.Clone is MemberwiseClone, so the copy keeps the same Target and Context.
     /// </summary>
     public override object Clone() {
-      BoundErrorList retVal = (BoundErrorList) base.Clone();
-      return retVal;
+      return (BoundErrorList) base.Clone();
     }
     public override void ClearErrors() {
       Target.ClearErrors();

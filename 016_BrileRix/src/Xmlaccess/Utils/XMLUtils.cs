@@ -234,8 +234,7 @@ namespace BrileRix.Xmlaccess.Utils
             }
 
             if(nodeName == null) {
-              SystemException e = new SystemException("nodeName should not be null!");
-              throw e;
+              throw new SystemException("nodeName should not be null!");
             }
 
             /* Replace the previous component with this node's name and
@@ -557,8 +556,7 @@ namespace BrileRix.Xmlaccess.Utils
             Object o = it.NextElement();
             if (o is String) result.Add(o);
             else {
-              ArgumentException ex = new ArgumentException("m_asixnames.keys() should only contain strings!");
-              throw ex;
+              throw new ArgumentException("m_asixnames.keys() should only contain strings!");
             }
           }
 
@@ -575,8 +573,7 @@ namespace BrileRix.Xmlaccess.Utils
         /// <returns>True, if no inherited namespaces; false otherwise</returns>
         public static bool CheckForInheritedNamespace(XmlNode n, ErrorList errs) {
           JArrayList prefixList = new JArrayList();
-          bool ret = CheckInheritedNS(n, prefixList, errs);
-          return ret;
+          return CheckInheritedNS(n, prefixList, errs);
         }
 
         /// <summary>

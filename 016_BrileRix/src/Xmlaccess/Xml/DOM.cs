@@ -37,8 +37,7 @@ namespace BrileRix.Xmlaccess.Xml
 				XPathExpression xpath = null;
 				xpath = XPathExpressionFactory.Create(s, new Namespace());
 				XPathObject o = document.Evaluate(xpath, d);
-				NodeIterator it = o.AsNodeSet();
-				return it;
+				return o.AsNodeSet();
 			}
 			catch (System.Threading.ThreadAbortException)
 			{

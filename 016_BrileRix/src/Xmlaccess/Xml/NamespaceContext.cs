@@ -149,8 +149,7 @@ namespace BrileRix.Xmlaccess.Xml
 		{
 			
 			System.String prefix = GetPrefix(ns, inprefix);
-			System.String qname = System.String.Concat(prefix, ":", local);
-			return qname;
+			return System.String.Concat(prefix, ":", local);
 		}
 
 		/// <summary>
