@@ -806,26 +806,26 @@ namespace BrileRix.Timerutil {
 			    SCHEDULE_TAG_STOPTIME, schedInfo.GetStopTime());
 			nErrors += ProcessPattern(errList,
 			    schedInfo.GetSchedulePatterns(), schedElm, tmrName, SCHEDULE_TAG_SECOND,
-			    SchedulePattern.SECONDS_PATTERN, 0, 59);
+			    SchedulePattern.SECONDS_PATTERN, SchedulePattern.MIN_SECOND, SchedulePattern.MAX_SECOND);
 			nErrors += ProcessPattern(errList,
 			    schedInfo.GetSchedulePatterns(), schedElm, tmrName, SCHEDULE_TAG_MINUTE,
-			    SchedulePattern.MINUTES_PATTERN, 0, 59);
+			    SchedulePattern.MINUTES_PATTERN, SchedulePattern.MIN_MINUTE, SchedulePattern.MAX_MINUTE);
 			nErrors += ProcessPattern(errList,
 			    schedInfo.GetSchedulePatterns(), schedElm, tmrName, SCHEDULE_TAG_HOUR,
-			    SchedulePattern.HOURS_PATTERN, 0, 23);
+			    SchedulePattern.HOURS_PATTERN, SchedulePattern.MIN_HOUR, SchedulePattern.MAX_HOUR);
 			// Day of week accepts 0 through 7, eight values, so both ends may name the same day;
 			// day of month and month start at 1.
 			nErrors += ProcessPattern(errList,
 			    schedInfo.GetSchedulePatterns(), schedElm, tmrName, SCHEDULE_TAG_DAYOFWEEK,
-			    SchedulePattern.DAY_WEEK_PATTERN, 0, 7);
+			    SchedulePattern.DAY_WEEK_PATTERN, SchedulePattern.MIN_DOW, SchedulePattern.MAX_DOW);
 			nErrors += ProcessPattern(errList,
 			    schedInfo.GetSchedulePatterns(), schedElm, tmrName, SCHEDULE_TAG_DAYOFMONTH,
-			    SchedulePattern.DAY_MONTH_PATTERN, 1, 31);
+			    SchedulePattern.DAY_MONTH_PATTERN, SchedulePattern.MIN_DOM, SchedulePattern.MAX_DOM);
 			// Position 5 is skipped here; positions are passed as given to SchedulePattern and
 			// used as indexes into the pattern array.
 			nErrors += ProcessPattern(errList,
 			    schedInfo.GetSchedulePatterns(), schedElm, tmrName, SCHEDULE_TAG_MONTH,
-			    SchedulePattern.MONTHS_PATTERN, 1, 12);
+			    SchedulePattern.MONTHS_PATTERN, SchedulePattern.MIN_MONTH, SchedulePattern.MAX_MONTH);
 			// Year is bounded 0 to 3000 in this parser.
 			nErrors += ProcessPattern(errList,
 			    schedInfo.GetSchedulePatterns(), schedElm, tmrName, SCHEDULE_TAG_YEAR,
