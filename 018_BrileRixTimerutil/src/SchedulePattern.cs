@@ -329,7 +329,7 @@ namespace BrileRix.Timerutil
 		    // stays sorted for binary search over its full length. DEFAULT_CAPACITY extra slots
 		    // are added to cut down on later growth.
 		    int[] newarr = new int[len + DEFAULT_CAPACITY];
-		    Arrays.Fill(newarr, MNelems, newarr.Length, 3000+1);
+		    Arrays.Fill(newarr, MNelems, newarr.Length, MAX_PATTERN_VAL+1);
 		    JSystem.Arraycopy(MValues, 0, newarr, 0, MNelems);
 		    MValues = newarr;
 	    }
