@@ -90,25 +90,25 @@ namespace BrileRix.Timerutil
 	    {
 		    int pattVal = -1;
 		    switch (calDOW) {
-		    case 1:
+		    case JCalendar.SUNDAY:
 			    pattVal = 0;
 			    break;
-		    case 2:
+		    case JCalendar.MONDAY:
 			    pattVal = 1;
 			    break;
-		    case 3:
+		    case JCalendar.TUESDAY:
 			    pattVal = 2;
 			    break;
-		    case 4:
+		    case JCalendar.WEDNESDAY:
 			    pattVal = 3;
 			    break;
-		    case 5:
+		    case JCalendar.THURSDAY:
 			    pattVal = 4;
 			    break;
-		    case 6:
+		    case JCalendar.FRIDAY:
 			    pattVal = 5;
 			    break;
-        case 7:
+        case JCalendar.SATURDAY:
 			    pattVal = 6;
 			    break;
 		    }
