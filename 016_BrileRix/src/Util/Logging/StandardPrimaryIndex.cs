@@ -284,7 +284,7 @@ internal class StandardPrimaryIndex : AbstractLogFile, System.IComparable {
 			return null;
 		
 		// Each entry takes 24 bytes, so entry 3 starts at 12 + 3 * 24 = 84.
-		seeker.Seek((long)(HEADER_SIZE + (index * 24)));
+		seeker.Seek((long)(HEADER_SIZE + (index * PrimaryIndexEntry.BYTES_IN_STREAM)));
 		return PrimaryIndexEntry.ReadFromStream(data, index);
 	}
 	
@@ -454,13 +454,13 @@ internal class StandardPrimaryIndex : AbstractLogFile, System.IComparable {
 				long indexStart = input.GetFilePointer();
 				// Entry count comes from the bytes left after the header divided by 24; a partly
 				// written trailing entry is dropped by the integer division.
-				EntryCount = data.Available() / 24;
+				EntryCount = data.Available() / PrimaryIndexEntry.BYTES_IN_STREAM;
 				if (EntryCount > 0) {
 					First = Last = PrimaryIndexEntry.ReadFromStream(data, 0);
 					if (EntryCount > 1) {
 						// Seeks straight to the last whole entry rather than reading every entry
 						// in between.
-						input.Seek(indexStart + ((EntryCount - 1) * 24));
+						input.Seek(indexStart + ((EntryCount - 1) * PrimaryIndexEntry.BYTES_IN_STREAM));
 						Last = PrimaryIndexEntry.ReadFromStream(data, EntryCount - 1);
 					}
 				}
