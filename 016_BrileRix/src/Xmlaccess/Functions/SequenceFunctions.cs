@@ -116,7 +116,7 @@ namespace BrileRix.Xmlaccess.Functions
 
             public override int GetReturnType()
             {
-                return 3;
+                return XPathObject.STRING;
             }
 
             /// <summary>
@@ -176,7 +176,7 @@ namespace BrileRix.Xmlaccess.Functions
 
             public override int GetReturnType()
             {
-                return 11;
+                return XPathObject.SEQUENCE;
             }
 
             protected internal virtual void ProcessArgs(XPathObject[] args)
