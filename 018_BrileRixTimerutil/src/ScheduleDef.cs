@@ -348,7 +348,7 @@ namespace BrileRix.Timerutil {
 			JTimeZone stopZone = inquiryTime.GetTimeZone() == null ? 
 				JTimeZone.GetDefault() : inquiryTime.GetTimeZone();
 			ScheduleDate stopTime 
-				= new ScheduleDate(253402243200000L, stopZone);
+				= new ScheduleDate(TimerConsts.NEVER_MILLIS, stopZone);
 	
 			GetScheduledTimes(inquiryTime, stopTime, 
 						  scheduleTimes, scheduleStops, 1);
@@ -442,7 +442,7 @@ namespace BrileRix.Timerutil {
 			JTimeZone stopZone = inquiryTime.GetTimeZone() == null ? 
 				JTimeZone.GetDefault() : inquiryTime.GetTimeZone();
 			ScheduleDate stopTime 
-				= new ScheduleDate(253402243200000L, stopZone);
+				= new ScheduleDate(TimerConsts.NEVER_MILLIS, stopZone);
 			if(! isReverseDuration) {
 				// we need schedules which begin at or before the inquiry time
 				if (MStartTime.GetTime() <= inquiryTime.GetTime()) {
@@ -547,7 +547,7 @@ namespace BrileRix.Timerutil {
 					long prev = req.CalcPrevSchedTime(prevAlert);
 					// 253402243200000L is the sentinel for "no time"; a request with no earlier
 					// occurrence returns it, and no period is built for it.
-					if (prev != 253402243200000L) { // might be ONE_TIME
+					if (prev != TimerConsts.NEVER_MILLIS) { // might be ONE_TIME
 						ScheduleDate s = new ScheduleDate(prev, MStartTime.GetTimeZone());
 						long durationInMillis = MDuration.GetDurationInMillis(s);
 						ScheduleDate s2 = new ScheduleDate(s.GetTime() + durationInMillis, MStartTime.GetTimeZone());
@@ -610,11 +610,11 @@ namespace BrileRix.Timerutil {
 				ScheduledTimeRequest prevReq = GenPrevCronRequest(realStart, stop, MSchedOffs, 0);
 				if (prevReq != null) {
 					long prevAlert = prevReq.StartTime().GetTime();
-					long nextAlert = 253402243200000L;
+					long nextAlert = TimerConsts.NEVER_MILLIS;
 					if (nextReq != null) {
 						nextAlert = nextReq.StartTime().GetTime();
 					}
-					if (prevAlert < nextAlert && prevAlert != 253402243200000L) {
+					if (prevAlert < nextAlert && prevAlert != TimerConsts.NEVER_MILLIS) {
 						ScheduleDate s = new ScheduleDate(prevAlert, MStartTime.GetTimeZone());
 						long durationInMillis = MDuration.GetDurationInMillis(s);
 						ScheduleDate s2 = new ScheduleDate(s.GetTime() + durationInMillis, MStartTime.GetTimeZone());
@@ -732,7 +732,7 @@ namespace BrileRix.Timerutil {
 						if (schedTime == null
 							|| schedTime.GetTime() > stop.GetTime()
 							|| schedTime.GetTime() == oldschedTime.GetTime()
-							|| schedTime.GetTime() == 253402243200000L) {
+							|| schedTime.GetTime() == TimerConsts.NEVER_MILLIS) {
 							tmpReqs.Add(req);
 							tmpSchedTimes.Add(oldschedTime);
 						} else {
@@ -963,7 +963,7 @@ namespace BrileRix.Timerutil {
 				long virtOffs) {
 			JDate d = ScheduleUtil.GetCronSchedTime(this, schedTime, stopTime, after, schedOffs);
 			// The sentinel means there is no such cron time, and null is returned for it.
-			return d.GetTime() == 253402243200000L ? null
+			return d.GetTime() == TimerConsts.NEVER_MILLIS ? null
 				 : new ScheduledTimeRequest(d, virtOffs);
 		}
 	
@@ -972,7 +972,7 @@ namespace BrileRix.Timerutil {
 				long schedOffs,
 				long virtOffs) {
 			JDate d = ScheduleUtil.GetCronSchedTime(this, schedTime, stopTime, false, schedOffs, -1);
-			return d.GetTime() == 253402243200000L ? null
+			return d.GetTime() == TimerConsts.NEVER_MILLIS ? null
 				 : new ScheduledTimeRequest(d, virtOffs);
 		}
 	
@@ -1066,7 +1066,7 @@ namespace BrileRix.Timerutil {
 			MStartTime = new ScheduleDate(0L, (JTimeZone) null);
 			// The stop time defaults to the far-future sentinel, so the schedule has no end unless
 			// a stop time is set.
-			MStopTime = new ScheduleDate(253402243200000L, (JTimeZone) null);
+			MStopTime = new ScheduleDate(TimerConsts.NEVER_MILLIS, (JTimeZone) null);
 			// There are eight pattern slots; index 4 is the hour, 6 is the day of month and 7 is
 			// the day of week.
 			MPatterns = new SchedulePattern[8];

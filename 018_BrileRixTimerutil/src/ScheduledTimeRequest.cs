@@ -61,7 +61,7 @@ namespace BrileRix.Timerutil
 
 		    // A stop time of exactly 253402243200000 ms is treated as no stop, so MStop stays null
 		    // and the schedule is open-ended.
-		    MStop = ( null!=stop && stop.GetTime()==253402243200000L )
+		    MStop = ( null!=stop && stop.GetTime()==TimerConsts.NEVER_MILLIS )
 			    ? null : stop;
 	    }
 
