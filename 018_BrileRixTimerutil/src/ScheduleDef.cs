@@ -276,9 +276,9 @@ namespace BrileRix.Timerutil {
 	                throw new AgentTimerException("schedule-enoimp", new object[] { MTimerName });
 	            }
 	            
-				// Cron requests always use the offset of pattern 2, and that offset is stored in
+				// Cron requests always use the offset of the hour pattern, and that offset is stored in
 				// MSchedOffs.
-				MSchedOffs = ScheduleUtil.CalcOffset(2,
+				MSchedOffs = ScheduleUtil.CalcOffset(SchedulePattern.HOURS_PATTERN,
 					    MPatterns, MTimerName);
 				ScheduledTimeRequest req;
 				req = GenNextCronRequest(start2, MStopTime, false, MSchedOffs, 0L);
@@ -600,7 +600,7 @@ namespace BrileRix.Timerutil {
 					throw new AgentTimerException("schedule-enoimp", new object[] { MTimerName });
 				}
 	
-				MSchedOffs = ScheduleUtil.CalcOffset(2, MPatterns, MTimerName);
+				MSchedOffs = ScheduleUtil.CalcOffset(SchedulePattern.HOURS_PATTERN, MPatterns, MTimerName);
 				ScheduledTimeRequest nextReq = GenNextCronRequest(realStart, stop, false, MSchedOffs, 0);
 				if (nextReq != null) {
 					requests.Add(nextReq);
