@@ -89,11 +89,11 @@ namespace BrileRix.Timerutil
 			if (MTimeZone == null) {
 				return(0);
 			}
-			int offsetInSeconds = MTimeZone.GetRawOffset();
+			int offsetInMillis = MTimeZone.GetRawOffset();
 			if (MTimeZone.InDaylightTime(forDate)) {
-				offsetInSeconds += 60 * 60 * 1000;
+				offsetInMillis += 60 * 60 * 1000;
 			}
-			return offsetInSeconds;
+			return offsetInMillis;
 		}
 
 		public override string ToString() {
