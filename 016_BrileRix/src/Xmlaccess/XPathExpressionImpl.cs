@@ -109,8 +109,8 @@ internal class XPathExpressionImpl : XPathExpression
 	{
 		
 		Antlr.Collections.AST t = new XPathTree(str).GetTree();
-		XPathTree.TreeTransformer treeT = new XPathTree.TreeTransformer(t, res);
-		treeT.TransformTree();
+		XPathTree.TreeTransformer transformer = new XPathTree.TreeTransformer(t, res);
+		transformer.TransformTree();
 		return XPathTree.MakeString(t);
 	}
 
