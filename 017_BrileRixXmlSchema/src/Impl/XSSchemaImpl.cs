@@ -47,17 +47,17 @@ namespace BrileRix.XmlSchema.Impl
 			//strip off trailing '/' because SOAP encodign namespace ends 
 			//with one, but the schema doesn't have it.
 			if (uri.EndsWith("/")) uri = uri.Remove(uri.Length-1,1);
-			string bi = (string)LOOKUP_BY_NS[uri];
-			if (bi != null)
+			string resourceName = (string)LOOKUP_BY_NS[uri];
+			if (resourceName != null)
 			{
 				Lgr.Fine("LoadSchema: Loading builtin schema "+uri);
-				Stream stream = Resources.GetResourceAsStream(bi,Type.GetType("BrileRix.XmlSchema.Impl.XSSchemaImpl")).NativeStream;
-				XmlSchema tmp = XmlSchema.Read(new XmlTextReader(stream),null);
+				Stream stream = Resources.GetResourceAsStream(resourceName,Type.GetType("BrileRix.XmlSchema.Impl.XSSchemaImpl")).NativeStream;
+				XmlSchema schema = XmlSchema.Read(new XmlTextReader(stream),null);
 				// Imports of the built-in copy are resolved too, but the SOAP encoding import is
 				// not forced in here, so loading the SOAP encoding copy cannot recurse into
 				// itself.
-				ResolveImports(tmp,"",false);
-				return tmp;
+				ResolveImports(schema,"",false);
+				return schema;
 			}
 			else
 				return null;
