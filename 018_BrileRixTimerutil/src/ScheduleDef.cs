@@ -361,14 +361,14 @@ namespace BrileRix.Timerutil {
 				ScheduleDate alert1 = null;
 				ScheduleDate alert2 = null;
 				for (int i = 0; i < scheduleTimes.Size(); i++) {
-					ScheduleDate tmp = (ScheduleDate)scheduleTimes.Get(i);
-					if (tmp.GetTime() <= inquiryTime.GetTime()) {
-						if(alert1==null || tmp.GetTime()>alert1.GetTime())
-							alert1 = tmp;
-					} else {  // tmp > inquiryTime
+					ScheduleDate candidate = (ScheduleDate)scheduleTimes.Get(i);
+					if (candidate.GetTime() <= inquiryTime.GetTime()) {
+						if(alert1==null || candidate.GetTime()>alert1.GetTime())
+							alert1 = candidate;
+					} else {  // candidate > inquiryTime
 						if(alert2==null)
 						{
-							alert2 = tmp;
+							alert2 = candidate;
 							break;
 						}
 					}
@@ -393,16 +393,16 @@ namespace BrileRix.Timerutil {
 				}
 				alert = isPrevious ? alert1 : alert2;
 			} else if (scheduleTimes.Size() == 1) {
-				ScheduleDate tmp = (ScheduleDate)scheduleTimes.Get(0);
+				ScheduleDate candidate = (ScheduleDate)scheduleTimes.Get(0);
 	
 				if (isPrevious) {
-					if (tmp.GetTime() <= inquiryTime.GetTime())
-						alert = tmp;
+					if (candidate.GetTime() <= inquiryTime.GetTime())
+						alert = candidate;
 				} else {
 					// With a single time, a time equal to the inquiry counts as both previous and
 					// next.
-					if (tmp.GetTime() >= inquiryTime.GetTime())
-						alert = tmp;
+					if (candidate.GetTime() >= inquiryTime.GetTime())
+						alert = candidate;
 				}
 			}
 	
