@@ -243,9 +243,9 @@ namespace BrileRix.Xmlaccess.Utils
                                                     name,
                                                     Name2});
                             }
-                            System.String tmp = CheckAttribute(parentName, attr1, attr2);
-                            if (tmp != NO_DIFFS)
-                                return tmp;
+                            System.String attrDiffs = CheckAttribute(parentName, attr1, attr2);
+                            if (attrDiffs != NO_DIFFS)
+                                return attrDiffs;
                         }
                         return ProcessChildren(parentName, first, second);
                 }
