@@ -279,25 +279,25 @@ namespace BrileRix.Xmlaccess
 			try
 			{
 				// source may have an XML declaration with encoding
-				XmlTextReader tmp = new XmlTextReader(src);
-				tmp.XmlResolver = null;
+				XmlTextReader textReader = new XmlTextReader(src);
+				textReader.XmlResolver = null;
 				Encoding detected = null;
 				// The first Read consumes the XML declaration so that Encoding reflects it. The
 				// stream is then rewound and parsed again with that encoding stated explicitly.
-				tmp.Read();
-				detected = tmp.Encoding;
+				textReader.Read();
+				detected = textReader.Encoding;
 
 				// reset and create the full reader
 				src.Seek(0, SeekOrigin.Begin);	
 				if (detected != null)
 				{
-					tmp = new XmlTextReader(new StreamReader(src, detected));
+					textReader = new XmlTextReader(new StreamReader(src, detected));
 				}
 				else
 				{
-					tmp = new XmlTextReader(src);
+					textReader = new XmlTextReader(src);
 				}
-				XmlReader reader = GetReader(tmp, features);
+				XmlReader reader = GetReader(textReader, features);
 				
 				doc.Load(reader);
 				
@@ -317,13 +317,13 @@ namespace BrileRix.Xmlaccess
 		
 		private static string LoadDocument(XmlDocument doc, string src, ParserFeatures features)
 		{
-			XmlTextReader tmp = new XmlTextReader(src);
+			XmlTextReader textReader = new XmlTextReader(src);
 			try
 			{
 			// This is taken before any node is read. When it is null, ExtractEncoding uses the
 			// declaration's encoding attribute instead.
-			Encoding detected = tmp.Encoding;
-			XmlReader reader = GetReader(tmp, features);
+			Encoding detected = textReader.Encoding;
+			XmlReader reader = GetReader(textReader, features);
 			
 			doc.Load(reader);
 			
@@ -334,7 +334,7 @@ namespace BrileRix.Xmlaccess
 			}
 			finally
 			{
-				tmp.Close();
+				textReader.Close();
 			}
 		}
 
