@@ -30,13 +30,13 @@ namespace BrileRix.Instruments
 		public const string ATTRIBUTE_KEYWORDS_LOCAL = "keywords";
 		public const string ATTRIBUTE_TYPE_LOCAL = "type";
 		private const string CLASS_LOCAL = "InstrumentElement";
-		private static readonly string CLASS_NAME = Support.ToString((object)"com.brilerix.util.instruments") + "." + Support.ToString((object)CLASS_LOCAL);
+		private static readonly string CLASS_NAME = Support.ToString("com.brilerix.util.instruments") + "." + Support.ToString(CLASS_LOCAL);
 		private static readonly TextManager Errors = Package.Errors;
 		protected internal static Logger M_logger = Logger.GetLogger(CLASS_NAME);
-		public static readonly string ATTRIBUTE_STATE = Support.ToString((object)"ap") + ":" + Support.ToString((object)ATTRIBUTE_STATE_LOCAL);
-		public static readonly string ATTRIBUTE_ALARMSTATES = Support.ToString((object)"ap") + ":" + Support.ToString((object)ATTRIBUTE_ALARMSTATES_LOCAL);
-		public static readonly string ATTRIBUTE_KEYWORDS = Support.ToString((object)"ap") + ":" + Support.ToString((object)ATTRIBUTE_KEYWORDS_LOCAL);
-		public static readonly string ATTRIBUTE_TYPE = Support.ToString((object)"ap") + ":" + Support.ToString((object)ATTRIBUTE_TYPE_LOCAL);
+		public static readonly string ATTRIBUTE_STATE = Support.ToString("ap") + ":" + Support.ToString(ATTRIBUTE_STATE_LOCAL);
+		public static readonly string ATTRIBUTE_ALARMSTATES = Support.ToString("ap") + ":" + Support.ToString(ATTRIBUTE_ALARMSTATES_LOCAL);
+		public static readonly string ATTRIBUTE_KEYWORDS = Support.ToString("ap") + ":" + Support.ToString(ATTRIBUTE_KEYWORDS_LOCAL);
+		public static readonly string ATTRIBUTE_TYPE = Support.ToString("ap") + ":" + Support.ToString(ATTRIBUTE_TYPE_LOCAL);
 	
 		public class InstrumentMap
 		{
@@ -126,7 +126,7 @@ namespace BrileRix.Instruments
 				elm = doc.CreateElement(qname.GetLocalname());
 
 				ElementSupport.SetAttributeNS(elm, "http://www.w3.org/2000/xmlns/", "xmlns:" +
-					Support.ToString((object)"ap"), "http://namespace.brilerix.com/amf");
+					Support.ToString("ap"), "http://namespace.brilerix.com/amf");
 			}
 			else
 			{
@@ -136,18 +136,18 @@ namespace BrileRix.Instruments
 					prefix = "tns";
 				}
 
-				elm = Xml_Mappings.XmlDocument.createElementNS(doc, qname.GetNamespace(), Support.ToString((object)prefix) +
-					":" + Support.ToString((object)qname.GetLocalname()));
+				elm = Xml_Mappings.XmlDocument.createElementNS(doc, qname.GetNamespace(), Support.ToString(prefix) +
+					":" + Support.ToString(qname.GetLocalname()));
 
 				ElementSupport.SetAttributeNS(elm, "http://www.w3.org/2000/xmlns/", "xmlns:" +
-					Support.ToString((object)prefix), qname.GetNamespace());
+					Support.ToString(prefix), qname.GetNamespace());
 
 				// The "ap" namespace is declared separately only when the element's own prefix is
 				// not already "ap". This avoids binding that prefix twice.
-				if (!prefix.Equals((object)"ap"))
+				if (!prefix.Equals("ap"))
 				{
 					ElementSupport.SetAttributeNS(elm, "http://www.w3.org/2000/xmlns/", "xmlns:" +
-						Support.ToString((object)"ap"), "http://namespace.brilerix.com/amf");
+						Support.ToString("ap"), "http://namespace.brilerix.com/amf");
 				}
 			}
 
@@ -248,12 +248,12 @@ namespace BrileRix.Instruments
 			// name exist.
 			if (uri != null && prefix != null)
 			{
-				cre.AddAttr("xmlns:" + Support.ToString((object)prefix), uri);
+				cre.AddAttr("xmlns:" + Support.ToString(prefix), uri);
 			}
 
-			if (prefix == null || !prefix.Equals((object)"ap"))
+			if (prefix == null || !prefix.Equals("ap"))
 			{
-				cre.AddAttr("xmlns:" + Support.ToString((object)"ap"), "http://namespace.brilerix.com/amf");
+				cre.AddAttr("xmlns:" + Support.ToString("ap"), "http://namespace.brilerix.com/amf");
 			}
 
 			cre.AddAttr(ATTRIBUTE_STATE, inst.GetState());
@@ -336,12 +336,12 @@ namespace BrileRix.Instruments
 				String prefix = GetPrefix(inst);
 				if (uri != null && prefix != null)
 				{
-					cre.AddAttr("xmlns:" + Support.ToString((object)prefix), uri);
+					cre.AddAttr("xmlns:" + Support.ToString(prefix), uri);
 				}
 
-				if (prefix == null || !prefix.Equals((object)"ap"))
+				if (prefix == null || !prefix.Equals("ap"))
 				{
-					cre.AddAttr("xmlns:" + Support.ToString((object)"ap"), "http://namespace.brilerix.com/amf");
+					cre.AddAttr("xmlns:" + Support.ToString("ap"), "http://namespace.brilerix.com/amf");
 				}
 
 				cre.AddAttr(ATTRIBUTE_STATE, inst.GetState());
