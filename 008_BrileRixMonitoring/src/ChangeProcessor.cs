@@ -14,7 +14,7 @@ namespace BrileRix.Monitoring{
  /// </summary>
  public class ChangeProcessor : ChangeListener
  {
-   private const String CLASS_LOCAL = "ChangeProcessor"; private static readonly String CLASS_NAME = ((String)("com.brilerix.agent.monitoring")) + "." + ((String)(CLASS_LOCAL));
+   private const String CLASS_LOCAL = "ChangeProcessor"; private static readonly String CLASS_NAME = "com.brilerix.agent.monitoring" + "." + CLASS_LOCAL;
    private static Logger M_logger = Logger.GetLogger(CLASS_NAME);
    private static TextManager Errors = Package.Errors;
 

@@ -24,7 +24,7 @@ namespace BrileRix.Monitoring {
  /// </summary>
  public class DocumentInstanceMember : InstrumentElement.IndexedInstDocument
  {
-   private const String CLASS_LOCAL = "DocumentInstanceMember"; private static readonly String CLASS_NAME = ((String)("com.brilerix.agent.monitoring")) + "." + ((String)(CLASS_LOCAL));
+   private const String CLASS_LOCAL = "DocumentInstanceMember"; private static readonly String CLASS_NAME = "com.brilerix.agent.monitoring" + "." + CLASS_LOCAL;
    private static Logger M_logger = Logger.GetLogger(CLASS_NAME);
    private static TextManager Errors = Package.Errors;
 
@@ -59,7 +59,7 @@ namespace BrileRix.Monitoring {
      ElementSupport.SetAttributeNS(root, "http://namespace.brilerix.com/amf",
                                    "ap:IsAnIndexedInstrument", isIndexed.ToString());
      newDoc.appendChild(root);
-     ((XmlElement)root).setAttribute("xmlns:" + ((String)("ap")), "http://namespace.brilerix.com/amf");
+     ((XmlElement)root).setAttribute("xmlns:" + "ap", "http://namespace.brilerix.com/amf");
 
      // create document instance from data template
      M_instsDoc = DocumentInstanceFactory.Create(newDoc, true);
@@ -137,7 +137,7 @@ namespace BrileRix.Monitoring {
        ElementSupport.SetAttributeNS(root, "http://namespace.brilerix.com/amf",
                                      "ap:IsAnIndexedInstrument", isIndexed.ToString());
        newDoc.appendChild(root);
-       ((XmlElement)root).setAttribute("xmlns:" + ((String)("ap")), "http://namespace.brilerix.com/amf");
+       ((XmlElement)root).setAttribute("xmlns:" + "ap", "http://namespace.brilerix.com/amf");
 
        // create document instance from data template
        DocumentInstance retVal = DocumentInstanceFactory.Create(newDoc, true);

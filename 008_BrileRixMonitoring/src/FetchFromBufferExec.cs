@@ -18,7 +18,7 @@ namespace BrileRix.Monitoring {
 /// only buffer entries added since then.
 /// </summary>
 public class FetchFromBufferExec : FunctionExecutor {
-  private const String CLASS_LOCAL = "FetchFromBufferExec"; private static readonly String CLASS_NAME = ((String)("com.brilerix.agent.monitoring")) + "." + ((String)(CLASS_LOCAL));
+  private const String CLASS_LOCAL = "FetchFromBufferExec"; private static readonly String CLASS_NAME = "com.brilerix.agent.monitoring" + "." + CLASS_LOCAL;
   private static Logger M_logger = Logger.GetLogger(CLASS_NAME);
   private static TextManager Errors = Package.Errors;
 
@@ -90,7 +90,7 @@ public class FetchFromBufferExec : FunctionExecutor {
           }
           // localname -> value pair
           XMLCreator serializer = new XMLCreator(false);
-          serializer.BeginElement(((String)("ap")) + ":fetchFromSnapshotBuffer");
+          serializer.BeginElement("ap" + ":fetchFromSnapshotBuffer");
           serializer.AddNamespaceAttr("ap", "http://namespace.brilerix.com/amf");
           serializer.AddAttr("name", docNameArg);
 
@@ -107,7 +107,7 @@ public class FetchFromBufferExec : FunctionExecutor {
 
             serializer.EndElement();
 
-            retVal = XPathObjectFactory.Create(((String) serializer.ToString()));
+            retVal = XPathObjectFactory.Create(serializer.ToString());
           }
 
           // store the newest record's time (FetchFromBuffer moved the timestamp to it), so that

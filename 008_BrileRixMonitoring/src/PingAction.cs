@@ -570,7 +570,7 @@ public class PingAction : BrileRix.AgentNS.Action {
         if ( IsAnyReference() ) {
             return Resolve().GetSynopsis();
         }
-		return ("ping " as String)+Support.ToString( M_pingTest.GetSynopsis() );
+		return "ping " + Support.ToString( M_pingTest.GetSynopsis() );
     }
 
     public override BrileRix.AgentNS.Action.Result Notify (Context ctx) {
