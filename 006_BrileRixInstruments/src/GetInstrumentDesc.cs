@@ -49,7 +49,7 @@ namespace BrileRix.Instruments {
 
         public virtual int GetReturnType () {
             // Return type code 10 matches the node set returned by GetInstrumentUIExec.
-            return 10;
+            return XPathObject.NODE_SET;
         }
 
         private const string FUNCTION_NAME = "getInstrument";

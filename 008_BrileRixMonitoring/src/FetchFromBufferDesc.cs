@@ -47,7 +47,7 @@ public class FetchFromBufferDesc : FunctionDescriptor {
   /// The return-type code 3 is read by the XPath function framework.
   /// </summary>
   public virtual int GetReturnType() {
-    return 3;
+    return XPathObject.STRING;
   }
 }
 }

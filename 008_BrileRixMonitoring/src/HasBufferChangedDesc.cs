@@ -50,7 +50,7 @@ namespace BrileRix.Monitoring
         /// </summary>
         public virtual int GetReturnType()
         {
-            return 1;
+            return XPathObject.BOOLEAN;
         }
     }
 }
