@@ -184,22 +184,22 @@ namespace BrileRix.Instruments
             if (!newValue.Equals (oldValue) &&
                 !oldValue.IsNaN () && !newValue.IsNaN ())
             {
-                // temp and toTemp hold the lower and higher of the two readings so the scan below
+                // lower and higher hold the two readings whichever way the value moved, so the scan below
                 // can run in ascending order either way.
-                bool upAvgDown = newValue.CompareTo(oldValue) > 0;
-                JDouble temp = oldValue;
-                JDouble toTemp = newValue;
-                if (!upAvgDown)
+                bool rising = newValue.CompareTo(oldValue) > 0;
+                JDouble lower = oldValue;
+                JDouble higher = newValue;
+                if (!rising)
                 {
-                    temp = newValue;
-                    toTemp = oldValue;
+                    lower = newValue;
+                    higher = oldValue;
                 }
                 if (loggable)
                     M_logger.Log(Level.FINEST,
                                  Errors.GetText("log-threshold-start",
-                                                temp,
-                                                toTemp,
-                                                new JBoolean(upAvgDown)));
+                                                lower,
+                                                higher,
+                                                new JBoolean(rising)));
                 // The tree map yields threshold values in ascending order, letting the scan stop
                 // once a value lies above the higher reading.
                 IJIterator iterator = M_valueThresholdMap.KeySet().Iterator();
@@ -212,20 +212,20 @@ namespace BrileRix.Instruments
                                      Errors.GetText("log-threshold-current",
                                                     threshold,
                                                     M_valueThresholdMap.Get(threshold)));
-                    int fromCompare = threshold.CompareTo(temp);
-                    int toCompare = threshold.CompareTo(toTemp);
+                    int fromCompare = threshold.CompareTo(lower);
+                    int toCompare = threshold.CompareTo(higher);
                     // A threshold strictly between the readings counts; one equal to a reading
                     // counts only when it equals the reading being moved to. For example, rising
                     // 10 to 20 includes thresholds 20 and 15 but not 10; falling 20 to 10 includes
                     // 10 but not 20.
                     if (fromCompare >= 0 && toCompare <= 0 &&
-                        (((fromCompare > 0 && toCompare < 0) || (fromCompare == 0 && !upAvgDown)
-                           || (toCompare == 0 && upAvgDown))))
+                        (((fromCompare > 0 && toCompare < 0) || (fromCompare == 0 && !rising)
+                           || (toCompare == 0 && rising))))
                     {
                         // Rising changes list names in ascending order; falling changes insert at
                         // the front so the list runs in the order the value crossed them, highest
                         // first.
-                        if (upAvgDown)
+                        if (rising)
                             result.Add(M_valueThresholdMap.Get(threshold));
                         else
                             result.Add(0,M_valueThresholdMap.Get(threshold));
@@ -236,7 +236,7 @@ namespace BrileRix.Instruments
                                                         new JInteger (fromCompare),
                                                         new JInteger (toCompare)));
                     }
-                    else if (threshold.CompareTo(toTemp) > 0)
+                    else if (threshold.CompareTo(higher) > 0)
                     {
                         passedNewValue = true;
                     }
