@@ -114,7 +114,7 @@ namespace BrileRix.Products.Deved.Model.Impl
 				return;
 			
 			// managed to unmanaged or unmanaged to managed
-			_managed = (bool) _deployment.GetAgent().SetManaged(this.GetFullName(), managed);
+			_managed = _deployment.GetAgent().SetManaged(this.GetFullName(), managed);
 
 			try
             {

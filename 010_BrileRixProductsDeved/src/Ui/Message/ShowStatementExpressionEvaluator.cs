@@ -800,7 +800,7 @@ namespace BrileRix.Products.Deved.Ui.Message {
                     return JInteger.ParseInt(arg);
                 }
                 else {
-                    return (int) new JDouble(arg).IntValue();
+                    return new JDouble(arg).IntValue();
                 }
             }
             

@@ -147,7 +147,7 @@ namespace BrileRix.Products.Deved.Ui.Message
 
         private const string NEXT_WITH_LOAD = "ssNext";
 
-        private IJList _expressions = (IJList)new JArrayList();
+        private IJList _expressions = new JArrayList();
         private ResultsHolder _results = null;
         private bool _missingData = false;
         private string _previousId = null;
@@ -422,7 +422,7 @@ namespace BrileRix.Products.Deved.Ui.Message
                         if (!_expressions.Contains(expr))
                         {
                             DevedLogger.GetLogger().Fine("Found historic expression from cookie [" + expr + "]");
-                            _expressions.Add((Object)expr);
+                            _expressions.Add(expr);
                         }
                     }
                     catch (Exception e)
