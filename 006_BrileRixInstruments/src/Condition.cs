@@ -341,8 +341,8 @@ namespace BrileRix.Instruments {
 
         private const string CLASS_LOCAL = "Condition";
         private static readonly string CLASS_NAME = 
-            "com.brilerix.util.instruments".ToString () + "."
-            + CLASS_LOCAL.ToString ();
+            "com.brilerix.util.instruments" + "."
+            + CLASS_LOCAL;
         private static TextManager Errors = Package.Errors;
 
         private bool M_hasInitialValue = false;

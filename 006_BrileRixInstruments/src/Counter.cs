@@ -217,8 +217,8 @@ namespace BrileRix.Instruments {
         //) interface Instrument
 
         private const string CLASS_LOCAL = "Counter";
-        private static readonly string CLASS_NAME = "com.brilerix.util.instruments".ToString () + "."
-            + CLASS_LOCAL.ToString ();
+        private static readonly string CLASS_NAME = "com.brilerix.util.instruments" + "."
+            + CLASS_LOCAL;
         private static TextManager Errors = Package.Errors;
 
         /// <summary>

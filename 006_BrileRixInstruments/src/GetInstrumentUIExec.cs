@@ -85,8 +85,8 @@ namespace BrileRix.Instruments {
         }
 
         private const string CLASS_LOCAL = "GetInstrumentUIExec";
-        private static readonly string CLASS_NAME = "com.brilerix.util.instruments".ToString () + "."
-            + CLASS_LOCAL.ToString ();
+        private static readonly string CLASS_NAME = "com.brilerix.util.instruments" + "."
+            + CLASS_LOCAL;
         private static Logger M_logger = Logger.GetLogger (CLASS_NAME);
         private static TextManager Errors = Package.Errors;
 
