@@ -55,9 +55,9 @@ namespace BrileRix.Products.Deved.Ui.Common {
 
             Samples = new JArrayList();
 
-            DocumentInstance document_Renamed = DocumentInstanceFactory.Create(samplesXML, false);
+            DocumentInstance document = DocumentInstanceFactory.Create(samplesXML, false);
 
-            XmlDocument XMLDoc = document_Renamed.GetDOM();
+            XmlDocument XMLDoc = document.GetDOM();
             // Takes the first child as the uimetrics root; a leading declaration or comment node
             // would break this.
             XmlNode uimetrics = XMLDoc.FirstChild;
