@@ -92,14 +92,14 @@ namespace BrileRix.Monitoring
                     {
                         // Scalar instruments are read from the shared instrument document rather
                         // than from a per-member document.
-                        InstrumentElement scalareID = (InstrumentElement)diManager.GetScalarMember().GetInstsMap().Get(instQName);
-                        if (scalareID != null)
+                        InstrumentElement scalarElement = (InstrumentElement)diManager.GetScalarMember().GetInstsMap().Get(instQName);
+                        if (scalarElement != null)
                         {
                             if (isLoggable)
                             {
                                 M_logger.Log(Level.FINER, Errors.GetText("working-on-scalar", new object[] { instQName, instQName.GetLocalname() }));
                             }
-                            XmlNode e = scalareID.GetElement();
+                            XmlNode e = scalarElement.GetElement();
                             docArray.Append(GetScalarInstrument(docCtx.GetDocumentFinder(), instQName));
                         }
                         else
