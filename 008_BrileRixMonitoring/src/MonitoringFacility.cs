@@ -162,8 +162,7 @@ namespace BrileRix.Monitoring
                 agentConfig.GetFacilityConfig("com.brilerix.monitoring");
             DocumentInstanceManager diManager = 
                 configurer.GetDocumentInstanceManager();
-            Instrument ap_return =  diManager.GetInstrument(name);
-            return  ap_return;
+            return diManager.GetInstrument(name);
 	    }
 
 	/**
