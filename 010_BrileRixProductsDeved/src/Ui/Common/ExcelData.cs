@@ -42,13 +42,13 @@ namespace BrileRix.Products.Deved.Ui.Common {
             // The offset is the sampling period in milliseconds; an unknown buffer id keeps the
             // 5000 ms default.
             switch (bufferId) {
-                case 0: // five minute buffer
+                case KomMetrics_Constants.SECONDS_BUFFER: // five minute buffer
                     offset = 5000;
                     break;
-                case 1: // one hour buffer
+                case KomMetrics_Constants.MINUTES_BUFFER: // one hour buffer
                     offset = 60000;
                     break;
-                case 2: // sixty hour buffer
+                case KomMetrics_Constants.HOURS_BUFFER: // sixty hour buffer
                     offset = 60 * 60000;
                     break;
             }
@@ -97,11 +97,11 @@ namespace BrileRix.Products.Deved.Ui.Common {
 
         private static String GetTimeScale(int bufferId) {
             switch (bufferId) {
-                case 0:
+                case KomMetrics_Constants.SECONDS_BUFFER:
                     return "5minute";
-                case 1:
+                case KomMetrics_Constants.MINUTES_BUFFER:
                     return "1hour";
-                case 2:
+                case KomMetrics_Constants.HOURS_BUFFER:
                     return "60hour";
                 default:
                     return "";
