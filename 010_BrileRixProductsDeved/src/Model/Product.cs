@@ -1156,7 +1156,7 @@ namespace BrileRix.Products.Deved.Model.Log.Impl
         /// The level stays -1 until the agent reports it, both when built with the parameterless
         /// constructor and for the rest of the object's life if DetermineLogLevel is never called.
         /// </summary>
-        private int _logLevel = -1;
+        private int _logLevel = KomLog_Constants.LOG_LEVEL_UNKNOWN;
 
         #region Constructors
         public KomLogImpl(KomWebServiceImpl komWebService)
@@ -1250,9 +1250,9 @@ namespace BrileRix.Products.Deved.Model.Log.Impl
             switch (logLevel)
             {
                 // Only the levels 0, 1 and 2 are accepted.
-                case 0:
-                case 1:
-                case 2:
+                case KomLog_Constants.LOG_LEVEL_NONE:
+                case KomLog_Constants.LOG_LEVEL_ALL:
+                case KomLog_Constants.LOG_LEVEL_FAULTS_ONLY:
                     // The agent is updated before the level is stored, so if sending the
                     // configuration throws, the old level is kept.
                     UpdateLogConfiguration(logLevel);

@@ -77,7 +77,7 @@ namespace BrileRix.Products.Deved.Model.Impl.Simple
         /// </summary>
         public override int GetLogLevel(string wsName)
         {
-            return 0;
+            return BrileRix.Products.Deved.Model.Log.KomLog_Constants.LOG_LEVEL_NONE;
         }
 
         public override void SendServiceConfiguration(string wsName, int logLevel)
