@@ -716,8 +716,8 @@ public abstract class Instrument {
         }
         
         public void CallMethod(string methodName, XPathObject[] @params) {
-            InstrumentType iter = this.GetInstrumentType();
-            InstrumentMethod m = iter.FindMethod(methodName);
+            InstrumentType type = this.GetInstrumentType();
+            InstrumentMethod m = type.FindMethod(methodName);
             if ((m == null)) {
                 throw new MethodCallException(Errors.GetText("no-method", methodName));
             }
