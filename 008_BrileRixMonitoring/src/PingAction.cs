@@ -625,7 +625,7 @@ public class PingAction : BrileRix.AgentNS.Action {
         
         String soapAction = null;
         
-        String message;
+        String localName;
         
         // The layout is decided before the loop, from whether any availabilityTest or target child
         // exists, so the order of the elements does not change how they are read.
@@ -648,13 +648,13 @@ public class PingAction : BrileRix.AgentNS.Action {
             // skipped.
             if ( NodeSupport.GetNodeType(kid) != NodeSupport.ELEMENT_NODE || 
                 !"http://namespace.brilerix.com/amf".Equals(NodeSupport.GetNamespaceURI(kid)) ||        
-                (null == (message = kid.LocalName)) ) {
+                (null == (localName = kid.LocalName)) ) {
                     kid = kid.NextSibling;
                     continue;
             }
 
             XmlElement elm = (XmlElement) kid;
-            if ( URI.Equals( message ) ) {
+            if ( URI.Equals( localName ) ) {
                 if ( newStyle ) {
                     MixedStyle( conf, elm, URI );
                 } 
@@ -669,7 +669,7 @@ public class PingAction : BrileRix.AgentNS.Action {
                     legacyURIText = conf.GetRequiredText(elm, "HTTP URI endpoint");
                 }
             }
-            else if ( SOAPACTION.Equals( message ) ) {
+            else if ( SOAPACTION.Equals( localName ) ) {
                 if ( newStyle ) {
                     MixedStyle( conf, elm, SOAPACTION );
                 }
@@ -682,7 +682,7 @@ public class PingAction : BrileRix.AgentNS.Action {
                     soapAction = conf.GetRequiredText(elm, "SOAP-Action header");
                 }
             }
-            else if ( MESSAGE.Equals( message ) ) {
+            else if ( MESSAGE.Equals( localName ) ) {
                 if ( newStyle ) {
                     MixedStyle( conf, elm, MESSAGE );
                 }   
@@ -690,7 +690,7 @@ public class PingAction : BrileRix.AgentNS.Action {
                     msg = (conf.GetRequiredText(elm, "ping message"));
                 }
             }
-            else if ( RESPONSE_PROC.Equals( message ) ) {
+            else if ( RESPONSE_PROC.Equals( localName ) ) {
                 if ( newStyle ) {
                     MixedStyle( conf, elm, RESPONSE_PROC );
                 }
@@ -712,7 +712,7 @@ public class PingAction : BrileRix.AgentNS.Action {
                     }
                 }
             }
-            else if ( TARGET.Equals( message ) ) {
+            else if ( TARGET.Equals( localName ) ) {
                 if ( newStyle ) {
                     // In the newer layout webServiceName must be empty or "*". Any other value is
                     // reported and the element is skipped.
@@ -737,7 +737,7 @@ public class PingAction : BrileRix.AgentNS.Action {
                     legacyTarget.Configure(conf, elm, !newStyle);
                 }
             }
-            else if ( AVAIL_TEST.Equals( message ) ) {
+            else if ( AVAIL_TEST.Equals( localName ) ) {
                 if ( newStyle ) {
                     this.M_pingTest = ParseAvailabilityTest(conf, elm);
                     hasAvailTest = true;
@@ -745,7 +745,7 @@ public class PingAction : BrileRix.AgentNS.Action {
                     MixedStyle( conf, elm, AVAIL_TEST );
                 }
             }
-            else if ( STATUS_REP.Equals( message ) ) {
+            else if ( STATUS_REP.Equals( localName ) ) {
                 if ( newStyle ) {
                     M_pingInstrument = ParseStatusReporting(conf, elm,  docManager);
                     hasSReporting = true;
