@@ -38,24 +38,24 @@ namespace BrileRix.Monitoring
         public virtual XPathObject Execute(XPathObject[] objects, DocumentFinder finder)
         {
             String arg = objects[0].AsString();
-            String M_contextID = null;
-            JTimestamp M_LastFetchTS = null;
+            String contextId = null;
+            JTimestamp lastFetchTimestamp = null;
 
             bool isLoggable = M_logger.IsLoggable(Level.FINER);
             XPathObject retVal = null;
             bool retAsBool = false;
             if (finder != null && finder.GetOwner() is Context)
             {
-                M_contextID = objects[1].AsString();
+                contextId = objects[1].AsString();
                 if (isLoggable)
                 {
-                    M_logger.Log(Level.FINER, "checking for data in buffer {0}", (object)M_contextID);
+                    M_logger.Log(Level.FINER, "checking for data in buffer {0}", (object)contextId);
                 }
                 // An empty caller id is treated as anonymous: nothing is read or stored, so every
                 // call with data returns true.
-                if (M_contextID.Equals(""))
+                if (contextId.Equals(""))
                 {
-                    M_contextID = null;
+                    contextId = null;
                 }
                 Context docCtx = (Context)finder.GetOwner();
                 BrileRix.AgentNS.AgentConfig aConfig = docCtx.GetConfig();
@@ -87,24 +87,24 @@ namespace BrileRix.Monitoring
                         if (sbh != null)
                         {
                             JTimestamp bufferTS = sbh.GetLastTS();
-                            String key = instQName.ToTraxString() + " " + M_contextID;
-                            if (M_contextID != null)
+                            String key = instQName.ToTraxString() + " " + contextId;
+                            if (contextId != null)
                             {
                                 lock (M_fetchContextID_Lock)
                                 {
-                                    M_LastFetchTS = (JTimestamp)M_fetchContextID.Get(key);
+                                    lastFetchTimestamp = (JTimestamp)M_fetchContextID.Get(key);
                                 }
                             }
                             // A buffer that has never received data (null timestamp) always
                             // reports false. Strict Before means an equal timestamp counts as
                             // unchanged.
-                            if (bufferTS != null && (M_LastFetchTS == null || M_LastFetchTS.Before(bufferTS)))
+                            if (bufferTS != null && (lastFetchTimestamp == null || lastFetchTimestamp.Before(bufferTS)))
                             {
                                 retAsBool = true;
                             }
                             // The timestamp is recorded even when the result is true, so the next
                             // call by the same id returns false until new data arrives.
-                            if (M_contextID != null && bufferTS != null)
+                            if (contextId != null && bufferTS != null)
                             {
                                 lock (M_fetchContextID_Lock)
                                 {
@@ -121,7 +121,7 @@ namespace BrileRix.Monitoring
             }
             if (isLoggable)
             {
-                M_logger.Log(Level.FINER, "returning {0} for id {1}", new object[] { (retAsBool == true ? "true" : "false"), M_contextID });
+                M_logger.Log(Level.FINER, "returning {0} for id {1}", new object[] { (retAsBool == true ? "true" : "false"), contextId });
             }
             // A non-Context finder falls through to false after logging.
             retVal = XPathObjectFactory.Create(retAsBool);
