@@ -64,7 +64,7 @@ namespace BrileRix.Monitoring
         }
 
         private IJList SetChangeActions(String rootName) {
-            bool isFiner = M_logger.IsLoggable(Level.FINEST);
+            bool isFinest = M_logger.IsLoggable(Level.FINEST);
 
             IJList actions = new JArrayList();
             // Searches all descendants of the instrument element, and only the first matching
@@ -84,7 +84,7 @@ namespace BrileRix.Monitoring
                     // An action that cannot be read is left out, so the list holds only actions
                     // that were built, in document order.
                     if (action != null) {
-                        if (isFiner) {
+                        if (isFinest) {
                             M_logger.Log(Level.FINEST, Errors.GetText("found-action"), rootName, action.GetName());
                         }
                         actions.Add(action);
