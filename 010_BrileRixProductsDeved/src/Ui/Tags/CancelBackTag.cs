@@ -43,13 +43,13 @@ namespace BrileRix.Products.Deved.Ui.Tags
             if (null != Id){
                 buffer.Append(" id=\"").Append(Id).Append("\"");
             }
-            string done = PageContext.GetTextOrKey("button.label.cancel");
+            string label = PageContext.GetTextOrKey("button.label.cancel");
             // This button submits nothing. onClick only moves the browser back one page in its
             // history.
             buffer.Append(" onmouseover=\"awpxHighlight(AWPX_TRUE, this);\"" +
                             " onmouseout=\"awpxHighlight(AWPX_FALSE, this);\""+
                             " class=\"").Append(CssClass).Append("\"").Append(" onClick=\"history.back();\"")
-                    .Append(">").Append(done).Append("</button>");
+                    .Append(">").Append(label).Append("</button>");
             this.Out.Write(buffer.ToString());
         }
     }

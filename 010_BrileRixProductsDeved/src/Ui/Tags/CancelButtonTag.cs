@@ -41,28 +41,28 @@ namespace BrileRix.Products.Deved.Ui.Tags
             AwpxHtmlFormTag formTag = PageContext.GetCurrentFormTag();
             string formId = formTag.GetId();
             // The action is always "cancel", unlike DoneButtonTag, which lets the action be set.
-            string doneAction = AwpxHtmlUtils.EncodeAction(GetPageHandler(), "cancel");
+            string cancelAction = AwpxHtmlUtils.EncodeAction(GetPageHandler(), "cancel");
             // The form id and action go between single quotes as they are. With form id "f1" this
             // gives awpxSubmitHandler(event,'f1','<encoded cancel action>','');
-            string doneJsCall = "awpxSubmitHandler(event," +
+            string cancelJsCall = "awpxSubmitHandler(event," +
                                  "'"+ formId +"'" +
-                                 ",'"+ doneAction +"'" +
+                                 ",'"+ cancelAction +"'" +
                                  ",'');";
             StringBuilder buffer = new StringBuilder();
             buffer.Append("<button");
             if (null != Id){
                 buffer.Append(" id=\"").Append(Id).Append("\"");
             }
-            string done = PageContext.GetTextOrKey("button.label.cancel");
+            string label = PageContext.GetTextOrKey("button.label.cancel");
             buffer.Append(" onmouseover=\"awpxHighlight(AWPX_TRUE, this);\"" +
                             " onmouseout=\"awpxHighlight(AWPX_FALSE, this);\"");
 
             buffer.Append(
-                    " onClick=\"" + doneJsCall +
+                    " onClick=\"" + cancelJsCall +
                     "\""+
                     " class=\"" + CssClass +
                     "\"" +
-                    ">" + done + "</button>"
+                    ">" + label + "</button>"
             );
             this.Out.Write(buffer.ToString());
         }
