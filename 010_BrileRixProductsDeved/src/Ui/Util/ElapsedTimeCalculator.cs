@@ -11,8 +11,8 @@ namespace BrileRix.Products.Deved.Ui.Util
         private const double MILLIS_PER_MINUTE = 60000.00; //        60 * 1000
 
         private long ElapsedTimeMillis = 0;
-        private long DaysElapsedMillis = 0;
-        private int HoursInDayElapsedMillis = 0;
+        private long DaysElapsed = 0;
+        private int HoursInDayElapsed = 0;
 
         /// <summary> Constructor for calculating elapsed time between current time and {@code startTime}. </summary>
         /// <param name="startTime"> the time to calculate elapsed time from; defaults to current time if null</param>
@@ -49,27 +49,27 @@ namespace BrileRix.Products.Deved.Ui.Util
         {
             // The result is truncated: 90,061,000 ms (1 d 1 h 1 min 1 s) gives 1. This call also
             // stores the whole days that the later getters subtract.
-            DaysElapsedMillis = (long) (ElapsedTimeMillis/MILLIS_PER_DAY);
-            return (int) DaysElapsedMillis;
+            DaysElapsed = (long) (ElapsedTimeMillis/MILLIS_PER_DAY);
+            return (int) DaysElapsed;
         }
 
         public virtual int GetElapsedHoursInDay()
         {
-            // This relies on DaysElapsedMillis set by GetElapsedDays. Call days, hours and minutes
+            // This relies on DaysElapsed set by GetElapsedDays. Call days, hours and minutes
             // in that order, or whole days stay in the count. For 90,061,000 ms, 3,661,000 ms
             // remain, giving 1 hour.
-            HoursInDayElapsedMillis = (int) (
-                (ElapsedTimeMillis - DaysElapsedMillis*MILLIS_PER_DAY)/MILLIS_PER_HOUR
+            HoursInDayElapsed = (int) (
+                (ElapsedTimeMillis - DaysElapsed*MILLIS_PER_DAY)/MILLIS_PER_HOUR
                 );
-            return HoursInDayElapsedMillis;
+            return HoursInDayElapsed;
         }
 
         public virtual int GetElapsedMinutesInHour()
         {
             double elapsedMinutes = (
             (ElapsedTimeMillis - 
-                (DaysElapsedMillis * MILLIS_PER_DAY) -
-                (HoursInDayElapsedMillis * MILLIS_PER_HOUR)) / MILLIS_PER_MINUTE
+                (DaysElapsed * MILLIS_PER_DAY) -
+                (HoursInDayElapsed * MILLIS_PER_HOUR)) / MILLIS_PER_MINUTE
             );
             // Minutes are rounded rather than truncated, so a remainder of 59 min 30 s returns 60.
             int minutesInHour = (int) Math.Round(elapsedMinutes);
