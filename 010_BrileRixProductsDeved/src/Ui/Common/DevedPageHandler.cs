@@ -88,21 +88,18 @@ namespace BrileRix.Products.Deved.Ui.Common {
 			// "pagehandler" is tried before "handler" so that a name ending in PageHandler loses
 			// the whole suffix, not just "handler".
 			int idx = fullName.IndexOf("pagehandler");
-			bool cond = idx == -1;
-			if (!cond) {
+			if (idx != -1) {
 				fullName = StringSupport.Substring(fullName, 0, idx);
 			} else {
 				idx = fullName.IndexOf("handler");
-				cond = idx == -1;
-				if (!cond) {
+				if (idx != -1) {
 					fullName = StringSupport.Substring(fullName, 0, idx);
 				}
 			}
 			// Stripping the namespace after the cut means only the short class name remains, for
 			// example "a.b.samplepagehandler" becomes "sample".
 			idx = fullName.LastIndexOf(".");
-			cond = idx == -1;
-			if (!cond) {
+			if (idx != -1) {
 				fullName = BrileRix.System_Mappings.String.substring(fullName, idx + 1);
 			}
 			return fullName;
