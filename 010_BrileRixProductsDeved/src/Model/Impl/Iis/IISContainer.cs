@@ -72,14 +72,14 @@ namespace BrileRix.Products.Deved.Model.Impl.Iis {
 	    // Removal happens only after the whole walk, once child relationships between deployments
 	    // are known.
 	    for(IJIterator dep = GetDeployments().Iterator(); dep.HasNext(); ) {
-                IISDeployment iisPlan = (IISDeployment) dep.Next();
+                IISDeployment iisdep = (IISDeployment) dep.Next();
                 // Only applications that contain other discovered applications are demoted; each
                 // one is removed and re-recorded as undiscovered under its own id with a message
                 // naming it.
-                if ( iisPlan.HasChildDeployments() ) {
-                    RemoveDeployment( iisPlan );
-                    var comp = new KomUndiscoveredDeploymentImpl( iisPlan.GetId() );
-                    comp.AddMessage( "Deployments containing nested deployments are not supported: " + iisPlan.GetFullName() );
+                if ( iisdep.HasChildDeployments() ) {
+                    RemoveDeployment( iisdep );
+                    var comp = new KomUndiscoveredDeploymentImpl( iisdep.GetId() );
+                    comp.AddMessage( "Deployments containing nested deployments are not supported: " + iisdep.GetFullName() );
                     AddUndiscoveredDeployment( comp );
                 }
             }
