@@ -337,14 +337,14 @@ public class KomQueryImpl : KomQuery {
 
       // The historyLimits element holds the log's first and last message times; when it is missing
       // both stay 0, which the result later reads as definite truncation.
-      XPathExpression ragl = XPathExpressionFactory.Create( "//ap:historyLimits" , (NamespaceResolver)ns );
-      XPathExpression ex = XPathExpressionFactory.Create ( "//ap:exchange" , (NamespaceResolver)ns );
+      XPathExpression limitsExpr = XPathExpressionFactory.Create( "//ap:historyLimits" , (NamespaceResolver)ns );
+      XPathExpression exchangeExpr = XPathExpressionFactory.Create ( "//ap:exchange" , (NamespaceResolver)ns );
 
       // Log start/end time info.
       long startLogTime = 0;
       long endLogTime = 0;
-      XPathObject ragv = agentRes.Evaluate ( ragl );
-      NodeIterator itr = (NodeIterator) ragv.AsNodeSet ();
+      XPathObject limitsResult = agentRes.Evaluate ( limitsExpr );
+      NodeIterator itr = (NodeIterator) limitsResult.AsNodeSet ();
       XmlElement el = (XmlElement)itr.NextNode ();
       if ( el != null )
       {
@@ -365,9 +365,9 @@ public class KomQueryImpl : KomQuery {
         }
       }
 
-      XPathObject agentV = agentRes.Evaluate ( ex );
+      XPathObject exchangesResult = agentRes.Evaluate ( exchangeExpr );
 
-      NodeIterator nodeIter = (NodeIterator) agentV.AsNodeSet ();
+      NodeIterator nodeIter = (NodeIterator) exchangesResult.AsNodeSet ();
       for ( XmlElement elem = (XmlElement)nodeIter.NextNode (); elem != null; elem = (XmlElement) nodeIter.NextNode ()) {
         string id        = elem.GetAttribute ("messageID" , "http://namespace.brilerix.com/amf");
         string username  = elem.GetAttribute ("userName" , "http://namespace.brilerix.com/amf");
