@@ -85,9 +85,9 @@ namespace BrileRix.Products.Deved.Model.Impl.Simple
             JInputStream inputStream = new JFileInputStream(modelLocation);
 
             DocumentInstance di = DocumentInstanceFactory.Create(inputStream, false);
-            NamespaceMap h = new NamespaceMap();
+            NamespaceMap namespaces = new NamespaceMap();
 
-            XPathExpression xpe = XPathExpressionFactory.Create("/Container", h);
+            XPathExpression xpe = XPathExpressionFactory.Create("/Container", namespaces);
             var xop = di.Evaluate(xpe);
             // Assumes a root Container element; without one, node is null and reading its
             // attributes throws.
@@ -95,7 +95,7 @@ namespace BrileRix.Products.Deved.Model.Impl.Simple
             SetId(node.GetAttribute("name"));
             string agentString = node.GetAttribute("agent");
 
-            xpe = XPathExpressionFactory.Create("/Container/Deployment", h);
+            xpe = XPathExpressionFactory.Create("/Container/Deployment", namespaces);
             xop = di.Evaluate(xpe);
             var iter = xop.AsNodeSet();
             for (;;)
@@ -123,7 +123,7 @@ namespace BrileRix.Products.Deved.Model.Impl.Simple
                 AddDeployment(dep);
 
                 // Service
-                xpe = XPathExpressionFactory.Create("./WebService", h);
+                xpe = XPathExpressionFactory.Create("./WebService", namespaces);
                 // Relative XPath evaluated against this deployment, so only its own WebService
                 // elements match.
                 xop = di.Evaluate(xpe, deploy);
@@ -140,7 +140,7 @@ namespace BrileRix.Products.Deved.Model.Impl.Simple
                     dep.AddWebService(srvc);
 
                     // Operations
-                    xpe = XPathExpressionFactory.Create("./Operation", h);
+                    xpe = XPathExpressionFactory.Create("./Operation", namespaces);
                     xop = di.Evaluate(xpe, svc);
                     var iter3 = xop.AsNodeSet();
                     for (;;)
