@@ -109,13 +109,13 @@ namespace BrileRix.Products.Deved.Model.Impl.Simple
             // gets a bound of 0.
             switch (bucket)
             {
-                case 0:
+                case KomMetrics_Constants.SECONDS_BUFFER:
                     inc = 5000;	// 5 sec
                     break;
-                case 1:
+                case KomMetrics_Constants.MINUTES_BUFFER:
                     inc = 60000;	// 1 min
                     break;
-                case 2:
+                case KomMetrics_Constants.HOURS_BUFFER:
                     inc = 3600000;	// 1 hour
                     break;
             }
