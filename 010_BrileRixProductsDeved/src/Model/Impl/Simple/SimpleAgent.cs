@@ -95,13 +95,13 @@ namespace BrileRix.Products.Deved.Model.Impl.Simple
             int allRespTime = 0;
             int steps = 1;
 
-            long frag = lastRequested;
+            long end = lastRequested;
             // A zero lastRequested means a first fetch, so 60 samples are produced ending at now.
             // Otherwise one sample follows lastRequested.
-            if (frag == 0)
+            if (end == 0)
             {	// first fetch for bucket
                 steps = 60;	// go back an hour
-                frag = JSystem.CurrentTimeMillis();
+                end = JSystem.CurrentTimeMillis();
             }
 
             int inc = 0;	// delta change per sample
@@ -122,10 +122,10 @@ namespace BrileRix.Products.Deved.Model.Impl.Simple
 
             // For example, bucket 1 on first fetch gives 60 × 60000 = 3600000 ms, so sampling
             // starts one hour back.
-            long tfrag = frag - steps * inc;
+            long sampleTime = end - steps * inc;
 
             // Seeded from the time, so the same lastRequested always produces the same samples.
-            JRandom rndm = new JRandom(frag);
+            JRandom rndm = new JRandom(end);
             // Bucket 1 gives at most 60 faults and 600 messages per sample.
             int max_faults = inc / 1000;
             int max_count = inc / 100;
@@ -150,14 +150,14 @@ namespace BrileRix.Products.Deved.Model.Impl.Simple
                 int count = rndm.NextInt(max_count);
 
                 samples.Append("<value faults=\""+faults+"\" avgResp=\""+resp+"\" maxResp=\"" + max +
-                               "\" count=\""+count+"\" timestamp=\"" + tfrag + "\" />\n");
+                               "\" count=\""+count+"\" timestamp=\"" + sampleTime + "\" />\n");
 
                 // These totals are computed but never written to the output.
                 allFaults += faults;
                 allMatched += count;
                 allRespTime += resp * count;
 
-                tfrag = tfrag + inc;
+                sampleTime = sampleTime + inc;
             }
 
             // end of aggregate data samples
