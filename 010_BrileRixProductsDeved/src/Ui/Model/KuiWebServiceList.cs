@@ -114,9 +114,9 @@ namespace BrileRix.Products.Deved.Ui.Model {
 						return 1;
 					}
 				}
-				string lefts = KuiWebService.GetDisplayNameWithPath(left);
-				string rights = KuiWebService.GetDisplayNameWithPath(right);
-				return string.Compare(lefts, rights, true);
+				string leftName = KuiWebService.GetDisplayNameWithPath(left);
+				string rightName = KuiWebService.GetDisplayNameWithPath(right);
+				return string.Compare(leftName, rightName, true);
 			}
 		}
 	}
