@@ -413,12 +413,12 @@ namespace BrileRix.Products.Deved.Ui.Message
             for (int i = 0; i <= HISTORY_DEPTH; i++)
             {
                 String key = GetHistoryPrefix() + i;
-                String ec = GetRequestContext().GetCookie(key);
-                if (ec != null)
+                String encoded = GetRequestContext().GetCookie(key);
+                if (encoded != null)
                 {
                     try
                     {
-                        String expr = StringSupport.CreateString(Radix64.Radix64ToBytes(ec));
+                        String expr = StringSupport.CreateString(Radix64.Radix64ToBytes(encoded));
                         if (!_expressions.Contains(expr))
                         {
                             DevedLogger.GetLogger().Fine("Found historic expression from cookie [" + expr + "]");
@@ -436,17 +436,17 @@ namespace BrileRix.Products.Deved.Ui.Message
         private void LoadExpressionsFromSession()
         {
             String key = GetHistoryPrefix();
-            IJList o = (IJList)GetRequestContext().GetSessionAttribute(key);
-            if (o != null)
+            IJList history = (IJList)GetRequestContext().GetSessionAttribute(key);
+            if (history != null)
             {
-                IJIterator iterator = o.Iterator();
+                IJIterator iterator = history.Iterator();
                 for (int index = 0; iterator.HasNext(); index++)
                 {
-                    String ec = (String)iterator.Next();
-                    if (!_expressions.Contains(ec))
+                    String expr = (String)iterator.Next();
+                    if (!_expressions.Contains(expr))
                     {
-                        DevedLogger.GetLogger().Fine("Found historic expression from session [" + ec + "]");
-                        _expressions.Add(ec);
+                        DevedLogger.GetLogger().Fine("Found historic expression from session [" + expr + "]");
+                        _expressions.Add(expr);
                     }
                     // Stops once HISTORY_DEPTH entries are present. Because the active expression
                     // may already be in the list, the session can add fewer.
@@ -475,7 +475,7 @@ namespace BrileRix.Products.Deved.Ui.Message
 
         private void SaveExpressionsToCookies()
         {
-            AwpxResponse respond = GetRequestContext().GetResponse();
+            AwpxResponse response = GetRequestContext().GetResponse();
             int last = _expressions.Size() - 1;
             JDate now = new JDate();
             // A date ten seconds in the past is used as the expiry when a cookie should be
@@ -490,7 +490,7 @@ namespace BrileRix.Products.Deved.Ui.Message
                 String key = GetHistoryPrefix() + index;
                 String expr = (String)_expressions.Get(index);
                 DevedLogger.GetLogger().Fine("Saving expression in cookie " + index + " [" + Support.ToString(expr) + "]");
-                String string_val = Radix64.BytesToRadix64(StringSupport.GetBytes(expr));
+                String encoded = Radix64.BytesToRadix64(StringSupport.GetBytes(expr));
                 JDate time = future;
                 if (GetRequestContext().GetRawParameter(PARAM_CLEAR_COOKIES) != null)
                 {
@@ -502,7 +502,7 @@ namespace BrileRix.Products.Deved.Ui.Message
                 {
                     time = past;
                 }
-                respond.AddCookie(key, string_val, time);
+                response.AddCookie(key, encoded, time);
             }
         }
 
