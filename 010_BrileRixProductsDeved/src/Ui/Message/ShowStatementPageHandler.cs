@@ -906,10 +906,10 @@ namespace BrileRix.Products.Deved.Ui.Message
                     IJList list = _results.GetResults();
                     // Clamps the end of the visible slice to the loaded results. For example,
                     // begin 50, end 100 and 73 loaded gives SubList(50, 73).
-                    int end1 = end < list.Size()
+                    int lastIndex = end < list.Size()
                             ? end - 1
                             : list.Size() - 1;
-                    GetMessageList().SetExchanges(list.SubList(begin, end1 + 1));
+                    GetMessageList().SetExchanges(list.SubList(begin, lastIndex + 1));
                 }
                 else
                 {
