@@ -241,7 +241,7 @@ namespace BrileRix.Instruments
 		public static void CreateElement(Instrument inst, String uri, XMLCreator cre)
 		{
 			String name = inst.GetName();
-			int elm = cre.BeginElement(name);
+			cre.BeginElement(name);
 
 			String prefix = GetPrefix(inst);
 			// The instrument's own prefix is declared only when both a uri and a prefix in the
@@ -331,7 +331,7 @@ namespace BrileRix.Instruments
 			if (add && inst.IsThereValueChangeAfterReset(false)) 
 			{
 				String name = inst.GetName();
-				int elm = cre.BeginElement(name);
+				cre.BeginElement(name);
 
 				String prefix = GetPrefix(inst);
 				if (uri != null && prefix != null)
