@@ -257,9 +257,7 @@ namespace BrileRix.Monitoring
 	static MonitoringFacility()
         {
 	
-	    string[] tempArray1=new string[1];
-    	tempArray1[0]=M_indexedInstrumentCntIndexName;
-    	M_indexedInstrumentCntIndexNames=tempArray1;
+	    M_indexedInstrumentCntIndexNames=new string[] {M_indexedInstrumentCntIndexName};
         }
 	    public const string M_indexedInstrumentCntIndexName =
 	    "InstrumentName";
