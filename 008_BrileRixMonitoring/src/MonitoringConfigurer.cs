@@ -361,9 +361,9 @@ namespace BrileRix.Monitoring {
         newConf.GetNodeIterator(configDoc,UPDATE_INSTRUMENTS_XPATH);
       if ( updateInstrumentsIter != null) {
         for (; ((configNode = (XmlElement)updateInstrumentsIter.NextNode()) != null);) {
-          UpdateInstruments rv = new UpdateInstruments(newConf, configNode);
-          newConf.RegisterAction(rv);
-          M_muConfigurators.Put(rv.GetName(), rv);
+          UpdateInstruments ui = new UpdateInstruments(newConf, configNode);
+          newConf.RegisterAction(ui);
+          M_muConfigurators.Put(ui.GetName(), ui);
         }//rof
       }//fi
 
