@@ -92,16 +92,16 @@ namespace BrileRix.Monitoring
                             indexValue = ctx.Evaluate(xPath, (NamespaceResolver) null).AsString();
                         }
                         catch (Exception ex) {
-                            String message2 = Errors.GetText("ex-eval-index", xPath, names[i], inst.GetName(), ex.ToString());
-                            M_logger.Log(Level.SEVERE, message2);
+                            String message = Errors.GetText("ex-eval-index", xPath, names[i], inst.GetName(), ex.ToString());
+                            M_logger.Log(Level.SEVERE, message);
                             // A failed evaluation is a server fault and ends processing; a null
                             // result below only marks the action as failed and lets the phase go
                             // on.
-                            return ctx.SetProcessingFault(this, "Server.UnexpectedError", ex, message2, null);
+                            return ctx.SetProcessingFault(this, "Server.UnexpectedError", ex, message, null);
                         }
                         if (indexValue == null) {
-                            String message2 = Errors.GetText("ex-eval-index", xPath, names[i], inst.GetName());
-                            ctx.SetErrorStatus(this, "Client.InvalidAction", null, message2, null);
+                            String message = Errors.GetText("ex-eval-index", xPath, names[i], inst.GetName());
+                            ctx.SetErrorStatus(this, "Client.InvalidAction", null, message, null);
                             success = false;
                             break;
                         }
@@ -109,9 +109,9 @@ namespace BrileRix.Monitoring
                         try {
                             indices.SetIndexValue(names[i], indexValue);
                         } catch (Exception ex) {
-                            String message2 = Errors.GetText("ex-set-index-value", indexValue, names[i], inst.GetName(), ex.ToString());
-                            M_logger.Log(Level.SEVERE, message2);
-                            ctx.SetErrorStatus(this, "Client.InvalidAction", ex, message2, null);
+                            String message = Errors.GetText("ex-set-index-value", indexValue, names[i], inst.GetName(), ex.ToString());
+                            M_logger.Log(Level.SEVERE, message);
+                            ctx.SetErrorStatus(this, "Client.InvalidAction", ex, message, null);
                             success = false;
                             break;
                         }
@@ -135,9 +135,9 @@ namespace BrileRix.Monitoring
                             // An unknown index combination on a static instrument is reported and
                             // the update is skipped, not treated as a fault.
                             if (inst == null) {
-                                String message2 = Errors.GetText("skip-update", M_instrument.GetName(), indices.GetPrintableIndexNameValue());
-                                M_logger.Log(Level.SEVERE, message2);
-                                ctx.SetErrorStatus(this, "Client.InvalidAction", null, message2, null);
+                                String message = Errors.GetText("skip-update", M_instrument.GetName(), indices.GetPrintableIndexNameValue());
+                                M_logger.Log(Level.SEVERE, message);
+                                ctx.SetErrorStatus(this, "Client.InvalidAction", null, message, null);
                                 success = false;
                                 return Action.Result.CONTINUE_PHASE;
                             }
