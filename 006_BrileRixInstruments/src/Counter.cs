@@ -634,7 +634,7 @@ namespace BrileRix.Instruments {
         /// </summary>
 
         public virtual int GetMaximum () {
-            return GetStateCode() == 5? M_frozenCount: 
+            return GetStateCode() == STATE_FROZEN? M_frozenCount: 
                 ((CounterValues) GetValues ()).GetMaximum ();
         }
         
@@ -652,7 +652,7 @@ namespace BrileRix.Instruments {
         /// </summary>
 
         public virtual int GetMinimum () {
-            return GetStateCode() == 5? M_frozenCount: 
+            return GetStateCode() == STATE_FROZEN? M_frozenCount: 
                 ((CounterValues) GetValues ()).GetMinimum ();
         }
 

@@ -169,8 +169,8 @@ public class TextInstrument : Instrument, TextCallback
         String oldText = M_values.GetText();
     	M_values.SetText(M_initialValue);
         bool hasInitial = M_initialValue.Length > 0;
-        if (ctx != null && hasInitial && ctx.GetOldState() == 6 && !M_initialValue.Equals(oldText))
-            (new ChangeRecord(this, ctx, 1)).InstrumentChanged();
+        if (ctx != null && hasInitial && ctx.GetOldState() == STATE_NORMAL && !M_initialValue.Equals(oldText))
+            (new ChangeRecord(this, ctx, CHANGE_VALUE)).InstrumentChanged();
                 
         // With no initial value, the values are marked as reset.
         if (!hasInitial)
@@ -202,7 +202,7 @@ public class TextInstrument : Instrument, TextCallback
         int stateCode;
         lock (this)
         { // Construct a record describing this change, and update the value.
-            ctx = CreateChangeRecord(1);
+            ctx = CreateChangeRecord(CHANGE_VALUE);
             stateCode = GetStateCode();
             ValueWasSet(M_values.SetText(newText), stateCode, ctx);
         } // Send this message to interested parties.
@@ -228,7 +228,7 @@ public class TextInstrument : Instrument, TextCallback
     public virtual String GetText()
     {
         // In state 5 the frozen text is returned instead of the current one.
-        if (GetStateCode() == 5)
+        if (GetStateCode() == STATE_FROZEN)
             return M_frozenText;
         return M_values.GetText();
     }
@@ -258,7 +258,7 @@ public class TextInstrument : Instrument, TextCallback
         int stateCode = GetStateCode();
         // Only states 5 and 6 expose the text through the callback; other states give an empty
         // string.
-        if (stateCode == 5 || stateCode == 6)
+        if (stateCode == STATE_FROZEN || stateCode == STATE_NORMAL)
         return GetText();
         return "";
     }           

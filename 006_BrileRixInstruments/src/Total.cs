@@ -241,8 +241,8 @@ namespace BrileRix.Instruments {
             // Listeners hear about a reset only when the old state was 6 and the total actually
             // moved; a reset from any other state, or one that leaves the total unchanged, is
             // silent.
-            if (ctx != null && ctx.GetOldState() == 6 && GetTotal() != oldTotal) {
-                ChangeRecord total = new ChangeRecord(this, ctx, 1);
+            if (ctx != null && ctx.GetOldState() == STATE_NORMAL && GetTotal() != oldTotal) {
+                ChangeRecord total = new ChangeRecord(this, ctx, CHANGE_VALUE);
                 total.InstrumentChanged();
             }
             return true;
@@ -297,7 +297,7 @@ namespace BrileRix.Instruments {
                 // The change record is built with the total before the add, and ValueWasSet
                 // receives the total after it, so both sides of the change are captured under the
                 // same lock.
-                notify = CreateChangeRecord(1, new BrileRix.Framework.Lang.JDouble(GetTotal()));
+                notify = CreateChangeRecord(CHANGE_VALUE, new BrileRix.Framework.Lang.JDouble(GetTotal()));
                 state = GetStateCode();
                 ValueWasSet(M_values.AddAmount(newAmount), state, notify, new BrileRix.Framework.Lang.JDouble(GetTotal()));
             }
@@ -327,7 +327,7 @@ namespace BrileRix.Instruments {
         public virtual double GetTotal() {
             // While the state code is 5 the total is the value captured when freezing, so
             // AddAmount keeps changing the stored values but readers see the frozen figure.
-            if (GetStateCode() == 5) {
+            if (GetStateCode() == STATE_FROZEN) {
                 return M_frozenTotal;
             }
 
