@@ -405,10 +405,9 @@ namespace BrileRix.Instruments {
 	 * Marks all data invalid.
 	 */
         public override void SetInvalid() {
-            TotalValues dummy;
             // Each method locks on this TotalValues object, so instruments that share it also
             // share the lock.
-            lock(dummy = this) {
+            lock(this) {
                 base.SetInvalid();
                 // An invalid instrument reports its total as NaN until the next Reset or until an
                 // amount is added while the count is zero.
@@ -422,8 +421,7 @@ namespace BrileRix.Instruments {
          * <p> Call this in methods before resetting any other state indicators of the instrument.
          */
        	public override void Reset() {
-            TotalValues dummy;
-            lock(dummy = this) {
+            lock(this) {
                 base.Reset();
                 // new double() is 0.0, so a plain Reset always leaves the total at zero.
                 this.Total= new double();
@@ -436,8 +434,7 @@ namespace BrileRix.Instruments {
          * <p> Call this in methods before resetting any other state indicators of the instrument.
          */
         public virtual void Reset(double initVal) {
-            TotalValues dummy;
-            lock(dummy = this) {
+            lock(this) {
                 // The plain Reset runs first and zeroes the total, then the initial value
                 // overwrites it, all within one lock.
                 Reset();
@@ -451,8 +448,7 @@ namespace BrileRix.Instruments {
          * This ought to be used by combined instruments with caution.
          */
         public virtual  void ForceSetTotal(double newValue) {
-            TotalValues dummy;
-            lock(dummy = this) {
+            lock(this) {
                 this.Total= newValue;
             }
         }
@@ -466,8 +462,7 @@ namespace BrileRix.Instruments {
          */
         public virtual bool AddAmount(double amount) {
             double old, xamount;
-            TotalValues dummy;
-            lock(dummy = this) {
+            lock(this) {
 		// The old total is captured before NewValue, so the return value compares the total from
 		// before this call with the total after it, not with an intermediate value.
 		old = this.Total;
@@ -495,8 +490,7 @@ namespace BrileRix.Instruments {
 	 * Returns the current total value.  If there was no data entered, returns 0, not invalid.
 	 */
         public virtual  double GetTotal() {
-            TotalValues dummy;
-            lock(dummy=this) {
+            lock(this) {
                 return this.Total;
             }
         }
