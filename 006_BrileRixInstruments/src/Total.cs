@@ -242,8 +242,8 @@ namespace BrileRix.Instruments {
             // moved; a reset from any other state, or one that leaves the total unchanged, is
             // silent.
             if (ctx != null && ctx.GetOldState() == STATE_NORMAL && GetTotal() != oldTotal) {
-                ChangeRecord total = new ChangeRecord(this, ctx, CHANGE_VALUE);
-                total.InstrumentChanged();
+                ChangeRecord valueRec = new ChangeRecord(this, ctx, CHANGE_VALUE);
+                valueRec.InstrumentChanged();
             }
             return true;
         }        
