@@ -32,7 +32,7 @@ namespace BrileRix.Instruments {
         /// </summary>
         
         public Condition (string name, string description) : this (name, 
-            description, 6) {
+            description, STATE_NORMAL) {
         }
 
         /// <summary>
@@ -63,7 +63,7 @@ namespace BrileRix.Instruments {
         
         public Condition (string name, string description, 
         InstrumentIndices[] indexValueSet): this (name, description, 
-        6, indexValueSet) {
+        STATE_NORMAL, indexValueSet) {
         }
 
         /// <summary>
@@ -190,10 +190,10 @@ namespace BrileRix.Instruments {
                 // Listeners hear of a reset only when the old state was code 6 and the value
                 // really changed; restoring the same value sends nothing.
                 if (ctx != null 
-                    && ctx.GetOldState () == 6 
+                    && ctx.GetOldState () == STATE_NORMAL 
                     && GetCondition () != oldvalue) {
                     ChangeRecord rec = new ChangeRecord (this, ctx,
-                        1);
+                        CHANGE_VALUE);
                     rec.InstrumentChanged ();
                 }
 
@@ -247,7 +247,7 @@ namespace BrileRix.Instruments {
             // The change record and the old state are taken under the lock, so ValueWasSet
             // compares them with the same value that was set.
             lock(this) {
-                rec = CreateChangeRecord (1);
+                rec = CreateChangeRecord (CHANGE_VALUE);
                 int oldState = GetStateCode ();
 
                 // value was set could cause state change and/or
@@ -289,7 +289,7 @@ namespace BrileRix.Instruments {
         public virtual bool GetCondition () {
             // In state code 5 the frozen value is returned in place of the live value, and setting
             // the condition does not change what is read.
-            return GetStateCode () == 5? 
+            return GetStateCode () == STATE_FROZEN? 
                 M_frozenCondition: M_values.GetCondition ();
         }
 

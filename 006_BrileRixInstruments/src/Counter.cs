@@ -38,7 +38,7 @@ namespace BrileRix.Instruments {
         /// </summary>
         
         public Counter (string name, string description) : this (name, 
-            description, 6) {
+            description, STATE_NORMAL) {
         }
 
         /// <summary>
@@ -46,7 +46,7 @@ namespace BrileRix.Instruments {
         /// </summary>
         
         public Counter (string name, string description, 
-        string [] indexNames): this (name, description, 6,
+        string [] indexNames): this (name, description, STATE_NORMAL,
             null, indexNames) {
         }
         
@@ -56,7 +56,7 @@ namespace BrileRix.Instruments {
         
         public Counter (string name, string description, 
         InstrumentIndices indices): this (name, description, 
-            6, null, indices) {
+            STATE_NORMAL, null, indices) {
         }
 
         /// <summary>
@@ -65,7 +65,7 @@ namespace BrileRix.Instruments {
         
         public Counter (string name, string description, 
         InstrumentIndices [] indexValueSet): this (name, 
-            description, 6, null, indexValueSet) {
+            description, STATE_NORMAL, null, indexValueSet) {
         }
 
         /// <summary>
@@ -175,9 +175,9 @@ namespace BrileRix.Instruments {
             // Listeners hear of a reset only when the old state was code 6 and the count really
             // changed.
             if (ctx != null 
-                && ctx.GetOldState () == 6 
+                && ctx.GetOldState () == STATE_NORMAL 
                 && GetCount () != oldvalue) {
-                ChangeRecord rec = new ChangeRecord (this, ctx, 1);
+                ChangeRecord rec = new ChangeRecord (this, ctx, CHANGE_VALUE);
                 rec.InstrumentChanged ();
             }
 
@@ -303,7 +303,7 @@ namespace BrileRix.Instruments {
             lock(this) {
                 // The count before the change goes into the change record, and ValueWasSet gets
                 // the count after it, so listeners can see both values.
-                rec = CreateChangeRecord (1, new JDouble (GetCount ()));
+                rec = CreateChangeRecord (CHANGE_VALUE, new JDouble (GetCount ()));
                 int oldState = GetStateCode ();
 
                 // value was set could cause state change and/or notification
@@ -350,7 +350,7 @@ namespace BrileRix.Instruments {
 
         public virtual int GetCount () {
             // In state code 5 the count, maximum and minimum all read the single frozen count.
-            return GetStateCode () == 5?
+            return GetStateCode () == STATE_FROZEN?
                 M_frozenCount: M_values.GetCount ();
         }
 

@@ -42,7 +42,7 @@ public class TextInstrument : Instrument, TextCallback
     /// Without a state, the instrument starts in state 6.
     /// </summary>
     public 
-    TextInstrument(String name, String description) : this(name, description, 6)
+    TextInstrument(String name, String description) : this(name, description, STATE_NORMAL)
     {
     }
     public
@@ -58,7 +58,7 @@ public class TextInstrument : Instrument, TextCallback
     public
     TextInstrument(String name, String description, 
         InstrumentIndices []indexValueSet) : 
-        this(name, description, 6, indexValueSet)
+        this(name, description, STATE_NORMAL, indexValueSet)
     {
     }
     public

@@ -33,7 +33,7 @@ namespace BrileRix.Instruments {
          *  @param description user-readable description
          */
         public  Total(string name, string description) : 
-                this(name, description, 6) {
+                this(name, description, STATE_NORMAL) {
         }
         
         /** Constructor with specified indices.
@@ -63,7 +63,7 @@ namespace BrileRix.Instruments {
          *   value for each index.
          */
         public  Total(string name, string description, InstrumentIndices[] indexValueSet) : 
-                this(name, description, 6, indexValueSet) {
+                this(name, description, STATE_NORMAL, indexValueSet) {
         }
         
         /** Constructor.
