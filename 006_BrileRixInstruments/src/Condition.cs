@@ -352,9 +352,9 @@ namespace BrileRix.Instruments {
         /// takes as its argument.
         /// </summary>
         private static readonly InstrumentValue [] ValueDefs = {
-                new InstrumentValue ("condition", 1, true, typeof (Condition))
+                new InstrumentValue ("condition", XPathObject.BOOLEAN, true, typeof (Condition))
             };
-        private static readonly int [] SetArgs = {1};
+        private static readonly int [] SetArgs = {XPathObject.BOOLEAN};
         private static readonly InstrumentMethod [] MethodDefs = {
                 new InstrumentMethod ("set", SetArgs.Length, SetArgs, 
                     typeof (Condition))

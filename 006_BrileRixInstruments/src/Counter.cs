@@ -241,13 +241,13 @@ namespace BrileRix.Instruments {
         /// limits are marked false.
         /// </summary>
         private static readonly InstrumentValue [] ValueDefs = {
-                                                                   new InstrumentValue ("count", 2, true, typeof (Counter)),
-                                                                   new InstrumentValue ("maximum", 2, true, typeof (Counter)),
-                                                                   new InstrumentValue ("minimum", 2, true, typeof (Counter)),
-                                                                   new InstrumentValue ("maxLimit", 2, false, typeof (Counter)),
-                                                                   new InstrumentValue ("minLimit", 2, false, typeof (Counter))
+                                                                   new InstrumentValue ("count", InstrumentValue.JAVA_TYPE_DOUBLE, true, typeof (Counter)),
+                                                                   new InstrumentValue ("maximum", InstrumentValue.JAVA_TYPE_DOUBLE, true, typeof (Counter)),
+                                                                   new InstrumentValue ("minimum", InstrumentValue.JAVA_TYPE_DOUBLE, true, typeof (Counter)),
+                                                                   new InstrumentValue ("maxLimit", InstrumentValue.JAVA_TYPE_DOUBLE, false, typeof (Counter)),
+                                                                   new InstrumentValue ("minLimit", InstrumentValue.JAVA_TYPE_DOUBLE, false, typeof (Counter))
                                                                };
-        private static readonly int [] ChangeByArgs = {2};
+        private static readonly int [] ChangeByArgs = {InstrumentMethod.ARG_TYPE_NUMBER};
         
         private static readonly InstrumentMethod [] MethodDefs = {
         /* int */   new InstrumentMethod ("increment", 0, null, typeof (Counter)),

@@ -1967,13 +1967,13 @@ public abstract class Instrument {
                     "frozen",
                     "normal"};
             ValueDefs = new InstrumentValue[] {
-                    new InstrumentValue("initialValue", 3, false, typeof(Instrument))};
+                    new InstrumentValue("initialValue", XPathObject.STRING, false, typeof(Instrument))};
             MethodDefs = new InstrumentMethod[] {
                     new InstrumentMethod("reset", 0, null, typeof(Instrument), 2),
                     new InstrumentMethod("delete", 0, null, typeof(Instrument), 14),
                     new InstrumentMethod("disable", 0, null, typeof(Instrument), 1),
                     new InstrumentMethod("enable", 0, null, typeof(Instrument), 1),
-                    new InstrumentMethod("freeze", 1, new int[] {3}, typeof(Instrument), 1)};
+                    new InstrumentMethod("freeze", 1, new int[] {XPathObject.STRING}, typeof(Instrument), 1)};
             InstrumentTypeMap = new JHashMap();
             M_instrumentLogger = Logger.GetLogger(CLASS_NAME);
         }

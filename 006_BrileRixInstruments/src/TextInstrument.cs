@@ -22,12 +22,12 @@ public class TextInstrument : Instrument, TextCallback
     //
     private static readonly InstrumentValue[] ValueDefs = 
     {
-      new InstrumentValue("text",  3,  true, typeof(TextInstrument))
+      new InstrumentValue("text",  XPathObject.STRING,  true, typeof(TextInstrument))
     };
 
     private static readonly int[] SetArgs =
     {
-        3
+        XPathObject.STRING
     };
 
     private static readonly InstrumentMethod[] MethodDefs =

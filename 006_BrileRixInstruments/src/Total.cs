@@ -14,10 +14,10 @@ namespace BrileRix.Instruments {
         
         
         /** The standard values supported by instruments.*/
-        private static readonly  InstrumentValue[]  ValueDefs = new InstrumentValue[] {new InstrumentValue("total", 2, true, typeof(Total))};
+        private static readonly  InstrumentValue[]  ValueDefs = new InstrumentValue[] {new InstrumentValue("total", InstrumentValue.JAVA_TYPE_DOUBLE, true, typeof(Total))};
         
         /** The arguments of add function.*/
-        private static readonly  int[]  AddArgs = new int[] {2};
+        private static readonly  int[]  AddArgs = new int[] {InstrumentMethod.ARG_TYPE_NUMBER};
         
         /** The instrument methods, expressed as name, number of args, arg types, class*/
         private static readonly  InstrumentMethod[]  MethodDefs = new InstrumentMethod[] {new InstrumentMethod("add", 1, AddArgs, typeof(Total))};
