@@ -297,13 +297,13 @@ public class PingAction : BrileRix.AgentNS.Action {
                 WebService ws = ((WebService)iter.Next());
                 if (!ws.IsManagement())
                     switch (ws.GetManagementStyle()) {
-                        case 2:
-                        case 3:
-                        case 4:
+                        case WebService_Constants.MGMT_STYLE_LOG_READING:
+                        case WebService_Constants.MGMT_STYLE_SYNTHETIC:
+                        case WebService_Constants.MGMT_STYLE_EMBEDDED:
                             pings.Add( new PingStaticResultTarget(_AP_this, ws, true) );
                             break;
-                        case 1:
-                        case 5:
+                        case WebService_Constants.MGMT_STYLE_REGISTERED:
+                        case WebService_Constants.MGMT_STYLE_PROXIED:
                         default:
                             pings.Add( new PingWSTTarget( _AP_this, conf, ws) );
                         break;
