@@ -114,14 +114,14 @@ namespace BrileRix.Monitoring
             // errors as possible.
             int errorCount = 0;
             errorCount += GetInstrumentName(newConf);
-            Instrument name;
+            Instrument existing;
             // A name with a prefix is resolved against instruments already in the new tree;
             // qualifying a facility instrument and using any other qualified name are both errors,
             // and the name is reset to an unqualified form for later messages.
             if (M_qname.GetOriginalName().IndexOf(":") != -1)
             {
-                name = curMgr.GetInstrument(M_qname);
-                if (name != null && name.HasKeyword("facility"))
+                existing = curMgr.GetInstrument(M_qname);
+                if (existing != null && existing.HasKeyword("facility"))
                     newConf.ReportError(AgentConfig_Constants.ERROR, M_top, null, ErrText, "config-fac-inst", new object[] { M_qname.GetLocalname() });
                 else
                 {
