@@ -36,7 +36,7 @@ namespace BrileRix.Products.Deved.Ui.Ws
 			}
 			catch (FormatException e)
 			{
-				throw new Ui.Error.TotalDisplayDevedException((AwpxPageHandler) this, GetTextOrKey("error.label.internalError"), "Invalid bufferId [" + Support.ToString(idString) + "]", e);
+				throw new Ui.Error.TotalDisplayDevedException(this, GetTextOrKey("error.label.internalError"), "Invalid bufferId [" + Support.ToString(idString) + "]", e);
 			}
 			try
 			{
@@ -44,7 +44,7 @@ namespace BrileRix.Products.Deved.Ui.Ws
 			}
 			catch (Model.KuiWebServiceNotFoundException e)
 			{
-				throw new Ui.Error.TotalDisplayDevedException((AwpxPageHandler) this, GetTextOrKey("error.label.webServiceNotFound", GetWebServiceId()), GetTextOrKey("error.label.getWebServiceMetrics", GetWebServiceId()), e);
+				throw new Ui.Error.TotalDisplayDevedException(this, GetTextOrKey("error.label.webServiceNotFound", GetWebServiceId()), GetTextOrKey("error.label.getWebServiceMetrics", GetWebServiceId()), e);
 			}
 			try
 			{
@@ -54,7 +54,7 @@ namespace BrileRix.Products.Deved.Ui.Ws
 			}
 			catch (Exception e)
 			{
-				throw new Ui.Error.TotalDisplayDevedException((AwpxPageHandler) this, GetTextOrKey("error.label.getWebServiceMetrics", GetWebServiceId()), "Getting metrics for WebService [" + Support.ToString(GetWebServiceId()) + "]", e);
+				throw new Ui.Error.TotalDisplayDevedException(this, GetTextOrKey("error.label.getWebServiceMetrics", GetWebServiceId()), "Getting metrics for WebService [" + Support.ToString(GetWebServiceId()) + "]", e);
 			}
 			// Only Windows user agents get the attachment header and spreadsheet content type;
 			// other agents see the rendered page inline. A request with no user-agent header

@@ -49,7 +49,7 @@ namespace BrileRix.Products.Deved.Ui.Ws
 			}
 			catch (Model.KuiWebServiceNotFoundException e)
 			{
-				throw new Ui.Error.TotalDisplayDevedException((AwpxPageHandler) this, GetTextOrKey("error.label.webServiceNotFound", GetWebServiceId()), "Cannot get Web Service [" + Support.ToString(GetWebServiceId()) + "]", e);
+				throw new Ui.Error.TotalDisplayDevedException(this, GetTextOrKey("error.label.webServiceNotFound", GetWebServiceId()), "Cannot get Web Service [" + Support.ToString(GetWebServiceId()) + "]", e);
 			}
 			// Upon Error in Managing WebService
 			if ("1".Equals(GetNavigationStateAttribute("PartialDisplayException")))
@@ -71,7 +71,7 @@ namespace BrileRix.Products.Deved.Ui.Ws
 				}
 				catch (Model.KuiWebServiceNotFoundException e)
 				{
-					throw new Ui.Error.TotalDisplayDevedException((AwpxPageHandler) this, GetTextOrKey("error.label.webServiceNotFound", GetWebServiceId()), "Cannot get Web Service [" + Support.ToString(GetWebServiceId()) + "]", e);
+					throw new Ui.Error.TotalDisplayDevedException(this, GetTextOrKey("error.label.webServiceNotFound", GetWebServiceId()), "Cannot get Web Service [" + Support.ToString(GetWebServiceId()) + "]", e);
 				}
 				if (!isActive)
 				{
