@@ -344,7 +344,7 @@ public class KomQueryImpl : KomQuery {
       long startLogTime = 0;
       long endLogTime = 0;
       XPathObject limitsResult = agentRes.Evaluate ( limitsExpr );
-      NodeIterator itr = (NodeIterator) limitsResult.AsNodeSet ();
+      NodeIterator itr = limitsResult.AsNodeSet ();
       XmlElement el = (XmlElement)itr.NextNode ();
       if ( el != null )
       {
@@ -367,7 +367,7 @@ public class KomQueryImpl : KomQuery {
 
       XPathObject exchangesResult = agentRes.Evaluate ( exchangeExpr );
 
-      NodeIterator nodeIter = (NodeIterator) exchangesResult.AsNodeSet ();
+      NodeIterator nodeIter = exchangesResult.AsNodeSet ();
       for ( XmlElement elem = (XmlElement)nodeIter.NextNode (); elem != null; elem = (XmlElement) nodeIter.NextNode ()) {
         string id        = elem.GetAttribute ("messageID" , "http://namespace.brilerix.com/amf");
         string username  = elem.GetAttribute ("userName" , "http://namespace.brilerix.com/amf");
