@@ -73,7 +73,7 @@ namespace BrileRix.Instruments {
         /// </summary>
         
         public Condition (string name, string description, int state) 
-        : base (name, description, (Instrument) null) {
+        : base (name, description, null) {
             // A fresh values object is made here because this constructor has no existing
             // instrument to share values with.
             M_values = new ConditionValues ();
@@ -110,7 +110,7 @@ namespace BrileRix.Instruments {
         
         public Condition (string name, string description, 
         int state, InstrumentIndices [] indexValueSet): 
-        this (name, description, state, (Condition) null, indexValueSet) {
+        this (name, description, state, null, indexValueSet) {
         }
 
         /// <summary>
@@ -118,7 +118,7 @@ namespace BrileRix.Instruments {
         /// change through either one is seen by both.
         /// </summary>
         public Condition (string name, string description, int state,
-        Condition existing): base (name, description, (Instrument) existing) {
+        Condition existing): base (name, description, existing) {
             // A null existing condition gives this instrument its own values, which start in the
             // reset state.
             M_values = existing == null? new ConditionValues (): 
@@ -134,7 +134,7 @@ namespace BrileRix.Instruments {
 
         public Condition (string name, string description, int state,
         Condition existing, InstrumentIndices indice)
-            : base (name, description, (Instrument) existing, indice) {
+            : base (name, description, existing, indice) {
             M_values = existing == null? new ConditionValues (): 
                 existing.M_values;
             SetInitialState (state);
@@ -142,7 +142,7 @@ namespace BrileRix.Instruments {
 
         public Condition (string name, string description, int state, 
         Condition existing, InstrumentIndices [] indexValueSet): 
-        base (name, description, (Instrument) existing, indexValueSet) {
+        base (name, description, existing, indexValueSet) {
             M_values = existing == null? new ConditionValues (): 
                 existing.M_values;
             // With a set of index values, the initial state is applied to every indexed instance

@@ -73,7 +73,7 @@ namespace BrileRix.Instruments {
         /// </summary>
         
         public Counter (string name, string description, int state) :
-        base (name, description, (Instrument) null) {
+        base (name, description, null) {
             // This unindexed constructor always gets its own counter values, starting at a count,
             // maximum and minimum of 0.
             M_values = new CounterValues ();
@@ -104,11 +104,11 @@ namespace BrileRix.Instruments {
         
         public Counter (string name, string description, 
         int state, InstrumentIndices [] indexValueSet):
-            this (name, description, state, (Counter) null, indexValueSet) {
+            this (name, description, state, null, indexValueSet) {
         }
 
         public Counter (string name, string description, int state, 
-        Counter existing): base (name, description, (Instrument) existing) {
+        Counter existing): base (name, description, existing) {
             // When an existing counter is given, its values object is shared, so both instruments
             // count together and share one maximum and minimum.
             M_values = existing == null ? new CounterValues ():
@@ -123,7 +123,7 @@ namespace BrileRix.Instruments {
 
         public Counter (string name, string description, 
         int state, Counter existing, InstrumentIndices indices):
-        base (name, description, (Instrument) existing, indices) {
+        base (name, description, existing, indices) {
             M_values = existing == null ? new CounterValues ():
             existing.M_values;
             SetInitialState (state);
@@ -131,7 +131,7 @@ namespace BrileRix.Instruments {
 
         public Counter (string name, string description, int state,
         Counter existing, InstrumentIndices [] indexValueSet):
-        base (name, description, (Instrument) existing, indexValueSet) {
+        base (name, description, existing, indexValueSet) {
             M_values = existing == null ? new CounterValues ():
             existing.M_values;
             // With a set of index values, the initial state is applied to every indexed instance.

@@ -219,7 +219,7 @@ public abstract class Instrument {
                         string ind = indexValueSet[i].GetCombinedIndexValues();
                         // Duplicate combined keys in indexValueSet produce a single member.
                         if (!IsAMember(ind)) {
-                            Instrument inst = this.GetInstrumentType().CreateInstrument(GetName(), GetDescription(), ((Instrument)(null)));
+                            Instrument inst = this.GetInstrumentType().CreateInstrument(GetName(), GetDescription(), null);
                             inst.SetIndices(indexValueSet[i]);
                             AddMember(indexValueSet[i].GetCombinedIndexValues(), inst);
                             inst.M_keywords = Getmkeywords();

@@ -40,8 +40,8 @@ public class InstrumentType : NamedEntity
         // The parent's getters return copies, so adding this type's entries never alters the
         // parent's maps or sets.
         this.M_values = (parent == null)
-                            ? (IJMap) new JHashMap()
-                            : (IJMap) parent.GetValues();
+                            ? new JHashMap()
+                            : parent.GetValues();
         // Entries are keyed by name, so a value named like one of the parent's replaces the
         // parent's entry in this type.
         AddToMap(values, this.M_values);
@@ -50,18 +50,18 @@ public class InstrumentType : NamedEntity
         if (primaryValue != null)
             this.M_primaryValue = (InstrumentValue) (M_values.Get(primaryValue));
         this.M_methods = (parent == null)
-                            ? (IJMap) new JHashMap()
-                            : (IJMap) parent.GetMethods();
+                            ? new JHashMap()
+                            : parent.GetMethods();
         AddToMap(methods, this.M_methods);
 
         this.M_states = (parent == null)
-                            ? (IJSet) new JHashSet()
-                            : (IJSet) parent.GetStates();
+                            ? new JHashSet()
+                            : parent.GetStates();
         if (states != null)
             M_states.AddAll(Arrays.AsList(states));
         this.M_alarmStates = (parent == null)
-                            ? (IJSet) new JHashSet()
-                            : (IJSet) parent.GetAlarmStates();
+                            ? new JHashSet()
+                            : parent.GetAlarmStates();
         if (alarmStates != null)
             M_alarmStates.AddAll(Arrays.AsList(alarmStates));
         
