@@ -29,16 +29,16 @@ public class DocumentInstanceManager {
     // namespace.
     M_scalarMemberName = new QName("http://namespace.brilerix.com/amf",
                                    Instruments.InstrumentConstants.INSTRUMENT_DOC_NAME.GetLocalname());
-    ((BaseMap)M_members).Put(M_scalarMemberName, new
+    M_members.Put(M_scalarMemberName, new
                              DocumentInstanceMember(M_scalarMemberName, null, false));
   }
 
   public virtual IJIterator GetMemberKeyIterator() {
-    return ((IJCollection) ((BaseMap)M_members).KeySet()).Iterator();
+    return M_members.KeySet().Iterator();
   }
 
   public virtual DocumentInstanceMember GetMember(QName name) {
-    return (DocumentInstanceMember) ((BaseMap)M_members).Get(name);
+    return (DocumentInstanceMember) M_members.Get(name);
   }
 
   public virtual DocumentInstanceMember GetScalarMember() {
@@ -76,7 +76,7 @@ public class DocumentInstanceManager {
   /// </summary>
   public virtual IJMap GetInstsMap() {
     lock(this) {
-      IJIterator iter = ((BaseMap)M_members).Values().Iterator();
+      IJIterator iter = M_members.Values().Iterator();
       IJMap instsMap = new JHashMap();
       while(iter.HasNext()) {
         DocumentInstanceMember member = (DocumentInstanceMember) iter.Next();
@@ -93,11 +93,11 @@ public class DocumentInstanceManager {
   /// </summary>
   public virtual IJList GetAllMasterInstruments() {
     IJList instsList = new JArrayList();
-    IJIterator iter = ((BaseMap)M_members).Values().Iterator();
+    IJIterator iter = M_members.Values().Iterator();
     while(iter.HasNext()) {
       DocumentInstanceMember member = (DocumentInstanceMember) iter.Next();
       if(!(member.GetQName().Equals(M_scalarMemberName))) {
-        ((IJCollection)instsList).Add(member.GetMasterInstrument());
+        instsList.Add(member.GetMasterInstrument());
       }
     }
 
@@ -106,11 +106,11 @@ public class DocumentInstanceManager {
 
   public virtual IJList GetAllIndexedMembers() {
     IJList instsList = new JArrayList();
-    IJIterator iter = ((BaseMap)M_members).Values().Iterator();
+    IJIterator iter = M_members.Values().Iterator();
     while(iter.HasNext()) {
       DocumentInstanceMember member = (DocumentInstanceMember) iter.Next();
       if(!(member.GetQName().Equals(M_scalarMemberName))) {
-        ((IJCollection)instsList).Add(member);
+        instsList.Add(member);
       }
     }
 
@@ -127,7 +127,7 @@ public class DocumentInstanceManager {
   }
 
   private void AddMember(QName name, DocumentInstanceMember member) {
-    ((BaseMap)M_members).Put(name, member);
+    M_members.Put(name, member);
   }
 
   /// <summary>

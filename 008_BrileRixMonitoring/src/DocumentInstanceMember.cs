@@ -59,7 +59,7 @@ namespace BrileRix.Monitoring {
      ElementSupport.SetAttributeNS(root, "http://namespace.brilerix.com/amf",
                                    "ap:IsAnIndexedInstrument", isIndexed.ToString());
      newDoc.appendChild(root);
-     ((XmlElement)root).setAttribute("xmlns:" + "ap", "http://namespace.brilerix.com/amf");
+     root.setAttribute("xmlns:" + "ap", "http://namespace.brilerix.com/amf");
 
      // create document instance from data template
      M_instsDoc = DocumentInstanceFactory.Create(newDoc, true);
@@ -111,7 +111,7 @@ namespace BrileRix.Monitoring {
     * Returns the number of instruments in the doc instance's instrument map.
     */
    public virtual int GetVersionNumber() {
-     return ((BaseMap)M_instsMap).Size();
+     return M_instsMap.Size();
    }
 
    public virtual Instrument GetMasterInstrument() {
@@ -137,7 +137,7 @@ namespace BrileRix.Monitoring {
        ElementSupport.SetAttributeNS(root, "http://namespace.brilerix.com/amf",
                                      "ap:IsAnIndexedInstrument", isIndexed.ToString());
        newDoc.appendChild(root);
-       ((XmlElement)root).setAttribute("xmlns:" + "ap", "http://namespace.brilerix.com/amf");
+       root.setAttribute("xmlns:" + "ap", "http://namespace.brilerix.com/amf");
 
        // create document instance from data template
        DocumentInstance retVal = DocumentInstanceFactory.Create(newDoc, true);
@@ -184,7 +184,7 @@ namespace BrileRix.Monitoring {
      try {
        InstrumentElement.AddInstrumentsToDoc(map, M_instsDoc);
      } catch(BrileRix.Xmlaccess.DOMException e) {
-       ((Digester)newConf).ReportError(AgentConfig_Constants.ERROR, null, null, JMessageFormat.Format(Errors.GetText("create-ele-error", e.ToString()), null), null);
+       newConf.ReportError(AgentConfig_Constants.ERROR, null, null, JMessageFormat.Format(Errors.GetText("create-ele-error", e.ToString()), null), null);
      }
    }
 
@@ -206,7 +206,7 @@ namespace BrileRix.Monitoring {
          InstrumentElement.CreateInstrumentElement(inst, uri, M_instsDoc);
        }
      } catch(BrileRix.Xmlaccess.DOMException e) {
-       ((Digester)newConf).ReportError(AgentConfig_Constants.ERROR, null, null, JMessageFormat.Format(Errors.GetText("create-ele-error", e.ToString()), null), null);
+       newConf.ReportError(AgentConfig_Constants.ERROR, null, null, JMessageFormat.Format(Errors.GetText("create-ele-error", e.ToString()), null), null);
      }
    }
  }

@@ -79,8 +79,8 @@ public class FetchFromBufferExec : FunctionExecutor {
     // get the snapshot buffers
     if(docName != null) {
       JHashMap snapBufferIJMap = monConfig.GetSnapshotBuffers();
-      if(!(((BaseMap)snapBufferIJMap).IsEmpty())) {
-        SnapshotBufferHandler snapBuffer = (SnapshotBufferHandler) ((BaseMap)snapBufferIJMap).Get(docName);
+      if(!(snapBufferIJMap.IsEmpty())) {
+        SnapshotBufferHandler snapBuffer = (SnapshotBufferHandler) snapBufferIJMap.Get(docName);
         if(snapBuffer != null) {
           String key = docName.ToTraxString() + " " + dialogueId;
           if(dialogueId != null) {
@@ -97,7 +97,7 @@ public class FetchFromBufferExec : FunctionExecutor {
           // get current timestamp
           long nowTime = JSystem.CurrentTimeMillis();
           JTimestamp thisFetchTimestamp = new JTimestamp(nowTime);
-          ((JDate)thisFetchTimestamp).SetTime(nowTime);
+          thisFetchTimestamp.SetTime(nowTime);
 
           // fetch data
           String bufferData = snapBuffer.FetchFromBuffer(lastFetchTimestamp, thisFetchTimestamp);

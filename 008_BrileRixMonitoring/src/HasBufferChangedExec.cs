@@ -49,7 +49,7 @@ namespace BrileRix.Monitoring
                 contextId = objects[1].AsString();
                 if (isLoggable)
                 {
-                    M_logger.Log(Level.FINER, "checking for data in buffer {0}", (object)contextId);
+                    M_logger.Log(Level.FINER, "checking for data in buffer {0}", contextId);
                 }
                 // An empty caller id is treated as anonymous: nothing is read or stored, so every
                 // call with data returns true.

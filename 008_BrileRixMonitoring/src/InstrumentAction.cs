@@ -89,7 +89,7 @@ namespace BrileRix.Monitoring
                         // Evaluate the expression to string value.
                         String indexValue;
                         try {
-                            indexValue = ctx.Evaluate(xPath, (NamespaceResolver) null).AsString();
+                            indexValue = ctx.Evaluate(xPath, null).AsString();
                         }
                         catch (Exception ex) {
                             String message = Errors.GetText("ex-eval-index", xPath, names[i], inst.GetName(), ex.ToString());
@@ -168,7 +168,7 @@ namespace BrileRix.Monitoring
                 for (int i = 0; i < M_numParams; i++) {
                     // Evaluate the params
                     try {
-                        parameters[i] = ctx.Evaluate(M_exprs[i], (NamespaceResolver) null);
+                        parameters[i] = ctx.Evaluate(M_exprs[i], null);
                     } catch(XsltException xl){
                         String message = Errors.GetText("ex-eval-parameter", M_exprs[i].ToString(), M_method.GetName(), inst.GetName(), xl.ToString());
                         M_logger.Log(Level.SEVERE, message);

@@ -162,7 +162,7 @@ namespace BrileRix.Monitoring {
         Instrument key = (Instrument)fdisi.Next();
         Instrument share = null;
         bool hasKeyword = key.HasKeyword("noshare");
-        string uri = (string)M_fdis.Get(key);
+        string uri = M_fdis.Get(key);
         if ( !hasKeyword ) {
           share = key;
         }//fi

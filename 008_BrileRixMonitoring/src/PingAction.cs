@@ -34,7 +34,7 @@ public class PingAction : BrileRix.AgentNS.Action {
     private const int SUCCESS_DEFAULT = 1;
     private const int FAILURE_DEFAULT = 0;
 
-    static readonly String CLASS_NAME = (@"com.brilerix.agent.monitoring" as String) + ".PingAction";
+    static readonly String CLASS_NAME = @"com.brilerix.agent.monitoring" + ".PingAction";
 
     private static Logger         M_logger = Logger.GetLogger(CLASS_NAME);
     private static TextManager M_errors = Package.Errors;
