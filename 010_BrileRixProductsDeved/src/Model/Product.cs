@@ -161,7 +161,7 @@ namespace BrileRix.Products.Deved.Model
                     Container = null;
                     KomDiscoveryException kde = new KomDiscoveryException(e.ToString());
                     
-                    if (kde == ((Exception) e))
+                    if (kde == e)
                     {
                         throw;
                     }
@@ -617,7 +617,7 @@ namespace BrileRix.Products.Deved.Model
 
                 // Never true, because kse was just created; the caught exception always leaves
                 // wrapped as a KomSerializationException.
-                if (kse == ((Exception) e))
+                if (kse == e)
                 {
                     throw;
                 }
@@ -744,7 +744,7 @@ namespace BrileRix.Products.Deved.Model
                     new KomSerializationException("Error reading the serialized model from file [" +
                                                   Support.ToString(input.GetAbsolutePath()) + "] -- " +
                                                   Support.ToString(e.ToString()));
-                if (kse == ((Exception) original))
+                if (kse == original)
                 {
                     throw;
                 }
@@ -768,7 +768,7 @@ namespace BrileRix.Products.Deved.Model
                         new KomSerializationException("Error closing the serialized model file -- " +
                                                       Support.ToString(e.ToString()));
 
-                    if (kse == ((Exception) original))
+                    if (kse == original)
                     {
                         throw;
                     }
@@ -791,7 +791,7 @@ namespace BrileRix.Products.Deved.Model
                             new KomSerializationException("Error closing the serialized model file -- " +
                                                           Support.ToString(e.ToString()));
 
-                        if (kse == ((Exception) original))
+                        if (kse == original)
                         {
                             throw;
                         }

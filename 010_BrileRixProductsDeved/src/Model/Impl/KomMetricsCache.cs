@@ -36,17 +36,17 @@ namespace BrileRix.Products.Deved.Model.Impl
         {
 			// First try to get the web service metrics straight from the cache.
 			KomMetricsCacheEntry entry = Get(webService.GetDeployment().GetId(),
-												((OmObject)webService).GetFullName(),null);
+												webService.GetFullName(),null);
 			if (entry!=null) 
 				return entry;
 
 			// Didn't find it in the cache so go get it from the agent.
 			((KomDeploymentBase)webService.GetDeployment()).GetAgent().GetWebServiceMetrics(
-													 ((OmObject)webService).GetFullName(), 1, 0, true);
+													 webService.GetFullName(), 1, 0, true);
 
 			// Try to get the entry from the cache once more.
 			return Get(webService.GetDeployment().GetId(),
-						((OmObject)webService).GetFullName(),null);
+						webService.GetFullName(),null);
 		}
 
 		public static  int GetMessageCount (KomOperation operation)
@@ -68,22 +68,22 @@ namespace BrileRix.Products.Deved.Model.Impl
 		private static  KomMetricsCacheEntry GetCachedMetrics (KomOperation operation)
         {
 			// First try to get the operation metrics straight from the cache.
-			KomMetricsCacheEntry entry = Get(((KomWebService)((OmOperation)operation).GetWebService())
+			KomMetricsCacheEntry entry = Get(((KomWebService)operation.GetWebService())
 												.GetDeployment().GetId(),
-											((OmObject)((OmOperation)operation).GetWebService()).GetFullName(),
-											((OmObject)operation).GetFullName());
+											operation.GetWebService().GetFullName(),
+											operation.GetFullName());
 			if (entry!=null)
 				return entry;
 
 			// Didn't find it in the cache so go get it from the agent.
-			((KomDeploymentBase)((KomWebService)((OmOperation)operation).GetWebService()).GetDeployment()).GetAgent()
-				.GetOperationMetrics(((OmObject)((OmOperation)operation).GetWebService()).GetFullName(),
-									  ((OmObject)operation).GetFullName(), 1, 0, true);
+			((KomDeploymentBase)((KomWebService)operation.GetWebService()).GetDeployment()).GetAgent()
+				.GetOperationMetrics(operation.GetWebService().GetFullName(),
+									  operation.GetFullName(), 1, 0, true);
 
 			// Try to get the entry from the cache once more.
-			return Get(((KomWebService)((OmOperation)operation).GetWebService()).GetDeployment().GetId(),
-						((OmObject)((OmOperation)operation).GetWebService()).GetFullName(), 
-						((OmObject)operation).GetFullName());
+			return Get(((KomWebService)operation.GetWebService()).GetDeployment().GetId(),
+						operation.GetWebService().GetFullName(),
+						operation.GetFullName());
 		}
 
 		private static  KomMetricsCacheEntry Get (string deploymentId, string webServiceName, 

@@ -63,13 +63,13 @@ namespace BrileRix.Products.Deved.Model.Impl
 			// this operation inside its service.
 			if (_operation == null)
             {
-				samples = agent.GetWebServiceMetrics(((OmObjectImpl)_webService).GetFullName(),
+				samples = agent.GetWebServiceMetrics(_webService.GetFullName(),
 													 _bufferId, lastRequested);
 			} 
             else 
             {
-				samples = agent.GetOperationMetrics(((OmObjectImpl)_webService).GetFullName(),
-													((OmObjectImpl)_operation).GetFullName(),
+				samples = agent.GetOperationMetrics(_webService.GetFullName(),
+													_operation.GetFullName(),
 													_bufferId, lastRequested);
 			}
 			return(samples);

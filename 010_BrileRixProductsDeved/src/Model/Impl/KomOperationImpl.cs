@@ -117,7 +117,7 @@ namespace BrileRix.Products.Deved.Model.Impl
 			// The request is built as a KomMessageImpl so it stays tied to this operation's
 			// KomWebService.
 			KomWebServiceImpl webService = (KomWebServiceImpl)GetWs();
-			return new KomMessageImpl((KomWebService)webService, di, true, size);
+			return new KomMessageImpl(webService, di, true, size);
 		}
     
 		public override String  ToString()

@@ -168,7 +168,7 @@ namespace BrileRix.Products.Deved.Model.Impl
 
 		public virtual void AddOperation (KomOperationImpl op)
         {
-			String opname = ((OmObjectImpl)op).GetFullName();
+			String opname = op.GetFullName();
 			String lname = (KomContainerFactory.IsIISContainer() ? opname.ToLower() : opname);
 			AddOperation(lname, op);
 		}

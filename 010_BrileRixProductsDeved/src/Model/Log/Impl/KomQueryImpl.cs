@@ -179,7 +179,7 @@ public class KomQueryImpl : KomQuery {
   }
 
   public virtual KomQueryCriterion GetCriterion () {
-    return (KomQueryCriterion) _criterion;
+    return _criterion;
   }
 
   ///<summary>
@@ -337,8 +337,8 @@ public class KomQueryImpl : KomQuery {
 
       // The historyLimits element holds the log's first and last message times; when it is missing
       // both stay 0, which the result later reads as definite truncation.
-      XPathExpression limitsExpr = XPathExpressionFactory.Create( "//ap:historyLimits" , (NamespaceResolver)ns );
-      XPathExpression exchangeExpr = XPathExpressionFactory.Create ( "//ap:exchange" , (NamespaceResolver)ns );
+      XPathExpression limitsExpr = XPathExpressionFactory.Create( "//ap:historyLimits" , ns);
+      XPathExpression exchangeExpr = XPathExpressionFactory.Create ( "//ap:exchange" , ns);
 
       // Log start/end time info.
       long startLogTime = 0;
@@ -416,7 +416,7 @@ public class KomQueryImpl : KomQuery {
         propMap.Put ( "clientAddress" , clientAddress );
         // The service name comes from this query's web service, not from the exchange element, so
         // every result carries the same service.
-        propMap.Put ( "webServiceName" , KomUtils.GetServiceName (((OmObjectImpl)_webService).GetId()));
+        propMap.Put ( "webServiceName" , KomUtils.GetServiceName (_webService.GetId()));
         propMap.Put ( "operationName" , KomUtils.GetOperationName (operation));
         propMap.Put ( "id" , id );
         propMap.Put ( "username" , username );
@@ -429,7 +429,7 @@ public class KomQueryImpl : KomQuery {
         propMap.Put ( "responseStatus" , respStatus );
         results.Add ( new KomExchangeImpl (
                         _log,
-                        ((OmObjectImpl)_webService).GetId (),
+                        _webService.GetId (),
                         operation,
                         propMap,
                         time,
