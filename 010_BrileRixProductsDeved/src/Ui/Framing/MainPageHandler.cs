@@ -78,7 +78,7 @@ namespace BrileRix.Products.Deved.Ui.Framing
                     // tried again.
                     if (UseSerialization && KomSerializer == null)
                     {
-                        String dirName = ((ModuleBase)GetModule()).GetRequestDriverContext().GetTempDir() + SERIALIZER_SUBDIR;
+                        String dirName = GetModule().GetRequestDriverContext().GetTempDir() + SERIALIZER_SUBDIR;
                         JFile subdir = new JFile(dirName);
                         if (subdir.IsDirectory())
                         {

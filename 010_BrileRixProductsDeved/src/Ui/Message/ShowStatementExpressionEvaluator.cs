@@ -307,7 +307,7 @@ namespace BrileRix.Products.Deved.Ui.Message {
         }
 
         private void Output(StringBuilder sb, string name, int value) {
-            Output(sb, name, (Object)new JInteger(value));
+            Output(sb, name, new JInteger(value));
         }
         private void Output(StringBuilder sb, string name, Object value) {
             sb.Append("  ").Append(name).Append("=");

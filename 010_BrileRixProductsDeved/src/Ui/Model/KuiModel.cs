@@ -215,7 +215,7 @@ namespace BrileRix.Products.Deved.Ui.Model
 			// The operation is looked up in the container first, then mapped back through its web
 			// service's cached KuiWebService; this returns null if that cache predates the
 			// operation.
-			KuiWebService kuiWebService = GetWebService(((OmObject) ((OmOperation) kOperation).GetWebService()).GetId());
+			KuiWebService kuiWebService = GetWebService(kOperation.GetWebService().GetId());
 			return kuiWebService.GetOperation(operationId);
 		}
 
@@ -227,7 +227,7 @@ namespace BrileRix.Products.Deved.Ui.Model
 			{
 				throw new KuiOperationNotFoundException(operationId);
 			}
-		    return GetWebService(((OmObject) ((OmOperation) kOperation).GetWebService()).GetId());
+		    return GetWebService(kOperation.GetWebService().GetId());
 		}
 
 		/// <summary>

@@ -13,15 +13,15 @@ namespace BrileRix.Products.Deved.Ui.Model
 	public class KuiOperation : KuiObject
 	{
 		public KuiOperation(KomOperation operation) :
-			base(((OmOperation) operation).GetId(), OperationMainPageHandler.MakeLink(((OmOperation)operation).GetId()),
-			OperationMainPageHandler.GetLinkParameters(((OmOperation) operation).GetId()))
+			base(operation.GetId(), OperationMainPageHandler.MakeLink(operation.GetId()),
+			OperationMainPageHandler.GetLinkParameters(operation.GetId()))
 		{
-			ShortDisplayName = ((OmOperation) operation).GetDisplayName();
+			ShortDisplayName = operation.GetDisplayName();
 		}
 
 		public override string GetDisplayName()
 		{
-			return ((OmOperation) GetOperation()).GetDisplayName();
+			return GetOperation().GetDisplayName();
 		}
 		
 		public virtual KomOperation GetOperation()

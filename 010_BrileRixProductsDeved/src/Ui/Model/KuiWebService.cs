@@ -23,11 +23,11 @@ namespace BrileRix.Products.Deved.Ui.Model
 		private KuiWebService() 
 		{
 		}
-		internal KuiWebService(KomWebService webService) : base(((OmObject) webService).GetId(), WsMainPageHandler.MakeLink(((OmObject) webService).GetId()), WsMainPageHandler.GetOverrideStateMap(((OmObject) webService).GetId()))
+		internal KuiWebService(KomWebService webService) : base(webService.GetId(), WsMainPageHandler.MakeLink(webService.GetId()), WsMainPageHandler.GetOverrideStateMap(webService.GetId()))
 		{
-			ShortDisplayName = ((OmObject) webService).GetDisplayName();
+			ShortDisplayName = webService.GetDisplayName();
 			Operations = new JTreeMap();
-			IJIterator iterator = ((OmWebService) webService).GetOperations().Iterator();
+			IJIterator iterator = webService.GetOperations().Iterator();
 			while (iterator.HasNext())
 			{
 				KuiOperation kuiOperation = new KuiOperation((KomOperation) iterator.Next());
@@ -38,7 +38,7 @@ namespace BrileRix.Products.Deved.Ui.Model
 		protected internal static string GetDisplayNameWithPath(KomWebService ws)
 		{
 			string path = ws.GetDeployment().GetFullName();
-			string fullName = ((OmObject) ws).GetFullName();
+			string fullName = ws.GetFullName();
 			// Only a slash after position 0 adds the sub-path; e.g. deployment "app" and full name
 			// "a/b/Svc" give "Svc (app/a/b)".
 			int slashIndex = fullName.LastIndexOf('/');
@@ -46,7 +46,7 @@ namespace BrileRix.Products.Deved.Ui.Model
 			{
 				path = path + "/" + BrileRix.Framework.Support.ToString(BrileRix.Framework.Lang.StringSupport.Substring(fullName, 0, slashIndex));
 			}
-			return BrileRix.Framework.Support.ToString(((OmObject) ws).GetDisplayName()) + " (" + BrileRix.Framework.Support.ToString(path) + ")";
+			return BrileRix.Framework.Support.ToString(ws.GetDisplayName()) + " (" + BrileRix.Framework.Support.ToString(path) + ")";
 		}
 		
 		protected internal virtual void MakeShortDisplayName()
@@ -66,7 +66,7 @@ namespace BrileRix.Products.Deved.Ui.Model
 
 		public override string GetDisplayName()
 		{
-			return ((OmObject)GetWebService()).GetDisplayName();
+			return GetWebService().GetDisplayName();
 		}
 
 		public virtual bool IsManaged()
@@ -101,12 +101,12 @@ namespace BrileRix.Products.Deved.Ui.Model
 
 		public virtual string GetWsdlUrl()
 		{
-			return ((OmWebService) GetWebService()).GetWsdlUrl();
+			return GetWebService().GetWsdlUrl();
 		}
 
 		public virtual string GetPort()
 		{
-			return ((OmWebService) GetWebService()).GetPort();
+			return GetWebService().GetPort();
 		}
 
 		public virtual KomMetrics GetMetrics(int bufferId)

@@ -604,7 +604,7 @@ namespace BrileRix.Products.Deved.Ui.Operation
 					_importXml = _importXml.Trim();
 					if (_importXml.Length > 0)
 					{
-						PerformImport((string) _importXml);
+						PerformImport(_importXml);
 					}
 				}
 			}
