@@ -42,7 +42,7 @@ namespace BrileRix.Products.Deved.Model.Impl
 
 			// Didn't find it in the cache so go get it from the agent.
 			((KomDeploymentBase)webService.GetDeployment()).GetAgent().GetWebServiceMetrics(
-													 webService.GetFullName(), 1, 0, true);
+													 webService.GetFullName(), KomMetrics_Constants.MINUTES_BUFFER, 0, true);
 
 			// Try to get the entry from the cache once more.
 			return Get(webService.GetDeployment().GetId(),
@@ -78,7 +78,7 @@ namespace BrileRix.Products.Deved.Model.Impl
 			// Didn't find it in the cache so go get it from the agent.
 			((KomDeploymentBase)((KomWebService)operation.GetWebService()).GetDeployment()).GetAgent()
 				.GetOperationMetrics(operation.GetWebService().GetFullName(),
-									  operation.GetFullName(), 1, 0, true);
+									  operation.GetFullName(), KomMetrics_Constants.MINUTES_BUFFER, 0, true);
 
 			// Try to get the entry from the cache once more.
 			return Get(((KomWebService)operation.GetWebService()).GetDeployment().GetId(),
