@@ -26,7 +26,7 @@ namespace BrileRix.Products.Deved.Ui.Ws
 		{
 			base.Init();
 			GetWebServiceId();
-			AwpxRequestContext acc = GetRequestContext();
+			AwpxRequestContext requestContext = GetRequestContext();
 			string idString = GetNavigationStateAttribute(PARAM_BUFFER_ID);
 			try
 			{
@@ -59,7 +59,7 @@ namespace BrileRix.Products.Deved.Ui.Ws
 			// Only Windows user agents get the attachment header and spreadsheet content type;
 			// other agents see the rendered page inline. A request with no user-agent header
 			// depends on what GetHeader returns.
-			if (acc.GetHeader("user-agent").IndexOf("Windows") >= 0)
+			if (requestContext.GetHeader("user-agent").IndexOf("Windows") >= 0)
 			{
 				AwpxTaggedPageRenderer renderer = (AwpxTaggedPageRenderer) GetRenderer();
 				string filename = Data.MakeFilename(GetWebServiceId());
