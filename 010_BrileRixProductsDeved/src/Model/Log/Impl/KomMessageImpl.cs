@@ -370,7 +370,7 @@ namespace BrileRix.Products.Deved.Model.Log.Impl {
 
 				// The document is built with validation off. Values that the schema would reject
 				// still load, and they are left to the schema-aware element nodes to handle.
-				DocumentInstance dik =
+				DocumentInstance di =
 					DocumentInstanceFactory.Create(contents, /* boolean validate */ false);
 
 				// Try to get the root at the body level
@@ -381,11 +381,11 @@ namespace BrileRix.Products.Deved.Model.Log.Impl {
 				// This tries to resolve the element at the SOAP body first. A null result means
 				// the path matched nothing in this document, for example when the test document is
 				// a bare container with no envelope. It does not mean the call failed.
-				XSElementNode root = XSElementNode.GetDocumentElementNode(schema, dik, xpExpr);
+				XSElementNode root = XSElementNode.GetDocumentElementNode(schema, di, xpExpr);
 
 				// Target hasn't been changed because of error, or XPath expression
 				// doesn't apply to root, try root
-				if (root == null)	{ root = XSElementNode.GetDocumentElementNode(schema, dik, null); }
+				if (root == null)	{ root = XSElementNode.GetDocumentElementNode(schema, di, null); }
 
 				return root;
 			}
@@ -405,7 +405,7 @@ namespace BrileRix.Products.Deved.Model.Log.Impl {
 			IJMap schemas = _ws.GetSchemas();
 
 			// Get the document instance represented by this message
-			DocumentInstance dik = GetDocumentInstance();
+			DocumentInstance di = GetDocumentInstance();
 
 			// Try to get the root at the body level always
 			try {
@@ -418,7 +418,7 @@ namespace BrileRix.Products.Deved.Model.Log.Impl {
 				// The body path is always tried first, so an enveloped message resolves to its
 				// payload element rather than to Envelope. Only a null result or an XsltException
 				// leads to the document-root attempt.
-				XSElementNode root = XSElementNode.GetDocumentElementNode(schemas, dik, xpExpr);
+				XSElementNode root = XSElementNode.GetDocumentElementNode(schemas, di, xpExpr);
 
 				// Target hasn't been extracted because of error, or XPath expression
 				// doesn't apply to root, try root
@@ -426,7 +426,7 @@ namespace BrileRix.Products.Deved.Model.Log.Impl {
 					// The fallback passes a null path, so the root is taken from the document
 					// element itself. Plain, non-SOAP messages resolve here. This can still return
 					// null, and callers must allow for that.
-					root = XSElementNode.GetDocumentElementNode(schemas, dik, null);
+					root = XSElementNode.GetDocumentElementNode(schemas, di, null);
 				}
 
 				return root;
@@ -438,7 +438,7 @@ namespace BrileRix.Products.Deved.Model.Log.Impl {
 					// path. A message that cannot be read as an envelope, such as a deliberately
 					// malformed one, still yields a root. If this attempt fails too, the exception
 					// is rethrown with its cause attached.
-					return XSElementNode.GetDocumentElementNode(schemas, dik, null);
+					return XSElementNode.GetDocumentElementNode(schemas, di, null);
 				}
 				catch (XsltException n) {
 					throw new RuntimeExceptionWithCause(n.Message, n);
