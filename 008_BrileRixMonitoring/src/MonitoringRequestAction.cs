@@ -166,11 +166,11 @@ namespace BrileRix.Monitoring {
         IJMap types;
         types = InstrumentTypeManager.GetAllTypes();
         if (types != null) {
-          IJIterator tmp;
-          tmp = Sort(types.Values(), new NamedEntityComparator());
-          while (tmp.HasNext()) {
+          IJIterator typeIter;
+          typeIter = Sort(types.Values(), new NamedEntityComparator());
+          while (typeIter.HasNext()) {
             InstrumentType currentType;
-            currentType = (InstrumentType)tmp.Next();
+            currentType = (InstrumentType)typeIter.Next();
             AppendInstrumentType(currentType);
           }
         }
@@ -394,11 +394,11 @@ namespace BrileRix.Monitoring {
           if (indexValues != null && (!indexValues.IsEmpty()) && firstInstrument.IsAnIndexedInstrument()) {
             InstrumentIndices indices;
             indices = new InstrumentIndices(firstInstrument.GetIndices());
-            IJIterator tmp;
-            tmp = indexValues.KeySet().Iterator();
-            while (tmp.HasNext()) {
+            IJIterator indexNameIter;
+            indexNameIter = indexValues.KeySet().Iterator();
+            while (indexNameIter.HasNext()) {
               String curIndexName;
-              curIndexName = (String)tmp.Next();
+              curIndexName = (String)indexNameIter.Next();
               indices.SetIndexValue(curIndexName, (String)indexValues.Get(curIndexName));
             }
             indexValue = indices.GetCombinedIndexValues();
@@ -435,11 +435,11 @@ namespace BrileRix.Monitoring {
           if (!foundOne) {
             M_creator.BeginElement(Support.ToString("ap") + ":instrument");
             M_creator.AddAttr("state", "nonexistent");
-            IJIterator tmp;
-            tmp = indexValues.KeySet().Iterator();
-            while (tmp.HasNext()) {
+            IJIterator indexNameIter;
+            indexNameIter = indexValues.KeySet().Iterator();
+            while (indexNameIter.HasNext()) {
               String curIndexName;
-              curIndexName = (String)tmp.Next();
+              curIndexName = (String)indexNameIter.Next();
 
               M_creator.BeginElement(Support.ToString("ap") + ":index");
               M_creator.AddAttr("name", curIndexName);
