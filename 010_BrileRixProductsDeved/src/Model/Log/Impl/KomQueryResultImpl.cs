@@ -144,8 +144,8 @@ public class KomQueryResultImpl : KomQueryResult {
     // Linear search over the results; every element must be a KomExchange with a non-null ID.
     IJIterator i = _results.Iterator ();
     while (i.HasNext()) {
-      KomExchange o = (KomExchange) i.Next ();
-      if ( o.GetId().Equals (id) ) {
+      KomExchange exchange = (KomExchange) i.Next ();
+      if ( exchange.GetId().Equals (id) ) {
         return true;
       }
     }
