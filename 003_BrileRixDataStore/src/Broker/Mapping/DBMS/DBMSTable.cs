@@ -5,15 +5,15 @@ namespace BrileRix.DataStore.Broker.Mapping.DBMS
     /// <summary>
     /// Pairs a database table name with its DataHolderClass; all behaviour comes from SchemaType.
     /// </summary>
-    public class DMBSTable : SchemaType
+    public class DBMSTable : SchemaType
     {
         /// <summary>
         /// Constructor
         /// </summary>
-        /// <param name="name">DMBS Table Name</param>
+        /// <param name="name">DBMS Table Name</param>
         /// <param name="dhc">DataHolderClass Object</param>
         /// <see cref="DataHolderClass"></see>
-        public DMBSTable(string name, DataHolderClass dhc)
+        public DBMSTable(string name, DataHolderClass dhc)
             : base(name, dhc)
         {
         }
