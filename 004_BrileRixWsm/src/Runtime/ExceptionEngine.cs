@@ -371,7 +371,7 @@ namespace BrileRix.Wsm.Runtime
       //        AppIns up top. If there is only one this way, we correlate to the previous one
       //        which enabled all the relationships between onward parents, otherwise we
       //        create a new instance and connect all the previous ones. This is needed for
-      //        z-path. JR#8379
+      //        z-path.
       public virtual Application FindOrCreateAppIns(
          WebServiceOperationContextRuntimeDef wsocDef,
          MsgBundle reqBundle,

@@ -31,7 +31,7 @@ namespace BrileRix.Wsm.Deploy.Impl
         private bool MViewed;
 		private IJList MAnnotations;
 		
-		/// <summary> length of explanation before triggering special handling see Bug 690</summary>
+		/// <summary> length of explanation before triggering special handling</summary>
 		public const int EXPLAIN_PROP_MAXLEN = 1024 >> 1;
 		
 		private static Logger SLgr = Logger.GetLogger("com.brilerix.wsm.deploy.impl.ExcInstanceImpl");
