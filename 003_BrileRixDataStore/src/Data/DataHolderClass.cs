@@ -46,7 +46,7 @@ namespace BrileRix.DataStore.Data
             // ignores case, so "Date" is rejected too. A null name is not reserved and passes.
             if (IsNameReserved(name))
             {
-                string msg = TxtMgr.GetText("name-type-is-reserved-err", (object)name);
+                string msg = TxtMgr.GetText("name-type-is-reserved-err", name);
                 TraceHelper.Error(Logger, msg);
                 throw new DataHolderException(msg);
             }

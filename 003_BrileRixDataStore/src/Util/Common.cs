@@ -34,7 +34,7 @@ namespace BrileRix.DataStore.Util
 			JArrayList ret = new JArrayList();
 			for(int i=0;i<SCHEMAS.Length;i++)
 			{
-				String[] schema = (String[]) SCHEMAS[i];
+				String[] schema = SCHEMAS[i];
 				ret.Add( schema[0]);
 			}
 			return ret;
@@ -48,9 +48,9 @@ namespace BrileRix.DataStore.Util
 		{
 			for(int i=0; i< SCHEMAS.Length; i++)
 			{
-				String[] desc = (String[])SCHEMAS[i];
+				String[] desc = SCHEMAS[i];
 				if ( StringSupport.EqualsIgnoreCase(type, desc[0]))
-					return (String)desc[1];
+					return desc[1];
 			}
 			throw new ArgumentException("The schema type "+Framework.Support.ToString( type ) +
 				" is not known");
@@ -70,7 +70,7 @@ namespace BrileRix.DataStore.Util
 					System_Mappings.StringBuilder.append(sb, ",");
 
 				IJMap_Entry ent = (IJMap_Entry) it.Next();
-				StringBufferSupport.Append(sb, (Object)ent.GetKey());
+				StringBufferSupport.Append(sb, ent.GetKey());
 				first = false;
 			}
 			

@@ -231,7 +231,7 @@ public class DBMSBroker : BaseBroker
             {
                Logger.Finest("Mapping object " + Support.ToString(objname) + " with table " + Support.ToString(schname));
             }
-            DataHolderClass objectDef = (DataHolderClass) objectFactory.GetOjectDefinition(objname);
+            DataHolderClass objectDef = objectFactory.GetOjectDefinition(objname);
             
             // Table model data
             SchemaManager.Table table = schema.GetTable(schname);

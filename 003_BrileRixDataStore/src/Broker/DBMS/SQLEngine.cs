@@ -315,10 +315,10 @@ namespace BrileRix.DataStore.Broker.DBMS
 				{
 					if (Logger.IsLoggable(BrileRix.Logging.Level.FINEST))
 					{
-						Logger.Finer("SQL execution: " + Support.ToString(((object)cmds.Get(i)).ToString()));
+						Logger.Finer("SQL execution: " + Support.ToString(cmds.Get(i).ToString()));
 					}
 
-					unit.ExecuteCommand(((object)cmds.Get(i)).ToString());
+					unit.ExecuteCommand(cmds.Get(i).ToString());
 				}
 			}
 			catch (DataStoreException de)
@@ -533,7 +533,7 @@ namespace BrileRix.DataStore.Broker.DBMS
 					}
 					else
 					{
-						orderBy.Add(new SQLQuery.OrderByClause(((DataHolderClass)qdnprop.GetDataHolderClass()).GetName(), qdnprop.GetTableNameAlias(), column.GetName(), prop is OrderByAsc));
+						orderBy.Add(new SQLQuery.OrderByClause(qdnprop.GetDataHolderClass().GetName(), qdnprop.GetTableNameAlias(), column.GetName(), prop is OrderByAsc));
 					}
 				}
 				// Marking the queried node and the constraint nodes can leave separate marked
@@ -543,7 +543,7 @@ namespace BrileRix.DataStore.Broker.DBMS
 					qdntop.ConsolidateRoots();
 				}
 
-				sqlQuery = new SQLQuery(((DataHolderClass)qdncurr.GetDataHolderClass()).GetName(), _broker, this, factory);
+				sqlQuery = new SQLQuery(qdncurr.GetDataHolderClass().GetName(), _broker, this, factory);
 				
 				qdn.SetQueryJoins(sqlQuery);
 				sqlQuery.SetQueryCriterion(criterion);
@@ -831,7 +831,7 @@ namespace BrileRix.DataStore.Broker.DBMS
 				else if (col.GetHolderReference().GetTypeClass() == typeof(String))
 				{
 					TypeConverter tc = _broker.GetTypeConverter();
-					dh.Set(propName, (string)tc.ConvertToString(val));
+					dh.Set(propName, tc.ConvertToString(val));
 				}
 				return val != null;
 			}

@@ -157,7 +157,7 @@ namespace BrileRix.DataStore.Broker.XML {
 						// A map naming an unknown object aborts the whole initialization.
 						if ( holderClass == null ) {
 							
-							String txt = TxtMgr.GetText( "no-object-definition-err", (object)schema );
+							String txt = TxtMgr.GetText( "no-object-definition-err", schema );
 							TraceHelper.Error( Logger, txt );
 							throw new DomainBrokerException( txt ); 
 							
@@ -196,7 +196,7 @@ namespace BrileRix.DataStore.Broker.XML {
 							if ( target != null ) {
 								// The property is found by its original name, so a map cannot
 								// refer to a property by an earlier rename.
-								Property property = (Property) schemaElem.GetProperty( name );
+								Property property = schemaElem.GetProperty( name );
 
 								// Change only if the name differs or the property moves to a child
 								// element.
@@ -205,7 +205,7 @@ namespace BrileRix.DataStore.Broker.XML {
 									property.SetAttribute( type );
 								}
 							} else {
-								DataHolderProperty property = (DataHolderProperty) holderClass.GetProperty( name );
+								DataHolderProperty property = holderClass.GetProperty( name );
 								property.SetSchemaMapping( _xmlConfig, null );
 							}
 						}
@@ -237,7 +237,7 @@ namespace BrileRix.DataStore.Broker.XML {
 				JArrayList holders = new JArrayList();
 				for ( int i = 0; i < list.Size(); i++ ) {
 
-					Object current = (Object) list.Get( i );
+					Object current = list.Get( i );
 					if ( current == null ) {
 						continue;
 					}
@@ -246,7 +246,7 @@ namespace BrileRix.DataStore.Broker.XML {
 						holders.Add( current );
 					} else {
 						String type = current == null ? "null" : current.GetType().FullName;
-						String txt = TxtMgr.GetText( "invalid-object-type-in-list-err", (object)type );
+						String txt = TxtMgr.GetText( "invalid-object-type-in-list-err", type );
 						TraceHelper.Error( Logger, txt );
 						throw new DomainBrokerException( txt ); 
 					}
@@ -258,7 +258,7 @@ namespace BrileRix.DataStore.Broker.XML {
                     _xmlEngine.Write( (DataHolder)obj );
 				} else {
 					String type = obj == null ? "null" : obj.GetType().FullName;
-					String txt = TxtMgr.GetText( "invalid-object-type-err", (object)type );
+					String txt = TxtMgr.GetText( "invalid-object-type-err", type );
 					TraceHelper.Error( Logger, txt );
 					throw new DomainBrokerException( txt ); 
 				}

@@ -5,7 +5,7 @@ namespace BrileRix.DataStore.Domains.Impl {
 		public ObjectDefinition(XmlElement elt) : base(elt) {
 			// Requires a name attribute. GetAttributeNode returns null when it is absent, so this
 			// throws.
-			base.SetName(((XmlElement)elt).GetAttributeNode(Definitions.NAME_ATTR).Value);
+			base.SetName(elt.GetAttributeNode(Definitions.NAME_ATTR).Value);
 		}
 	}
 }

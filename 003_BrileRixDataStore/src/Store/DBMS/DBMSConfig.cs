@@ -141,7 +141,7 @@ namespace BrileRix.DataStore.Store.DBMS
 			_AP_Init();
 			// Node-read failures are printed to standard error until SetLogWriter replaces this
 			// writer.
-			_log = new JPrintWriter((JOutputStream) JSystem.Err);
+			_log = new JPrintWriter(JSystem.Err);
 		}
 
 		/// <summary>
@@ -545,7 +545,7 @@ namespace BrileRix.DataStore.Store.DBMS
 			{
 				// Setup, initialize, then start must run in this order; if one throws, nothing is
 				// cached and the next call starts over.
-				_dbmsConfigurator = (Configurator) GetConfigurator();
+				_dbmsConfigurator = GetConfigurator();
 				_dbmsConfigurator.SetupDatastore();
 				_dbmsConfigurator.InitializeDatastore();
 				_dbmsChannel = _dbmsConfigurator.StartDatastore();
@@ -564,8 +564,8 @@ namespace BrileRix.DataStore.Store.DBMS
 			{
 				_dbmsConfigurator.ReleaseDatastore();
 				_dbmsConfigurator.StopDatastore();
-				_dbmsConfigurator = (Configurator) null;
-				_dbmsChannel = (StoreChannel) null;
+				_dbmsConfigurator = null;
+				_dbmsChannel = null;
 			}
 		}
 
@@ -805,7 +805,7 @@ namespace BrileRix.DataStore.Store.DBMS
 				_AP_Init();
 				// The resource is loaded and parsed each time a DBMSConfig is constructed.
 				DocumentInstance instance = Common.GetDatabaseResource(Common.DATABASE_INFO, GetType());
-				_topNode = Xml.DOM.SearchChild((XmlNode)instance.GetDOM().DocumentElement, AMF_NS, "DatabaseInfo");
+				_topNode = Xml.DOM.SearchChild(instance.GetDOM().DocumentElement, AMF_NS, "DatabaseInfo");
 				// Without the top node, _supportedDBs stays null and every later lookup by type
 				// throws a NullReferenceException.
 				if (_topNode == null)
@@ -893,7 +893,7 @@ namespace BrileRix.DataStore.Store.DBMS
 				}
 				else
 				{
-					return (((IJCollection) match.KeySet()).Iterator());
+					return (match.KeySet().Iterator());
 				}
 			}
 
@@ -974,7 +974,7 @@ namespace BrileRix.DataStore.Store.DBMS
 			/// </summary>
 			public virtual IJIterator GetDatabaseTypes()
 			{
-				return (((IJCollection) _supportedDBs.KeySet()).Iterator());
+				return (_supportedDBs.KeySet().Iterator());
 			}
 
 			/// <summary>

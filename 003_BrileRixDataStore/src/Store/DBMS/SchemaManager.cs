@@ -35,7 +35,7 @@ namespace BrileRix.DataStore.Store.DBMS
 		internal const System.String KEY_ATTR="key";
 		internal const System.String KEY_ATTR_VALUE_OID="oid";
 		internal const System.String KEY_ATTR_VALUE_REF="ref";
-		private static readonly System.String CLASS_NAME=((System.String) "com.brilerix.datastore.store.dbms") + ".SchemaManager";
+		private static readonly System.String CLASS_NAME="com.brilerix.datastore.store.dbms" + ".SchemaManager";
 		private static readonly TextManager TxtMgr=Package.Errors;
 		private static Logger Logger=Logger.GetLogger(CLASS_NAME);
 		public const int DDL_CREATE=1;
@@ -373,7 +373,7 @@ namespace BrileRix.DataStore.Store.DBMS
 			DatabaseSchema curSchema = new DatabaseSchema();
 			// No database is consulted, and the null version keeps every table and column. Analyze
 			// therefore queues the full descriptor for creation with status 1.
-			DatabaseSchema newSchema = BuildUpgradeSchema(schemaUpgrade, converter, (System.String) null);
+			DatabaseSchema newSchema = BuildUpgradeSchema(schemaUpgrade, converter, null);
 			if (HasError(newSchema, status))
 				return status;
 			//There are no such tables in the database
@@ -383,17 +383,17 @@ namespace BrileRix.DataStore.Store.DBMS
 
 		public virtual SchemaStatus Load(XmlNode schemaUpgrade, SQLConverter converter, System.String version)
 		{
-			return LoadVersion(schemaUpgrade, (StoreChannel) null, converter, (System.String) null, version);
+			return LoadVersion(schemaUpgrade, null, converter, null, version);
 		}
 
 		public virtual SchemaStatus Load(XmlNode schemaUpgrade, StoreChannel channel, SQLConverter converter, System.String version)
 		{
-			return LoadVersion(schemaUpgrade, channel, converter, (System.String) null, version);
+			return LoadVersion(schemaUpgrade, channel, converter, null, version);
 		}
 
 		public virtual SchemaStatus Load(XmlNode schemaUpgrade, SQLConverter converter, System.String fromVersion, System.String toVersion)
 		{
-			return LoadVersion(schemaUpgrade, (StoreChannel) null, converter, fromVersion, toVersion);
+			return LoadVersion(schemaUpgrade, null, converter, fromVersion, toVersion);
 		}
 
 		public virtual SchemaStatus Load(XmlNode schemaUpgrade, StoreChannel channel, SQLConverter converter, System.String fromVersion, System.String toVersion)
@@ -448,7 +448,7 @@ namespace BrileRix.DataStore.Store.DBMS
 		public virtual SchemaStatus Load(XmlNode schemaUpgrade, StoreChannel channel, SQLConverter converter)
 		{
 			SchemaStatus status = new SchemaStatus(channel, converter);
-			DatabaseSchema newSchema = BuildUpgradeSchema(schemaUpgrade, converter, (System.String) null);
+			DatabaseSchema newSchema = BuildUpgradeSchema(schemaUpgrade, converter, null);
 			if (HasError(newSchema, status))
 				return status;
 			StoreChannelUnit unit;
@@ -765,7 +765,7 @@ namespace BrileRix.DataStore.Store.DBMS
 
 		public static System.String JdbcTypeToString(int type)
 		{
-			return ((System.String) "sqlType=") + type;
+			return "sqlType=" + type;
 		}
 
 		private static System.Type RawTypeToClassType(System.String rawType)
@@ -899,7 +899,7 @@ namespace BrileRix.DataStore.Store.DBMS
 			/// </summary>
 			public virtual System.String VersionName(System.String version)
 			{
-				int i = _versionNumber.IndexOf((System.Object)version);
+				int i = _versionNumber.IndexOf(version);
 				if (i != - 1)
 				{
 					return (System.String) _versionName.Get(i);
@@ -961,7 +961,7 @@ namespace BrileRix.DataStore.Store.DBMS
 			internal JArrayList Indexes; //array of type Index
 			private DataHolderClass _dataHolderClass;
 
-			public Table(System.String n) : this(n, (System.String) null)
+			public Table(System.String n) : this(n, null)
 			{
 			}
 

@@ -37,14 +37,14 @@ namespace BrileRix.DataStore.Store.XML
             
             public virtual System.String GetElementName(int index)
             {
-                return (System.String) GetElement(index).GetName();
+                return GetElement(index).GetName();
             }
             
             /// <summary> Gets the lower cased name of the elements at the specified index.</summary>
             
             public virtual System.String GetElementNameLowerCase(int index)
             {
-                return (System.String) GetElement(index).GetNameLowerCase();
+                return GetElement(index).GetNameLowerCase();
             }
             
             /// <summary> Returns <code> true </code> is an element with the given name exists.</summary>
