@@ -13,10 +13,10 @@ namespace BrileRix.DataStore.Broker.Query {
 		/// literal.
 		/// </summary>
 		public GTCriterion( BaseData name, BaseData value ) : base( name, value, 3 ) { }
-		public GTCriterion( BaseData name, string value ) : this( name, (BaseData)new DataValue( (object)value ) ) { }
-		public GTCriterion( string name, string value ) : this( (BaseData)new DataProperty( name ), (BaseData)new DataValue( (object)value ) ) { }
-        public GTCriterion( string name, BrileRix.Framework.Util.JDate value ) : this( (BaseData)new DataProperty( name ), (BaseData)new DataValue( (object)value ) ) { }
-		public GTCriterion( string name, int value ) : this( (BaseData)new DataProperty( name ), (BaseData)new DataValue( value ) ) { }
+		public GTCriterion( BaseData name, string value ) : this( name, new DataValue( value ) ) { }
+		public GTCriterion( string name, string value ) : this( new DataProperty( name ), new DataValue( value ) ) { }
+        public GTCriterion( string name, BrileRix.Framework.Util.JDate value ) : this( new DataProperty( name ), new DataValue( value ) ) { }
+		public GTCriterion( string name, int value ) : this( new DataProperty( name ), new DataValue( value ) ) { }
         
 	}
 	

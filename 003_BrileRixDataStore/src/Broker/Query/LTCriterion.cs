@@ -12,10 +12,10 @@ namespace BrileRix.DataStore.Broker.Query {
 		/// The value may be any BaseData, so two properties can be compared directly.
 		/// </summary>
 		public LTCriterion( BaseData name, BaseData value ) : base( name, value, 2 ) { }
-		public LTCriterion( BaseData name, string value ) : this( name, (BaseData)new DataValue( (object)value ) ) { }
-		public LTCriterion( string name, string value ) : this( (BaseData)new DataProperty( name ), (BaseData)new DataValue( (object)value ) ) { }
-        public LTCriterion( string name, BrileRix.Framework.Util.JDate value ) : this( (BaseData)new DataProperty( name ), (BaseData)new DataValue( (object)value ) ) { }
-		public LTCriterion( string name, int value ) : this( (BaseData)new DataProperty( name ), (BaseData)new DataValue( value ) ) { }
+		public LTCriterion( BaseData name, string value ) : this( name, new DataValue( value ) ) { }
+		public LTCriterion( string name, string value ) : this( new DataProperty( name ), new DataValue( value ) ) { }
+        public LTCriterion( string name, BrileRix.Framework.Util.JDate value ) : this( new DataProperty( name ), new DataValue( value ) ) { }
+		public LTCriterion( string name, int value ) : this( new DataProperty( name ), new DataValue( value ) ) { }
         
 	}
 	
