@@ -80,7 +80,7 @@ namespace BrileRix.Util
             // Replayed bytes are served first; once they run out, reads go to the wrapped stream.
             if (M_bufferedBytes != null)
             {
-                read = (int) M_bufferedBytes.Read();
+                read = M_bufferedBytes.Read();
                 if (read == - 1)
                 {
                     M_bufferedBytes = null;
@@ -88,7 +88,7 @@ namespace BrileRix.Util
             }
             if (read == - 1 && M_strm != null)
             {
-                read = (int) M_strm.Read();
+                read = M_strm.Read();
                 // New bytes from the wrapped stream are recorded so a later Rewind can replay them
                 // too.
                 if (read != - 1 && M_byteBuffer != null)
@@ -115,7 +115,7 @@ namespace BrileRix.Util
             {
                 // A single call returns replayed bytes or fresh bytes, never both, so it may
                 // return fewer than len.
-                read = (int) M_bufferedBytes.Read(b, off, len);
+                read = M_bufferedBytes.Read(b, off, len);
                 if (read == - 1)
                 {
                     M_bufferedBytes = null;
@@ -123,7 +123,7 @@ namespace BrileRix.Util
             }
             if (read == - 1 && M_strm != null)
             {
-                read = (int) M_strm.Read(b, off, len);
+                read = M_strm.Read(b, off, len);
                 if (read != - 1 && M_byteBuffer != null)
                 {
                     M_byteBuffer.Write(b, off, read);

@@ -672,7 +672,7 @@ namespace BrileRix.Util
 		public static string GetStackTrace (System.Exception e)
 		{
 			JStringWriter tsr = new JStringWriter();
-			JPrintWriter tsw = new JPrintWriter ((JWriter) tsr);
+			JPrintWriter tsw = new JPrintWriter (tsr);
 
 			string ret = null;
 

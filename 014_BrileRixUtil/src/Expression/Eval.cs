@@ -194,7 +194,7 @@ namespace BrileRix.Util.Expression
 				case NOVALUE:
 				
 					ValueAsString = value;							
-					ValueAsObject = (string) value;
+					ValueAsObject = value;
 					// Only the exact lowercase text "true" gives a true boolean; "True" and "1"
 					// are false.
 					ValueAsBoolean = value.CompareTo("true") == 0 ? true : false;
@@ -220,13 +220,13 @@ namespace BrileRix.Util.Expression
 						}
 						catch (FormatException)
 						{
-							ValueAsLong = (long) 0;
+							ValueAsLong = 0;
 						}							
 					}
 					else
 					{					
 						ValueAsDouble = 0.0;
-						ValueAsLong = (long) 0;
+						ValueAsLong = 0;
 					}
 					break;
 
@@ -242,7 +242,7 @@ namespace BrileRix.Util.Expression
 						ValueAsObject = new JDouble(0.0);
 					}
 					
-					ValueAsDouble = ((JNumber) ((JDouble) ValueAsObject)).DoubleValue();
+					ValueAsDouble = ((JDouble) ValueAsObject).DoubleValue();
 					// System.Math.Round uses banker's rounding by default, so 2.5 gives 2 and 3.5
 					// gives 4 for the long view.
 					ValueAsLong = (long) System.Math.Round(ValueAsDouble);
@@ -262,10 +262,10 @@ namespace BrileRix.Util.Expression
 					}
 					catch (FormatException)
 					{
-						ValueAsObject = new JLong( (long) 0);
+						ValueAsObject = new JLong(0);
 					}
 					
-					ValueAsLong = ((JNumber) ((JLong) ValueAsObject)).LongValue();
+					ValueAsLong = ((JLong) ValueAsObject).LongValue();
 					ValueAsDouble = (double) ValueAsLong;
 					ValueAsString = JLong.ToString(ValueAsLong);
 					if (ValueAsLong != 0)
@@ -283,14 +283,14 @@ namespace BrileRix.Util.Expression
 						ValueAsString = "true";
 						ValueAsObject = JBoolean.TRUE;
 						ValueAsDouble = 1.0;
-						ValueAsLong = (long) 1;
+						ValueAsLong = 1;
 					}
 					else
 					{
 						ValueAsString = "false";
 						ValueAsObject = JBoolean.FALSE;
 						ValueAsDouble = 0.0;
-						ValueAsLong = (long) 0;
+						ValueAsLong = 0;
 					}
 					break;
 					
@@ -360,7 +360,7 @@ namespace BrileRix.Util.Expression
 						ValueAsString = "true";
 						ValueAsObject = JBoolean.TRUE;
 						ValueAsDouble = 1.0;
-						ValueAsLong = (long) 1;
+						ValueAsLong = 1;
 					}
 					else
 					{
@@ -368,7 +368,7 @@ namespace BrileRix.Util.Expression
 						ValueAsString = "false";
 						ValueAsObject = JBoolean.FALSE;
 						ValueAsDouble = 0.0;
-						ValueAsLong = (long) 0;
+						ValueAsLong = 0;
 					}
 					break;
 					
@@ -432,7 +432,7 @@ namespace BrileRix.Util.Expression
 						ValueAsString = "true";
 						ValueAsObject = JBoolean.TRUE;
 						ValueAsDouble = 1.0;
-						ValueAsLong = (long) 1;
+						ValueAsLong = 1;
 					}
 					else
 					{
@@ -440,7 +440,7 @@ namespace BrileRix.Util.Expression
 						ValueAsString = "false";
 						ValueAsObject = JBoolean.FALSE;
 						ValueAsDouble = 0.0;
-						ValueAsLong = (long) 0;
+						ValueAsLong = 0;
 					}
 					break;
 					
@@ -504,7 +504,7 @@ namespace BrileRix.Util.Expression
 						ValueAsString = "true";
 						ValueAsObject = JBoolean.TRUE;
 						ValueAsDouble = 1.0;
-						ValueAsLong = (long) 1;
+						ValueAsLong = 1;
 					}
 					else
 					{
@@ -512,7 +512,7 @@ namespace BrileRix.Util.Expression
 						ValueAsString = "false";
 						ValueAsObject = JBoolean.FALSE;
 						ValueAsDouble = 0.0;
-						ValueAsLong = (long) 0;
+						ValueAsLong = 0;
 					}
 					break;
 					
@@ -544,14 +544,14 @@ namespace BrileRix.Util.Expression
 			{
 				ValueAsString = "true";
 				ValueAsDouble = 1.0;
-				ValueAsLong = (long) 1;
+				ValueAsLong = 1;
 				ValueAsObject = JBoolean.TRUE;
 			}
 			else
 			{
 				ValueAsString = "false";
 				ValueAsDouble = 0.0;
-				ValueAsLong = (long) 0;
+				ValueAsLong = 0;
 				ValueAsObject = JBoolean.FALSE;
 			}							
 		} // OperandToken
@@ -1028,11 +1028,11 @@ namespace BrileRix.Util.Expression
 				case OperandToken.FIXED:
 					switch(opToken.GetOperatorType()) {
 						case Operator.POS:
-							return new OperandToken(opToken.GetColumn(), OperandToken.FIXED, (long) + lhs.GetAsLong()); 
+							return new OperandToken(opToken.GetColumn(), OperandToken.FIXED, + lhs.GetAsLong()); 
 						case Operator.NEG:
 							// Negating long.MinValue wraps back to itself, because unchecked long
 							// arithmetic is used.
-							return new OperandToken(opToken.GetColumn(), OperandToken.FIXED,(long) - lhs.GetAsLong());
+							return new OperandToken(opToken.GetColumn(), OperandToken.FIXED,- lhs.GetAsLong());
 						case Operator.NOT:																
 							return new OperandToken(opToken.GetColumn(), OperandToken.BOOL, !(lhs.GetAsBoolean())); 
 					} // switch
