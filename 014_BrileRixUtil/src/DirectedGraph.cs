@@ -126,7 +126,7 @@ namespace BrileRix.Util
 			internal LoopException(DirectedGraph enclosingInstance, Node node):base(enclosingInstance)
 			{
 				InitBlock(enclosingInstance);
-				((BrileRix.Framework.Util.BaseCollection)loop).Add(node);
+				loop.Add(node);
 			}
 
 			/// <summary>
@@ -138,13 +138,13 @@ namespace BrileRix.Util
 			{
 				if (add)
 				{
-					if (((Framework.Util.BaseCollection)loop).Contains(node))
+					if (loop.Contains(node))
 					{ 
 						add = false; 
 					}
 					else
 					{
-						((Framework.Util.BaseCollection)loop).Add(node);
+						loop.Add(node);
 					}
 				}
 			}
@@ -154,9 +154,9 @@ namespace BrileRix.Util
 			public virtual IJList GetLoopKeys()
 			{
 				JArrayList list = new JArrayList();
-				for (int i = 0; i < ((BrileRix.Framework.Util.BaseCollection)loop).Size(); i++)
+				for (int i = 0; i < loop.Size(); i++)
 				{
-					((BrileRix.Framework.Util.BaseCollection)list).Add(((Node) ((BrileRix.Framework.Util.BaseList) loop).Get(i)).GetKey());
+					list.Add(((Node) loop.Get(i)).GetKey());
 				}
 				return list;
 			}
@@ -166,9 +166,9 @@ namespace BrileRix.Util
 			public virtual IJList GetLoopValues()
 			{
 				JArrayList list = new JArrayList();
-				for (int i = 0; i < ((BrileRix.Framework.Util.BaseCollection)loop).Size(); i++)
+				for (int i = 0; i < loop.Size(); i++)
 				{
-					((BrileRix.Framework.Util.BaseCollection)list).Add(((Node) ((BrileRix.Framework.Util.BaseList) loop).Get(i)).GetValue());
+					list.Add(((Node) loop.Get(i)).GetValue());
 				}
 				return list;
 			}
@@ -328,7 +328,7 @@ namespace BrileRix.Util
 			//get the keys of the children of this node
 			internal virtual IJIterator KeyIterator()
 			{
-				return new NodeKeyIterator(enclosingInstance, ((BrileRix.Framework.Util.BaseCollection)children).Iterator());
+				return new NodeKeyIterator(enclosingInstance, children.Iterator());
 			}
 
 			//reset this node to unvisited
@@ -341,19 +341,19 @@ namespace BrileRix.Util
 			//add child to this node
 			internal virtual void  AddChild(Node child)
 			{
-				((BrileRix.Framework.Util.BaseCollection)children).Add(child);
+				children.Add(child);
 			}
 
 			//determine if child has been added
 			internal virtual bool HasChild(Node child)
 			{
-				return ((BrileRix.Framework.Util.BaseCollection)children).Contains(child);
+				return children.Contains(child);
 			}
 
 			//remove child noew
 			internal virtual void  MaybeRemoveChild(Node child)
 			{
-				((BrileRix.Framework.Util.BaseCollection)children).Remove(child);
+				children.Remove(child);
 			}
 
 			//method to determine total ordering in graph
@@ -379,7 +379,7 @@ namespace BrileRix.Util
 					//portion of an popset thats not fully ordered
 
 					visited = true;
-					if (((BrileRix.Framework.Util.BaseCollection)children).Size() == 0)
+					if (children.Size() == 0)
 					{
 						//order set in relation to graph
 						order = enclosingInstance.nodeCount - 1;
@@ -393,9 +393,9 @@ namespace BrileRix.Util
 						int leastOrder = -1;
 						//find the least order of our children, use it to pick an order.
 
-						for (int i = 0; i < ((BrileRix.Framework.Util.BaseCollection)children).Size(); i++)
+						for (int i = 0; i < children.Size(); i++)
 						{
-							Node child = (Node) ((BrileRix.Framework.Util.BaseList)children).Get(i);
+							Node child = (Node) children.Get(i);
 
 							// have the child determine its order, inherit it if children do no have the 
 							// same order
@@ -460,14 +460,14 @@ namespace BrileRix.Util
 				if (!visited)
 				{
 					visited = true;
-					if (((BrileRix.Framework.Util.BaseCollection)children).Size() > 0)
+					if (children.Size() > 0)
 					{
 						try
 						{
 							//depth this one out, setting values
-							for (int i = 0; i < ((BrileRix.Framework.Util.BaseCollection)children).Size(); i++)
+							for (int i = 0; i < children.Size(); i++)
 							{
-								Node child = (Node) ((BrileRix.Framework.Util.BaseList)children).Get(i);
+								Node child = (Node) children.Get(i);
 								child.DepthFirst(values);
 							}
 						}
@@ -477,7 +477,7 @@ namespace BrileRix.Util
 							throw;
 						}
 					}
-					((BrileRix.Framework.Util.BaseCollection)values).Add(this);
+					values.Add(this);
 					// Any non-negative order marks the node as finished, so a later visit from
 					// another parent is not mistaken for a cycle.
 					order = 1;
@@ -558,15 +558,15 @@ namespace BrileRix.Util
 
 				// Keys compare by the map's equality, so a second key equal to an existing one is
 				// rejected even if it is a different object.
-				Node node = (Node) ((BrileRix.Framework.Util.BaseMap)keyNodeTable).Get(key);
+				Node node = (Node) keyNodeTable.Get(key);
 				if (node != null)
 				{
 					throw new DuplicateKeyException(this, key, node.GetValue(), value);
 				}
 				node = new Node(this, key, value);
-				((BrileRix.Framework.Util.BaseMap)keyNodeTable).Put(key, node);
+				keyNodeTable.Put(key, node);
 				nodeCount++;
-				((BrileRix.Framework.Util.BaseCollection)nodes).Add(node);
+				nodes.Add(node);
 			}
 		}
 
@@ -590,7 +590,7 @@ namespace BrileRix.Util
 					}
 					throw new System.ArgumentException(message);
 				}
-				Node node = (Node) ((BrileRix.Framework.Util.BaseMap)keyNodeTable).Get(key);
+				Node node = (Node) keyNodeTable.Get(key);
 				if (node == null)
 				{
 					throw new UnknownKeyException(this, key);
@@ -621,21 +621,21 @@ namespace BrileRix.Util
 					}
 					throw new System.ArgumentException(message);
 				}
-				Node node = (Node) ((BrileRix.Framework.Util.BaseMap)keyNodeTable).Get(key);
+				Node node = (Node) keyNodeTable.Get(key);
 				if (node == null)
 				{
 					throw new UnknownKeyException(this, key);
 				}
-				((BrileRix.Framework.Util.BaseMap)keyNodeTable).Remove(key);
+				keyNodeTable.Remove(key);
 				// The count is decremented together with the list removal so that indices
 				// 0..nodeCount-1 always address live nodes.
 				nodeCount--;
-				((BrileRix.Framework.Util.BaseCollection)nodes).Remove(node);
+				nodes.Remove(node);
 				// Edges are stored only on parents, so every remaining node has to be scanned to
 				// drop edges into the removed node.
-				for (int i = 0, count = ((BrileRix.Framework.Util.BaseCollection)nodes).Size(); i < count; i++)
+				for (int i = 0, count = nodes.Size(); i < count; i++)
 				{
-					child = (Node) ((BrileRix.Framework.Util.BaseList) nodes).Get(i);
+					child = (Node) nodes.Get(i);
 					child.MaybeRemoveChild(node);
 				}
 				return node.GetValue();
@@ -665,7 +665,7 @@ namespace BrileRix.Util
 		{
 			lock (this)
 			{
-				return ((BrileRix.Framework.Util.BaseMap)keyNodeTable).ContainsKey(key);
+				return keyNodeTable.ContainsKey(key);
 			}
 		}
 
@@ -699,8 +699,8 @@ namespace BrileRix.Util
 				}
 
 
-				Node parent = (Node) ((BrileRix.Framework.Util.BaseMap)keyNodeTable).Get(parentKey);
-				Node child = (Node) ((BrileRix.Framework.Util.BaseMap)keyNodeTable).Get(childKey);
+				Node parent = (Node) keyNodeTable.Get(parentKey);
+				Node child = (Node) keyNodeTable.Get(childKey);
 
 				if (parent == null)
 				{
@@ -729,8 +729,8 @@ namespace BrileRix.Util
 		{
 			lock (this)
 			{
-				Node parent = (Node) ((BrileRix.Framework.Util.BaseMap)keyNodeTable).Get(parentKey);
-				Node child = (Node) ((BrileRix.Framework.Util.BaseMap)keyNodeTable).Get(childKey);
+				Node parent = (Node) keyNodeTable.Get(parentKey);
+				Node child = (Node) keyNodeTable.Get(childKey);
 				if (parent == null || child == null)
 				{
 					return false;
@@ -753,7 +753,7 @@ namespace BrileRix.Util
 		{
 			// Unlike the other lookups this is not locked and does not reject a null key; a
 			// missing key gives UnknownKeyException.
-			Node parent = (Node) ((BrileRix.Framework.Util.BaseMap)keyNodeTable).Get(key);
+			Node parent = (Node) keyNodeTable.Get(key);
 			if (parent == null)
 			{
 				throw new UnknownKeyException(this, key);
@@ -768,7 +768,7 @@ namespace BrileRix.Util
 		/// </returns>
 		public virtual IJIterator GetAllNodes()
 		{
-			return new NodeKeyIterator(this, ((BrileRix.Framework.Util.BaseCollection)nodes).Iterator());
+			return new NodeKeyIterator(this, nodes.Iterator());
 		}
 
 		/// <summary>
@@ -778,7 +778,7 @@ namespace BrileRix.Util
 		public virtual IJSet GetKeySet()
 		{
 			// This returns the map's key set directly rather than a copy.
-			return (IJSet)((BrileRix.Framework.Util.BaseMap)keyNodeTable).KeySet();
+			return keyNodeTable.KeySet();
 		}
 
 		/// <summary>
@@ -790,8 +790,8 @@ namespace BrileRix.Util
 			JArrayList list = new JArrayList(nodeCount);
 			for (int i = 0; i < nodeCount; i++)
 			{
-				Node child = (Node) ((BrileRix.Framework.Util.BaseList) nodes).Get(i);
-				((BrileRix.Framework.Util.BaseCollection)list).Add(child.GetValue());
+				Node child = (Node) nodes.Get(i);
+				list.Add(child.GetValue());
 			}
 			return list;
 		}
@@ -820,7 +820,7 @@ namespace BrileRix.Util
 				//mark all the nodes unvisited
 				while (i < nodeCount)
 				{
-					Node child = (Node) ((BrileRix.Framework.Util.BaseList) nodes).Get(i);
+					Node child = (Node) nodes.Get(i);
 					child.Reset();
 					i++;
 				}
@@ -831,7 +831,7 @@ namespace BrileRix.Util
 				i = 0;
 				while (i < nodeCount)
 				{
-					Node child = (Node) ((BrileRix.Framework.Util.BaseList) nodes).Get(i);
+					Node child = (Node) nodes.Get(i);
 					child.TotalOrder(valueOrder, nodeOrder);
 					i++;
 				}
@@ -852,12 +852,12 @@ namespace BrileRix.Util
 			lock (this)
 			{
 				JArrayList values = GetReverseTopologicalOrderImpl();
-				int size = ((BrileRix.Framework.Util.BaseCollection)values).Size();
+				int size = values.Size();
 				JArrayList topological = new JArrayList(size);
 				int i = size - 1;
 				while (i >= 0)
 				{
-					((BrileRix.Framework.Util.BaseCollection)topological).Add(((Node) ((BrileRix.Framework.Util.BaseList) values).Get(i)).GetValue());
+					topological.Add(((Node) values.Get(i)).GetValue());
 					i--;
 				}
 				return topological;
@@ -875,12 +875,12 @@ namespace BrileRix.Util
 			lock (this)
 			{
 				JArrayList values = GetReverseTopologicalOrderImpl();
-				int size = ((BrileRix.Framework.Util.BaseCollection)values).Size();
+				int size = values.Size();
 				JArrayList topological = new JArrayList(size);
 				int i = size - 1;
 				while (i >= 0)
 				{
-					((BrileRix.Framework.Util.BaseCollection)topological).Add(((Node) ((BrileRix.Framework.Util.BaseList) values).Get(i)).GetKey());
+					topological.Add(((Node) values.Get(i)).GetKey());
 					i--;
 				}
 				return topological;
@@ -898,11 +898,11 @@ namespace BrileRix.Util
 			{
 				JArrayList values = GetReverseTopologicalOrderImpl();
 
-				int size = ((BrileRix.Framework.Util.BaseCollection)values).Size();
+				int size = values.Size();
 				for (int i = 0; i < size; i++)
 				{
 					//for each index in the size, change the index to the nodes value
-					((BrileRix.Framework.Util.BaseList) values).Set(i, ((Node) ((BrileRix.Framework.Util.BaseList) values).Get(i)).GetValue());
+					values.Set(i, ((Node) values.Get(i)).GetValue());
 				}
 
 				//now it is just a list of values
@@ -919,7 +919,7 @@ namespace BrileRix.Util
 			int i = 0;
 			while (i < nodeCount)
 			{
-				Node child = (Node) ((BrileRix.Framework.Util.BaseList) nodes).Get(i);
+				Node child = (Node) nodes.Get(i);
 				child.Reset();
 				i++;
 			}
@@ -928,7 +928,7 @@ namespace BrileRix.Util
 			i = 0;
 			while (i < nodeCount)
 			{
-				Node child = (Node) ((BrileRix.Framework.Util.BaseList) nodes).Get(i);
+				Node child = (Node) nodes.Get(i);
 				child.DepthFirst(values);
 				i++;
 			}
