@@ -94,7 +94,7 @@ namespace BrileRix.Wsm.Model
         errors.Add("Agent name is null or empty");
       }
       // Only the management URL is checked; a null endpoint is not reported.
-      __test = !((Object)this.GetURL() == null);
+      __test = !(this.GetURL() == null);
       if(!__test)
       {
         errors.Add("Agent " + Support.ToString(agName) + " has a null management URL");

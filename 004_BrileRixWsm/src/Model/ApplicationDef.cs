@@ -2215,7 +2215,7 @@ namespace BrileRix.Wsm.Model
                 while (i < cTo)
                 {
                     WSOpContextDef wsocdf = (WSOpContextDef) this.Contexts.Get(i);
-                    if (((OmObject) wsocdf.Wsodf.GetWebService()).GetId().Equals(value))
+                    if (wsocdf.Wsodf.GetWebService().GetId().Equals(value))
                         return true; // we compared them ok
                     i++;
                 }
@@ -2230,7 +2230,7 @@ namespace BrileRix.Wsm.Model
                 while (i < cTo)
                 {
                     WSOpContextDef wsocdf = (WSOpContextDef) this.Contexts.Get(i);
-                    if (((OmObjectImpl) wsocdf.Wsodf).GetFullName().Equals(value))
+                    if (wsocdf.Wsodf.GetFullName().Equals(value))
                         return true; // we compared them ok
                     i++;
                 }

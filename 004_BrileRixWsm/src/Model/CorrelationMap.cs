@@ -136,10 +136,10 @@ namespace BrileRix.Wsm.Model
 					{
 						if (bFiner)
 						{
-							Lgr.Finer("XPath Expression '" + Support.ToString(((obj) xpath).ToString()) + "' yields '" + Support.ToString(value_Renamed) + "'");
+							Lgr.Finer("XPath Expression '" + Support.ToString(xpath.ToString()) + "' yields '" + Support.ToString(value_Renamed) + "'");
 							DocumentPrettyPrinter dpp = new DocumentPrettyPrinter();
 							dpp.SetDocument(di.GetDOM());
-							Lgr.Finest(((string)((obj) dpp).ToString()));
+							Lgr.Finest(dpp.ToString());
 						}
 						return null;
 					}
@@ -153,7 +153,7 @@ namespace BrileRix.Wsm.Model
 				}
 				catch (System.Xml.Xsl.XsltException)
 				{
-					Lgr.Warning("TransformerException evaluating expression '" + Support.ToString(((obj) xpath).ToString()) + "'");
+					Lgr.Warning("TransformerException evaluating expression '" + Support.ToString(xpath.ToString()) + "'");
 					return null;
 				}
 			}

@@ -67,7 +67,7 @@ namespace BrileRix.Wsm.Model
 					string msg = notifDef.GetText();
 					if (msg != null)
 					{
-						ExpandCustomMessage(msg, (CustomMessageCallback) this, props);
+						ExpandCustomMessage(msg, this, props);
 					}
 					JArrayList rules = notifDef.GetEmailSets();
 					if (rules != null)
@@ -78,7 +78,7 @@ namespace BrileRix.Wsm.Model
 							msg = es.GetDetailText();
 							// Detail text is never null when set through the EmailSet constructor;
 							// a null one still expands to an empty string.
-							ExpandCustomMessage(msg, (CustomMessageCallback) this, props);
+							ExpandCustomMessage(msg, this, props);
 						}
 					}
 				}

@@ -38,7 +38,7 @@ namespace BrileRix.Wsm.Model
 			{
 				SDate.SetTime(systemTime);
 				StringBufferSupport.Delete(SBuffer, 0, SBuffer.Length);
-				SFormatter.Format((JDate) SDate, SBuffer);
+				SFormatter.Format(SDate, SBuffer);
 				string str = SBuffer.ToString();
 				// Replaces the date/time separator "T" with a space, the form ConvertToSystemTime
 				// turns back.
@@ -62,7 +62,7 @@ namespace BrileRix.Wsm.Model
 			lock (SFormatLock)
 			{
 				SDate.SetTime(systemTime);
-				return ((JDateFormat) SSimpleFormatter).Format((JDate) SDate);
+				return SSimpleFormatter.Format(SDate);
 			}
 		}
 
@@ -85,7 +85,7 @@ namespace BrileRix.Wsm.Model
 				{
 					SBuffer[idx] = 'T';
 				}
-				d = ((JDateFormat) SFormatter).Parse(SBuffer.ToString());
+				d = SFormatter.Parse(SBuffer.ToString());
 			}
 			if (d == null)
 			{

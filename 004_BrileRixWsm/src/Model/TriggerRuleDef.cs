@@ -152,7 +152,7 @@ namespace BrileRix.Wsm.Model {
             if ( hit == null ){
                 // When the context does not define the name, the application may still resolve or
                 // create it; BInDeclareDependencies is passed through unchanged.
-                hit = (ContextPropertyDef)AppDef.FindOrCreateProperty(
+                hit = AppDef.FindOrCreateProperty(
                     name, BInDeclareDependencies );
                 /*
                  * If it's null, it doesn't exist.
@@ -207,7 +207,7 @@ namespace BrileRix.Wsm.Model {
             // added and the component list stays empty.
             depends = (ContextPropertyDef)MContextDef.FindProperty( propName );
             
-            if ( (object)depends != null ){
+            if ( depends != null ){
                 ExpressionComponents.Add( depends );
             }
         }

@@ -228,7 +228,7 @@ namespace BrileRix.Wsm.Model
 
             IJList triggerConditions = GetTriggerConditions();
             bool requestContextPropFound = false;
-            it = ((IJCollection) triggerConditions).Iterator();
+            it = triggerConditions.Iterator();
             while (it.HasNext()) {
                 IMsgProperty prop = (IMsgProperty) it.Next();
                 // Phase code 0 marks a request-phase property. If any trigger condition uses the
@@ -261,12 +261,12 @@ namespace BrileRix.Wsm.Model
             if (isNull) {
                 errors.Add("Operation  " + BrileRix.Framework.Support.ToString(GetWebServiceId()) + "." + BrileRix.Framework.Support.ToString(GetOperationName()) + " has a null operation definition");
             } else {
-                WebServiceDef s = model.GetWebService(((OmObject)Wsodf.GetWebService()).GetId());
+                WebServiceDef s = model.GetWebService(Wsodf.GetWebService().GetId());
                 // The flag is true when both the service and this operation are still in the
                 // model. Otherwise the operation is reported as no longer present.
-                isNull = (s != null && s.GetOperation(((OmObjectImpl) Wsodf).GetFullName()) != null);
+                isNull = (s != null && s.GetOperation(Wsodf.GetFullName()) != null);
                 if (!isNull) {   
-                    errors.Add("Correlation Group contains a reference to an operation " + BrileRix.Framework.Support.ToString(((OmObjectImpl) Wsodf).GetFullName()) + " that is no longer in the model");
+                    errors.Add("Correlation Group contains a reference to an operation " + BrileRix.Framework.Support.ToString(Wsodf.GetFullName()) + " that is no longer in the model");
                 }
             }
         }

@@ -43,7 +43,7 @@ namespace BrileRix.Wsm.Model {
         /// base as the full name.
         /// </summary>
         public WebServiceDef (String name, String port, String wsdlUrl, String service)
-            : base (name, wsdlUrl, port, (Port) null) {
+            : base (name, wsdlUrl, port, null) {
             _AP_Init ();
             MId = name;
             MUnderlyingSvc = service;
@@ -116,10 +116,10 @@ namespace BrileRix.Wsm.Model {
             
             // The first child element is taken as the operations container, and each of its child
             // elements becomes one operation.
-            operationsElm = DOM.GetFirstChildElement ((XmlNode)wsElem);
-            for (opElm = DOM.GetFirstChildElement ((XmlNode)operationsElm);
+            operationsElm = DOM.GetFirstChildElement (wsElem);
+            for (opElm = DOM.GetFirstChildElement (operationsElm);
                  opElm != null;
-                 opElm = DOM.GetNextElement ((XmlNode)opElm)) {
+                 opElm = DOM.GetNextElement (opElm)) {
                 String name = DOM.GetAttr (opElm, null, "name");
                 WebServiceOperationDef op = new WebServiceOperationDef (name, this);
                 op.Init (di, opElm, this);

@@ -78,11 +78,11 @@ public class XPathContextPropertyDef : MsgCxtPropertyDef {
 		return MWsocDef.GetOperationName();
 	}
 	public static XPathContextPropertyDef ParseXPathExpr(DocumentInstance di, XmlElement cpElement, WSOpContextDef cDef, string propName){
-		string message = DOM.GetAttr(cpElement, (string) null, /*<string>*/"message");
-		string expression = DOM.GetAttr(cpElement, (string) null, /*<string>*/"expression");
-		string uiPath = DOM.GetAttr(cpElement, (string) null, /*<string>*/"uiPath");
-		string typ = DOM.GetAttr(cpElement, (string) null, /*<string>*/"type");
-		string isCustom = DOM.GetAttr(cpElement, (string) null, /*<string>*/"isCustom");
+		string message = DOM.GetAttr(cpElement, null, /*<string>*/"message");
+		string expression = DOM.GetAttr(cpElement, null, /*<string>*/"expression");
+		string uiPath = DOM.GetAttr(cpElement, null, /*<string>*/"uiPath");
+		string typ = DOM.GetAttr(cpElement, null, /*<string>*/"type");
+		string isCustom = DOM.GetAttr(cpElement, null, /*<string>*/"isCustom");
 		// A mapping without a message yields null, and callers must handle the missing property.
 		if(message == null){
 			Lgr.Warning(/*<string>*/"Correlation Set mapping has no message attribute");
@@ -106,8 +106,8 @@ public class XPathContextPropertyDef : MsgCxtPropertyDef {
 		NamespaceMap nsm = null;
 		XmlElement nsme = (XmlElement) nscit.NextNode();
 		while (nsme != null) {
-			string prefix = DOM.GetAttr(nsme, (string) null, /*<string>*/"prefix");
-			string uri = DOM.GetAttr(nsme, (string) null, /*<string>*/"uri");
+			string prefix = DOM.GetAttr(nsme, null, /*<string>*/"prefix");
+			string uri = DOM.GetAttr(nsme, null, /*<string>*/"uri");
 			if(prefix != null && uri != null){
 				if(nsm == null)
 					nsm = new NamespaceMap();
@@ -131,7 +131,7 @@ public class XPathContextPropertyDef : MsgCxtPropertyDef {
 		Xml_Mappings.XmlNode.appendChild(parent, doc.CreateTextNode(/*<string>*/"\n"));
 		Xml_Mappings.XmlNode.appendChild(parent, val);
 		if(MNsm != null){
-			BrileRix.Framework.Util.IJIterator nmit = ((NamespaceResolver) MNsm).GetMappings();
+			BrileRix.Framework.Util.IJIterator nmit = MNsm.GetMappings();
 			while (nmit.HasNext()) {
 				BrileRix.Framework.Util.IJMap_Entry nme = (BrileRix.Framework.Util.IJMap_Entry) nmit.Next();
 				XmlElement nspace = Xml_Mappings.XmlDocument.createElementNS(doc, "urn:com.brilerix.exm", "namespace");
@@ -218,7 +218,7 @@ public class XPathContextPropertyDef : MsgCxtPropertyDef {
 		string nextIndent = Support.ToString(indent)+/*<string>*/"  ";
 		Lgr.Fine(Support.ToString(nextIndent) + /*<string>*/"XPath='" + Support.ToString(MXPathString) + /*<string>*/"'");
 		if(MNsm != null){
-			BrileRix.Framework.Util.IJIterator nmit = ((NamespaceResolver) MNsm).GetMappings();
+			BrileRix.Framework.Util.IJIterator nmit = MNsm.GetMappings();
 			while (nmit.HasNext()) {
 				BrileRix.Framework.Util.IJMap_Entry nme = (BrileRix.Framework.Util.IJMap_Entry) nmit.Next();
 				Lgr.Fine(Support.ToString(nextIndent) + /*<string>*/"Namespace Prefix='"+Support.ToString((string) nme.GetKey())+/*<string>*/"' Uri='"+(Support.ToString((string) nme.GetValue()))+/*<string>*/"'");

@@ -734,7 +734,7 @@ namespace BrileRix.Wsm.Runtime {
 				DocumentInstance docInst = (DocumentInstance) valueObj;
 				// Nodes from other documents are imported before they are appended, because a DOM
 				// node can only be appended to the document that owns it.
-				XmlNode valueElem = XMLUtils.ImportNode( (XmlNode) docInst.GetDOM().DocumentElement, doc);
+				XmlNode valueElem = XMLUtils.ImportNode( docInst.GetDOM().DocumentElement, doc);
 				Xml_Mappings.XmlNode.appendChild(propElem, valueElem);
 			} else if (valueObj is XmlNode) {
 				XmlNode valueElem = XMLUtils.ImportNode((XmlNode) valueObj, doc);

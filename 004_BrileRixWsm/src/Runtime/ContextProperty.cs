@@ -254,7 +254,7 @@ public class ContextProperty
                     }
                     catch (System.FormatException e)
                     {
-                        Lgr.Warning("unable to convert string (" + Support.ToString((object)_value) +  ") to number type, reverting to string");                   
+                        Lgr.Warning("unable to convert string (" + Support.ToString(_value) +  ") to number type, reverting to string");                   
                         MType = SdType.StringType;                                                   
                     }
                  }                        
@@ -272,7 +272,7 @@ public class ContextProperty
 
              if(cpDefDependents!=null)  /////// there are dependents ?
              {
-                     if(dbg)  { Lgr.Finer("Compute Dependents of " + Support.ToString((object)GetQualifiedName())); }
+                     if(dbg)  { Lgr.Finer("Compute Dependents of " + Support.ToString(GetQualifiedName())); }
 
                      // Set before the loop so a cycle that calls back into this property returns
                      // at once instead of recursing; it is reset to false below if any dependent
@@ -298,7 +298,7 @@ public class ContextProperty
                                  // link propCp to this
                                  propCp.AddDependency(this);
                                  AddDependent(propCp);
-                                 if(dbg) Lgr.Finer("  Property " + Support.ToString((object)propCp.GetQualifiedName()) + " has been added");
+                                 if(dbg) Lgr.Finer("  Property " + Support.ToString(propCp.GetQualifiedName()) + " has been added");
 
                                  // Recurses depth-first so the whole chain of dependents is built;
                                  // this property is already linked before the call.
@@ -314,20 +314,20 @@ public class ContextProperty
                          }
                          else
                          {
-                             if(dbg) Lgr.Finer("  Property " + Support.ToString((object)propCp.GetQualifiedName()) + " already exists");
+                             if(dbg) Lgr.Finer("  Property " + Support.ToString(propCp.GetQualifiedName()) + " already exists");
                              
                              // add the dependent if it has not yet been added
                              if(HasDependent(propCp)==false)
                              {
                                  propCp.AddDependency(this);
                                  AddDependent(propCp);                            
-                                 if(dbg) Lgr.Finer("  Property " + Support.ToString((object)propCp.GetQualifiedName()) + " is now a dependent");                            
+                                 if(dbg) Lgr.Finer("  Property " + Support.ToString(propCp.GetQualifiedName()) + " is now a dependent");                            
                              }                        
                          }                             
                      }
                  }
              else
-                 if(dbg) Lgr.Finer("  No Dependents defined for " + Support.ToString((object)GetQualifiedName()));
+                 if(dbg) Lgr.Finer("  No Dependents defined for " + Support.ToString(GetQualifiedName()));
          }
     }
 
@@ -344,7 +344,7 @@ public class ContextProperty
       
       if(cpDefDependencies!=null)
       {
-          if(dbg) Lgr.Finer("Compute Dependencies for " + Support.ToString((object)GetQualifiedName()));
+          if(dbg) Lgr.Finer("Compute Dependencies for " + Support.ToString(GetQualifiedName()));
           
           // Set before the loop for the same reason as in ComputeDependents: a cycle back to this
           // property stops here, and a failed creation resets the flag so the search runs again.
@@ -375,7 +375,7 @@ public class ContextProperty
               }
               else
               {
-                  if(dbg) Lgr.Finer("  Property " + Support.ToString((object)propCpDef.GetQualifiedName()) + " already exists");
+                  if(dbg) Lgr.Finer("  Property " + Support.ToString(propCpDef.GetQualifiedName()) + " already exists");
 
                    if(HasDependency((ContextProperty)propCp)==false)
                   {
@@ -390,7 +390,7 @@ public class ContextProperty
           } 
       }
       else      
-          if(dbg) Lgr.Finer("No Dependencies defined for " + Support.ToString((object)GetQualifiedName()));
+          if(dbg) Lgr.Finer("No Dependencies defined for " + Support.ToString(GetQualifiedName()));
           
     }
     // Assigned on every call: once every dependency is found, a property that an earlier
@@ -402,7 +402,7 @@ public class ContextProperty
     {
         bool dbg = Lgr.IsLoggable(Level.FINER);
 
-        if(dbg) { Lgr.Finer("Dependency has changed for Property " + Support.ToString((object)GetQualifiedName())); }
+        if(dbg) { Lgr.Finer("Dependency has changed for Property " + Support.ToString(GetQualifiedName())); }
 
         ///// redo dependency search
         ComputeDependencies();
@@ -418,7 +418,7 @@ public class ContextProperty
         {        
             if(Dependencies!=null)
             {
-              if(dbg) { Lgr.Finer("Check Existing Dependencies for " + Support.ToString((object)GetQualifiedName()));}
+              if(dbg) { Lgr.Finer("Check Existing Dependencies for " + Support.ToString(GetQualifiedName()));}
 
                 for(int i=0,n=Dependencies.Size();i<n;++i)
                 {              
@@ -434,7 +434,7 @@ public class ContextProperty
         
     if(MEvaluatable)
     {
-        if(dbg){ Lgr.Finer("Evaluating " + Support.ToString((object)GetQualifiedName())  + "...");}
+        if(dbg){ Lgr.Finer("Evaluating " + Support.ToString(GetQualifiedName())  + "...");}
             
         Evaluate();                
         
@@ -453,7 +453,7 @@ public class ContextProperty
             {
                 ContextProperty prop = (ContextProperty)Dependents.Get(i);
                 
-                if(dbg) { Lgr.Finer("  Notify Property " + Support.ToString((object)prop.GetQualifiedName()) + " that dependency " + Support.ToString((object)GetQualifiedName())  + " has changed");}                                    
+                if(dbg) { Lgr.Finer("  Notify Property " + Support.ToString(prop.GetQualifiedName()) + " that dependency " + Support.ToString(GetQualifiedName())  + " has changed");}                                    
                 // Propagation is recursive; a property already notifying its dependents does not
                 // notify them again, so a cycle of evaluatable properties stops.
                 prop.DependencyHasChanged();
@@ -463,7 +463,7 @@ public class ContextProperty
     }
     else
     {        
-        if(dbg){ Lgr.Finer("  Can't evaluate " + Support.ToString((object)GetQualifiedName()) + " yet");        }        
+        if(dbg){ Lgr.Finer("  Can't evaluate " + Support.ToString(GetQualifiedName()) + " yet");        }        
     }
     }
 
@@ -486,31 +486,31 @@ public class ContextProperty
         // Keeps the text after the last dot, e.g. "A.B.ContextProperty" gives "ContextProperty".
         string shortClassName = BrileRix.System_Mappings.String.substring(s, s.LastIndexOf('.')+1);
 
-        if(dbg) Lgr.Finer(Support.ToString((object)indent) + "Name='" + Support.ToString((object)GetQualifiedName()) + "' " + Support.ToString((object)shortClassName) + " " + Support.ToString((object)(BHasValue?"Value='" + Support.ToString(Value) + "'":"NOVALUE")));        
+        if(dbg) Lgr.Finer(Support.ToString(indent) + "Name='" + Support.ToString(GetQualifiedName()) + "' " + Support.ToString(shortClassName) + " " + Support.ToString(BHasValue?"Value='" + Support.ToString(Value) + "'":"NOVALUE"));        
 
-        string indentPlus = Support.ToString((object)indent) + "  ";
+        string indentPlus = Support.ToString(indent) + "  ";
         
         if(Dependents!=null)
         {
-            if(dbg) Lgr.Finer(Support.ToString((object)indentPlus) + "Dependents");
+            if(dbg) Lgr.Finer(Support.ToString(indentPlus) + "Dependents");
 
             for(int i=0,n=Dependents.Size();i<n;++i)
             {
                 ContextProperty prop = (ContextProperty)Dependents.Get(i);
 
-                if(dbg) Lgr.Finer(Support.ToString((object)indentPlus) + "  '" + Support.ToString((object)(prop.GetQualifiedName())) + "'");                
+                if(dbg) Lgr.Finer(Support.ToString(indentPlus) + "  '" + Support.ToString(prop.GetQualifiedName()) + "'");                
             }                        
         }
 
         if(Dependencies!=null)
         {
-             if(dbg) Lgr.Finer(Support.ToString((object)indentPlus) + "Dependencies");
+             if(dbg) Lgr.Finer(Support.ToString(indentPlus) + "Dependencies");
 
             for(int i=0,n=Dependencies.Size();i<n;++i)
             {
                 ContextProperty prop = (ContextProperty)Dependencies.Get(i);
 
-                if(dbg) Lgr.Finer(Support.ToString((object)indentPlus) + "  '" + Support.ToString((object)(prop.GetQualifiedName())) + "'");                
+                if(dbg) Lgr.Finer(Support.ToString(indentPlus) + "  '" + Support.ToString(prop.GetQualifiedName()) + "'");                
             }                        
         }
     }

@@ -105,7 +105,7 @@ namespace BrileRix.Wsm.Runtime {
       if(drDef.GetTimer() == null)
         return false;
       long dur = drDef.GetTimer().GetDurationMsec();
-      IJIterator it = ((IJCollection)drDef.GetExprComponents()).Iterator();
+      IJIterator it = drDef.GetExprComponents().Iterator();
       while(it.HasNext()) {
         ContextPropertyDef cpDef = (ContextPropertyDef)it.Next();
         if(cpDef is MsgCxtPropertyDef) {

@@ -27,7 +27,7 @@ namespace BrileRix.Wsm.Runtime
             _AP_Init();
             // Both the message id and the parameters are required, because the Message property
             // formats them through the error text manager on every read.
-            if ( ( ( object )messId == null ) || ( ( object )@params == null ) ) throw new ArgumentException( "null argument in AppMgrException constructor" );
+            if ( ( ( object )messId == null ) || ( @params == null ) ) throw new ArgumentException( "null argument in AppMgrException constructor" );
             MMessId = messId;
             MParams = @params;
         }

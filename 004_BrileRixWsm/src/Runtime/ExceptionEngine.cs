@@ -311,7 +311,7 @@ namespace BrileRix.Wsm.Runtime
                continue;
 
             WebServiceOperationContextRuntimeDef data = 
-               (WebServiceOperationContextRuntimeDef) appData.LookupContext(wsOpName);
+               appData.LookupContext(wsOpName);
 
             if (data == null)
                continue;
@@ -423,7 +423,7 @@ namespace BrileRix.Wsm.Runtime
                   }
                   
                   newInstance = new Application(this, appDef, arrTime);
-                  appDef.AddAppInstance(newInstance, (CorrelationKeyDescriptor) null);
+                  appDef.AddAppInstance(newInstance, null);
 
                }
 
@@ -982,7 +982,7 @@ namespace BrileRix.Wsm.Runtime
             
          ApplicationRuntimeDef appDef = (ApplicationRuntimeDef) wsocDef.GetAppDef();
             
-         IJList instances = appDef.FindAppIns((JArrayList) null);
+         IJList instances = appDef.FindAppIns(null);
             
          for (IJIterator iter = instances.Iterator(); iter.HasNext(); ) 
          {

@@ -88,7 +88,7 @@ namespace BrileRix.Wsm.Runtime
 					// The count is the sum over all message properties this property depends on.
 					// For example, counts of 2 and 3 give 5.
 					count = 0;
-					if ( ( ( object )Dependencies != null ) )
+					if ( ( Dependencies != null ) )
 					{
 						it = Dependencies.Iterator();
 						while ( it.HasNext() )

@@ -20,25 +20,25 @@ namespace BrileRix.Wsm.Runtime
             ContextProperty impl = null;
             // The order of these tests matters. A definition matching several of the types gets
             // the first one listed, and the computed kinds are tested from most to least specific.
-            if ( ( object )cpDef is XPathContextPropertyDef )
+            if ( cpDef is XPathContextPropertyDef )
             {
                 impl = new XPathContextProperty( app, cpDef );
             }
-            else if ( ( object )cpDef is ComputedContextPropertyDef )
+            else if ( cpDef is ComputedContextPropertyDef )
             {
                 // Computed properties are only created when all their correlation
                 // sets are present; otherwise their dependencies are deferred.
                 if ( app.GetRoot().AreAllCorrelationSetsPresent( ( ComputedContextPropertyDef )cpDef ) )
                 {
-                    if ( ( object )cpDef is TriggerRuleDef )
+                    if ( cpDef is TriggerRuleDef )
                     {
                         impl = new TriggerRuleProperty( app, cpDef );
                     }
-                    else if ( ( object )cpDef is DetectionRuleDef )
+                    else if ( cpDef is DetectionRuleDef )
                     {
                         impl = new DetectionRuleProperty( app, cpDef );
                     }
-                    else if ( ( object )cpDef is TimerPropertyDef )
+                    else if ( cpDef is TimerPropertyDef )
                     {
                         impl = new TimerProperty( app, cpDef );
                     }
@@ -54,27 +54,27 @@ namespace BrileRix.Wsm.Runtime
                     SLogger.Fine( "  Some correlations missing for " + Support.ToString( cpDef.GetQualifiedName() ) + " so dependencies will be deferred" );
                 }
             }
-            else if ( ( object )cpDef is InternalContextPropertyDef )
+            else if ( cpDef is InternalContextPropertyDef )
             {
                 impl = new InternalContextProperty( app, cpDef );
             }
-            else if ( ( object )cpDef is RequestContextPropertyDef )
+            else if ( cpDef is RequestContextPropertyDef )
             {
                 impl = new RequestContextProperty( app, cpDef );
             }
-            else if ( ( object )cpDef is ResponseContextPropertyDef )
+            else if ( cpDef is ResponseContextPropertyDef )
             {
                 impl = new ResponseContextProperty( app, cpDef );
             }
-            else if ( ( object )cpDef is FaultContextPropertyDef )
+            else if ( cpDef is FaultContextPropertyDef )
             {
                 impl = new FaultContextProperty( app, cpDef );
             }
-            else if ( ( object )impl == null )
+            else if ( impl == null )
             {
                 // The warning is given only for definitions of an unknown type; in every other
                 // null case a message has already been logged.
-                SLogger.Warning( "  No Implementation for class " + Support.ToString( ( ( object )cpDef ).GetType().FullName ) );
+                SLogger.Warning( "  No Implementation for class " + Support.ToString( cpDef.GetType().FullName ) );
             }
             return impl;
         }

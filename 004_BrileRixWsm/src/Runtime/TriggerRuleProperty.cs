@@ -57,7 +57,7 @@ namespace BrileRix.Wsm.Runtime
 			ContextPropertyDef ccpDef = ( ContextPropertyDef )trDef.GetContextDef().FindProperty( name );
 
 			ContextProperty ccp = null;
-			if ( ( object )ccpDef != null )
+			if ( ccpDef != null )
 			{
 				// A name that the context does not define resolves to a null property, which
 				// MakeOperandToken is given as is.

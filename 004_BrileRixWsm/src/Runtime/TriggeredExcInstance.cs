@@ -129,7 +129,7 @@ namespace BrileRix.Wsm.Runtime
 		/// <returns>value of the property</returns>
 		public virtual string GetPropertyValue( string qname )
 		{
-			if ( ( object )PropertyHash == null )
+			if ( PropertyHash == null )
 			{
 				BuildPropertyHash();
 			}

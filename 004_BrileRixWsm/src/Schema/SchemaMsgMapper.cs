@@ -26,11 +26,11 @@ namespace BrileRix.Wsm.Schema {
             
             Lgr.Fine("GenerateMessagesFromSchema for WSDL at " + Support.ToString(wsdlDoc.GetTargetNamespace()));
             int k1 = 0;
-            int endIndex = ((BaseCollection)schemaList).Size();
+            int endIndex = schemaList.Size();
             
             while(k1 < endIndex)
             {
-                XmlElement schemaEl = (XmlElement)((BaseList)schemaList).Get(k1);
+                XmlElement schemaEl = (XmlElement)schemaList.Get(k1);
                 string sNamespace = DOM.GetAttr(schemaEl, null, "targetNamespace");
                 if(sNamespace == null)
                 {
@@ -45,7 +45,7 @@ namespace BrileRix.Wsm.Schema {
             }
             IJMap xsSchemaMap = XSSchemaFactory.Load(schemaMap, null);
             JArrayList services = wsdlDoc.GetWebServices();
-            IJIterator servicesIt = ((BaseCollection)services).Iterator();
+            IJIterator servicesIt = services.Iterator();
             
             
             while(servicesIt.HasNext())

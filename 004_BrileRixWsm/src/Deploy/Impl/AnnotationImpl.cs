@@ -55,7 +55,7 @@ namespace BrileRix.Wsm.Deploy.Impl
 		
 		public virtual System.String getType()
 		{
-			return (System.String)MProperties.GetString(TYPE_PROP);
+			return MProperties.GetString(TYPE_PROP);
 		}
 		
 		protected internal virtual void  SetType(System.String type)

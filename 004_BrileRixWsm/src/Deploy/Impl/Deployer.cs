@@ -391,7 +391,7 @@ namespace BrileRix.Wsm.Deploy.Impl
 		public virtual IJList FetchExceptions()
 		{
 			// Skip 0 and result size -1 with no criterion.
-			return FetchExceptions(DeployOps_Constants.QUERY_ADHOC, 0, - 1, (Criterion) null);
+			return FetchExceptions(DeployOps_Constants.QUERY_ADHOC, 0, - 1, null);
 		}
 
         /// <summary> This method fetches the Exception Instance for a given

@@ -143,7 +143,7 @@ namespace BrileRix.Wsm.Deploy.Impl
 			}
 			catch (System.FormatException)
 			{
-				System.String info = (System.String) this.MProperties.GetString(ExcInstance_Constants.CTIME_PROP);
+				System.String info = this.MProperties.GetString(ExcInstance_Constants.CTIME_PROP);
 				CTime = TimestampMgr.ConvertToSystemTime(info);
 			}
 			return CTime;

@@ -55,7 +55,7 @@ namespace BrileRix.Wsm.Deploy.Impl
       }
       // The result must already be set as an integer; a missing or cleared result returns -1
       // above.
-      return ((JNumber)((JInteger)si.GetResult())).IntValue();
+      return ((JInteger)si.GetResult()).IntValue();
       
     }
     
@@ -70,7 +70,7 @@ namespace BrileRix.Wsm.Deploy.Impl
       // Child elements are written in the map's iteration order, not the order the requests were
       // added.
       IJSet entrySet = this.MStats.EntrySet();
-      IJIterator i = ((IJCollection)entrySet).Iterator();
+      IJIterator i = entrySet.Iterator();
       while(i.HasNext())
       {
         IJMap_Entry entry = (IJMap_Entry)i.Next();
@@ -88,7 +88,7 @@ namespace BrileRix.Wsm.Deploy.Impl
     public virtual void ClearResults()
     {
       IJSet entrySet = this.MStats.EntrySet();
-      IJIterator i = ((IJCollection)entrySet).Iterator();
+      IJIterator i = entrySet.Iterator();
       while(i.HasNext())
       {
         IJMap_Entry entry = (IJMap_Entry)i.Next();
@@ -107,10 +107,10 @@ namespace BrileRix.Wsm.Deploy.Impl
     public virtual IJList StatRequests()
     {
       JArrayList res = new JArrayList();
-      IJIterator i = ((IJCollection)this.MStats.EntrySet()).Iterator();
+      IJIterator i = this.MStats.EntrySet().Iterator();
       while(i.HasNext())
       {
-        ((BaseCollection)res).Add((object)((IJMap_Entry)i.Next()).GetValue());
+        res.Add(((IJMap_Entry)i.Next()).GetValue());
       }
       return res;
       
