@@ -122,11 +122,11 @@ namespace BrileRix.Util
 
         public static String GetStackTrace(Exception t)
         {
-            BrileRix.Framework.IO.JStringWriter out_Renamed = new BrileRix.Framework.IO.JStringWriter();
-            BrileRix.Framework.IO.JPrintWriter pw = new BrileRix.Framework.IO.JPrintWriter(out_Renamed, false);
+            BrileRix.Framework.IO.JStringWriter writer = new BrileRix.Framework.IO.JStringWriter();
+            BrileRix.Framework.IO.JPrintWriter pw = new BrileRix.Framework.IO.JPrintWriter(writer, false);
             BrileRix.Framework.Lang.ThrowableSupport.printStackTraceToWriter(t, pw);
             pw.Flush();
-            return out_Renamed.ToString();
+            return writer.ToString();
         }
 
         public static StackElement[] GetStackElements()
@@ -146,11 +146,11 @@ namespace BrileRix.Util
             BrileRix.Framework.Util.JArrayList results = new BrileRix.Framework.Util.JArrayList();
             try
             {
-                BrileRix.Framework.IO.JStringWriter out_Renamed = new BrileRix.Framework.IO.JStringWriter();
-                BrileRix.Framework.IO.JPrintWriter pw = new BrileRix.Framework.IO.JPrintWriter(out_Renamed, false);
+                BrileRix.Framework.IO.JStringWriter writer = new BrileRix.Framework.IO.JStringWriter();
+                BrileRix.Framework.IO.JPrintWriter pw = new BrileRix.Framework.IO.JPrintWriter(writer, false);
                 BrileRix.Framework.Lang.ThrowableSupport.printStackTraceToWriter(t, pw);
                 pw.Flush();
-                String st = out_Renamed.ToString();
+                String st = writer.ToString();
 
                 BrileRix.Framework.IO.JBufferedReader br = new BrileRix.Framework.IO.JBufferedReader(new BrileRix.Framework.IO.JStringReader(st));
                 {

@@ -125,9 +125,9 @@ namespace BrileRix.DataStore.Data
 		/// <p><b>Note:</b>This method is blocking until EOF is read.</p>
 		/// 
 		/// </summary>
-		/// <param name="in_Renamed"> Input stream to read from.
+		/// <param name="inStream"> Input stream to read from.
 		/// </param>
-		public virtual void  Load(JInputStream in_Renamed)
+		public virtual void  Load(JInputStream inStream)
 		{
 			bool packageAdded = false;
 			JArrayList packageNames = new JArrayList();
@@ -139,7 +139,7 @@ namespace BrileRix.DataStore.Data
 				{
 					// Any read or parse failure is logged and rethrown as DataHolderException
 					// before anything is registered.
-					newDoc = DocumentInstanceFactory.Create(in_Renamed, false);
+					newDoc = DocumentInstanceFactory.Create(inStream, false);
 				}
                 catch (Exception exc)
 				{

@@ -103,7 +103,7 @@ namespace BrileRix.Wsm.Model
 				}
 				try
 				{
-					str value_Renamed = null;
+					str value = null;
 					XPathObject xpo = di.Evaluate(xpath);
 					switch (xpo.GetTypeCode())
 					{
@@ -117,26 +117,26 @@ namespace BrileRix.Wsm.Model
 							XmlElement elt = first as XmlElement;
 							if (elt != null)
 							{
-								value_Renamed = DOM.GetTrimmedText(elt);
+								value = DOM.GetTrimmedText(elt);
 							}
 							else if (first is XmlNode)
 							{
-								value_Renamed = ((XmlNode) first).InnerText.Trim();
+								value = ((XmlNode) first).InnerText.Trim();
 							}
 							break;
 						}
 
 						default:
 						{
-							value_Renamed = xpo.AsString();
+							value = xpo.AsString();
 							break;
 						}
 					}
-					if (value_Renamed == null)
+					if (value == null)
 					{
 						if (bFiner)
 						{
-							Lgr.Finer("XPath Expression '" + Support.ToString(xpath.ToString()) + "' yields '" + Support.ToString(value_Renamed) + "'");
+							Lgr.Finer("XPath Expression '" + Support.ToString(xpath.ToString()) + "' yields '" + Support.ToString(value) + "'");
 							DocumentPrettyPrinter dpp = new DocumentPrettyPrinter();
 							dpp.SetDocument(di.GetDOM());
 							Lgr.Finest(dpp.ToString());
@@ -149,7 +149,7 @@ namespace BrileRix.Wsm.Model
 					{
 						BrileRix.System_Mappings.StringBuilder.append(Sb, '.');
 					}
-					BrileRix.System_Mappings.StringBuilder.append(Sb, value_Renamed);
+					BrileRix.System_Mappings.StringBuilder.append(Sb, value);
 				}
 				catch (System.Xml.Xsl.XsltException)
 				{

@@ -293,10 +293,10 @@ namespace BrileRix.DataStore.Store.DBMS
 			{
 				// Missing values are skipped rather than stored as null; read errors are logged
 				// and do not stop construction.
-				string value_Renamed = Xml.DOM.GetPathValue(n, AMF_NS, key);
-				if ((object) value_Renamed != null)
+				string value = Xml.DOM.GetPathValue(n, AMF_NS, key);
+				if ((object) value != null)
 				{
-					_configValues.Put(key, value_Renamed);
+					_configValues.Put(key, value);
 				}
 			}
 			catch (Exception e)

@@ -282,12 +282,12 @@ namespace BrileRix.Wsm.Deploy.Impl
 						// XML-typed values are read from the first child element, others from the
 						// first child node, which is usually the text.
 						XmlNode valueNode = type == PropTypeXml?Xml.DOM.GetFirstChildElement(prop):prop.FirstChild;
-						String value_Renamed = null;
+						String value = null;
 						if (valueNode == null)
 						{
 							// A property with no value node is stored with the display value "N/A"
 							// rather than null.
-							value_Renamed = "N/A";
+							value = "N/A";
 						}
 						else if (type == PropTypeXml)
 						{ 
@@ -296,21 +296,21 @@ namespace BrileRix.Wsm.Deploy.Impl
 							DocumentPrettyPrinter printer = (new DocumentPrettyPrinter(valueNode));
 							printer.SetXMLDeclaration(false);
 							StringUtil.XmlEscape(xmlValue, 0, printer.ToString());
-							value_Renamed = xmlValue.ToString();
+							value = xmlValue.ToString();
 						}
 						else
 						{
-							value_Renamed = valueNode.Value;
+							value = valueNode.Value;
 						}
 						
-						NameValue nameValue = new NameValue(name, value_Renamed, type);
+						NameValue nameValue = new NameValue(name, value, type);
 						MPropertyList.Add(nameValue);
 
 						//save off a parsable timestamp
 						if (name.EndsWith("arrivalTime"))
 						{
 							//in usec
-							MMessageTimeStampUsec = TimestampMgr.ConvertToSystemTime(value_Renamed);
+							MMessageTimeStampUsec = TimestampMgr.ConvertToSystemTime(value);
 							
 							
 							//The idea here is to trim off the weird Java TimeZone in the middle of the string
@@ -428,10 +428,10 @@ namespace BrileRix.Wsm.Deploy.Impl
 			private String Value;
 			private int Type;
 			
-			public NameValue(String name, String value_Renamed, int type)
+			public NameValue(String name, String value, int type)
 			{
 				this.Name = name;
-				this.Value = value_Renamed;
+				this.Value = value;
 				this.Type = type;
 			}
 		}
