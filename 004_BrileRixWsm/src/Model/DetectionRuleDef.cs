@@ -5,7 +5,6 @@ using BrileRix.Logging;
 using BrileRix.System_Mappings;
 using BrileRix.Xmlaccess;
 using BrileRix.Xmlaccess.Xml;
-using char_Renamed=System.Char;
 using obj=System.Object;
 using str=System.String;
 using XmlMap=BrileRix.System_Mappings.Xml_Mappings;
@@ -292,7 +291,7 @@ namespace BrileRix.Wsm.Model
 			int n = s.Length;
 			while (i < n)
 			{
-				char_Renamed c = s[i++];
+				char c = s[i++];
 				if (c != '$')
 				{
 					BrileRix.System_Mappings.StringBuilder.append(t, c);
@@ -308,7 +307,7 @@ namespace BrileRix.Wsm.Model
 					BrileRix.System_Mappings.StringBuilder.append(t, c);
 					continue ;
 				}
-				if (!(char_Renamed.IsLetter(c) || c == '_'))
+				if (!(char.IsLetter(c) || c == '_'))
 				{
 					BrileRix.System_Mappings.StringBuilder.append(t, '$');
 					BrileRix.System_Mappings.StringBuilder.append(t, c);
@@ -322,7 +321,7 @@ namespace BrileRix.Wsm.Model
 					c = s[i];
 					// Dots belong to the name so dotted paths stay whole; a single final dot is
 					// then treated as sentence punctuation and put back after the replacement.
-					if (!char_Renamed.IsLetter(c) && !char_Renamed.IsDigit(c) && c != '_' && c != '.')
+					if (!char.IsLetter(c) && !char.IsDigit(c) && c != '_' && c != '.')
 					{
 						break;
 					}
