@@ -156,7 +156,7 @@ namespace BrileRix.DataStore.Broker
                 while (itDataObject.HasNext())
                 {
                     String dataObjectKey = (String) itDataObject.Next();
-                    DataHolderClass dataHolderClass = factory.GetOjectDefinition(dataObjectKey);
+                    DataHolderClass dataHolderClass = factory.GetObjectDefinition(dataObjectKey);
                     dataHolderClass.SetSchemaMapping(_config, null);
                     IJList properties = dataHolderClass.GetProperties();
 

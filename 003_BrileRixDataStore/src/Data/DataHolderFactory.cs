@@ -318,7 +318,7 @@ namespace BrileRix.DataStore.Data
 		/// @since  5.6
 		/// 
 		/// </param>
-		public virtual DataHolderClass GetOjectDefinition(string objName)
+		public virtual DataHolderClass GetObjectDefinition(string objName)
 		{
             return (DataHolderClass)TypesByName.Get(objName);
 		}

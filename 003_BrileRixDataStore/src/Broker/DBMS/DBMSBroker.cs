@@ -231,7 +231,7 @@ public class DBMSBroker : BaseBroker
             {
                Logger.Finest("Mapping object " + Support.ToString(objname) + " with table " + Support.ToString(schname));
             }
-            DataHolderClass objectDef = objectFactory.GetOjectDefinition(objname);
+            DataHolderClass objectDef = objectFactory.GetObjectDefinition(objname);
             
             // Table model data
             SchemaManager.Table table = schema.GetTable(schname);
@@ -562,7 +562,7 @@ public class DBMSBroker : BaseBroker
    public override IJList ReadById(String name, String id)
    {
       DataHolderFactory holders = GetDataHolderFactory(name);
-      DataHolderClass holderDef = holders.GetOjectDefinition(name);
+      DataHolderClass holderDef = holders.GetObjectDefinition(name);
       SchemaManager.Table table = (SchemaManager.Table) holderDef.GetSchemaMapping(_dbmsConfig);
       String keyName = table.GetKeyColumn().GetHolderReference().GetName();
       Criterion criterion = new EQCriterion(keyName,id);

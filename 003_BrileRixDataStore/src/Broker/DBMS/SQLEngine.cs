@@ -352,7 +352,7 @@ namespace BrileRix.DataStore.Broker.DBMS
 
 		private SQLEngine.QueryDataNode BuildQueryNodeTree(string name, DataHolderFactory dhf)
 		{
-			DataHolderClass dhc = dhf.GetOjectDefinition(name);
+			DataHolderClass dhc = dhf.GetObjectDefinition(name);
 			SQLEngine.QueryDataNode root = new SQLEngine.QueryDataNode(this, null, dhc, name);
 			GatherQueryNodes(root, dhf);
 			return root;
@@ -371,7 +371,7 @@ namespace BrileRix.DataStore.Broker.DBMS
 				DataHolderProperty prop = (DataHolderProperty) props.Get(j);
 				if (prop.IsIndexed() || prop.IsReference())
 				{
-					DataHolderClass subClass = dhf.GetOjectDefinition(prop.GetTypeName());
+					DataHolderClass subClass = dhf.GetObjectDefinition(prop.GetTypeName());
 					SQLEngine.QueryDataNode child = new SQLEngine.QueryDataNode(this, qdn, subClass, prop.GetName());
 					qdn.AddChild(child);
 					// A type already present among the ancestors gets its node but is not expanded
@@ -619,7 +619,7 @@ namespace BrileRix.DataStore.Broker.DBMS
 		private IJList ProcessClass(string select, string name, SQLQuery sqlQuery, DataHolderFactory factory, StoreChannelUnit unit, string constraint, int skip, int count)
 		{
 			Table table;
-			DataHolderClass dhc = factory.GetOjectDefinition(name);
+			DataHolderClass dhc = factory.GetObjectDefinition(name);
 			IJList props = dhc.GetProperties();
 
 			if (select == null)
@@ -671,7 +671,7 @@ namespace BrileRix.DataStore.Broker.DBMS
 						// replaces it with the fully loaded object.
 						if (prop.IsReference())
 						{
-							DataHolderClass ddhc = factory.GetOjectDefinition(prop.GetTypeName());
+							DataHolderClass ddhc = factory.GetObjectDefinition(prop.GetTypeName());
 							DataHolder dh2 = ddhc.NewInstance();
 							string key = GetKeyProperty(dh2, _config);
 							if (SetValue(column, result, dh2, key))
@@ -707,7 +707,7 @@ namespace BrileRix.DataStore.Broker.DBMS
 						{
 							continue;
 						}
-						DataHolderClass ddhc = factory.GetOjectDefinition(prop.GetTypeName());
+						DataHolderClass ddhc = factory.GetObjectDefinition(prop.GetTypeName());
 						table = (Table) ddhc.GetSchemaMapping(_config);
 						Column column = table.GetKeyColumn();
 						string key = column.GetHolderReference().GetName();
@@ -737,7 +737,7 @@ namespace BrileRix.DataStore.Broker.DBMS
 						// equals this object's key.
 						string key = GetKeyProperty(dh1, _config);
 						object val = dh1.Get(key);
-						DataHolderClass ddhc = factory.GetOjectDefinition(prop.GetTypeName());
+						DataHolderClass ddhc = factory.GetObjectDefinition(prop.GetTypeName());
 						table = (Table) ddhc.GetSchemaMapping(_config);
 						DataHolderProperty kprop = dh1.GetDataHolderClass().GetProperty(key);
 

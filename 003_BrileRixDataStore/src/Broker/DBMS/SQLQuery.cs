@@ -54,7 +54,7 @@ namespace BrileRix.DataStore.Broker.DBMS {
             Table t = (Table)dhc.GetSchemaMapping(_broker.GetStoreChannelConfig());
             DataHolderProperty dhp = dhc.GetProperty(propertyName);
             String tRef = dhp.GetTypeName();
-            DataHolderClass dhcRef = _factory.GetOjectDefinition(tRef);
+            DataHolderClass dhcRef = _factory.GetObjectDefinition(tRef);
             Table tableRef = (Table)dhcRef.GetSchemaMapping(_broker.GetStoreChannelConfig());
             col = t.GetKeyColumn().GetName();
             colRef = tableRef.GetKeyRefColumn().GetName();

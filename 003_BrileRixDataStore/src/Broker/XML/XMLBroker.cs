@@ -107,7 +107,7 @@ namespace BrileRix.DataStore.Broker.XML {
 				while ( names.HasNext() ) {
 					
 					String currschema = (String) names.Next();
-					DataHolderClass schemaclass = factory.GetOjectDefinition(  currschema );					
+					DataHolderClass schemaclass = factory.GetObjectDefinition(  currschema );					
 						
 					Element schemaElem = new Element ( currschema );
 
@@ -152,7 +152,7 @@ namespace BrileRix.DataStore.Broker.XML {
 							Logger.Finest( "Mapping object " + schema + " with XML element " + element );
 						}
 						
-						DataHolderClass holderClass = factory.GetOjectDefinition( schema );
+						DataHolderClass holderClass = factory.GetObjectDefinition( schema );
 
 						// A map naming an unknown object aborts the whole initialization.
 						if ( holderClass == null ) {

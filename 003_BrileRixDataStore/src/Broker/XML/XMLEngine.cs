@@ -380,7 +380,7 @@ using System.Xml;
             {
                 DocumentInstance doc = DocumentInstanceFactory.Create(_in, false);
                 XmlElement rootElt = doc.GetDOM().DocumentElement;
-                DataHolderClass dhc = factory.GetOjectDefinition(name);
+                DataHolderClass dhc = factory.GetObjectDefinition(name);
                 XMLSchemaManager.Element xelt = (XMLSchemaManager.Element) dhc.GetSchemaMapping(_config);
                 String eltName = xelt.GetName();
 
@@ -546,7 +546,7 @@ using System.Xml;
                             if (refProp.IsReference())
                             {
                                 ObjectInstanceContext oic = BuildFromNode(factory,
-                                                                          factory.GetOjectDefinition(refProp.GetTypeName()),
+                                                                          factory.GetObjectDefinition(refProp.GetTypeName()),
                                                                           cur,
                                                                           changes);
                                 // A deleted child is recorded as removed and the property marked
@@ -571,7 +571,7 @@ using System.Xml;
                             }
                             else if (refProp.IsIndexed())
                             {
-                                DataHolderClass targetDHC = factory.GetOjectDefinition(refProp.GetTypeName());
+                                DataHolderClass targetDHC = factory.GetObjectDefinition(refProp.GetTypeName());
                                 string eltName = ((XMLSchemaManager.Element)targetDHC.GetSchemaMapping(_config)).GetName();
                                 
                                 XmlNodeList childList = cur.ChildNodes;
