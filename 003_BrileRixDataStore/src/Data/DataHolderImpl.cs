@@ -50,7 +50,7 @@ namespace BrileRix.DataStore.Data {
             }  
             else if (obj is String) {
                 // A string is parsed here, so a non-numeric string fails inside the parse and not
-                // through ConvertionError.
+                // through ConversionError.
                 return JInteger.ParseInt((String)obj);
             }  
             else if (obj is JInteger) {
@@ -60,7 +60,7 @@ namespace BrileRix.DataStore.Data {
                 return ((JLong)obj).IntValue();
             }  
             else {
-                throw ConvertionError(obj,  "int" );
+                throw ConversionError(obj,  "int" );
             }  
         }
         public override long GetLong(String name) {
@@ -86,7 +86,7 @@ namespace BrileRix.DataStore.Data {
                 return ((JDate)obj).GetTime();
             }  
             else {
-                throw ConvertionError(obj,  "long" );
+                throw ConversionError(obj,  "long" );
             }  
         }
         public override JDate GetDate(String name) {
@@ -104,7 +104,7 @@ namespace BrileRix.DataStore.Data {
                 return new JDate(((JLong)obj).LongValue());
             }  
             else {
-                throw ConvertionError(obj,  "date" );
+                throw ConversionError(obj,  "date" );
             }  
         }
         public override bool GetBoolean(String name) {
@@ -122,14 +122,14 @@ namespace BrileRix.DataStore.Data {
                 return ((JBoolean)obj).BooleanValue();
             }  
             else {
-                throw ConvertionError(obj,  "boolean" );
+                throw ConversionError(obj,  "boolean" );
             }  
         }        
         /// <summary>
         /// Builds and logs the exception but returns it without throwing, so callers write "throw
-        /// ConvertionError(...)" and every branch visibly ends.
+        /// ConversionError(...)" and every branch visibly ends.
         /// </summary>
-        private DataHolderException ConvertionError(Object obj, String s) {
+        private DataHolderException ConversionError(Object obj, String s) {
             String converrmsg = TxtMgr.GetText("cannot-convert-err", obj.GetType().FullName, s);
             TraceHelper.Error( Logger , converrmsg);
             return new DataHolderException(converrmsg);

@@ -40,7 +40,7 @@ namespace BrileRix.DataStore.Support
         /// GetConnectionError throw instead of reading them.
         /// </summary>
         private System.String _connectionError = null;
-        private bool _intialized = false;
+        private bool _initialized = false;
         private bool _isConnected = false;
         /// <summary> The XML namespace definitions.</summary>
         private BrileRix.Xmlaccess.Xml.Namespace _ns;
@@ -458,7 +458,7 @@ namespace BrileRix.DataStore.Support
         private void _AP_Init()
         {
             _connectionError = null;
-            _intialized = false;
+            _initialized = false;
             _isConnected = false;
             _ns = new BrileRix.Xmlaccess.Xml.Namespace();
         }

@@ -37,13 +37,13 @@ public class XPathContextPropertyDef : MsgCxtPropertyDef {
 			if( !qname.StartsWith(/*<string>*/"request.") && !qname.StartsWith(/*<string>*/"response.") && !qname.StartsWith(/*<string>*/"fault.")){
 				int dot2Loc = qname.IndexOf(/*<char>*/'.', dotLoc+1);
 				if (dot2Loc != -1) {
-					string Mwsid = MWsocDef.GetWebServiceId();
+					string wsid = MWsocDef.GetWebServiceId();
 					string wsopname = MWsocDef.GetOperationName();
 					// Strip the prefix only when the first segment equals the web service id and
 					// the second segment equals the operation name, e.g. "ws1.op1.total" with id
 					// "ws1" and operation "op1" gives "total"; a name whose segments do not match
 					// exactly is returned whole.
-					if( qname.StartsWith(Mwsid) && Mwsid.Length == dotLoc && StringSupport.StartsWith(qname, wsopname, dotLoc+1) && wsopname.Length == dot2Loc-dotLoc-1 ){
+					if( qname.StartsWith(wsid) && wsid.Length == dotLoc && StringSupport.StartsWith(qname, wsopname, dotLoc+1) && wsopname.Length == dot2Loc-dotLoc-1 ){
 						return System_Mappings.String.substring(qname, dot2Loc+1);	// local name
 					}
 				}

@@ -299,8 +299,8 @@ namespace BrileRix.Wsm.Schema {
             {
                 // Seven is the length of the "ArrayOf" prefix.
                 string arrayType = BrileRix.System_Mappings.String.substring(qnType.GetLocalname(), 7);
-                string namespacee = qnType.GetNamespace();
-                QName qnArrayType = new QName(namespacee, arrayType);
+                string typeNamespace = qnType.GetNamespace();
+                QName qnArrayType = new QName(typeNamespace, arrayType);
                 XSType elemType = schema.GetSchemaType(qnArrayType);
                 VNode newVN = new VNode();
                 vNode.AddChild(newVN);

@@ -18,7 +18,7 @@ namespace BrileRix.DataStore.Broker.DBMS {
 
         private string _integerDelimiter;
 
-        private JSimpleDateFormat _dateFormater;
+        private JSimpleDateFormat _dateFormatter;
 
         private string _dateSyntax;
 
@@ -34,7 +34,7 @@ namespace BrileRix.DataStore.Broker.DBMS {
                 dateFormat = DEFAULT_DATE_FORMAT;
             }
 
-            _dateFormater = new JSimpleDateFormat(dateFormat);
+            _dateFormatter = new JSimpleDateFormat(dateFormat);
 
             dateFormat = ((BrileRix.DataStore.Store.DBMS.DBMSConfig) config).GetDateSyntax();
 
@@ -66,7 +66,7 @@ namespace BrileRix.DataStore.Broker.DBMS {
                 if (value is string &&
                     fromType == typeof(JDate)) {
                     try {
-                        value = _dateFormater.Parse((string) value);
+                        value = _dateFormatter.Parse((string) value);
                     } catch (JParseException e) {
                         System.Exception exc = e;
                         var text = TxtMgr.GetText("failed-converting-string-to-date-err", value);
@@ -127,7 +127,7 @@ namespace BrileRix.DataStore.Broker.DBMS {
                     throw new DataStoreException(text);
                 }
 
-                var formatter = _dateFormater;
+                var formatter = _dateFormatter;
 
                 var str = formatter.Format(date);
 
@@ -175,7 +175,7 @@ namespace BrileRix.DataStore.Broker.DBMS {
             _stringDelimiter = SQL_STRING_DELIMITER;
             _integerDelimiter = SQL_INTEGER_DELIMITER;
 
-            _dateFormater = null;
+            _dateFormatter = null;
             _dateSyntax = null;
         }
         #endregion Methods

@@ -661,7 +661,7 @@ namespace BrileRix.DataStore.Store.DBMS
 			private const string DBI_ADODRIVER_TAG = "ADODriver";
 			private const string DBI_PROVIDER_ATTR = "provider";
 			private const string DBI_CONNECTION_ATTR = "connection";
-			private const string DBI_CONNECTION_SETTNGS = "ConnectionSettings";
+			private const string DBI_CONNECTION_SETTINGS = "ConnectionSettings";
 
 			/// <summary>
 			/// Constants representing the tag names for syntax,format
@@ -907,7 +907,7 @@ namespace BrileRix.DataStore.Store.DBMS
 				XmlNode node = SelectDB(dbType);
 				if (node != null)
 				{
-					value = Xml.DOM.GetPathValue(node, AMF_NS, DBI_CONNECTION_SETTNGS);
+					value = Xml.DOM.GetPathValue(node, AMF_NS, DBI_CONNECTION_SETTINGS);
 				}
 				return (value);
 			}

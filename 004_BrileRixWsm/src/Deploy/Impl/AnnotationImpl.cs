@@ -46,7 +46,7 @@ namespace BrileRix.Wsm.Deploy.Impl
 			MProperties = annoDH;
 		}
 		
-		private void VrfyType(System.String type)
+		private void VerifyType(System.String type)
 		{
 			// A null type is rejected too; the message leaves out the ": type" part in that case.
 			if (!(type != null?type.Equals(Annotation_Constants.SYSTEM) || type.Equals(Annotation_Constants.USER):false ))
@@ -60,7 +60,7 @@ namespace BrileRix.Wsm.Deploy.Impl
 		
 		protected internal virtual void  SetType(System.String type)
 		{
-			VrfyType(type);
+			VerifyType(type);
 			MProperties.Set(TYPE_PROP, type);
 		}
 		
