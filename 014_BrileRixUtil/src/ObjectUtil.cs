@@ -211,8 +211,7 @@ namespace BrileRix.Util
 		public static string ExcToString(System.Exception tt)
 		{
 			// NOTE:  The 'tt' exception cannot be null
-			string s = "" + tt.GetType().FullName + ": " + tt.Message;
-			return s;
+			return "" + tt.GetType().FullName + ": " + tt.Message;
 		}
 
 		/// <summary>

@@ -978,8 +978,7 @@ namespace BrileRix.Wsm.Model
         /// </summary>
         public virtual int GetIndexOf(CorrelationSet cset)
         {
-            int i = CorrelationSets.IndexOf(cset);
-            return i;
+            return CorrelationSets.IndexOf(cset);
         }
 
         /// <summary>

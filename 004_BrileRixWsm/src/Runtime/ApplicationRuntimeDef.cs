@@ -395,8 +395,7 @@ namespace BrileRix.Wsm.Runtime
 		
 		public virtual  WebServiceOperationContextRuntimeDef LookupContext(string key)
 		{
-			WebServiceOperationContextRuntimeDef wsocDef = (WebServiceOperationContextRuntimeDef) OperationHash.Get(key);
-			return wsocDef;
+			return (WebServiceOperationContextRuntimeDef) OperationHash.Get(key);
 		}
 
 		public override void  AddContext(WSOpContextDef wsocDef)

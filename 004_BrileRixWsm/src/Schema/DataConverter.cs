@@ -46,14 +46,12 @@ namespace BrileRix.Wsm.Schema
 		/// </summary>
 		internal virtual string GetJavaType(string schemaType)
 		{
-			string type = (string) JavaMappings.Get(schemaType);
-			return type;
+			return (string) JavaMappings.Get(schemaType);
 		}
 
 		internal virtual string GetSchemaType(string javaType)
 		{
-			string type = (string) SchemaMappings.Get(javaType);
-			return type;
+			return (string) SchemaMappings.Get(javaType);
 		}
 
 		/// <summary>

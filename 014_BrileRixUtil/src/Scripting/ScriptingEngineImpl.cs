@@ -289,8 +289,7 @@ namespace BrileRix.Util.Scripting {
 		/// </summary>
 
 		object IVsaSite.GetGlobalInstance(String name) {
-			Object result = globalNames[name];
-			return result;
+			return globalNames[name];
 		}
 
 		/// <summary> Notify is fired just before running global initialization code.

@@ -131,8 +131,7 @@ public class TextManager {
   /// </summary>
   public virtual string GetTextStrict(string key, params object[] args) {
     string pattern = GetString(key);
-    string text = JMessageFormat.Format(pattern, args);
-    return text;
+    return JMessageFormat.Format(pattern, args);
   }
 
   /// <summary>
