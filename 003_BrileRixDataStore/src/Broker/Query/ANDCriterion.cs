@@ -13,7 +13,7 @@ namespace BrileRix.DataStore.Broker.Query
         /// <param name="right">Right <code>Criterion</code></param>
         /// <see cref="Criterion"></see>
         public ANDCriterion(Criterion left, Criterion right)
-            : base(left, right, 0)
+            : base(left, right, Criterion.AND)
         {
         }
     }

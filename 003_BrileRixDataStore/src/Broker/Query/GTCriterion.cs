@@ -12,7 +12,7 @@ namespace BrileRix.DataStore.Broker.Query {
 		/// The value may be any BaseData, so the right side can be another property rather than a
 		/// literal.
 		/// </summary>
-		public GTCriterion( BaseData name, BaseData value ) : base( name, value, 3 ) { }
+		public GTCriterion( BaseData name, BaseData value ) : base( name, value, Criterion.GT ) { }
 		public GTCriterion( BaseData name, string value ) : this( name, new DataValue( value ) ) { }
 		public GTCriterion( string name, string value ) : this( new DataProperty( name ), new DataValue( value ) ) { }
         public GTCriterion( string name, BrileRix.Framework.Util.JDate value ) : this( new DataProperty( name ), new DataValue( value ) ) { }

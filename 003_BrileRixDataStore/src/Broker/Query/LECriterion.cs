@@ -11,7 +11,7 @@ namespace BrileRix.DataStore.Broker.Query {
 		/// <summary>
 		/// The value may be any BaseData, so two properties can be compared directly.
 		/// </summary>
-		public LECriterion( BaseData name, BaseData value ) : base( name, value, 6 ) { }
+		public LECriterion( BaseData name, BaseData value ) : base( name, value, Criterion.LE ) { }
 		public LECriterion( BaseData name, string value ) : this( name, new DataValue( value ) ) { }
 		public LECriterion( string name, string value ) : this( new DataProperty( name ), new DataValue( value ) ) { }
         public LECriterion( string name, BrileRix.Framework.Util.JDate value ) : this( new DataProperty( name ), new DataValue( value ) ) { }

@@ -11,7 +11,7 @@ namespace BrileRix.DataStore.Broker.Query {
 		/// <summary>
 		/// The value may be any BaseData, so two properties can be compared directly.
 		/// </summary>
-		public LTCriterion( BaseData name, BaseData value ) : base( name, value, 2 ) { }
+		public LTCriterion( BaseData name, BaseData value ) : base( name, value, Criterion.LT ) { }
 		public LTCriterion( BaseData name, string value ) : this( name, new DataValue( value ) ) { }
 		public LTCriterion( string name, string value ) : this( new DataProperty( name ), new DataValue( value ) ) { }
         public LTCriterion( string name, BrileRix.Framework.Util.JDate value ) : this( new DataProperty( name ), new DataValue( value ) ) { }

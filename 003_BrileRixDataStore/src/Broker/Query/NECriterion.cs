@@ -11,7 +11,7 @@ namespace BrileRix.DataStore.Broker.Query {
 		/// <summary>
 		/// The value may be any BaseData, so two properties can be compared directly.
 		/// </summary>
-		public NECriterion( BaseData name, BaseData value ) : base( name, value, 5 ) { }
+		public NECriterion( BaseData name, BaseData value ) : base( name, value, Criterion.NE ) { }
 		public NECriterion( BaseData name, string value ) : this( name, new DataValue( value ) ) { }
 		public NECriterion( string name, string value ) : this( new DataProperty( name ), new DataValue( value ) ) { }
         public NECriterion( string name, BrileRix.Framework.Util.JDate value ) : this( new DataProperty( name ), new DataValue( value ) ) { }

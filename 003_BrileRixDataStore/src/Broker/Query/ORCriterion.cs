@@ -7,7 +7,7 @@ namespace BrileRix.DataStore.Broker.Query {
 		/// <summary>
 		/// Joins two criteria, which may themselves be nested, with operator code 1.
 		/// </summary>
-		public ORCriterion( Criterion left, Criterion right ) : base( left, right, 1 ) { } 
+		public ORCriterion( Criterion left, Criterion right ) : base( left, right, Criterion.OR ) { } 
 		
 	}
 	
