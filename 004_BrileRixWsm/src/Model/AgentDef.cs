@@ -88,14 +88,14 @@ namespace BrileRix.Wsm.Model
     {
       String agName = this.GetFullName();
       // An empty name is reported just like a null one.
-      bool __test = (Object)agName != null && 0 < agName.Length;
-      if(!__test)
+      bool valid = (Object)agName != null && 0 < agName.Length;
+      if(!valid)
       {
         errors.Add("Agent name is null or empty");
       }
       // Only the management URL is checked; a null endpoint is not reported.
-      __test = !(this.GetURL() == null);
-      if(!__test)
+      valid = !(this.GetURL() == null);
+      if(!valid)
       {
         errors.Add("Agent " + Support.ToString(agName) + " has a null management URL");
       }

@@ -247,10 +247,10 @@ namespace BrileRix.Wsm.Deploy.Impl
         // it back as the function.
         xmlCreator.BeginElement(Support.ToString("exm") + ":" + Support.ToString(this.MFn));
         xmlCreator.AddAttr("name", this.MName);
-        bool __test = this.MResult == null;
+        bool isNull = this.MResult == null;
         // A result is written as the name plus text only. Entity and criterion are dropped, so a
         // parsed result has neither.
-        if(!__test)
+        if(!isNull)
         {
           xmlCreator.AddAttr("isResult", "true");
           xmlCreator.WriteText(this.MResult.ToString());
@@ -259,8 +259,8 @@ namespace BrileRix.Wsm.Deploy.Impl
         else
         {
           xmlCreator.AddAttr("entity", this.MEntity);
-          __test = this.MCrit == null;
-          if(!__test)
+          isNull = this.MCrit == null;
+          if(!isNull)
           {
             this.MCrit.ToXML(xmlCreator);
           }
