@@ -954,21 +954,21 @@ namespace BrileRix.Wsm.Model
 			/// </summary>
 			public virtual void Remove()
 			{
-				int aux_MWhichList = MWhichList;
-				int aux_MWhichElem = MWhichElem - 1;
+				int removeList = MWhichList;
+				int removeElem = MWhichElem - 1;
 				try {
 					//  IJList.Remove() changes size of underlying list so a list must
 					//  be selected for which a valid element may be removed
-					while (aux_MWhichElem == -1) {
-						aux_MWhichList--;
-						aux_MWhichElem = MListArray[aux_MWhichList].Size() - 1;
+					while (removeElem == -1) {
+						removeList--;
+						removeElem = MListArray[removeList].Size() - 1;
 					}
 
-					MListArray[aux_MWhichList].Remove(aux_MWhichElem);
+					MListArray[removeList].Remove(removeElem);
 
 					// The cursor shifts only when the removal happened in the current list. A
 					// removal from an earlier list leaves the current indices valid.
-					if (aux_MWhichList == MWhichList) {
+					if (removeList == MWhichList) {
 						MWhichElem--;
 					}
 				}
