@@ -24,8 +24,8 @@ namespace BrileRix.Tests.DataStore
 			Criterion left = (Criterion) read.GetLeft();
 			Assert.Equal(Criterion.EQ, left.GetOp());
 			Assert.Equal("name", ((DataProperty) left.GetLeft()).GetName());
-			Assert.Equal("Ann", ((DataValue) left.GetRigth()).GetValue());
-			Assert.Equal(Criterion.GT, ((Criterion) read.GetRigth()).GetOp());
+			Assert.Equal("Ann", ((DataValue) left.GetRight()).GetValue());
+			Assert.Equal(Criterion.GT, ((Criterion) read.GetRight()).GetOp());
 			XmlElement other = doc.CreateElement("ap", "other", Namespace.AP);
 			other.AppendChild(doc.CreateElement("ap", "lessThanNothing", Namespace.AP));
 			Assert.Throws<System.ArgumentException>(() => Criterion.FromXML(other));

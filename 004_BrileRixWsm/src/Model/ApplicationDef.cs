@@ -2153,10 +2153,10 @@ namespace BrileRix.Wsm.Model
             switch (crit.GetOp())
             {
                 case Criterion.AND:
-                    return MeetsCriteria((Criterion) crit.GetLeft()) && MeetsCriteria((Criterion) crit.GetRigth());
+                    return MeetsCriteria((Criterion) crit.GetLeft()) && MeetsCriteria((Criterion) crit.GetRight());
                 
                 case Criterion.OR:
-                    return MeetsCriteria((Criterion) crit.GetLeft()) || MeetsCriteria((Criterion) crit.GetRigth());
+                    return MeetsCriteria((Criterion) crit.GetLeft()) || MeetsCriteria((Criterion) crit.GetRight());
                 
                 case Criterion.LT:
                 case Criterion.GT:
@@ -2164,7 +2164,7 @@ namespace BrileRix.Wsm.Model
                 case Criterion.LE:
                 case Criterion.GE:
                 {
-                    DataValue value = (DataValue) crit.GetRigth();
+                    DataValue value = (DataValue) crit.GetRight();
                     DataProperty dp = (DataProperty) crit.GetLeft();
                     return Compare(crit.GetOp(), dp, value);
                 }

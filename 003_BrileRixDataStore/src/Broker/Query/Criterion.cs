@@ -46,7 +46,7 @@ namespace BrileRix.DataStore.Broker.Query {
 			return _left;
 		}
 		
-		public virtual ObjectQuery GetRigth() {
+		public virtual ObjectQuery GetRight() {
 			return _right;
 		}
 

@@ -54,7 +54,7 @@ namespace BrileRix.DataStore.Broker.Query {
 
         private static void SetDataValueConverter(Criterion criterion, TypeConverter converter) {
             ObjectQuery left = criterion.GetLeft();
-            ObjectQuery right = criterion.GetRigth();
+            ObjectQuery right = criterion.GetRight();
             if (left is DataValue) {
                 ((DataValue)left).SetConverter(converter);
             }
@@ -71,7 +71,7 @@ namespace BrileRix.DataStore.Broker.Query {
 
 		private static void GatherDataProperties(Criterion criterion, IJList list) {
             ObjectQuery left = criterion.GetLeft();
-            ObjectQuery right = criterion.GetRigth();
+            ObjectQuery right = criterion.GetRight();
             if (left is DataProperty) {
                 list.Add(left);
             }
