@@ -124,7 +124,7 @@ namespace BrileRix.DataStore.Store
 					string url = ((Store.DBMS.DBMSChannelConfig) GetChannelConfig()).GetUrl();
 					// On the non-.NET path an HSQLDB URL selects the HSQLDB configurator, and any
 					// other URL, or no URL, selects the JDBC configurator.
-					if ((object) url != null && url.StartsWith(HSQLDB_URL_DRIVER))
+					if (url != null && url.StartsWith(HSQLDB_URL_DRIVER))
 					{
 						return NewConfigurator("com.brilerix.datastore.access.dbms.HsqlConfigurator");
 					}

@@ -88,7 +88,7 @@ namespace BrileRix.Wsm.Model
     {
       String agName = this.GetFullName();
       // An empty name is reported just like a null one.
-      bool valid = (Object)agName != null && 0 < agName.Length;
+      bool valid = agName != null && 0 < agName.Length;
       if(!valid)
       {
         errors.Add("Agent name is null or empty");

@@ -27,7 +27,7 @@ namespace BrileRix.Wsm.Runtime
             _AP_Init();
             // Both the message id and the parameters are required, because the Message property
             // formats them through the error text manager on every read.
-            if ( ( ( object )messId == null ) || ( @params == null ) ) throw new ArgumentException( "null argument in AppMgrException constructor" );
+            if ( ( messId == null ) || ( @params == null ) ) throw new ArgumentException( "null argument in AppMgrException constructor" );
             MMessId = messId;
             MParams = @params;
         }
@@ -37,7 +37,7 @@ namespace BrileRix.Wsm.Runtime
             get
             {
                 // The text is looked up again each time Message is read and is never cached.
-                if ( ( object )MMessId == null ) return base.Message;
+                if ( MMessId == null ) return base.Message;
                 return SErrors.GetFormatted( MMessId, MParams );
             }
         }

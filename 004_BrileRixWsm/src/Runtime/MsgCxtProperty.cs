@@ -34,7 +34,7 @@ namespace BrileRix.Wsm.Runtime
 		/// </summary>
 		public virtual bool HasLogAddress()
 		{
-			return ( ( ( object )MLogAddress != null ) && ( MLogAddress.Length > 0 ) );
+			return ( ( MLogAddress != null ) && ( MLogAddress.Length > 0 ) );
 		}
 
 		/// <summary>Get the the address where this message is logged.  It is a URN.
@@ -123,7 +123,7 @@ namespace BrileRix.Wsm.Runtime
 		{
 			// A property that only holds a log address still counts as having a value, because
 			// SetValue drops a logged message body but keeps its address.
-			return ( base.HasValue() || ( ( object )MLogAddress != null ) );
+			return ( base.HasValue() || ( MLogAddress != null ) );
 		}
 
 		/// <summary>Set a new message value for this property</summary>
@@ -150,8 +150,8 @@ namespace BrileRix.Wsm.Runtime
 				object [] logParams = new object [] {
 					JInteger.ToString( MMsgCount ),
 					TimestampMgr.GetFormattedCreateTime( MArrivalTime ),
-					( ( object )MSender == null ? "<none>" : MSender ),
-					( ( object )MLogAddress == null ? "<none>" : MLogAddress ) };
+					( MSender == null ? "<none>" : MSender ),
+					( MLogAddress == null ? "<none>" : MLogAddress ) };
 				Lgr.Log( Level.FINER, "setting message value, count: {0} arrival time: {1} sender: {2} logAddr: {3}", logParams );
 			}
 			// Dependents are told about the change while the document is still set, so they can

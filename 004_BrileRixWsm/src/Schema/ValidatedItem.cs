@@ -137,7 +137,7 @@ namespace BrileRix.Wsm.Schema {
             // regex from an earlier call; GetPattern then returns that null or empty string while
             // GetPatternRE returns null.
             this.PatternRE = null;
-            if (!((System.Object) pattern == null || pattern.Length <= 0)) {
+            if (!(pattern == null || pattern.Length <= 0)) {
                 PatternRE = new Regex(pattern);
             }
         }

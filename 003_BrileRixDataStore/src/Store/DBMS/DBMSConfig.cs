@@ -294,7 +294,7 @@ namespace BrileRix.DataStore.Store.DBMS
 				// Missing values are skipped rather than stored as null; read errors are logged
 				// and do not stop construction.
 				string value = Xml.DOM.GetPathValue(n, AMF_NS, key);
-				if ((object) value != null)
+				if (value != null)
 				{
 					_configValues.Put(key, value);
 				}
@@ -321,7 +321,7 @@ namespace BrileRix.DataStore.Store.DBMS
 				try
 				{
 					string value = Xml.DOM.GetAttr(config, AMF_NS, key);
-					if ((object) value != null)
+					if (value != null)
 					{
 						_configValues.Put(key, value);
 					}

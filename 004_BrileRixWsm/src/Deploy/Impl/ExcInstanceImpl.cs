@@ -57,7 +57,7 @@ namespace BrileRix.Wsm.Deploy.Impl
 		public virtual bool HasID()
 		{
 			// The record counts as having an ID only when the ID field holds a string.
-			return !((System.Object) MProperties.GetString(ExcInstance_Constants.ID_PROP) == null);
+			return !(MProperties.GetString(ExcInstance_Constants.ID_PROP) == null);
 		}
 		
 		public virtual long GetID()
