@@ -184,7 +184,7 @@ namespace BrileRix.Instruments
             if (!newValue.Equals (oldValue) &&
                 !oldValue.IsNaN () && !newValue.IsNaN ())
             {
-                // lower and higher hold the two readings whichever way the value moved, so the scan below
+                // lower and higher hold the smaller and larger of the two readings so the scan below
                 // can run in ascending order either way.
                 bool rising = newValue.CompareTo(oldValue) > 0;
                 JDouble lower = oldValue;

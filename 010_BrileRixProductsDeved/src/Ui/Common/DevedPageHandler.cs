@@ -41,7 +41,7 @@ namespace BrileRix.Products.Deved.Ui.Common {
 			System.Text.StringBuilder sb = new System.Text.StringBuilder();
 			// Builds "<appPath>/<moduleId>/FlashPerformancePageHandler.awpx"; the cast assumes the
 			// module is a ModuleBase.
-			sb.Append(GetRequestContext().GetApplicationPath()).Append("/").Append(GetModule().GetId()).Append("/").Append("FlashPerformancePageHandler.awpx");
+			sb.Append(GetRequestContext().GetApplicationPath()).Append("/").Append(((ModuleBase)GetModule()).GetId()).Append("/").Append("FlashPerformancePageHandler.awpx");
 			return sb.ToString();
 		}
 

@@ -30,10 +30,10 @@ namespace BrileRix.Products.Deved.Ui.Tags
             if(null == CssClass)
                 CssClass = "dialogButton";
             string url = BrileRixResourcesPageHandler.MakeLink();
-            PageHandlerBase pageHandler = GetPageHandler();
+            PageHandlerBase pageHandler = (PageHandlerBase)GetPageHandler();
             // The forward targets the resources page in the current module. The handler must be a
             // PageHandlerBase and its module a ModuleBase, or these casts throw.
-            AwpxForward pageForward = pageHandler.CreateForwardToPage(pageHandler.GetModule().GetId(),
+            AwpxForward pageForward = pageHandler.CreateForwardToPage(((ModuleBase)pageHandler.GetModule()).GetId(),
                                                                       url, true);
             StringBuilder buffer = new StringBuilder();
             // The button navigates through an empty anchor with id devedResourcesLink whose href

@@ -771,16 +771,16 @@ namespace BrileRix.Security.PRP.Util {
         internal static string ReadLine() {
             try {
                 JInputStreamReader inj= new JInputStreamReader(JSystem.In);
-                StringBuilder report= new StringBuilder();
+                StringBuilder line= new StringBuilder();
                 while (true) {
                     int c= inj.Read();
                     if (c == -1 || c == '\n')
                         break;
                     if (c != '\r') {
-                        report.Append((char)c);
+                        line.Append((char)c);
                     }
                 }
-                return report.ToString();
+                return line.ToString();
             }
             catch (System.IO.IOException) {}
             return null;
