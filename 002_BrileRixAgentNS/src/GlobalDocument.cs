@@ -38,10 +38,10 @@ namespace BrileRix.AgentNS
         /// <summary> Name of the element containing document content.</summary>
         public const string CONTENT_TAG = "content";
         /// <summary> XPath to the global documents section. </summary>
-        public static readonly string SECTION_XPATH = ".//" + Support.ToString("ap") +
+        public static readonly string SECTION_XPATH = ".//" + "ap" +
             ":" + Support.ToString(SECTION_TAG);
         /// <summary> XPath to the document elements.</summary>
-        public static readonly string DOCUMENT_XPATH = "./" + Support.ToString("ap") +
+        public static readonly string DOCUMENT_XPATH = "./" + "ap" +
             ":" + Support.ToString(DOCUMENT_TAG);
         ///////////////////////////////////////////////////////////////////////
         //	I N S T A N C E   M E M B E R S

@@ -78,7 +78,7 @@ namespace BrileRix.AgentNS
 		}
 		static MessagingHelper()
 		{
-			CLASS_NAME = Support.ToString("com.brilerix.agent") + ".MessagingHelper";
+			CLASS_NAME = "com.brilerix.agent" + ".MessagingHelper";
 			Logger = BrileRix.Logging.Logger.GetLogger(CLASS_NAME);
 		}
 		private void  InitBlock()

@@ -27,7 +27,7 @@ namespace BrileRix.AgentNS {
         private const  int                   TRANSPORT_SCHEME = 4, TRANSPORT_FAILURE = 268435456;
 
         private static BrileRix.Util.Text.TextManager M_errors = BrileRix.AgentNS.Package.Errors;
-        private static readonly string CLASS_NAME = (BrileRix.Framework.Support.ToString("com.brilerix.agent") + ".WebServiceTarget");
+        private static readonly string CLASS_NAME = ("com.brilerix.agent" + ".WebServiceTarget");
 
         [Serializable]
         public  class WebServiceTargetException : System.Exception {

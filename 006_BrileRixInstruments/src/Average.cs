@@ -363,7 +363,7 @@ namespace BrileRix.Instruments
 		static Average()
 		{
 			// Only used to build the deprecated CLASS_NAME.
-			CLASS_NAME = BrileRix.Framework.Support.ToString("com.brilerix.util.instruments") + "." + BrileRix.Framework.Support.ToString(CLASS_LOCAL);
+			CLASS_NAME = "com.brilerix.util.instruments" + "." + BrileRix.Framework.Support.ToString(CLASS_LOCAL);
 		}
 		
 		/// <summary> <code>DeviationGetter</code> is a <code>TextCallback</code>

@@ -114,7 +114,7 @@ namespace BrileRix.Instruments
 					// The message sits inside a SOAP 1.1 Envelope and Body.
 					System.Xml.XmlElement envelope = BrileRix.Xmlaccess.Xml.DOM.CreateElementWithNamespaceDecl(doc, "http://schemas.xmlsoap.org/soap/envelope/", "soap", "Envelope");
 					BrileRix.System_Mappings.Xml_Mappings.XmlNode.appendChild(doc, envelope);
-					System.Xml.XmlElement body = BrileRix.System_Mappings.Xml_Mappings.XmlDocument.createElementNS(doc, "http://schemas.xmlsoap.org/soap/envelope/", BrileRix.Framework.Support.ToString("soap") + ":Body");
+					System.Xml.XmlElement body = BrileRix.System_Mappings.Xml_Mappings.XmlDocument.createElementNS(doc, "http://schemas.xmlsoap.org/soap/envelope/", "soap" + ":Body");
 					BrileRix.System_Mappings.Xml_Mappings.XmlNode.appendChild(envelope, body);
 					// The change type becomes the local name of the message element, so it must be
 					// a valid XML name.
@@ -135,7 +135,7 @@ namespace BrileRix.Instruments
 					
 					if (M_oldStuff != null)
 					{
-						System.Xml.XmlElement oldChild = BrileRix.System_Mappings.Xml_Mappings.XmlDocument.createElementNS(doc, "http://namespace.brilerix.com/amf", BrileRix.Framework.Support.ToString("ap") + ":old");
+						System.Xml.XmlElement oldChild = BrileRix.System_Mappings.Xml_Mappings.XmlDocument.createElementNS(doc, "http://namespace.brilerix.com/amf", "ap" + ":old");
 						BrileRix.System_Mappings.Xml_Mappings.XmlNode.appendChild(message, oldChild);
 						// The fragments belong to another document, so they are deep-imported
 						// before they are appended.
@@ -144,12 +144,12 @@ namespace BrileRix.Instruments
 					
 					if (M_newStuff != null)
 					{
-						System.Xml.XmlElement newChild = BrileRix.System_Mappings.Xml_Mappings.XmlDocument.createElementNS(doc, "http://namespace.brilerix.com/amf", BrileRix.Framework.Support.ToString("ap") + ":new");
+						System.Xml.XmlElement newChild = BrileRix.System_Mappings.Xml_Mappings.XmlDocument.createElementNS(doc, "http://namespace.brilerix.com/amf", "ap" + ":new");
 						BrileRix.System_Mappings.Xml_Mappings.XmlNode.appendChild(message, newChild);
 						BrileRix.System_Mappings.Xml_Mappings.XmlNode.appendChild(newChild, BrileRix.System_Mappings.Xml_Mappings.XmlDocument.importNode(doc, M_newStuff, true));
 					}
 					
-					System.Xml.XmlElement time = BrileRix.System_Mappings.Xml_Mappings.XmlDocument.createElementNS(doc, "http://namespace.brilerix.com/amf", BrileRix.Framework.Support.ToString("ap") + ":time");
+					System.Xml.XmlElement time = BrileRix.System_Mappings.Xml_Mappings.XmlDocument.createElementNS(doc, "http://namespace.brilerix.com/amf", "ap" + ":time");
 					// The change time is written in local time through StringLocalDateSinceEpoch.
 					System.Xml.XmlText timeText = doc.CreateTextNode(BrileRix.Framework.Lang.JSystem.StringLocalDateSinceEpoch(M_changeTime));
 					BrileRix.System_Mappings.Xml_Mappings.XmlNode.appendChild(time, timeText);

@@ -30,13 +30,13 @@ namespace BrileRix.Instruments
 		public const string ATTRIBUTE_KEYWORDS_LOCAL = "keywords";
 		public const string ATTRIBUTE_TYPE_LOCAL = "type";
 		private const string CLASS_LOCAL = "InstrumentElement";
-		private static readonly string CLASS_NAME = Support.ToString("com.brilerix.util.instruments") + "." + Support.ToString(CLASS_LOCAL);
+		private static readonly string CLASS_NAME = "com.brilerix.util.instruments" + "." + Support.ToString(CLASS_LOCAL);
 		private static readonly TextManager Errors = Package.Errors;
 		protected internal static Logger M_logger = Logger.GetLogger(CLASS_NAME);
-		public static readonly string ATTRIBUTE_STATE = Support.ToString("ap") + ":" + Support.ToString(ATTRIBUTE_STATE_LOCAL);
-		public static readonly string ATTRIBUTE_ALARMSTATES = Support.ToString("ap") + ":" + Support.ToString(ATTRIBUTE_ALARMSTATES_LOCAL);
-		public static readonly string ATTRIBUTE_KEYWORDS = Support.ToString("ap") + ":" + Support.ToString(ATTRIBUTE_KEYWORDS_LOCAL);
-		public static readonly string ATTRIBUTE_TYPE = Support.ToString("ap") + ":" + Support.ToString(ATTRIBUTE_TYPE_LOCAL);
+		public static readonly string ATTRIBUTE_STATE = "ap" + ":" + Support.ToString(ATTRIBUTE_STATE_LOCAL);
+		public static readonly string ATTRIBUTE_ALARMSTATES = "ap" + ":" + Support.ToString(ATTRIBUTE_ALARMSTATES_LOCAL);
+		public static readonly string ATTRIBUTE_KEYWORDS = "ap" + ":" + Support.ToString(ATTRIBUTE_KEYWORDS_LOCAL);
+		public static readonly string ATTRIBUTE_TYPE = "ap" + ":" + Support.ToString(ATTRIBUTE_TYPE_LOCAL);
 	
 		public class InstrumentMap
 		{
@@ -126,7 +126,7 @@ namespace BrileRix.Instruments
 				elm = doc.CreateElement(qname.GetLocalname());
 
 				ElementSupport.SetAttributeNS(elm, "http://www.w3.org/2000/xmlns/", "xmlns:" +
-					Support.ToString("ap"), "http://namespace.brilerix.com/amf");
+					"ap", "http://namespace.brilerix.com/amf");
 			}
 			else
 			{
@@ -147,7 +147,7 @@ namespace BrileRix.Instruments
 				if (!prefix.Equals("ap"))
 				{
 					ElementSupport.SetAttributeNS(elm, "http://www.w3.org/2000/xmlns/", "xmlns:" +
-						Support.ToString("ap"), "http://namespace.brilerix.com/amf");
+						"ap", "http://namespace.brilerix.com/amf");
 				}
 			}
 
@@ -253,7 +253,7 @@ namespace BrileRix.Instruments
 
 			if (prefix == null || !prefix.Equals("ap"))
 			{
-				cre.AddAttr("xmlns:" + Support.ToString("ap"), "http://namespace.brilerix.com/amf");
+				cre.AddAttr("xmlns:" + "ap", "http://namespace.brilerix.com/amf");
 			}
 
 			cre.AddAttr(ATTRIBUTE_STATE, inst.GetState());
@@ -341,7 +341,7 @@ namespace BrileRix.Instruments
 
 				if (prefix == null || !prefix.Equals("ap"))
 				{
-					cre.AddAttr("xmlns:" + Support.ToString("ap"), "http://namespace.brilerix.com/amf");
+					cre.AddAttr("xmlns:" + "ap", "http://namespace.brilerix.com/amf");
 				}
 
 				cre.AddAttr(ATTRIBUTE_STATE, inst.GetState());

@@ -9,7 +9,7 @@ namespace BrileRix.Instruments {
   using XPathExpression = BrileRix.Xmlaccess.XPathExpression;
   public class InstrumentIndices : IComparable {
     const string CLASS_LOCAL = "InstrumentIndices";
-    static readonly String CLASS_NAME = BrileRix.Framework.Support.ToString("com.brilerix.util.instruments") + "." + BrileRix.Framework.Support.ToString(CLASS_LOCAL);
+    static readonly String CLASS_NAME = "com.brilerix.util.instruments" + "." + BrileRix.Framework.Support.ToString(CLASS_LOCAL);
     static TextManager Errors = Package.Errors;
     public InstrumentIndices(System.String[] indexNames)
       : base() {

@@ -376,7 +376,7 @@ namespace BrileRix.Instruments {
         /// the SetValues error text.
         /// </summary>
         static Total() {
-            CLASS_NAME = BrileRix.Framework.Support.ToString("com.brilerix.util.instruments")
+            CLASS_NAME = "com.brilerix.util.instruments"
                                        + "." + BrileRix.Framework.Support.ToString(CLASS_LOCAL);
             
             Errors = Package.Errors;

@@ -880,7 +880,7 @@ namespace BrileRix.Modman {
          return M_allModules;
       }
 
-      private static readonly string CLASS_NAME=Support.ToString("com.brilerix.modman")+".ModelLoader";
+      private static readonly string CLASS_NAME="com.brilerix.modman"+".ModelLoader";
       private static readonly Logger Logger=Logger.GetLogger(CLASS_NAME);
       private ModmanBackplane M_backplane;
       private JArrayList M_finders;

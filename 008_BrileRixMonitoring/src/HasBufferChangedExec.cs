@@ -15,7 +15,7 @@ namespace BrileRix.Monitoring
     public class HasBufferChangedExec : FunctionExecutor
     {
         private const String CLASS_LOCAL = "HasBufferChangedExec";
-        private static readonly String CLASS_NAME = Support.ToString("com.brilerix.agent.monitoring") + "." + Support.ToString(CLASS_LOCAL);
+        private static readonly String CLASS_NAME = "com.brilerix.agent.monitoring" + "." + Support.ToString(CLASS_LOCAL);
         private static Logger M_logger = Logger.GetLogger(CLASS_NAME);
         private static readonly TextManager Errors = Package.Errors;
         /// <summary>

@@ -33,24 +33,24 @@ namespace BrileRix.Monitoring {
     private static TextManager Errors = Package.Errors;
 
     /// Indication of instrument element in the instrument control file definition.
-    private static readonly string INSTRUMENT_XPATH = ".//" + Support.ToString("ap") + ":instruments" ;
+    private static readonly string INSTRUMENT_XPATH = ".//" + "ap" + ":instruments" ;
     /// Indication of UpdateInstrument element in the instrument control file definition.
-    private static readonly string UPDATE_INSTRUMENT_XPATH = ".//" + Support.ToString("ap") + ":updateInstrument" ;
+    private static readonly string UPDATE_INSTRUMENT_XPATH = ".//" + "ap" + ":updateInstrument" ;
     /// Indication of UpdateInstruments element in the instrument control file definition.
-    private static readonly string UPDATE_INSTRUMENTS_XPATH = ".//" + Support.ToString("ap") + ":updateInstruments" ;
+    private static readonly string UPDATE_INSTRUMENTS_XPATH = ".//" + "ap" + ":updateInstruments" ;
     /// Indication of Ping element in the instrument control file definition.
-    private static readonly string PING_XPATH = ".//" + Support.ToString("ap") + ":ping" ;
+    private static readonly string PING_XPATH = ".//" + "ap" + ":ping" ;
 
     /// Indication of SnapshotBuffer element in the instrument control file definition.
-    private static readonly string SNAPSHOT_BUFFER_XPATH = ".//" + Support.ToString("ap") + ":snapshotBuffer" ;
+    private static readonly string SNAPSHOT_BUFFER_XPATH = ".//" + "ap" + ":snapshotBuffer" ;
 
     /// Indication of RecordValue element in the instrument control file definition.
-    private static readonly string RECORD_VALUE_XPATH = ".//" + Support.ToString("ap") + ":recordValue" ;
+    private static readonly string RECORD_VALUE_XPATH = ".//" + "ap" + ":recordValue" ;
 
     /// Indication of Instrument ThresholdSet element in the instrument control file definition.
-    private static readonly string INSTRUMENT_THRESHOLD_SET_XPATH = ".//" + Support.ToString("ap") + ":instrumentThresholdSet" ;
+    private static readonly string INSTRUMENT_THRESHOLD_SET_XPATH = ".//" + "ap" + ":instrumentThresholdSet" ;
     /// Indication of instrument ThresholdMap element in the instrument control file definition.
-    private static readonly string INSTRUMENT_THRESHOLD_MAP_XPATH = ".//" + Support.ToString("ap") + ":instrumentThresholdMapping" ; 
+    private static readonly string INSTRUMENT_THRESHOLD_MAP_XPATH = ".//" + "ap" + ":instrumentThresholdMapping" ; 
 
 
     /// Subscribe service.

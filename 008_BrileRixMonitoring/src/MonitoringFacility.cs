@@ -22,7 +22,7 @@ namespace BrileRix.Monitoring
     public class MonitoringFacility: Facility,InstrumentHolder
     {
         private const string CLASS_LOCAL = "MonitoringFacility";
-        private static readonly String CLASS_NAME =   BrileRix.Framework.Support.ToString("com.brilerix.agent.monitoring") + "." + BrileRix.Framework.Support.ToString(CLASS_LOCAL);
+        private static readonly String CLASS_NAME =   "com.brilerix.agent.monitoring" + "." + BrileRix.Framework.Support.ToString(CLASS_LOCAL);
         private static Logger M_logger =  Logger.GetLogger(CLASS_NAME);
         private static TextManager Errors=Package.Errors;
     

@@ -58,7 +58,7 @@ namespace BrileRix.Monitoring {
           }
         }
         SoapHeader();
-        M_creator.BeginElement(Support.ToString("ap") + ":listInstrumentsResponse");
+        M_creator.BeginElement("ap" + ":listInstrumentsResponse");
         M_creator.AddNamespaceAttr("ap", "http://namespace.brilerix.com/amf");
         DocumentInstanceManager docMgr;
         docMgr = GetDocManager(this.Ctx);
@@ -117,7 +117,7 @@ namespace BrileRix.Monitoring {
         int mark;
         // The mark returned here lets EndElement close the instrument element together with the
         // description element that is left open inside it.
-        mark = M_creator.BeginElement(Support.ToString("ap") + ":instrument");
+        mark = M_creator.BeginElement("ap" + ":instrument");
 
         WriteQNameAttr(M_creator, "name", qname);
         M_creator.AddAttr("type", inst.GetInstrumentType().GetName());
@@ -125,7 +125,7 @@ namespace BrileRix.Monitoring {
 
         AppendInstrumentIndices(inst, printIndexValue);
 
-        M_creator.BeginElement(Support.ToString("ap") + ":description");
+        M_creator.BeginElement("ap" + ":description");
         M_creator.WriteText(inst.GetDescription());
 
         M_creator.EndElement(mark);
@@ -139,7 +139,7 @@ namespace BrileRix.Monitoring {
           indexNames = indices.GetIndexNames();
           for (int j = 0; j < indexNames.Length; j++) {
             int mark;
-            mark = M_creator.BeginElement(Support.ToString("ap") + ":index");
+            mark = M_creator.BeginElement("ap" + ":index");
             M_creator.AddAttr("name", indexNames[j]);
             if (printValue) {
               M_creator.AddAttr("value", indices.GetIndexValue(indexNames[j]));
@@ -161,7 +161,7 @@ namespace BrileRix.Monitoring {
         // Prime is called before reading the types, so GetAllTypes sees every registered type.
         InstrumentTypeManager.Prime();
         SoapHeader();
-        M_creator.BeginElement(Support.ToString("ap") + ":listInstrumentTypesResponse");
+        M_creator.BeginElement("ap" + ":listInstrumentTypesResponse");
         M_creator.AddNamespaceAttr("ap", "http://namespace.brilerix.com/amf");
         IJMap types;
         types = InstrumentTypeManager.GetAllTypes();
@@ -180,11 +180,11 @@ namespace BrileRix.Monitoring {
 
       private void AppendInstrumentType(InstrumentType type) {
         int mark;
-        mark = M_creator.BeginElement(Support.ToString("ap") + ":instrumentType");
+        mark = M_creator.BeginElement("ap" + ":instrumentType");
         M_creator.AddAttr("type", type.GetName());
         // The "primary" attribute is added after BeginElement of values, so it lands on the values
         // element, not on instrumentType.
-        M_creator.BeginElement(Support.ToString("ap") + ":values");
+        M_creator.BeginElement("ap" + ":values");
         InstrumentValue primaryValue;
         primaryValue = type.GetPrimaryValue();
         if (primaryValue != null) {
@@ -192,13 +192,13 @@ namespace BrileRix.Monitoring {
         }
         AppendInstrumentValueDescs(type.GetValues());
         M_creator.EndElement();
-        M_creator.BeginElement(Support.ToString("ap") + ":methods");
+        M_creator.BeginElement("ap" + ":methods");
         AppendInstrumentMethodDescs(type.GetMethods());
         M_creator.EndElement();
-        M_creator.BeginElement(Support.ToString("ap") + ":states");
+        M_creator.BeginElement("ap" + ":states");
         AppendInstrumentStateDescs(type.GetStates());
         M_creator.EndElement();
-        M_creator.BeginElement(Support.ToString("ap") + ":alarmStates");
+        M_creator.BeginElement("ap" + ":alarmStates");
         AppendInstrumentAlarmStateDescs(type.GetAlarmStates());
         // Closing to the mark also closes the alarmStates element, which is left open above.
         M_creator.EndElement(mark);
@@ -210,7 +210,7 @@ namespace BrileRix.Monitoring {
         while (it.HasNext()) {
           InstrumentValue val;
           val = (InstrumentValue)it.Next();
-          M_creator.BeginElement(Support.ToString("ap") + ":value");
+          M_creator.BeginElement("ap" + ":value");
           M_creator.AddAttr("name", val.GetName());
           M_creator.AddAttr("type", XPathObjectFactory.GetTypeName(val.getType()));
           M_creator.AddAttr("isLive", new JBoolean(val.IsLive()).ToString());
@@ -225,12 +225,12 @@ namespace BrileRix.Monitoring {
           InstrumentMethod method;
           int[] argTypes;
           method = (InstrumentMethod)it.Next();
-          M_creator.BeginElement(Support.ToString("ap") + ":method");
+          M_creator.BeginElement("ap" + ":method");
           M_creator.AddAttr("name", method.GetName());
           M_creator.AddAttr("numberOfArgs", JInteger.ToString(method.GetNumArgs()));
           argTypes = method.GetArgTypes();
           for (int j = 0; j < argTypes.Length; j++) {
-            M_creator.BeginElement(Support.ToString("ap") + ":arg");
+            M_creator.BeginElement("ap" + ":arg");
             M_creator.AddAttr("type", XPathObjectFactory.GetTypeName(argTypes[j]));
             M_creator.EndElement();
           }
@@ -244,7 +244,7 @@ namespace BrileRix.Monitoring {
         while (it.HasNext()) {
           string curState;
           curState = (string)it.Next();
-          M_creator.BeginElement(Support.ToString("ap") + ":state");
+          M_creator.BeginElement("ap" + ":state");
           M_creator.AddAttr("name", curState);
           M_creator.EndElement();
         }
@@ -256,7 +256,7 @@ namespace BrileRix.Monitoring {
         while (it.HasNext()) {
           string curState;
           curState = (string)it.Next();
-          M_creator.BeginElement(Support.ToString("ap") + ":alarmState");
+          M_creator.BeginElement("ap" + ":alarmState");
           M_creator.AddAttr("name", curState);
           M_creator.EndElement();
         }
@@ -279,7 +279,7 @@ namespace BrileRix.Monitoring {
 
         SoapHeader();
 
-        M_creator.BeginElement(Support.ToString("ap") + ":showInstrumentsResponse");
+        M_creator.BeginElement("ap" + ":showInstrumentsResponse");
         M_creator.AddNamespaceAttr("ap", "http://namespace.brilerix.com/amf");
 
         IJMap all;
@@ -357,7 +357,7 @@ namespace BrileRix.Monitoring {
         }
 
         int mark;
-        mark = M_creator.BeginElement(Support.ToString("ap") + ":instrumentValue");
+        mark = M_creator.BeginElement("ap" + ":instrumentValue");
         WriteQNameAttr(M_creator, "name", qname);
 
         InstrumentElement instrumentElement;
@@ -377,7 +377,7 @@ namespace BrileRix.Monitoring {
         }
 
         if (insts.IsEmpty()) {
-          M_creator.BeginElement(Support.ToString("ap") + ":instrument");
+          M_creator.BeginElement("ap" + ":instrument");
           M_creator.AddAttr("state", "nonexistent");
         } else {
           InstrumentElement firstInstrumentElement;
@@ -433,7 +433,7 @@ namespace BrileRix.Monitoring {
           // The index loop below assumes indexValues is non-null. That holds only when the request
           // carried index elements.
           if (!foundOne) {
-            M_creator.BeginElement(Support.ToString("ap") + ":instrument");
+            M_creator.BeginElement("ap" + ":instrument");
             M_creator.AddAttr("state", "nonexistent");
             IJIterator indexNameIter;
             indexNameIter = indexValues.KeySet().Iterator();
@@ -441,7 +441,7 @@ namespace BrileRix.Monitoring {
               String curIndexName;
               curIndexName = (String)indexNameIter.Next();
 
-              M_creator.BeginElement(Support.ToString("ap") + ":index");
+              M_creator.BeginElement("ap" + ":index");
               M_creator.AddAttr("name", curIndexName);
               M_creator.AddAttr("value", (string)indexValues.Get(curIndexName));
               M_creator.EndElement();
@@ -515,7 +515,7 @@ namespace BrileRix.Monitoring {
         // send reply
         SoapHeader();
 
-        M_creator.BeginElement(Support.ToString("ap") + ":fetchFromSnapshotBufferResponse");
+        M_creator.BeginElement("ap" + ":fetchFromSnapshotBufferResponse");
         M_creator.AddNamespaceAttr("ap", "http://namespace.brilerix.com/amf");
 
         M_creator.AddAttr("name", name);
@@ -734,7 +734,7 @@ namespace BrileRix.Monitoring {
         try {
           SoapHeader();
 
-          M_creator.BeginElement(Support.ToString("ap") + ":setInstrumentsResponse");
+          M_creator.BeginElement("ap" + ":setInstrumentsResponse");
           M_creator.AddNamespaceAttr("ap", "http://namespace.brilerix.com/amf");
 
           IJIterator it;
@@ -873,7 +873,7 @@ namespace BrileRix.Monitoring {
     }
 
     static MonitoringRequestAction() {
-      CLASS_NAME = Support.ToString("com.brilerix.agent.monitoring") + "." + Support.ToString(CLASS_LOCAL);
+      CLASS_NAME = "com.brilerix.agent.monitoring" + "." + Support.ToString(CLASS_LOCAL);
       M_logger = Logger.GetLogger(CLASS_NAME);
       Errors = Package.Errors;
     }

@@ -15,7 +15,7 @@ namespace BrileRix.Monitoring {
 	public class SnapshotBufferHandler 
 	{
 		private const string CLASS_LOCAL = "SnapshotBufferHandler";
-		private static readonly string CLASS_NAME = Support.ToString("com.brilerix.agent.monitoring")+ 
+		private static readonly string CLASS_NAME = "com.brilerix.agent.monitoring"+ 
 			"."+Support.ToString(CLASS_LOCAL);
 		private static Logger M_logger = Logger.GetLogger(CLASS_NAME);
 		private static TextManager Errors = Package.Errors;
@@ -354,7 +354,7 @@ namespace BrileRix.Monitoring {
 					isSinceFound = true;
 					if (M_includeTimestamp)
 					{
-						bufCreator.BeginElement(Support.ToString("ap") + ":" + "timestamp");
+						bufCreator.BeginElement("ap" + ":" + "timestamp");
 						bufCreator.AddNamespaceAttr("ap", "http://namespace.brilerix.com/amf");
 						bufCreator.AddAttr("value",JLong.ToString(tmp_rec.M_Timestamp.GetTime()));
 						bufCreator.WriteRaw(tmp_rec.M_Record);
@@ -501,7 +501,7 @@ namespace BrileRix.Monitoring {
 			public virtual System.String GetMessageString()
 			{
 				XMLCreator bufCreator = new XMLCreator(false);
-				bufCreator.BeginElement(Support.ToString("ap") + ":" + "timestamp");
+				bufCreator.BeginElement("ap" + ":" + "timestamp");
 				bufCreator.AddNamespaceAttr("ap", "http://namespace.brilerix.com/amf");
 				bufCreator.AddAttr("value",JLong.ToString(M_Timestamp.GetTime()));
 				bufCreator.WriteRaw(M_Record);

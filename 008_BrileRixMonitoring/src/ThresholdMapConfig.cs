@@ -16,7 +16,7 @@ namespace BrileRix.Monitoring
 	public class ThresholdMapConfig
 	{
 		private   const   string              CLASS_LOCAL          = "ThresholdMapConfig";
-		private static readonly  string        CLASS_NAME           = BrileRix.Framework.Support.ToString("com.brilerix.agent.monitoring") + "." + BrileRix.Framework.Support.ToString(CLASS_LOCAL);
+		private static readonly  string        CLASS_NAME           = "com.brilerix.agent.monitoring" + "." + BrileRix.Framework.Support.ToString(CLASS_LOCAL);
 		private static readonly  Logger        M_logger             = Logger.GetLogger(CLASS_NAME);
 		private static readonly  TextManager   Errors               = Package.Errors;
 

@@ -14,7 +14,7 @@ namespace BrileRix.Monitoring
     /// </summary>
     public class UpdateInstruments : AgentNS.Action
     {
-        private static readonly string CLASS_NAME = BrileRix.Framework.Support.ToString("com.brilerix.agent.monitoring") + ".UpdateInstruments";
+        private static readonly string CLASS_NAME = "com.brilerix.agent.monitoring" + ".UpdateInstruments";
         private static readonly Logger M_logger = Logger.GetLogger(CLASS_NAME);
         private static readonly TextManager Errors = Package.Errors;
 

@@ -33,7 +33,7 @@ namespace BrileRix.MTS
            EXCH_INTERRUPTED = -1;
 
         private static readonly string
-           CLASS_NAME = Support.ToString("com.brilerix.agent.mts") + "." + Support.ToString(CLASS_LOCAL);
+           CLASS_NAME = "com.brilerix.agent.mts" + "." + Support.ToString(CLASS_LOCAL);
 
         private static Logger
            Logger = Logger.GetLogger(CLASS_NAME);

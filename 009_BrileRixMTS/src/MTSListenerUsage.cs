@@ -227,7 +227,7 @@ public class MTSListenerUsage : BrileRix.AgentNS.AgentConfigurable,
    /// The logger name is built from this constant prefix plus the local class name.
    /// </summary>
    private static readonly String CLASS_NAME =
-      Framework.Support.ToString("com.brilerix.agent.mts") + "." +
+      "com.brilerix.agent.mts" + "." +
       Framework.Support.ToString(CLASS_LOCAL);
 
    private static Logger Logger = Logger.GetLogger(CLASS_NAME);

@@ -107,9 +107,9 @@ namespace BrileRix.MTS
             /// The element is named after the operation plus "Response", so it pairs with the
             /// mtsListLogReaders request.
             /// </summary>
-            private readonly static string AP_LIST_READERS_RESP = Support.ToString("ap") + ":" + Support.ToString(LIST_READERS_OP) + "Response";
-            private readonly static string XMLNS_AP_ATTR = "xmlns:" + Support.ToString("ap");
-            private readonly static string AP_MTS_LOG_READERS = Support.ToString("ap") + ":mtsLogReaders";
+            private readonly static string AP_LIST_READERS_RESP = "ap" + ":" + Support.ToString(LIST_READERS_OP) + "Response";
+            private readonly static string XMLNS_AP_ATTR = "xmlns:" + "ap";
+            private readonly static string AP_MTS_LOG_READERS = "ap" + ":mtsLogReaders";
 
             internal ListLogReadersOperation(MTSModule _AP_this)
                : base("com.brilerix.agent.mts.MTSModule.ListLogReadersOperation Message Handler")

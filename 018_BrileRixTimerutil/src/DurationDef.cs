@@ -167,7 +167,7 @@ namespace BrileRix.Timerutil
 				StringBuilder.append(durationOut, Support.ToString(XMLScheduleParser.DESCRIPTION_ATTRIBUTE) + "=\"");
 				StringBuilder.append(durationOut, Support.ToString(description) + "\" ");
 			}
-			StringBuilder.append(durationOut, "xmlns:ap='" + XMLScheduleParser.NAMESPACE_URI + Support.ToString("'"));
+			StringBuilder.append(durationOut, "xmlns:ap='" + XMLScheduleParser.NAMESPACE_URI + "'");
 			StringBuilder.append(durationOut, ">\n");
 			bool hasValue = false;
 			string elementName;

@@ -15,7 +15,7 @@ public class ScheduleUtil {
   #region Package_Definition
   const String CLASS_LOCAL = "ScheduleUtil";
   static readonly String CLASS_NAME
-      = Support.ToString("com.brilerix.agent.timerutil")
+      = "com.brilerix.agent.timerutil"
       + "." + Support.ToString(CLASS_LOCAL);
 
   //██████████████████████████████████████████████████████████████████████

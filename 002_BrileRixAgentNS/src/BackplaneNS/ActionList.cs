@@ -67,7 +67,7 @@ public class ActionList : Action {
     /// <summary>
     /// Matches actionList elements at any depth under the configuration node, in the "ap" prefix.
     /// </summary>
-    public static readonly String ACTION_LIST_XPATH = @".//"+BrileRix.Framework.Support.ToString("ap")+":"+BrileRix.Framework.Support.ToString(ACTION_LIST_TAG)+"";
+    public static readonly String ACTION_LIST_XPATH = @".//"+"ap"+":"+BrileRix.Framework.Support.ToString(ACTION_LIST_TAG)+"";
 	
     /// <summary>
     /// Pivot state starts uncomputed and is filled in lazily by ComputePivot.

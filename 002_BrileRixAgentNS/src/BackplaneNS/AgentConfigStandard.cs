@@ -113,9 +113,9 @@ namespace BrileRix.AgentNS.BackplaneNS
 
 		private const int TEXT_NODE = 3;
 
-		private static readonly string CLASS_NAME = Support.ToString("com.brilerix.agent.backplane") + ".AgentConfigStandard";
+		private static readonly string CLASS_NAME = "com.brilerix.agent.backplane" + ".AgentConfigStandard";
 
-		internal static readonly string XMLNS_AP = "xmlns:" + Support.ToString("ap");
+		internal static readonly string XMLNS_AP = "xmlns:" + "ap";
 
 		private static readonly TextManager TxtMgr = Package.Errors;
 
@@ -193,9 +193,9 @@ namespace BrileRix.AgentNS.BackplaneNS
 
 		// composite configuration stuff
 
-		private static readonly string COMPOSITE_XPATH = "//" + Support.ToString("ap") + ":" + Support.ToString(COMPOSITE_TAG);
+		private static readonly string COMPOSITE_XPATH = "//" + "ap" + ":" + Support.ToString(COMPOSITE_TAG);
 
-		private static readonly string CONFIG_XPATH = "//" + Support.ToString("ap") + ":" + Support.ToString(CFG_TAG);
+		private static readonly string CONFIG_XPATH = "//" + "ap" + ":" + Support.ToString(CFG_TAG);
 
 		private NamedConfig CurNamedConfig = null;
 
@@ -215,7 +215,7 @@ namespace BrileRix.AgentNS.BackplaneNS
 
 		internal DocumentInstance M_diForXPath = null;
 
-		private static readonly string GET_CFG_RESP = Support.ToString("getConfiguration") + "Response";
+		private static readonly string GET_CFG_RESP = "getConfiguration" + "Response";
 
 		public AgentConfigStandard(Backplane backplane, bool isEmpty) : this(backplane, (AgentConfig) null, (ConfigDocAndMap) null, isEmpty)
 		{
@@ -2063,7 +2063,7 @@ namespace BrileRix.AgentNS.BackplaneNS
 			else
 			{
 				string nsAtt = req.GetAttribute(TNS_TAG);
-				res.BeginElement(Support.ToString("ap") + ":" + Support.ToString(GET_CFG_RESP));
+				res.BeginElement("ap" + ":" + Support.ToString(GET_CFG_RESP));
 				res.AddNamespaceAttr("ap", "http://namespace.brilerix.com/amf");
 				res.WriteText("\n");
 
@@ -2096,7 +2096,7 @@ namespace BrileRix.AgentNS.BackplaneNS
 					NamedConfig nc = (NamedConfig) NamedConfigs.Get(nsAtt);
 					if (nc == null)
 					{
-						res.BeginElement(Support.ToString("ap") + ":" + "configurationNotFound");
+						res.BeginElement("ap" + ":" + "configurationNotFound");
 						res.AddAttr(TNS_TAG, nsAtt);
 						res.EndElement();
 					}
@@ -2130,7 +2130,7 @@ namespace BrileRix.AgentNS.BackplaneNS
 			}
 			else if (XmlNamespace.IsNodeNamed(TheACFNode, "http://namespace.brilerix.com/amf", COMPOSITE_TAG))
 			{
-				retVal.BeginElement(Support.ToString("ap") + ":" + "getCompositeConfigurationResponse");
+				retVal.BeginElement("ap" + ":" + "getCompositeConfigurationResponse");
 				retVal.AddNamespaceAttr("ap", "http://namespace.brilerix.com/amf");
 				string err;
 				if ((err = WriteNode(retVal, TheACFNode)) != null)
@@ -2143,7 +2143,7 @@ namespace BrileRix.AgentNS.BackplaneNS
 			else
 			{
 				retVal.BeginSoapFaultDetail("Server.IllegalState", "Server does not have a composite configuration.", null);
-				retVal.BeginElement(Support.ToString("ap") + ":" + "noCompositeConfiguration");
+				retVal.BeginElement("ap" + ":" + "noCompositeConfiguration");
 				retVal.AddNamespaceAttr("ap", "http://namespace.brilerix.com/amf");
 				retVal.EndElement();
 			}
@@ -2727,7 +2727,7 @@ namespace BrileRix.AgentNS.BackplaneNS
 		private void NoCfgFault(SOAPCreator creator)
 		{
 			creator.BeginSoapFaultDetail("Server.IllegalState", "Server has no configuration.", null);
-			creator.BeginElement(Support.ToString("ap") + ":" + "agentNotConfigured");
+			creator.BeginElement("ap" + ":" + "agentNotConfigured");
 			creator.AddNamespaceAttr("ap", "http://namespace.brilerix.com/amf");
 			creator.EndElement();
 		}

@@ -201,7 +201,7 @@ internal class CoreWebService : UserWebService
   private const string SERVICE_NAME = "BrileRixManagement";
   private const string PORT_NAME = "BrileRixManagementPort";
   
-  internal static readonly string CLASS_NAME = Support.ToString("com.brilerix.agent.backplane")
+  internal static readonly string CLASS_NAME = "com.brilerix.agent.backplane"
                                                + ".CoreWebService";
   private static readonly TextManager TxtMgr = Package.Errors;
   private static Logger Logger = Logger.GetLogger(CLASS_NAME);

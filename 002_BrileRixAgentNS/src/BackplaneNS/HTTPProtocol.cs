@@ -495,7 +495,7 @@ namespace BrileRix.AgentNS.BackplaneNS
       private const string RESP_MNFST_TYPE = "ap:contentType";
       private const string RESP_MNFST_LENGTH = "ap:contentLength";
 
-      internal static readonly string CLASS_NAME = Support.ToString("com.brilerix.agent.backplane") + ".HTTPProtocol";
+      internal static readonly string CLASS_NAME = "com.brilerix.agent.backplane" + ".HTTPProtocol";
       internal static readonly Logger Logger = Logger.GetLogger(CLASS_NAME);
       private static readonly TextManager TxtMgr = Package.Errors;
       /// <summary>

@@ -17,7 +17,7 @@ namespace BrileRix.AgentNS.BackplaneNS
 		private const string WSDL_NAME = "AgentManagment.wsdl";
 		private const string SERVICE_NAME = "BrileRixManagement";
 		private const string PORT_NAME = "BrileRixManagementPort";
-		private static readonly string CLASS_NAME  = Support.ToString("com.brilerix.agent.backplane") + ".ManagementRegistration";
+		private static readonly string CLASS_NAME  = "com.brilerix.agent.backplane" + ".ManagementRegistration";
 		private static readonly TextManager TxtMgr = Package.Errors;
 		private static Logger Logger = Logger.GetLogger(CLASS_NAME);
 		private JHashMap AcfOps;

@@ -24,7 +24,7 @@ namespace BrileRix.AgentNS.BackplaneNS
     /// </summary>
     internal abstract class MessageEventObject
     {
-        private static readonly string CLASS_NAME = Support.ToString("com.brilerix.agent.backplane")
+        private static readonly string CLASS_NAME = "com.brilerix.agent.backplane"
 				+ ".MessageEventObject";
 	private static readonly TextManager M_txtMgr = Package.Errors;
 

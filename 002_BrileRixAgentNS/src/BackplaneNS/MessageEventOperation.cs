@@ -12,7 +12,7 @@ namespace BrileRix.AgentNS.BackplaneNS
 {
 	public class MessageEventOperation
 	{
-		private static readonly string CLASS_NAME = Support.ToString("com.brilerix.agent.backplane") + ".MessageEventOperation";
+		private static readonly string CLASS_NAME = "com.brilerix.agent.backplane" + ".MessageEventOperation";
 		private static readonly TextManager M_txtMgr = Package.Errors;
 		private static Logger M_logger = Operation.Logger;
 		private static Logger M_patternLogger = Operation.PatternLogger;

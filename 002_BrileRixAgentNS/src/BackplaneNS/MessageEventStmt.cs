@@ -16,7 +16,7 @@ namespace BrileRix.AgentNS.BackplaneNS
 	/// </summary>
 	internal class MessageEventStmt
 	{
-		private static readonly string CLASS_NAME = Support.ToString("com.brilerix.agent.backplane") + ".MessageEventStmt";
+		private static readonly string CLASS_NAME = "com.brilerix.agent.backplane" + ".MessageEventStmt";
 		private static readonly TextManager M_txtMgr = Package.Errors;
 		private static Logger M_logger = Logger.GetLogger(CLASS_NAME);
 		private static Logger M_patternLogger = Operation.PatternLogger;

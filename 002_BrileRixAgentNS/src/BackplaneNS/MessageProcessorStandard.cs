@@ -39,9 +39,9 @@ public class MessageProcessorStandard : MessageProcessorImpl
 	private const String MEASURE_NS = "http://namespace.brilerix.com/amf";
 
 
-  private static readonly String CLASS_NAME = Support.ToString("com.brilerix.agent.backplane") + ".MessageProcessorStandard";
-  private static Logger MsgLogger = Logger.GetLogger(Support.ToString("com.brilerix.agent.backplane") + ".MessageProcessing");
-  private static Logger ActionLogger = Logger.GetLogger(Support.ToString("com.brilerix.agent.backplane") + ".Actions");
+  private static readonly String CLASS_NAME = "com.brilerix.agent.backplane" + ".MessageProcessorStandard";
+  private static Logger MsgLogger = Logger.GetLogger("com.brilerix.agent.backplane" + ".MessageProcessing");
+  private static Logger ActionLogger = Logger.GetLogger("com.brilerix.agent.backplane" + ".Actions");
   private static readonly BrileRix.Util.Text.TextManager TxtMgr = Package.Errors;
   
   private static  Average ResponseTime;

@@ -29,7 +29,7 @@ internal const int OP_INPUTONLY    = 0x2;
 internal const int OP_HASOUTPUT    = 0x3;
 
 static Operation() {
-CLASS_NAME = BrileRix.Framework.Support.ToString("com.brilerix.agent.backplane") + ".Operation";
+CLASS_NAME = "com.brilerix.agent.backplane" + ".Operation";
 TxtMgr = Package.Errors;
 Logger = BrileRix.Logging.Logger.GetLogger(CLASS_NAME);
 PatternLogger = BrileRix.Logging.Logger.GetLogger(BrileRix.Framework.Support.ToString(CLASS_NAME) + ".patterns");

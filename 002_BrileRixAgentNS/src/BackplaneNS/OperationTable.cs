@@ -1040,7 +1040,7 @@ namespace BrileRix.AgentNS.BackplaneNS
 					this.M_greaterThan.AddOpsToSet(@set);
 			}
 		}
-		internal static readonly System.String CLASS_NAME = Support.ToString("com.brilerix.agent.backplane") + ".OperationTable";
+		internal static readonly System.String CLASS_NAME = "com.brilerix.agent.backplane" + ".OperationTable";
 		internal static readonly Logger Logger = Logger.GetLogger(CLASS_NAME);
 		internal static readonly Logger MatchLogger = Logger.GetLogger(Support.ToString(CLASS_NAME) + ".matching");
 		

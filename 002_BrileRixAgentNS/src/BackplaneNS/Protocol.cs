@@ -31,7 +31,7 @@ public abstract class Protocol
   public const int RESP_FAULT = 2;
   public const int RESP_ERROR = 3;
 
-  internal static readonly string CLASS_NAME = Support.ToString("com.brilerix.agent.backplane")
+  internal static readonly string CLASS_NAME = "com.brilerix.agent.backplane"
                                                + ".Protocol";
   internal static readonly Logger Logger = Logger.GetLogger(CLASS_NAME);
   private static readonly TextManager TxtMgr = Package.Errors;

@@ -20,7 +20,7 @@ public class ProtocolGroupList: OperationTable.WebServiceCollection
 {
 
 internal static new readonly string CLASS_NAME
-        = Framework.Support.ToString("com.brilerix.agent.backplane") + ".ProtocolGroupList";
+        = "com.brilerix.agent.backplane" + ".ProtocolGroupList";
 internal static readonly Logger Logger = Logger.GetLogger(CLASS_NAME);
 
 private static readonly TextManager TxtMgr = Package.Errors;

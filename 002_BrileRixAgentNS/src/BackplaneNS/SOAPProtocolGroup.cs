@@ -19,7 +19,7 @@ namespace BrileRix.AgentNS.BackplaneNS
 {
     public class SOAPProtocolGroup : WSDLProtocolGroup
     {
-        private static readonly string CLASS_NAME = Support.ToString("com.brilerix.agent.backplane") + ".SOAPProtocolGroup";
+        private static readonly string CLASS_NAME = "com.brilerix.agent.backplane" + ".SOAPProtocolGroup";
         private static readonly Logger Logger = Logger.GetLogger(CLASS_NAME);
         private static readonly ErrorMsg TxtMgr = Package.Errors;
 

@@ -24,7 +24,7 @@ namespace BrileRix.AgentNS.BackplaneNS
 
   //--------------------------- NON INNER CLASS CODE -----------------------------------------------------
 
-  private static readonly string CLASS_NAME = Support.ToString("com.brilerix.agent.backplane") + ".WSDLProtocolGroup";
+  private static readonly string CLASS_NAME = "com.brilerix.agent.backplane" + ".WSDLProtocolGroup";
   private static readonly Logger Logger = Logger.GetLogger(CLASS_NAME);
 
   private static readonly TextManager TxtMgr = Package.Errors;

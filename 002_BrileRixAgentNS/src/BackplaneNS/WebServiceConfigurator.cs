@@ -41,11 +41,11 @@ namespace BrileRix.AgentNS.BackplaneNS
         internal const string HTTP_SENDER_CLASS = 
             "com.brilerix.agent.backplane.HttpEndpoint";
 
-        static string CLASS_NAME = BrileRix.Framework.Support.ToString("com.brilerix.agent.backplane") + ".WebServiceConfigurator";
+        static string CLASS_NAME = "com.brilerix.agent.backplane" + ".WebServiceConfigurator";
         static BrileRix.Util.Text.TextManager M_txtMgr = Package.Errors;
         internal static string CFG_NAME = BrileRix.Framework.Support.ToString(CLASS_NAME) + ".Configurator";
-        internal static string OP_EVT_XPATH = ".//" + BrileRix.Framework.Support.ToString("ap") + ":operationEvents|" + ".//" + BrileRix.Framework.Support.ToString("ap") + ":messageEvents";
-        internal static string WEB_SVC_REG_XPATH = ".//" + BrileRix.Framework.Support.ToString("ap") + ":webServiceRegistration";
+        internal static string OP_EVT_XPATH = ".//" + "ap" + ":operationEvents|" + ".//" + "ap" + ":messageEvents";
+        internal static string WEB_SVC_REG_XPATH = ".//" + "ap" + ":webServiceRegistration";
         internal JArrayList WsList;
         internal PersistentFileCollection M_newWSDLCollection, M_oldWSDLCollection;
         JArrayList M_templateConfigs;

@@ -37,7 +37,7 @@ namespace BrileRix.AgentNS.BackplaneNS
         /** tag for wsdlSource. */
         internal const string WSDL_SRC_TAG = "wsdlSource";
 
-        private static readonly string CLASS_NAME = Support.ToString("com.brilerix.agent.backplane")
+        private static readonly string CLASS_NAME = "com.brilerix.agent.backplane"
                                                     + ".WebServiceRegistration";
 
         private static readonly TextManager M_txtMgr = Package.Errors;
@@ -652,7 +652,7 @@ namespace BrileRix.AgentNS.BackplaneNS
                     it = serviceCollection.Iterator();
                     while (it.HasNext()) {
                         if (names == null) {
-                            names = Support.ToString("(");
+                            names = "(";
                         } else {
                             names += ", ";
                         }
@@ -711,7 +711,7 @@ namespace BrileRix.AgentNS.BackplaneNS
                     it = portCollection.Iterator();
                     while (it.HasNext()) {
                         if (names == null) {
-                            names = Support.ToString("(");
+                            names = "(";
                         } else {
                             names += ", ";
                         }

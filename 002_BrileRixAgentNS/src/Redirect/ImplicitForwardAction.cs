@@ -34,7 +34,7 @@ namespace BrileRix.AgentNS.Redirect
 
  public class ImplicitForwardAction : RedirectAction
  {
-  private static readonly string CLASS_NAME = Support.ToString("com.brilerix.agent.redirect") + (".ImplicitForwardAction");
+  private static readonly string CLASS_NAME = "com.brilerix.agent.redirect" + (".ImplicitForwardAction");
   private static Logger Logger = Logger.GetLogger(CLASS_NAME);
 
   /**

@@ -35,9 +35,9 @@ namespace BrileRix.AgentNS.Redirect
   /// being bound when the iterator is evaluated.
   /// </summary>
   private static readonly String REDIRECT_XPATH =
-   ".//" + (Support.ToString("ap") + (":redirect"));
+   ".//" + ("ap" + (":redirect"));
   private static readonly String SEND_XPATH =
-   ".//" + (Support.ToString("ap") + (":send"));
+   ".//" + ("ap" + (":send"));
 
   private static TextManager Errors =
       Package.Errors;

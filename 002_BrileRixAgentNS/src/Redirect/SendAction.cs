@@ -32,7 +32,7 @@ namespace BrileRix.AgentNS.Redirect
  public class SendAction : SendingActionBase
  {
   private static readonly String CLASS_NAME
-   = Support.ToString("com.brilerix.agent.redirect") +
+   = "com.brilerix.agent.redirect" +
       (".SendAction");
   private static Logger Logger = Logger.GetLogger( CLASS_NAME );
 

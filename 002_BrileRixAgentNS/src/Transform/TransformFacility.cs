@@ -41,7 +41,7 @@ namespace BrileRix.AgentNS.Transform {
         /// Finds transform elements at any depth under the configuration node, using the "ap"
         /// prefix.
         /// </summary>
-        private static readonly string TRANSFORM_XPATH = ".//" + Support.ToString("ap") + ":transform";
+        private static readonly string TRANSFORM_XPATH = ".//" + "ap" + ":transform";
 
         private static Logger Logger = Logger.GetLogger (CLASS_NAME);
         private static TextManager Errors = Package.Errors;

@@ -19,7 +19,7 @@ namespace BrileRix.DataStore.Broker
     {
         #region static fields
 
-        private static readonly String CLASS_NAME = Support.ToString("com.brilerix.datastore.broker") + ".BaseBroker";
+        private static readonly String CLASS_NAME = "com.brilerix.datastore.broker" + ".BaseBroker";
         private static readonly TextManager TxtMgr = Package.Errors;
         private static Logger Logger = Logger.GetLogger(CLASS_NAME);
 

@@ -49,7 +49,7 @@ namespace BrileRix.DataStore.Data
 		public const char INDEX_CHAR_END = ']';
 
 		/// <summary>Name to use for logging purposes.</summary>
-		private static readonly string CLASS_NAME = BrileRix.Framework.Support.ToString("com.brilerix.datastore.data") 
+		private static readonly string CLASS_NAME = "com.brilerix.datastore.data" 
 															+ ".DataHolderFactory";
 
 		/// <summary>Handle to the text manager.</summary>

@@ -17,7 +17,7 @@ namespace BrileRix.DataStore.Util
 	public class Common
 	{
 		public const String EXM_SCHEMA = "com.brilerix.datastore.schemas.exm-schema.xml";
-		private static readonly String CLASS_NAME = Framework.Support.ToString("com.brilerix.datastore.util")+".Common";
+		private static readonly String CLASS_NAME = "com.brilerix.datastore.util"+".Common";
 		private static readonly TextManager TxtMgr =
 			Package.Errors;
 		private static Logger Logger = Logger.GetLogger(CLASS_NAME);

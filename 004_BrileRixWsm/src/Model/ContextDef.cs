@@ -218,7 +218,7 @@ namespace BrileRix.Wsm.Model
 					// Rule names are regenerated on every write, as "drule-<wsId>-<op><n>" with n
 					// counting only the rules that are written. For example, the third written
 					// rule of svc/op is "drule-svc-op2".
-					string rName = Support.ToString("drule-")
+					string rName = "drule-"
 						+ Support.ToString(GetWebServiceId()) + '-'
 						+ Support.ToString(GetOperationName())
 						+ Support.ToString(JInteger.ToString(gensym++));

@@ -658,7 +658,7 @@ namespace BrileRix.Wsm.Runtime {
 		/// if this is the element that holds ApplicationInstance scoped properties. </param>
 		/// <returns> the root container element </returns>
 		protected internal static XmlElement CreateContainer(XmlDocument doc, MsgCxtProperty msgProp) {
-			XmlElement result = Xml_Mappings.XmlDocument.createElementNS(doc, "urn:com.brilerix.exm", Support.ToString("exm") + ":container");
+			XmlElement result = Xml_Mappings.XmlDocument.createElementNS(doc, "urn:com.brilerix.exm", "exm" + ":container");
 			DOM.AddNamespaceAttr(result, "exm", "urn:com.brilerix.exm");
 			if (msgProp != null) {
 				Xml_Mappings.XmlElement.setAttribute(result, "service", msgProp.GetServiceName());
@@ -722,7 +722,7 @@ namespace BrileRix.Wsm.Runtime {
 		/// <param name="cp"> the ContextProperty from which to draw data </param>
 		/// <param name="container"> the element in which the property element will be placed </param>
 		private void AddPropertyToContextDoc(XmlDocument doc, ContextProperty cp, XmlElement container) {
-			XmlElement propElem = Xml_Mappings.XmlDocument.createElementNS(doc, "urn:com.brilerix.exm", Support.ToString("exm") + ":property");
+			XmlElement propElem = Xml_Mappings.XmlDocument.createElementNS(doc, "urn:com.brilerix.exm", "exm" + ":property");
 			Xml_Mappings.XmlElement.setAttribute(propElem, "name", cp.GetName());
 			Xml_Mappings.XmlElement.setAttribute(propElem, "type", JInteger.ToString(cp.getType()));
 			object valueObj = cp.GetValue();

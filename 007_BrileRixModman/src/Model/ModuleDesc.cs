@@ -44,7 +44,7 @@ namespace BrileRix.Modman.Model
      * The prefix to specify that a particular module is "to the right".
      */
     private const string RIGHT = "right";
-    private static readonly string CLASS_NAME = Support.ToString("com.brilerix.modman.model") + ".ModuleDesc";
+    private static readonly string CLASS_NAME = "com.brilerix.modman.model" + ".ModuleDesc";
     private static readonly Logger Logger = Logger.GetLogger(CLASS_NAME);
     private static readonly TextManager Errors = BrileRix.Modman.Model.Package.Errors;
 

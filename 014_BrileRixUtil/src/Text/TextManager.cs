@@ -187,7 +187,7 @@ public class TextManager {
   }
 
   private static readonly string CLASS_NAME =
-    Support.ToString("com.brilerix.util.text") + ".TextManager";
+    "com.brilerix.util.text" + ".TextManager";
 
   private static readonly Logger Logger = Logger.GetLogger(CLASS_NAME);
 

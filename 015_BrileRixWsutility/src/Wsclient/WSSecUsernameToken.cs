@@ -423,18 +423,18 @@ namespace BrileRix.Wsutility.Wsclient
 	/// Qualified names use the fixed prefixes wsse and wsu, which match the xmlns declarations that
 	/// ToElement writes.
 	/// </summary>
-	private static readonly string WS_USR_TOKEN_QTAG = Support.ToString("wsse")+":"+Support.ToString(WS_USR_TOKEN_TAG);
-	private static readonly string WS_USRNAME_QTAG = Support.ToString("wsse")+":"+Support.ToString(WS_USRNAME_TAG);
-	private static readonly string WS_PWD_QTAG = Support.ToString("wsse")+":"+Support.ToString(WS_PWD_TAG);
-	private static readonly string WS_NONCE_QTAG = Support.ToString("wsse")+":"+Support.ToString(WS_NONCE_TAG);
-	private static readonly string WSU_CREATED_QTAG = Support.ToString("wsu")+":"+Support.ToString(WSU_CREATED_TAG);
+	private static readonly string WS_USR_TOKEN_QTAG = "wsse"+":"+Support.ToString(WS_USR_TOKEN_TAG);
+	private static readonly string WS_USRNAME_QTAG = "wsse"+":"+Support.ToString(WS_USRNAME_TAG);
+	private static readonly string WS_PWD_QTAG = "wsse"+":"+Support.ToString(WS_PWD_TAG);
+	private static readonly string WS_NONCE_QTAG = "wsse"+":"+Support.ToString(WS_NONCE_TAG);
+	private static readonly string WSU_CREATED_QTAG = "wsu"+":"+Support.ToString(WSU_CREATED_TAG);
 	
 	/// <summary>
 	/// This same value is written by ToElement and compared by the element constructor, so both
 	/// sides must keep it identical.
 	/// </summary>
-	private static readonly string DIGEST_ATTR_VALUE = Support.ToString("wsu")+":PasswordDigest";
-	private static readonly string WSU_ID_ATTR = Support.ToString("wsu")+":Id";
+	private static readonly string DIGEST_ATTR_VALUE = "wsu"+":PasswordDigest";
+	private static readonly string WSU_ID_ATTR = "wsu"+":Id";
 	/**
 	 * return an XmlElement that contains an XML version of this UsernameToken
 	 * account for this element as part of a given document.

@@ -22,7 +22,7 @@ namespace BrileRix.Xmlaccess
 	internal class XPathDestinationImpl: XPathDestination
 	{
 		private static readonly String CLASS_NAME 
-			= BrileRix.Framework.Support.ToString("com.brilerix.util.xmlaccess") 
+			= "com.brilerix.util.xmlaccess" 
 			+  ".XPathDestinationImpl";
 		private NamespaceResolver Resolver;
 

@@ -717,9 +717,9 @@ namespace BrileRix.Awpx.Framework.Controller
 		/// <summary>
 		/// Attribute keys carry a fixed prefix so they cannot collide with application keys.
 		/// </summary>
-		private static string ATTRIBUTE_AWPX_MODULE = Support.ToString("com.brilerix.awpx.") + "awpxModule";
-		private static readonly string TRACE = Support.ToString("com.brilerix.awpx.") + "trace";
-		public static readonly string ERRORS = Support.ToString("com.brilerix.awpx.") + "awpxErrors";
+		private static string ATTRIBUTE_AWPX_MODULE = "com.brilerix.awpx." + "awpxModule";
+		private static readonly string TRACE = "com.brilerix.awpx." + "trace";
+		public static readonly string ERRORS = "com.brilerix.awpx." + "awpxErrors";
 		/// <summary>
 		/// Shared by all requests in the process and never cleared, so it holds one TextManager per
 		/// locale string ever seen.

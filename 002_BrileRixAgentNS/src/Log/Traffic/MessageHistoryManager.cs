@@ -187,7 +187,7 @@ namespace BrileRix.AgentNS.Log.Traffic
 		}
 		static MessageHistoryManager()
 		{
-			CLASS_NAME = Support.ToString("com.brilerix.agent.log.traffic") + "." + Support.ToString(CLASS_LOCAL);
+			CLASS_NAME = "com.brilerix.agent.log.traffic" + "." + Support.ToString(CLASS_LOCAL);
 			M_logger = BrileRix.Logging.Logger.GetLogger(CLASS_NAME);
 			Errors = BrileRix.AgentNS.Log.Traffic.Package.Errors;
 			{
@@ -303,9 +303,9 @@ namespace BrileRix.AgentNS.Log.Traffic
 			{
 				BrileRix.Framework.Util.IJList searchResult = new BrileRix.Framework.Util.JArrayList();
 				SoapHeader();
-				int msgResponseMark = M_creator.BeginElement(Support.ToString("ap") + ":readFromMessageHistoryResponse");
+				int msgResponseMark = M_creator.BeginElement("ap" + ":readFromMessageHistoryResponse");
 				M_creator.AddNamespaceAttr("ap", "http://namespace.brilerix.com/amf");
-				M_creator.BeginElement(Support.ToString("ap") + ":historyLimits");
+				M_creator.BeginElement("ap" + ":historyLimits");
 				// A time of 0 leaves out that attribute, so an empty history reports no limits.
 				System.Int64 firstTime = Bundle.GetOldestEntryTime();
 				if (firstTime != 0)
@@ -639,7 +639,7 @@ namespace BrileRix.AgentNS.Log.Traffic
 				BrileRix.Util.Logging.LogEntry msg = exch.Response;
 				BrileRix.Framework.Util.IJMap metadata = msg.GetProperties();
 				
-				int mark = M_creator.BeginElement(Support.ToString("ap") + ":exchange");
+				int mark = M_creator.BeginElement("ap" + ":exchange");
 				BrileRix.Framework.Util.IJIterator it = metadata.EntrySet().Iterator();
 				while (it.HasNext())
 				{
@@ -716,7 +716,7 @@ namespace BrileRix.AgentNS.Log.Traffic
 					Handler.FlushHistory();
 					
 					SoapHeader();
-					M_creator.BeginElement(Support.ToString("ap") + ":flushMessageHistoryResponse");
+					M_creator.BeginElement("ap" + ":flushMessageHistoryResponse");
 					M_creator.AddNamespaceAttr("ap", "http://namespace.brilerix.com/amf");
 					M_creator.EndElement();
 					SoapTrailer();

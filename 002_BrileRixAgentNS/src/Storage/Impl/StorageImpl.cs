@@ -64,7 +64,7 @@ namespace BrileRix.AgentNS.Storage.Impl
         /// </summary>
         static FileCollectionImpl()
         {
-            CLASS_NAME = Support.ToString("com.brilerix.agent.storage.impl") + ".FileCollectionImpl";
+            CLASS_NAME = "com.brilerix.agent.storage.impl" + ".FileCollectionImpl";
             Logger = Logger.GetLogger(CLASS_NAME);
             int limit = 100000;
             string limitProperty = JSystem.GetProperty(Support.ToString(CLASS_NAME) + ".ITERATION_LIMIT");

@@ -199,7 +199,7 @@ namespace BrileRix.AgentNS.Subscribe.Handlers
             SOAPCreator msg = new SOAPCreator();
             msg.SoapHeader();
             // The prefix must match the namespace declared on the next line.
-            msg.BeginElement(BrileRix.Framework.Support.ToString("ap") + ':' + "listSubscriptionsResponse");
+            msg.BeginElement("ap" + ':' + "listSubscriptionsResponse");
             msg.AddAttr(new XMLCreator.XMLNamespace("ap", "http://namespace.brilerix.com/amf"));
             XMLUtil.AddSenderInformation(
                 this.Ctx.GetConfig(), msg, null
@@ -219,7 +219,7 @@ namespace BrileRix.AgentNS.Subscribe.Handlers
                     ...
              */
 
-            msg.BeginElement(BrileRix.Framework.Support.ToString("ap") + ':' + DOM_LIST);
+            msg.BeginElement("ap" + ':' + DOM_LIST);
 
             // An empty domain list yields an empty domainList element. A domain named twice is
             // listed twice.
@@ -232,17 +232,17 @@ namespace BrileRix.AgentNS.Subscribe.Handlers
                 if (p == null)
                     return this.Fault();
             
-                msg.BeginElement(BrileRix.Framework.Support.ToString("ap") + ':' + "domain");
-                msg.BeginElement(BrileRix.Framework.Support.ToString("ap") + ':' + "name");
+                msg.BeginElement("ap" + ':' + "domain");
+                msg.BeginElement("ap" + ':' + "name");
                 msg.WriteText(d.DomainURI);
                 msg.EndElement();
 
-                msg.BeginElement(BrileRix.Framework.Support.ToString("ap") + ':' + "sourceList");
+                msg.BeginElement("ap" + ':' + "sourceList");
                 // The sources are walked through a JTreeSet copy rather than the collection
                 // returned by the publisher, so the listing follows that set's ordering.
                 IJIterator k=new JTreeSet(p.GetSubscribedSources(this.Subscriber)).Iterator();
                 while (k.HasNext())
-                    msg.WriteQNameElement(BrileRix.Framework.Support.ToString("ap") + ':' + "source", null, (QName)k.Next());
+                    msg.WriteQNameElement("ap" + ':' + "source", null, (QName)k.Next());
                 msg.EndElement();
 
                 msg.EndElement();

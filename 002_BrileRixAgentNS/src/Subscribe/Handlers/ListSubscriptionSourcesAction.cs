@@ -69,7 +69,7 @@ namespace BrileRix.AgentNS.Subscribe.Handlers {
 				SOAPCreator creator = new SOAPCreator();
 				
 				creator.SoapHeader();
-				creator.BeginElement(Support.ToString("ap") + ":" +
+				creator.BeginElement("ap" + ":" +
 					"listSubscriptionSourcesResponse");
 				creator.AddNamespaceAttr("ap", "http://namespace.brilerix.com/amf");
 				
@@ -90,11 +90,11 @@ namespace BrileRix.AgentNS.Subscribe.Handlers {
 							// The unknownDomains wrapper is opened only on the first unknown
 							// domain, so it never appears empty.
 							if (!inBadDomains) {
-								creator.BeginElement(Support.ToString("ap") + ":" +
+								creator.BeginElement("ap" + ":" +
 									"unknownDomains");
 								inBadDomains = true;
 							}
-							creator.BeginElement(Support.ToString("ap") + ":" +
+							creator.BeginElement("ap" + ":" +
 								"unknownDomain");
 							creator.WriteText(Domains[i].DomainURI);
 							creator.EndElement();
@@ -108,23 +108,23 @@ namespace BrileRix.AgentNS.Subscribe.Handlers {
 					if (inBadDomains) creator.EndElement();
 				}
 
-				creator.BeginElement(Support.ToString("ap") + ":" + Support.ToString(DOM_LIST));
+				creator.BeginElement("ap" + ":" + Support.ToString(DOM_LIST));
 				for (IJIterator iter = publishers.Iterator(); iter.HasNext(); ) {
 					Publisher pub = (Publisher)iter.Next();
 					
-					creator.BeginElement(Support.ToString("ap") + ":" + "domain");
+					creator.BeginElement("ap" + ":" + "domain");
 					
-					creator.BeginElement(Support.ToString("ap") + ":" + "name");
+					creator.BeginElement("ap" + ":" + "name");
 					creator.WriteText(pub.GetDomainName());
 					creator.EndElement();
 
-					creator.BeginElement(Support.ToString("ap") + ":" + "sourceList");
+					creator.BeginElement("ap" + ":" + "sourceList");
 					// Sources are copied into a sorted set so they are written in a stable order.
 					for (IJIterator sourceIter = new JTreeSet((IJCollection)pub.GetSources())
 						.Iterator(); sourceIter.HasNext(); ) {
 						Publisher.Source source = (Publisher.Source)sourceIter.Next();
 						
-						creator.WriteQNameElement(Support.ToString("ap") + ":" + "source",
+						creator.WriteQNameElement("ap" + ":" + "source",
 							null, source.GetName());
 					}
 					

@@ -158,7 +158,7 @@ namespace BrileRix.DataStore.Broker.DBMS {
 
         #region Methods
         static DBMSTypeConverter() {
-            CLASS_NAME = Framework.Support.ToString("com.brilerix.datastore.broker.dbms") + ".DBMSTypeConverter";
+            CLASS_NAME = "com.brilerix.datastore.broker.dbms" + ".DBMSTypeConverter";
             TxtMgr = Package.Errors;
             Logger = Logger.GetLogger(CLASS_NAME);
         }

@@ -426,7 +426,7 @@ namespace BrileRix.DataStore.Broker.DBMS {
         }
 
         static SQLCommand() {
-            CLASS_NAME = Framework.Support.ToString("com.brilerix.datastore.broker.dbms") + ".SQLCommand";
+            CLASS_NAME = "com.brilerix.datastore.broker.dbms" + ".SQLCommand";
             TxtMgr = Package.Errors;
             Logger = Logger.GetLogger(CLASS_NAME);
         }

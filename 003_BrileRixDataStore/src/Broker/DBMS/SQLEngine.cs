@@ -59,7 +59,7 @@ namespace BrileRix.DataStore.Broker.DBMS
 				}
 				else
 				{
-					_tableNameAlias = Support.ToString("s") + this._AP_this.ShortTableSuffix;
+					_tableNameAlias = "s" + this._AP_this.ShortTableSuffix;
 				}
 				this._AP_this.ShortTableSuffix++;
 			}
@@ -251,7 +251,7 @@ namespace BrileRix.DataStore.Broker.DBMS
 		private StoreChannelConfig _config;
 		private StoreChannel _storeChannel;
 		private StoreChannelUnit _currentUnit;
-		private static readonly string CLASS_NAME = Support.ToString("com.brilerix.datastore.broker.dbms") + ".SQLEngine";
+		private static readonly string CLASS_NAME = "com.brilerix.datastore.broker.dbms" + ".SQLEngine";
 		private  static readonly BrileRix.Util.Text.TextManager TxtMgr = BrileRix.DataStore.Package.Errors;
        private static BrileRix.Logging.Logger Logger = BrileRix.Logging.Logger.GetLogger(CLASS_NAME);
 		private JHashMap _queryTreeHash;

@@ -54,7 +54,7 @@ using System.Xml;
         private readonly string CHANGES_DELETED_ATTR_VALUE = "deleted";
         private readonly string LIST_ELT = "apDataHolders";
 
-        private static readonly string CLASS_NAME = Support.ToString("com.brilerix.datastore.broker.xml") + ".XMLEngine";
+        private static readonly string CLASS_NAME = "com.brilerix.datastore.broker.xml" + ".XMLEngine";
         private static readonly TextManager TxtMgr = Package.Errors;
         private static Logger Logger = Logging.Logger.GetLogger(CLASS_NAME);
 

@@ -19,7 +19,7 @@ using BrileRix.Util.Text;
     public class XMLTypeConverter : TypeConverter
 #pragma warning restore 1591
     {
-        private static readonly string CLASS_NAME = Support.ToString("com.brilerix.datastore.broker.xml") + ".XMLTypeConverter";
+        private static readonly string CLASS_NAME = "com.brilerix.datastore.broker.xml" + ".XMLTypeConverter";
         private static readonly TextManager TxtMgr = Package.Errors;
         private static Logger Logger = Logging.Logger.GetLogger(CLASS_NAME);
         

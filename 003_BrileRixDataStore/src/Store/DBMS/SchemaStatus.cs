@@ -52,7 +52,7 @@ namespace BrileRix.DataStore.Store.DBMS
         /// Logger category is the package name joined to the class name, so log filters can target
         /// this class alone.
         /// </summary>
-        private static readonly System.String CLASS_NAME = BrileRix.Framework.Support.ToString("com.brilerix.datastore.store.dbms") + ".SchemaStatus";
+        private static readonly System.String CLASS_NAME = "com.brilerix.datastore.store.dbms" + ".SchemaStatus";
         private static readonly TextManager TxtMgr = Package.Errors;
         private static Logger Logger = Logger.GetLogger(CLASS_NAME);
         

@@ -73,7 +73,7 @@ public class MessagedDeployer : DeployOps {
     private SOAPCreator InitMessage(string operation) {
         SOAPCreator soap = new SOAPCreator();
         soap.SoapHeader();
-        soap.BeginElement(Support.ToString("ap") + ":" + Support.ToString(operation));
+        soap.BeginElement("ap" + ":" + Support.ToString(operation));
         soap.AddNamespaceAttr("ap", "http://namespace.brilerix.com/amf");
         soap.AddNamespaceAttr("exm", "urn:com.brilerix.exm");
         return soap;

@@ -66,7 +66,7 @@ namespace BrileRix.Wsm.Deploy.Impl
      **/
     public virtual void ToXML(XMLCreator xmlCreator)
     {
-      xmlCreator.BeginElement(Support.ToString("exm") + ":" + Support.ToString("stats"));
+      xmlCreator.BeginElement("exm" + ":" + "stats");
       // Child elements are written in the map's iteration order, not the order the requests were
       // added.
       IJSet entrySet = this.MStats.EntrySet();
@@ -245,7 +245,7 @@ namespace BrileRix.Wsm.Deploy.Impl
       {
         // The element name comes from MFn, which _AP_Init sets to "count", so ParseStatInfo reads
         // it back as the function.
-        xmlCreator.BeginElement(Support.ToString("exm") + ":" + Support.ToString(this.MFn));
+        xmlCreator.BeginElement("exm" + ":" + Support.ToString(this.MFn));
         xmlCreator.AddAttr("name", this.MName);
         bool isNull = this.MResult == null;
         // A result is written as the name plus text only. Entity and criterion are dropped, so a

@@ -57,27 +57,27 @@ namespace BrileRix.Xmlaccess.Soap {
       /// envelope helpers declare soapenv, and AddSchemaNamespaces declares xsi and xsd.
       /// </summary>
       static SOAP() {
-         ENVELOPE = BrileRix.Framework.Support.ToString("soapenv") + ":Envelope";
-         HEADER = BrileRix.Framework.Support.ToString("soapenv") + ":Header";
-         BODY = BrileRix.Framework.Support.ToString("soapenv") + ":Body";
-         FAULT = BrileRix.Framework.Support.ToString("soapenv") + ":Fault";
-         ACTOR = BrileRix.Framework.Support.ToString("soapenv") + ":actor";
-         ENCODING_STYLE = BrileRix.Framework.Support.ToString("soapenv") + ":encodingStyle";
-         MUST_UNDERSTAND = BrileRix.Framework.Support.ToString("soapenv") + ":mustUnderstand";
-         XSI_TYPE = BrileRix.Framework.Support.ToString("xsi") + ":type";
-         XSD_STRING = BrileRix.Framework.Support.ToString("xsd") + ":string";
-         XSD_BOOLEAN = BrileRix.Framework.Support.ToString("xsd") + ":boolean";
-         XSD_DECIMAL = BrileRix.Framework.Support.ToString("xsd") + ":decimal";
-         XSD_FLOAT = BrileRix.Framework.Support.ToString("xsd") + ":float";
-         XSD_DOUBLE = BrileRix.Framework.Support.ToString("xsd") + ":double";
-         XSD_DURATION = BrileRix.Framework.Support.ToString("xsd") + ":duration";
-         XSD_DATE_TIME = BrileRix.Framework.Support.ToString("xsd") + ":dateTime";
-         XSD_TIME = BrileRix.Framework.Support.ToString("xsd") + ":time";
-         XSD_DATE = BrileRix.Framework.Support.ToString("xsd") + ":date";
-         XSD_HEX_BINARY = BrileRix.Framework.Support.ToString("xsd") + ":hexBinary";
-         XSD_BASE64_BINARY = BrileRix.Framework.Support.ToString("xsd") + ":base64Binary";
-         XSD_ANY_URI = BrileRix.Framework.Support.ToString("xsd") + ":anyURI";
-         XSD_QNAME = BrileRix.Framework.Support.ToString("xsd") + ":QName";
+         ENVELOPE = "soapenv" + ":Envelope";
+         HEADER = "soapenv" + ":Header";
+         BODY = "soapenv" + ":Body";
+         FAULT = "soapenv" + ":Fault";
+         ACTOR = "soapenv" + ":actor";
+         ENCODING_STYLE = "soapenv" + ":encodingStyle";
+         MUST_UNDERSTAND = "soapenv" + ":mustUnderstand";
+         XSI_TYPE = "xsi" + ":type";
+         XSD_STRING = "xsd" + ":string";
+         XSD_BOOLEAN = "xsd" + ":boolean";
+         XSD_DECIMAL = "xsd" + ":decimal";
+         XSD_FLOAT = "xsd" + ":float";
+         XSD_DOUBLE = "xsd" + ":double";
+         XSD_DURATION = "xsd" + ":duration";
+         XSD_DATE_TIME = "xsd" + ":dateTime";
+         XSD_TIME = "xsd" + ":time";
+         XSD_DATE = "xsd" + ":date";
+         XSD_HEX_BINARY = "xsd" + ":hexBinary";
+         XSD_BASE64_BINARY = "xsd" + ":base64Binary";
+         XSD_ANY_URI = "xsd" + ":anyURI";
+         XSD_QNAME = "xsd" + ":QName";
       }
       // --------------------------------------------------------------------
       //         Creation API
@@ -168,7 +168,7 @@ namespace BrileRix.Xmlaccess.Soap {
       }
       public static System.Xml.XmlElement CreateBody(System.Xml.XmlElement env) {
          System.Xml.XmlDocument doc = env.OwnerDocument;
-         System.Xml.XmlElement body = (System.Xml.XmlElement)BrileRix.System_Mappings.Xml_Mappings.XmlDocument.createElementNS(doc,ENVELOPE_NS,BrileRix.Framework.Support.ToString("soapenv") + ":" + "Body");
+         System.Xml.XmlElement body = (System.Xml.XmlElement)BrileRix.System_Mappings.Xml_Mappings.XmlDocument.createElementNS(doc,ENVELOPE_NS,"soapenv" + ":" + "Body");
          BrileRix.System_Mappings.Xml_Mappings.XmlNode.appendChild(body,doc.CreateTextNode("\n"));
          BrileRix.System_Mappings.Xml_Mappings.XmlNode.appendChild(env,body);
          BrileRix.System_Mappings.Xml_Mappings.XmlNode.appendChild(env,doc.CreateTextNode("\n"));

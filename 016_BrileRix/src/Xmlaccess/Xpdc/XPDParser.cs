@@ -44,7 +44,7 @@ namespace BrileRix.Xmlaccess.Xpdc
         private Step 				Step;
 
         private static readonly String CLASS_NAME 
-            = BrileRix.Framework.Support.ToString("com.brilerix.util.xmlaccess.xpdc") 
+            = "com.brilerix.util.xmlaccess.xpdc" 
             + ".XPDParser";
 
         private static TextManager Text = Package.Errors;
