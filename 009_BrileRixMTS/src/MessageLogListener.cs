@@ -63,7 +63,7 @@ namespace BrileRix.MTS
 
 		private const string CLASS_LOCAL = "MessageLogListener";
 		private static readonly string NL = JSystem.GetProperty("line.separator");
-		private static readonly string CLASS_NAME = "com.brilerix.agent.mts".ToString() + "." + CLASS_LOCAL.ToString();
+		private static readonly string CLASS_NAME = "com.brilerix.agent.mts" + "." + CLASS_LOCAL;
 		private static Logger Logger = Logger.GetLogger(CLASS_NAME);
 		private static TextManager Errors = Package.Errors;
 

@@ -28,7 +28,7 @@ namespace BrileRix.AgentNS.Redirect {
 
     public class RedirectAction : SendingActionBase {
         //logging
-        private static readonly string CLASS_NAME = "com.brilerix.agent.redirect".ToString() + ".RedirectAction";
+        private static readonly string CLASS_NAME = "com.brilerix.agent.redirect" + ".RedirectAction";
         private static Logger Logger = Logger.GetLogger(CLASS_NAME);
         private static TextManager Errors = Package.Errors;
 

@@ -18,7 +18,7 @@ namespace BrileRix.DataStore.Store
 	{
 		/// <summary>
 		/// The class name for the logger and text manager </summary>
-		private static readonly string CLASS_NAME = "com.brilerix.datastore.store".ToString() + ".StoreConfig";
+		private static readonly string CLASS_NAME = "com.brilerix.datastore.store" + ".StoreConfig";
 
 		/// <summary>
 		/// The class-level text manager </summary>

@@ -224,7 +224,7 @@ namespace BrileRix.Awpx.Framework.Controller
 		virtual public bool IsBound()
 		{
 			// Bound names start with the two tildes followed by "root".
-			return GetName().StartsWith(Support.ToString((System.Object) "~~") + Support.ToString((System.Object) "root"));
+			return GetName().StartsWith("~~" + "root");
 		}
 		
 		virtual public string GetBinding()

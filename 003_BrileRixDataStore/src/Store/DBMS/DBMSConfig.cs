@@ -31,7 +31,7 @@ namespace BrileRix.DataStore.Store.DBMS
 	{
 		/// <summary>
 		/// The class name for the logger and text manager </summary>
-		private static readonly string CLASS_NAME = "com.brilerix.datastore.store.dbms".ToString() + ".DBMSConfig";
+		private static readonly string CLASS_NAME = "com.brilerix.datastore.store.dbms" + ".DBMSConfig";
 
 		/// <summary>
 		/// The class-level text manager </summary>
