@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text.RegularExpressions;
+using BrileRix.Framework.Util;
 using Xunit;
 
 namespace BrileRix.Tests.Awpx
@@ -67,6 +68,20 @@ namespace BrileRix.Tests.Awpx
                 "~action", "root~~Add", "~~root~~amount", "3", "~vs", Field(form, "~vs"), "~ps", Field(form, "~ps"));
             Assert.Matches("Total:\\s*8</p>", page);
             Assert.Contains("~n~total=8", page);
+        }
+
+        [Fact]
+        public void PageSessionHoldingATypeThePagesDoNotWriteIsRefused()
+        {
+            JHashMap root = new JHashMap();
+            root.Put("note", new Version(1, 2));
+            JHashMap session = new JHashMap();
+            session.Put("root", root);
+            string ps = BrileRix.Util.Radix64.BytesToRadix64(BrileRix.Util.SerializationUtil.Serialize(session));
+            string page = App.Post("/test/pages/Counter.xhtml?~n~total=5",
+                "~action", "root~~Add", "~~root~~amount", "3", "~vs", "~~root~~amount=1", "~ps", ps);
+            Assert.Contains("Fatal error occurred!", page);
+            Assert.DoesNotMatch("Total:\\s*8</p>", page);
         }
 
         [Fact]

@@ -1,4 +1,8 @@
 using System;
+using System.IO;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 
 using BrileRix.Framework.Util;
@@ -10,6 +14,7 @@ using BrileRix.Awpx.Framework.Config;
 using BrileRix.Util;
 using BrileRix.Util.Text;
 using BrileRix.Logging;
+using JBoolean = BrileRix.Framework.Lang.JBoolean;
 
 namespace BrileRix.Awpx.Framework.Controller
 {
@@ -190,7 +195,12 @@ namespace BrileRix.Awpx.Framework.Controller
 			try
 			{
 				byte[] decodedData = Radix64.Radix64ToBytes(encodedPageSession);
-				return (IJMap) SerializationUtil.Deserialize(decodedData);
+				BinaryFormatter formatter = new BinaryFormatter();
+				formatter.Binder = new PageSessionBinder();
+				using (MemoryStream stream = new MemoryStream(decodedData))
+				{
+					return (IJMap) formatter.Deserialize(stream);
+				}
 			}
 			catch (Exception e)
 			{
@@ -201,6 +211,30 @@ namespace BrileRix.Awpx.Framework.Controller
 					throw ;
 				}
 				throw newException;
+			}
+		}
+
+		/// <summary>
+		/// Binds only the types GetPageSessionState writes: the maps of the page sessions and the
+		/// values the framework and its pages keep there (string arrays, booleans); any other type
+		/// in the request parameter is refused.
+		/// </summary>
+		private sealed class PageSessionBinder : SerializationBinder
+		{
+			private static readonly Type[] PageSessionTypes = {
+				typeof(JHashMap), typeof(JHashMap.Entries), typeof(JHashMap.ChainMember), typeof(JHashMap.ChainMember[]),
+				typeof(string), typeof(string[]), typeof(JBoolean)};
+
+			public override Type BindToType(string assemblyName, string typeName)
+			{
+				foreach (Type type in PageSessionTypes)
+				{
+					if (type.FullName == typeName && type.Assembly.GetName().Name == new AssemblyName(assemblyName).Name)
+					{
+						return type;
+					}
+				}
+				throw new SerializationException("Type " + typeName + " is not allowed in a page session");
 			}
 		}
 
