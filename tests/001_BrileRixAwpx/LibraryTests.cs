@@ -1,6 +1,7 @@
 using System;
 using BrileRix.Awpx.Handlers;
 using BrileRix.Awpx.Handlers.Choosable;
+using BrileRix.Awpx.Framework.View;
 using BrileRix.Awpx.Utils;
 using BrileRix.Framework.Util;
 using BrileRix.Logging;
@@ -8,7 +9,7 @@ using Xunit;
 
 namespace BrileRix.Tests.Awpx
 {
-    /// <summary>The handler library's selectable list and the framework's console log.</summary>
+    /// <summary>The handler library's selectable list, the framework's console log and its tag descriptors.</summary>
     public class LibraryTests
     {
         [Fact]
@@ -38,6 +39,20 @@ namespace BrileRix.Tests.Awpx
             DateTime time = new DateTime(2026, 12, 13, 14, 7, 45, DateTimeKind.Local);
             record.SetMillis((long) (time.ToUniversalTime() - new DateTime(1970, 1, 1)).TotalMilliseconds);
             Assert.StartsWith("14:07 ", logger.GetHandlers()[0].GetFormatter().Format(record));
+        }
+
+        [Fact]
+        public void TagListsOnlyItsRequiredAttributesAsRequired()
+        {
+            TagDescriptor tag = new TagDescriptor();
+            AttributeDescriptor id = new AttributeDescriptor(tag);
+            id.SetName("id");
+            id.SetRequired(true);
+            tag.AddAttribute(id);
+            AttributeDescriptor title = new AttributeDescriptor(tag);
+            title.SetName("title");
+            tag.AddAttribute(title);
+            Assert.Equal(new object[] { id }, tag.GetRequiredAttributes().ToArray());
         }
     }
 }

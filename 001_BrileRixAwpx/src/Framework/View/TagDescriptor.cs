@@ -89,8 +89,8 @@ namespace BrileRix.Awpx.Framework.View
 	  }
 
 	  /// <summary>
-	  /// Builds the list once, from every attribute added so far, whether or not it is marked
-	  /// required. Attributes added after the first call are not included. The list is stored only
+	  /// Builds the list once, from the attributes added so far that are marked required.
+	  /// Attributes added after the first call are not included. The list is stored only
 	  /// when it is full, so a render running at the same time never sees it part built.
 	  /// </summary>
 	  public virtual JArrayList GetRequiredAttributes()
@@ -101,7 +101,11 @@ namespace BrileRix.Awpx.Framework.View
 		  IJIterator i = AttrHash.Values().Iterator();
 		  while (i.HasNext())
 		  {
-			required.Add(i.Next());
+			AttributeDescriptor ad = (AttributeDescriptor) i.Next();
+			if (ad.IsRequired())
+			{
+			  required.Add(ad);
+			}
 		  }
 		  RequiredAttributes = required;
 		}
