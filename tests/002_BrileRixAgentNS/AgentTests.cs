@@ -359,6 +359,29 @@ namespace BrileRix.Tests.AgentNS
         }
 
         [Fact]
+        public void ProxyFaultNamesTheMediaTypeOfABodyThatIsNoDocument()
+        {
+            string wsdl = Path.Combine(Path.GetTempPath(), "form-" + Guid.NewGuid().ToString("N") + ".wsdl");
+            File.WriteAllText(wsdl, "<definitions xmlns='http://schemas.xmlsoap.org/wsdl/' xmlns:http='http://schemas.xmlsoap.org/wsdl/http/'"
+                + " xmlns:mime='http://schemas.xmlsoap.org/wsdl/mime/' xmlns:s='http://www.w3.org/2001/XMLSchema' xmlns:tns='urn:test:form' targetNamespace='urn:test:form'>"
+                + "<types><s:schema targetNamespace='urn:test:form'><s:element name='quote' type='s:string'/></s:schema></types>"
+                + "<message name='In'><part name='symbol' type='s:string'/></message><message name='Out'><part name='Body' element='tns:quote'/></message>"
+                + "<portType name='P'><operation name='getQuote'><input message='tns:In'/><output message='tns:Out'/></operation></portType>"
+                + "<binding name='F' type='tns:P'><http:binding verb='POST'/><operation name='getQuote'><http:operation location='/getQuote'/>"
+                + "<input><mime:content type='application/x-www-form-urlencoded'/></input><output><mime:mimeXml part='Body'/></output></operation></binding>"
+                + "<service name='Form'><port name='QuoteForm' binding='tns:F'><http:address location='http://127.0.0.1:1/quote'/></port></service></definitions>");
+            Assert.Contains("configurationOkay", Proxy.Management("<ap:putConfiguration xmlns:ap=\"" + AMF + "\" ignoreVersion=\"true\">"
+                + "<ap:webServiceRegistrations targetNamespace=\"urn:test:form\" version=\"1\"><ap:webServiceRegistration name=\"QuoteForm\">"
+                + "<ap:wsdlSource wsdl=\"file://" + wsdl + "\" service=\"Form\" port=\"QuoteForm\"/></ap:webServiceRegistration></ap:webServiceRegistrations></ap:putConfiguration>"));
+            HttpWebRequest request = (HttpWebRequest) WebRequest.Create(Proxy.BaseUrl + "/service/QuoteForm");
+            request.Method = "POST";
+            request.ContentType = "text/plain";
+            string fault = BrileRix.Tests.Awpx.PageAppFixture.Send(request, System.Text.Encoding.UTF8.GetBytes("hello"));
+            Assert.Contains("Server.UnknownOperation", fault);
+            Assert.Contains("<faultstring>No operation matches text/plain content at ", fault);
+        }
+
+        [Fact]
         public void BadConfigurationsAreFaulted()
         {
             string unknown = Host.Management("<ap:putConfiguration xmlns:ap=\"" + AMF + "\"><ap:bogusConfiguration targetNamespace=\"urn:x\"/></ap:putConfiguration>");

@@ -207,7 +207,7 @@ public virtual void AddFaultTo(
                 req.GetMediaType ();
         SOAP.CreateFault(body,
                 "Server.UnknownOperation",
-                TxtMgr.GetFormatted("unknown-wrapper",
+                TxtMgr.GetFormatted("No operation matches {1} content at {0}.",
                         new object[] { req.GetRequestUri(), m }),
                 null, null);
     }
