@@ -51,9 +51,8 @@ namespace BrileRix.Framework.Servlet {
 		}
 
 		public string EncodeURL(string url) {
-			// This URL-encodes the whole string through the current request's server utility
-			// rather than adding a session id, and it needs HttpContext.Current to be set.
-			return HttpContext.Current.Server.UrlEncode(url);
+			// The applications keep the session id in a cookie, so the URL is returned unchanged.
+			return url;
 		}
 
 		public JPrintWriter GetWriter() {

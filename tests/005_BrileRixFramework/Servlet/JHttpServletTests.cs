@@ -106,6 +106,19 @@ namespace BrileRix.Tests.Servlet {
 		}
 
 		[Fact]
+		public void EncodedUrlsAreLinksAsGiven() {
+			HttpContext context = new HttpContext(new Worker("x.aspx", "", "GET", null, new StringWriter()));
+			HttpContext.Current = context;
+			try {
+				IJHttpServletResponse resp = new JHttpServletResponse(context.Response, context.ApplicationInstance);
+				Assert.Equal("/app/list.awpx?id=7", resp.EncodeURL("/app/list.awpx?id=7"));
+				Assert.Equal("http://127.0.0.1:8123/app/x.aspx", resp.EncodeURL("http://127.0.0.1:8123/app/x.aspx"));
+			} finally {
+				HttpContext.Current = null;
+			}
+		}
+
+		[Fact]
 		public void ContextsLoggingAtOnceToTheirSharedFileLoseNoLine() {
 			string dir = Path.Combine(Path.GetTempPath(), "ctxlog-" + System.Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(dir);
