@@ -111,6 +111,24 @@ namespace BrileRix.Tests.DataStore
 		}
 
 		[Fact]
+		public void DbmsBrokerOrdersAQueryWithoutCriterion()
+		{
+			Broker broker = BrokerFactory.NewInstance("people", ConfigWithoutTable("t_person"));
+			broker.Initialize();
+			JArrayList people = new JArrayList();
+			people.Add(Person(broker, "Bob", 45));
+			people.Add(Person(broker, "Ann", 31));
+			people.Add(Person(broker, "Cy", 52));
+			broker.Store(people);
+			JArrayList order = new JArrayList();
+			order.Add(new OrderByDesc("name"));
+			IJList found = broker.BuildQuery("Person", null, order).ReadAll();
+			Assert.Equal("Cy", ((DataHolder) found.Get(0)).GetString("name"));
+			Assert.Equal("Ann", ((DataHolder) found.Get(2)).GetString("name"));
+			broker.Close();
+		}
+
+		[Fact]
 		public void DbmsBrokerRemovesByKeyWhenTheKeyIsNotTheFirstProperty()
 		{
 			ADOConfig config = ConfigWithoutTable("t_pet");

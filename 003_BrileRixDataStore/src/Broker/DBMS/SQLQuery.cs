@@ -120,9 +120,9 @@ namespace BrileRix.DataStore.Broker.DBMS {
                     query.Append(" and ");
                 }
                 query.Append(_criterion.ToSQL());
-                if (ordered) {
-                    AddOrderBy(this._mainTypeName, query, true);
-                }
+            }
+            if (ordered) {
+                AddOrderBy(this._mainTypeName, query, true);
             }
             return query.ToString();
         }
