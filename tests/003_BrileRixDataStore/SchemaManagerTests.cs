@@ -84,6 +84,30 @@ namespace BrileRix.Tests.DataStore
 		}
 
 		[Fact]
+		public void MissingTableBesideATableFoundTwiceIsReported()
+		{
+			StoreChannelUnit unit = channel.CheckOut(true);
+			unit.ExecuteCommand("create table t_schema (id bigint not null, label varchar(255), note varchar(512))");
+			unit.ExecuteCommand("create schema schema_copy");
+			unit.ExecuteCommand("create table schema_copy.t_schema (like t_schema)");
+			unit.ExecuteCommand("drop table if exists t_schema_more");
+			unit.Commit(null);
+			unit.Release();
+			try
+			{
+				XmlNode twoTables = Load(Descriptor.Replace("</ap:schema>", "<ap:table name='t_schema_more'><ap:column name='id' type='long'/></ap:table></ap:schema>"));
+				Assert.Equal(-1, new SchemaManager().Load(twoTables, channel, config).GetStatus());
+			}
+			finally
+			{
+				unit = channel.CheckOut(true);
+				unit.ExecuteCommand("drop schema schema_copy cascade");
+				unit.Commit(null);
+				unit.Release();
+			}
+		}
+
+		[Fact]
 		public void BadDescriptorsAreRefusedOrReported()
 		{
 			Assert.Throws<InvalidOperationException>(() => new SchemaManager().Load(Load("<ap:schema xmlns:ap='http://namespace.brilerix.com/amf'/>"), config));

@@ -601,10 +601,9 @@ namespace BrileRix.DataStore.Store.DBMS
 						status.Log("   " + Support.ToString(status.GetTablesUnchanged().Get(i)));
 					}
 				}
-
-				// Status 3 means at least one table must be created or altered. Status 2 means
-				// every descriptor table and column is already present.
-				if (status.GetTablesToCreate().Size() != 0 || status.GetTablesToUpdate().Size() != 0)
+				// Otherwise status 3 means at least one table must be created or altered. Status 2
+				// means every descriptor table and column is already present.
+				else if (status.GetTablesToCreate().Size() != 0 || status.GetTablesToUpdate().Size() != 0)
 				{
 					status.SetStatus(3);
 				}
