@@ -131,9 +131,8 @@ namespace BrileRix.DataStore.Data {
             _clazz = clazz;
             _type = type;
             _indexed = indexed;
-            // The property counts as a reference when a DataHolderClass can be assigned to its
-            // type.
-            if (_clazz.IsAssignableFrom (typeof(DataHolderClass))) {
+            // The property counts as a reference when its type is a DataHolderClass.
+            if (typeof(DataHolderClass).IsAssignableFrom (_clazz)) {
                 _isReference = true;
             } else {
                 _isReference = false;
