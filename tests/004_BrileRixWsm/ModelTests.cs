@@ -102,6 +102,18 @@ namespace BrileRix.Tests.Wsm
 			Assert.Equal("Operation  StockQuoteService.GetQuote: Cannot trigger condition evaluation on a request message if the correlation key is defined on the response\n", ToStrings(errors));
 		}
 
+		[Fact]
+		public void AVariableInAComputedExpressionNamesTheReferencedProperty()
+		{
+			ExceptionManager model = NewModel();
+			ApplicationDef app = (ApplicationDef) model.GetApplications().Get(0);
+			app.AddContextPropertyDef(new ComputedContextPropertyDef("price", "2"));
+			ComputedContextPropertyDef total = new ComputedContextPropertyDef("total", "price");
+			app.AddContextPropertyDef(total);
+			total.DeclareDependencies(app);
+			Assert.Equal("price", total.GetCompiledExpression().Evaluate().GetAsString());
+		}
+
 		private static string ToStrings(IJList list)
 		{
 			string s = "";

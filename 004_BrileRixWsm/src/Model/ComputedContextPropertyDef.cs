@@ -445,12 +445,11 @@ namespace BrileRix.Wsm.Model{
         }
 
         /// <summary>
-        /// Every variable reference evaluates to a token that names this property, not the
-        /// referenced one.
+        /// Every variable reference evaluates to a token that names the referenced property.
         /// </summary>
         public virtual OperandToken VarValue(OperandToken t){
             return new OperandToken(t.GetColumn(), OperandToken.VAR,
-                                    GetFullName());
+                                    t.GetAsString());
         }
 
         /// <summary>
