@@ -114,6 +114,18 @@ namespace BrileRix.Tests.Wsm
 			Assert.Equal("price", total.GetCompiledExpression().Evaluate().GetAsString());
 		}
 
+		[Fact]
+		public void ChangingThePhaseRenamesTheMessageProperty()
+		{
+			MsgCxtPropertyDef symbol = new MsgCxtPropertyDef("symbol", "StockQuoteService", "GetQuote", "request");
+			Assert.Equal("StockQuoteService.GetQuote.request.symbol", symbol.GetQualifiedName());
+			Assert.Equal("StockQuoteService.GetQuote.request", symbol.GetMessageName());
+			symbol.SetPhase("response");
+			Assert.Equal("StockQuoteService.GetQuote.response.symbol", symbol.GetQualifiedName());
+			symbol.SetPhaseCode(MsgCxtPropertyDef.APP_MSG_FAULT);
+			Assert.Equal("StockQuoteService.GetQuote.fault", symbol.GetMessageName());
+		}
+
 		private static string ToStrings(IJList list)
 		{
 			string s = "";

@@ -43,8 +43,7 @@ namespace BrileRix.Wsm.Model {
         }
         
         /// <summary>
-        /// The name is cached on first use, and later renames of the service, operation or phase do
-        /// not refresh it, so SetPhase leaves a stale cached name.
+        /// The name is cached on first use; SetPhase and SetPhaseCode clear the cache.
         /// </summary>
         public virtual String GetMessageName() {
             if (MMsgName == null) {
@@ -162,11 +161,15 @@ namespace BrileRix.Wsm.Model {
         public virtual void SetPhaseCode(int phaseCode) {
             PhaseCode = phaseCode;
             SetPhaseFromPhaseCode();
+            MMsgName = null;
+            MQualifiedName = null;
         }
 
         public virtual void SetPhase(String phase) {
             Phase = phase;
             SetPhaseCodeFromPhase();
+            MMsgName = null;
+            MQualifiedName = null;
         }
 
         public virtual String GetOperationName() {
