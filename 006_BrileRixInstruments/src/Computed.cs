@@ -57,7 +57,7 @@ namespace BrileRix.Instruments
 		public Computed(string name, string description, int state)
             : base(name, description, null)
 		{
-			// With no function, GetResult always yields 0.0, not a value passed to SetResult.
+			// With no function, GetResult yields the value last passed to SetResult.
 			M_values = new ComputedValues(null);
 			SetInitialState(state);
 		}
@@ -328,7 +328,7 @@ namespace BrileRix.Instruments
 		{
 			lock (this)
 			{
-				// Stored, but GetResult overwrites it on every read.
+				// Stored; GetResult returns it when there is no function.
 				Result = newValue;
 				return false;
 			}
@@ -342,15 +342,11 @@ namespace BrileRix.Instruments
 		{
 			lock (this)
 			{
-				// Each read recomputes the result, from the function when there is one and as 0.0
-				// when there isn't.
+				// Each read recomputes the result from the function when there is one; without one,
+				// the value last passed to SetResult is returned.
 				if (M_function != null)
 				{
 					Result = M_function.ComputeValue();
-				}
-				else
-				{
-					Result = 0.0;
 				}
 				return Result;
 			}

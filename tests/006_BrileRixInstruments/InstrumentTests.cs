@@ -78,6 +78,16 @@ namespace BrileRix.Tests.Instruments
         }
 
         [Fact]
+        public void ComputedWithoutAFunctionKeepsTheSetResult()
+        {
+            Computed computed = new Computed("ap:level", "Level");
+            computed.SetResult(3.5);
+            Assert.Equal(3.5, computed.GetResult());
+            Call(computed, "set", XPathObjectFactory.Create(5.0));
+            Assert.Equal("5", computed.GetCallback("result").ReturnText());
+        }
+
+        [Fact]
         public void ResetDisableEnableAndFreezeMoveTheState()
         {
             Average average = new Average("ap:responseTime", "Response time");
