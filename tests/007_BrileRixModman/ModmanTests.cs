@@ -178,6 +178,28 @@ namespace BrileRix.Tests.Modman {
 		}
 
 		[Fact]
+		public void ARefusedSelectionLeavesTheSelectedEntityAsItWas() {
+			StreamModuleFinder finder = new StreamModuleFinder();
+			finder.AddModuleStream("test list", new JByteArrayInputStream(Encoding.UTF8.GetBytes(HEAD + Module("Files", "FileStoreModule", "")
+				+ "<ap:feature name='server' version='1.0'><ap:module include='Files' version='1.0'/></ap:feature>"
+				+ "<ap:feature name='hidden' version='1.0' visible='false'/>" + TAIL)));
+			ModelLoader loader = new ModelLoader();
+			loader.AddModuleFinder(finder);
+			ErrorList errs = ErrorList.Create();
+			loader.LoadModuleFiles(errs);
+			BrileRix.Modman.Model.Version version = BrileRix.Modman.Model.Version.CreateFromString("1.0", errs);
+			FeatureDesc server = loader.FindFeature(new BrileRix.Xmlaccess.Xml.QName("urn:test:modules", "server"), version);
+			FeatureDesc hidden = loader.FindFeature(new BrileRix.Xmlaccess.Xml.QName("urn:test:modules", "hidden"), version);
+			Selection sel = new Selection(errs);
+
+			server.Select(true, sel);
+			Assert.Throws<ArgumentException>(() => hidden.Select(true, sel));
+
+			Assert.Same(server, sel.GetSelected());
+			Assert.False(hidden.IsSelected());
+		}
+
+		[Fact]
 		public void ReportsAModuleWhoseClassDoesNotExist() {
 			RecordingModule.Events.Clear();
 			ListBackplane bp = new ListBackplane(HEAD + Module("Ghost", "NoSuchModule", "")

@@ -78,9 +78,6 @@ namespace BrileRix.Modman.Model
 		protected internal virtual void MarkSelected(bool selected, Selection sel)
 		{
 			sel.Trace("{0} {1}", new System.Object[]{selected ? SELECTED : DESELECTED, this});
-			// Recorded in the selection before the checks, so an entity is registered even when
-			// the exceptions below are thrown.
-			sel.SetSelected(this);
 			
 			if (selected)
 			{
@@ -103,6 +100,8 @@ namespace BrileRix.Modman.Model
 				}
 			}
 			
+			// Recorded in the selection only after the checks, so a refused entity is not registered.
+			sel.SetSelected(this);
 			M_selected = selected;
 			MarkIncluded(selected);
 		}
