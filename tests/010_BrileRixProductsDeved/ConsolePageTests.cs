@@ -120,6 +120,16 @@ namespace BrileRix.Tests.Deved
             Assert.Contains("<span class=\"value\">System.Web.Services.Protocols.SoapHeaderException: ", App.Get(detail.Replace("&amp;", "&")));
         }
 
+        [Fact]
+        public void MessagesTabWithAStartTimeAndNoEndTimeListsTheMessagesSinceThen()
+        {
+            Manage();
+            long start = (long) (DateTime.UtcNow.AddHours(-1) - new DateTime(1970, 1, 1)).TotalMilliseconds;
+            string messages = App.Get("/ui/main.xhtml?" + Op + "&~n~Tab=messages&startTime=" + start);
+            NoError(messages);
+            Assert.Contains("since(true(&#39;AFTER&#39;),dateTime(", messages);
+        }
+
         /// <summary>Gets the URL, or posts the action to it, in one browser session (the list's results live there).</summary>
         private string InSession(CookieContainer session, string url, string action)
         {

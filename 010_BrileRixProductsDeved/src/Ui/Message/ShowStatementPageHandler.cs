@@ -251,10 +251,10 @@ namespace BrileRix.Products.Deved.Ui.Message
                 String minResponseTime =
                         GetRequestContext().GetRawParameter(PARAM_MIN_RESPONSE_TIME);
 
-                // Both startTime and endTime must be present as epoch milliseconds. A missing
-                // endTime causes a failure here, because Trim is called on null.
+                // startTime and endTime are epoch milliseconds. A missing endTime leaves the range
+                // open: the expression then takes every message since startTime.
                 JDate startDate = new JDate(JLong.ParseLong(startTime.Trim()));
-                JDate endDate = new JDate(JLong.ParseLong(endTime.Trim()));
+                JDate endDate = endTime == null ? null : new JDate(JLong.ParseLong(endTime.Trim()));
 
                 bool faults = false;
                 if (faultsOnly != null)
@@ -262,10 +262,13 @@ namespace BrileRix.Products.Deved.Ui.Message
                     faults = JBoolean.ValueOf(faultsOnly).BooleanValue();
                 }
                 StringBuilder expr = new StringBuilder();
-                expr.Append("between(true('RANGE'),");
+                expr.Append(endDate == null ? "since(true('AFTER')," : "between(true('RANGE'),");
                 expr.Append(GetDateTime(startDate));
-                expr.Append(",'AND',");
-                expr.Append(GetDateTime(endDate));
+                if (endDate != null)
+                {
+                    expr.Append(",'AND',");
+                    expr.Append(GetDateTime(endDate));
+                }
                 expr.Append(")");
 
                 // A value of "0" or an absent parameter means no bound. Any other value must parse
