@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -229,6 +231,19 @@ namespace BrileRix.Tests.Timers
             Assert.Equal(1000, tracker.GetExpectedTime().GetTime());
             tracker.AlertArrival(new JDate(1000), new JDate(4000));
             Assert.Equal(3000, tracker.GetExpectedTime().GetTime());
+        }
+
+        [Fact]
+        public void ALateAlertIsQueuedBeforeTheLaterOnes()
+        {
+            ACFTimer timer = (ACFTimer) FormatterServices.GetUninitializedObject(typeof(ACFTimer));
+            FieldInfo alerts = typeof(ACFTimer).GetField("MAlerts", BindingFlags.NonPublic | BindingFlags.Instance);
+            alerts.SetValue(timer, new JLinkedList());
+            MethodInfo enqueue = typeof(ACFTimer).GetMethod("EnqueueAlert", BindingFlags.NonPublic | BindingFlags.Instance);
+            foreach (long time in new[] { 1000L, 3000L, 2000L })
+                enqueue.Invoke(timer, new object[] { new ACFTimer.Alert("a", new JDate(time), null, null, 1, null) });
+            JLinkedList queued = (JLinkedList) alerts.GetValue(timer);
+            Assert.Equal(new[] { 1000L, 2000L, 3000L }, Enumerable.Range(0, 3).Select(i => ((ACFTimer.Alert) queued.Get(i)).SchedTimeMills()));
         }
 
         [Fact]

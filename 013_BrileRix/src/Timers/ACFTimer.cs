@@ -827,6 +827,8 @@ namespace BrileRix.Timers
                     for (IJListIterator iter = MAlerts.ListIterator(); iter.HasNext(); ) {
                         Alert oneAlert = (Alert) iter.Next();
                         if (newAlert.SchedTimeMills() < oneAlert.SchedTimeMills()) {
+                            // Add inserts after the alert Next returned, so step back before it.
+                            iter.Previous();
                             iter.Add(newAlert);
                             break;
                         }
