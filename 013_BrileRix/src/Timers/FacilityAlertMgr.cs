@@ -466,7 +466,8 @@ using BrileRix.Instruments;
 				BucketElem newElem = new BucketElem(acfTimer);
 				TimerBucket theBucket = null;
 				// The new bucket is filled before it is published so no other thread sees it empty
-				// and removes it.
+				// and removes it; an existing bucket is filled under the same lock, so RemoveBucket
+				// cannot drop it from the map meanwhile.
 				lock(MTimeMap)
 				{
 					theBucket = (TimerBucket) MTimeMap.Get(alertTime);
@@ -477,13 +478,13 @@ using BrileRix.Instruments;
 						tempBucket.AddElem(newElem, isLoggable);
 						MTimeMap.Put(alertTime, tempBucket);
 					}
-				}
-				// add to the existing bucket
-				if(theBucket != null)
-				{
-					if(isLoggable)
-						SLogger.Finer("bucket exists");
-					theBucket.AddElem(newElem, isLoggable);
+					// add to the existing bucket
+					if(theBucket != null)
+					{
+						if(isLoggable)
+							SLogger.Finer("bucket exists");
+						theBucket.AddElem(newElem, isLoggable);
+					}
 				}
 			}
 		}
