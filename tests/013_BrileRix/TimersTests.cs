@@ -7,6 +7,7 @@ using System.Runtime.Serialization;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using BrileRix.Framework.Net;
 using BrileRix.Framework.Util;
 using BrileRix.Tests.AgentNS;
 using BrileRix.Timers;
@@ -244,6 +245,35 @@ namespace BrileRix.Tests.Timers
                 enqueue.Invoke(timer, new object[] { new ACFTimer.Alert("a", new JDate(time), null, null, 1, null) });
             JLinkedList queued = (JLinkedList) alerts.GetValue(timer);
             Assert.Equal(new[] { 1000L, 2000L, 3000L }, Enumerable.Range(0, 3).Select(i => ((ACFTimer.Alert) queued.Get(i)).SchedTimeMills()));
+        }
+
+        /// <summary>An interface whose every call does nothing and returns null.</summary>
+        private class AnyCall : System.Runtime.Remoting.Proxies.RealProxy
+        {
+            public AnyCall(Type type) : base(type) { }
+
+            public override System.Runtime.Remoting.Messaging.IMessage Invoke(System.Runtime.Remoting.Messaging.IMessage msg)
+            {
+                return new System.Runtime.Remoting.Messaging.ReturnMessage(null, null, 0, null, (System.Runtime.Remoting.Messaging.IMethodCallMessage) msg);
+            }
+        }
+
+        private class Messaged : MessagedAgentTimer
+        {
+            public Messaged() : base((BrileRix.AgentNS.MessagingSystem) new AnyCall(typeof(BrileRix.AgentNS.MessagingSystem)).GetTransparentProxy()) { }
+        }
+
+        [Fact]
+        public void MessagedTimerForAnotherServiceLeavesTheFirstTimersAgentUrl()
+        {
+            BrileRix.AgentNS.AgentConfig conf = (BrileRix.AgentNS.AgentConfig) new AnyCall(typeof(BrileRix.AgentNS.AgentConfig)).GetTransparentProxy();
+            MessagedAgentTimer first = new Messaged();
+            first.Configure(conf, new JUrl("http://127.0.0.1:8001/timers"), new JUrl("http://127.0.0.1:8002/management"));
+            MessagedAgentTimer second = first.Configure(conf, new JUrl("http://127.0.0.1:8003/timers"), new JUrl("http://127.0.0.1:8004/management"));
+            FieldInfo agentUrl = typeof(MessagedAgentTimer).GetField("MAgentURL", BindingFlags.NonPublic | BindingFlags.Instance);
+            Assert.NotSame(first, second);
+            Assert.Equal("http://127.0.0.1:8002/management", agentUrl.GetValue(first).ToString());
+            Assert.Equal("http://127.0.0.1:8004/management", agentUrl.GetValue(second).ToString());
         }
 
         [Fact]

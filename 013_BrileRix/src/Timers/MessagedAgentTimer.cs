@@ -120,7 +120,6 @@ namespace BrileRix.Timers {
 		
 		public virtual MessagedAgentTimer Configure(AgentConfig conf, JUrl timerSvcURL, JUrl agentURL) {
 			bool isFiner = SLogger.IsLoggable(Level.FINER);
-			MAgentURL = agentURL;
 			
 			MessagedAgentTimer retThis = null;
 			// The first call adopts any URL, and repeat calls with the same URL reuse this
@@ -132,6 +131,7 @@ namespace BrileRix.Timers {
 					MWsClient = new WebServiceClient(timerSvcURL, null);
 				}
 				MTimerSvcURL = timerSvcURL;
+				MAgentURL = agentURL;
 				retThis = this;
 			} else {
 				if (isFiner) {
