@@ -62,6 +62,14 @@ namespace BrileRix.Tests.Util
         }
 
         [Fact]
+        public void BuiltInFunctionCompilesWithOnlyAnOperatorCallBack()
+        {
+            Expression e = new Expression("toFixed('7') + 1", new OpOverloadCallBackImpl());
+            e.Compile();
+            Assert.Equal(8L, e.Evaluate().GetAsLong());
+        }
+
+        [Fact]
         public void BadExpressionIsASyntaxError()
         {
             Expression e = new Expression("x * 2)", new Variables());

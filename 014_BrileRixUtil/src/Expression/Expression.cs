@@ -978,9 +978,9 @@ public class Expression
                             // or the built-in call back needs to support this
                             if(Tcb == null)
                             {
-                                // Needs a user callback; the built-in set holds only toString,
-                                // toFixed and toFloat.
-                                if(!Cb.FuncExists(name) && !((BuiltInCallBack)BuiltInCb).FuncExists(name))
+                                // Any other name needs a user callback; the built-in set holds
+                                // only toString, toFixed and toFloat.
+                                if((Cb == null || !Cb.FuncExists(name)) && !((BuiltInCallBack)BuiltInCb).FuncExists(name))
                                 {
                                     throw new ExSyntax("Unknown function '" + Support.ToString(name) + "' at column " + oToken.GetColumn());
                                 }
@@ -1001,7 +1001,7 @@ public class Expression
                             {
                                 // BuiltInCallBack.VarExists always returns false, so every
                                 // variable has to be known to the user callback.
-                                if (!Cb.VarExists(oToken.GetAsString()) && !((BuiltInCallBack) BuiltInCb).VarExists(oToken.GetAsString()))
+                                if ((Cb == null || !Cb.VarExists(oToken.GetAsString())) && !((BuiltInCallBack) BuiltInCb).VarExists(oToken.GetAsString()))
                                 {
                                     throw new ExSyntax("Unknown variable '" + Support.ToString(oToken.GetAsString()) + "' at column " + oToken.GetColumn());
                                 }
