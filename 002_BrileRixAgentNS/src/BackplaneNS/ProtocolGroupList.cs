@@ -207,7 +207,7 @@ public virtual void AddFaultTo(
                 req.GetMediaType ();
         SOAP.CreateFault(body,
                 "Server.UnknownOperation",
-                TxtMgr.GetFormatted("No operation matches {1} content at {0}.",
+                TxtMgr.GetFormatted("unknown-media-type",
                         new object[] { req.GetRequestUri(), m }),
                 null, null);
     }
