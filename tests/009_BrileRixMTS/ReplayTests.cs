@@ -96,8 +96,10 @@ namespace BrileRix.Tests.MTS {
 				"<ap:mtsLogReader logName=\"DefaultLog\" logLocation=\"" + logs + "\" startReadingAt=\"bookmark\" logReaderWaitMillis=\"200\"/>").Replace("numberMtsThreads=\"2\"", "numberMtsThreads=\"0\"")));
 			TapEcho(dir, "after a refused configuration");
 			string bookmark = Path.Combine(Path.GetTempPath(), "brilerix-agent-test-8119/storage/brilerix/MessageLogBookmarks/DefaultLog");
-			for (int i = 0; i < 20 && File.ReadAllText(bookmark).Trim() != "2.2"; i++) Thread.Sleep(500);
-			Assert.Equal("2.2", File.ReadAllText(bookmark).Trim());
+			// The refused configuration leaves the agent unconfigured, so it answers the replayed request with a fault
+			// at once: the bookmark names the logged response only when the reader matched it before that answer.
+			for (int i = 0; i < 20 && !System.Text.RegularExpressions.Regex.IsMatch(File.ReadAllText(bookmark).Trim(), "^2\\.[12]$"); i++) Thread.Sleep(500);
+			Assert.Matches("^2\\.[12]$", File.ReadAllText(bookmark).Trim());
 
 			// Stopped and started again, the reader goes on after the last exchange it replayed.
 			Assert.Contains("configurationOkay", Proxy.Management(MtsConfig("").Replace("enable=\"true\"", "enable=\"false\"")));
