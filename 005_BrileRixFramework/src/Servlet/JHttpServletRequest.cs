@@ -362,13 +362,14 @@ namespace BrileRix.Framework.Servlet {
     /// "/app/page.aspx".
     /// </summary>
     public IJRequestDispatcher GetRequestDispatcher(string url) {
-      // The test is a plain prefix match, so a URL such as "/apple" under the context "/app" is
-      // left unchanged.
-      if( !url.StartsWith(GetContextPath()) ) {
+      // The context path is matched as whole segments, so a URL such as "/apple" under the context
+      // "/app" gets the context in front; the root context "/" adds only the leading "/".
+      string contextPath = GetContextPath().TrimEnd('/');
+      if( !(url + "/").StartsWith(contextPath + "/") ) {
         if( !url.StartsWith("/") ) {
           url = "/" + url;
         }
-        url = GetContextPath() + url;
+        url = contextPath + url;
       }
       return new JRequestDispatcher(url);
     }

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Reflection;
 using System.Text;
 using System.Web;
 using System.Web.Hosting;
@@ -76,6 +77,16 @@ namespace BrileRix.Tests.Servlet {
 			Assert.Equal("f", req.GetParameter("c"));
 			Assert.Equal(new[] { "q", "f" }, req.GetParameterValues("a"));
 			Assert.Equal("/x.aspx", req.GetPathInfo());
+		}
+
+		[Fact]
+		public void DispatchUrlsGetTheContextPathInFrontOnce() {
+			FieldInfo url = typeof(JRequestDispatcher).GetField("url", BindingFlags.NonPublic | BindingFlags.Instance);
+			HttpContext app = new HttpContext(new Worker("x.aspx", "", "GET", null, new StringWriter()));
+			HttpContext root = new HttpContext(new SimpleWorkerRequest("/", Path.GetTempPath(), "x.aspx", "", new StringWriter()));
+
+			Assert.Equal("/app/apple.aspx", url.GetValue(new JHttpServletRequest(app.Request, null).GetRequestDispatcher("/apple.aspx")));
+			Assert.Equal("/page.aspx", url.GetValue(new JHttpServletRequest(root.Request, null).GetRequestDispatcher("page.aspx")));
 		}
 
 		[Fact]
