@@ -250,7 +250,7 @@ namespace BrileRix.Framework.Servlet {
       // appPath.Length - 1.
       int indexOfPath = reqPath.ToLower().IndexOf(appPath.ToLower()) + appPath.Length;
       string retVal = reqPath.Substring(indexOfPath);
-      if( retVal.StartsWith(PROTECTED_PATH) ) { retVal = retVal.Substring(PROTECTED_PATH.Length); }
+      if( (retVal + "/").StartsWith(PROTECTED_PATH + "/") ) { retVal = retVal.Substring(PROTECTED_PATH.Length); }
       return retVal.Length == 0 ? null : retVal;
     }
 

@@ -80,6 +80,12 @@ namespace BrileRix.Tests.Servlet {
 		}
 
 		[Fact]
+		public void PathInfoKeepsAPageWhoseNameOnlyBeginsWithProtected() {
+			HttpContext context = new HttpContext(new Worker("protectedorders.aspx", "", "GET", null, new StringWriter()));
+			Assert.Equal("/protectedorders.aspx", new JHttpServletRequest(context.Request, null).GetPathInfo());
+		}
+
+		[Fact]
 		public void DispatchUrlsGetTheContextPathInFrontOnce() {
 			FieldInfo url = typeof(JRequestDispatcher).GetField("url", BindingFlags.NonPublic | BindingFlags.Instance);
 			HttpContext app = new HttpContext(new Worker("x.aspx", "", "GET", null, new StringWriter()));
