@@ -163,6 +163,9 @@ namespace BrileRix.Tests.Deved
             // The last row of the first page; Next loads the next batch, then goes on in it.
             string last = InSession(session, rows[rows.Count - 1].Groups[1].Value.Replace("&amp;", "&"), null);
             string next = Step(session, last, "nextExch");
+            // Loading the address Next led to again (a refresh) shows the same exchange.
+            string form = Regex.Match(last, "<form id=\"statement\" action=\"([^\"]*)\"").Groups[1].Value;
+            Assert.Equal(ExchangeId(next), ExchangeId(InSession(session, Regex.Replace(form, "exchangeId=[^&]*", "exchangeId=ssNext"), null)));
             string after = Step(session, next, "nextExch");
             NoError(after);
             Assert.Equal(3, new[] { ExchangeId(last), ExchangeId(next), ExchangeId(after) }.Distinct().Count());

@@ -861,7 +861,7 @@ namespace BrileRix.Products.Deved.Ui.Message
                 {
                     // The sentinel means "go one past the last loaded exchange", so the page is
                     // advanced before begin and end are computed. That makes the range check below
-                    // trigger a fetch.
+                    // fetch the next batch unless it is already loaded.
                     if (NEXT_WITH_LOAD.Equals(GetExchangeId()))
                     {
                         SetCurrentPage(GetCurrentPage() + 1);
@@ -921,21 +921,23 @@ namespace BrileRix.Products.Deved.Ui.Message
                      */
                     String selectedId = GetExchangeId();
                     IJList list = _results.GetResults();
-                    // Handles the sentinel case. Before the fetch, size was the count of loaded
-                    // results, and FetchNextPage then appended a new batch. So list[size - 1] is
-                    // the exchange that was selected before, list[size] is the first newly loaded
-                    // one, and list[size + 1] is the next one if it exists. This relies on the
-                    // fetch having added at least one result. The sentinel is then replaced by the
-                    // selected exchange's id, so later requests neither advance nor fetch again.
-                    if (NEXT_WITH_LOAD.Equals(GetExchangeId()))
+                    // Handles the sentinel case. The advanced page begins one past the exchange
+                    // that was selected before, so list[begin - 1] is that exchange, list[begin]
+                    // is the first one of the next batch (loaded now or, when the address is
+                    // loaded again, by an earlier request), and list[begin + 1] is the next one if
+                    // it exists. When the list holds nothing at begin, the sentinel matches no
+                    // exchange below and the list view is shown. The sentinel is then replaced by
+                    // the selected exchange's id, so the page's links neither advance nor fetch
+                    // again.
+                    if (NEXT_WITH_LOAD.Equals(GetExchangeId()) && begin > 0 && begin < list.Size())
                     {
                         KomExchange previous =
-                                (KomExchange)list.Get(size - 1);
+                                (KomExchange)list.Get(begin - 1);
                         KomExchange selected =
-                                (KomExchange)list.Get(size);
+                                (KomExchange)list.Get(begin);
                         KomExchange next =
-                                (KomExchange)(list.Size() > size + 1
-                                        ? list.Get(size + 1)
+                                (KomExchange)(list.Size() > begin + 1
+                                        ? list.Get(begin + 1)
                                         : null);
                         SetDetailExchange(selected);
                         SetExchangeId(selected.GetId());
