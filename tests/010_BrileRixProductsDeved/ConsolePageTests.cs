@@ -128,6 +128,9 @@ namespace BrileRix.Tests.Deved
             string messages = App.Get("/ui/main.xhtml?" + Op + "&~n~Tab=messages&startTime=" + start);
             NoError(messages);
             Assert.Contains("since(true(&#39;AFTER&#39;),dateTime(", messages);
+            // A start a week back is seven days back, not today.
+            start = (long) (DateTime.UtcNow.AddDays(-7) - new DateTime(1970, 1, 1)).TotalMilliseconds;
+            Assert.Contains("since(true(&#39;AFTER&#39;),dateTime(&#39;-7&#39;", App.Get("/ui/main.xhtml?" + Op + "&~n~Tab=messages&startTime=" + start));
         }
 
         /// <summary>Gets the URL, or posts the action to it, in one browser session (the list's results live there).</summary>

@@ -311,9 +311,9 @@ namespace BrileRix.Products.Deved.Ui.Message
 
         /// <summary>
         /// Converts an instant into the dateTime('days','hh:mm:ss AM|PM') form used in expressions.
-        /// Days is a day offset from today, kept at or below zero. For example, a day field 2 ahead
-        /// of today's gives 2 - 7 = -5, read as five days back. The numeric calendar field indexes
-        /// are passed through as they stand.
+        /// Days is the count of calendar days from today, for example -7 for a week ago; a day
+        /// after today is moved a week back. The numeric calendar field indexes are passed through
+        /// as they stand.
         /// </summary>
         private String GetDateTime(JDate time)
         {
@@ -323,8 +323,8 @@ namespace BrileRix.Products.Deved.Ui.Message
                 GetRequestContext().GetTimeZone());
             calendar.SetTime(time);
 
-            int days = calendar.Get(6)
-                - now.Get(6);
+            int days = (calendar.GetDateTime().Date
+                - now.GetDateTime().Date).Days;
             if (days > 0)
             {
                 days -= 7;
