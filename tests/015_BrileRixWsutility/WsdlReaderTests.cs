@@ -85,6 +85,26 @@ namespace BrileRix.Tests.Wsutility {
 		}
 
 		[Fact]
+		public void CollectsSchemaLocationsOfADocumentReadWithoutABase() {
+			string inc = new Uri(Path.Combine(Path.GetTempPath(), "inc-" + Guid.NewGuid() + ".xsd")).AbsoluteUri;
+			File.WriteAllText(new Uri(inc).LocalPath, "<xsd:schema xmlns:xsd='http://www.w3.org/2001/XMLSchema' targetNamespace='" + QuoteService.NS + "'/>");
+			string wsdl = QuoteService.Wsdl("http://127.0.0.1:1/quote").Replace("<message name='GetQuoteIn'>",
+				"<types><xsd:schema xmlns:xsd='http://www.w3.org/2001/XMLSchema' targetNamespace='" + QuoteService.NS + "'>"
+				+ "<xsd:include schemaLocation='" + inc + "'/></xsd:schema></types><message name='GetQuoteIn'>");
+			try {
+				WSDLReader reader = new WSDLReader();
+				reader.SetCollectIncludes(true);
+				reader.SetCollectSchema(true);
+				reader.Read(BrileRix.Xmlaccess.DocumentInstanceFactory.Create(wsdl, false), "quote.wsdl");
+				IJIterator i = reader.GetIncludes().Iterator();
+				Assert.True(i.HasNext());
+				Assert.Equal(inc, ((WSDLInclude) i.Next()).GetAbsoluteUri());
+			} finally {
+				File.Delete(new Uri(inc).LocalPath);
+			}
+		}
+
+		[Fact]
 		public void RejectsADocumentThatIsNotXml() {
 			Assert.Throws<WSDLReader.WSDLFileException>(() => QuoteService.Read("<definitions>"));
 		}

@@ -566,7 +566,7 @@ namespace BrileRix.Wsutility.Wsdl{
     		BrileRix.DOM.NodeIterator ni;
     		// baseString is used for error messages. It is changed to each location as it is
     		// reached, so a failure names the document being read.
-    		string baseString = baseURL.ToString();
+    		string baseString = baseURL == null ? null : baseURL.ToString();
     		try
     		{
     			ni = doc.Evaluate(expr, schemaElm).AsNodeSet();
