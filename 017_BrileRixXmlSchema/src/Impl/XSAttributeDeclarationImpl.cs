@@ -23,7 +23,8 @@ namespace BrileRix.XmlSchema.Impl {
 		public XSSimpleType GetAttributeType() {
 			// References take their type from the global declaration, not from this local one.
 			if (IsReference()) {
-				return GetReference().GetAttributeType();
+				XSAttributeDeclaration global = GetReference();
+				return global != null ? global.GetAttributeType() : null;
 			} else if (Attribute.SchemaType != null) {
 				return new XSSimpleTypeImpl(Schema,Attribute.SchemaType);
 			} else if (Attribute.SchemaTypeName != null) {
@@ -110,12 +111,13 @@ namespace BrileRix.XmlSchema.Impl {
 		}
 
 		/// <summary>Return the referenced global attribute declaration</summary>
-		/// <returns>XSAttributeDeclaration</returns>
+		/// <returns>XSAttributeDeclaration, null if the schema holds no global attribute of that name</returns>
 		public XSAttributeDeclaration GetReference() {
 			XmlQualifiedName qname = Attribute.RefName;
 			// The lookup keys the schema's global attributes by RefName, so the schema must have
 			// been compiled for the table to be filled.
-			return new XSAttributeDeclarationImpl(Schema,(XmlSchemaAttribute)Schema.Attributes[qname]);
+			XmlSchemaAttribute global = (XmlSchemaAttribute)Schema.Attributes[qname];
+			return global != null ? new XSAttributeDeclarationImpl(Schema,global) : null;
 		}
 
 		public override String ToString(String indent) {
@@ -135,7 +137,7 @@ namespace BrileRix.XmlSchema.Impl {
 			}
 			sb.Append(" Use=\"").Append(GetUse()).Append('"');
 			if (IsReference()) {
-				sb.Append("  Reference=\"").Append(GetReference().GetName()).Append('"');
+				sb.Append("  Reference=\"").Append(ToQName(Attribute.RefName)).Append('"');
 			}
 
 			XSSimpleType type = GetAttributeType();
