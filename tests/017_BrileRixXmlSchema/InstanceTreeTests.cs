@@ -63,6 +63,14 @@ namespace BrileRix.Tests.XmlSchema
         }
 
         [Fact]
+        public void ZoneOffsetsOfDatesAndTimesAreKept()
+        {
+            Assert.Equal(1078635600000L, new XSDateParser("2004-03-07-05:00").GetDate().GetTime());
+            Assert.Equal(1078610400000L, new XSDateParser("2004-03-07+02:00").GetDate().GetTime());
+            Assert.Equal(1078668302000L, new XSDateParser("2004-03-07T09:05:02-05:00").GetDate().GetTime());
+        }
+
+        [Fact]
         public void ValuesThatDoNotParseAreIllegal()
         {
             XSElementNode order = Root(SchemaTests.Load(), ShopSchema.Order("lots", "yes"));

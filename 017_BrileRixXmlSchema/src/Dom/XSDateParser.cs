@@ -60,7 +60,7 @@ namespace BrileRix.XmlSchema.Dom
       // No date
       if (dtSepIndex == 0)
       { date = null;
-        // A colon with no 'T' or space means the whole string is a time, e.g. "12:30:00Z".
+        // A colon at index 2 with no 'T' or space means the whole string is a time, e.g. "12:30:00Z".
         time = _dateStr;
       }
       // No time
@@ -74,6 +74,10 @@ namespace BrileRix.XmlSchema.Dom
         // and time "07:08".
         time = _dateStr.Substring(dtSepIndex + 1);
       }
+
+      // The zone is taken before any field is set, since setting it moves the calendar.
+      if (time != null)
+        time = this.ExtractTimeZone(time);
 
       if (date != null)
         this.ParseDate(date);
@@ -93,7 +97,8 @@ namespace BrileRix.XmlSchema.Dom
         result = _dateStr.IndexOf(' ');
 
       if (result < 0)
-      { if (_dateStr.IndexOf(':') >= 0)
+      { // hh:mm:ss has its first colon at index 2; a date's zone colon comes after the year.
+        if (_dateStr.IndexOf(':') == 2)
           return 0; 
         // Format: yyyy-mm-dd
         else 
@@ -110,6 +115,13 @@ namespace BrileRix.XmlSchema.Dom
     { string year = null;
       string month = null;
       string day = null;
+
+      // A zone ends the date: "Z", or [+|-]hh:mm, whose sign is the sixth character from the end.
+      if (date.EndsWith("Z") || date.IndexOf(':') >= 0)
+      { int zoneIndex = date.EndsWith("Z") ? date.Length - 1 : date.Length - 6;
+        this.ExtractTimeZone(date.Substring(zoneIndex));
+        date = StringSupport.Substring(date, 0, zoneIndex);
+      }
 
       // Format --MM-DD... 
       if (date.StartsWith("--"))
@@ -232,6 +244,8 @@ namespace BrileRix.XmlSchema.Dom
 
         _cal.SetTimeZone(JTimeZone.GetTimeZone("GMT" + timeZone));
       }
+      // Setting the zone moves the wall clock into it; clearing sets it back to the epoch there.
+      _cal.Clear();
       
       return timeStr;
     }
