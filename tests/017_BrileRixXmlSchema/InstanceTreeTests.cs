@@ -71,6 +71,12 @@ namespace BrileRix.Tests.XmlSchema
         }
 
         [Fact]
+        public void MonthWrittenAsInXmlSchema10IsThatMonth()
+        {
+            Assert.Equal(new XSDateParser("--03").GetDate().GetTime(), new XSDateParser("--03--").GetDate().GetTime());
+        }
+
+        [Fact]
         public void ValuesThatDoNotParseAreIllegal()
         {
             XSElementNode order = Root(SchemaTests.Load(), ShopSchema.Order("lots", "yes"));

@@ -123,6 +123,10 @@ namespace BrileRix.XmlSchema.Dom
         date = StringSupport.Substring(date, 0, zoneIndex);
       }
 
+      // Format --MM-- (gMonth as XML Schema 1.0 writes it): the trailing "--" holds no day.
+      if (date.EndsWith("--"))
+        date = date.Substring(0, date.Length - 2);
+
       // Format --MM-DD... 
       if (date.StartsWith("--"))
         date = date.Substring(1);
