@@ -64,6 +64,16 @@ namespace BrileRix.Tests.Wsm
 		}
 
 		[Fact]
+		public void ApplicationMadeWithANameAndDescriptionIsWritten()
+		{
+			ExceptionManager model = new ExceptionManager("test");
+			model.AddApplication(new ApplicationDef("Orders", "order checks"));
+			XmlDocument doc = DocumentInstanceFactory.NewDocument();
+			model.PopulateDocument(doc);
+			Assert.Contains("name=\"Orders\" description=\"order checks\"", doc.OuterXml);
+		}
+
+		[Fact]
 		public void ServiceWithoutAgentFailsValidation()
 		{
 			ExceptionManager model = NewModel();

@@ -140,10 +140,9 @@ namespace BrileRix.Wsm.Model
         }
         
         /// <summary>
-        /// Leaves every list field null, since the default constructor is not chained, so any later
-        /// Add, Size or Iterator call on an instance built this way throws NullReferenceException.
+        /// Chains the default constructor, so the lists are initialized as for any other instance.
         /// </summary>
-        public ApplicationDef(System.String name, System.String description)
+        public ApplicationDef(System.String name, System.String description) : this()
         {
             MName = name;
             MDescription = description;
