@@ -81,6 +81,8 @@ namespace BrileRix.Tests.DataStore
 			SchemaStatus status = new SchemaManager().Load(indexed, config, "1.0", "2.0");
 			Assert.Equal("alter table t_schema add column note varchar(512) null", status.ToDDL().Get(0));
 			Assert.Equal("create unique index ix_schema_note on t_schema(note)", status.ToDDL().Get(1));
+			XmlNode unversioned = Load(Descriptor.Replace("</ap:table>", "<ap:index name='ix_schema_note' column='note'/></ap:table>"));
+			Assert.Equal(2, new SchemaManager().Load(unversioned, config, "1.0").ToDDL().Size());
 		}
 
 		[Fact]

@@ -280,6 +280,7 @@ namespace BrileRix.DataStore.Store.DBMS
 				schema.Add(curTable);
 				System.String colSearch = BuildSearchTag(FIELD_ELEMENT);
 				NodeIterator cols = Xmlaccess.Xml.DOM.GetNodeIterator(node, colSearch);
+				JArrayList newerColumns = new JArrayList();
 				//first find columns
 				while ((child = cols.NextNode()) != null)
 				{
@@ -300,7 +301,10 @@ namespace BrileRix.DataStore.Store.DBMS
 						{
 							int colVersionValue = JInteger.ParseInt(colVersion);
 							if (colVersionValue > versionNumberValue)
+							{
+								newerColumns.Add(col.GetAttribute(NAME_ATTR).ToLower());
 								continue;
+							}
 						}
 						catch (System.FormatException nfExc)
 						{
@@ -326,8 +330,9 @@ namespace BrileRix.DataStore.Store.DBMS
 				System.String indSearch = BuildSearchTag(INDEX_ELEMENT);
 				// Indexes are read after all columns of the table, so an index element may come
 				// before its column in the file. Indexes newer than the requested version are
-				// skipped like columns. AddIndex throws InvalidOperationException if the named
-				// column is not in the table.
+				// skipped like columns, and so are indexes on a column newer than the requested
+				// version. AddIndex throws InvalidOperationException if the named column is not in
+				// the table.
 				cols = Xmlaccess.Xml.DOM.GetNodeIterator(node, indSearch);
 				//find indexes
 				while ((child = cols.NextNode()) != null)
@@ -352,6 +357,8 @@ namespace BrileRix.DataStore.Store.DBMS
 					}
 					System.String indName = ind.GetAttribute(NAME_ATTR);
 					System.String columnName = ind.GetAttribute(COLUMN_ATTR);
+					if (newerColumns.Contains(columnName.ToLower()))
+						continue;
 					System.String indIsUnique = ind.GetAttribute(UNIQUE_ATTR);
 					bool indIsUniqueValue = false;
 					// unique defaults to false when absent or empty.
