@@ -100,10 +100,11 @@ namespace BrileRix.Instruments
 
                 if (found)
                 {
-                    M_thresholdValueMap.Put (threshold, value);
+                    JDouble oldValue = (JDouble)M_thresholdValueMap.Put (threshold, value);
                     // The reverse map is keyed by value, so two thresholds set to the same value
-                    // leave only the later name here, and resetting a threshold leaves its old
-                    // value still mapped.
+                    // leave only the later name here. Resetting a threshold drops its old value.
+                    if (oldValue != null && threshold.Equals (M_valueThresholdMap.Get (oldValue)))
+                        M_valueThresholdMap.Remove (oldValue);
                     M_valueThresholdMap.Put (value, threshold);
                 }
                 else

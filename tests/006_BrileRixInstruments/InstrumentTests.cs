@@ -169,6 +169,23 @@ namespace BrileRix.Tests.Instruments
         }
 
         [Fact]
+        public void AThresholdSetAgainIsCrossedOnlyAtItsNewValue()
+        {
+            Counter counter = new Counter("ap:hits", "Hits");
+            QName setName = new QName(AMF, "load");
+            InstrumentThresholds thresholds = new InstrumentThresholds(new string[] { "busy" });
+            thresholds.SetThresholdValue("busy", new JDouble(3));
+            counter.SetThreshold(setName, thresholds);
+            counter.GetThreshold(setName).SetThresholdValue("busy", new JDouble(5));
+            Recorder crossings = new Recorder();
+            counter.AddThresholdCrossingListener(setName, crossings);
+            counter.IncrementBy(4);
+            Assert.Empty(crossings.Seen);
+            counter.Increment();
+            Assert.Equal(new[] { "thresholdCrossing:busy" }, crossings.Seen);
+        }
+
+        [Fact]
         public void InstrumentElementShowsLiveValuesToXPath()
         {
             DocumentInstance doc = DocumentInstanceFactory.Create("<instruments/>", false);
