@@ -594,9 +594,10 @@ namespace BrileRix.Monitoring
                         M_indexKey_indexObjs.Put(combinedIndexValues, ii);
                     }
                 }
-                // Empty when indexValues elements exist but none contain indexValue children,
-                // which still counts as indexed for the previous-instrument checks.
-                this.M_indexValueSet = (InstrumentIndices[])idxList.ToArray(new InstrumentIndices[] { });
+                // Left null when indexValues elements exist but none contain indexValue children,
+                // so the index names alone define the instrument, as with no indexValues at all.
+                if (idxList.Size() > 0)
+                    this.M_indexValueSet = (InstrumentIndices[])idxList.ToArray(new InstrumentIndices[] { });
             }
             return errorCount;
         }

@@ -159,6 +159,16 @@ namespace BrileRix.Tests.Monitoring
         }
 
         [Fact]
+        public void AnIndexedInstrumentIsConfiguredAgainWithAnEmptyIndexValues()
+        {
+            string ns = "urn:test:mon:emptyValues";
+            string instrument = "<ap:instrument instrumentName=\"perWho\" type=\"counter\"><ap:index name=\"who\"/><ap:indexValues>{0}</ap:indexValues></ap:instrument>";
+            Assert.Contains("configurationOkay", Configure(ns, string.Format(instrument, "<ap:indexValue name=\"who\" value=\"Zoe\"/>"), "", ""));
+            Assert.Contains("configurationOkay", Configure(ns, string.Format(instrument, ""), "", ""));
+            Assert.Contains("who=\"Zoe\"", Show(ns, "perWho"));
+        }
+
+        [Fact]
         public void RecordValueFillsTheSnapshotBufferThatFetchReads()
         {
             string ns = "urn:test:mon:buffer";
