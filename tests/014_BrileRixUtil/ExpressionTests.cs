@@ -70,6 +70,14 @@ namespace BrileRix.Tests.Util
         }
 
         [Fact]
+        public void FunctionArgumentMayBeASum()
+        {
+            Expression e = new Expression("toFixed(1 + 2) * toFixed(x > 1 ? 2 : 3)", new Variables());
+            e.Compile();
+            Assert.Equal(6L, e.Evaluate().GetAsLong());
+        }
+
+        [Fact]
         public void BadExpressionIsASyntaxError()
         {
             Expression e = new Expression("x * 2)", new Variables());

@@ -918,14 +918,18 @@ public class Expression
     }    
 
     /// <summary>
-    /// Walks the operator stack from top to bottom and adds one to the count of the first function
-    /// operand it finds, the innermost open call; with no function on the stack it does nothing.
+    /// Walks the operator stack from top to bottom and adds the net effect of the token last put
+    /// in PostFix to the count of the first function operand it finds, the innermost open call:
+    /// one for a value, none for a unary operator, minus one for a binary operator and minus two
+    /// for the conditional ':'. With no function on the stack it does nothing.
     /// </summary>
     private void IncrementCurFuncNumParameters(JStack s)
     {
+        Token last = (Token)PostFix.Get(PostFix.Size() - 1);
+        int n = last.GetTokenType() != TOKEN_OPERAND ? (((OperatorToken)last).GetOperatorType() == OP_TRINARY ? -2 : 1 - ((OperatorToken)last).GetOperator().Role) : 1;
         BrileRix.Framework.Util.IJListIterator li = s.ListIterator(s.Size());
         // walk back through the stack to the innermost function operand
-        // and increment its numParameters
+        // and add n to its numParameters
         while (li.HasPrevious())
         {
             Token token = (Token)li.Previous();
@@ -934,7 +938,7 @@ public class Expression
                 OperandToken oToken = (OperandToken)token;
                 if (oToken.GetOperandType() == OPERAND_FUNCTION)
                 {
-                    oToken.SetNumParameters(oToken.GetNumParameters() + 1);
+                    oToken.SetNumParameters(oToken.GetNumParameters() + n);
                     break;
                 }
 
@@ -986,8 +990,8 @@ public class Expression
                                 }
                             }
                             Paren++;
-                            // The count starts at zero and IncrementCurFuncNumParameters raises it
-                            // while the call stays on the stack.
+                            // The count starts at zero and IncrementCurFuncNumParameters keeps it
+                            // at the number of argument values while the call stays on the stack.
                             oToken.SetNumParameters(0);
                             // The function waits on the operator stack, below its arguments, and
                             // goes to the output when its ')' is reached.
@@ -1043,8 +1047,9 @@ public class Expression
                                 }
 
                                 PostFix.Add(st);
-                                // Each operator taken off the stack here also raises the count of
-                                // the function now on top.
+                                // Each operator taken off the stack here lowers the count of the
+                                // function below it by the operands it takes beyond one; a function
+                                // taken off counts as one value of the next outer call.
                                 IncrementCurFuncNumParameters(s);
 
                                 if (st.GetTokenType() == TOKEN_OPERAND && ((OperandToken)st).GetOperandType() == OPERAND_FUNCTION)
@@ -1083,6 +1088,7 @@ public class Expression
                                 if (opToken.GetPrecedence() <= st.GetPrecedence())
                                 {
                                     PostFix.Add(s.Pop());
+                                    IncrementCurFuncNumParameters(s);
                                 }
                                 else
                                 {
