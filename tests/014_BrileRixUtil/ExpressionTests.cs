@@ -78,6 +78,14 @@ namespace BrileRix.Tests.Util
         }
 
         [Fact]
+        public void NumberMayStartWithAPeriod()
+        {
+            Expression e = new Expression(".5 * 3", new Variables());
+            e.Compile();
+            Assert.Equal(1.5, e.Evaluate().GetAsDouble());
+        }
+
+        [Fact]
         public void BadExpressionIsASyntaxError()
         {
             Expression e = new Expression("x * 2)", new Variables());

@@ -669,9 +669,9 @@ public class Expression
     private OperandToken ParseNumericLiteral()
     {
         int      i = (Pc+1);
-        // Post-increment: start keeps the first character and Pc moves past it, which is why a
-        // lone "0" leaves Pc == start + 1 for the hex check.
-        int      start = Pc++;
+        // The digit loop below takes the first character when it is a digit, which is why a lone
+        // "0" leaves Pc == start + 1 for the hex check; a leading '.' is left to the '.' branch.
+        int      start = Pc;
         bool     isFloat = false;
 
         while (Pc < TextLength && IsDigit(this.Text[Pc]))
