@@ -590,8 +590,8 @@ namespace BrileRix.Util
 
 			// Each character in separator is a delimiter of its own, not the whole string.
 			JStringTokenizer tok = new JStringTokenizer(str, separator);
-			// Sized by token count before trimming; tokens that are blank after trimming leave
-			// null slots at the end.
+			// Sized by token count before trimming; tokens that are blank after trimming are
+			// dropped and the array is cut to the tokens kept.
 			string[] arr = new string[tok.CountTokens()];
 			int inx = 0;
 			while (tok.HasMoreElements())
@@ -600,6 +600,7 @@ namespace BrileRix.Util
 				if (value.Length > 0)
 					arr[inx++] = value;
 			}
+			Array.Resize(ref arr, inx);
 			return arr;
 		}
 

@@ -12,5 +12,11 @@ namespace BrileRix.Tests.Util
             Assert.IsType<ByteBuffer>(ObjectUtil.Instantiate("BrileRix.Util.ByteBuffer"));
             Assert.True(ObjectUtil.IsDotNet());
         }
+
+        [Fact]
+        public void MakeArrayDropsBlankItems()
+        {
+            Assert.Equal(new[] { "a", "b" }, StringUtil.MakeArray("a, ,b", ","));
+        }
     }
 }
