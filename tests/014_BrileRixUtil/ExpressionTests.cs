@@ -86,6 +86,14 @@ namespace BrileRix.Tests.Util
         }
 
         [Fact]
+        public void ConditionalsChainRightToLeft()
+        {
+            Expression e = new Expression("x > 1 ? 'a' : x > 9 ? 'b' : 'c'", new Variables());
+            e.Compile();
+            Assert.Equal("a", e.Evaluate().GetAsString());
+        }
+
+        [Fact]
         public void BadExpressionIsASyntaxError()
         {
             Expression e = new Expression("x * 2)", new Variables());

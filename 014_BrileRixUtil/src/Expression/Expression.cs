@@ -1085,7 +1085,10 @@ public class Expression
                                 
                                 // Using <= pops equal-precedence operators too, so operators of
                                 // one level group left to right: "a - b - c" becomes "a b - c -".
-                                if (opToken.GetPrecedence() <= st.GetPrecedence())
+                                // A waiting ':' stays, so conditionals group right to left:
+                                // "a ? b : c ? d : e" becomes "a b c d e : :".
+                                if (opToken.GetPrecedence() < st.GetPrecedence() || opToken.GetPrecedence() == st.GetPrecedence()
+                                    && !(st.GetTokenType() == TOKEN_OPERATOR && ((OperatorToken)st).GetOperatorType() == OP_TRINARY))
                                 {
                                     PostFix.Add(s.Pop());
                                     IncrementCurFuncNumParameters(s);
