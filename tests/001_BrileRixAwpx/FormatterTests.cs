@@ -3,6 +3,7 @@ using System.Runtime.Remoting.Proxies;
 using BrileRix.Awpx.Format;
 using BrileRix.Awpx.Framework.Controller;
 using BrileRix.Awpx.Page;
+using BrileRix.Awpx.Utils;
 using BrileRix.Framework.Lang;
 using BrileRix.Framework.Util;
 using BrileRix.Util.Text;
@@ -89,6 +90,15 @@ namespace BrileRix.Tests.Awpx
             Assert.Equal("07", month.Format(context, month.Parse(context, "7")));
             AwpxValidationException e = Assert.Throws<AwpxValidationException>(() => month.Parse(context, "13"));
             Assert.Equal("13", e.GetValidationErrors().Get("formatter-incorrect-format"));
+        }
+
+        [Fact]
+        public void FormatterWhoseSetterRefusesAPropertyIsNotMade()
+        {
+            IJMap properties = new JHashMap();
+            properties.Put("regexPattern", "[0-9");
+            AwpxException e = Assert.Throws<AwpxException>(() => AwpxFormatterFactory.Create(null, "nonNegativeLong", properties));
+            Assert.Contains("Invalid regular expression", e.InnerException.Message);
         }
 
         [Fact]

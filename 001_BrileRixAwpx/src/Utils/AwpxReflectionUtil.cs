@@ -339,8 +339,8 @@ namespace BrileRix.Awpx.Utils {
 
             MethodInfo getter = GetGetterMethod(obj.GetType(), propName);
             if (getter != null) {
-                // Getters take no arguments. A getter that throws has its exception printed and
-                // yields null, because of InvokeMethod.
+                // Getters take no arguments. An exception the getter throws reaches the caller
+                // as thrown, because of InvokeMethod.
                 return InvokeMethod(getter, obj, new Object[0]);
             }            
             
@@ -507,8 +507,7 @@ namespace BrileRix.Awpx.Utils {
         }
 
         /// <summary>
-        /// Any exception from the invoked method is printed to the console and the call returns
-        /// null. Callers cannot tell a failed call from a null result.
+        /// Any exception from the invoked method is rethrown to the caller as the method threw it.
         /// </summary>
         private static object InvokeMethod(MethodInfo method, object obj, object[] arguments) {
             if (obj == null) {
@@ -531,7 +530,7 @@ namespace BrileRix.Awpx.Utils {
         }
 
         /// <summary>
-        /// As with InvokeMethod, a failed read is printed and returns null.
+        /// As with InvokeMethod, a failed read is rethrown.
         /// </summary>
         private static object InvokeFieldGet(FieldInfo field, object obj) {
             if (obj == null) {
@@ -550,7 +549,7 @@ namespace BrileRix.Awpx.Utils {
         }
 
         /// <summary>
-        /// A failed write is printed and otherwise ignored, so the caller sees no exception.
+        /// A failed write is rethrown, so the caller sees the exception.
         /// </summary>
         private static void InvokeFieldSet(FieldInfo field, object obj, object value) {
             if (obj == null) {
@@ -568,10 +567,12 @@ namespace BrileRix.Awpx.Utils {
         }
 
         /// <summary>
-        /// The only handling is a stack trace on the console. Nothing is rethrown.
+        /// Rethrows the exception, unwrapped from the reflection call's TargetInvocationException,
+        /// so a getter or setter's own exception (ArgumentException, AwpxValidationException ...)
+        /// reaches the caller.
         /// </summary>
         private static void HandleException(Exception ex) {
-            ThrowableSupport.printStackTraceToConsole(ex);
+            System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture((ex is TargetInvocationException) ? ex.InnerException : ex).Throw();
         }
 
         /// <summary>
