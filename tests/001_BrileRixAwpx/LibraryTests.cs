@@ -5,6 +5,8 @@ using BrileRix.Awpx.Framework.View;
 using BrileRix.Awpx.Utils;
 using BrileRix.Framework.Util;
 using BrileRix.Logging;
+using BrileRix.Wsutility.Wsdl;
+using BrileRix.Xmlaccess;
 using Xunit;
 
 namespace BrileRix.Tests.Awpx
@@ -19,6 +21,27 @@ namespace BrileRix.Tests.Awpx
             list.SetPossible(Arrays.AsList(new object[] { "red", "green", "blue" }));
             list.SetSelectedLabelsCommaSeparated("purple,blue");
             Assert.Equal(new object[] { "blue" }, list.GetSelected().ToArray());
+        }
+
+        /// <summary>A message builder as a page holds it, with its application's logger.</summary>
+        private class MessageBuilder : AwpxMessageBuilderHandler
+        {
+            public MessageBuilder() { Logger = Logger.GetLogger("awpx.test.builder"); }
+        }
+
+        [Fact]
+        public void MessagePartOfAnElementInAnotherNamespaceIsBuiltInThatNamespace()
+        {
+            WSDLReader reader = new WSDLReader();
+            reader.Read(DocumentInstanceFactory.Create("<definitions xmlns='http://schemas.xmlsoap.org/wsdl/' xmlns:t='urn:types' targetNamespace='urn:svc'>"
+                + "<types><schema xmlns='http://www.w3.org/2001/XMLSchema' targetNamespace='urn:types'><element name='order' type='string'/></schema></types>"
+                + "<message name='req'><part name='body' element='t:order'/></message></definitions>", false), "svc.wsdl");
+            MessageBuilder builder = new MessageBuilder();
+            builder.SetReader(reader);
+            builder.SetMessageName("req");
+            string script = builder.GetTypeDefinitionScript();
+            Assert.Contains("new SimpleType('body','string',null,'urn:types');", script);
+            Assert.Matches("type0.addAttribute\\(new AttributeType\\('xmlns(:\\w+)?','string','urn:types'\\)\\);", script);
         }
 
         [Fact]

@@ -273,7 +273,9 @@ namespace BrileRix.Awpx.Handlers
                 // bracket.
                 if (name != null && type != null)
                 {
-                    QName qn = new QName( GetReader().GetTargetNamespace( ), name );
+                    // A part naming an element is in the element's namespace; a part naming a
+                    // type is in the target namespace.
+                    QName qn = new QName( (part.GetElement() != null) ? part.GetElement().GetNamespace() : GetReader().GetTargetNamespace( ), name );
                     // The returned count is the next free type index; it is stored only after
                     // GetTypeInstanceName(count) has named this part's type, so each part gets its
                     // own variable.
