@@ -45,6 +45,18 @@ namespace BrileRix.Tests.Awpx
         }
 
         [Fact]
+        public void TraceEndingWithAnUnorderedBlockIsVerifiedByItsEntries()
+        {
+            AwpxTrace trace = new AwpxTrace("awpxtest");
+            foreach (string text in new string[] { "a", "c", "b", "d" }) trace.Add(text);
+            AwpxTraceEntryVerification begin = new AwpxTraceEntryVerificationUnorderedSequenceBegin();
+            AwpxTraceEntryVerification end = new AwpxTraceEntryVerificationUnorderedSequenceEnd();
+            AwpxTraceEntryVerification b = new AwpxTraceEntryVerification("b");
+            Assert.Equal(AwpxTrace.VERIFY_OK, trace.Verify(new AwpxTraceEntryVerification[] {
+                new AwpxTraceEntryVerification("a"), begin, b, new AwpxTraceEntryVerification("c"), end }));
+        }
+
+        [Fact]
         public void TimeChooserGivesBackTheTimeItWasSet()
         {
             AwpxTimeChooser time = new AwpxTimeChooser();

@@ -294,12 +294,13 @@ namespace BrileRix.Awpx.Utils
 
       while (it.HasNext())
       {
-        // Once every verification entry has been consumed the loop exits, so trace entries beyond
-        // the expected list are never checked and do not cause a failure.
-        if (traceVerification.Length > index)
+        // Once every verification entry has been consumed and no unordered entry is pending the
+        // loop exits, so trace entries beyond the expected list are never checked and do not
+        // cause a failure.
+        if (traceVerification.Length > index || entriesToBeMatched != null)
         {
           // We're in "unordered entry" mode, start collecting them in this long stateful place.
-          if (traceVerification[index] is AwpxTraceEntryVerificationUnorderedSequenceBegin)
+          if (traceVerification.Length > index && traceVerification[index] is AwpxTraceEntryVerificationUnorderedSequenceBegin)
           {
             // Don't allow nested "unordered entry" mode at all.
             if (entriesToBeMatched != null && !entriesToBeMatched.IsEmpty())
@@ -326,12 +327,9 @@ namespace BrileRix.Awpx.Utils
               {
                 if (VerboseVerify)
                   LogVerify("Ending the unordered sequence of " + entriesToBeMatched.Size() + " entries");
-                // When the end marker is the last element, i stays on it and index points at the
-                // marker, so the final check below treats the list as complete even though index
-                // is less than Length.
-                if (i + 1 != traceVerification.Length)
-                  //means we are not done
-                  i++;
+                // index goes past the end marker, to Length when the marker is the last element;
+                // the loop goes on while the unordered entries are pending.
+                i++;
                 break;
               }
               entriesToBeMatched.Add(traceVerification[i]);
