@@ -54,6 +54,8 @@ namespace BrileRix.Tests.Awpx
             AwpxTraceEntryVerification b = new AwpxTraceEntryVerification("b");
             Assert.Equal(AwpxTrace.VERIFY_OK, trace.Verify(new AwpxTraceEntryVerification[] {
                 new AwpxTraceEntryVerification("a"), begin, b, new AwpxTraceEntryVerification("c"), end }));
+            Assert.Equal(AwpxTrace.VERIFY_NOT_ALL_ENTRIES_VERIFIED, trace.Verify(new AwpxTraceEntryVerification[] {
+                new AwpxTraceEntryVerification("x"), begin, b, end }));
         }
 
         [Fact]

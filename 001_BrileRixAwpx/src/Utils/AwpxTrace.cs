@@ -422,7 +422,7 @@ namespace BrileRix.Awpx.Utils
         }
         return VERIFY_NOT_ALL_UNORDERED_ENTRIES_VERIFIED;
       }
-      else if (traceVerification.Length > index && !(traceVerification[(traceVerification.Length - 1)] is AwpxTraceEntryVerificationUnorderedSequenceEnd))
+      else if (traceVerification.Length > index)
       {
         // This log line and the one for a mismatched entry are written even when verbose
         // verification is off.
