@@ -59,6 +59,14 @@ namespace BrileRix.Tests.Awpx
         }
 
         [Fact]
+        public void TraceEntriesTheFrameworkLogsWithoutAnObjectAreVerifiedByTheirText()
+        {
+            AwpxTrace trace = new AwpxTrace("awpxtest");
+            trace.AddDefaultHandler("ENTRY");
+            Assert.True(trace.Verify(new AwpxTraceEntryVerification(AwpxTrace.ENTRY_TYPE_DEFAULT_HANDLER, "ENTRY")));
+        }
+
+        [Fact]
         public void TimeChooserGivesBackTheTimeItWasSet()
         {
             AwpxTimeChooser time = new AwpxTimeChooser();

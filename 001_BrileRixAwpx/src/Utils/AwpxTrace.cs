@@ -640,12 +640,13 @@ namespace BrileRix.Awpx.Utils
       }
       else if (StringSupport.EqualsIgnoreCase("validate", Type))
       {
-        return (Text == null || entry.GetValue().ToString().IndexOf(Text) != -1);
+        // Entries logged with a text only (AddValidate, AddDefaultHandler) are matched on it.
+        return (Text == null || (entry.GetValue() ?? entry.GetText()).ToString().IndexOf(Text) != -1);
       }
       else
       {
         // we don't know what we're verifying but hopefully the text will help
-        return (Text == null || entry.GetValue().ToString().IndexOf(Text) != -1);
+        return (Text == null || (entry.GetValue() ?? entry.GetText()).ToString().IndexOf(Text) != -1);
       }
     }
 
