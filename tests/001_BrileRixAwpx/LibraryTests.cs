@@ -59,11 +59,13 @@ namespace BrileRix.Tests.Awpx
         }
 
         [Fact]
-        public void TraceEntriesTheFrameworkLogsWithoutAnObjectAreVerifiedByTheirText()
+        public void TraceEntriesTheFrameworkLogsAsTextAreVerifiedByTheirText()
         {
             AwpxTrace trace = new AwpxTrace("awpxtest");
             trace.AddDefaultHandler("ENTRY");
+            trace.Add(AwpxTrace.ENTRY_TYPE_FORWARD, "In-server forward");
             Assert.True(trace.Verify(new AwpxTraceEntryVerification(AwpxTrace.ENTRY_TYPE_DEFAULT_HANDLER, "ENTRY")));
+            Assert.True(trace.Verify(new AwpxTraceEntryVerification(AwpxTrace.ENTRY_TYPE_FORWARD, "In-server")));
         }
 
         [Fact]

@@ -595,6 +595,9 @@ namespace BrileRix.Awpx.Utils
       }
       else if (StringSupport.EqualsIgnoreCase("forward", Type))
       {
+        // The in-server forward is logged with a text as its value, matched as a handler's text.
+        if (entry.GetValue() is String)
+          return (Text == null) || (((String)entry.GetValue()).IndexOf(Text) != -1);
         String forwardUrl = ((AwpxForward)entry.GetValue()).GetForwardUrl();
         if (Text == null && forwardUrl == null)
           return true;
