@@ -19,10 +19,10 @@ namespace BrileRix.Awpx.Utils
         }
 
         /// <summary>
-        /// Two-level cache from type to property name to PropertyInfo. Access to it is not
-        /// synchronized.
+        /// Two-level cache from type to property name to PropertyInfo. Both levels are synchronized
+        /// tables, since every request reads and fills them.
         /// </summary>
-        private static System.Collections.Hashtable propertyClassMap = new System.Collections.Hashtable();
+        private static System.Collections.Hashtable propertyClassMap = System.Collections.Hashtable.Synchronized(new System.Collections.Hashtable());
 
         /**
         * Get the reflection property for the specified class and property name.
@@ -36,7 +36,7 @@ namespace BrileRix.Awpx.Utils
             Hashtable propertyMap = (Hashtable)propertyClassMap[type];
             if (propertyMap == null)
             {
-                propertyMap = new Hashtable();
+                propertyMap = Hashtable.Synchronized(new Hashtable());
                 propertyClassMap[type] = propertyMap;
             }
             PropertyInfo property = (PropertyInfo)propertyMap[propertyName];
