@@ -81,6 +81,17 @@ namespace BrileRix.Tests.Xmlaccess
                     System.Threading.Thread.Sleep(5);
                 }
                 Assert.Equal(7, bundle.GetFollowingEntries(bundle.GetOldestEntry(null), 10, null).Size());
+
+                // A table count of 0 (the agent's when its configuration names none) takes the default
+                // of ten tables: a limit of 20 entries starts a new table every two.
+                bundle = LogBundleFactory.Create("history", dir, "default", new LoggingLimits(20, LoggingLimits.NO_LIMIT, LoggingLimits.NO_LIMIT),
+                    0, 0, null, null, null, null);
+                for (int i = 0; i < 3; i++)
+                {
+                    bundle.Log(1, new byte[] { (byte) i }, null);
+                    System.Threading.Thread.Sleep(5);
+                }
+                Assert.Equal(2, Directory.GetFiles(Path.Combine(dir, "default"), "*.idx1").Length);
             }
             finally
             {

@@ -39,9 +39,9 @@ namespace BrileRix.Util.Logging {
                 throw new System.ArgumentException("Obsolete policy is not yet supported");
             if (varProperties != null)
                 throw new System.ArgumentException("File Property policy is not yet supported");
-            // A negative count selects the default of 10; a count of 0 would make the per-table
-            // division in BundleLimits divide by zero.
-            NumTables = (numTables >= 0) ? numTables : DEFAULT_NUMBER_OF_TABLES;
+            // A count of 0 or less selects the default of 10, since BundleLimits divides the
+            // limits by the count.
+            NumTables = (numTables > 0) ? numTables : DEFAULT_NUMBER_OF_TABLES;
             Limits = new BundleLimits(limits, NumTables);
             MaxSyncDelay = maxSyncDelay;
             FixedProperties = fixedProperties;
