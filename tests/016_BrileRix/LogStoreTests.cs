@@ -146,6 +146,31 @@ namespace BrileRix.Tests.Xmlaccess
         }
 
         [Fact]
+        public void ACloseDuringTheFirstWriteLetsBothEnd()
+        {
+            // The first write takes the table's lock for the file headers while the close holds it.
+            string dir = Path.Combine(Path.GetTempPath(), "brilerix-log-" + System.Guid.NewGuid().ToString("N"));
+            try
+            {
+                for (int i = 0; i < 5; i++)
+                {
+                    LogBundle bundle = LogBundleFactory.Create("history", dir, "traffic" + i, new LoggingLimits(100, LoggingLimits.NO_LIMIT, LoggingLimits.NO_LIMIT),
+                        2, -1, null, null, null, null);
+                    System.Threading.Thread log = new System.Threading.Thread(() => { try { bundle.Log(1, new byte[] { 1 }, null); } catch (System.Exception) { } });
+                    System.Threading.Thread close = new System.Threading.Thread(() => bundle.Close());
+                    log.IsBackground = close.IsBackground = true;
+                    log.Start();
+                    close.Start();
+                    Assert.True(close.Join(5000) && log.Join(5000));
+                }
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
         public void BundlesDroppedWithoutCloseAreFinalizedWithoutKillingTheProcess()
         {
             // The agent drops a message history bundle unclosed when a new configuration no longer

@@ -75,14 +75,18 @@ namespace BrileRix.Util.Logging
 		public virtual void  Log(LogEntryId id, int entryType, byte[] buffer, IJMap properties)
 		{
 			
-			// Fails fast on a read-only or deactivated table; ActiveTableSession checks this again
-			// under its own lock.
-			if (ActiveSession == null)
+			// Locked on the table as SetInactive is, so no write runs between the closing of the
+			// files and the clearing of ActiveSession, and both take the table lock before the
+			// session's (the first write takes the table lock again for the file headers).
+			lock (this)
 			{
-				throw new System.InvalidOperationException("Table is not active");
+				if (ActiveSession == null)
+				{
+					throw new System.InvalidOperationException("Table is not active");
+				}
+				
+				ActiveSession.Log(id, entryType, buffer, properties);
 			}
-			
-			ActiveSession.Log(id, entryType, buffer, properties);
 		}
 		
 		/// <summary> Not implemented.
