@@ -41,6 +41,9 @@ namespace BrileRix.Tests.Security
 			Assert.NotNull(Module.Validate(cipher.Substring(0, cipher.Length - 8) + changed.Substring(changed.Length - 8), "agent-password"));
 			Assert.NotNull(Module.Validate("ROT13:" + cipher.Substring(cipher.IndexOf(':') + 1), "agent-password"));
 			Assert.NotNull(Module.Validate("no scheme", "agent-password"));
+			// A body shorter than the salt, or not radix 64, is an invalid encryption too.
+			Assert.NotNull(Module.Validate("RX64:QUJD", "agent-password"));
+			Assert.Throws<InvalidEncryptionException>(() => Module.Decrypt("PBEWithMD5AndDES:Q", "agent-password"));
 			Assert.Throws<InvalidEncryptionException>(() => Module.Encrypt("x", "agent-password", "ROT13"));
 		}
 	}

@@ -190,13 +190,13 @@ using Support = BrileRix.Framework.Support;
 			System.String /* String */ encrScheme = StringSupport.Substring(cipherText, 0, headerEnd);
 			System.String /* String */ toBeDecoded = BrileRix.System_Mappings.String.substring(
 				cipherText, (headerEnd + 1));
-			ByteBuffer decodedBuffer = new ByteBuffer(Radix64.Radix64ToBytes(toBeDecoded));
-
-
-			byte[] saltBytes = decodedBuffer.GetBytes(0, SALT_LENGTH);
-			decodedBuffer = decodedBuffer.RemoveFront(SALT_LENGTH);
 			byte[] clearBytes = null;
 			try {
+				// Decoded inside the try, so a body that is not radix 64 or is shorter than the
+				// salt is reported as an InvalidEncryptionException too.
+				ByteBuffer decodedBuffer = new ByteBuffer(Radix64.Radix64ToBytes(toBeDecoded));
+				byte[] saltBytes = decodedBuffer.GetBytes(0, SALT_LENGTH);
+				decodedBuffer = decodedBuffer.RemoveFront(SALT_LENGTH);
 				if (RADIX64_ENCRYPTION_SCHEME.Equals(encrScheme)) {
 					clearBytes = CryptoProvider.DecryptRX64(decodedBuffer, saltBytes, pwd);
 				} else {
