@@ -171,11 +171,12 @@ namespace BrileRix.Tests.Xmlaccess
         }
 
         [Fact]
-        public void BundlesDroppedWithoutCloseAreFinalizedWithoutKillingTheProcess()
+        public void BundlesDroppedWithoutCloseOrRotatedWhileSyncingDoNotKillTheProcess()
         {
             // The agent drops a message history bundle unclosed when a new configuration no longer
-            // holds it; its file streams are finalized with it in any order. An exception on the
-            // finalizer thread ends the process, which only a process of its own shows.
+            // holds it; its file streams are finalized with it in any order. A table rotated away
+            // interrupts its sync thread wherever that is. An exception on the finalizer or sync
+            // thread ends the process, which only a process of its own shows.
             string dir = Path.Combine(Path.GetTempPath(), "brilerix-log-" + System.Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             try
@@ -184,7 +185,9 @@ namespace BrileRix.Tests.Xmlaccess
                 parameters.GenerateExecutable = true;
                 CompilerResults compiled = new CSharpCodeProvider().CompileAssemblyFromSource(parameters,
                     "using BrileRix.Util.Logging; class Drop { static void Main(string[] args) { Open(args[0]);"
-                    + " System.GC.Collect(); System.GC.WaitForPendingFinalizers(); }"
+                    + " System.GC.Collect(); System.GC.WaitForPendingFinalizers(); Rotate(args[0]); }"
+                    + " static void Rotate(string dir) { LogBundle b = LogBundleFactory.Create(\"history\", dir, \"synced\", new LoggingLimits(10, LoggingLimits.NO_LIMIT, LoggingLimits.NO_LIMIT), 10, 1, null, null, null, null);"
+                    + " for (int i = 0; i < 300; i++) { b.Log(1, new byte[] { 1 }, null); System.Threading.Thread.Sleep(1); } b.Close(); }"
                     + " static void Open(string dir) { for (int i = 0; i < 20; i++) LogBundleFactory.Create(\"history\", dir, \"traffic\" + i,"
                     + " new LoggingLimits(100, LoggingLimits.NO_LIMIT, LoggingLimits.NO_LIMIT), 2, -1, null, null, null, null).Log(1, new byte[] { 1, 2, 3 }, null); } }");
                 Assert.False(compiled.Errors.HasErrors);
@@ -198,7 +201,7 @@ namespace BrileRix.Tests.Xmlaccess
                     drop.WaitForExit();
                     Assert.True(drop.ExitCode == 0, errors);
                 }
-                Assert.Equal(20, Directory.GetDirectories(dir).Length);
+                Assert.Equal(21, Directory.GetDirectories(dir).Length);
             }
             finally
             {

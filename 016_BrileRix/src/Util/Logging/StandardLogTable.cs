@@ -454,52 +454,60 @@ namespace BrileRix.Util.Logging
 				/// </summary>
 				public virtual void  Run()
 				{
-					Logger.Fine(">>>>>>>>>>>>>>>>>>>>> Syncer Thread running ...");
-					
-					long nextLongDelay = maxSyncDelay;
-					while (keepGoing)
+					// SetInactive's interrupt can come anywhere in here, not only in the sleep (Mono raises
+					// it at the next wait or poll of this thread), and ends the thread wherever it comes.
+					try
 					{
-						try
+						Logger.Fine(">>>>>>>>>>>>>>>>>>>>> Syncer Thread running ...");
+					
+						long nextLongDelay = maxSyncDelay;
+						while (keepGoing)
 						{
-							// The cast to Int32 limits the delay to about 24.8 days.
-							System.Threading.Thread.Sleep((System.Int32) nextLongDelay);
-						}
-						catch (System.Threading.ThreadAbortException)
-						{
-							// ignore - do the work below
-						}
-						catch (System.Threading.ThreadInterruptedException)
-						{
-							// we can be stopped by closing/inactivating the log or table  
-							break;
-						}
-						long now = BrileRix.Framework.Lang.JSystem.CurrentTimeMillis();
-						
-						// For example, with a 1000 ms delay, a last sync 700 ms ago and a call to
-						// Sync from Log, overdue is -300, so the thread sleeps 300 ms and checks
-						// again.
-						long overdue = (now - logTab.LastSyncMillis) - maxSyncDelay;
-						// A sync that happened recently pushes the next check later instead of
-						// syncing twice in a row.
-						if (overdue < 0) 
-						{
-							// don't sync, but try again faster since there is a sync burst
-							nextLongDelay = - (System.Int32) overdue;
-						}
-						else
-						{
-							if (Logger.IsLoggable(Level.FINE))
+							try
 							{
-								Logger.Fine("Syncer thread is syncing log table (sync overdue by " + overdue + " ms) ...");
+								// The cast to Int32 limits the delay to about 24.8 days.
+								System.Threading.Thread.Sleep((System.Int32) nextLongDelay);
 							}
-							// do the sync
+							catch (System.Threading.ThreadAbortException)
+							{
+								// ignore - do the work below
+							}
+							catch (System.Threading.ThreadInterruptedException)
+							{
+								// we can be stopped by closing/inactivating the log or table  
+								break;
+							}
+							long now = BrileRix.Framework.Lang.JSystem.CurrentTimeMillis();
+						
+							// For example, with a 1000 ms delay, a last sync 700 ms ago and a call to
+							// Sync from Log, overdue is -300, so the thread sleeps 300 ms and checks
+							// again.
+							long overdue = (now - logTab.LastSyncMillis) - maxSyncDelay;
+							// A sync that happened recently pushes the next check later instead of
+							// syncing twice in a row.
+							if (overdue < 0) 
+							{
+								// don't sync, but try again faster since there is a sync burst
+								nextLongDelay = - (System.Int32) overdue;
+							}
+							else
+							{
+								if (Logger.IsLoggable(Level.FINE))
+								{
+									Logger.Fine("Syncer thread is syncing log table (sync overdue by " + overdue + " ms) ...");
+								}
+								// do the sync
 							
-							logTab.Sync();
-							// reset it
-							nextLongDelay = maxSyncDelay;
+								logTab.Sync();
+								// reset it
+								nextLongDelay = maxSyncDelay;
+							}
 						}
+						Logger.Fine(">>>>>>>>>>>>>>>>>>>>> Syncer Thread stopping ...");
 					}
-					Logger.Fine(">>>>>>>>>>>>>>>>>>>>> Syncer Thread stopping ...");
+					catch (System.Threading.ThreadInterruptedException)
+					{
+					}
 				}
 			}
 		}
