@@ -15,7 +15,7 @@ namespace BrileRix.Tests.Util
 
             public OperandToken FuncValue(OperandToken t, JArrayList args)
             {
-                return null;
+                return new OperandToken(t.GetColumn(), OperandToken.FLOAT, 4.0);
             }
 
             public bool VarExists(string name)
@@ -25,7 +25,7 @@ namespace BrileRix.Tests.Util
 
             public bool FuncExists(string name)
             {
-                return false;
+                return name == "four";
             }
         }
 
@@ -91,6 +91,22 @@ namespace BrileRix.Tests.Util
             Expression e = new Expression("x > 1 ? 'a' : x > 9 ? 'b' : 'c'", new Variables());
             e.Compile();
             Assert.Equal("a", e.Evaluate().GetAsString());
+        }
+
+        [Fact]
+        public void EmptyCallMayStandInsideParentheses()
+        {
+            Expression e = new Expression("(four()) * 2", new Variables());
+            e.Compile();
+            Assert.Equal(8.0, e.Evaluate().GetAsDouble());
+        }
+
+        [Fact]
+        public void UnaryOperatorsMayFollowEachOther()
+        {
+            Expression e = new Expression("- -x + 1", new Variables());
+            e.Compile();
+            Assert.Equal(5.0, e.Evaluate().GetAsDouble());
         }
 
         [Fact]

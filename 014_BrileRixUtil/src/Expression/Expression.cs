@@ -249,8 +249,7 @@ public class Expression
     internal int Paren;
     /// <summary>
     /// Open parentheses that belong to a function call; ParseIdentifier counts them here and not in
-    /// Paren, and ParseOperator uses the split to allow "f()" and to match each ')' to the right
-    /// kind of '('.
+    /// Paren, and ParseOperator uses the split to match each ')' to the right kind of '('.
     /// </summary>
     internal int FuncParen;
     /// <summary>
@@ -784,6 +783,9 @@ public class Expression
         // "no such operator" from "operator in the wrong place".
         int     found = -1;
         int     existing = 0;
+        // A ')' right after a function's '(' ends an empty call such as "f()", also inside plain
+        // parentheses.
+        bool emptyCall = InFix.Size() > 0 && InFix.Get(InFix.Size() - 1) is OperandToken && ((OperandToken)InFix.Get(InFix.Size() - 1)).GetOperandType() == OPERAND_FUNCTION;
 
         for (k=0; k<OperatorList.Length; k++) 
         {
@@ -800,7 +802,7 @@ public class Expression
                 {
                     break;
                 }
-                else if (OperatorList[k].Type == Expression.OP_PAREN_CLOSE && Expect == NEXT_VALUE && Paren == 0 && FuncParen > 0)
+                else if (OperatorList[k].Type == Expression.OP_PAREN_CLOSE && Expect == NEXT_VALUE && emptyCall)
                 {
                     break;
                 }
@@ -821,7 +823,7 @@ public class Expression
         {
             // Only reachable through the empty-call break above; that one role mismatch is allowed
             // and needs no action.
-            if (OperatorList[k].Type == Expression.OP_PAREN_CLOSE && Paren == 0 && FuncParen > 0)
+            if (OperatorList[k].Type == Expression.OP_PAREN_CLOSE && emptyCall)
             {
 
             }
@@ -1086,9 +1088,11 @@ public class Expression
                                 // Using <= pops equal-precedence operators too, so operators of
                                 // one level group left to right: "a - b - c" becomes "a b - c -".
                                 // A waiting ':' stays, so conditionals group right to left:
-                                // "a ? b : c ? d : e" becomes "a b c d e : :".
+                                // "a ? b : c ? d : e" becomes "a b c d e : :". A unary operator
+                                // stays too, as its operand is still to come: "- -a" becomes "a - -".
                                 if (opToken.GetPrecedence() < st.GetPrecedence() || opToken.GetPrecedence() == st.GetPrecedence()
-                                    && !(st.GetTokenType() == TOKEN_OPERATOR && ((OperatorToken)st).GetOperatorType() == OP_TRINARY))
+                                    && !(st.GetTokenType() == TOKEN_OPERATOR && ((OperatorToken)st).GetOperatorType() == OP_TRINARY)
+                                    && opToken.GetOperator().Role != 1)
                                 {
                                     PostFix.Add(s.Pop());
                                     IncrementCurFuncNumParameters(s);
